@@ -1,0 +1,8 @@
+namespace Calnelix.SDK.Projects.Addons
+{
+    [AddonConfiguration(name: "Reporting", iconName: "Addon_Report", hideMenu: false)]
+    [AddonDependency(typeof(AddonJobCards), true)]
+    public class AddonReporting : AddonBase
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace Calnelix.SDK.Projects.ConfigurationItem.Data.ContentElements
+{
+    /// <summary>
+    /// CIRCLE is 0 and default.
+    /// </summary>
+    public enum MarkerShape { CIRCLE, SQUARE, ARROW }
+}

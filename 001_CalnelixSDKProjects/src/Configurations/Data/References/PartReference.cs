@@ -1,0 +1,13 @@
+using System;
+
+namespace Calnelix.SDK.Projects.Configurations.Data.References
+{
+    /// <summary>
+    /// Distinguished only by its element name in the XML.
+    /// </summary>
+    [Serializable]
+    public class PartReference : ItemReference
+    {
+        public PartReference() {}
+    }
+}

@@ -1,0 +1,9 @@
+using Calnelix.SDK.Projects.External.MeshLab.Core;
+namespace Calnelix.SDK.Projects.External.MeshLab.Filters
+{
+    /// <summary>
+    /// Has no properties, so it produces a filter with no parameters.
+    /// </summary>
+    [FilterName("Remove Unreferenced Vertex")]
+    public class RemoveUnreferencedVertex : IMeshLabFilter {}
+}

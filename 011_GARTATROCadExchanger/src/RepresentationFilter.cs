@@ -1,0 +1,18 @@
+namespace GARTATRO.CadExchanger
+{
+    /// <summary>
+    /// Enumerate to decribe properties for BRepFilter.
+    /// </summary>
+    public enum RepresentationFilter
+    {
+        /// <summary>
+        /// Keep only BREP objects.
+        /// </summary>
+        BREP_ONLY = 0,
+
+        /// <summary>
+        /// Keep only POLY objects.
+        /// </summary>
+        POLY_ONLY = 1,
+    }
+}

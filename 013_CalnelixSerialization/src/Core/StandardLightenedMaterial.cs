@@ -1,0 +1,31 @@
+using ProtoBuf;
+
+
+namespace Calnelix.Serialization.Core
+{
+  [ProtoContract]
+  [ProtoInclude(10, typeof(GenericShaderMaterial))]
+  public class StandardLightenedMaterial : MaterialBase
+  {
+    [ProtoMember(1)]
+    public Color Color { get; set; }
+
+    [ProtoMember(2)]
+    public float Shininess { get; set; }
+
+    [ProtoMember(3)]
+    public float Emission { get; set; }
+
+    public override void CopyFrom(MaterialBase src)
+    {
+      // A source that is not lit leaves all three fields unchanged.
+      if (src is StandardLightenedMaterial tmp)
+      {
+        // The same Color instance is shared, so changing its channels affects both materials.
+        this.Color = tmp.Color;
+        this.Emission = tmp.Emission;
+        this.Shininess = tmp.Shininess;
+      }
+    }
+  }
+}

@@ -1,0 +1,25 @@
+using System;
+using almedor;
+using almedor.serialization.msgpack;
+using xde_types;
+using xde.client.core.math;
+
+
+namespace xde.client.core {
+	public class rigidbody_extModuleFactory: IModuleFactory {
+	/// <summary>
+	/// Creates only RigidBodyAmbientDamping. Any other type string, compared exactly, returns null.
+	/// </summary>
+	public IClientComponent createComponent(string type, XdeClient client, Int64 id)
+	{
+		if (type == "core/RigidBodyAmbientDamping")
+		{
+			return new RigidBodyAmbientDamping(client, id);
+		}
+
+
+
+	    return null;
+	}
+}
+}

@@ -1,0 +1,88 @@
+using System;
+using System.IO;
+using almedor.serialization;
+using almedor.serialization.msgpack;
+using uint64_t = System.UInt64;
+using byte_t = System.Byte;
+using String = System.String;
+using verb_t = System.Byte;
+
+namespace xde_types.core
+{
+    /// <summary>
+    /// Encodes intersect_query_type as its Int32 value through xde_int. Renumbering the enum
+    /// changes the wire format.
+    /// </summary>
+    public class xde_intersect_query_type : ISerializer<intersect_query_type>
+    {
+        public static
+        Int32 size(ref intersect_query_type value)
+        {
+            Int32 size = 0;
+
+            // The byte count comes from xde_int, so it follows whatever integer encoding xde_int
+            // uses.
+            Int32 _value = (Int32)value;
+            size += xde_int.size(ref _value);
+            return size;
+        }
+
+        public static Boolean fixedSize
+        {
+            get
+            {
+                return xde_int.fixedSize;
+            }
+        }
+
+        public static
+        Int32 serialize(byte[] dest, intersect_query_type value, Int32 offset)
+        {
+            Int32 size = 0;
+            size += xde_int.serialize(dest, (Int32)value, offset + size);
+            return size;
+        }
+
+        public static
+        Int32 deserialize(byte[] src, ref intersect_query_type value, Int32 offset)
+        {
+            Int32 size = 0;
+            Int32 _value = default (Int32);
+            size += xde_int.deserialize(src, ref _value, offset + size);
+            // The cast does no range check, so unknown integers produce unnamed enum values.
+            value = (intersect_query_type)_value;
+            return size;
+        }
+
+        public void Write(Stream dest, intersect_query_type value)
+        {
+            Registry.WriteEnum(dest, value);
+        }
+
+        public void Read(Stream src, ref intersect_query_type value)
+        {
+            Registry.ReadEnum(src, ref value);
+        }
+
+        public intersect_query_type DefaultValue()
+        {
+            return default_value();
+        }
+
+        /// <summary>
+        /// INTERSECT_BOOL_QUERY is the value new records start with.
+        /// </summary>
+        public static intersect_query_type default_value()
+        {
+            return intersect_query_type.INTERSECT_BOOL_QUERY;
+        }
+
+        /// <summary>
+        /// Returns a fixed member, so test data stays repeatable.
+        /// </summary>
+        public static intersect_query_type random_value()
+        {
+            return intersect_query_type.INTERSECT_BOOL_MESH_QUERY;
+        }
+    }
+}

@@ -1,0 +1,32 @@
+using UnityEngine;
+using System;
+using System.Runtime.InteropServices;//.NETCore and .NETFramework have Marshal class
+using System.Linq;
+namespace xde_types {
+public class vector_pair_int_Displacementd {
+	public XSMList<pair_int_Displacementd> data;
+	public override bool Equals(object _value) {
+		// Compares element by element. SequenceEqual throws ArgumentNullException when either list
+		// is null.
+		return _value is vector_pair_int_Displacementd && this.data.SequenceEqual(((vector_pair_int_Displacementd)_value).data);
+	}
+	public override int GetHashCode() {
+		return 0
+				^ this.data.GetHashCode()
+				;
+	}
+	public static bool operator ==(vector_pair_int_Displacementd l, vector_pair_int_Displacementd r) {
+		// Two nulls are equal and a single null is not. Otherwise only the data fields are
+		// compared, with the list type's ==.
+		if (object.ReferenceEquals(l, null))
+			return object.ReferenceEquals(r, null);
+		else if (object.ReferenceEquals(r, null))
+			return false;
+		else return l.data == r.data;
+
+	}
+	public static bool operator !=(vector_pair_int_Displacementd l, vector_pair_int_Displacementd r) {
+		return !(l == r);
+	}
+}
+} /* xde_types */

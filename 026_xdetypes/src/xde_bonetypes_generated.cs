@@ -1,0 +1,6 @@
+#pragma warning disable 108
+
+namespace xde_types
+{
+
+}

@@ -1,0 +1,10 @@
+namespace GARTATRO.RuntimeEditor{
+
+    /// <summary>
+    /// Which kind of swimline a track shows: single keys or intervals.
+    /// </summary>
+    public enum E_SwimlineType{
+        KEYS,
+        INTERVALS
+    }
+}

@@ -1,0 +1,89 @@
+using System.IO;
+using UnityEngine;
+using UnityEngine.UI;
+using UnityEngine.Video;
+using RalmeTor.Studio;
+
+namespace XRTwin
+{
+    public class ApplicationStartSplashScreen : MonoBehaviour
+    {
+
+        [SerializeField]
+        private VideoPlayer m_video;
+        [SerializeField]
+        private RawImage m_rawImage;
+        [SerializeField]
+        private Text m_text;
+        [SerializeField]
+        private string m_subFolder;
+        [SerializeField]
+        private string m_fileName;
+        [SerializeField]
+        private Texture[] m_rawImages;
+
+        [SerializeField]
+        private GameObject m_passRGPD;
+
+        void Awake()
+        {
+            var dataPath = Application.dataPath;
+            var readmePath = Path.Combine(dataPath, Path.Combine(m_subFolder, (m_fileName + ".txt")));
+            LoadText(readmePath);
+        }
+
+        void LoadText(string p_path)
+        {
+            string[] textTmp = new string[0];
+            if (CheckFile(p_path))
+            {
+                textTmp = File.ReadAllLines(p_path);                
+
+                if (textTmp != null && textTmp.Length > 0)
+                {
+                    foreach (string s in textTmp)
+                    {
+                        m_text.text += s + "\n";
+                    }
+
+                    m_rawImage.texture = m_rawImages[0];
+                }
+            }
+            else
+            {
+                PassRGPD();
+            }
+        }
+
+        private void Update()
+        {
+            if (Input.GetKeyDown(KeyCode.KeypadEnter) || Input.GetKeyDown(KeyCode.Return))
+            {
+                PassRGPD();
+            }
+        }
+
+        public void PassRGPD()
+        {
+            m_passRGPD.SetActive(false);
+            m_text.text = string.Empty;
+            m_rawImage.texture = m_rawImages[1];
+            m_video.Play();
+            m_video.loopPointReached += CheckOver;
+        }
+
+        void OnDestroy()
+        {
+            m_video.loopPointReached -= CheckOver;
+        }
+
+        bool CheckFile(string p_path)
+        {
+            return File.Exists(p_path);
+        }
+        void CheckOver(VideoPlayer p_vp)
+        {
+            ApplicationManager.LoadStartScene();
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using UnityEngine;
+using UnityEngine.Rendering;
+using XRTwin.Network;
+using xde.network.data;
+
+namespace xde.unity
+{
+    /// <summary>
+    /// Integers follow declaration order; reordering changes any value saved as a number.
+    /// </summary>
+    public enum PointCloudType
+    {
+        PointCloud,
+        Octree,
+        OctreeDB
+    }
+}

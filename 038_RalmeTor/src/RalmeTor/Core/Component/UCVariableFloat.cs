@@ -1,0 +1,28 @@
+namespace RalmeTor.Core.Component
+{
+/// <summary>
+/// Exchanges a float with the engine, which applies scale and offset.
+/// </summary>
+public class UCVariableFloat: UnityComponent<xde.client.core.VariableFloat, XdeVariableFloat>
+{
+  public override void Configure()
+  {
+    m_icc.p_scale = m_behaviour.scale;
+    m_icc.p_offset = m_behaviour.offset;
+  }
+
+  public override void Write()
+  {
+    if (m_icc != null)
+    {
+      m_icc.write_output_value(m_behaviour.sentValue, true);
+    }
+  }
+
+  public override void Read()
+  {
+    // Writes directly into the behaviour field by reference.
+    m_icc.read_input_value(ref m_behaviour.receivedValue);
+  }
+}
+}

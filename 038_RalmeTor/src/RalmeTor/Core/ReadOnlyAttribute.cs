@@ -1,0 +1,15 @@
+using UnityEngine;
+
+namespace RalmeTor.Core
+{
+	/// <summary>
+	/// Marker attribute with no data; its drawer supplies the behaviour.
+	/// </summary>
+	public class ReadOnlyAttribute : PropertyAttribute
+	{
+        public ReadOnlyAttribute()
+		{
+		}
+    }
+
+}//EoNamespace

@@ -1,0 +1,661 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using RalmeTor.Core.Collision;
+
+namespace RalmeTor.Core.Utils
+{
+	public class XdeConveyorCreator : MonoBehaviour
+	{
+		public enum ConveyorType
+		{
+			LINEAR,
+			QUADRATIC,
+			CUBIC,
+			CIRCLE
+		}
+
+		public GameObject root;
+
+		public XdeRigidBody xdeRoot;
+
+		public XdeContactMaterial conveyorContactMaterial;
+
+		[Obsolete("Use conveyorCollisionGroup instead.")]
+		public XdeLayerRef conveyorLayer = null;
+
+		public XdeCollisionGroup conveyorCollisionGroup = null;
+
+		public bool createGuides;
+
+		public XdeContactMaterial guidesContactMaterial;
+
+		[Obsolete("Use guidesCollisionGroup instead.")]
+		public XdeLayerRef guidesLayer = null;
+
+		public XdeCollisionGroup guidesCollisionGroup = null;
+
+		[TooltipAttribute("Desired velocity in m/s")]
+		public float desiredVelocity = 0.5f;
+
+		public float cylinderDiameter = 0.05f;
+
+		public float cylinderDistance = 0.1f;
+
+		public float cylinderWidth = 0.5f;
+
+		[Obsolete("Use conveyorContactMaterial instead.")]
+		public string conveyorMaterial = "";
+
+		[Obsolete("Use guidesContactMaterial instead.")]
+		public string guidesMaterial = "";
+
+		[HideInInspector]
+		public XdeConveyorCreator.ConveyorType conveyorType;
+
+		public Transform[] linearKeypoints;
+
+		public Transform[] quadraticKeypoints = new Transform[3];
+
+		public Transform[] cubicKeypoints = new Transform[4];
+
+		private List<Vector3> cylinderPos = new List<Vector3>();
+
+		private List<Quaternion> cylinderRot = new List<Quaternion>();
+
+		public Transform circleP0;
+
+		public float circleAngle = 90f;
+
+		public float circleRadius = 1f;
+
+		public bool circleClockwise;
+
+		public void UpdateDesiredVelocity()
+		{
+			XdeUnitJointPDController componentInChildren = ((!root) ? base.transform : root.transform).Find("ConveyorMotor")?.GetComponent<XdeUnitJointPDController>();
+			if (componentInChildren != null)
+			{
+				// Converts belt speed to roller angular speed in degrees per second: v / r in
+				// rad/s times 57.29578. Example: 0.5 m/s on a 0.05 m roller gives 0.5 / 0.025 = 20
+				// rad/s, about 1145.9 deg/s.
+				componentInChildren.WriteDesiredVelocity(57.29578f * desiredVelocity / ((double)cylinderDiameter / 2.0));
+			}
+		}
+
+		public void CreateConveyor()
+		{
+			bool flag = true;
+			if (conveyorType == XdeConveyorCreator.ConveyorType.LINEAR)
+			{
+				for (int i = 0; i < linearKeypoints.Length; i++)
+				{
+					flag = flag && linearKeypoints[i] != null;
+				}
+			}
+			else if (conveyorType == XdeConveyorCreator.ConveyorType.QUADRATIC)
+			{
+				for (int j = 0; j < quadraticKeypoints.Length; j++)
+				{
+					flag = flag && quadraticKeypoints[j] != null;
+				}
+			}
+			else if (conveyorType == XdeConveyorCreator.ConveyorType.CUBIC)
+			{
+				for (int k = 0; k < cubicKeypoints.Length; k++)
+				{
+					flag = flag && cubicKeypoints[k] != null;
+				}
+			}
+			else if (conveyorType == XdeConveyorCreator.ConveyorType.CIRCLE)
+			{
+				flag = circleP0 != null;
+			}
+			// Any missing keypoint aborts the build before anything is created, so no partial
+			// conveyor is left behind.
+			if (!flag)
+			{
+				return;
+			}
+			XdeHingeJoint xdeHingeJoint = ((!root) ? base.transform : root.transform).Find("ConveyorMotor")?.GetComponent<XdeHingeJoint>();
+			// An existing motor is reused, but a path and guides are always added new, so
+			// DestroyConveyor should run before rebuilding.
+			if (xdeHingeJoint == null)
+			{
+				xdeHingeJoint = CreateMotor();
+			}
+			CreatePath(xdeHingeJoint);
+			if (createGuides)
+			{
+				CreateGuides();
+			}
+		}
+
+		public void DestroyConveyor()
+		{
+			// Children are found by fixed name under root, or under this object when root is
+			// unset; the creation methods must use the same names.
+			GameObject gameObject = ((!root) ? base.transform : root.transform).Find("ConveyorMotor")?.gameObject;
+			if (gameObject != null)
+			{
+				UnityEngine.Object.DestroyImmediate(gameObject);
+			}
+			GameObject gameObject2 = ((!root) ? base.transform : root.transform).Find("ConveyorPath")?.gameObject;
+			if (gameObject2 != null)
+			{
+				UnityEngine.Object.DestroyImmediate(gameObject2);
+			}
+			GameObject gameObject3 = ((!root) ? base.transform : root.transform).Find("ConveyorGuides")?.gameObject;
+			if (gameObject3 != null)
+			{
+				UnityEngine.Object.DestroyImmediate(gameObject3);
+			}
+		}
+
+		private XdeHingeJoint CreateMotor()
+		{
+			GameObject gameObject = new GameObject("ConveyorMotor");
+			gameObject.transform.SetParent((!root) ? base.transform : root.transform);
+			gameObject.transform.localPosition = new Vector3(0f, 0f, 0f);
+			gameObject.transform.localRotation = Quaternion.identity;
+			gameObject.transform.localScale = new Vector3(1f, 1f, 1f);
+			XdeRigidBody xdeRigidBody = gameObject.AddComponent<XdeRigidBody>();
+			xdeRigidBody.contactMaterial = conveyorContactMaterial;
+			xdeRigidBody.mass = 1.0;
+			xdeRigidBody.overwriteCOG = true;
+			xdeRigidBody.centerOfGravity = new Vector3(0f, 0f, 0f);
+			xdeRigidBody.customMomentsOfInertia = true;
+			xdeRigidBody.defineFullInertiaMatrix = true;
+			XdeHingeJoint xdeHingeJoint = gameObject.AddComponent<XdeHingeJoint>();
+			xdeHingeJoint.parentBody = xdeRoot;
+			xdeHingeJoint.configurationTransform = gameObject.transform;
+			xdeHingeJoint.axis = new Vector3(1f, 0f, 0f);
+			XdeUnitJointPDController xdeUnitJointPDController = gameObject.AddComponent<XdeUnitJointPDController>();
+			xdeUnitJointPDController.targetJoint = xdeHingeJoint;
+			xdeUnitJointPDController.mode = xde_types.core.coupling_mode.COUPLING_FORCE_VELOCITY;
+			// Same conversion as UpdateDesiredVelocity; both must change together or a rebuilt
+			// conveyor and an updated one would run at different speeds.
+			xdeUnitJointPDController.desiredVelocity = 57.29578f * desiredVelocity / ((double)cylinderDiameter / 2.0);
+			xdeUnitJointPDController.derivedGain = 1000.0;
+			xdeUnitJointPDController.enableOnStart = true;
+			return xdeHingeJoint;
+		}
+
+		private void CreatePath(XdeHingeJoint motorJoint)
+		{
+			GameObject gameObject = new GameObject("ConveyorPath");
+			gameObject.transform.parent = ((!root) ? base.transform : root.transform);
+			gameObject.transform.localPosition = new Vector3(0f, 0f, 0f);
+			gameObject.transform.localRotation = Quaternion.identity;
+			gameObject.transform.localScale = new Vector3(1f, 1f, 1f);
+			ComputePath();
+			for (int i = 0; i < cylinderPos.Count; i++)
+			{
+				CreateCylinder(cylinderPos[i], cylinderRot[i], gameObject, "Cylinder" + i, motorJoint);
+			}
+		}
+
+		private void ComputePath()
+		{
+			cylinderPos.Clear();
+			cylinderRot.Clear();
+			if (conveyorType == XdeConveyorCreator.ConveyorType.LINEAR)
+			{
+				float num = 0f;
+				for (int i = 0; i < linearKeypoints.Length - 1; i++)
+				{
+					num = ComputeStraightLine(linearKeypoints[i], linearKeypoints[i + 1], num);
+				}
+			}
+			else if (conveyorType == XdeConveyorCreator.ConveyorType.QUADRATIC)
+			{
+				ComputeQuadraticLine(quadraticKeypoints[0], quadraticKeypoints[1], quadraticKeypoints[2]);
+			}
+			else if (conveyorType == XdeConveyorCreator.ConveyorType.CUBIC)
+			{
+				ComputeCubicLine(cubicKeypoints[0], cubicKeypoints[1], cubicKeypoints[2], cubicKeypoints[3]);
+			}
+			else if (conveyorType == XdeConveyorCreator.ConveyorType.CIRCLE)
+			{
+				ComputeCircleLine();
+			}
+		}
+
+		private float ComputeStraightLine(Transform t1, Transform t2, float offset)
+		{
+			Vector3 normalized = (t2.position - t1.position).normalized;
+			Vector3 v = new Vector3(normalized.x, 0f, normalized.z);
+			float x = 0f;
+			// Yaw is the keypoint's own yaw plus the signed horizontal angle from its right axis
+			// to the segment direction, so the roller axis ends up across the travel direction.
+			float y = t1.rotation.eulerAngles.y + Mathf.Sign(Vector3.Dot(Vector3.up, Vector3.Cross(t1.transform.right, v))) * Vector3.Angle(t1.transform.right, v);
+			// Pitch of the segment from its slope, in degrees. A purely vertical segment divides
+			// by zero here.
+			float z = 57.29578f * Mathf.Atan(normalized.y / Mathf.Sqrt(normalized.x * normalized.x + normalized.z * normalized.z));
+			Quaternion item = Quaternion.Euler(x, y, z);
+			// The first segment starts exactly on its keypoint; later segments start at the
+			// carried-over offset so no roller is doubled at a shared keypoint.
+			Vector3 vector = ((offset != 0f) ? Vector3.MoveTowards(t1.position, t2.position, offset) : t1.position);
+			cylinderPos.Add(vector);
+			cylinderRot.Add(item);
+			Vector3 vector2 = t2.position - vector;
+			while (vector2.magnitude >= cylinderDistance)
+			{
+				vector = Vector3.MoveTowards(vector, t2.position, cylinderDistance);
+				cylinderPos.Add(vector);
+				cylinderRot.Add(item);
+				vector2 = t2.position - vector;
+			}
+			// Returns how far into the next segment the first roller must sit so spacing stays
+			// cylinderDistance across the corner. Example: spacing 0.1 with 0.03 left over returns
+			// 0.07.
+			return cylinderDistance - vector2.magnitude;
+		}
+
+		private void ComputeCubicLine(Transform p0, Transform p1, Transform p2, Transform p3)
+		{
+			float num = ComputeCubicLength(p0.position, p1.position, p2.position, p3.position);
+			// A zero length skips everything, which also avoids the division by zero in the step
+			// count.
+			if (num != 0f)
+			{
+				// The sample count is rounded up so spacing along the curve is never larger than
+				// cylinderDistance. Parameter steps are uniform in t, so actual spacing varies
+				// with curve speed. Example: length 1.05 and spacing 0.1 give 11 steps and 12
+				// rollers.
+				int num2 = (int)Mathf.Ceil(num / cylinderDistance);
+				// The loop runs num2 + 1 times so both end points, t = 0 and t = 1, get a roller.
+				for (int i = 0; i < num2 + 1; i++)
+				{
+					float t = 1f / (float)num2 * (float)i;
+					cylinderPos.Add(ComputeCubicPoint(t, p0.position, p1.position, p2.position, p3.position));
+				}
+				Vector3 oldDir = p0.right;
+				// The first roller has no predecessor, so a virtual point one spacing behind p0
+				// along its yaw stands in for it; its rotation is seeded from p0's rotation.
+				cylinderRot.Add(ComputeSplineRotation(p0.position - new Vector3((float)Mathf.Cos(p0.rotation.eulerAngles.y * ((float)Math.PI / 180f)) * cylinderDistance, 0f, (float)(0.0 - Mathf.Sin(p0.rotation.eulerAngles.y * ((float)Math.PI / 180f)) * (double)cylinderDistance)), cylinderPos[1], p0.rotation, ref oldDir));
+				for (int j = 1; j < cylinderPos.Count - 1; j++)
+				{
+					// Central difference: each roller faces the chord from its previous to its
+					// next neighbour, and its yaw accumulates from the previous roller's yaw via
+					// oldDir.
+					cylinderRot.Add(ComputeSplineRotation(cylinderPos[j - 1], cylinderPos[j + 1], cylinderRot[j - 1], ref oldDir));
+				}
+				// The last roller uses a virtual point one spacing beyond the end keypoint along
+				// its yaw, mirroring the start.
+				cylinderRot.Add(ComputeSplineRotation(cylinderPos[cylinderPos.Count - 2], p3.position + new Vector3((float)Mathf.Cos(p3.rotation.eulerAngles.y * ((float)Math.PI / 180f)) * cylinderDistance, 0f, (float)(0.0 - Mathf.Sin(p3.rotation.eulerAngles.y * ((float)Math.PI / 180f)) * (double)cylinderDistance)), cylinderRot[cylinderPos.Count - 2], ref oldDir));
+			}
+		}
+
+		private float ComputeCubicLength(Vector3 p0, Vector3 p1, Vector3 p2, Vector3 p3)
+		{
+			// Polyline sampling density is about 100 samples per metre of control polygon length,
+			// and never fewer than 100 when the polygon is not degenerate. Sampling stops before t
+			// = 1, so the final stretch is left out of the length.
+			int num = (int)Mathf.Ceil((p3 - p2).magnitude + (p2 - p1).magnitude + (p1 - p0).magnitude) * 100;
+			List<Vector3> list = new List<Vector3>();
+			for (int i = 0; i < num; i++)
+			{
+				float t = 1f / (float)num * (float)i;
+				list.Add(ComputeCubicPoint(t, p0, p1, p2, p3));
+			}
+			float num2 = 0f;
+			for (int j = 1; j < list.Count; j++)
+			{
+				num2 += (list[j] - list[j - 1]).magnitude;
+			}
+			return num2;
+		}
+
+		private Vector3 ComputeCubicPoint(float t, Vector3 p0, Vector3 p1, Vector3 p2, Vector3 p3)
+		{
+			float num = 1f - t;
+			float num2 = t * t;
+			float num3 = num * num;
+			float num4 = num3 * num;
+			float num5 = num2 * t;
+			return num4 * p0 + 3f * num3 * t * p1 + 3f * num * num2 * p2 + num5 * p3;
+		}
+
+		private void ComputeQuadraticLine(Transform p0, Transform p1, Transform p2)
+		{
+			float num = ComputeQuadraticLength(p0.position, p1.position, p2.position);
+			if (num != 0f)
+			{
+				int num2 = (int)Mathf.Ceil(num / cylinderDistance);
+				for (int i = 0; i < num2 + 1; i++)
+				{
+					float t = 1f / (float)num2 * (float)i;
+					cylinderPos.Add(ComputeQuadraticPoint(t, p0.position, p1.position, p2.position));
+				}
+				Vector3 oldDir = p0.right;
+				// Same start, middle and end orientation scheme as the cubic path.
+				cylinderRot.Add(ComputeSplineRotation(p0.position - new Vector3((float)Mathf.Cos(p0.rotation.eulerAngles.y * ((float)Math.PI / 180f)) * cylinderDistance, 0f, (float)(0.0 - Mathf.Sin(p0.rotation.eulerAngles.y * ((float)Math.PI / 180f)) * (double)cylinderDistance)), cylinderPos[1], p0.rotation, ref oldDir));
+				for (int j = 1; j < cylinderPos.Count - 1; j++)
+				{
+					cylinderRot.Add(ComputeSplineRotation(cylinderPos[j - 1], cylinderPos[j + 1], cylinderRot[j - 1], ref oldDir));
+				}
+				cylinderRot.Add(ComputeSplineRotation(cylinderPos[cylinderPos.Count - 2], p2.position + new Vector3((float)Mathf.Cos(p2.rotation.eulerAngles.y * ((float)Math.PI / 180f)) * cylinderDistance, 0f, (float)(0.0 - Mathf.Sin(p2.rotation.eulerAngles.y * ((float)Math.PI / 180f)) * (double)cylinderDistance)), cylinderRot[cylinderPos.Count - 2], ref oldDir));
+			}
+		}
+
+		private float ComputeQuadraticLength(Vector3 p0, Vector3 p1, Vector3 p2)
+		{
+			// Same sampling rule as the cubic length. The result is 0 when all points coincide,
+			// and callers then add no rollers.
+			int num = (int)Mathf.Ceil((p2 - p1).magnitude + (p1 - p0).magnitude) * 100;
+			List<Vector3> list = new List<Vector3>();
+			for (int i = 0; i < num; i++)
+			{
+				float t = 1f / (float)num * (float)i;
+				list.Add(ComputeQuadraticPoint(t, p0, p1, p2));
+			}
+			float num2 = 0f;
+			for (int j = 1; j < list.Count; j++)
+			{
+				num2 += (list[j] - list[j - 1]).magnitude;
+			}
+			return num2;
+		}
+
+		private Vector3 ComputeQuadraticPoint(float t, Vector3 p0, Vector3 p1, Vector3 p2)
+		{
+			float num = 1f - t;
+			float num2 = t * t;
+			return num * num * p0 + 2f * num * t * p1 + num2 * p2;
+		}
+
+		private void ComputeCircleLine()
+		{
+			GameObject gameObject = new GameObject("GameObjectForConstruction");
+			gameObject.transform.position = circleP0.position;
+			gameObject.transform.rotation = circleP0.rotation;
+			// The end point is found by stepping to the arc centre on the world z side, rotating
+			// about world Y by the angle, then stepping back, so the arc assumes a horizontal
+			// start.
+			gameObject.transform.Translate(0f, 0f, circleClockwise ? (0f - circleRadius) : circleRadius, Space.World);
+			gameObject.transform.Rotate(0f, circleClockwise ? Mathf.Abs(circleAngle) : (0f - Mathf.Abs(circleAngle)), 0f, Space.World);
+			gameObject.transform.Translate(0f, 0f, circleClockwise ? circleRadius : (0f - circleRadius), Space.World);
+			// Standard cubic Bézier arc approximation: handle length = 4/3 * r * tan(angle/4).
+			// Example: r = 1 and 90 degrees give about 0.552.
+			float num = circleRadius * 4f / 3f * Mathf.Tan((float)Math.PI / 180f * circleAngle / 4f);
+			GameObject gameObject2 = new GameObject("GameObjectForConstruction");
+			gameObject2.transform.position = circleP0.position;
+			gameObject2.transform.rotation = circleP0.rotation;
+			gameObject2.transform.Translate(num, 0f, 0f, Space.World);
+			GameObject gameObject3 = new GameObject("GameObjectForConstruction");
+			gameObject3.transform.position = gameObject.transform.position;
+			gameObject3.transform.rotation = gameObject.transform.rotation;
+			gameObject3.transform.Translate(0f - num, 0f, 0f, Space.World);
+			// The arc reuses the cubic path. The temporary transforms are only needed during the
+			// computation and are destroyed right after.
+			ComputeCubicLine(circleP0, gameObject2.transform, gameObject3.transform, gameObject.transform);
+			UnityEngine.Object.DestroyImmediate(gameObject2);
+			UnityEngine.Object.DestroyImmediate(gameObject3);
+			UnityEngine.Object.DestroyImmediate(gameObject);
+		}
+
+		private Quaternion ComputeSplineRotation(Vector3 t1, Vector3 t2, Quaternion r1, ref Vector3 oldDir)
+		{
+			Vector3 normalized = (t2 - t1).normalized;
+			Vector3 from = new Vector3(oldDir.x, 0f, oldDir.z);
+			Vector3 to = new Vector3(normalized.x, 0f, normalized.z);
+			float x = 0f;
+			// Yaw increments are the signed horizontal angle between consecutive directions,
+			// accumulated onto the previous rotation's yaw.
+			float y = r1.eulerAngles.y + Mathf.Sign(Vector3.Dot(Vector3.up, Vector3.Cross(from, to))) * Vector3.Angle(from, to);
+			float z = 57.29578f * Mathf.Atan(normalized.y / Mathf.Sqrt(normalized.x * normalized.x + normalized.z * normalized.z));
+			// oldDir is updated by reference, so calls must go in path order.
+			oldDir = normalized;
+			return Quaternion.Euler(x, y, z);
+		}
+
+		private void CreateCylinder(Vector3 position, Quaternion rotation, GameObject parent, string name, XdeHingeJoint motorJoint)
+		{
+			GameObject gameObject = new GameObject(name);
+			gameObject.transform.parent = parent.transform;
+			gameObject.transform.position = position;
+			gameObject.transform.rotation = rotation;
+			gameObject.transform.localScale = new Vector3(1f, 1f, 1f);
+			// Taken after the local scale is reset, so it holds only the parent hierarchy's scale.
+			// It is used to size the collider line in world units.
+			Vector3 lossyScale = gameObject.transform.lossyScale;
+			XdeRigidBody xdeRigidBody = gameObject.AddComponent<XdeRigidBody>();
+			xdeRigidBody.mass = 1.0;
+			xdeRigidBody.overwriteCOG = false;
+			xdeRigidBody.compositeOffset = 0.001;
+			xdeRigidBody.contactMaterial = conveyorContactMaterial;
+			xdeRigidBody.collisionGroups.Add(conveyorCollisionGroup);
+			XdeMappedJoint xdeMappedJoint = gameObject.AddComponent<XdeMappedJoint>();
+			xdeMappedJoint.parentBody = xdeRoot;
+			xdeMappedJoint.mappedType = xde_types.core.mapped_joint_type.MAP_EQUAL;
+			xdeMappedJoint.controllingJoint = motorJoint;
+			xdeMappedJoint.configurationTransform = ((Component)xdeMappedJoint).transform;
+			xdeMappedJoint.axis = new Vector3(0f, 0f, 1f);
+			// Every roller copies the single motor joint's angle with a negated scale, so one
+			// velocity controller drives them all in the same sense.
+			xdeMappedJoint.scale = -1.0;
+			GameObject gameObject2 = new GameObject("Phy");
+			gameObject2.transform.parent = gameObject.transform;
+			gameObject2.transform.localPosition = new Vector3(0f, 0f, 0f);
+			gameObject2.transform.localRotation = Quaternion.identity;
+			gameObject2.transform.localScale = new Vector3(1f, 1f, 1f);
+			// The collision segment spans the roller width along its local z axis. With dilation
+			// set to the radius, it forms a capsule of the roller's diameter.
+			Vector3 vector = new Vector3(0f, 0f, cylinderWidth / 2f / lossyScale.z);
+			CreateLineMesh(gameObject2, new Vector3[2]
+			{
+				vector,
+				-vector
+			}, cylinderDiameter);
+			GameObject gameObject3 = GameObject.CreatePrimitive(PrimitiveType.Cylinder);
+			gameObject3.name = "Graph";
+			gameObject3.transform.parent = gameObject.transform;
+			gameObject3.transform.localPosition = new Vector3(0f, 0f, 0f);
+			gameObject3.transform.localRotation = Quaternion.Euler(new Vector3(90f, 0f, 0f));
+			gameObject3.transform.localScale = Vector3.one;
+			// Unity's cylinder primitive is 2 units tall and 1 wide, hence width / 2 for height
+			// and the diameter for the other axes, divided by lossy scale to cancel parent
+			// scaling.
+			gameObject3.transform.localScale = new Vector3(cylinderDiameter / gameObject3.transform.lossyScale.x, cylinderWidth / 2f / gameObject3.transform.lossyScale.y, cylinderDiameter / gameObject3.transform.lossyScale.z);
+		}
+
+		private void CreateGuides()
+		{
+			GameObject gameObject = new GameObject("ConveyorGuides");
+			gameObject.transform.parent = ((!root) ? base.transform : root.transform);
+			gameObject.transform.localPosition = new Vector3(0f, 0f, 0f);
+			gameObject.transform.localRotation = Quaternion.identity;
+			gameObject.transform.localScale = new Vector3(1f, 1f, 1f);
+			XdeRigidBody xdeRigidBody = gameObject.AddComponent<XdeRigidBody>();
+			xdeRigidBody.mass = 1.0;
+			xdeRigidBody.overwriteCOG = false;
+			xdeRigidBody.compositeOffset = 0.001;
+			xdeRigidBody.contactMaterial = guidesContactMaterial;
+			xdeRigidBody.collisionGroups.Add(guidesCollisionGroup);
+			XdeFixedJoint xdeFixedJoint = gameObject.AddComponent<XdeFixedJoint>();
+			xdeFixedJoint.parentBody = xdeRoot;
+			if (conveyorType == XdeConveyorCreator.ConveyorType.LINEAR)
+			{
+				CreateLinearGuides(gameObject);
+			}
+			else
+			{
+				CreateBezierGuides(gameObject);
+			}
+		}
+
+		private void CreateLinearGuides(GameObject guides)
+		{
+			GameObject gameObject = new GameObject("RightGraph");
+			gameObject.transform.parent = guides.transform;
+			gameObject.transform.localPosition = new Vector3(0f, 0f, 0f);
+			gameObject.transform.localRotation = Quaternion.identity;
+			gameObject.transform.localScale = new Vector3(1f, 1f, 1f);
+			GameObject gameObject2 = new GameObject("LeftGraph");
+			gameObject2.transform.parent = guides.transform;
+			gameObject2.transform.localPosition = new Vector3(0f, 0f, 0f);
+			gameObject2.transform.localRotation = Quaternion.identity;
+			gameObject2.transform.localScale = new Vector3(1f, 1f, 1f);
+			GameObject gameObject3 = new GameObject("RightPhy");
+			gameObject3.transform.parent = guides.transform;
+			gameObject3.transform.localPosition = new Vector3(0f, 0f, 0f);
+			gameObject3.transform.localRotation = Quaternion.identity;
+			gameObject3.transform.localScale = new Vector3(1f, 1f, 1f);
+			GameObject gameObject4 = new GameObject("LeftPhy");
+			gameObject4.transform.parent = guides.transform;
+			gameObject4.transform.localPosition = new Vector3(0f, 0f, 0f);
+			gameObject4.transform.localRotation = Quaternion.identity;
+			gameObject4.transform.localScale = new Vector3(1f, 1f, 1f);
+			Vector3[] array = new Vector3[linearKeypoints.Length];
+			Vector3[] array2 = new Vector3[linearKeypoints.Length];
+			for (int i = 0; i < linearKeypoints.Length - 1; i++)
+			{
+				Vector3 vector = linearKeypoints[i + 1].position - linearKeypoints[i].position;
+				float magnitude = vector.magnitude;
+				Vector3 normalized = vector.normalized;
+				Vector3 v = new Vector3(normalized.x, 0f, normalized.z);
+				float x = 0f;
+				float y = linearKeypoints[i].rotation.eulerAngles.y + Mathf.Sign(Vector3.Dot(Vector3.up, Vector3.Cross(linearKeypoints[i].transform.right, v))) * Vector3.Angle(linearKeypoints[i].transform.right, v);
+				float z = 57.29578f * Mathf.Atan(normalized.y / Mathf.Sqrt(normalized.x * normalized.x + normalized.z * normalized.z));
+				for (int j = 0; j < 2; j++)
+				{
+					GameObject gameObject5 = GameObject.CreatePrimitive(PrimitiveType.Cylinder);
+					gameObject5.name = "Graph";
+					gameObject5.transform.parent = ((j == 0) ? gameObject.transform : gameObject2.transform);
+					gameObject5.transform.localScale = new Vector3(1f, 1f, 1f);
+					gameObject5.transform.position = Vector3.MoveTowards(linearKeypoints[i].position, linearKeypoints[i + 1].position, magnitude / 2f);
+					gameObject5.transform.rotation = Quaternion.Euler(x, y, z);
+					if (j != 0)
+					{
+						// Guides are raised two diameters and pushed outward half of width plus
+						// diameter, so they clear the roller ends.
+						gameObject5.transform.Translate(0f, 2f * cylinderDiameter, (cylinderWidth + cylinderDiameter) / 2f, Space.World);
+					}
+					else
+					{
+						gameObject5.transform.Translate(0f, 2f * cylinderDiameter, (0f - (cylinderWidth + cylinderDiameter)) / 2f, Space.World);
+					}
+					gameObject5.transform.Rotate(0f, 0f, -90f, Space.World);
+					gameObject5.transform.localScale = Vector3.one;
+					gameObject5.transform.localScale = new Vector3(cylinderDiameter / gameObject5.transform.lossyScale.x, magnitude / 2f / gameObject5.transform.lossyScale.y, cylinderDiameter / gameObject5.transform.lossyScale.z);
+					Vector3 vector2 = new Vector3(0f, -1f, 0f);
+					Vector3 vector3 = new Vector3(0f, 1f, 0f);
+					if (j == 0)
+					{
+						if (i == 0)
+						{
+							// The guide polyline gets one vertex per keypoint: the start of the
+							// first piece, then each piece's end, taken at the ±1 cylinder caps.
+							array[0] = gameObject.transform.InverseTransformPoint(gameObject5.transform.TransformPoint(vector2));
+						}
+						array[i + 1] = gameObject.transform.InverseTransformPoint(gameObject5.transform.TransformPoint(vector3));
+						continue;
+					}
+					if (i == 0)
+					{
+						array2[0] = gameObject2.transform.InverseTransformPoint(gameObject5.transform.TransformPoint(vector2));
+					}
+					array2[i + 1] = gameObject2.transform.InverseTransformPoint(gameObject5.transform.TransformPoint(vector3));
+				}
+			}
+			CreateLineMesh(gameObject3, array, cylinderDiameter);
+			CreateLineMesh(gameObject4, array2, cylinderDiameter);
+		}
+
+		private void CreateBezierGuides(GameObject guides)
+		{
+			GameObject gameObject = new GameObject("RightPhy");
+			gameObject.transform.parent = guides.transform;
+			gameObject.transform.localPosition = new Vector3(0f, 0f, 0f);
+			gameObject.transform.localRotation = Quaternion.identity;
+			gameObject.transform.localScale = new Vector3(1f, 1f, 1f);
+			GameObject gameObject2 = new GameObject("LeftPhy");
+			gameObject2.transform.parent = guides.transform;
+			gameObject2.transform.localPosition = new Vector3(0f, 0f, 0f);
+			gameObject2.transform.localRotation = Quaternion.identity;
+			gameObject2.transform.localScale = new Vector3(1f, 1f, 1f);
+			GameObject gameObject3 = new GameObject("RightGraph");
+			gameObject3.transform.parent = guides.transform;
+			gameObject3.transform.localPosition = new Vector3(0f, 0f, 0f);
+			gameObject3.transform.localRotation = Quaternion.identity;
+			gameObject3.transform.localScale = new Vector3(1f, 1f, 1f);
+			GameObject gameObject4 = new GameObject("LeftGraph");
+			gameObject4.transform.parent = guides.transform;
+			gameObject4.transform.localPosition = new Vector3(0f, 0f, 0f);
+			gameObject4.transform.localRotation = Quaternion.identity;
+			gameObject4.transform.localScale = new Vector3(1f, 1f, 1f);
+			Vector3 vector = new Vector3(0f, 2f * cylinderDiameter, (0f - (cylinderWidth + cylinderDiameter)) / 2f);
+			Vector3 vector2 = new Vector3(0f, 2f * cylinderDiameter, (cylinderWidth + cylinderDiameter) / 2f);
+			Vector3[] array = new Vector3[cylinderPos.Count];
+			Vector3[] array2 = new Vector3[cylinderPos.Count];
+			for (int i = 0; i < cylinderPos.Count; i++)
+			{
+				// Guide vertices follow each roller's pose, so CreateBezierGuides relies on
+				// ComputePath having filled cylinderPos and cylinderRot just before.
+				array[i] = gameObject.transform.InverseTransformPoint(cylinderPos[i] + cylinderRot[i] * vector);
+				array2[i] = gameObject2.transform.InverseTransformPoint(cylinderPos[i] + cylinderRot[i] * vector2);
+			}
+			CreateLineMesh(gameObject, array, cylinderDiameter);
+			CreateLineMesh(gameObject2, array2, cylinderDiameter);
+			for (int j = 0; j < cylinderPos.Count - 1; j++)
+			{
+				float x = 0f;
+				// Plain average of Euler angles; it does not handle wrap-around at 0/360 degrees.
+				float y = cylinderRot[j].eulerAngles.y + (cylinderRot[j + 1].eulerAngles.y - cylinderRot[j].eulerAngles.y) / 2f;
+				float z = cylinderRot[j].eulerAngles.z + (cylinderRot[j + 1].eulerAngles.z - cylinderRot[j].eulerAngles.z) / 2f;
+				for (int k = 0; k < 2; k++)
+				{
+					GameObject gameObject5 = GameObject.CreatePrimitive(PrimitiveType.Cylinder);
+					gameObject5.name = "Graph";
+					gameObject5.transform.parent = ((k == 0) ? gameObject3.transform : gameObject4.transform);
+					gameObject5.transform.localScale = new Vector3(1f, 1f, 1f);
+					Vector3 vector3 = cylinderPos[j] + cylinderRot[j] * ((k == 0) ? vector : vector2);
+					Vector3 vector4 = cylinderPos[j + 1] + cylinderRot[j + 1] * ((k == 0) ? vector : vector2);
+					Vector3 vector5 = vector4 - vector3;
+					float magnitude = vector5.magnitude;
+					gameObject5.transform.position = Vector3.MoveTowards(vector3, vector4, magnitude / 2f);
+					gameObject5.transform.rotation = Quaternion.Euler(x, y, z);
+					gameObject5.transform.Rotate(0f, 0f, -90f, Space.World);
+					gameObject5.transform.localScale = Vector3.one;
+					gameObject5.transform.localScale = new Vector3(cylinderDiameter / gameObject5.transform.lossyScale.x, magnitude / 2f / gameObject5.transform.lossyScale.y, cylinderDiameter / gameObject5.transform.lossyScale.z);
+				}
+			}
+		}
+
+		private void CreateLineMesh(GameObject go, Vector3[] points, float diameter)
+		{
+			MeshFilter meshFilter = go.AddComponent<MeshFilter>();
+			XdeMeshCollider xdeMeshCollider = go.AddComponent<XdeMeshCollider>();
+			if (meshFilter.sharedMesh == null)
+			{
+				meshFilter.sharedMesh = new Mesh();
+			}
+			else
+			{
+				meshFilter.sharedMesh.Clear();
+			}
+			meshFilter.sharedMesh.vertices = points;
+			// Line topology needs index pairs: every inner point is repeated, giving [0, 1, 1, 2,
+			// 2, 3] for 4 points.
+			meshFilter.sharedMesh.SetIndices(ComputeLineMeshIndexes(points.Length), MeshTopology.Lines, 0);
+			xdeMeshCollider.mesh = meshFilter.sharedMesh;
+			// Dilation thickens the line mesh by the radius, so the collision shape matches the
+			// visual diameter.
+			xdeMeshCollider.dilation = diameter / 2f;
+		}
+
+		private int[] ComputeLineMeshIndexes(int numPoints)
+		{
+			List<int> list = new List<int>();
+			list.Add(0);
+			for (int i = 1; i < numPoints - 1; i++)
+			{
+				list.Add(i);
+				list.Add(i);
+			}
+			list.Add(numPoints - 1);
+			return list.ToArray();
+		}
+	}
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace Interact.Ergonomics
+{
+    /// <summary>
+    /// Has no members; only marks a GameObject.
+    /// </summary>
+    public class SkeletonControllerHelper : MonoBehaviour
+    {
+    }
+}

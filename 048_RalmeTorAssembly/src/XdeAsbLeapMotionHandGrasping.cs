@@ -1,0 +1,277 @@
+using UnityEngine;
+using UnityEngine.Events;
+using RalmeTor.Core;
+using RalmeTor.Hand.Device;
+using xde_types;
+
+namespace RalmeTor.Assembly
+{
+	/// <summary>
+	/// Raises open and closed events per hand from the mean angle between the palm and four finger
+	/// bones.
+	/// </summary>
+	[AddComponentMenu("XDE/Assembly/Xde Asb Leap Motion Hand Grasping")]
+	public class XdeAsbLeapMotionHandGrasping : MonoBehaviour, IXdePermissionUser
+	{
+		/// <summary>
+		/// Mean finger angle in degrees at or above which the hand counts as closed.
+		/// </summary>
+		[Range(0, 180)]
+		public int handGraspingThreshold = 110;
+
+		public UnityEvent onRightHandOpened;
+		public UnityEvent onRightHandClosed;
+		public UnityEvent onLeftHandOpened;
+		public UnityEvent onLeftHandClosed;
+		/// <summary>
+		/// For this many seconds after closing, the closed event fires every frame; at zero or less
+		/// it fires once on the transition.
+		/// </summary>
+		public float echoDuration = 0.5f;
+		/// <summary>
+		/// Zero or below means no echo is running; a positive value is the time the hand closed.
+		/// </summary>
+		private float echoStartRight = -1f;
+		private float echoStartLeft = -1f;
+
+		private float graspingLeft = 0f;
+		private float graspingRight = 0f;
+
+		[HideInInspector]
+		[System.Obsolete]
+		public string clientId="";
+
+		private Transform palmRight;
+		private Transform[] fingersRight;
+		private Transform palmLeft;
+		private Transform[] fingersLeft;
+
+		IXdePermissionFilter permissionFilter;
+
+		public bool CheckPermission()
+		{
+			bool ret = true;
+			if (permissionFilter != null)
+			{
+				ret = permissionFilter.HasPermission();
+			}
+			return ret;
+		}
+		public void UpdatePermission()
+		{
+			permissionFilter = GetComponent<IXdePermissionFilter>();
+		}
+
+		private void Awake()
+		{
+			UpdatePermission();
+
+			// Slots hold index, middle, ring and pinky in that order; all four must be found, or
+			// Update throws.
+			this.fingersRight = new Transform[4];
+			this.fingersLeft = new Transform[4];
+
+			LeapMotionTransform[] componentsInChildren = base.transform.GetComponentsInChildren<LeapMotionTransform>(true);
+			foreach (LeapMotionTransform transform in componentsInChildren)
+			{
+				// Every bone whose side is not right is taken as left.
+				if (transform.handSide == leap_hands.right_hand)
+				{
+					if (transform.boneId == leap_bones.eBone_Palm)
+					{
+						this.palmRight = transform.transform;
+					}
+					else if (transform.boneId == leap_bones.eBone_Index)
+					{
+						this.fingersRight[0] = transform.transform;
+					}
+					else if (transform.boneId == leap_bones.eBone_Middle)
+					{
+						this.fingersRight[1] = transform.transform;
+					}
+					else if (transform.boneId == leap_bones.eBone_Ring)
+					{
+						this.fingersRight[2] = transform.transform;
+					}
+					else if (transform.boneId == leap_bones.eBone_Pinky)
+					{
+						this.fingersRight[3] = transform.transform;
+					}
+				}
+				else
+				{
+					if (transform.boneId == leap_bones.eBone_Palm)
+					{
+						this.palmLeft = transform.transform;
+					}
+					else if (transform.boneId == leap_bones.eBone_Index)
+					{
+						this.fingersLeft[0] = transform.transform;
+					}
+					else if (transform.boneId == leap_bones.eBone_Middle)
+					{
+						this.fingersLeft[1] = transform.transform;
+					}
+					else if (transform.boneId == leap_bones.eBone_Ring)
+					{
+						this.fingersLeft[2] = transform.transform;
+					}
+					else if (transform.boneId == leap_bones.eBone_Pinky)
+					{
+						this.fingersLeft[3] = transform.transform;
+					}
+				}
+			}
+			if (this.palmLeft != null)
+			{
+				this.palmLeft.gameObject.SetActive(true);
+			}
+			if (this.palmRight != null)
+			{
+				this.palmRight.gameObject.SetActive(true);
+			}
+			for (int j = 0; j < this.fingersRight.Length; j++)
+			{
+				if (this.fingersRight[j] != null)
+				{
+					this.fingersRight[j].gameObject.SetActive(true);
+				}
+				if (this.fingersLeft[j] != null)
+				{
+					this.fingersLeft[j].gameObject.SetActive(true);
+				}
+			}
+		}
+
+		private void Start()
+		{
+		}
+
+		/// <summary>
+		/// Does nothing without permission; with no filter component, permission is always granted.
+		/// </summary>
+		private void Update()
+		{
+			if (!CheckPermission())
+				return;
+
+			float num = 0f;
+			for (int i = 0; i < this.fingersRight.Length; i++)
+			{
+				num += Vector3.Angle(this.palmRight.forward, this.fingersRight[i].forward);
+			}
+			// Averages the four angles, e.g. 100, 120, 130 and 90 give 110, which meets the
+			// default threshold.
+			num *= 0.25f;
+			// Reacts only to a crossing, compared with the score of the previous frame.
+			if (num >= (float)this.handGraspingThreshold && this.graspingRight < (float)this.handGraspingThreshold)
+			{
+				echoStartRight = Time.time;
+				if (echoDuration <= 0f && this.onRightHandClosed != null)
+				{
+					this.onRightHandClosed.Invoke();
+				}
+			}
+			else if (num < (float)this.handGraspingThreshold && this.graspingRight >= (float)this.handGraspingThreshold)
+			{
+				if (this.onRightHandOpened != null)
+				{
+					this.onRightHandOpened.Invoke();
+				}
+				// Opening ends any echo still running, so no closed event fires after the opened
+				// one.
+				echoStartRight = 0f;
+			}
+
+			// The frame that closes also counts, so with a positive echoDuration the closed event
+			// fires from that frame on.
+			if(echoStartRight > 0f && Time.time-echoStartRight < echoDuration)
+            {
+				if (this.onRightHandClosed != null)
+				{
+					this.onRightHandClosed.Invoke();
+				}
+			}
+			else { echoStartRight = 0f; }
+
+			graspingRight = num;
+
+			float num2 = 0f;
+			// Both finger arrays have four slots, so the right array's length bounds the left
+			// loop.
+			for (int i = 0; i < this.fingersRight.Length; i++)
+			{
+				num2 += Vector3.Angle(this.palmLeft.forward, this.fingersLeft[i].forward);
+			}
+			num2 *= 0.25f;
+			if (num2 >= (float)this.handGraspingThreshold && this.graspingLeft < (float)this.handGraspingThreshold)
+			{
+				echoStartLeft = Time.time;
+				if (echoDuration <= 0f && this.onLeftHandClosed != null)
+				{
+					this.onLeftHandClosed.Invoke();
+				}
+			}
+			else if (num2 < (float)this.handGraspingThreshold && this.graspingLeft >= (float)this.handGraspingThreshold)
+			{
+				if (this.onLeftHandOpened != null)
+				{
+					this.onLeftHandOpened.Invoke();
+				}
+				echoStartLeft = 0f;
+			}
+			if (echoStartLeft > 0f && Time.time - echoStartLeft < echoDuration)
+			{
+				if (this.onLeftHandClosed != null)
+				{
+					this.onLeftHandClosed.Invoke();
+				}
+			}
+			else { echoStartLeft = 0f; }
+
+			graspingLeft = num2;
+		}
+
+		/// <summary>
+		/// Returns the mean angle from the last Update, in degrees.
+		/// </summary>
+		public float getRightGraspingScore()
+		{
+			return graspingRight;
+		}
+
+		public float getLeftGraspingScore()
+		{
+			return graspingLeft;
+		}
+
+		public void DisableMeshRenderers()
+		{
+			MeshRenderer[] array = base.transform.GetComponentsInChildren<MeshRenderer>();
+			for (int i = 0; i < array.Length; i++)
+			{
+				array[i].gameObject.SetActive(false);
+			}
+		}
+
+		/// <summary>
+		/// Generates the nodes only when none exist, and hides them at once.
+		/// </summary>
+		public void CreateLeapMotionNodesIfNeeded()
+		{
+			if (base.transform.GetComponentsInChildren<LeapMotionTransform>(true).Length == 0)
+			{
+				LeapMotionTransforms component = base.GetComponent<LeapMotionTransforms>();
+				if (component)
+				{
+					component.GenerateLeapMotionNodes();
+					LeapMotionTransform[] componentsInChildren = base.transform.GetComponentsInChildren<LeapMotionTransform>(true);
+					for (int i = 0; i < componentsInChildren.Length; i++)
+					{
+						componentsInChildren[i].gameObject.SetActive(false);
+					}
+				}
+			}
+		}
+	}
+}

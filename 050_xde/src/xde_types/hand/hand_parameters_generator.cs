@@ -1,0 +1,18 @@
+using xde.unity.math;
+using almedor;
+using xde_types.xsm;
+using XAB = xde_types.xsm.xde_array_basic<double>;
+
+namespace xde_types.hand
+{
+    /// <summary>
+    /// The ways hand parameter settings can be produced; only names are defined here.
+    /// </summary>
+    public enum hand_parameters_generator
+    {
+        basic,
+        xml,
+        drf,
+        intern
+    }
+}
