@@ -1,0 +1,9 @@
+// Stand-in for the Unity engine: WaitForSeconds resumes a coroutine after the given scaled time.
+namespace UnityEngine
+{
+    public sealed class WaitForSeconds : YieldInstruction
+    {
+        internal float m_Seconds;
+        public WaitForSeconds(float seconds) { m_Seconds = seconds; }
+    }
+}
