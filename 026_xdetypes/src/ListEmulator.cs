@@ -5,7 +5,7 @@ using System.Collections.Generic;
 // You JUST can't make up an emulator for List<> that is efficient
 // So just ditch the List completely
 
-public class XSMList<T> : IEnumerable
+public class XSMList<T> : IEnumerable<T>
 {
     private T[] m_data;
     private int size;
@@ -118,6 +118,11 @@ public class XSMList<T> : IEnumerable
         return GetEnumerator();
     }
 
+    IEnumerator<T> IEnumerable<T>.GetEnumerator()
+    {
+        return GetEnumerator();
+    }
+
     /// <summary>
     /// Holds the current array and count, so items added later are not seen.
     /// </summary>
@@ -140,7 +145,7 @@ public class XSMList<T> : IEnumerable
     }
 }
 
-public class XSMlistEnum<T> : IEnumerator
+public class XSMlistEnum<T> : IEnumerator<T>
 {
     public T[] _data;
 
@@ -165,6 +170,8 @@ public class XSMlistEnum<T> : IEnumerator
     {
         position = -1;
     }
+
+    public void Dispose() { }
 
     object IEnumerator.Current
     {

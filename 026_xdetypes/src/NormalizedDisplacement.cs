@@ -5,7 +5,6 @@ using System.IO;
 using System.Collections.Generic;
 using ArrayList = System.Collections.Generic.List<object>;
 using xde.unity.math;
-using xde.uri.wamp.core;
 using almedor.serialization.msgpack;
 
 using xde.types.compress;

@@ -11,7 +11,8 @@ namespace xde_types
    {
       public static bool fixedSize { get { return xmp_bool.fixedSize; } }
 
-      public static int size(ref bool value) { return xmp_bool.size(ref value); }
+      public static int size(ref bool v) { return xmp_bool.size(ref v); }
+      public static int size(bool v) { return xmp_bool.size(ref v); }
 
       public static int serialize(byte[] dest, bool value, int offset) {
          return xmp_bool.serialize(dest, value, offset);

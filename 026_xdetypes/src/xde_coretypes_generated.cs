@@ -4,7 +4,6 @@ using System.IO;
 using System.Collections.Generic;
 using ArrayList = System.Collections.Generic.List<object>;
 using xde.unity.math;
-using xde.uri.wamp.core;
 using almedor.serialization.msgpack;
 
 namespace xde_types
@@ -41,7 +40,7 @@ namespace xde_types
 	/// </summary>
 	public class xde_displacementd : ISerializer<Displacementd> {
 		public static bool fixedSize => xmp_displacementd.fixedSize;
-		public static int size(ref Displacementd value)  => xmp_displacementd.size(ref value);
+		public static int size(ref Displacementd v)  => xmp_displacementd.size(ref v);
 		public static int serialize(byte[] dest, Displacementd value, int offset) => xmp_displacementd.serialize(dest, value, offset);
 		public static int deserialize(byte[] src, ref Displacementd value, int offset) => xmp_displacementd.deserialize(src, ref value, offset);
 		public void Write(Stream dest, Displacementd value) { almedor.serialization.msgpack.Registry.Write(dest, value); }

@@ -9,7 +9,8 @@ namespace xde_types
     public class xde_double : ISerializer<System.Double>
     {
         public static bool fixedSize { get { return xmp_double.fixedSize; } }
-        public static int size(ref double value) { return xmp_double.size(ref value); }
+        public static int size(ref double v) { return xmp_double.size(ref v); }
+        public static int size(double v) { return xmp_double.size(ref v); }
         public static int serialize(byte[] dest, double value, int offset) { return xmp_double.serialize(dest, value, offset); }
         public static int deserialize(byte[] src, ref double value, int offset) { return xmp_double.deserialize(src, ref value, offset); }
         public void Write(System.IO.Stream dest, double value) { Registry.Write(dest, value); }

@@ -5,11 +5,8 @@ using System.IO;
 using System.Collections.Generic;
 using ArrayList = System.Collections.Generic.List<object>;
 using xde.unity.math;
-using xde.uri.wamp.core;
 using almedor.serialization.msgpack;
 
-using libxsm2_cs.@interface.cuxsm;
-using xse.component;
 using almedor;
 
 namespace xde_types
@@ -45,7 +42,7 @@ namespace xde_types
   /// </summary>
   ISerializer<K> item_serializer = almedor.serialization.msgpack.Registry.getSerializer<K>();
 }
-	public class Registry {
+	public class TypeRegistry {
   /// <summary>
   /// Registers the list container and every serializer of this SDK with the shared registry; run it
   /// once before any of these types is read or written.

@@ -4,11 +4,8 @@ using System.IO;
 using System.Collections.Generic;
 using ArrayList = System.Collections.Generic.List<object>;
 using xde.unity.math;
-using xde.uri.wamp.core;
 using almedor.serialization.msgpack;
 
-using libxsm2_cs.@interface.cuxsm;
-using xse.component;
 using almedor;
 
 namespace xde_types

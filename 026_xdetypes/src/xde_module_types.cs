@@ -1154,7 +1154,8 @@ public enum kinect_joints : int { kinect_spinebase, kinect_spinemid, kinect_neck
 /// </summary>
 public enum leap_bones : int { leap_wrist, leap_palm, leap_thumb_metacarp, leap_thumb_proximal, leap_thumb_intermediate, leap_thumb_distal, leap_index_metacarp, leap_index_proximal, leap_index_intermediate, leap_index_distal, leap_middle_metacarp, leap_middle_proximal, leap_middle_intermediate, leap_middle_distal, leap_annular_metacarp, leap_annular_proximal, leap_annular_intermediate, leap_annular_distal, leap_little_metacarp, leap_little_proximal, leap_little_intermediate, leap_little_distal, leap_elbow, leap_bones_max }
 public enum leap_hands : int { leap_righthand, leap_lefthand }
-public enum lvc_command : int { finish, subscribe, connect, set_buffer, subscribe_buffered, get_topic_version, clear }
+public enum lvc_command : int { finish, subscribe, connect, set_buffer, subscribe_buffered, get_topic_version, clear,
+	FINISH = finish, SUBSCRIBE = subscribe, CONNECT = connect, SET_BUFFERED = set_buffer, SUBSCRIBE_BUF = subscribe_buffered, GET_VERSION = get_topic_version, CLEAR_TOPIC = clear }
 public enum openvr_device : int { hmd, right_controller, left_controller, tracker_id, tracker_role }
 public enum openvr_role : int { right_foot, left_foot, right_shoulder, left_shoulder, right_elbow, left_elbow, right_knee, left_knee, waist, chest, camera, keyboard, unknown }
 public enum record_mode : int { no_input_recording, record_inputs, replay_inputs, replay_positions }

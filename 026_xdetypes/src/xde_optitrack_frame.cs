@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using almedor.serialization.msgpack;
 namespace xde_types
 {

@@ -9,7 +9,8 @@ namespace xde_types
     public class xde_string :  ISerializer<System.String>  
     {
         public static bool fixedSize { get { return xmp_string.fixedSize; } }
-        public static int size(ref string value) { return xmp_string.size(ref value); }
+        public static int size(ref string v) { return xmp_string.size(ref v); }
+        public static int size(string v) { return xmp_string.size(ref v); }
         public static int serialize(byte[] dest, string value, int offset) { return xmp_string.serialize(dest, value, offset); }
         public static int deserialize(byte[] src, ref string value, int offset) { return xmp_string.deserialize(src, ref value, offset); }
         public void Write(System.IO.Stream dest, string value) { Registry.Write(dest, value); }

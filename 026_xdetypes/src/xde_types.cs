@@ -712,16 +712,17 @@ namespace xde_types
 		/// Size is the two-field array header plus each string's encoded size. Both strings are
 		/// passed by ref and must be non-null for xde_string.size to see them.
 		/// </summary>
-		public static int size(ref component_data _value)
+		public static int size(ref component_data v)
 		{
 			int d = 0;
 
 			d += almedor.serialization.msgpack.xsm_headers.headerSize3(2);
-			d += xde_string.size(ref _value.fullname);
-			d += xde_string.size(ref _value.apiname);
+			d += xde_string.size(ref v.fullname);
+			d += xde_string.size(ref v.apiname);
 
 			return d;
 		}
+		public static int size(component_data v) { return size(ref v); }
 
 		public static int serialize(byte[] dest, component_data value, int offset) 
 		{

@@ -13,6 +13,7 @@ namespace xde_types
     {
         public static bool fixedSize { get { return xmp_vector2d.fixedSize; } }
         public static int size(ref Vector2d value) { return xmp_vector2d.size(ref value); }
+        public static int size(Vector2d value) { return xmp_vector2d.size(ref value); }
         public static int serialize(byte[] dest, Vector2d value, int offset) { return xmp_vector2d.serialize(dest, value, offset); }
         public static int deserialize(byte[] src, ref Vector2d value, int offset) { return xmp_vector2d.deserialize(src, ref value, offset); }
         public void Write(System.IO.Stream dest, Vector2d value) { Registry.Write(dest, value); }

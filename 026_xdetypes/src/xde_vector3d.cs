@@ -14,6 +14,7 @@ namespace xde_types
     {
         public static bool fixedSize { get { return xmp_vector3d.fixedSize; } }
         public static int size(ref Vector3d value) { return xmp_vector3d.size(ref value); }
+        public static int size(Vector3d value) { return xmp_vector3d.size(ref value); }
         public static int serialize(byte[] dest, Vector3d value, int offset) { return xmp_vector3d.serialize(dest, value, offset); }
         public static int deserialize(byte[] src, ref Vector3d value, int offset) { return xmp_vector3d.deserialize(src, ref value, offset); }
         public void Write(System.IO.Stream dest, Vector3d value) { Registry.Write(dest, value); }

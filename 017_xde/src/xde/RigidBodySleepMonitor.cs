@@ -2,12 +2,10 @@ using System;
 using System.Collections.Generic;
 using xde.unity.math;
 using xde_types;
-using libxsm2;
 using almedor.serialization.msgpack;
 using xde.client;
 using xde.unity;
 using UnityEngine;
-using Xie_Math;
 
 namespace xde
 {

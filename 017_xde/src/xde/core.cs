@@ -2,11 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using almedor;
-using xsm.client;
 using almedor.serialization.msgpack;
 using xde_types;
 using xde.unity.math;
-using UnityEngine.Events;
 using UnityEngine;
 using xde.client;
 using xde.client.core;
@@ -176,21 +174,21 @@ namespace core
 	
 			string xde_tmp_key = "";
 
-			total_size += xsm_headers.deserializeMapHeader(src, total_size, out xde_ret_map);
+			total_size += xsm_headers.deserializeMapHeader(src, total_size, ref xde_ret_map);
 
 
 			
 			{
 				string xde_var_7 = "";
 
-				total_size += xde_types.xde_string.deserialize(src, out xde_var_7, total_size);
+				total_size += xde_types.xde_string.deserialize(src, ref xde_var_7, total_size);
 			}
-			total_size += xde_types.xde_component_data.deserialize(src, out m_xsm_component_data, total_size);
+			total_size += xde_types.xde_component_data.deserialize(src, ref m_xsm_component_data, total_size);
 			
 			{
 				string xde_var_8 = "";
 
-				total_size += xde_types.xde_string.deserialize(src, out xde_var_8, total_size);
+				total_size += xde_types.xde_string.deserialize(src, ref xde_var_8, total_size);
 			}
 			int res_size_9 = base.deserialize(src, total_size);
 			total_size += res_size_9;
@@ -198,28 +196,28 @@ namespace core
 			{
 				string xde_var_10 = "";
 
-				total_size += xde_types.xde_string.deserialize(src, out xde_var_10, total_size);
+				total_size += xde_types.xde_string.deserialize(src, ref xde_var_10, total_size);
 			}
-			total_size += xsm_headers.deserializeMapHeader(src, total_size, out xde_ret_map);
+			total_size += xsm_headers.deserializeMapHeader(src, total_size, ref xde_ret_map);
 
 
-			total_size += xde_string.deserialize(src, out xde_tmp_key, total_size);
+			total_size += xde_string.deserialize(src, ref xde_tmp_key, total_size);
 
-			total_size += xsm_headers.deserializeMapHeader(src, total_size, out xde_ret_map);
+			total_size += xsm_headers.deserializeMapHeader(src, total_size, ref xde_ret_map);
 
 
-			total_size += xde_string.deserialize(src, out xde_tmp_key, total_size);
+			total_size += xde_string.deserialize(src, ref xde_tmp_key, total_size);
 
-			total_size += xsm_headers.deserializeMapHeader(src, total_size, out xde_ret_map);
+			total_size += xsm_headers.deserializeMapHeader(src, total_size, ref xde_ret_map);
 
 
 			
 			{
 				string xde_var_11 = "";
 
-				total_size += xde_types.xde_string.deserialize(src, out xde_var_11, total_size);
+				total_size += xde_types.xde_string.deserialize(src, ref xde_var_11, total_size);
 			}
-			total_size += xde_types.xde_bool.deserialize(src, out p_startInNPose, total_size);
+			total_size += xde_types.xde_bool.deserialize(src, ref p_startInNPose, total_size);
 			
 
 			return (total_size - offset);
@@ -422,36 +420,36 @@ namespace xde.client
 
     		    string xde_tmp_key = "";
 
-    		    total_size += xsm_headers.deserializeMapHeader(src, total_size, out xde_ret_map);
+    		    total_size += xsm_headers.deserializeMapHeader(src, total_size, ref xde_ret_map);
 
         		string xde_var_1 = "";
 
-		        total_size += xde_types.xde_string.deserialize(src, out xde_var_1, total_size);
+		        total_size += xde_types.xde_string.deserialize(src, ref xde_var_1, total_size);
 
-			total_size += xde_types.xde_component_data.deserialize(src, out m_xsm_component_data, total_size);
+			total_size += xde_types.xde_component_data.deserialize(src, ref m_xsm_component_data, total_size);
 
         		string xde_var_2 = "";
 
-		        total_size += xde_types.xde_string.deserialize(src, out xde_var_2, total_size);
+		        total_size += xde_types.xde_string.deserialize(src, ref xde_var_2, total_size);
 
-			total_size += xsm_headers.deserializeMapHeader(src, total_size, out xde_ret_map);
+			total_size += xsm_headers.deserializeMapHeader(src, total_size, ref xde_ret_map);
 
         		string xde_var_4 = "";
 
-		        total_size += xde_types.xde_string.deserialize(src, out xde_var_4, total_size);
+		        total_size += xde_types.xde_string.deserialize(src, ref xde_var_4, total_size);
 
-			total_size += xsm_headers.deserializeMapHeader(src, total_size, out xde_ret_map);
+			total_size += xsm_headers.deserializeMapHeader(src, total_size, ref xde_ret_map);
 
 
-			total_size += xde_string.deserialize(src, out xde_tmp_key, total_size);
+			total_size += xde_string.deserialize(src, ref xde_tmp_key, total_size);
 
-			total_size += xsm_headers.deserializeMapHeader(src, total_size, out xde_ret_map);
+			total_size += xsm_headers.deserializeMapHeader(src, total_size, ref xde_ret_map);
 
         		string xde_var_5 = "";
 
-		        total_size += xde_types.xde_string.deserialize(src, out xde_var_5, total_size);
+		        total_size += xde_types.xde_string.deserialize(src, ref xde_var_5, total_size);
 
-			total_size += xsm_headers.deserializeMapHeader(src, total_size, out xde_ret_map);
+			total_size += xsm_headers.deserializeMapHeader(src, total_size, ref xde_ret_map);
 
 
     		    return (total_size - offset);
@@ -607,21 +605,21 @@ namespace xde.client
 		
 				string xde_tmp_key = "";
 
-				total_size += xsm_headers.deserializeMapHeader(src, total_size, out xde_ret_map);
+				total_size += xsm_headers.deserializeMapHeader(src, total_size, ref xde_ret_map);
 
 
 				
 				{
 					string xde_var_6 = "";
 
-					total_size += xde_types.xde_string.deserialize(src, out xde_var_6, total_size);
+					total_size += xde_types.xde_string.deserialize(src, ref xde_var_6, total_size);
 				}
-				total_size += xde_types.xde_component_data.deserialize(src, out m_xsm_component_data, total_size);
+				total_size += xde_types.xde_component_data.deserialize(src, ref m_xsm_component_data, total_size);
 				
 				{
 					string xde_var_7 = "";
 
-					total_size += xde_types.xde_string.deserialize(src, out xde_var_7, total_size);
+					total_size += xde_types.xde_string.deserialize(src, ref xde_var_7, total_size);
 				}
 				int res_size_8 = base.deserialize(src, total_size);
 				total_size += res_size_8;
@@ -629,19 +627,19 @@ namespace xde.client
 				{
 					string xde_var_9 = "";
 
-					total_size += xde_types.xde_string.deserialize(src, out xde_var_9, total_size);
+					total_size += xde_types.xde_string.deserialize(src, ref xde_var_9, total_size);
 				}
-				total_size += xsm_headers.deserializeMapHeader(src, total_size, out xde_ret_map);
+				total_size += xsm_headers.deserializeMapHeader(src, total_size, ref xde_ret_map);
 
 
-				total_size += xde_string.deserialize(src, out xde_tmp_key, total_size);
+				total_size += xde_string.deserialize(src, ref xde_tmp_key, total_size);
 
-				total_size += xsm_headers.deserializeMapHeader(src, total_size, out xde_ret_map);
+				total_size += xsm_headers.deserializeMapHeader(src, total_size, ref xde_ret_map);
 
 
-				total_size += xde_string.deserialize(src, out xde_tmp_key, total_size);
+				total_size += xde_string.deserialize(src, ref xde_tmp_key, total_size);
 
-				total_size += xsm_headers.deserializeMapHeader(src, total_size, out xde_ret_map);
+				total_size += xsm_headers.deserializeMapHeader(src, total_size, ref xde_ret_map);
 
 
 				return (total_size - offset);
@@ -709,7 +707,7 @@ namespace xde.client
         			// reference. If the caller later changes its own object, the next comparison
         			// still runs against what was actually sent.
         			xde_vector_displacementf.serialize(clone_positions, value, 0);
-         			xde_vector_displacementf.deserialize(clone_positions, out previous_value_positions, 0);
+         			xde_vector_displacementf.deserialize(clone_positions, ref previous_value_positions, 0);
 
 					m_client.XsmClient.send_subscribe<vector_displacementf>(subscription_key_positions, value);
 		        }
@@ -920,21 +918,21 @@ namespace xde.client
 		
 				string xde_tmp_key = "";
 
-				total_size += xsm_headers.deserializeMapHeader(src, total_size, out xde_ret_map);
+				total_size += xsm_headers.deserializeMapHeader(src, total_size, ref xde_ret_map);
 
 
 				
 				{
 					string xde_var_14 = "";
 
-					total_size += xde_types.xde_string.deserialize(src, out xde_var_14, total_size);
+					total_size += xde_types.xde_string.deserialize(src, ref xde_var_14, total_size);
 				}
-				total_size += xde_types.xde_component_data.deserialize(src, out m_xsm_component_data, total_size);
+				total_size += xde_types.xde_component_data.deserialize(src, ref m_xsm_component_data, total_size);
 				
 				{
 					string xde_var_15 = "";
 
-					total_size += xde_types.xde_string.deserialize(src, out xde_var_15, total_size);
+					total_size += xde_types.xde_string.deserialize(src, ref xde_var_15, total_size);
 				}
 				int res_size_16 = base.deserialize(src, total_size);
 				total_size += res_size_16;
@@ -942,43 +940,43 @@ namespace xde.client
 				{
 					string xde_var_17 = "";
 
-					total_size += xde_types.xde_string.deserialize(src, out xde_var_17, total_size);
+					total_size += xde_types.xde_string.deserialize(src, ref xde_var_17, total_size);
 				}
-				total_size += xsm_headers.deserializeMapHeader(src, total_size, out xde_ret_map);
+				total_size += xsm_headers.deserializeMapHeader(src, total_size, ref xde_ret_map);
 
 
-				total_size += xde_string.deserialize(src, out xde_tmp_key, total_size);
-				total_size += xde_ref.deserialize(src, out m_global_device_id, total_size);
-				total_size += xde_string.deserialize(src, out xde_tmp_key, total_size);
-				total_size += xde_ref.deserialize(src, out m_local_device_id, total_size);
+				total_size += xde_string.deserialize(src, ref xde_tmp_key, total_size);
+				total_size += xde_ref.deserialize(src, ref m_global_device_id, total_size);
+				total_size += xde_string.deserialize(src, ref xde_tmp_key, total_size);
+				total_size += xde_ref.deserialize(src, ref m_local_device_id, total_size);
 				
 				{
 					string xde_var_20 = "";
 
-					total_size += xde_types.xde_string.deserialize(src, out xde_var_20, total_size);
+					total_size += xde_types.xde_string.deserialize(src, ref xde_var_20, total_size);
 				}
-				total_size += xsm_headers.deserializeMapHeader(src, total_size, out xde_ret_map);
+				total_size += xsm_headers.deserializeMapHeader(src, total_size, ref xde_ret_map);
 
 
-				total_size += xde_string.deserialize(src, out xde_tmp_key, total_size);
+				total_size += xde_string.deserialize(src, ref xde_tmp_key, total_size);
 
-				total_size += xsm_headers.deserializeMapHeader(src, total_size, out xde_ret_map);
+				total_size += xsm_headers.deserializeMapHeader(src, total_size, ref xde_ret_map);
 
 
 				
 				{
 					string xde_var_21 = "";
 
-					total_size += xde_types.xde_string.deserialize(src, out xde_var_21, total_size);
+					total_size += xde_types.xde_string.deserialize(src, ref xde_var_21, total_size);
 				}
-				total_size += xde_types.xde_int.deserialize(src, out p_local_main_id, total_size);
+				total_size += xde_types.xde_int.deserialize(src, ref p_local_main_id, total_size);
 				
 				{
 					string xde_var_22 = "";
 
-					total_size += xde_types.xde_string.deserialize(src, out xde_var_22, total_size);
+					total_size += xde_types.xde_string.deserialize(src, ref xde_var_22, total_size);
 				}
-				total_size += xde_types.xde_displacementf.deserialize(src, out p_local_offset, total_size);
+				total_size += xde_types.xde_displacementf.deserialize(src, ref p_local_offset, total_size);
 				
 
 				return (total_size - offset);

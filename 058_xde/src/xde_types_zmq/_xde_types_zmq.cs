@@ -1,6 +1,6 @@
 using System;
 using UnityEngine;
-using static xde_types;
+using lvc_command = xde_types.lvc_command;
 using xde.unity.math;
 
 using ZMQ;
@@ -18,7 +18,7 @@ namespace xde_types_zmq
     /// Pass sendmore as true for every frame but the last of a multipart message. The last frame
     /// must go with false, or the message is not complete.
     /// </summary>
-    public static void send(Socket socket, bool value, bool sendmore)
+    public static void send(Socket socket, bool value, bool sendmore = false)
     {
       var snd_more = sendmore ? Socket.SNDMORE : 0;
       var size = almedor.serialization.msgpack.xmp_bool.size(ref value);

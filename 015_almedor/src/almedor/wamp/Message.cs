@@ -308,7 +308,7 @@ namespace almedor.wamp
             {
                 length += 1;
             }
-            almedor_headers.WriteArrayHeader(length, dest);
+            xsm_headers.WriteArrayHeader(length, dest);
             Registry.Write(dest, (int)(type));
 
         }
@@ -512,7 +512,7 @@ namespace almedor.wamp
             Message m = null;
             // The array size says whether the optional trailing args and kwargs are present; it is
             // compared against each type's fixed field count.
-            int arraysize = almedor_headers.ReadArrayHeader(src);
+            int arraysize = xsm_headers.ReadArrayHeader(src);
             int type_int = 0;
             Registry.Read(src, ref type_int);
 

@@ -65,6 +65,7 @@ namespace almedor.serialization.msgpack
         }
 
         // the size of the header depends on the number of elements
+        static public int headerSize3(uint msg_size) { return headerSize3((int)msg_size); }
         static public int headerSize3(int N)
         {
             if (N < 16)
@@ -74,6 +75,7 @@ namespace almedor.serialization.msgpack
             return 5;
         }
 
+        static public int serializeMapHeader(byte[] dest, uint msg_size, int offset) { return serializeMapHeader(dest, (int)msg_size, offset); }
         static public int serializeMapHeader(byte[] dest, int N, int offset)
         {
             int size = 1;
@@ -193,25 +195,25 @@ namespace almedor.serialization.msgpack
                 throw new Exception("xsm : expecting a Array header");
         }
 
-        static public int serializeArrayHeader(byte[] dest, int N, int offset)
+        static public int serializeArrayHeader(byte[] src, int size, int offset)
         {
-            int size = headerSize3(N);
-            if (size == 1)
+            int hsize = headerSize3(size);
+            if (hsize == 1)
             {
-                dest[offset] = (byte)(144 + N);
+                src[offset] = (byte)(144 + size);
             }
-            else if (size == 3)
+            else if (hsize == 3)
             {
-                dest[offset] = (byte)(220);
-                writeSize16(dest, N, offset + 1);
+                src[offset] = (byte)(220);
+                writeSize16(src, size, offset + 1);
             }
             else
             {
-                dest[offset] = (byte)(221);
-                writeSize32(dest, N, offset + 1);
+                src[offset] = (byte)(221);
+                writeSize32(src, size, offset + 1);
             }
 
-            return size;
+            return hsize;
         }
 
         static public void WriteArrayHeader(int N, Stream dest)

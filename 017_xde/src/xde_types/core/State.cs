@@ -5,16 +5,6 @@ namespace xde_types.core
 {
 
     /// <summary>
-    /// Holds one entry per joint degree of freedom. Nothing in this type ties the length of
-    /// positions to the length of velocities; each list carries its own count on the wire.
-    /// </summary>
-    public class joint_state
-    {
-        public XSMList<double> positions;
-        public XSMList<double> velocities;
-    }
-
-    /// <summary>
     /// Serializer for joint_state. It writes a two-element array header, then positions, then
     /// velocities. size, serialize, deserialize, Write and Read must all keep this same field order
     /// and count, or buffers written by one path will be misread by another.
@@ -920,48 +910,6 @@ namespace xde_types.core
         {
             return default_value();
         }
-    }
-
-    /// <summary>
-    /// Each enum below is encoded as its underlying int, so reordering or inserting members changes
-    /// the meaning of data already written.
-    /// </summary>
-    public enum persistence_mode
-    {
-        FILE,
-        RAM
-    }
-
-    public enum collision_solver
-    {
-        LMD,
-        CDDIF
-    }
-
-    public enum gvm_evolution
-    {
-        Dynamic,
-        QuasiStatic
-    }
-
-    public enum contact_type
-    {
-        Signorini,
-        Coulomb
-    }
-
-    public enum performance_timer_data
-    {
-        TIME_STEP,
-        CURRENT_STATE,
-        POSSIBLE_NEXT_STATE,
-        FE_COMP,
-        CD_CONSTRAINTS,
-        CD_TIME,
-        GU_TIME,
-        GU_FRICTION_TIME,
-        GU_NORMAL_TIME,
-        GU_FE_TIME
     }
 
     /// <summary>

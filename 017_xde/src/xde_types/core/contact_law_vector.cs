@@ -1,6 +1,5 @@
 using System.Linq;
 using almedor.serialization.msgpack; 
-using xsm.xde.serialization;
 using System.IO; 
 namespace xde_types.core
 {

@@ -486,17 +486,17 @@ public class xde_collision_rule_data : ISerializer< xde_types.core.collision_rul
 
 			if(_value.group_bodies.Count >0)
 			{
-				if( (xde_types.core.xde_vector_int.fixedSize)   )  
+				if( (xde_types.xde_vector_int.fixedSize)   )  
 				{  
 					 vector_int tmp = _value.group_bodies[0];  
-					size += _value.group_bodies.Count* xde_types.core.xde_vector_int.size( ref tmp );  
+					size += _value.group_bodies.Count* xde_types.xde_vector_int.size( ref tmp );  
 				}
 				else
 				{
 					for( int a = 0;  a<_value.group_bodies.Count;  a++ )  
 					{ 
 						 vector_int obj = _value.group_bodies[a];  
-						size += xde_types.core.xde_vector_int.size( ref obj ); 
+						size += xde_types.xde_vector_int.size( ref obj ); 
 					}
 				}
 			}
@@ -537,7 +537,7 @@ public class xde_collision_rule_data : ISerializer< xde_types.core.collision_rul
 
 		for(int i = 0;  i < value.group_bodies.Count;  i++)
 		{
-			size+= xde_types.core.xde_vector_int.serialize(dest, value.group_bodies[i], offset + size);
+			size+= xde_types.xde_vector_int.serialize(dest, value.group_bodies[i], offset + size);
 		}
 
 
@@ -570,7 +570,7 @@ public class xde_collision_rule_data : ISerializer< xde_types.core.collision_rul
 			_value.group_bodies = new XSMList< vector_int > (count);
 
 			for (int a = 0; a < count; a++)
-				_value.group_bodies[a] =  xde_types.core.xde_vector_int.default_value();
+				_value.group_bodies[a] =  xde_types.xde_vector_int.default_value();
 		} 
 		else if( _value.group_bodies.Capacity < count )
 		{
@@ -578,7 +578,7 @@ public class xde_collision_rule_data : ISerializer< xde_types.core.collision_rul
 			_value.group_bodies.Capacity = count;
 
 			for (int a = oldCapacity; a < count; a++)
-				_value.group_bodies[a] =  xde_types.core.xde_vector_int.default_value();
+				_value.group_bodies[a] =  xde_types.xde_vector_int.default_value();
 		}
 
 		_value.group_bodies.Count = count;
@@ -587,7 +587,7 @@ public class xde_collision_rule_data : ISerializer< xde_types.core.collision_rul
 		for(int a = 0;  a < count;  a++)
 		{
 
-			size+= xde_types.core.xde_vector_int.deserialize(src, ref _value.group_bodies.Data[a], offset + size);
+			size+= xde_types.xde_vector_int.deserialize(src, ref _value.group_bodies.Data[a], offset + size);
 		}
 
 		// count is reused for the second list; the value from the first list is overwritten by
@@ -649,7 +649,7 @@ public class xde_collision_rule_data : ISerializer< xde_types.core.collision_rul
 		value.group_bodies = new XSMList< vector_int >(size);
 		for( int a = 0;  a < size;  a++ )
 		{
-			value.group_bodies.Add( xde_types.core.xde_vector_int.random_value ()  );
+			value.group_bodies.Add( xde_types.xde_vector_int.random_value ()  );
 		}
 
 		const int size1 = 3;

@@ -1,5 +1,4 @@
 using almedor.serialization.msgpack; 
-using xsm.xde.serialization;
 using System.IO; 
 namespace xde_types.core
 {

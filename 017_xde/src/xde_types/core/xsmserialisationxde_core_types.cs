@@ -1033,6 +1033,7 @@ public class limit_data {
 /// use_max_limit, max_limit, which is not grouped by type.
 /// </summary>
 public class xde_limit_data : almedor.serialization.msgpack.ISerializer<xde_types.core.limit_data> {
+	public static int size(xde_types.core.limit_data v) { return size(ref v); }
 	public static int size(ref xde_types.core.limit_data _value) {
 		int dataLength = 0;
 

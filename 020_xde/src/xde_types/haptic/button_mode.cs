@@ -34,7 +34,7 @@ public class xde_button_mode : ISerializer <button_mode>
     public static System.Int32 deserialize(System.Byte[] src, out button_mode value, System.Int32 offset)
     {
         System.Int32 valuetmp;
-        System.Int32 n_index = (System.Int32)xde_int.deserialize(src, out valuetmp, offset);
+        System.Int32 n_index = (System.Int32)xde_int.deserialize(src, ref valuetmp, offset);
         // Any int is accepted by the cast, including values outside the declared members.
         value = (button_mode)valuetmp;
         return n_index;

@@ -34,7 +34,7 @@ public class xde_trigger_input : ISerializer <trigger_input>
     public static System.Int32 deserialize(System.Byte[] src, out trigger_input value, System.Int32 offset)
     {
         System.Int32 valuetmp;
-        System.Int32 n_index = (System.Int32)xde_int.deserialize(src, out valuetmp, offset);
+        System.Int32 n_index = (System.Int32)xde_int.deserialize(src, ref valuetmp, offset);
         // The cast does not check range, so an unknown int yields an undefined enum value.
         value = (trigger_input)valuetmp;
         return n_index;

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using almedor.wamp;
 using almedor.serialization.msgpack;
 using xsm2;
+using cysario.client;
 using System.Linq;
 using System.IO;
 using System.Reflection;
@@ -80,7 +81,7 @@ namespace xde.client
 
 		public XdeClient(XsmClient client)
 		{
-			xde_types.Registry.RegisterTypes();
+			xde_types.TypeRegistry.RegisterTypes();
 
 			xsm_client = client;
 

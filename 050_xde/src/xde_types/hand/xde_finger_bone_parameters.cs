@@ -42,7 +42,7 @@ namespace xde_types.hand {
 			// The array count read here is ignored, and exactly three fields are always read.
 			int temp=0;
 			
-			size+=almedor.serialization.msgpack.xsm_headers.deserializeArrayHeader(src, offset+size, out temp);
+			size+=almedor.serialization.msgpack.xsm_headers.deserializeArrayHeader(src, offset+size, ref temp);
 			size += xde_double.deserialize(src, ref _value.length, offset+size); 
 			size += xde_double.deserialize(src, ref _value.radius, offset+size); 
 			size += xde_double.deserialize(src, ref _value.mass, offset+size); 

@@ -69,12 +69,12 @@ size+=xde_finger_bone_parameters.serialize(dest, value.finger_bones[i], offset+s
 			int size=0;
 			int temp=0;
 			
-			size+=almedor.serialization.msgpack.xsm_headers.deserializeArrayHeader(src, offset+size, out temp);
+			size+=almedor.serialization.msgpack.xsm_headers.deserializeArrayHeader(src, offset+size, ref temp);
 			 size += xde_displacementd.deserialize(src, ref _value.H_finger_palm, offset+size); 
 			
 			{
 				int numEnts=0;
-				size+=almedor.serialization.msgpack.xsm_headers.deserializeArrayHeader(src, offset+size, out numEnts);
+				size+=almedor.serialization.msgpack.xsm_headers.deserializeArrayHeader(src, offset+size, ref numEnts);
 				if (_value.finger_bones==null) 
 				{
 					// Created with capacity numEnts, and the slots are filled with defaults before

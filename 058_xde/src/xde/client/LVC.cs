@@ -2,8 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using ZMQ;
-using static xde_types;
-using xde.ipc;
+using lvc_command = xde_types.lvc_command;
 using xde_types_zmq;
 
 namespace xde.client {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using almedor;
 using almedor.serialization.msgpack;
 using xde_types;
-using xde.client.core.math;
 
 
 namespace xde.client.core

@@ -25,8 +25,8 @@ public class CardanJoint: Joint {
 	public Vector2d p_initial_angles = xde_vector2d.default_value();
 	public Vector2d p_initial_velocity = xde_vector2d.default_value();
 	public Vector2d p_reference_angles = xde_vector2d.default_value();
-	public core.limit_data p_limitsU = core.xde_limit_data.default_value();
-	public core.limit_data p_limitsV = core.xde_limit_data.default_value();
+	public xde_types.core.limit_data p_limitsU = xde_types.core.xde_limit_data.default_value();
+	public xde_types.core.limit_data p_limitsV = xde_types.core.xde_limit_data.default_value();
 	public bool p_use_damping = xde_bool.default_value();
 	public Vector2d p_damping = xde_vector2d.default_value();
 	public CardanJoint(XdeClient client, long id) : base(client, id){
@@ -99,11 +99,11 @@ public class CardanJoint: Joint {
 		const string p_limitsU_key
 			= "limitsU";
 		size += xde_string.size(p_limitsU_key);
-		size += core.xde_limit_data.size(p_limitsU);
+		size += xde_types.core.xde_limit_data.size(p_limitsU);
 		const string p_limitsV_key
 			= "limitsV";
 		size += xde_string.size(p_limitsV_key);
-		size += core.xde_limit_data.size(p_limitsV);
+		size += xde_types.core.xde_limit_data.size(p_limitsV);
 		const string p_use_damping_key
 			= "use_damping";
 		size += xde_string.size(p_use_damping_key);
@@ -167,11 +167,11 @@ public class CardanJoint: Joint {
 		const string p_limitsU_key
 			= "limitsU";
 		d_offset += xde_string.serialize(dest,p_limitsU_key,d_offset);
-		d_offset += core.xde_limit_data.serialize(dest,p_limitsU,d_offset);
+		d_offset += xde_types.core.xde_limit_data.serialize(dest,p_limitsU,d_offset);
 		const string p_limitsV_key
 			= "limitsV";
 		d_offset += xde_string.serialize(dest,p_limitsV_key,d_offset);
-		d_offset += core.xde_limit_data.serialize(dest,p_limitsV,d_offset);
+		d_offset += xde_types.core.xde_limit_data.serialize(dest,p_limitsV,d_offset);
 		const string p_use_damping_key
 			= "use_damping";
 		d_offset += xde_string.serialize(dest,p_use_damping_key,d_offset);
@@ -227,10 +227,10 @@ public class CardanJoint: Joint {
 		d_offset += xde_vector2d.deserialize(src,ref p_reference_angles,d_offset);
 		string p_limitsU_key ="";
 		d_offset += xde_string.deserialize(src,ref p_limitsU_key,d_offset);
-		d_offset += core.xde_limit_data.deserialize(src,ref p_limitsU,d_offset);
+		d_offset += xde_types.core.xde_limit_data.deserialize(src,ref p_limitsU,d_offset);
 		string p_limitsV_key ="";
 		d_offset += xde_string.deserialize(src,ref p_limitsV_key,d_offset);
-		d_offset += core.xde_limit_data.deserialize(src,ref p_limitsV,d_offset);
+		d_offset += xde_types.core.xde_limit_data.deserialize(src,ref p_limitsV,d_offset);
 		string p_use_damping_key ="";
 		d_offset += xde_string.deserialize(src,ref p_use_damping_key,d_offset);
 		d_offset += xde_bool.deserialize(src,ref p_use_damping,d_offset);

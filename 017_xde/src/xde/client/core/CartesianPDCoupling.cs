@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Xsm;
-using Xsm.Sdk;
 using xde.unity.math;
 using System.Threading.Tasks;
 
@@ -211,31 +209,31 @@ namespace xde.client.core
             string tempString0 = "";
             // The cardinality read here is overwritten by each later header, and nothing checks
             // it. The layout is assumed to be the fixed one written above.
-            sz += almedor.serialization.msgpack.xsm_headers.deserializeMapHeader(src, sz, out cardinality); // cardinality
-            sz += xde_string.deserialize(src, out tempString0, sz); sz += xde_component_data.deserialize(src, out m_xsm_component_data, sz);
+            sz += almedor.serialization.msgpack.xsm_headers.deserializeMapHeader(src, sz, ref cardinality); // cardinality
+            sz += xde_string.deserialize(src, ref tempString0, sz); sz += xde_component_data.deserialize(src, ref m_xsm_component_data, sz);
             // The parent map is assumed to be empty. Its header is read, but no entries after it
             // are skipped.
-            sz += xde_string.deserialize(src, out tempString0, sz); sz += almedor.serialization.msgpack.xsm_headers.deserializeMapHeader(src, sz, out cardinality);
-            sz += xde_string.deserialize(src, out tempString0, sz); sz += almedor.serialization.msgpack.xsm_headers.deserializeMapHeader(src, sz, out cardinality);
-            {string tempString1="";sz += xde_string.deserialize(src, out tempString1, sz); sz += xde_ref.deserialize(src, out m_target_body_id, sz);}
-            sz += xde_string.deserialize(src, out tempString0, sz); sz += almedor.serialization.msgpack.xsm_headers.deserializeMapHeader(src, sz, out cardinality);
+            sz += xde_string.deserialize(src, ref tempString0, sz); sz += almedor.serialization.msgpack.xsm_headers.deserializeMapHeader(src, sz, ref cardinality);
+            sz += xde_string.deserialize(src, ref tempString0, sz); sz += almedor.serialization.msgpack.xsm_headers.deserializeMapHeader(src, sz, ref cardinality);
+            {string tempString1="";sz += xde_string.deserialize(src, ref tempString1, sz); sz += xde_ref.deserialize(src, ref m_target_body_id, sz);}
+            sz += xde_string.deserialize(src, ref tempString0, sz); sz += almedor.serialization.msgpack.xsm_headers.deserializeMapHeader(src, sz, ref cardinality);
             // The parameters header is consumed, and the 14 values then follow in the fixed order
             // given in serialize.
-            sz += xde_string.deserialize(src, out tempString0, sz); sz += almedor.serialization.msgpack.xsm_headers.deserializeMapHeader(src, sz, out cardinality);
-            {string prop_key = "";sz += xde_string.deserialize(src, out prop_key, sz); sz += xde_string.deserialize(src, out p_name, sz);}
-            {string prop_key = "";sz += xde_string.deserialize(src, out prop_key, sz); sz += xde_double.deserialize(src, out p_kr, sz);}
-            {string prop_key = "";sz += xde_string.deserialize(src, out prop_key, sz); sz += xde_double.deserialize(src, out p_kt, sz);}
-            {string prop_key = "";sz += xde_string.deserialize(src, out prop_key, sz); sz += xde_double.deserialize(src, out p_br, sz);}
-            {string prop_key = "";sz += xde_string.deserialize(src, out prop_key, sz); sz += xde_double.deserialize(src, out p_bt, sz);}
-            {string prop_key = "";sz += xde_string.deserialize(src, out prop_key, sz); sz += xde_double.deserialize(src, out p_max_linear_velocity, sz);}
-            {string prop_key = "";sz += xde_string.deserialize(src, out prop_key, sz); sz += xde_double.deserialize(src, out p_max_angular_velocity, sz);}
-            {string prop_key = "";sz += xde_string.deserialize(src, out prop_key, sz); sz += xde_bool.deserialize(src, out p_saturation_enabled, sz);}
-            {string prop_key = "";sz += xde_string.deserialize(src, out prop_key, sz); sz += xde_double.deserialize(src, out p_linear_saturation_threshold, sz);}
-            {string prop_key = "";sz += xde_string.deserialize(src, out prop_key, sz); sz += xde_double.deserialize(src, out p_angular_saturation_threshold, sz);}
-            {string prop_key = "";sz += xde_string.deserialize(src, out prop_key, sz); sz += xde_displacementd.deserialize(src, out p_h_ic_0_t0, sz);}
-            {string prop_key = "";sz += xde_string.deserialize(src, out prop_key, sz); sz += xde_displacementd.deserialize(src, out p_h_jc_0_t0, sz);}
-            {string prop_key = "";sz += xde_string.deserialize(src, out prop_key, sz); sz += xde_displacementd.deserialize(src, out p_h_ref, sz);}
-            {string prop_key = "";sz += xde_string.deserialize(src, out prop_key, sz); sz += xde_bool.deserialize(src, out p_enabled_at_startup, sz);}
+            sz += xde_string.deserialize(src, ref tempString0, sz); sz += almedor.serialization.msgpack.xsm_headers.deserializeMapHeader(src, sz, ref cardinality);
+            {string prop_key = "";sz += xde_string.deserialize(src, ref prop_key, sz); sz += xde_string.deserialize(src, ref p_name, sz);}
+            {string prop_key = "";sz += xde_string.deserialize(src, ref prop_key, sz); sz += xde_double.deserialize(src, ref p_kr, sz);}
+            {string prop_key = "";sz += xde_string.deserialize(src, ref prop_key, sz); sz += xde_double.deserialize(src, ref p_kt, sz);}
+            {string prop_key = "";sz += xde_string.deserialize(src, ref prop_key, sz); sz += xde_double.deserialize(src, ref p_br, sz);}
+            {string prop_key = "";sz += xde_string.deserialize(src, ref prop_key, sz); sz += xde_double.deserialize(src, ref p_bt, sz);}
+            {string prop_key = "";sz += xde_string.deserialize(src, ref prop_key, sz); sz += xde_double.deserialize(src, ref p_max_linear_velocity, sz);}
+            {string prop_key = "";sz += xde_string.deserialize(src, ref prop_key, sz); sz += xde_double.deserialize(src, ref p_max_angular_velocity, sz);}
+            {string prop_key = "";sz += xde_string.deserialize(src, ref prop_key, sz); sz += xde_bool.deserialize(src, ref p_saturation_enabled, sz);}
+            {string prop_key = "";sz += xde_string.deserialize(src, ref prop_key, sz); sz += xde_double.deserialize(src, ref p_linear_saturation_threshold, sz);}
+            {string prop_key = "";sz += xde_string.deserialize(src, ref prop_key, sz); sz += xde_double.deserialize(src, ref p_angular_saturation_threshold, sz);}
+            {string prop_key = "";sz += xde_string.deserialize(src, ref prop_key, sz); sz += xde_displacementd.deserialize(src, ref p_h_ic_0_t0, sz);}
+            {string prop_key = "";sz += xde_string.deserialize(src, ref prop_key, sz); sz += xde_displacementd.deserialize(src, ref p_h_jc_0_t0, sz);}
+            {string prop_key = "";sz += xde_string.deserialize(src, ref prop_key, sz); sz += xde_displacementd.deserialize(src, ref p_h_ref, sz);}
+            {string prop_key = "";sz += xde_string.deserialize(src, ref prop_key, sz); sz += xde_bool.deserialize(src, ref p_enabled_at_startup, sz);}
 
             // Only the target id is stored here, not the body. target_body keeps its old value
             // until setup_references runs.
@@ -286,7 +284,7 @@ namespace xde.client.core
                 // Both calls use offset 0, so the copy always starts at the head of the scratch
                 // buffer. Any leftover bytes past size_h_ref are ignored.
                 xde_displacementd.serialize(clone_h_ref, value, 0);
-                xde_displacementd.deserialize(clone_h_ref, out previous_value_h_ref, 0);
+                xde_displacementd.deserialize(clone_h_ref, ref previous_value_h_ref, 0);
 
                 // The value is sent only after previous_value_h_ref is updated. A send that fails
                 // still counts as written, and the same value will not be resent unless force is
@@ -470,13 +468,13 @@ namespace xde.client.core
             int sz = offset;
             int cardinality = 0;
             string tempString0 = "";
-            sz += almedor.serialization.msgpack.xsm_headers.deserializeMapHeader(src, sz, out cardinality); // cardinality
-            sz += xde_string.deserialize(src, out tempString0, sz); sz += xde_component_data.deserialize(src, out m_xsm_component_data, sz);
-            sz += xde_string.deserialize(src, out tempString0, sz); sz += almedor.serialization.msgpack.xsm_headers.deserializeMapHeader(src, sz, out cardinality);
-            sz += xde_string.deserialize(src, out tempString0, sz); sz += almedor.serialization.msgpack.xsm_headers.deserializeMapHeader(src, sz, out cardinality);
-            {string tempString1="";sz += xde_string.deserialize(src, out tempString1, sz); sz += xde_ref.deserialize(src, out m_coupling_id, sz);}
-            sz += xde_string.deserialize(src, out tempString0, sz); sz += almedor.serialization.msgpack.xsm_headers.deserializeMapHeader(src, sz, out cardinality);
-            sz += xde_string.deserialize(src, out tempString0, sz); sz += almedor.serialization.msgpack.xsm_headers.deserializeMapHeader(src, sz, out cardinality);
+            sz += almedor.serialization.msgpack.xsm_headers.deserializeMapHeader(src, sz, ref cardinality); // cardinality
+            sz += xde_string.deserialize(src, ref tempString0, sz); sz += xde_component_data.deserialize(src, ref m_xsm_component_data, sz);
+            sz += xde_string.deserialize(src, ref tempString0, sz); sz += almedor.serialization.msgpack.xsm_headers.deserializeMapHeader(src, sz, ref cardinality);
+            sz += xde_string.deserialize(src, ref tempString0, sz); sz += almedor.serialization.msgpack.xsm_headers.deserializeMapHeader(src, sz, ref cardinality);
+            {string tempString1="";sz += xde_string.deserialize(src, ref tempString1, sz); sz += xde_ref.deserialize(src, ref m_coupling_id, sz);}
+            sz += xde_string.deserialize(src, ref tempString0, sz); sz += almedor.serialization.msgpack.xsm_headers.deserializeMapHeader(src, sz, ref cardinality);
+            sz += xde_string.deserialize(src, ref tempString0, sz); sz += almedor.serialization.msgpack.xsm_headers.deserializeMapHeader(src, sz, ref cardinality);
 
             return sz - offset;
         }
@@ -500,8 +498,8 @@ namespace xde.client.core
             int array_header = 0;
             // The array header's count is discarded. The payload is assumed to hold a single
             // wrench right after the header.
-            position += almedor.serialization.msgpack.xsm_headers.deserializeArrayHeader(buffer, offset+position, out array_header); //drop header
-            position += xde_wrenchd.deserialize (buffer, out m_published_wrench, offset+position);
+            position += almedor.serialization.msgpack.xsm_headers.deserializeArrayHeader(buffer, offset+position, ref array_header); //drop header
+            position += xde_wrenchd.deserialize (buffer, ref m_published_wrench, offset+position);
 
             return position;
         }

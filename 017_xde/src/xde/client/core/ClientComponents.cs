@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using xsm.xde_types;
 using UnityEngine;
 using almedor;
 using almedor.serialization.msgpack;

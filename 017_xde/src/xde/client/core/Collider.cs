@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-using xde_types = xsm_types;
+using xsm = almedor;
 using xde.unity.math;
 
 namespace xde.client.core

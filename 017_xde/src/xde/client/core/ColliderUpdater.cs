@@ -1,8 +1,6 @@
 using almedor.serialization;
-using almedor.serialization.base64;
 using almedor.serialization.msgpack;
 using System;
-using xsm.xsm2_interface;
 using xde_types;
 using System.Threading.Tasks;
 using System.Collections.Generic;
@@ -19,7 +17,7 @@ public class ColliderUpdater : IClientComponent
     /// </summary>
     public xde.client.core.Collider collider;
     protected long m_id;
-    protected xde.client.core.XdeClient m_client;
+    protected xde.client.XdeClient m_client;
 
     /** id that is used to simplify usage of containers, and inserting/removing components */
     protected int m_client_id;
@@ -41,7 +39,7 @@ public class ColliderUpdater : IClientComponent
     public bool p_async = xde_types.xde_bool.default_value();
 
     /** Constructor given the client and id. */
-    public ColliderUpdater(xde.client.core.XdeClient client, long id)
+    public ColliderUpdater(xde.client.XdeClient client, long id)
     {
         m_client = client;
         m_id = id;
@@ -55,7 +53,7 @@ public class ColliderUpdater : IClientComponent
     public virtual string getType() { return Type; }
 
     /** Gives the list of all the subcomponents of this component. */
-    public virtual List<xde.client.core.IClientComponent> getSubComponents() { return new List<xde.client.core.IClientComponent>(); }
+    public virtual List<xde.client.IClientComponent> getSubComponents() { return new List<xde.client.IClientComponent>(); }
 
     /** Gives the list of all the subcomponents entities of this component. */
     public virtual List<string> getSubComponentsEntities() { return new List<string>(); }

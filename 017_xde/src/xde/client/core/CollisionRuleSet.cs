@@ -1,8 +1,6 @@
 using almedor.serialization;
-using almedor.serialization.base64;
 using almedor.serialization.msgpack;
 using System;
-using xsm.xsm2_interface;
 using xde_types;
 using System.Threading.Tasks;
 using System.Collections.Generic;
@@ -25,7 +23,7 @@ public class CollisionRuleSet : IClientComponent
     public xde_types.vector_pair_int_int p_disabledPairs = xde_types.xde_vector_pair_int_int.default_value();
     public List<long> m_bodies_id;
     protected long m_id;
-    protected xde.client.core.XdeClient m_client;
+    protected xde.client.XdeClient m_client;
 
     /** id that is used to simplify usage of containers, and inserting/removing components */
     protected int m_client_id;
@@ -44,7 +42,7 @@ public class CollisionRuleSet : IClientComponent
     protected xde_types.component_data m_xsm_component_data = xde_types.xde_component_data.default_value();
 
     /** Constructor given the client and id. */
-    public CollisionRuleSet(xde.client.core.XdeClient client, long id)
+    public CollisionRuleSet(xde.client.XdeClient client, long id)
     {
         m_client = client;
         m_id = id;
@@ -62,7 +60,7 @@ public class CollisionRuleSet : IClientComponent
     public virtual string getType() { return Type; }
 
     /** Gives the list of all the subcomponents of this component. */
-    public virtual List<xde.client.core.IClientComponent> getSubComponents() { return new List<xde.client.core.IClientComponent>(); }
+    public virtual List<xde.client.IClientComponent> getSubComponents() { return new List<xde.client.IClientComponent>(); }
 
     /** Gives the list of all the subcomponents entities of this component. */
     public virtual List<string> getSubComponentsEntities() { return new List<string>(); }

@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using System.Collections.Generic;
 
-using xsm.system;
 using xde_types;
 using xde_types.core;
 

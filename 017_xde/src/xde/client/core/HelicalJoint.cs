@@ -4,7 +4,6 @@ using almedor;
 using almedor.serialization.msgpack;
 using UnityEngine;
 using xde.unity.math;
-using xde.unity.math.serialization;
 using System.Threading.Tasks;
 
 namespace xde.client.core

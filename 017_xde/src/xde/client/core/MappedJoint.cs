@@ -3,8 +3,6 @@ using System.Threading.Tasks;
 
 using UnityEngine;
 
-using Logger = xde.client.core.Logger;
-using Settings = xde.client.core.ClientSettings;
 using xde.unity;
 using xde.unity.math;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using xsm.client;
 using almedor.serialization.msgpack;
 using UnityEngine;
 using xde_types;

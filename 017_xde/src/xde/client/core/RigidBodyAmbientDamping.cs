@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using almedor;
 using almedor.serialization.msgpack;
 using xde_types;
-using xde.client.core.math;
 
 
 namespace xde.client.core

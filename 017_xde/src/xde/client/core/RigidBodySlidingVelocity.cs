@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 
-using XSMClientBase;
-using XSMClient;
 using almedor;
 using xde_types;
 using xde.unity.math;

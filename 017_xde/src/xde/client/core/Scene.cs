@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 
-using XSMClientBase;
-using XSMClient;
 using almedor;
 using xde_types;
 using xde_types.core;

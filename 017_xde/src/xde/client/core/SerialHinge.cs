@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using xsm.system;
 using xde_types;
 using xde_types.core;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using xsm.client;
 using almedor.serialization.msgpack;
 using UnityEngine;
 using xde_types;

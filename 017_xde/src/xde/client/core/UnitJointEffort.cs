@@ -1,13 +1,8 @@
-using xde.xsm.client;
 using System;
 using System.Collections.Generic;
-using libxsm2_cs;
 using almedor;
-using xde.xsm;
 using almedor.serialization.msgpack;
-using xde_operators;
 using xde_types;
-using subscribers;
 
 
 namespace xde.client.core
@@ -105,22 +100,22 @@ namespace xde.client.core
 		public virtual int deserialize(byte[] src, int offset) {
 			int _offset = offset;
 			int len=0; string key="";
-			_offset += xsm_headers.deserializeMapHeader(src, _offset,out len);
-			_offset += xde_string.deserialize(src, out key, _offset);
+			_offset += xsm_headers.deserializeMapHeader(src, _offset,ref len);
+			_offset += xde_string.deserialize(src, ref key, _offset);
 			_offset += xde_component_data.deserialize(src, ref m_xsm_component_data, _offset);
-			_offset += xde_string.deserialize(src, out key, _offset);
-			_offset += xsm_headers.deserializeMapHeader(src, _offset,out len);
-			_offset += xde_string.deserialize(src, out key, _offset);
-			_offset += xsm_headers.deserializeMapHeader(src, _offset,out len);
+			_offset += xde_string.deserialize(src, ref key, _offset);
+			_offset += xsm_headers.deserializeMapHeader(src, _offset,ref len);
+			_offset += xde_string.deserialize(src, ref key, _offset);
+			_offset += xsm_headers.deserializeMapHeader(src, _offset,ref len);
 			var key_l0_0="";
-			_offset += xde_string.deserialize(src, out key_l0_0, _offset);
+			_offset += xde_string.deserialize(src, ref key_l0_0, _offset);
 			// Only the joint id is kept here; setup_references resolves it later, and it casts to
 			// UnitJoint.
-			_offset += xde_ref.deserialize(src, out m_target_joint_id, _offset);
-			_offset += xde_string.deserialize(src, out key, _offset);
-			_offset += xsm_headers.deserializeMapHeader(src, _offset,out len);
-			_offset += xde_string.deserialize(src, out key, _offset);
-			_offset += xsm_headers.deserializeMapHeader(src, _offset,out len);		
+			_offset += xde_ref.deserialize(src, ref m_target_joint_id, _offset);
+			_offset += xde_string.deserialize(src, ref key, _offset);
+			_offset += xsm_headers.deserializeMapHeader(src, _offset,ref len);
+			_offset += xde_string.deserialize(src, ref key, _offset);
+			_offset += xsm_headers.deserializeMapHeader(src, _offset,ref len);		
 
 			return _offset-offset;
 		}
@@ -149,7 +144,7 @@ namespace xde.client.core
 		        xde_double.serialize(clone_effort, value, 0);
 		        // Keeping previous_value_effort as the round-tripped value means the change test
 		        // compares against what was actually encoded.
-		        xde_double.deserialize(clone_effort, out previous_value_effort, 0);
+		        xde_double.deserialize(clone_effort, ref previous_value_effort, 0);
 				m_client.XsmClient.send_subscribe(subscription_key_effort, (double) value);
 			}
 		}

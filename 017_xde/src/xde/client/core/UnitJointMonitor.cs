@@ -2,8 +2,6 @@ using System;
 
 using UnityEngine;
 
-using Logger = xde.client.core.Logger;
-using Settings = xde.client.core.ClientSettings;
 using xde.unity;
 using xde.unity.math;
 

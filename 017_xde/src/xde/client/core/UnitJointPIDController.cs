@@ -1,15 +1,10 @@
-using xde.xsm.client;
 using System;
 using System.Collections.Generic;
-using libxsm2_cs;
 using almedor;
-using xde.xsm;
 using almedor.serialization.msgpack;
 using System.Threading.Tasks;
-using xde_operators;
 using xde_types;
 using xde_types.core;
-using subscribers;
 
 
 namespace xde.client.core
@@ -224,50 +219,50 @@ namespace xde.client.core
 		public virtual int deserialize(byte[] src, int offset) {
 			int _offset = offset;
 			int len=0; string key="";
-			_offset += xsm_headers.deserializeMapHeader(src, _offset,out len);
-			_offset += xde_string.deserialize(src, out key, _offset);
+			_offset += xsm_headers.deserializeMapHeader(src, _offset,ref len);
+			_offset += xde_string.deserialize(src, ref key, _offset);
 			_offset += xde_component_data.deserialize(src, ref m_xsm_component_data, _offset);
-			_offset += xde_string.deserialize(src, out key, _offset);
-			_offset += xsm_headers.deserializeMapHeader(src, _offset,out len);
-			_offset += xde_string.deserialize(src, out key, _offset);
-			_offset += xsm_headers.deserializeMapHeader(src, _offset,out len);
+			_offset += xde_string.deserialize(src, ref key, _offset);
+			_offset += xsm_headers.deserializeMapHeader(src, _offset,ref len);
+			_offset += xde_string.deserialize(src, ref key, _offset);
+			_offset += xsm_headers.deserializeMapHeader(src, _offset,ref len);
 			var key_l0_0="";
-			_offset += xde_string.deserialize(src, out key_l0_0, _offset);
+			_offset += xde_string.deserialize(src, ref key_l0_0, _offset);
 			// Only the id is stored here. target_joint stays unresolved until setup_references
 			// runs after all components exist on the client.
-			_offset += xde_ref.deserialize(src, out m_target_joint_id, _offset);
-			_offset += xde_string.deserialize(src, out key, _offset);
-			_offset += xsm_headers.deserializeMapHeader(src, _offset,out len);
-			_offset += xde_string.deserialize(src, out key, _offset);
-			_offset += xsm_headers.deserializeMapHeader(src, _offset,out len);
+			_offset += xde_ref.deserialize(src, ref m_target_joint_id, _offset);
+			_offset += xde_string.deserialize(src, ref key, _offset);
+			_offset += xsm_headers.deserializeMapHeader(src, _offset,ref len);
+			_offset += xde_string.deserialize(src, ref key, _offset);
+			_offset += xsm_headers.deserializeMapHeader(src, _offset,ref len);
 			var key_l0_1="";
-			_offset += xde_string.deserialize(src, out key_l0_1, _offset);
+			_offset += xde_string.deserialize(src, ref key_l0_1, _offset);
 			_offset += xde_double.deserialize(src, ref p_initial_desired_position, _offset);
-			_offset += xde_string.deserialize(src, out key_l0_1, _offset);
+			_offset += xde_string.deserialize(src, ref key_l0_1, _offset);
 			_offset += xde_double.deserialize(src, ref p_initial_desired_velocity, _offset);
-			_offset += xde_string.deserialize(src, out key_l0_1, _offset);
+			_offset += xde_string.deserialize(src, ref key_l0_1, _offset);
 			_offset += xde_double.deserialize(src, ref p_initial_integrated_desired_joint_position, _offset);
-			_offset += xde_string.deserialize(src, out key_l0_1, _offset);
+			_offset += xde_string.deserialize(src, ref key_l0_1, _offset);
 			_offset += xde_double.deserialize(src, ref p_proportional_gain, _offset);
-			_offset += xde_string.deserialize(src, out key_l0_1, _offset);
+			_offset += xde_string.deserialize(src, ref key_l0_1, _offset);
 			_offset += xde_double.deserialize(src, ref p_derived_gain, _offset);
-			_offset += xde_string.deserialize(src, out key_l0_1, _offset);
+			_offset += xde_string.deserialize(src, ref key_l0_1, _offset);
 			_offset += xde_bool.deserialize(src, ref p_integral_control_enabled, _offset);
-			_offset += xde_string.deserialize(src, out key_l0_1, _offset);
+			_offset += xde_string.deserialize(src, ref key_l0_1, _offset);
 			_offset += xde_bool.deserialize(src, ref p_enable_integral_term_upper_bound, _offset);
-			_offset += xde_string.deserialize(src, out key_l0_1, _offset);
+			_offset += xde_string.deserialize(src, ref key_l0_1, _offset);
 			_offset += xde_double.deserialize(src, ref p_integral_term_upper_bound, _offset);
-			_offset += xde_string.deserialize(src, out key_l0_1, _offset);
+			_offset += xde_string.deserialize(src, ref key_l0_1, _offset);
 			_offset += xde_bool.deserialize(src, ref p_enable_integral_term_lower_bound, _offset);
-			_offset += xde_string.deserialize(src, out key_l0_1, _offset);
+			_offset += xde_string.deserialize(src, ref key_l0_1, _offset);
 			_offset += xde_double.deserialize(src, ref p_integral_term_lower_bound, _offset);
-			_offset += xde_string.deserialize(src, out key_l0_1, _offset);
+			_offset += xde_string.deserialize(src, ref key_l0_1, _offset);
 			_offset += xde_double.deserialize(src, ref p_integral_gain, _offset);
-			_offset += xde_string.deserialize(src, out key_l0_1, _offset);
+			_offset += xde_string.deserialize(src, ref key_l0_1, _offset);
 			_offset += xde_double.deserialize(src, ref p_initial_integral_term, _offset);
-			_offset += xde_string.deserialize(src, out key_l0_1, _offset);
+			_offset += xde_string.deserialize(src, ref key_l0_1, _offset);
 			_offset += xde_coupling_mode.deserialize(src, ref p_mode, _offset);
-			_offset += xde_string.deserialize(src, out key_l0_1, _offset);
+			_offset += xde_string.deserialize(src, ref key_l0_1, _offset);
 			_offset += xde_bool.deserialize(src, ref p_enable_at_start, _offset);		
 
 			return _offset-offset;
@@ -306,7 +301,7 @@ namespace xde.client.core
 		        // previous_value_desired_state holds its own copy. If the caller later mutates the
 		        // object it passed in, the change comparison stays unaffected.
 		        xde_pair_double_double.serialize(clone_desired_state, value, 0);
-		        xde_pair_double_double.deserialize(clone_desired_state, out previous_value_desired_state, 0);
+		        xde_pair_double_double.deserialize(clone_desired_state, ref previous_value_desired_state, 0);
 				m_client.XsmClient.send_subscribe(subscription_key_desired_state, (pair_double_double) value);
 			}
 		}

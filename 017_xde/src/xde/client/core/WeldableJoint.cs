@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using System.Threading.Tasks;
-using xde.math; // H + Vecd 
 using xde.unity.math; // Rotationd + Displacementd.
 
 using xde_types; // generated.

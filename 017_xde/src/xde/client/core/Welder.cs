@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using xde.math; // H + Vecd 
 using xde.unity.math; // Rotationd + Displacementd.
 
 using xde_types; // generated.

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-using xde.math;
 using xde.unity.math;
 using xde_types;
 

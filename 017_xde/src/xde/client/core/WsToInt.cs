@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 
 using xde_types;
-using xde_sdk;
 
 
 namespace xde.client.core

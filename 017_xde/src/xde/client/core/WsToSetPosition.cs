@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 
 using xde_types;
-using xde_sdk;
 
 
 namespace xde.client.core

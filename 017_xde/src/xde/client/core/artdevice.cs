@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using XDEBackend;
 using almedor.serialization.msgpack;
 
 using Vector2 = UnityEngine.Vector2;
@@ -15,11 +14,6 @@ using xde_int64 = System.Int64;
 
 using xde_types;
 
-using APP_STATUS = xde_types.xde_int8;
-using ACTIVITY_STATUS = xde_types.xde_int8;
-using DELETE_STATUS = xde_types.xde_int8;
-using CONFIG_STATUS = xde_types.xde_int8;
-using FlagStatus = xde_types.xde_int8;
 
 
 namespace xde.client.core

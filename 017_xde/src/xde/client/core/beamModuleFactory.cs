@@ -2,7 +2,6 @@ using almedor.serialization.msgpack;
 
 namespace xde.client.core
 {
-	using xde_types = xsm_types;
 public class beamModuleFactory : IModuleFactory
 {
 	/// <summary>

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using XsmCoreTypes;
 
 using xcom = xde_types;
 using xtyp = xde_types;

@@ -1,6 +1,5 @@
 using xde.client;
 using almedor;
-using xsm.system;
 using xde_types;
 using almedor.serialization.msgpack;
 

@@ -2,7 +2,6 @@ using System;
 using almedor;
 using almedor.serialization.msgpack;
 using xde_types;
-using xde.client.core.math;
 
 
 namespace xde.client.core {

@@ -1,4 +1,3 @@
-using xsm.client;
 using almedor.serialization.msgpack;
 
 namespace xde.client.core

@@ -4,7 +4,7 @@ namespace xde.client.core
     /// Maps a type key to a new component; the keys must equal each class's static Type string,
     /// e.g. "core/WsExtract".
     /// </summary>
-    public class webserviceModuleFactory : xde.client.core.IModuleFactory
+    public class webserviceModuleFactory : xde.client.IModuleFactory
     {
         /// <summary>
         /// Comparisons are exact and case-sensitive.

@@ -124,22 +124,22 @@ namespace xde.client.haptic
 
             System.Int32 _xde_mapSize;
             String _xde_fieldName;
-            _n_xde_off_tmp += (System.Int32)xsm_headers.deserializeMapHeader(src, _n_xde_off_tmp, out _xde_mapSize);
-            _n_xde_off_tmp += (System.Int32)xde_string.deserialize(src, out _xde_fieldName, _n_xde_off_tmp);
+            _n_xde_off_tmp += (System.Int32)xsm_headers.deserializeMapHeader(src, _n_xde_off_tmp, ref _xde_mapSize);
+            _n_xde_off_tmp += (System.Int32)xde_string.deserialize(src, ref _xde_fieldName, _n_xde_off_tmp);
 
-            _n_xde_off_tmp += (System.Int32)xde_component_data.deserialize(src, out m_xsm_component_data, _n_xde_off_tmp);
-            _n_xde_off_tmp += (System.Int32)xde_string.deserialize(src, out _xde_fieldName, _n_xde_off_tmp);
+            _n_xde_off_tmp += (System.Int32)xde_component_data.deserialize(src, ref m_xsm_component_data, _n_xde_off_tmp);
+            _n_xde_off_tmp += (System.Int32)xde_string.deserialize(src, ref _xde_fieldName, _n_xde_off_tmp);
 
-            _n_xde_off_tmp += (System.Int32)xsm_headers.deserializeMapHeader(src, _n_xde_off_tmp, out _xde_mapSize);
-            _n_xde_off_tmp += (System.Int32)xde_string.deserialize(src, out _xde_fieldName, _n_xde_off_tmp);
+            _n_xde_off_tmp += (System.Int32)xsm_headers.deserializeMapHeader(src, _n_xde_off_tmp, ref _xde_mapSize);
+            _n_xde_off_tmp += (System.Int32)xde_string.deserialize(src, ref _xde_fieldName, _n_xde_off_tmp);
 
-            _n_xde_off_tmp += (System.Int32)xsm_headers.deserializeMapHeader(src, _n_xde_off_tmp, out _xde_mapSize);
-            _n_xde_off_tmp += (System.Int32)xde_string.deserialize(src, out _xde_fieldName, _n_xde_off_tmp);
+            _n_xde_off_tmp += (System.Int32)xsm_headers.deserializeMapHeader(src, _n_xde_off_tmp, ref _xde_mapSize);
+            _n_xde_off_tmp += (System.Int32)xde_string.deserialize(src, ref _xde_fieldName, _n_xde_off_tmp);
 
-            _n_xde_off_tmp += (System.Int32)xsm_headers.deserializeMapHeader(src, _n_xde_off_tmp, out _xde_mapSize);
-            _n_xde_off_tmp += (System.Int32)xde_string.deserialize(src, out _xde_fieldName, _n_xde_off_tmp);
+            _n_xde_off_tmp += (System.Int32)xsm_headers.deserializeMapHeader(src, _n_xde_off_tmp, ref _xde_mapSize);
+            _n_xde_off_tmp += (System.Int32)xde_string.deserialize(src, ref _xde_fieldName, _n_xde_off_tmp);
 
-            _n_xde_off_tmp += (System.Int32)xsm_headers.deserializeMapHeader(src, _n_xde_off_tmp, out _xde_mapSize);
+            _n_xde_off_tmp += (System.Int32)xsm_headers.deserializeMapHeader(src, _n_xde_off_tmp, ref _xde_mapSize);
             return _n_xde_off_tmp - offset;
         }
         public virtual void setup_references()
@@ -152,8 +152,8 @@ namespace xde.client.haptic
         public virtual int update_state(byte[] buffer, int offset)
         {
             int index = 0, array_size;
-            index += xsm_headers.deserializeArrayHeader(buffer, offset + index, out array_size);
-            index += xde_pair_Displacementd_Twistd.deserialize(buffer, out m_published_state, offset + index);
+            index += xsm_headers.deserializeArrayHeader(buffer, offset + index, ref array_size);
+            index += xde_pair_Displacementd_Twistd.deserialize(buffer, ref m_published_state, offset + index);
             return index;
         }
 
@@ -189,7 +189,7 @@ namespace xde.client.haptic
                 xde_types.xde_pair_Displacementd_Twistd.serialize(clone_state, value, 0);
                 // The copy via serialize and deserialize keeps the last sent state independent of
                 // the caller's object.
-                xde_types.xde_pair_Displacementd_Twistd.deserialize(clone_state, out previous_value_state, 0);
+                xde_types.xde_pair_Displacementd_Twistd.deserialize(clone_state, ref previous_value_state, 0);
                 m_client.XsmClient.send_subscribe<xde_types.pair_Displacementd_Twistd>(subscription_key_state, value);
             }
         }

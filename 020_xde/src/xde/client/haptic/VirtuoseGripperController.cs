@@ -158,41 +158,41 @@ namespace xde.client.haptic
 
             System.Int32 _xde_mapSize;
             String _xde_fieldName;
-            _n_xde_off_tmp += (System.Int32)xsm_headers.deserializeMapHeader(src, _n_xde_off_tmp, out _xde_mapSize);
-            _n_xde_off_tmp += (System.Int32)xde_string.deserialize(src, out _xde_fieldName, _n_xde_off_tmp);
+            _n_xde_off_tmp += (System.Int32)xsm_headers.deserializeMapHeader(src, _n_xde_off_tmp, ref _xde_mapSize);
+            _n_xde_off_tmp += (System.Int32)xde_string.deserialize(src, ref _xde_fieldName, _n_xde_off_tmp);
 
-            _n_xde_off_tmp += (System.Int32)xde_component_data.deserialize(src, out m_xsm_component_data, _n_xde_off_tmp);
-            _n_xde_off_tmp += (System.Int32)xde_string.deserialize(src, out _xde_fieldName, _n_xde_off_tmp);
+            _n_xde_off_tmp += (System.Int32)xde_component_data.deserialize(src, ref m_xsm_component_data, _n_xde_off_tmp);
+            _n_xde_off_tmp += (System.Int32)xde_string.deserialize(src, ref _xde_fieldName, _n_xde_off_tmp);
 
             // The base part must be read at the same place serialize wrote it, between "parent"
             // and "references".
             _n_xde_off_tmp += (System.Int32)base.deserialize(src, _n_xde_off_tmp);
-            _n_xde_off_tmp += (System.Int32)xde_string.deserialize(src, out _xde_fieldName, _n_xde_off_tmp);
+            _n_xde_off_tmp += (System.Int32)xde_string.deserialize(src, ref _xde_fieldName, _n_xde_off_tmp);
 
-            _n_xde_off_tmp += (System.Int32)xsm_headers.deserializeMapHeader(src, _n_xde_off_tmp, out _xde_mapSize);
+            _n_xde_off_tmp += (System.Int32)xsm_headers.deserializeMapHeader(src, _n_xde_off_tmp, ref _xde_mapSize);
             {
                 String _xde_fieldName_off = "";
-                _n_xde_off_tmp += (System.Int32)xde_string.deserialize(src, out _xde_fieldName_off, _n_xde_off_tmp);
+                _n_xde_off_tmp += (System.Int32)xde_string.deserialize(src, ref _xde_fieldName_off, _n_xde_off_tmp);
             }
             // Only the id is stored here; the object is resolved later by setup_references, once
             // every component exists.
-            _n_xde_off_tmp += (System.Int32)xde_ref.deserialize(src, out m_virtuose_id, _n_xde_off_tmp);
-            _n_xde_off_tmp += (System.Int32)xde_string.deserialize(src, out _xde_fieldName, _n_xde_off_tmp);
+            _n_xde_off_tmp += (System.Int32)xde_ref.deserialize(src, ref m_virtuose_id, _n_xde_off_tmp);
+            _n_xde_off_tmp += (System.Int32)xde_string.deserialize(src, ref _xde_fieldName, _n_xde_off_tmp);
 
-            _n_xde_off_tmp += (System.Int32)xsm_headers.deserializeMapHeader(src, _n_xde_off_tmp, out _xde_mapSize);
-            _n_xde_off_tmp += (System.Int32)xde_string.deserialize(src, out _xde_fieldName, _n_xde_off_tmp);
+            _n_xde_off_tmp += (System.Int32)xsm_headers.deserializeMapHeader(src, _n_xde_off_tmp, ref _xde_mapSize);
+            _n_xde_off_tmp += (System.Int32)xde_string.deserialize(src, ref _xde_fieldName, _n_xde_off_tmp);
 
-            _n_xde_off_tmp += (System.Int32)xsm_headers.deserializeMapHeader(src, _n_xde_off_tmp, out _xde_mapSize);
+            _n_xde_off_tmp += (System.Int32)xsm_headers.deserializeMapHeader(src, _n_xde_off_tmp, ref _xde_mapSize);
             {
                 String _xde_fieldName_off = "";
-                _n_xde_off_tmp += (System.Int32)xde_string.deserialize(src, out _xde_fieldName_off, _n_xde_off_tmp);
+                _n_xde_off_tmp += (System.Int32)xde_string.deserialize(src, ref _xde_fieldName_off, _n_xde_off_tmp);
             }
-            _n_xde_off_tmp += (System.Int32)xde_trigger_input.deserialize(src, out p_trigger_input, _n_xde_off_tmp);
+            _n_xde_off_tmp += (System.Int32)xde_trigger_input.deserialize(src, ref p_trigger_input, _n_xde_off_tmp);
             {
                 String _xde_fieldName_off = "";
-                _n_xde_off_tmp += (System.Int32)xde_string.deserialize(src, out _xde_fieldName_off, _n_xde_off_tmp);
+                _n_xde_off_tmp += (System.Int32)xde_string.deserialize(src, ref _xde_fieldName_off, _n_xde_off_tmp);
             }
-            _n_xde_off_tmp += (System.Int32)xde_int.deserialize(src, out p_trigger_index, _n_xde_off_tmp);
+            _n_xde_off_tmp += (System.Int32)xde_int.deserialize(src, ref p_trigger_index, _n_xde_off_tmp);
             return _n_xde_off_tmp - offset;
         }
         /// <summary>
@@ -211,8 +211,8 @@ namespace xde.client.haptic
         public override int update_state(byte[] buffer, int offset)
         {
             int index = 0, array_size;
-            index += xsm_headers.deserializeArrayHeader(buffer, offset + index, out array_size);
-            index += xde_double.deserialize(buffer, out m_published_position, offset + index);
+            index += xsm_headers.deserializeArrayHeader(buffer, offset + index, ref array_size);
+            index += xde_double.deserialize(buffer, ref m_published_position, offset + index);
             return index;
         }
 
@@ -252,7 +252,7 @@ namespace xde.client.haptic
                 // A serialize then deserialize round trip keeps a private copy, so later changes
                 // by the caller to the same object still count as new values.
                 xde_types.xde_vector_double.serialize(clone_trigger, value, 0);
-                xde_types.xde_vector_double.deserialize(clone_trigger, out previous_value_trigger, 0);
+                xde_types.xde_vector_double.deserialize(clone_trigger, ref previous_value_trigger, 0);
                 m_client.XsmClient.send_subscribe<xde_types.vector_double>(subscription_key_trigger, value);
             }
         }

@@ -204,53 +204,53 @@ namespace xde.client.haptic
 
             System.Int32 _xde_mapSize;
             String _xde_fieldName;
-            _n_xde_off_tmp += (System.Int32)xsm_headers.deserializeMapHeader(src, _n_xde_off_tmp, out _xde_mapSize);
-            _n_xde_off_tmp += (System.Int32)xde_string.deserialize(src, out _xde_fieldName, _n_xde_off_tmp);
+            _n_xde_off_tmp += (System.Int32)xsm_headers.deserializeMapHeader(src, _n_xde_off_tmp, ref _xde_mapSize);
+            _n_xde_off_tmp += (System.Int32)xde_string.deserialize(src, ref _xde_fieldName, _n_xde_off_tmp);
 
-            _n_xde_off_tmp += (System.Int32)xde_component_data.deserialize(src, out m_xsm_component_data, _n_xde_off_tmp);
-            _n_xde_off_tmp += (System.Int32)xde_string.deserialize(src, out _xde_fieldName, _n_xde_off_tmp);
+            _n_xde_off_tmp += (System.Int32)xde_component_data.deserialize(src, ref m_xsm_component_data, _n_xde_off_tmp);
+            _n_xde_off_tmp += (System.Int32)xde_string.deserialize(src, ref _xde_fieldName, _n_xde_off_tmp);
 
-            _n_xde_off_tmp += (System.Int32)xsm_headers.deserializeMapHeader(src, _n_xde_off_tmp, out _xde_mapSize);
-            _n_xde_off_tmp += (System.Int32)xde_string.deserialize(src, out _xde_fieldName, _n_xde_off_tmp);
+            _n_xde_off_tmp += (System.Int32)xsm_headers.deserializeMapHeader(src, _n_xde_off_tmp, ref _xde_mapSize);
+            _n_xde_off_tmp += (System.Int32)xde_string.deserialize(src, ref _xde_fieldName, _n_xde_off_tmp);
 
-            _n_xde_off_tmp += (System.Int32)xsm_headers.deserializeMapHeader(src, _n_xde_off_tmp, out _xde_mapSize);
+            _n_xde_off_tmp += (System.Int32)xsm_headers.deserializeMapHeader(src, _n_xde_off_tmp, ref _xde_mapSize);
             {
                 String _xde_fieldName_off = "";
-                _n_xde_off_tmp += (System.Int32)xde_string.deserialize(src, out _xde_fieldName_off, _n_xde_off_tmp);
+                _n_xde_off_tmp += (System.Int32)xde_string.deserialize(src, ref _xde_fieldName_off, _n_xde_off_tmp);
             }
             // Reference ids are stored raw and become objects only in setup_references.
-            _n_xde_off_tmp += (System.Int32)xde_ref.deserialize(src, out m_virtuose_id, _n_xde_off_tmp);
+            _n_xde_off_tmp += (System.Int32)xde_ref.deserialize(src, ref m_virtuose_id, _n_xde_off_tmp);
             {
                 String _xde_fieldName_off = "";
-                _n_xde_off_tmp += (System.Int32)xde_string.deserialize(src, out _xde_fieldName_off, _n_xde_off_tmp);
+                _n_xde_off_tmp += (System.Int32)xde_string.deserialize(src, ref _xde_fieldName_off, _n_xde_off_tmp);
             }
-            _n_xde_off_tmp += (System.Int32)xde_ref.deserialize(src, out m_controller_id, _n_xde_off_tmp);
-            _n_xde_off_tmp += (System.Int32)xde_string.deserialize(src, out _xde_fieldName, _n_xde_off_tmp);
+            _n_xde_off_tmp += (System.Int32)xde_ref.deserialize(src, ref m_controller_id, _n_xde_off_tmp);
+            _n_xde_off_tmp += (System.Int32)xde_string.deserialize(src, ref _xde_fieldName, _n_xde_off_tmp);
 
-            _n_xde_off_tmp += (System.Int32)xsm_headers.deserializeMapHeader(src, _n_xde_off_tmp, out _xde_mapSize);
-            _n_xde_off_tmp += (System.Int32)xde_string.deserialize(src, out _xde_fieldName, _n_xde_off_tmp);
+            _n_xde_off_tmp += (System.Int32)xsm_headers.deserializeMapHeader(src, _n_xde_off_tmp, ref _xde_mapSize);
+            _n_xde_off_tmp += (System.Int32)xde_string.deserialize(src, ref _xde_fieldName, _n_xde_off_tmp);
 
-            _n_xde_off_tmp += (System.Int32)xsm_headers.deserializeMapHeader(src, _n_xde_off_tmp, out _xde_mapSize);
+            _n_xde_off_tmp += (System.Int32)xsm_headers.deserializeMapHeader(src, _n_xde_off_tmp, ref _xde_mapSize);
             {
                 String _xde_fieldName_off = "";
-                _n_xde_off_tmp += (System.Int32)xde_string.deserialize(src, out _xde_fieldName_off, _n_xde_off_tmp);
+                _n_xde_off_tmp += (System.Int32)xde_string.deserialize(src, ref _xde_fieldName_off, _n_xde_off_tmp);
             }
-            _n_xde_off_tmp += (System.Int32)xde_trigger_input.deserialize(src, out p_trigger_input, _n_xde_off_tmp);
+            _n_xde_off_tmp += (System.Int32)xde_trigger_input.deserialize(src, ref p_trigger_input, _n_xde_off_tmp);
             {
                 String _xde_fieldName_off = "";
-                _n_xde_off_tmp += (System.Int32)xde_string.deserialize(src, out _xde_fieldName_off, _n_xde_off_tmp);
+                _n_xde_off_tmp += (System.Int32)xde_string.deserialize(src, ref _xde_fieldName_off, _n_xde_off_tmp);
             }
-            _n_xde_off_tmp += (System.Int32)xde_int.deserialize(src, out p_trigger_index, _n_xde_off_tmp);
+            _n_xde_off_tmp += (System.Int32)xde_int.deserialize(src, ref p_trigger_index, _n_xde_off_tmp);
             {
                 String _xde_fieldName_off = "";
-                _n_xde_off_tmp += (System.Int32)xde_string.deserialize(src, out _xde_fieldName_off, _n_xde_off_tmp);
+                _n_xde_off_tmp += (System.Int32)xde_string.deserialize(src, ref _xde_fieldName_off, _n_xde_off_tmp);
             }
-            _n_xde_off_tmp += (System.Int32)xde_double.deserialize(src, out p_open_value, _n_xde_off_tmp);
+            _n_xde_off_tmp += (System.Int32)xde_double.deserialize(src, ref p_open_value, _n_xde_off_tmp);
             {
                 String _xde_fieldName_off = "";
-                _n_xde_off_tmp += (System.Int32)xde_string.deserialize(src, out _xde_fieldName_off, _n_xde_off_tmp);
+                _n_xde_off_tmp += (System.Int32)xde_string.deserialize(src, ref _xde_fieldName_off, _n_xde_off_tmp);
             }
-            _n_xde_off_tmp += (System.Int32)xde_double.deserialize(src, out p_closed_value, _n_xde_off_tmp);
+            _n_xde_off_tmp += (System.Int32)xde_double.deserialize(src, ref p_closed_value, _n_xde_off_tmp);
             return _n_xde_off_tmp - offset;
         }
         /// <summary>
@@ -301,7 +301,7 @@ namespace xde.client.haptic
                 xde_types.xde_vector_double.serialize(clone_trigger, value, 0);
                 // Keeps a detached copy through a byte round trip so the comparison is not against
                 // the caller's live object.
-                xde_types.xde_vector_double.deserialize(clone_trigger, out previous_value_trigger, 0);
+                xde_types.xde_vector_double.deserialize(clone_trigger, ref previous_value_trigger, 0);
                 m_client.XsmClient.send_subscribe<xde_types.vector_double>(subscription_key_trigger, value);
             }
         }

@@ -222,7 +222,7 @@ namespace xde.client.hand
             int dictionarySize = 0;
             {
                 string value = "";
-                size += almedor.serialization.msgpack.xsm_headers.deserializeMapHeader(src, size, out dictionarySize); // serialised from a map of size 5
+                size += almedor.serialization.msgpack.xsm_headers.deserializeMapHeader(src, size, ref dictionarySize); // serialised from a map of size 5
                 size += xde_types.xde_string.deserialize(src, ref value, size); // key: "component_data"
                 size += xde_types.xde_component_data.deserialize(src, ref m_xsm_component_data, size);
                 size += xde_types.xde_string.deserialize(src, ref value, size); // key: "parent"
@@ -230,11 +230,11 @@ namespace xde.client.hand
                 // consume exactly the bytes that base.serialize wrote.
                 size += base.deserialize(src, size);
                 size += xde_types.xde_string.deserialize(src, ref value, size); // key: "references"
-                size += almedor.serialization.msgpack.xsm_headers.deserializeMapHeader(src, size, out dictionarySize); // serialised from a map of size 0
+                size += almedor.serialization.msgpack.xsm_headers.deserializeMapHeader(src, size, ref dictionarySize); // serialised from a map of size 0
                 size += xde_types.xde_string.deserialize(src, ref value, size); // key: "sub_components"
-                size += almedor.serialization.msgpack.xsm_headers.deserializeMapHeader(src, size, out dictionarySize); // serialised from a map of size 0
+                size += almedor.serialization.msgpack.xsm_headers.deserializeMapHeader(src, size, ref dictionarySize); // serialised from a map of size 0
                 size += xde_types.xde_string.deserialize(src, ref value, size); // key: "parameters"
-                size += almedor.serialization.msgpack.xsm_headers.deserializeMapHeader(src, size, out dictionarySize); // serialised from a map of size 2
+                size += almedor.serialization.msgpack.xsm_headers.deserializeMapHeader(src, size, ref dictionarySize); // serialised from a map of size 2
                 size += xde_types.xde_string.deserialize(src, ref value, size); // key: "is_y_up"
                 size += xde_types.xde_bool.deserialize(src, ref p_is_y_up, size);
                 size += xde_types.xde_string.deserialize(src, ref value, size); // key: "hand_id"

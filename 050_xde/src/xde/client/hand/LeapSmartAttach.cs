@@ -445,13 +445,13 @@ namespace xde.client.hand
                 string value = "";
                 // The map counts read into dictionarySize are not used; the entry counts are fixed
                 // by this code.
-                size += almedor.serialization.msgpack.xsm_headers.deserializeMapHeader(src, size, out dictionarySize); // serialised from a map of size 5
+                size += almedor.serialization.msgpack.xsm_headers.deserializeMapHeader(src, size, ref dictionarySize); // serialised from a map of size 5
                 size += xde_types.xde_string.deserialize(src, ref value, size); // key: "component_data"
                 size += xde_types.xde_component_data.deserialize(src, ref m_xsm_component_data, size);
                 size += xde_types.xde_string.deserialize(src, ref value, size); // key: "parent"
-                size += almedor.serialization.msgpack.xsm_headers.deserializeMapHeader(src, size, out dictionarySize); // serialised from a map of size 0
+                size += almedor.serialization.msgpack.xsm_headers.deserializeMapHeader(src, size, ref dictionarySize); // serialised from a map of size 0
                 size += xde_types.xde_string.deserialize(src, ref value, size); // key: "references"
-                size += almedor.serialization.msgpack.xsm_headers.deserializeMapHeader(src, size, out dictionarySize); // serialised from a map of size 3
+                size += almedor.serialization.msgpack.xsm_headers.deserializeMapHeader(src, size, ref dictionarySize); // serialised from a map of size 3
                 size += xde_types.xde_string.deserialize(src, ref value, size); // key: "leap_device"
                 // Only the raw id is stored here; the typed reference is resolved later in
                 // setup_references.
@@ -461,9 +461,9 @@ namespace xde.client.hand
                 size += xde_types.xde_string.deserialize(src, ref value, size); // key: "outfield_tracker"
                 size += xde_types.xde_ref.deserialize(src, ref m_outfield_tracker_id, size);
                 size += xde_types.xde_string.deserialize(src, ref value, size); // key: "sub_components"
-                size += almedor.serialization.msgpack.xsm_headers.deserializeMapHeader(src, size, out dictionarySize); // serialised from a map of size 0
+                size += almedor.serialization.msgpack.xsm_headers.deserializeMapHeader(src, size, ref dictionarySize); // serialised from a map of size 0
                 size += xde_types.xde_string.deserialize(src, ref value, size); // key: "parameters"
-                size += almedor.serialization.msgpack.xsm_headers.deserializeMapHeader(src, size, out dictionarySize); // serialised from a map of size 7
+                size += almedor.serialization.msgpack.xsm_headers.deserializeMapHeader(src, size, ref dictionarySize); // serialised from a map of size 7
                 size += xde_types.xde_string.deserialize(src, ref value, size); // key: "skeleton_id"
                 size += xde_types.xde_ref.deserialize(src, ref p_skeleton_id, size);
                 size += xde_types.xde_string.deserialize(src, ref value, size); // key: "enable_at_start"

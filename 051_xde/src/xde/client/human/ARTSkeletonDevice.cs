@@ -146,47 +146,47 @@ namespace xde.client.human
 
       //map header
 
-      b+= almedor.serialization.msgpack.xsm_headers.deserializeMapHeader(src,b, out size);
+      b+= almedor.serialization.msgpack.xsm_headers.deserializeMapHeader(src,b, ref size);
 
       {
       
-      b+= xde_string.deserialize(src, out tmps,  b);
-      b += xde_component_data.deserialize(src, out m_xsm_component_data, b);
+      b+= xde_string.deserialize(src, ref tmps,  b);
+      b += xde_component_data.deserialize(src, ref m_xsm_component_data, b);
       }
       {
       
-      b+= xde_string.deserialize(src, out tmps,  b);
+      b+= xde_string.deserialize(src, ref tmps,  b);
       // The base class consumes its own nested map, and the returned length moves the cursor past
       // it.
       b+= base.deserialize(src, b);
       }
       {
       
-      b+= xde_string.deserialize(src, out tmps,  b);
+      b+= xde_string.deserialize(src, ref tmps,  b);
       // The references and sub_components maps are read only for their headers; any entries inside
       // them would be left unread and shift every later field.
-      b+= almedor.serialization.msgpack.xsm_headers.deserializeMapHeader(src,b, out size);
+      b+= almedor.serialization.msgpack.xsm_headers.deserializeMapHeader(src,b, ref size);
       }
       {
       
-      b+= xde_string.deserialize(src, out tmps,  b);
-      b+= almedor.serialization.msgpack.xsm_headers.deserializeMapHeader(src,b, out size);
+      b+= xde_string.deserialize(src, ref tmps,  b);
+      b+= almedor.serialization.msgpack.xsm_headers.deserializeMapHeader(src,b, ref size);
       }
 
 
 
       //map header
 
-      b+= xde_string.deserialize(src, out tmps,  b);
-      b+= almedor.serialization.msgpack.xsm_headers.deserializeMapHeader(src,b, out size);
+      b+= xde_string.deserialize(src, ref tmps,  b);
+      b+= almedor.serialization.msgpack.xsm_headers.deserializeMapHeader(src,b, ref size);
 
       String tmps1= "";//internal
-      b+= xde_string.deserialize(src, out tmps1,  b);
+      b+= xde_string.deserialize(src, ref tmps1,  b);
       // Parameter values are taken in fixed order; a reordered or missing key on the wire is not
       // detected.
-      b+= xde_bool.deserialize(src, out p_is_y_up, b);
-      b+= xde_string.deserialize(src, out tmps1,  b);
-      b+= xde_bool.deserialize(src, out p_use_art_human, b);
+      b+= xde_bool.deserialize(src, ref p_is_y_up, b);
+      b+= xde_string.deserialize(src, ref tmps1,  b);
+      b+= xde_bool.deserialize(src, ref p_use_art_human, b);
 
 
       return b-offset;

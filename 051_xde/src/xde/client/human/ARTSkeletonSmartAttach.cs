@@ -190,55 +190,55 @@ namespace xde.client.human
 
       //map header
 
-      b+= almedor.serialization.msgpack.xsm_headers.deserializeMapHeader(src,b, out size);
+      b+= almedor.serialization.msgpack.xsm_headers.deserializeMapHeader(src,b, ref size);
 
       {
       
-      b+= xde_string.deserialize(src, out tmps,  b);
-      b += xde_component_data.deserialize(src, out m_xsm_component_data, b);
+      b+= xde_string.deserialize(src, ref tmps,  b);
+      b += xde_component_data.deserialize(src, ref m_xsm_component_data, b);
       }
       {
       
-      b+= xde_string.deserialize(src, out tmps,  b);
-      b+= almedor.serialization.msgpack.xsm_headers.deserializeMapHeader(src,b, out size);
+      b+= xde_string.deserialize(src, ref tmps,  b);
+      b+= almedor.serialization.msgpack.xsm_headers.deserializeMapHeader(src,b, ref size);
       }
 
       //map header
 
-      b+= xde_string.deserialize(src, out tmps,  b);
+      b+= xde_string.deserialize(src, ref tmps,  b);
       // Reference ids go into the m_*_id fields only; the object fields stay unchanged until
       // setup_references() runs.
-      b+= almedor.serialization.msgpack.xsm_headers.deserializeMapHeader(src,b, out size);
+      b+= almedor.serialization.msgpack.xsm_headers.deserializeMapHeader(src,b, ref size);
       string tmps2 = "";//internal
-      b+= xde_string.deserialize(src, out tmps2,  b);
+      b+= xde_string.deserialize(src, ref tmps2,  b);
       // Order matters: art_device comes first, then skeleton_tracker, matching serialize().
-      b+= xde_ref.deserialize(src, out m_art_device_id,  b);
-      b+= xde_string.deserialize(src, out tmps2,  b);
-      b+= xde_ref.deserialize(src, out m_skeleton_tracker_id,  b);
+      b+= xde_ref.deserialize(src, ref m_art_device_id,  b);
+      b+= xde_string.deserialize(src, ref tmps2,  b);
+      b+= xde_ref.deserialize(src, ref m_skeleton_tracker_id,  b);
 
 
 
       //map header
 
-      b+= xde_string.deserialize(src, out tmps,  b);
-      b+= almedor.serialization.msgpack.xsm_headers.deserializeMapHeader(src,b, out size);
+      b+= xde_string.deserialize(src, ref tmps,  b);
+      b+= almedor.serialization.msgpack.xsm_headers.deserializeMapHeader(src,b, ref size);
 
 
 
       //map header
 
-      b+= xde_string.deserialize(src, out tmps,  b);
-      b+= almedor.serialization.msgpack.xsm_headers.deserializeMapHeader(src,b, out size);
+      b+= xde_string.deserialize(src, ref tmps,  b);
+      b+= almedor.serialization.msgpack.xsm_headers.deserializeMapHeader(src,b, ref size);
 
       string tmps1= "";//internal
-      b+= xde_string.deserialize(src, out tmps1,  b);
-      b+= xde_ref.deserialize(src, out p_skeleton_id, b);
-      b+= xde_string.deserialize(src, out tmps1,  b);
-      b+= xde_bool.deserialize(src, out p_detach_when_not_visible, b);
-      b+= xde_string.deserialize(src, out tmps1,  b);
-      b+= xde_double.deserialize(src, out p_attach_timer, b);
-      b+= xde_string.deserialize(src, out tmps1,  b);
-      b+= xde_double.deserialize(src, out p_detach_timer, b);
+      b+= xde_string.deserialize(src, ref tmps1,  b);
+      b+= xde_ref.deserialize(src, ref p_skeleton_id, b);
+      b+= xde_string.deserialize(src, ref tmps1,  b);
+      b+= xde_bool.deserialize(src, ref p_detach_when_not_visible, b);
+      b+= xde_string.deserialize(src, ref tmps1,  b);
+      b+= xde_double.deserialize(src, ref p_attach_timer, b);
+      b+= xde_string.deserialize(src, ref tmps1,  b);
+      b+= xde_double.deserialize(src, ref p_detach_timer, b);
 
 
       return b-offset;

@@ -156,45 +156,45 @@ namespace xde.client.human
 
       //map header
 
-      b+= almedor.serialization.msgpack.xsm_headers.deserializeMapHeader(src,b, out size);
+      b+= almedor.serialization.msgpack.xsm_headers.deserializeMapHeader(src,b, ref size);
 
       {
       
-      b+= xde_string.deserialize(src, out tmps,  b);
-      b += xde_component_data.deserialize(src, out m_xsm_component_data, b);
+      b+= xde_string.deserialize(src, ref tmps,  b);
+      b += xde_component_data.deserialize(src, ref m_xsm_component_data, b);
       }
       {
       
-      b+= xde_string.deserialize(src, out tmps,  b);
+      b+= xde_string.deserialize(src, ref tmps,  b);
       b+= base.deserialize(src, b);
       }
       {
       
-      b+= xde_string.deserialize(src, out tmps,  b);
-      b+= almedor.serialization.msgpack.xsm_headers.deserializeMapHeader(src,b, out size);
+      b+= xde_string.deserialize(src, ref tmps,  b);
+      b+= almedor.serialization.msgpack.xsm_headers.deserializeMapHeader(src,b, ref size);
       }
       {
       
-      b+= xde_string.deserialize(src, out tmps,  b);
-      b+= almedor.serialization.msgpack.xsm_headers.deserializeMapHeader(src,b, out size);
+      b+= xde_string.deserialize(src, ref tmps,  b);
+      b+= almedor.serialization.msgpack.xsm_headers.deserializeMapHeader(src,b, ref size);
       }
 
 
 
       //map header
 
-      b+= xde_string.deserialize(src, out tmps,  b);
-      b+= almedor.serialization.msgpack.xsm_headers.deserializeMapHeader(src,b, out size);
+      b+= xde_string.deserialize(src, ref tmps,  b);
+      b+= almedor.serialization.msgpack.xsm_headers.deserializeMapHeader(src,b, ref size);
 
       String tmps1= "";//internal
-      b+= xde_string.deserialize(src, out tmps1,  b);
+      b+= xde_string.deserialize(src, ref tmps1,  b);
       // The order of device_id, auto_choose_body_id and body_id has to match serialize(), because
       // the key strings are read and then discarded.
-      b+= xde_int.deserialize(src, out p_device_id, b);
-      b+= xde_string.deserialize(src, out tmps1,  b);
-      b+= xde_bool.deserialize(src, out p_auto_choose_body_id, b);
-      b+= xde_string.deserialize(src, out tmps1,  b);
-      b+= xde_int.deserialize(src, out p_body_id, b);
+      b+= xde_int.deserialize(src, ref p_device_id, b);
+      b+= xde_string.deserialize(src, ref tmps1,  b);
+      b+= xde_bool.deserialize(src, ref p_auto_choose_body_id, b);
+      b+= xde_string.deserialize(src, ref tmps1,  b);
+      b+= xde_int.deserialize(src, ref p_body_id, b);
 
 
       return b-offset;

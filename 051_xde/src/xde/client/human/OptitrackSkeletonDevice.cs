@@ -120,34 +120,34 @@ namespace xde.client.human
 
       //map header
 
-      b+= almedor.serialization.msgpack.xsm_headers.deserializeMapHeader(src,b, out size);
+      b+= almedor.serialization.msgpack.xsm_headers.deserializeMapHeader(src,b, ref size);
 
       {
       
-      b+= xde_string.deserialize(src, out tmps,  b);
-      b += xde_component_data.deserialize(src, out m_xsm_component_data, b);
+      b+= xde_string.deserialize(src, ref tmps,  b);
+      b += xde_component_data.deserialize(src, ref m_xsm_component_data, b);
       }
       {
       
-      b+= xde_string.deserialize(src, out tmps,  b);
+      b+= xde_string.deserialize(src, ref tmps,  b);
       b+= base.deserialize(src, b);
       }
       {
       
-      b+= xde_string.deserialize(src, out tmps,  b);
-      b+= almedor.serialization.msgpack.xsm_headers.deserializeMapHeader(src,b, out size);
+      b+= xde_string.deserialize(src, ref tmps,  b);
+      b+= almedor.serialization.msgpack.xsm_headers.deserializeMapHeader(src,b, ref size);
       }
       {
       
-      b+= xde_string.deserialize(src, out tmps,  b);
-      b+= almedor.serialization.msgpack.xsm_headers.deserializeMapHeader(src,b, out size);
+      b+= xde_string.deserialize(src, ref tmps,  b);
+      b+= almedor.serialization.msgpack.xsm_headers.deserializeMapHeader(src,b, ref size);
       }
       {
       
-      b+= xde_string.deserialize(src, out tmps,  b);
+      b+= xde_string.deserialize(src, ref tmps,  b);
       // The empty parameters map is still read so the cursor ends past it and the returned length
       // equals what serialize() wrote.
-      b+= almedor.serialization.msgpack.xsm_headers.deserializeMapHeader(src,b, out size);
+      b+= almedor.serialization.msgpack.xsm_headers.deserializeMapHeader(src,b, ref size);
       }
 
       return b-offset;

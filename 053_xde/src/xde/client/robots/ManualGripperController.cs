@@ -167,7 +167,7 @@ namespace xde.client.robots
 
             // Header
             int _header_size = 0;
-            offset_src +=xsm_headers.deserializeMapHeader(src, offset_src, out _header_size);
+            offset_src +=xsm_headers.deserializeMapHeader(src, offset_src, ref _header_size);
 
             // Name of component_data
         	String name_of_attribute = ""; // We don't need this value so we load it in the same variable as we'll load name_of_attribute_next
@@ -187,19 +187,19 @@ namespace xde.client.robots
             offset_src += xde_types.xde_string.deserialize(src, ref name_of_attribute, offset_src);
 
             // Header
-            offset_src +=xsm_headers.deserializeMapHeader(src, offset_src, out _header_size);
+            offset_src +=xsm_headers.deserializeMapHeader(src, offset_src, ref _header_size);
 
             // Name of attribute 'sub_components'
             offset_src +=xde_types.xde_string.deserialize(src, ref name_of_attribute, offset_src);
 
             // Header
-            offset_src +=xsm_headers.deserializeMapHeader(src, offset_src, out _header_size);
+            offset_src +=xsm_headers.deserializeMapHeader(src, offset_src, ref _header_size);
 
             // Name of attribute 'parameters'
             offset_src +=xde_types.xde_string.deserialize(src, ref name_of_attribute, offset_src);
 
             // Header
-            offset_src +=xsm_headers.deserializeMapHeader(src, offset_src, out _header_size);
+            offset_src +=xsm_headers.deserializeMapHeader(src, offset_src, ref _header_size);
 
             return offset_src - offset;
         }
@@ -222,7 +222,7 @@ namespace xde.client.robots
             int _header_size = 0;
             
             // Header
-            offset_src += xsm_headers.deserializeArrayHeader(buffer, offset + offset_src, out _header_size);
+            offset_src += xsm_headers.deserializeArrayHeader(buffer, offset + offset_src, ref _header_size);
 
             // Only the double after the array header is read; the header count in _header_size is
             // ignored, so a state array with more elements leaves the extra bytes unconsumed.

@@ -273,7 +273,7 @@ namespace xde.client.robots
 
             // Header
             int _header_size = 0;
-            offset_src +=xsm_headers.deserializeMapHeader(src, offset_src, out _header_size);
+            offset_src +=xsm_headers.deserializeMapHeader(src, offset_src, ref _header_size);
 
             // Name of component_data
         	String name_of_attribute = ""; // We don't need this value so we load it in the same variable as we'll load name_of_attribute_next
@@ -284,19 +284,19 @@ namespace xde.client.robots
             // Name of attribute 'parent'
             offset_src +=xde_types.xde_string.deserialize(src, ref name_of_attribute, offset_src);
 
-            offset_src +=xsm_headers.deserializeMapHeader(src, offset_src, out _header_size);
+            offset_src +=xsm_headers.deserializeMapHeader(src, offset_src, ref _header_size);
 
             // Name of attribute 'references'
             offset_src +=xde_types.xde_string.deserialize(src, ref name_of_attribute, offset_src);
 
             // Header
-            offset_src +=xsm_headers.deserializeMapHeader(src, offset_src, out _header_size);
+            offset_src +=xsm_headers.deserializeMapHeader(src, offset_src, ref _header_size);
 
             String var_next_name = "";
             offset_src += xde_types.xde_string.deserialize(src, ref var_next_name, offset_src);
 
             int _controllers_size = -1;
-            offset_src +=xsm_headers.deserializeArrayHeader(src, offset_src, out _controllers_size);
+            offset_src +=xsm_headers.deserializeArrayHeader(src, offset_src, ref _controllers_size);
             Int64 controllers_tmp_component_id = -1;
             // Growing Capacity before Clear avoids repeated reallocation while adding; a header of
             // -1 or 0 adds nothing and leaves the list empty.
@@ -316,13 +316,13 @@ namespace xde.client.robots
             offset_src +=xde_types.xde_string.deserialize(src, ref name_of_attribute, offset_src);
 
             // Header
-            offset_src +=xsm_headers.deserializeMapHeader(src, offset_src, out _header_size);
+            offset_src +=xsm_headers.deserializeMapHeader(src, offset_src, ref _header_size);
 
             // Name of attribute 'parameters'
             offset_src +=xde_types.xde_string.deserialize(src, ref name_of_attribute, offset_src);
 
             // Header
-            offset_src +=xsm_headers.deserializeMapHeader(src, offset_src, out _header_size);
+            offset_src +=xsm_headers.deserializeMapHeader(src, offset_src, ref _header_size);
 
                 String tmpParamType0="";
                 offset_src += xde_types.xde_string.deserialize(src, ref tmpParamType0, offset_src);
@@ -372,7 +372,7 @@ namespace xde.client.robots
             int _header_size = 0;
             
             // Header
-            offset_src += xsm_headers.deserializeArrayHeader(buffer, offset + offset_src, out _header_size);
+            offset_src += xsm_headers.deserializeArrayHeader(buffer, offset + offset_src, ref _header_size);
 
             offset_src += xde_types.xde_double.deserialize(buffer, ref this.m_published_timing , offset + offset_src);
 
