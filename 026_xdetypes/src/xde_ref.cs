@@ -11,6 +11,7 @@ namespace xde_types
     {
         public static bool fixedSize { get { return xmp_long_integer.fixedSize; } }
         public static int size(ref long v) { return xmp_long_integer.size(ref v); }
+        public static int size(long v) { return xmp_long_integer.size(ref v); }
         public static int serialize(byte[] dest, long value, int offset) { return xmp_long_integer.serialize(dest, value, offset); }
         public static int deserialize(byte[] src, ref long value, int offset) { return xmp_long_integer.deserialize(src, ref value, offset); }
         public void Write(System.IO.Stream dest, long value) { Registry.Write(dest, value); }

@@ -1,8 +1,6 @@
 using UnityEngine;
 using xde.client;
-using xde.client.utils;
 using System.Threading.Tasks;
-using xde_types = xsm.types;
 
 namespace xde.client.control
 {

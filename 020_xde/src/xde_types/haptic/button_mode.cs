@@ -31,9 +31,9 @@ public class xde_button_mode : ISerializer <button_mode>
         return (System.Int32)xde_int.serialize(dest, (System.Int32)value, offset);
     }
     /// read data from the src
-    public static System.Int32 deserialize(System.Byte[] src, out button_mode value, System.Int32 offset)
+    public static System.Int32 deserialize(System.Byte[] src, ref button_mode value, System.Int32 offset)
     {
-        System.Int32 valuetmp;
+        System.Int32 valuetmp = 0;
         System.Int32 n_index = (System.Int32)xde_int.deserialize(src, ref valuetmp, offset);
         // Any int is accepted by the cast, including values outside the declared members.
         value = (button_mode)valuetmp;
@@ -44,9 +44,9 @@ public class xde_button_mode : ISerializer <button_mode>
     {
         Registry.WriteEnum<button_mode>(dest, value);
     }
-    public void Read (System.IO.Stream src, out button_mode value)
+    public void Read (System.IO.Stream src, ref button_mode value)
     {
-        Registry.ReadEnum<button_mode>(src, out value);
+        Registry.ReadEnum<button_mode>(src, ref value);
     }
 
     public button_mode DefaultValue()

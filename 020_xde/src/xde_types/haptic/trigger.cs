@@ -31,9 +31,9 @@ public class xde_trigger_input : ISerializer <trigger_input>
         return (System.Int32)xde_int.serialize(dest, (System.Int32)value, offset);
     }
     /// read data from the src
-    public static System.Int32 deserialize(System.Byte[] src, out trigger_input value, System.Int32 offset)
+    public static System.Int32 deserialize(System.Byte[] src, ref trigger_input value, System.Int32 offset)
     {
-        System.Int32 valuetmp;
+        System.Int32 valuetmp = 0;
         System.Int32 n_index = (System.Int32)xde_int.deserialize(src, ref valuetmp, offset);
         // The cast does not check range, so an unknown int yields an undefined enum value.
         value = (trigger_input)valuetmp;
@@ -44,9 +44,9 @@ public class xde_trigger_input : ISerializer <trigger_input>
     {
         Registry.WriteEnum<trigger_input>(dest, value);
     }
-    public void Read (System.IO.Stream src, out trigger_input value)
+    public void Read (System.IO.Stream src, ref trigger_input value)
     {
-        Registry.ReadEnum<trigger_input>(src, out value);
+        Registry.ReadEnum<trigger_input>(src, ref value);
     }
 
     public trigger_input DefaultValue()

@@ -1,7 +1,5 @@
 using xde.unity.math;
 using almedor;
-using xde_types.xsm;
-using XAB = xde_types.xsm.xde_array_basic<double>;
 
 namespace xde_types.hand
 {

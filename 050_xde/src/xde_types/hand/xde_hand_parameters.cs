@@ -1,7 +1,5 @@
 using System;
 using System.IO;
-using xde_types.xsm;
-using XAB = xde_types.xsm.xde_array_basic<double>;
 using xd = xde_types.xde_displacementd;
 using almedor;
 using almedor.serialization.msgpack;

@@ -122,8 +122,8 @@ namespace xde.client.haptic
         {
             System.Int32 _n_xde_off_tmp = offset;
 
-            System.Int32 _xde_mapSize;
-            String _xde_fieldName;
+            System.Int32 _xde_mapSize = 0;
+            String _xde_fieldName = "";
             _n_xde_off_tmp += (System.Int32)xsm_headers.deserializeMapHeader(src, _n_xde_off_tmp, ref _xde_mapSize);
             _n_xde_off_tmp += (System.Int32)xde_string.deserialize(src, ref _xde_fieldName, _n_xde_off_tmp);
 
@@ -151,7 +151,7 @@ namespace xde.client.haptic
         /// </summary>
         public virtual int update_state(byte[] buffer, int offset)
         {
-            int index = 0, array_size;
+            int index = 0, array_size = 0;
             index += xsm_headers.deserializeArrayHeader(buffer, offset + index, ref array_size);
             index += xde_pair_Displacementd_Twistd.deserialize(buffer, ref m_published_state, offset + index);
             return index;

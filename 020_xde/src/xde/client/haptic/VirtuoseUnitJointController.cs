@@ -202,8 +202,8 @@ namespace xde.client.haptic
         {
             System.Int32 _n_xde_off_tmp = offset;
 
-            System.Int32 _xde_mapSize;
-            String _xde_fieldName;
+            System.Int32 _xde_mapSize = 0;
+            String _xde_fieldName = "";
             _n_xde_off_tmp += (System.Int32)xsm_headers.deserializeMapHeader(src, _n_xde_off_tmp, ref _xde_mapSize);
             _n_xde_off_tmp += (System.Int32)xde_string.deserialize(src, ref _xde_fieldName, _n_xde_off_tmp);
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using almedor;
-using xsm.mp;
 
 
 namespace xde.client.hand 

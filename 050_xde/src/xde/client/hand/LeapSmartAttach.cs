@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 
 using almedor;
-using xsm.mp;
 
 
 namespace xde.client.hand 

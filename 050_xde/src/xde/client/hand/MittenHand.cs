@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using xde.client.core;
-using xsm.client;
 
 namespace xde.client.hand
 {

@@ -1,6 +1,4 @@
 using almedor;
-using xsm.client;
-using xsm.hand;
 using xde.client.core;
 
 namespace xde.client.hand

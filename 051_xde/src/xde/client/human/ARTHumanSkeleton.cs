@@ -1,6 +1,5 @@
 using almedor;
 using almedor.serialization;
-using xsm.util;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

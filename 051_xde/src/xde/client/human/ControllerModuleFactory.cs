@@ -1,5 +1,4 @@
 using xde_types;
-using XDE2;
 using xde.unity.math;
 
 

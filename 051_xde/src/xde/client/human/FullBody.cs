@@ -2,10 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 
-using XSMClient;
 
-using xsm_core_sdk;
-using xde_types = xde.serialization;
 using almedor.serialization.msgpack;
 namespace xde.client.human
 {

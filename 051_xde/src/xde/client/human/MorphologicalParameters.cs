@@ -4,7 +4,6 @@ using almedor;
 
 using xde_types;
 using xde_types.human;
-using XDE2;
 using xde.unity.math;
 
 

@@ -1,6 +1,5 @@
 using System;
 
-using XDE2;
 using xde.unity.math;
 using xde_types;
 using xde_types.human;

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using unity_serialization_bridge;
-using xsm_sdk_dll;
 using System.Threading.Tasks;
 using xde_types;
 using xde.client.core;

@@ -1,6 +1,5 @@
 using xde_types;
 using xde.client.core;
-using xde_sdk;
 
 namespace xde.client.human {
     /// <summary>

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Component = IClientComponent;
+using Component = xde.client.IClientComponent;
 using System.Runtime.CompilerServices;
 using System;
 using xde.client.core;
