@@ -3,16 +3,6 @@ using GARTATRO.CadExchanger.Visitor;
 
 namespace GARTATRO.CadExchanger
 {
-    /// <summary>
-    /// Selects which representations AddFilteredRepresentation skips: POLY_ONLY skips B-Rep, NONE
-    /// skips poly.
-    /// </summary>
-    public enum RepresentationFilter
-    {
-        NONE,
-        POLY_ONLY
-    }
-    
     public static class ModelExtensions
     {
         /// <summary>

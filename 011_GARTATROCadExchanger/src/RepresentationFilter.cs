@@ -14,5 +14,10 @@ namespace GARTATRO.CadExchanger
         /// Keep only POLY objects.
         /// </summary>
         POLY_ONLY = 1,
+
+        /// <summary>
+        /// Same as BREP_ONLY: keep what is not POLY.
+        /// </summary>
+        NONE = BREP_ONLY,
     }
 }

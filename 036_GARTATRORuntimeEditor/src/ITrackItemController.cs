@@ -5,7 +5,7 @@ namespace GARTATRO.RuntimeEditor{
     /// <summary>
     /// Manages items on a track by frame position; a frame is unsigned, so it cannot be negative.
     /// </summary>
-    public interface ITrackItemController{
+    public partial interface ITrackItemController{
         event Action<TrackItem> ItemAdded;
         event Action<TrackItem> ItemRemoved;
         /// <summary>

@@ -5,25 +5,6 @@ using UnityEngine;
 namespace GARTATRO.FbxImporter
 {
     /// <summary>
-    /// Interpretate the result of Native Fbx Importer
-    /// </summary>
-    public enum SdkResult : int
-    {
-        /// <summary>
-        /// Cast from the native loader's integer result, so order and values must stay in step with
-        /// it.
-        /// </summary>
-        SUCCEED = 0,
-        TIMED_OUT,
-        NOT_LOADED,
-        LOADING,
-        FAILED,
-        CANCELED,
-        OUT_OF_MEMORY,
-        NOT_FOUND,
-    }
-
-    /// <summary>
     /// Metadatas : Version
     /// </summary>
     public class Metadata
