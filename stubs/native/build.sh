@@ -5,5 +5,5 @@ dir="$(cd "$(dirname "$0")" && pwd)"
 out="${1:?usage: build.sh <outdir>}"
 mkdir -p "$out"
 for f in "$dir"/*.c; do
-  gcc -shared -fPIC -O2 -Wall -o "$out/lib$(basename "$f" .c).so" "$f" -lm
+  gcc -shared -fPIC -O2 -Wall -o "$out/lib$(basename "$f" .c).so" "$f" -lm -lpthread
 done
