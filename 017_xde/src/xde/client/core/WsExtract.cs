@@ -125,7 +125,7 @@ namespace xde.client.core
             size_result += almedor.serialization.msgpack.xsm_headers.serializeMapHeader(dest, 5, size_result);
             {
                 string key = "component_data";
-                size_result += xde_string.serialize(dest, key, size_result) + xde_component_data.serialize(dest, m_xsm_component_data, size_result);
+                size_result += xde_string.serialize(dest, key, size_result); size_result += xde_component_data.serialize(dest, m_xsm_component_data, size_result);
             }
             {
                 string key = "parent";

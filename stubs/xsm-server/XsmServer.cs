@@ -1,0 +1,504 @@
+// Stand-in for the XSM physics server peer, inside the router: heartbeat on xsm.ping, its PeerInfo on
+// xsm.peerinfo.<id> (a server in LAN mode), the xsm.server.operation.* commands, the component operations
+// xsm.<module>.<Type>.<id>.operation.<op>, and once started, xsm.scene.registered and each period
+// xsm.server.update. It keeps the scene it is handed, read with the SDK's own component proxies, and publishes each
+// registered component's state as the proxy's update_state reads it. No physics: bodies keep the poses they were
+// given or last set; an operation it has no answer for returns the reply type's default.
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using almedor.serialization.msgpack;
+using almedor.wamp;
+using UnityEngine;
+using xde.client;
+using xde.client.core;
+using xde.unity.math;
+using xde_types;
+using xsm2;
+
+namespace xsm_server
+{
+    public class XsmServer
+    {
+        const string commands = "xsm.server.operation.";
+
+        readonly Router router;
+        readonly Session session;
+        readonly PeerInfo info;
+        /// <summary>
+        /// The server's copy of the scene, made by the SDK's component factories.
+        /// </summary>
+        readonly XdeClient scene;
+        readonly Dictionary<long, IClientComponent> components = new Dictionary<long, IClientComponent>();
+
+        enum Phase { Empty, Sent, Created, Configured, Registered }
+        Phase phase = Phase.Empty;
+        simulation_state state = simulation_state.stopped, unlocked_state;
+        double server_period_ms = 10, publish_period_ms = 20;
+        int compression_level, steps, operations;
+        volatile bool quit;
+        readonly Dictionary<string, string> properties = new Dictionary<string, string>();
+        readonly List<string> errors = new List<string>();
+
+        class Trimesh { public string name; public Vector3d[] vertices; public fixed_vector3i[] triangles; public fixed_vector2i[] edges; }
+        readonly Dictionary<long, Trimesh> trimeshes = new Dictionary<long, Trimesh>();
+        long last_trimesh;
+
+        public long SessionId { get { return session.Id; } }
+
+        public XsmServer(Router router, string endpoint, string realm)
+        {
+            this.router = router;
+            foreach (var plugin in new[] { xde.client.core.PluginFactory.pluginName, xde.client.haptic.PluginFactory.pluginName,
+                xde.client.ergo.PluginFactory.pluginName, xde.client.opc.PluginFactory.pluginName, xde.client.control.PluginFactory.pluginName,
+                xde.client.hand.PluginFactory.pluginName, xde.client.human.PluginFactory.pluginName, xde.client.robots.PluginFactory.pluginName })
+                XdeClient.AddBasePlugin(plugin);
+            scene = new XdeClient(new XsmClient("xsm-server"));
+            scene.loadPlugins();
+            Codec.RegisterSerializers();
+            ClearScene();
+
+            session = router.Join("xsm-server");
+            info = new PeerInfo { type = (int)XsmPeerType.XSM_SERVER, id = "xsm-server", role = "", location = "",
+                endpoint = endpoint, physics_realm = realm, LAN_mode = true };
+            router.Register(session, "xsm.peerinfo." + session.Id, false, (p, m) => Args(info));
+            router.Register(session, commands, true, Command);
+            router.Register(session, "xsm.", true, ComponentOperation);
+        }
+
+        /// <summary>
+        /// The server's loop, until QUIT: heartbeat, integration steps while running, and the state published
+        /// each publish period while the registered scene is started (running, paused or locked).
+        /// </summary>
+        public void Run()
+        {
+            var clock = Stopwatch.StartNew();
+            double last_beat = -1000, last_step = 0, last_publish = 0;
+            while (!quit)
+            {
+                Thread.Sleep(1);
+                lock (router.Sync)
+                try
+                {
+                    double now = clock.Elapsed.TotalMilliseconds;
+                    if (now - last_beat >= 500)
+                    {
+                        router.Publish(session, "xsm.ping", Args(session.Id));
+                        last_beat = now;
+                    }
+                    if (state == simulation_state.running && now - last_step >= server_period_ms)
+                    {
+                        steps++;
+                        last_step = now;
+                    }
+                    if (phase == Phase.Registered && state != simulation_state.stopped && now - last_publish >= publish_period_ms)
+                    {
+                        last_publish = now;
+                        router.Publish(session, "xsm.server.update", Args(Result()));
+                    }
+                }
+                catch (Exception e)
+                {
+                    Console.WriteLine("xsm-server: " + (e.InnerException ?? e));
+                }
+            }
+            router.Leave(session);
+        }
+
+        #region commands
+        byte[] Command(string procedure, ParsedMessage m)
+        {
+            operations++;
+            string cmd = procedure.Substring(commands.Length);
+            Func<Func<int>, int> check = f =>
+            {
+                try { return f(); }
+                catch (Exception e) { return Fail(cmd + ": " + e.Message); }
+            };
+            Trimesh mesh;
+            switch (cmd)
+            {
+                case "SEND_SCENE": return Args(check(() => ReadScene(m.GetArg<byte[]>(0))));
+                case "LOAD_COMPONENTS": return Args(check(() => ReadScene(File.ReadAllBytes(m.GetArg<string>(0)))));
+                case "SAVE_COMPONENTS": return Args(check(() => { File.WriteAllBytes(m.GetArg<string>(0), WriteScene()); return 0; }));
+                case "GET_SERVER_SCENE": return Args(WriteScene());
+                case "CLEAR_SCENE":
+                    SetPhase(Phase.Empty);
+                    ClearScene();
+                    return Args(0);
+                case "CREATE_COMPONENTS":
+                    if (phase < Phase.Sent) return Args(Fail(cmd + ": no scene was sent"));
+                    return Args(check(() =>
+                    {
+                        foreach (var c in components.Values) c.setup_references();
+                        return Advance(Phase.Created);
+                    }));
+                case "CONFIGURE_COMPONENTS":
+                    return Args(phase < Phase.Created ? Fail(cmd + ": the components are not created") : Advance(Phase.Configured));
+                case "REGISTER_COMPONENTS":
+                    return Args(phase < Phase.Configured ? Fail(cmd + ": the components are not configured") : Advance(Phase.Registered));
+                case "UNREGISTER_COMPONENTS":
+                    if (phase == Phase.Registered) SetPhase(Phase.Configured);
+                    return Args(0);
+                case "COMPONENTS_REGISTERED": return Args(phase == Phase.Registered);
+                case "START_SIMULATION":
+                case "RESUME_SIMULATION": return Args(Simulate(cmd, simulation_state.running));
+                case "PAUSE_SIMULATION": return Args(Simulate(cmd, simulation_state.paused));
+                case "STOP_SIMULATION":
+                    state = simulation_state.stopped;
+                    return Args(0);
+                case "STEP_SIMULATION":
+                    if (phase == Phase.Registered) steps++;
+                    else Fail(cmd + ": no components are registered");
+                    return Args(Result());
+                case "LOCK_PHYSIC":
+                    if (state == simulation_state.locked) return Args(Fail(cmd + ": the physics is locked already"));
+                    unlocked_state = state;
+                    state = simulation_state.locked;
+                    return Args(0);
+                case "UNLOCK_PHYSIC":
+                    if (state == simulation_state.locked) state = unlocked_state;
+                    return Args(0);
+                case "SET_SERVER_PERIOD_MS": return Args(Period(cmd, ref server_period_ms, m.GetArg<double>(0)));
+                case "SET_PUBLISH_PERIOD_MS": return Args(Period(cmd, ref publish_period_ms, m.GetArg<double>(0)));
+                case "SET_PUBLISH_COMPRESSION_LEVEL":
+                    int level = m.GetArg<int>(0);
+                    if (level < 0 || level > 3) return Args(Fail(cmd + ": no compression level " + level));
+                    compression_level = level;
+                    return Args(0);
+                case "SET_PROPERTY":
+                    properties[m.GetArg<string>(0)] = m.GetArg<string>(1);
+                    return Args(0);
+                case "GET_PROPERTY":
+                    string value;
+                    return Args(properties.TryGetValue(m.GetArg<string>(0), out value) ? value : "");
+                case "HAS_PROPERTY": return Args(properties.ContainsKey(m.GetArg<string>(0)));
+                case "GET_SERVER_BUILD_NUMBER": return Args("xsm-server stand-in");
+                case "GET_LAST_ERRORS":
+                    var last = new vector_string { data = new XSMList<string>() };
+                    foreach (var e in errors) last.data.Add(e);
+                    if (m.GetArg<bool>(0)) errors.Clear();
+                    return Args(last);
+                case "CREATE_TRIMESH":
+                    trimeshes[++last_trimesh] = new Trimesh
+                    {
+                        name = m.GetArg<string>(0),
+                        vertices = new Vector3d[m.GetArg<int>(1)],
+                        triangles = Enumerable.Range(0, m.GetArg<int>(2)).Select(i => new fixed_vector3i()).ToArray(),
+                        edges = Enumerable.Range(0, m.GetArg<int>(3)).Select(i => new fixed_vector2i()).ToArray(),
+                    };
+                    return Args(last_trimesh);
+                case "UPDATE_TRIMESH":
+                    return Args(check(() =>
+                    {
+                        var t = trimeshes[m.GetArg<long>(0)];
+                        int vertex = m.GetArg<int>(1), index = m.GetArg<int>(2);
+                        var batch = m.GetArg<mesh_batch>(3);
+                        if (batch.vertices != null) batch.vertices.ToArray().CopyTo(t.vertices, vertex);
+                        if (batch.triangles != null) batch.triangles.ToArray().CopyTo(t.triangles, index);
+                        if (batch.edges != null) batch.edges.ToArray().CopyTo(t.edges, index);
+                        return 0;
+                    }));
+                case "GET_TRIMESH":
+                    if (!trimeshes.TryGetValue(m.GetArg<long>(0), out mesh)) break;
+                    var result = new mesh_batch { vertices = new XSMList<Vector3d>(), triangles = new XSMList<fixed_vector3i>(), edges = new XSMList<fixed_vector2i>() };
+                    foreach (var v in mesh.vertices) result.vertices.Add(v);
+                    foreach (var t in mesh.triangles) result.triangles.Add(t);
+                    foreach (var e in mesh.edges) result.edges.Add(e);
+                    return Args(result);
+                case "GET_TRIMESH_INFO":
+                    if (!trimeshes.TryGetValue(m.GetArg<long>(0), out mesh)) break;
+                    return Args(new mesh_info { name = mesh.name, vertices_count = mesh.vertices.Length, triangles_count = mesh.triangles.Length, edges_count = mesh.edges.Length });
+                case "CLEAR_TRIMESHES":
+                    trimeshes.Clear();
+                    return Args(0);
+                case "DUMP_MESHES_TO_OBJ":
+                    return Args(check(() =>
+                    {
+                        using (var obj = new StreamWriter(m.GetArg<string>(0)))
+                        {
+                            int first = 1;
+                            foreach (var t in trimeshes.Values)
+                            {
+                                obj.WriteLine("o " + t.name);
+                                foreach (var v in t.vertices) obj.WriteLine(FormattableString.Invariant($"v {v.x} {v.y} {v.z}"));
+                                foreach (var f in t.triangles) obj.WriteLine($"f {first + f.i} {first + f.j} {first + f.k}");
+                                foreach (var l in t.edges) obj.WriteLine($"l {first + l.i} {first + l.j}");
+                                first += t.vertices.Length;
+                            }
+                        }
+                        return 0;
+                    }));
+                case "QUIT":
+                    quit = true;
+                    return Args(0);
+            }
+            // the other commands (persistences, logs, scheduling, verbosity, dump, authentication) and an unknown
+            // trimesh: the reply type's default
+            var reply = typeof(XdeClient).GetMethod(cmd + "Async");
+            if (reply == null) throw new Exception("wamp.error.no_such_procedure");
+            var type = reply.ReturnType.GetGenericArguments()[0];
+            return Args(type, Codec.Default(type));
+        }
+
+        int Fail(string error)
+        {
+            Console.WriteLine("xsm-server: " + error);
+            errors.Add(error);
+            return -1;
+        }
+
+        /// <summary>
+        /// The scene array that XdeClient.send_scene_to_server writes, each component [type, id, client id] then
+        /// its own encoding, made into the server's components (added, or replaced by id).
+        /// </summary>
+        int ReadScene(byte[] src)
+        {
+            int size = 0, offset = 0;
+            offset += xsm_headers.deserializeArrayHeader(src, offset, ref size);
+            var read = new List<IClientComponent>();
+            for (int i = 0; i < size; i++)
+            {
+                string type = "";
+                long id = 0;
+                int n = 0, client_id = 0;
+                offset += xsm_headers.deserializeArrayHeader(src, offset, ref n);
+                offset += xde_string.deserialize(src, ref type, offset);
+                offset += xde_ref.deserialize(src, ref id, offset);
+                offset += xde_int.deserialize(src, ref client_id, offset);
+                var c = scene.CreateComponent(type, id, client_id);
+                offset += c.deserialize(src, offset);
+                read.Add(c);
+            }
+            foreach (var c in read) components[c.getId()] = c;
+            SetPhase(Phase.Sent);
+            return 0;
+        }
+
+        /// <summary>
+        /// The server's scene in the same layout, for GET_SERVER_SCENE and SAVE_COMPONENTS.
+        /// </summary>
+        byte[] WriteScene()
+        {
+            var list = components.Values.ToList();
+            int size = xsm_headers.headerSize3(list.Count);
+            foreach (var c in list)
+            {
+                string type = c.getType();
+                long id = c.getId();
+                int client_id = c.getClientId();
+                size += xsm_headers.headerSize3(3) + xde_string.size(ref type) + xde_ref.size(ref id) + xde_int.size(ref client_id) + c.size();
+            }
+            var dest = new byte[size];
+            int offset = xsm_headers.serializeArrayHeader(dest, list.Count, 0);
+            foreach (var c in list)
+            {
+                offset += xsm_headers.serializeArrayHeader(dest, 3, offset);
+                offset += xde_string.serialize(dest, c.getType(), offset);
+                offset += xde_ref.serialize(dest, c.getId(), offset);
+                offset += xde_int.serialize(dest, c.getClientId(), offset);
+                offset += c.serialize(dest, offset);
+            }
+            return dest;
+        }
+
+        void ClearScene()
+        {
+            components.Clear();
+            scene.Clear();
+            // the ids that proxies take for the sub-components they make themselves (a hand's bodies and joints)
+            // stay clear of the ids the clients give
+            typeof(XdeClient).GetField("m_next_id", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(scene, 1L << 40);
+        }
+
+        int Advance(Phase to)
+        {
+            if (phase < to) SetPhase(to);
+            return 0;
+        }
+
+        /// <summary>
+        /// xsm.scene.registered tells the clients each change of registration; a scene that is no longer
+        /// registered stops.
+        /// </summary>
+        void SetPhase(Phase p)
+        {
+            bool was = phase == Phase.Registered, now = p == Phase.Registered;
+            phase = p;
+            if (was == now) return;
+            if (!now) state = simulation_state.stopped;
+            router.Publish(session, "xsm.scene.registered", Args(now));
+        }
+
+        int Simulate(string cmd, simulation_state to)
+        {
+            if (phase != Phase.Registered) return Fail(cmd + ": no components are registered");
+            if (state == simulation_state.locked) unlocked_state = to;
+            else state = to;
+            router.Publish(session, "xsm.scene.registered", Args(true));
+            return 0;
+        }
+
+        int Period(string cmd, ref double period, double ms)
+        {
+            if (!(ms > 0)) return Fail(cmd + ": the period must be positive");
+            period = ms;
+            return 0;
+        }
+        #endregion
+
+        #region state
+        /// <summary>
+        /// The integration result: each registered component's state, the bodies' bounding box and the frame's
+        /// counts since the last one.
+        /// </summary>
+        integration_result Result()
+        {
+            var published = phase == Phase.Registered ? components.Values.ToList() : new List<IClientComponent>();
+            var s = new MemoryStream();
+            xsm_headers.WriteMapHeader(published.Count, s);
+            foreach (var c in published)
+            {
+                Registry.Write(s, c.getId());
+                var fields = PublishedFields(c.GetType());
+                xsm_headers.WriteArrayHeader(fields.Length, s);
+                foreach (var f in fields) Codec.Write(s, f.FieldType, Published(c, f));
+            }
+            var r = new integration_result { scene_state = s.ToArray(), compression_level = compression_level,
+                stats = new frame_stats { num_integration_steps = steps, num_runtime_operations = operations, frame_size = (int)s.Length } };
+            var positions = published.OfType<RigidBody>().Select(b => (Vector3)b.p_absolute_position.position).ToList();
+            if (positions.Count > 0)
+            {
+                r.bounding_box_min = positions.Aggregate(Vector3.Min);
+                r.bounding_box_size = positions.Aggregate(Vector3.Max) - r.bounding_box_min;
+            }
+            steps = operations = 0;
+            return r;
+        }
+
+        static readonly Dictionary<Type, FieldInfo[]> published_fields = new Dictionary<Type, FieldInfo[]>();
+
+        /// <summary>
+        /// What a proxy's update_state reads: the m_published_ fields of the class that declares it, in the
+        /// order they are declared.
+        /// </summary>
+        static FieldInfo[] PublishedFields(Type t)
+        {
+            FieldInfo[] fields;
+            if (published_fields.TryGetValue(t, out fields)) return fields;
+            var reader = t.GetMethod("update_state", new[] { typeof(byte[]), typeof(int) });
+            fields = (reader != null ? reader.DeclaringType : t)
+                .GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+                .Where(f => f.Name.StartsWith("m_published_")).ToArray();
+            return published_fields[t] = fields;
+        }
+
+        /// <summary>
+        /// A body's pose is the one it was given or last set; every other published value stays as the proxy
+        /// holds it.
+        /// </summary>
+        object Published(IClientComponent c, FieldInfo f)
+        {
+            var body = c as RigidBody;
+            if (body != null && f.FieldType == typeof(NormalizedDisplacement))
+                return new NormalizedDisplacement(Displacementd.CastAndNormalize(body.p_absolute_position)) { compression_level = compression_level };
+            return f.GetValue(c) ?? Codec.Default(f.FieldType);
+        }
+        #endregion
+
+        #region component operations
+        /// <summary>
+        /// xsm.&lt;module&gt;.&lt;Type&gt;.&lt;id&gt;.operation.&lt;op&gt;, typed as the proxy's call_&lt;op&gt;Async.
+        /// </summary>
+        byte[] ComponentOperation(string procedure, ParsedMessage m)
+        {
+            operations++;
+            int at = procedure.IndexOf(".operation.");
+            long id;
+            IClientComponent c = null;
+            if (at > 0 && long.TryParse(procedure.Substring(0, at).Split('.').Last(), out id)) components.TryGetValue(id, out c);
+            var op = c == null ? null : c.GetType().GetMethod("call_" + procedure.Substring(at + ".operation.".Length) + "Async");
+            if (op == null) throw new Exception("wamp.error.no_such_procedure");
+            var reply = op.ReturnType.GetGenericArguments()[0];
+            var args = op.GetParameters().Select((p, i) => Codec.Arg(m, p.ParameterType, i)).ToArray();
+            return Args(reply, Answer(c, op.Name, args) ?? Codec.Default(reply));
+        }
+
+        /// <summary>
+        /// The operations the stand-in answers: a rigid body's pose and mass.
+        /// </summary>
+        static object Answer(IClientComponent c, string op, object[] args)
+        {
+            var body = c as RigidBody;
+            if (body == null) return null;
+            switch (op)
+            {
+                case "call_setPositionAsync":
+                    body.p_absolute_position = (Displacementd)args[0];
+                    return 0;
+                case "call_getMassAsync": return body.p_mass;
+                case "call_setMassAsync":
+                    body.p_mass = (double)args[0];
+                    return true;
+            }
+            return null;
+        }
+        #endregion
+
+        static byte[] Args<T>(T value) { return Args(typeof(T), value); }
+
+        /// <summary>
+        /// An argument list of one value.
+        /// </summary>
+        static byte[] Args(Type t, object value)
+        {
+            var s = new MemoryStream();
+            xsm_headers.WriteArrayHeader(1, s);
+            Codec.Write(s, t, value);
+            return s.ToArray();
+        }
+    }
+
+    /// <summary>
+    /// Values of a type known at run time, through the SDK's serializers in the msgpack Registry.
+    /// </summary>
+    static class Codec
+    {
+        /// <summary>
+        /// Registers the SDK's serializers that its type registry leaves out (NormalizedDisplacement, ...), so
+        /// the published values and the serializers that write them inside their own values find them.
+        /// </summary>
+        public static void RegisterSerializers()
+        {
+            foreach (var x in AppDomain.CurrentDomain.GetAssemblies().Where(a => a.GetName().Name.StartsWith("xsm_")).SelectMany(a => a.GetTypes()))
+                foreach (var i in x.GetInterfaces().Where(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(ISerializer<>)))
+                    if (!x.IsGenericTypeDefinition && x.GetConstructor(Type.EmptyTypes) != null && !Registry.IsRegistered(i.GetGenericArguments()[0]))
+                        typeof(Registry).GetMethod("Register").MakeGenericMethod(i.GetGenericArguments()[0]).Invoke(null, new[] { Activator.CreateInstance(x) });
+        }
+
+        static object Serializer(Type t)
+        {
+            return typeof(Registry).GetMethod("getSerializer").MakeGenericMethod(t).Invoke(null, null);
+        }
+
+        public static void Write(Stream s, Type t, object value)
+        {
+            typeof(ISerializer<>).MakeGenericType(t).GetMethod("Write").Invoke(Serializer(t), new[] { s, value });
+        }
+
+        public static object Default(Type t)
+        {
+            return typeof(ISerializer<>).MakeGenericType(t).GetMethod("DefaultValue").Invoke(Serializer(t), null);
+        }
+
+        public static object Arg(ParsedMessage m, Type t, int i)
+        {
+            return typeof(ParsedMessage).GetMethods().First(x => x.Name == "GetArg" && x.GetParameters().Length == 1)
+                .MakeGenericMethod(t).Invoke(m, new object[] { i });
+        }
+    }
+}
