@@ -13,7 +13,6 @@ using Calnelix.SDK.Mesh;
 using Calnelix.Serialization;
 using Calnelix.Serialization.Tools;
 using Calnelix.SDK.Mesh.OBJFORMAT;
-using IxMilia.Stl;
 using Calnelix.SDK.Maths;
 using Calnelix.SDK.CSharp;
 using Calnelix.SDK.Projects.Tools.Extensions;
@@ -634,7 +633,7 @@ namespace Calnelix.SDK.Projects.Importers
                     {
                         // Conformity ids are looked up by the path exactly as passed in
                         // absolutePaths. A path with no entry gets an action without parts.
-                        var conformityIdForAction = conformityIds.GetValueOrDefault(path);
+                        var conformityIdForAction = Tools.Extensions.ListExtensions.GetValueOrDefault(conformityIds, path);
                         if (conformityIdForAction != null)
                         {
                             if(conformityIdToDisplayName != null)
@@ -676,7 +675,7 @@ namespace Calnelix.SDK.Projects.Importers
                     ActionBaseXML action = GetAction(path);
                     if (action != null)
                     {
-                        var conformityIdForAction = conformityIds.GetValueOrDefault(path);
+                        var conformityIdForAction = Tools.Extensions.ListExtensions.GetValueOrDefault(conformityIds, path);
                         if (conformityIdForAction != null)
                         {
                             // An empty display-name dictionary is treated like null, and the id is

@@ -1,5 +1,6 @@
 using System;
 using Calnelix.SDK.Projects.Configurations;
+using Calnelix.SDK.Projects.Configurations.Data.Tracking;
 using System.IO;
 using Calnelix.SDK.Projects.External.EdgeletsGenerator;
 using Calnelix.SDK.Projects.Tools;

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 
-namespace Calnelix.SDK.Projects.Tools
+namespace Calnelix.SDK.Projects.Tools.io
 {
     public class TemporaryFilesHandler : IDisposable
     {

@@ -44,7 +44,7 @@ namespace Calnelix.SDK.Projects.Tools.Extensions
             // The zero member is skipped because HasFlag(0) is always true. The (int) unboxing
             // requires an int-based enum.
             foreach (Enum value in Enum.GetValues(input.GetType()))
-                if ((int)(object)value != 0 && ((Enum) input).HasFlag(value))
+                if ((int)(object)value != 0 && ((Enum)(object) input).HasFlag(value))
                     yield return (T) (object) value;
         }
     }

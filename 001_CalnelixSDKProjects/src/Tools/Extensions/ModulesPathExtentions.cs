@@ -55,7 +55,7 @@ namespace Calnelix.SDK.Projects.Tools.Extensions
             return GetRelativeConfigPath(typeof(T));
         }
 
-        public static string GetRelativeConfigPath(Type moduleType)
+        public static string GetRelativeConfigPath(this Type moduleType)
         {
             RepositoryElementAttribute attribute = moduleType.GetAttribute<RepositoryElementAttribute>();
             if (attribute == null)

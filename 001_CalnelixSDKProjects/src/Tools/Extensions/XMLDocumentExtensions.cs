@@ -21,7 +21,7 @@ namespace Calnelix.SDK.Projects.Tools.Extensions
             return element;
         }
 
-        public static XAttribute CheckIfNullAttribute(XElement root, string name, string defaultValue)
+        public static XAttribute CheckIfNullAttribute(this XElement root, string name, string defaultValue)
         {
             var attribute = root.Attribute(name);
 

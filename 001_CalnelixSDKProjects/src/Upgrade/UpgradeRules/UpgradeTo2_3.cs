@@ -761,7 +761,7 @@ namespace Calnelix.SDK.Projects.Upgrade.UpgradeRules
 
                         XElement videoTextureFilePath = new XElement("videoTextureFilePath");
                         videoTextureFilePath.SetAttributeValue("type", CalnelixPath.Type.PROJECT_LOCAL_PATH.ToString());
-                        videoTextureFilePath.SetAttributeValue("path", new string[] { moduleSnapshotsConfig.GetRelativeModulePath(), "VideoTexture", snapshotId }.CombinePaths());
+                        videoTextureFilePath.SetAttributeValue("path", PathExtensions.CombinePaths(moduleSnapshotsConfig.GetRelativeModulePath(), "VideoTexture", snapshotId));
 
                         snapshotElem.Add(videoTextureFilePath);
                     }
