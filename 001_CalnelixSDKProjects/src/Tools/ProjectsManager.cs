@@ -116,7 +116,7 @@ namespace Calnelix.SDK.Projects.Tools
 
                     }
                 }
-                else
+                else if (!PathExtensions.IsDirectoryEmpty(projectPath))
                 {
                     throw new IOException(projectPath + " is not empty");
                 }

@@ -65,7 +65,7 @@ namespace Calnelix.SDK.Projects.External.MeshLab
         {
             // The temporary output name "out.ext" keeps the input extension so MeshLab writes the
             // same format. For example, input "a.obj" gives out.obj.
-            var dir = System.IO.Path.Combine("out", Path.GetExtension(intputFile));
+            var dir = "out" + Path.GetExtension(intputFile);
             using (var handler = new SDK.Projects.Tools.io.TemporaryFilesHandler())
             {
                 var outPath = handler.GetPath(dir);
