@@ -77,7 +77,7 @@ namespace Calnelix.SDK.Projects
                 if (!base.InternalLoad(basePath))
                     return false;
 
-                Infos = GetConfigFor<ItemInfos>();
+                Infos = GetConfigFor<ItemInfos>(false);
 
                 if (Infos == null)
                 {

@@ -115,7 +115,7 @@ namespace Calnelix.SDK.Projects
                 if (!base.InternalLoad(basePath))
                     return false;
 
-                Infos = GetConfigFor<ProjectInfos>();
+                Infos = GetConfigFor<ProjectInfos>(false);
 
 
                 if (Infos == null)

@@ -46,6 +46,11 @@ namespace Calnelix.SDK.CalnelixProject
 
         public CalnelixProject(Project project)
         {
+            Attach(project);
+        }
+
+        private void Attach(Project project)
+        {
             _project = project;
             // All generators get the same Project instance, so their changes land in one shared
             // set of config files.
@@ -137,10 +142,10 @@ namespace Calnelix.SDK.CalnelixProject
                 // The order matters: save first, then dispose the temporary files, then reload.
                 // Disposing before the save would remove the working files that are being copied.
                 if (_tmpHandler != null)
-                    _tmpHandler.Dispose();
+                    { _tmpHandler.Dispose(); _tmpHandler = null; }
                 // The project is reloaded from the target, so later calls on this instance refer
                 // to the saved copy instead of the disposed temporary directory.
-                _project = Project.Load(Path.Combine(targetPath, Path.GetFileName(projectName)));
+                Attach(Project.Load(Path.Combine(targetPath, Path.GetFileName(projectName))));
             }
         }
 

@@ -123,6 +123,13 @@ namespace Calnelix.SDK.Projects.Tools
         public void WaitForExit()
         {
             _process?.WaitForExit();
+            // The Exited event may still be queued when WaitForExit returns, so the exit code is
+            // taken here too.
+            if (_process != null)
+            {
+                ExitCode = _process.ExitCode;
+                ExitSucceed = ExitCode >= 0;
+            }
         }
         public void WaitForExit(int milliseconds)
         {

@@ -87,9 +87,9 @@ namespace Calnelix.Serialization.Core
                   destMesh.TriangleIdexes = new List<int>();
                 for (int i = 1; i < 4; i++)
                 {
-                  // 'f 1/4/2 ...' keeps 1; texture and normal indices are dropped.
+                  // 'f 1/4/2 ...' keeps vertex 1, stored 0-based as 0; texture and normal indices are dropped.
                   var idxFromObj = splittedLine[i].Split('/');
-                  destMesh.TriangleIdexes.Add(Int32.Parse(idxFromObj[0]));
+                  destMesh.TriangleIdexes.Add(Int32.Parse(idxFromObj[0]) - 1);
                 }
                 break;
             }

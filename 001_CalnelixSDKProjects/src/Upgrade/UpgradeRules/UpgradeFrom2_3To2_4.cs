@@ -93,13 +93,13 @@ namespace Calnelix.SDK.Projects.Upgrade.UpgradeRules
             bool isValidPath = false;
             string itemFileName = "";
             // Tries the names "<project>_Job_0" to "<project>_Job_999" and takes the first one
-            // with no existing file. For example, if _Job_0 and _Job_1 exist, the item becomes
+            // with no existing item folder. For example, if _Job_0 and _Job_1 exist, the item becomes
             // "<project>_Job_2".
             for (short i = 0; i < 1000; i++)
             {
                 itemFileName = projectInfos.Name + "_Job_" + i;
                 string path = Path.Combine(CalnelixPaths.GetFolder(CalnelixFolders.Items),itemFileName);
-                if(!File.Exists(path))
+                if(!Directory.Exists(path))
                 {
                     _itemPath = path;
                     isValidPath = true;
