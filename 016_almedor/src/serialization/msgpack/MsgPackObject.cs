@@ -37,11 +37,7 @@ namespace almedor.serialization.msgpack
         {
             uint size = header;
             for (uint i = 0; i < count; ++i)
-            {
-                if (offset + size >= (uint)data.Length)
-                    throw new InvalidDataException("msgpack object exceeds available data");
                 size += GetSize(data, offset + size);
-            }
             return size;
         }
 

@@ -102,7 +102,7 @@ namespace xde.client {
     /// </summary>
     public int GetTopicVersion(String topic) {
       xde_lvc_command.send(m_command_socket, lvc_command.GET_VERSION, true);
-      xde_string.send(m_command_socket, topic, false);
+      m_command_socket.Send(topic);
 
       int v = -1;
       xde_int.recv(m_command_socket, ref v);
@@ -112,7 +112,7 @@ namespace xde.client {
 
     public void ClearTopic(String topic) {
       xde_lvc_command.send(m_command_socket, lvc_command.CLEAR_TOPIC, true);
-      xde_string.send(m_command_socket, topic, false);
+      m_command_socket.Send(topic);
     }
 
     /// <summary>
