@@ -26,6 +26,8 @@ namespace UnityEngine
         public GameObject gameObject { get { return this; } }
         public Scene scene { get { return new Scene(transform.root.gameObject.m_SceneHandle); } }
         public int layer { get; set; }
+        public bool isStatic { get; set; }
+        public bool active { get { return activeInHierarchy; } set { SetActive(value); } }
         public string tag { get { return m_Tag; } set { m_Tag = value; } }
         public bool CompareTag(string tag) { return m_Tag == tag; }
         public bool activeSelf { get { return m_ActiveSelf; } }

@@ -20,6 +20,7 @@ namespace UnityEngine.SceneManagement
         public string path { get { return D == null ? "" : "Assets/Scenes/" + D.Name + ".unity"; } }
         public bool isLoaded { get { return D != null && D.Loaded; } }
         public int buildIndex { get { string n = name; return n == null ? -1 : PlayerLoop.s_BuildScenes.FindIndex(s => s.Key == n); } }
+        public bool isSubScene { get { return D != null && D.SubScene; } set { if (D != null) D.SubScene = value; } }
         public int rootCount { get { return D == null ? 0 : D.Roots.Count; } }
         public GameObject[] GetRootGameObjects() { return D == null ? new GameObject[0] : D.Roots.ToArray(); }
         public void GetRootGameObjects(List<GameObject> rootGameObjects) { rootGameObjects.Clear(); rootGameObjects.AddRange(GetRootGameObjects()); }
@@ -33,7 +34,7 @@ namespace UnityEngine.SceneManagement
 
     public static class SceneManager
     {
-        internal sealed class Data { public string Name; public bool Loaded = true; public readonly List<GameObject> Roots = new List<GameObject>(); }
+        internal sealed class Data { public string Name; public bool Loaded = true, SubScene; public readonly List<GameObject> Roots = new List<GameObject>(); }
 
         internal static readonly Dictionary<int, Data> s_Scenes = new Dictionary<int, Data>();
         static readonly List<int> s_Loaded = new List<int>();
