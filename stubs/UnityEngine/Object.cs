@@ -11,14 +11,16 @@ namespace UnityEngine
     public class Object
     {
         static int s_LastId;
-        internal static readonly List<Object> s_Live = new List<Object>();
+        internal static readonly LinkedList<Object> s_Live = new LinkedList<Object>();
         static readonly List<KeyValuePair<Object, float>> s_PendingDestroy = new List<KeyValuePair<Object, float>>();
 
-        readonly int m_InstanceID;
+        int m_InstanceID;
+        LinkedListNode<Object> m_Node;
         internal string m_Name = "";
         internal bool m_Destroyed;
 
-        public Object() { m_InstanceID = --s_LastId; s_Live.Add(this); }
+        public Object() { Register(); }
+        void Register() { m_InstanceID = --s_LastId; m_Node = s_Live.AddLast(this); }
 
         public string name { get { return GetName(); } set { SetName(value); } }
         internal virtual string GetName() { return m_Name; }
@@ -70,7 +72,11 @@ namespace UnityEngine
         }
 
         internal virtual void DestroyNow() { MarkDestroyed(); }
-        internal void MarkDestroyed() { m_Destroyed = true; s_Live.Remove(this); }
+        internal void MarkDestroyed()
+        {
+            m_Destroyed = true;
+            if (m_Node != null && m_Node.List != null) s_Live.Remove(m_Node);
+        }
 
         public static void DontDestroyOnLoad(Object target)
         {
@@ -178,7 +184,7 @@ namespace UnityEngine
         {
             Object copy;
             if (src is ScriptableObject) { copy = (Object)Activator.CreateInstance(src.GetType(), true); map[src] = copy; CopyFields(src, copy, map); }
-            else { copy = (Object)src.MemberwiseClone(); s_Live.Add(copy); map[src] = copy; CopyAllFields(src, copy, map); }
+            else { copy = (Object)src.MemberwiseClone(); copy.Register(); map[src] = copy; CopyAllFields(src, copy, map); }
             return copy;
         }
 
