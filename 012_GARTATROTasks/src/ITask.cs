@@ -11,6 +11,10 @@ namespace GARTATRO.Tasks
 		FAILED 		= 0,
 		CANCELED 	= 1,
 		COMPLETED 	= 2,
+
+		// The same states under the names other parts use.
+		Aborted = CANCELED, CANCELLED = CANCELED,
+		Completed = COMPLETED, SUCCESS = COMPLETED, Success = COMPLETED,
 	}
 
 	public class TaskCompletedEventArgs

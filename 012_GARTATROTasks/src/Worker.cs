@@ -10,6 +10,9 @@ namespace GARTATRO.Tasks
 		FAILED,
 		CANCELED,
 		COMPLETED,
+
+		// The same state under the names other parts use.
+		Running = RUNNING, WORKING = RUNNING,
 	}
 
 	public delegate void MainThreadOperation(Action p_task);

@@ -187,7 +187,7 @@ namespace GARTATRO.CadExchanger.Reader
         private void Cleanup()
         {
             #region Reset ivars
-            m_name = String.Empty;
+            m_name = string.Empty;
             m_result = default(ImportResult);
             #endregion
         }

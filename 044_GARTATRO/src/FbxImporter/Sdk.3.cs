@@ -504,7 +504,7 @@ namespace GARTATRO.FbxImporter
             string str = "";
             try
             {
-                str = Marshal.PtrToStringUTF8(p_str);
+                str = Marshal.PtrToStringAnsi(p_str);
             }
             catch (Exception)
             {

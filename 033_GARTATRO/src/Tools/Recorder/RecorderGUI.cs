@@ -2,6 +2,7 @@ using UnityEngine;
 
 namespace GARTATRO.Tools.Recorder
 {
+	using GUI = UnityEngine.GUI;
     /// <summary>
     /// IMGUI control bar along the bottom-left of the screen; button textures swap briefly to their
     /// pressed image after a click.

@@ -1,0 +1,20 @@
+// Stand-in for the Unity engine's .NET Standard 2.1 profile: members that scripts call on base-library
+// types and that .NET Framework 4.8 lacks.
+namespace System.Collections.Generic
+{
+    public static class NetStandardExtensions
+    {
+        public static void Deconstruct<TKey, TValue>(this KeyValuePair<TKey, TValue> pair, out TKey key, out TValue value)
+        {
+            key = pair.Key;
+            value = pair.Value;
+        }
+
+        public static bool TryAdd<TKey, TValue>(this Dictionary<TKey, TValue> dictionary, TKey key, TValue value)
+        {
+            if (dictionary.ContainsKey(key)) return false;
+            dictionary.Add(key, value);
+            return true;
+        }
+    }
+}

@@ -1,0 +1,12 @@
+// Stand-in for the Unity engine: RectOffset, the padding of a layout.
+namespace UnityEngine
+{
+    public class RectOffset
+    {
+        public int left, right, top, bottom;
+        public RectOffset() { }
+        public RectOffset(int left, int right, int top, int bottom) { this.left = left; this.right = right; this.top = top; this.bottom = bottom; }
+        public int horizontal => left + right;
+        public int vertical => top + bottom;
+    }
+}

@@ -1,0 +1,29 @@
+// Stand-in for Unity's UI package: Button, whose onClick runs on a click or a submit while interactable.
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+    public class Button : Selectable, IPointerClickHandler, ISubmitHandler
+    {
+        [System.Serializable]
+        public class ButtonClickedEvent : UnityEvent { }
+
+        [SerializeField] private ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
+        public ButtonClickedEvent onClick { get { return m_OnClick; } set { m_OnClick = value; } }
+
+        private void Press()
+        {
+            if (!IsActive() || !IsInteractable()) return;
+            m_OnClick.Invoke();
+        }
+
+        public virtual void OnPointerClick(PointerEventData eventData)
+        {
+            if (eventData.button != PointerEventData.InputButton.Left) return;
+            Press();
+        }
+
+        public virtual void OnSubmit(BaseEventData eventData) { Press(); }
+    }
+}

@@ -1,0 +1,14 @@
+// Stand-in for Unity's UI package: CanvasScaler (settings only).
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+    public class CanvasScaler : UIBehaviour
+    {
+        public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize }
+        public ScaleMode uiScaleMode { get; set; }
+        public float scaleFactor { get; set; } = 1f;
+        public Vector2 referenceResolution { get; set; } = new Vector2(800, 600);
+        public float matchWidthOrHeight { get; set; }
+    }
+}
