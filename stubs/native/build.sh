@@ -1,9 +1,9 @@
 #!/usr/bin/env bash
-# Builds the C stand-ins of the native libraries: lib<name>.so into the given folder.
+# Builds each C stand-in of a native library, stubs/native/<name>.c, into <outdir>/lib<name>.so.
 set -euo pipefail
-out=${1:?usage: build.sh <outdir>}
+dir="$(cd "$(dirname "$0")" && pwd)"
+out="${1:?usage: build.sh <outdir>}"
 mkdir -p "$out"
-cd "$(dirname "$0")"
-for src in *.c; do
-  gcc -shared -fPIC -O2 -Wall -o "$out/lib${src%.c}.so" "$src" -lm -lpthread
+for f in "$dir"/*.c; do
+  gcc -shared -fPIC -O2 -Wall -o "$out/lib$(basename "$f" .c).so" "$f" -lm -lpthread
 done
