@@ -9,7 +9,6 @@ namespace UnityEngine.UI
     public class GraphicRaycaster : BaseRaycaster
     {
         public bool ignoreReversedGraphics { get; set; } = true;
-        public override Camera eventCamera { get { var c = GetComponent<Canvas>(); return c != null && c.renderMode != RenderMode.ScreenSpaceOverlay ? c.worldCamera : null; } }
 
         public override void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList)
         {
@@ -20,7 +19,7 @@ namespace UnityEngine.UI
                 graphic.rectTransform.GetWorldCorners(corners);
                 Vector2 p = eventData.position;
                 if (p.x < corners[0].x || p.x > corners[2].x || p.y < corners[0].y || p.y > corners[2].y) continue;
-                if (!graphic.Raycast(p, eventCamera)) continue;
+                if (!graphic.Raycast(p)) continue;
                 resultAppendList.Add(new RaycastResult { gameObject = graphic.gameObject, module = this, depth = graphic.depth, screenPosition = p, index = resultAppendList.Count });
             }
         }
