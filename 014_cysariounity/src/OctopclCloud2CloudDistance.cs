@@ -94,9 +94,9 @@ namespace cysario.unity
 			if (PointCloud1 == null)
 				return false;
 
-			octopcl.OctopclPointCloud pc = PointCloud1.GetComponent<octopcl.OctopclPointCloud>();
-			octopcl.OctopclTree ot = PointCloud1.GetComponent<octopcl.OctopclTree>();
-			octopcl.OctopclTreeServer ots = PointCloud1.GetComponent<octopcl.OctopclTreeServer>();
+			OctopclPointCloud pc = PointCloud1.GetComponent<OctopclPointCloud>();
+			OctopclTree ot = PointCloud1.GetComponent<OctopclTree>();
+			OctopclTreeServer ots = PointCloud1.GetComponent<OctopclTreeServer>();
 
 			if(distance_manager == System.IntPtr.Zero)
 				distance_manager = cysario.unity.octopcl.bindings.Cloud2CloudTool.create_manager();
@@ -131,9 +131,9 @@ namespace cysario.unity
 			if ( PointCloud2 == null )
 				return false;
 
-			octopcl.OctopclPointCloud pc = PointCloud2.GetComponent<octopcl.OctopclPointCloud>();
-			octopcl.OctopclTree ot = PointCloud2.GetComponent<octopcl.OctopclTree>();
-			octopcl.OctopclTreeServer ots = PointCloud2.GetComponent<octopcl.OctopclTreeServer>();
+			OctopclPointCloud pc = PointCloud2.GetComponent<OctopclPointCloud>();
+			OctopclTree ot = PointCloud2.GetComponent<OctopclTree>();
+			OctopclTreeServer ots = PointCloud2.GetComponent<OctopclTreeServer>();
 
 			if (distance_manager == System.IntPtr.Zero)
 				distance_manager = cysario.unity.octopcl.bindings.Cloud2CloudTool.create_manager();
@@ -180,7 +180,7 @@ namespace cysario.unity
 			Quaternion rot1 = PointCloud1.transform.rotation;
 			Vector3 pos2 = PointCloud2.transform.position;
 			Quaternion rot2 = PointCloud2.transform.rotation;
-			octopcl.OctopclTreeServer ots = PointCloud2.GetComponent<octopcl.OctopclTreeServer>();
+			OctopclTreeServer ots = PointCloud2.GetComponent<OctopclTreeServer>();
 			// A tree server on PointCloud2 passes its own manager; otherwise zero is sent and the
 			// native side uses what was imported.
 			if(ots!=null)
@@ -200,10 +200,10 @@ namespace cysario.unity
 
 			// Distances are stored on PointCloud2, so only its fields are marked as holding
 			// distance data.
-			octopcl.OctopclFields fields = PointCloud2.GetComponent<octopcl.OctopclFields>();
+			OctopclFields fields = PointCloud2.GetComponent<OctopclFields>();
 			if(fields != null)
 			{
-				fields.SetFieldAvailable(octopcl.Field.Distance, true);
+				fields.SetFieldAvailable(Field.Distance, true);
 			}	
 		}
 

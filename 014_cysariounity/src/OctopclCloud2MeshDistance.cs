@@ -135,9 +135,9 @@ namespace cysario.unity
 			if (PointCloud == null)
 				return false;
 
-			octopcl.OctopclPointCloud pc = PointCloud.GetComponent<octopcl.OctopclPointCloud>();
-			octopcl.OctopclTree ot = PointCloud.GetComponent<octopcl.OctopclTree>();
-			octopcl.OctopclTreeServer ots = PointCloud.GetComponent<octopcl.OctopclTreeServer>();
+			OctopclPointCloud pc = PointCloud.GetComponent<OctopclPointCloud>();
+			OctopclTree ot = PointCloud.GetComponent<OctopclTree>();
+			OctopclTreeServer ots = PointCloud.GetComponent<OctopclTreeServer>();
 
 			if (manager == System.IntPtr.Zero)
 				manager = cysario.unity.octopcl.bindings.Cloud2MeshTool.create_manager();
@@ -198,7 +198,7 @@ namespace cysario.unity
 			Vector3 pos1 = PointCloud.transform.position;
 			Quaternion rot1 = PointCloud.transform.rotation;
 
-			octopcl.OctopclTreeServer ots = PointCloud.GetComponent<octopcl.OctopclTreeServer>();
+			OctopclTreeServer ots = PointCloud.GetComponent<OctopclTreeServer>();
 			// A tree server cloud hands its manager directly; other cloud kinds pass zero and rely
 			// on the imported data.
 			if (ots != null)
@@ -213,10 +213,10 @@ namespace cysario.unity
 			float t1 = Time.realtimeSinceStartup;
 			Debug.Log("Cloud to Mesh Distance computation time: " + (t1 - t0).ToString() + " s");
 
-			octopcl.OctopclFields fields = PointCloud.GetComponent<octopcl.OctopclFields>();
+			OctopclFields fields = PointCloud.GetComponent<OctopclFields>();
 			if (fields != null)
 			{
-				fields.SetFieldAvailable(octopcl.Field.Distance, true);
+				fields.SetFieldAvailable(Field.Distance, true);
 			}
 		}
 

@@ -1,0 +1,26 @@
+// Stand-in for the Unity engine: ComputeBuffer, kept in memory (there is no GPU).
+using System;
+
+namespace UnityEngine
+{
+    public enum ComputeBufferType { Default = 0, Raw = 1, Append = 2, Counter = 4, Constant = 8, Structured = 16, IndirectArguments = 256 }
+
+    public sealed class ComputeBuffer : IDisposable
+    {
+        byte[] m_Data;
+        uint m_Counter;
+
+        public ComputeBuffer(int count, int stride) : this(count, stride, ComputeBufferType.Default) { }
+        public ComputeBuffer(int count, int stride, ComputeBufferType type) { this.count = count; this.stride = stride; m_Data = new byte[count * stride]; }
+
+        public int count { get; }
+        public int stride { get; }
+        public bool IsValid() { return m_Data != null; }
+
+        public void SetData(Array data) { Buffer.BlockCopy(data, 0, m_Data, 0, Math.Min(Buffer.ByteLength(data), m_Data.Length)); }
+        public void GetData(Array data) { Buffer.BlockCopy(m_Data, 0, data, 0, Math.Min(Buffer.ByteLength(data), m_Data.Length)); }
+        public void SetCounterValue(uint counterValue) { m_Counter = counterValue; }
+        public void Release() { m_Data = null; }
+        public void Dispose() { Release(); }
+    }
+}
