@@ -1,17 +1,6 @@
-// Stand-in for the Unity engine: LODGroup and LOD, the levels of detail of an object (kept, not switched).
+// Stand-in for the Unity engine: LODGroup, the levels of detail of an object (kept, not switched).
 namespace UnityEngine
 {
-    public struct LOD
-    {
-        public float screenRelativeTransitionHeight;
-        public Renderer[] renderers;
-        public LOD(float screenRelativeTransitionHeight, Renderer[] renderers)
-        {
-            this.screenRelativeTransitionHeight = screenRelativeTransitionHeight;
-            this.renderers = renderers;
-        }
-    }
-
     public class LODGroup : Component
     {
         LOD[] m_LODs = new LOD[0];

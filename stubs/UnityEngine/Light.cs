@@ -1,8 +1,6 @@
 // Stand-in for the Unity engine: Light (nothing is lit); the code reads its transform.
 namespace UnityEngine
 {
-    public enum LightType { Spot = 0, Directional = 1, Point = 2, Area = 3 }
-
     public class Light : Behaviour
     {
         public LightType type { get; set; } = LightType.Point;

@@ -1,0 +1,5 @@
+// Stand-in for the Unity engine: CameraClearFlags, what a camera clears its view with.
+namespace UnityEngine
+{
+    public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
+}

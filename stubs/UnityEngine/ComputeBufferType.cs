@@ -1,0 +1,5 @@
+// Stand-in for the Unity engine: ComputeBufferType, the kinds of compute buffers.
+namespace UnityEngine
+{
+    public enum ComputeBufferType { Default = 0, Raw = 1, Append = 2, Counter = 4, Constant = 8, Structured = 16, IndirectArguments = 256 }
+}
