@@ -51,6 +51,7 @@ namespace Tests.Calnelix
             loaded.Save(name, CalnelixPaths.GetFolder(CalnelixFolders.Projects));
             loaded.EnableRadar(true);
             Assert.True(CalnelixProject.LoadCalnelixProject(name).GetConfigFor<ModuleDisplayModeConfigFile>().EnableRadar);
+            Project.Load(Path.Combine(CalnelixPaths.GetFolder(CalnelixFolders.Projects), name)).Delete();
         }
 
         [Fact]

@@ -65,7 +65,11 @@ namespace Tests.Calnelix
             Assert.Equal(new[] { "AddonTracking:False", "AddonJobCards:True" }, project.GetConfigFor<AddonConfigFile>().Addons.Select(a => a.Type + ":" + a.HideMenu));
 
             // 2.4: the job's data moves to a new item of the project.
-            var item = ProjectsManager.GetItemsFromDirectory(CalnelixPaths.GetFolder(CalnelixFolders.Items)).Single(i => i.Infos.ProjectID == project.Infos.ID);
+            var scaner = new ProjectScaner();
+            scaner.AddSource(Path.GetDirectoryName(dir), SourceType.Project);
+            scaner.AddSource(CalnelixPaths.GetFolder(CalnelixFolders.Items), SourceType.Instance);
+            scaner.ScanSource();
+            var item = scaner.Projects.Single().Instances.Single().Item;
             var cards = item.GetConfigFor<JobCardsItemXML>();
             Assert.Equal(1, cards.JobCardCurrentIndex);
             Assert.True(cards.EnableGlobalTrackingOcclusion);
@@ -83,6 +87,7 @@ namespace Tests.Calnelix
             Assert.Equal(3, snapshot.Transform.position.z);
             Assert.Equal("Scan 42", item.GetConfigFor<MiscContentItemXML>().ScanData);
             Assert.Equal(MarkerShape.CIRCLE, item.GetConfigFor<MarkersItemXML>().Markers.Single().Shape);
+            item.Delete();
         }
     }
 }
