@@ -197,10 +197,10 @@ namespace cysario.unity
             // The root is added before recursion so it always sits at index 0.
             InitCoverageNode(ref tcn);
             treeCoverage.Add(tcn);
-            // tcn is a struct and was copied into the list before the recursion, so only its
-            // children list, a shared reference, reaches treeCoverage[0]; a root that is itself a
-            // leaf keeps zero coverage in the list.
+            // tcn is a struct and was copied into the list before the recursion, so it is written
+            // back to treeCoverage[0] with the root's name and, for a leaf root, its coverage.
             CreateTreeCoverage(mesh_root, ref tcn);
+            treeCoverage[0] = tcn;
             float n = 0;
             float p = 0;
             // Fills every parent node with the point-weighted average of its children, bottom up.

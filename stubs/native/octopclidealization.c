@@ -1,7 +1,7 @@
 /* Stand-in for the native octopclidealization primitive fitting (not the product): least-squares
    fits of the cloud handed in (plane by principal axes, sphere algebraically, cylinder about the
    main axis), fitness as the share of points within the threshold, and plain meshes of the fits.
-   A plane is a x + b y + c z = d. */
+   A plane is a x + b y + c z + d = 0. */
 #include "geom.h"
 
 #define SLOTS 16
@@ -24,8 +24,8 @@ int octopclideal_compute_plane_idealization(ideal_t *m, float thr, float *a, flo
   if (!m->pc || m->pc->n < 3) return 0;
   pca(m->pc->pts, m->pc->n, ctr, NULL, ax);
   memcpy(m->plane, ax + 6, 12);
-  m->plane[3] = v_dot(ax + 6, ctr);
-  for (i = 0; i < m->pc->n; i++) in += fabsf(v_dot(m->plane, m->pc->pts + 3 * i) - m->plane[3]) <= thr;
+  m->plane[3] = -v_dot(ax + 6, ctr);
+  for (i = 0; i < m->pc->n; i++) in += fabsf(v_dot(m->plane, m->pc->pts + 3 * i) + m->plane[3]) <= thr;
   *a = m->plane[0]; *b = m->plane[1]; *c = m->plane[2]; *d = m->plane[3]; *fit = (float)in / m->pc->n;
   return 1;
 }
@@ -114,7 +114,7 @@ void octopclideal_mesh_plane(ideal_t *m, int id, float res, int contour) {
     for (k = 0; k < 2; k++) { float u = v_dot(d, ax + 3 * k); lo[k] = fminf(lo[k], u); hi[k] = fmaxf(hi[k], u); }
   }
   tmesh_t *t = slot(m, id, 4, 2);
-  float off = v_dot(m->plane, c) - m->plane[3];
+  float off = v_dot(m->plane, c) + m->plane[3];
   for (j = 0; j < 4; j++) for (k = 0; k < 3; k++)
     t->v[3 * j + k] = c[k] - off * m->plane[k] + (j & 1 ? hi[0] : lo[0]) * ax[k] + (j & 2 ? hi[1] : lo[1]) * ax[3 + k];
   grid_tris(t, 2, 2, 0);
