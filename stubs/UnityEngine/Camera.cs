@@ -42,16 +42,24 @@ namespace UnityEngine
 
         public void Render() { }
 
+        // Matrices set by a script replace the computed ones until they are reset.
+        Matrix4x4? m_WorldToCamera, m_Projection;
+        public void ResetWorldToCameraMatrix() { m_WorldToCamera = null; }
+        public void ResetProjectionMatrix() { m_Projection = null; }
+
         public Matrix4x4 worldToCameraMatrix
         {
-            get { return Matrix4x4.Scale(new Vector3(1, 1, -1)) * Matrix4x4.TRS(transform.position, transform.rotation, Vector3.one).inverse; }
+            get { return m_WorldToCamera ?? Matrix4x4.Scale(new Vector3(1, 1, -1)) * Matrix4x4.TRS(transform.position, transform.rotation, Vector3.one).inverse; }
+            set { m_WorldToCamera = value; }
         }
         public Matrix4x4 cameraToWorldMatrix { get { return worldToCameraMatrix.inverse; } }
 
         public Matrix4x4 projectionMatrix
         {
+            set { m_Projection = value; }
             get
             {
+                if (m_Projection.HasValue) return m_Projection.Value;
                 float n = nearClipPlane, f = farClipPlane;
                 var m = new Matrix4x4();
                 if (orthographic)

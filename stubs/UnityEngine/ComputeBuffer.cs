@@ -16,6 +16,13 @@ namespace UnityEngine
         public bool IsValid() { return m_Data != null; }
 
         public void SetData(Array data) { Buffer.BlockCopy(data, 0, m_Data, 0, Math.Min(Buffer.ByteLength(data), m_Data.Length)); }
+        public void SetData<T>(System.Collections.Generic.List<T> data) where T : struct
+        {
+            int size = System.Runtime.InteropServices.Marshal.SizeOf(typeof(T));
+            var h = System.Runtime.InteropServices.GCHandle.Alloc(data.ToArray(), System.Runtime.InteropServices.GCHandleType.Pinned);
+            try { System.Runtime.InteropServices.Marshal.Copy(h.AddrOfPinnedObject(), m_Data, 0, Math.Min(size * data.Count, m_Data.Length)); }
+            finally { h.Free(); }
+        }
         public void GetData(Array data) { Buffer.BlockCopy(m_Data, 0, data, 0, Math.Min(Buffer.ByteLength(data), m_Data.Length)); }
         public void SetCounterValue(uint counterValue) { m_Counter = counterValue; }
         public void Release() { m_Data = null; }

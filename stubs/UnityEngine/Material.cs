@@ -22,6 +22,7 @@ namespace UnityEngine
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
         public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
         public int renderQueue { get; set; } = -1;
+        public bool enableInstancing { get; set; }
 
         public string[] shaderKeywords { get { return m_Keywords.ToArray(); } set { m_Keywords.Clear(); m_Keywords.UnionWith(value); } }
         public void EnableKeyword(string keyword) { m_Keywords.Add(keyword); }

@@ -4,11 +4,15 @@ namespace UnityEngine
     public class RenderTexture : Texture
     {
         public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; this.depth = depth; }
+        public RenderTexture(int width, int height, int depth, RenderTextureFormat format, RenderTextureReadWrite readWrite) : this(width, height, depth) { this.format = format; }
+        public RenderTextureFormat format { get; set; }
 
         public int width { get; set; }
         public int height { get; set; }
         public int depth { get; set; }
-        public bool Create() { return true; }
-        public void Release() { }
+        bool m_Created;
+        public bool Create() { return m_Created = true; }
+        public bool IsCreated() { return m_Created; }
+        public void Release() { m_Created = false; }
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using Zenject;
-using xde_mp_settings;
 
 namespace XdeNetwork
 {

@@ -481,7 +481,7 @@ namespace XdeNetwork
         /// The RPC is looked up by the delegate's method name, so the callback must be a registered
         /// [XdeRPC] method on this GameObject and not a lambda. Unknown names are silently ignored.
         /// </summary>
-        public void CallRPC(Action callback, XdeRPCMode mode, string destination)
+        public void CallRPC(Action callback, XdeRPCMode mode, string destination = null)
         {
             var methodName = callback.Method.Name;
             if (myRPCs.ContainsKey(methodName)) {

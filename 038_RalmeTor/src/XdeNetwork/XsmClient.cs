@@ -6,7 +6,6 @@ using xde.client;
 using System.Threading.Tasks;
 using System.Collections.Generic;
 
-using XdeConnector;
 
 using Zenject;
 

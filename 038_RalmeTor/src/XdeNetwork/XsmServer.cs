@@ -5,10 +5,8 @@ using System.Diagnostics;
 
 using System.IO;
 
-using xde.server;
 using xde.client;
 
-using XdeConnector;
 
 using Zenject;
 

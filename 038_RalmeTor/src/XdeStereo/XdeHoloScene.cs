@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using xde.unity.math;
-using xde.unity.viewpoint;
 using RalmeTor.Core;
 using UnityEngine.Serialization;
 using XdeStereo;

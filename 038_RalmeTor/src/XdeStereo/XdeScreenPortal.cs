@@ -1,6 +1,5 @@
 using UnityEngine;
 using xde.unity.math;
-using RalmeTor.Shared;
 
 namespace XdeStereo
 {

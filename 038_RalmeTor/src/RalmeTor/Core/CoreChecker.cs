@@ -17,6 +17,7 @@ using RalmeTor.Core.Device;
 using RalmeTor.Core.UI;
 using XdeNetwork;
 using xde_types;
+using core = xde_types.core;
 
 namespace RalmeTor.Core
 {
@@ -362,7 +363,7 @@ namespace RalmeTor.Core
                     {
                         foreach (var info in rule.infos)
                         {
-                            if (info.mode == core.collision_mode.INTERFERE)
+                            if (info.mode == core.collision_mode.INTERFERENCE)
                             {
                                 issues.Add(new Issue(string.Format("'{0}' Interferences are not supported for {1} engine.",
                                                                    scene.name, scene.engine),
@@ -376,7 +377,7 @@ namespace RalmeTor.Core
                     }
                     foreach (var info in rs.overrideRules)
                     {
-                        if (info.mode == core.collision_mode.INTERFERE)
+                        if (info.mode == core.collision_mode.INTERFERENCE)
                         {
                             issues.Add(new Issue(string.Format("'{0}' Interferences are not supported for {1} engine.",
                                                                scene.name, scene.engine),
@@ -680,9 +681,8 @@ namespace RalmeTor.Core
 
                 if (rb.customMomentsOfInertia && rb.defineFullInertiaMatrix)
                 {
-                    Matrix4x4 m = rb.inertiaMatrix;
-                    // m11, m22 and m33 are the Matrix4x4 entries at row and column 1, 2 and 3, not
-                    // the first three diagonal entries (m00, m11, m22).
+                    var m = rb.inertiaMatrix;
+                    // m11, m22 and m33 are the diagonal of the symmetric inertia matrix.
                     if (m.m11 == 0 || m.m22 == 0 || m.m33 == 0)
                     {
                         if (leafs.Contains(rb))
@@ -808,7 +808,7 @@ namespace RalmeTor.Core
                         // int. The outer Format receives cb.name but has no placeholders left for
                         // it.
                         Debug.LogWarning(string.Format(string.Format("'{0}' converting beam {1} from position to displacement references",
-                                                                     cb.gameObject.name, (int)(core.beam_configuration.POSITIONS)),
+                                                                     cb.gameObject.name, (int)(core.beam_configuration.straight)),
                                                         cb.name));
                         modifiedGameObjects.Add(cb.gameObject);
                         cb.ConvertPositionsConfig();
@@ -825,7 +825,7 @@ namespace RalmeTor.Core
                     issues.Add(new Issue("'" + cb.gameObject.name + "' CircularBeam has no material",
                                          cb.gameObject, Issue.LEVEL.ERROR));
                 }
-                else if (cb.beamMaterial.stiffnessComputationMode == core.beam_stiffness_computation_mode.AUTOMATIC)
+                else if (cb.beamMaterial.stiffnessComputationMode == core.beam_stiffness_computation_mode.material_layers)
                 {
                     if (cb.beamMaterial.composition == null || cb.beamMaterial.composition.Length == 0)
                     {
@@ -834,7 +834,7 @@ namespace RalmeTor.Core
                     }
                 }
 
-                if (cb.configurationType == core.beam_configuration.POSITIONS)
+                if (cb.configurationType == core.beam_configuration.straight)
                 {
                     if (cb.referenceStartPosition == null)
                     {
@@ -847,7 +847,7 @@ namespace RalmeTor.Core
                         issues.Add(new Issue(message, cb.gameObject, Issue.LEVEL.ERROR));
                     }
                 }
-                else if (cb.configurationType == core.beam_configuration.DISPLACEMENTS)
+                else if (cb.configurationType == core.beam_configuration.displacements)
                 {
                     // Only neighbouring displacements are compared, so two equal displacements
                     // that are not next to each other are not reported. An array of length 0 or 1
@@ -867,7 +867,7 @@ namespace RalmeTor.Core
                 {
                     if (ap == null)
                         continue;
-                    if (ap.mode == core.beam_attach_mode.NODE_INDEX)
+                    if (ap.mode == core.beam_attach_mode.node_index)
                     {
                         // Valid node indices run from 0 to NbNodes - 1. The message prints NbNodes
                         // itself as the upper bound.
@@ -1047,7 +1047,7 @@ namespace RalmeTor.Core
                     || minfo.ReturnType == typeof(System.Threading.Tasks.Task<int>);
         }
 
-        private static List<MethodInfo> FindAllowedMethods(Component co)
+        private static List<MethodInfo> FindAllowedMethods(UnityEngine.Component co)
         {
             List<MethodInfo> methods = new List<MethodInfo>();
             if (co == null)
@@ -1173,8 +1173,8 @@ namespace RalmeTor.Core
                 // components on one GameObject disagree on the value.
                 bool weirdValues = false;
                 string clientId = null;
-                var fields = new List<Component>();
-                foreach (var c in go.GetComponents(typeof(Component)))
+                var fields = new List<UnityEngine.Component>();
+                foreach (var c in go.GetComponents(typeof(UnityEngine.Component)))
                 {
                     if (c == null)
                         continue;

@@ -22,6 +22,14 @@ namespace RalmeTor.Core
         /// <summary>
         /// The simulation failed
         /// </summary>
-        FAILED
+        FAILED,
+        /// <summary>
+        /// A state was set on the simulation
+        /// </summary>
+        STATE_SET,
+        /// <summary>
+        /// The simulation is stopped (the name the scene behaviour uses for INACTIVE)
+        /// </summary>
+        STOPPED = INACTIVE
     };
 }

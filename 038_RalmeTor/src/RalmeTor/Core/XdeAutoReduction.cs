@@ -412,7 +412,7 @@ namespace RalmeTor.Core
                 {
                     AddEdgeToBasicGraph(edge);
                 }
-                else if ((edge.demandedMode == ReductionMode.UNDECIDED))
+                else if ((edge.demandedMode == ReductionMode.AUTO))
                 {
                     nonReducedCount++;
                     softLinks.Add(edge);

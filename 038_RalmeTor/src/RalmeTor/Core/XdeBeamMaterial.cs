@@ -67,7 +67,7 @@ namespace RalmeTor.Core
         {
             get
             {
-                if(stiffnessComputationMode == beam_stiffness_computation_mode.computation_general)
+                if(stiffnessComputationMode == beam_stiffness_computation_mode.user_defined_diagonal)
                 {
                     return (float)radius;
                 }
@@ -86,7 +86,7 @@ namespace RalmeTor.Core
         {
             get
             {
-                if (stiffnessComputationMode == beam_stiffness_computation_mode.computation_general)
+                if (stiffnessComputationMode == beam_stiffness_computation_mode.user_defined_diagonal)
                 {
                     return linearMass;
                 }

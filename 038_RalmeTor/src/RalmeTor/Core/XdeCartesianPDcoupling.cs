@@ -4,7 +4,6 @@ using UnityEngine;
 using Zenject;
 using RalmeTor.Core;
 using RalmeTor.Core.Component;
-using wamp_cs;
 
 namespace RalmeTor.Core
 {

@@ -48,7 +48,7 @@ namespace RalmeTor.Core
             {
                 materialA = materialA,
                 materialB = materialB,
-                type = type,
+                type = (xde_types.core.contact_type)type,
                 friction = friction,
                 radius = radius,
                 compliance = compliance

@@ -10,8 +10,8 @@ using xde_types.core;
 using RalmeTor.Core.Utils;
 using xde.unity.math;
 using RalmeTor.Core.Component;
+using XdeRendering;
 using xde.client;
-using RalmeTor.XdeRendering;
 #if UNITY_EDITOR
 using UnityEditor;
 #endif
@@ -209,7 +209,7 @@ namespace RalmeTor.Core
         {
             beamLength = 0;
             segmentLength = 0;
-            if (configurationType == wire_configuration.XDE_WIRE_TWO_POINTS)
+            if (configurationType == wire_configuration.wc_straight)
             {
                 if (referenceStartPosition != null && referenceEndPosition != null)
                 {
@@ -295,13 +295,13 @@ namespace RalmeTor.Core
 
             if (!customStartConfiguration)
             {
-                if (this.configurationType == xde_types.core.wire_configuration.XDE_WIRE_PREDEFINED)
+                if (this.configurationType == xde_types.core.wire_configuration.wc_positions)
                 {
                     graphicalPositions.positions.Clear();
                     foreach (var p in this.referenceConfiguration)
                         graphicalPositions.positions.Add(p);
                 }
-                else if (this.configurationType == xde_types.core.wire_configuration.XDE_WIRE_TWO_POINTS && referenceEndPosition != null && referenceStartPosition != null)
+                else if (this.configurationType == xde_types.core.wire_configuration.wc_straight && referenceEndPosition != null && referenceStartPosition != null)
                 {
                     Displacement[] positions = XdeFiniteElementWire.StraightConfig(referenceStartPosition.position, referenceEndPosition.position, this.nbNodes);
 
@@ -317,7 +317,7 @@ namespace RalmeTor.Core
                     graphicalPositions.positions.Add(p);
             }
 
-            if (customStartConfiguration || configurationType != wire_configuration.XDE_WIRE_TWO_POINTS)
+            if (customStartConfiguration || configurationType != wire_configuration.wc_straight)
             {
                 for (int i = 0; i < graphicalPositions.positions.Count; i++)
                 {
@@ -363,7 +363,7 @@ namespace RalmeTor.Core
                 {
                     this.startVelocities = new Vector3[0];
                 }
-                this.configurationType = xde_types.core.wire_configuration.XDE_WIRE_PREDEFINED;
+                this.configurationType = xde_types.core.wire_configuration.wc_positions;
                 UpdateRendering(true);
                 return true;
             }
@@ -432,17 +432,17 @@ namespace RalmeTor.Core
 
         public int GetAttachIndex(XdeCircularBeamAttach attach)
         {
-            if (attach.mode == beam_attach_mode.XDE_ATTACH_NODE)
+            if (attach.mode == beam_attach_mode.node_index)
                 return attach.nodeId;
-            else if (attach.mode == beam_attach_mode.XDE_ATTACH_BEGIN)
+            else if (attach.mode == beam_attach_mode.start_node)
                 return 0;
-            else if (attach.mode == beam_attach_mode.XDE_ATTACH_END)
+            else if (attach.mode == beam_attach_mode.end_node)
                 return nbNodes - 1;
-            else if (attach.mode == beam_attach_mode.XDE_ATTACH_PROPORTION)
+            else if (attach.mode == beam_attach_mode.proportion)
             {
                 return Mathf.Clamp(Mathf.RoundToInt(attach.proportion * (nbNodes - 1)), 0, nbNodes - 1);
             }
-            else if (attach.mode == beam_attach_mode.XDE_ATTACH_BODY)
+            else if (attach.mode == beam_attach_mode.closest)
             {
                 if (attach.body == null)
                     return -1;
@@ -466,7 +466,7 @@ namespace RalmeTor.Core
 
                     return i_index;
                 }
-                else if (configurationType == wire_configuration.XDE_WIRE_TWO_POINTS)
+                else if (configurationType == wire_configuration.wc_straight)
                 {
                     Vector3 normal = referenceEndPosition.position - referenceStartPosition.position;
                     Vector3 pointToStart = pos - referenceStartPosition.position;
@@ -622,7 +622,7 @@ namespace RalmeTor.Core
             Gizmos.color = color;
             Displacement world = Displacement.FromTransformWorld(transform);
 
-            if (configurationType == wire_configuration.XDE_WIRE_TWO_POINTS)
+            if (configurationType == wire_configuration.wc_straight)
             {
                 if (referenceStartPosition != null && referenceEndPosition != null)
                 {
@@ -633,7 +633,7 @@ namespace RalmeTor.Core
                     Debug.LogError("Xde Beam : missing start or end position");
                 }
             }
-            else if (configurationType == wire_configuration.XDE_WIRE_PREDEFINED && referenceConfiguration.Length > 1)
+            else if (configurationType == wire_configuration.wc_positions && referenceConfiguration.Length > 1)
             {
                 for (int i = 0; i < referenceConfiguration.Length - 1; i++)
                 {

@@ -8,7 +8,6 @@ using xde;
 using xde.unity;
 using xde.unity.math;
 
-using xde_types = xde.types;
 using xde_client = xde.client;
 
 using RalmeTor.Core.Component;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Zenject;
-using xde_types = xde.types;
 
  using xde;
 using xde.unity;

@@ -9,7 +9,6 @@ using RalmeTor.Core.Component;
 using xde.unity.math;
 using xde.unity.utils;
 
-using xde_types = xde.types;
 
 namespace RalmeTor.Core
 {

@@ -9,7 +9,6 @@ using xde;
 using xde.unity;
 
 using xde_math = xde.unity.math;
-using xde_types = xde.types;
 using xde_client = xde.client;
 
 using RalmeTor.Core.Component;

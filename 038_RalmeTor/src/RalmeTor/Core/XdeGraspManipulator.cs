@@ -5,7 +5,6 @@ using UnityEngine;
 using Zenject;
 
 using xde;
-using xde_types = xde.types;
 
 using xde.unity;
 using xde.unity.math;
@@ -515,7 +514,7 @@ namespace RalmeTor.Core
 			{
 				// An explicit offset is sent only in GRASP_OFFSET_DIRECT_SET mode; in any other
 				// mode the graspOffset field is ignored.
-				if (graspOffsetMode == xde_types.core.grasp_offset_mode.GRASP_OFFSET_DIRECT_SET)
+				if (graspOffsetMode == xde_types.core.grasp_offset_mode.CUSTOM)
 				{
 					success &= await m_component.SetGraspOffset (graspOffset.CastAndNormalize());
 				}

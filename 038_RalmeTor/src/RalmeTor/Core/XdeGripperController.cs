@@ -4,7 +4,6 @@ using Zenject;
 using xde;
 using xde.unity;
 using xde_client = xde.client;
-using xde_types = xde.types;
 
 namespace RalmeTor.Core
 {

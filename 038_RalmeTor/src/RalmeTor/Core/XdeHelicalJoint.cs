@@ -5,9 +5,7 @@ using Zenject;
 using xde;
 using xde.unity;
 
-using xde_types = xde.types;
 using xde_client = xde.client;
-using xde_edit = xde.edit;
 using xde.unity.math;
 
 using RalmeTor.Core.Component;

@@ -79,7 +79,7 @@ namespace RalmeTor.Core
                     return true;
                 }
 
-                if(ReductionStatus != ReductionStatus.UNKNOWN)
+                if(ReductionStatus != ReductionStatus.UNDECIDED)
                 {
                     return ReductionStatus == ReductionStatus.REDUCED;
                 }

@@ -368,7 +368,7 @@ namespace RalmeTor.Core
             if (Index(index1, index2) < matrix.Length)
                 return matrix[Index(index1, index2)];
             else
-                return new LayerInterInfo(interaction: LayerInteraction.None, monitoring: false);
+                return new LayerInterInfo(LayerInteraction.None, false);
         }
 
         /// <summary>
@@ -642,8 +642,8 @@ namespace RalmeTor.Core
 
                 LayerInterInfo val = matrix[i];
 
-                interaction.mode = val.interaction;
-                interaction.monitoring = val.monitoring ? monitoring_mode.enabled : monitoring_mode.disabled;
+                interaction.mode = (collision_mode)val.interaction;
+                interaction.monitoring = val.monitoring ? monitoring_mode.ACTIVE_MONITORING : monitoring_mode.NO_MONITORING;
 
                 interaction_list.interactions.Add(interaction);
             }
@@ -666,8 +666,8 @@ namespace RalmeTor.Core
             //matrix symmetrical between client and server : no transpoe
             for (int i = 0; i < count; ++i)
             {
-                var monitoring = (interution_list.interactions[i].monitoring == monitoring_mode.enabled) ? true : false;
-                matrix[i] = new LayerInterInfo(interution_list.interactions[i].mode, monitoring);
+                var monitoring = (interution_list.interactions[i].monitoring == monitoring_mode.ACTIVE_MONITORING) ? true : false;
+                matrix[i] = new LayerInterInfo((LayerInteraction)interution_list.interactions[i].mode, monitoring);
             }
 
             return o;

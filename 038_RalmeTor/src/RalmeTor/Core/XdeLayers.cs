@@ -125,26 +125,26 @@ namespace RalmeTor.Core
                     li2.layerA = i;
                     li2.layerB = j;
                     LayerInterInfo info = m_behaviour.GetLayerInteraction(i, j);
-                    if (info.interaction == LayerInteraction.No)
+                    if (info.interaction == LayerInteraction.None)
                     {
-                        li2.mode = xde_types.core.collision_mode.No;
+                        li2.mode = xde_types.core.collision_mode.NONE;
                     }
                     else if (info.interaction == LayerInteraction.Contact)
                     {
-                        li2.mode = xde_types.core.collision_mode.Contact;
+                        li2.mode = xde_types.core.collision_mode.CONTACT;
                     }
                     else
                     {
-                        li2.mode = xde_types.core.collision_mode.Inter;
+                        li2.mode = xde_types.core.collision_mode.INTERFERENCE;
                     }
 
                     if (info.monitoring)
                     {
-                        li2.monitoring = xde_types.core.monitoring_mode.On;
+                        li2.monitoring = xde_types.core.monitoring_mode.ACTIVE_MONITORING;
                     }
                     else
                     {
-                        li2.monitoring = xde_types.core.monitoring_mode.Off;
+                        li2.monitoring = xde_types.core.monitoring_mode.NO_MONITORING;
                     }
 
                     li.interactions.Add(li2);
@@ -222,26 +222,26 @@ namespace RalmeTor.Core
             LayerInterInfo info = m_behaviour.GetLayerInteraction(i, j);
             li.layerA = i;
             li.layerB = j;
-            if (info.interaction == LayerInteraction.No)
+            if (info.interaction == LayerInteraction.None)
             {
-                li.mode = xde_types.core.collision_mode.No;
+                li.mode = xde_types.core.collision_mode.NONE;
             }
             else if (info.interaction == LayerInteraction.Contact)
             {
-                li.mode = xde_types.core.collision_mode.Contact;
+                li.mode = xde_types.core.collision_mode.CONTACT;
             }
             else
             {
-                li.mode = xde_types.core.collision_mode.Inter;
+                li.mode = xde_types.core.collision_mode.INTERFERENCE;
             }
 
             if(info.monitoring)
             {
-                li.monitoring = xde_types.core.monitoring_mode.On;
+                li.monitoring = xde_types.core.monitoring_mode.ACTIVE_MONITORING;
             }
             else
             {
-                li.monitoring = xde_types.core.monitoring_mode.Off;
+                li.monitoring = xde_types.core.monitoring_mode.NO_MONITORING;
             }
             await m_icc.call_setInteractionModeAsync(li);
         }

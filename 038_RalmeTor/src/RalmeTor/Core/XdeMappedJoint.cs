@@ -20,7 +20,7 @@ namespace RalmeTor.Core
         [Inject]
         Component.UCMappedJoint m_component;
 
-        public xde_types.core.mapped_joint_type mappedType = xde_types.core.mapped_joint_type.rotatedMappedJoint;
+        public xde_types.core.mapped_joint_type mappedType = xde_types.core.mapped_joint_type.HINGE;
         public Vector3 axis = Vector3.right;
         public XdeUnitJoint controllingJoint = null;
         [InspectorButtonAttribute("AddPickAxisButton", "IsPickAxisButtonEnabled")]
@@ -160,11 +160,11 @@ namespace RalmeTor.Core
                 // A prismatic joint driving a rotated joint is scaled by Rad2Deg. Hinge and
                 // helical joints driving a translated joint use Deg2Rad, because their angles are
                 // in degrees. Every other pairing uses 1.
-                if (mappedType == mapped_joint_type.rotatedMappedJoint && controllingJoint as XdePrismaticJoint != null)
+                if (mappedType == mapped_joint_type.HINGE && controllingJoint as XdePrismaticJoint != null)
                     coeff = Mathf.Rad2Deg;
-                else if (mappedType == mapped_joint_type.translatedMappedJoint && controllingJoint as XdeHingeJoint != null)
+                else if (mappedType == mapped_joint_type.PRISMATIC && controllingJoint as XdeHingeJoint != null)
                     coeff = Mathf.Deg2Rad;
-                else if (mappedType == mapped_joint_type.translatedMappedJoint && controllingJoint as XdeHelicalJoint != null)
+                else if (mappedType == mapped_joint_type.PRISMATIC && controllingJoint as XdeHelicalJoint != null)
                     coeff = Mathf.Deg2Rad;
                 return coeff;
             }
@@ -240,7 +240,7 @@ namespace RalmeTor.Core
             {
                 // Rotated joints receive radians from the server and store degrees. Translated
                 // joints keep the raw value.
-                var angleToDeg = (mappedType == mapped_joint_type.rotatedMappedJoint) ? Mathf.Rad2Deg : 1.0f;
+                var angleToDeg = (mappedType == mapped_joint_type.HINGE) ? Mathf.Rad2Deg : 1.0f;
 
                 var angle = (double)o;
 

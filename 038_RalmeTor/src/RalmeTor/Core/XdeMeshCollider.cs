@@ -2,10 +2,7 @@ using xde_types;
 using xde.client;
 
 using UnityEngine;
-using Xde;
-using Xde_msgs;
 using ClientColliderComponent = xde.client.core.Collider;
-using CoreMeshComponent = xde.client.core.Mesh;
 using UnityMesh = UnityEngine.Mesh;
 using RalmeTor.Core.Component;
 

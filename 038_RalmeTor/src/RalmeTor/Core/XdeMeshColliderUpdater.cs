@@ -1,8 +1,6 @@
 using System;
 using System.Threading.Tasks;
-using Xde;
 using UnityEngine;
-using Xde_msgs;
 
 namespace RalmeTor.Core {
 	

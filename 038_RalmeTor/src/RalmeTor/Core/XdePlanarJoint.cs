@@ -1,16 +1,12 @@
 using System;
-using Xde;
 using UnityEngine;
+using xde.client;
 using xde.client.core;
 using System.Threading.Tasks;
-using Xde_msgs;
 using UnityComponentClass = RalmeTor.Core.Component.UCPlanarJoint;
 using RalmeTor.Core.Component;
 
 using vec_d = xde_types.vector_double;
-using trans_d = xde_types.transform_double;
-using rot_d = xde_types.rotation_double;
-using disp_d = xde_types.displacement_double;
 using mat_d = xde_types.matrix_double;
 
 namespace RalmeTor.Core {

@@ -2,10 +2,7 @@ using System;
 
 using UnityEngine;
 
-using Xde;
-using Xde_msgs;
 using xde.unity.math;
-using xde.client.manipulation;
 using UnityComponentClass = RalmeTor.Core.Component.UCPositionBasedManipulator;
 using RalmeTor.Core.Component;
 using System.Threading.Tasks;

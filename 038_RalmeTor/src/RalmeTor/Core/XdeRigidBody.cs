@@ -307,7 +307,7 @@ namespace RalmeTor.Core
         /// <summary>
         /// Walks up to the root and joins names root first, each followed by the separator.
         /// </summary>
-        public static string GetGameObjectPath(GameObject obj, char sep, string prefix, string suffix, int maxLength = 150)
+        public static string GetGameObjectPath(GameObject obj, char sep = '+', string prefix = "", string suffix = "", int maxLength = 150)
         {
             var path = new List<GameObject>();
             path.Add(obj);

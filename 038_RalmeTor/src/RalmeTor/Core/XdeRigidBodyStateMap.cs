@@ -98,6 +98,11 @@ namespace RalmeTor.Core
 
     public static class XdeRigidBodyStateMap
     {
+        /// <summary>
+        /// Update numbers of poses that come from no frame: a saved body state is applied as
+        /// update 0, before the frames (numbered from 1) of the next simulation.
+        /// </summary>
+        public enum XdeRigidBodyState { BodyState = 0 }
 
         static Dictionary<XdeRigidBody, XdeRigidBodyNode> nodeMap = new Dictionary<XdeRigidBody, XdeRigidBodyNode>();
 

@@ -52,7 +52,7 @@ namespace RalmeTor.Core
         /// Engine used
         [Header("Collision")]
         [Tooltip("Engine used")]
-        public collision_solver engine = collision_solver.COULOMB;
+        public collision_solver engine = collision_solver.LMD;
 
         [SerializeField, HideInInspector]
         public bool embedded = false;
@@ -66,7 +66,7 @@ namespace RalmeTor.Core
 
         /// Contact restitution mode
         [Tooltip("Contact restitution mode")]
-        public contact_restitution_mode contactMode = contact_restitution_mode.CRM_POST;
+        public contact_restitution_mode contactMode = contact_restitution_mode.NON_SMOOTH;
 
         /// Disregard interpenetration at startup
         [Tooltip("Disregard interpenetration at startup")]
@@ -80,7 +80,7 @@ namespace RalmeTor.Core
         public double angleTolerance = 0.05;
 
         /// Size of one side of a voxel cell (meters)
-        /// Only used when engine == collision_solver.VOXMAP 
+        /// Only used when engine == collision_solver.CDDIF 
         [SerializeField, HideInInspector]
         public double voxelSize = 0.02;
 
@@ -142,7 +142,7 @@ namespace RalmeTor.Core
 
         /// Auto Sleep Threshold (m/s)
         /// Below threshold all bodies go to sleep mode
-        /// Only used when engine == collision_solver.VOXMAP
+        /// Only used when engine == collision_solver.CDDIF
         [SerializeField, HideInInspector]
         public double autoSleepThreshold = 0.00001;
         
@@ -216,7 +216,7 @@ namespace RalmeTor.Core
         public double LMDThreshold {
             get {
                 if (obsoleteLMDThreshold != -1) {
-                    if (engine == collision_solver.VOXMAP) {
+                    if (engine == collision_solver.CDDIF) {
                         Debug.LogWarning("The variable LMDThreshold is now deprecated. Use LMDmax instead in the future. Note: LMDmax was just set to the last value of LMDThreshold.");
                         LMDmax = obsoleteLMDThreshold;
                     }
@@ -473,14 +473,14 @@ namespace RalmeTor.Core
         public void SetDefaultParameters()
         {
             switch (engine) {
-                case collision_solver.COULOMB:
-                    contactMode = contact_restitution_mode.CRM_POST;
+                case collision_solver.LMD:
+                    contactMode = contact_restitution_mode.NON_SMOOTH;
                     LMDmax = 0.02;
                     angleTolerance = 0.05;
                     contactPenaltyStiffness = 0.0;
                     break;
-                case collision_solver.VOXMAP:
-                    contactMode = contact_restitution_mode.CRM_PRE;
+                case collision_solver.CDDIF:
+                    contactMode = contact_restitution_mode.PENALTY;
                     voxelSize = 0.02;
                     LMDmax = 0.01;
                     contactPenaltyStiffness = 50000.0;
@@ -587,7 +587,7 @@ namespace RalmeTor.Core
 
         #region dynamic xdebehaviour instantiation/destruction
 
-        public T InstantiateXdeBehaviour<T>(GameObject go) where T : Component
+        public T InstantiateXdeBehaviour<T>(GameObject go) where T : UnityEngine.Component
         {
             var xdeB = go.AddComponent<T>();
             m_container.Inject(xdeB);

@@ -5,7 +5,6 @@ using RalmeTor.Core.Component;
 using xde.client;
 using xde_types.core;
 using XdeNetwork;
-using XSM;
 
 namespace RalmeTor.Core
 {

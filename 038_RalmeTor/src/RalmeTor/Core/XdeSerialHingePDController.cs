@@ -46,7 +46,7 @@ namespace RalmeTor.Core
         [Inject]
         private void Register()
         {
-            if (EnabledInHierarchy())
+            if (EnabledInHierarchy(this))
                 m_component.RegisterBehaviour(this);
         }
 

@@ -25,7 +25,7 @@ namespace RalmeTor.Core
         [Inject]
         private void Register()
         {
-            if (EnabledInHierarchy())
+            if (EnabledInHierarchy(this))
                 m_component.RegisterBehaviour(this);
 
             // Connected starts as the start-up wish, before any connection has actually been made.

@@ -6,18 +6,15 @@ using System.IO;
 
 
 using almedor;
-using xde_component;
+using RalmeTor.Core.Component;
 using xde_types;
 using almedor.serialization.msgpack;
 
-using libxsm_cs;
-using xde_sdk_cs;
 using Zenject;
 using System.Collections.Concurrent;
 using Vector3 = UnityEngine.Vector3;
 using Quaternion = UnityEngine.Quaternion;
 using System.Threading.Tasks;
-using Unity.Collections.LowLevel.Unsafe;
 
 
 namespace RalmeTor.Core

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using xde;
-using xde.resolve;
 
 namespace RalmeTor.Core
 {

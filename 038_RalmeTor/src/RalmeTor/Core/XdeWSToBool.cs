@@ -1,6 +1,5 @@
 using UnityEngine;
 using xde.client.core;
-using xde.events;
 using RalmeTor.Core.Component;
 using Zenject;
 

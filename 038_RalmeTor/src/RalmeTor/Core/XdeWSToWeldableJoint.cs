@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using UnityEngine;
 using xde.client.core;
-using xde.events;
 using RalmeTor.Core.Component;
 using Zenject;
 

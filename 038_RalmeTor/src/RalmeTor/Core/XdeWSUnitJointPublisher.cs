@@ -51,7 +51,7 @@ namespace RalmeTor.Core {
             xdeScene.SimulationStateChangedEvent -= new XdeScene.SimulationStateChangedHandler(SimulationStateChangedEvent);
         }
 
-        private void SimulationStateChangedEvent(xde.events.SIMULATION_STATE state) {
+        private void SimulationStateChangedEvent(SIMULATION_STATE state) {
             // forceRefresh posts the current state even if it has not flipped, so the service
             // resyncs after a reset or state load.
             PostData(true);

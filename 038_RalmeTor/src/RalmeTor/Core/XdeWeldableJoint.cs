@@ -2,7 +2,6 @@ using System.Collections;
 using System.Threading.Tasks;
 using UnityEngine;
 using xde.client.core;
-using xde.events;
 using xde.unity.math;
 using RalmeTor.Core.Component;
 using Zenject;

@@ -458,7 +458,7 @@ namespace RalmeTor.Core
                         {
                             var sstate = await stateSaver.SaveStateToMemoryAsync("Stop physic");
                             var sstate2 = XdeStateSaver.LoadStateFromMemory(sstate);
-                            XdeStateSaver.ApplyState(sstate2, apply_anyway: true);
+                            XdeStateSaver.ApplyState(sstate2, true);
                         }
                         m_auto_reduction.ResetReduction();
 
@@ -737,7 +737,7 @@ namespace RalmeTor.Core
         /// Reentrant lock; only the outermost call contacts the server. When toplevel is true, the
         /// call refuses if any lock is already held. The count grows only when the lock succeeds.
         /// </summary>
-        public async Task<bool> LockPhysic(bool toplevel)
+        public async Task<bool> LockPhysic(bool toplevel = false)
         {
             if (toplevel && lockLevel > 0) return false;
             int rv = 0;

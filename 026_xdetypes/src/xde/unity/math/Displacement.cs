@@ -72,6 +72,7 @@ namespace xde.unity.math
                 && l.rotation.x == r.rotation.x && l.rotation.y == r.rotation.y && l.rotation.z == r.rotation.z && l.rotation.w == r.rotation.w;
         }
         public static bool operator !=(Displacement l, Displacement r) { return !(l == r); }
+        public Displacementd CastAndNormalize() { return Displacementd.CastAndNormalize(this); }
     }
 
     /// <summary>
@@ -136,6 +137,7 @@ namespace xde.unity.math
         {
             return new Displacement(d.position, Quaterniond.Normalize(d.rotation));
         }
+        public static implicit operator Displacement(Displacementd d) { return CastAndNormalize(d); }
 
         public static Displacementd FromTransformWorld(Transform t) { return new Displacementd(t.position, t.rotation); }
         public static Displacementd FromTransformLocal(Transform t) { return new Displacementd(t.localPosition, t.localRotation); }

@@ -3,7 +3,6 @@ using UnityEngine;
 using xde;
 using xde_types;
 using xde_types.core;
-using xde.core;
 using almedor;
 
 namespace RalmeTor.Core.Collision

@@ -7,6 +7,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Zenject;
 using xde_types;
+using core = xde_types.core;
 using xde_sdk_unity_component_cs = RalmeTor.Core.Component;
 
 namespace RalmeTor.Core.Collision {
@@ -88,7 +89,7 @@ namespace RalmeTor.Core.Collision {
         public void CopyGroupRules(XdeCollisionGroup from, XdeCollisionGroup to) {
             List<CGInfo> newInfos = new List<CGInfo>();
             foreach (CGInfo ci in infos) {
-                if (ci.mode != core.collision_mode.no_interaction) {
+                if (ci.mode != core.collision_mode.NONE) {
                     XdeCollisionGroup other = null;
 
                     if (ci.groupA == from) other = ci.groupB;
@@ -262,7 +263,7 @@ namespace RalmeTor.Core.Collision {
                 CGInfo defaultInfo = new CGInfo();
                 defaultInfo.groupA = defaultGroup;
                 defaultInfo.groupB = defaultGroup;
-                defaultInfo.mode = core.collision_mode.contact;
+                defaultInfo.mode = core.collision_mode.CONTACT;
                 crule.infos = new List<CGInfo>();
                 crule.infos.Add(defaultInfo);
             }
@@ -362,7 +363,7 @@ namespace RalmeTor.Core.Collision {
                 return InteractionMatrix[I, J];
             }
 
-            return core.collision_mode.no_interaction;
+            return core.collision_mode.NONE;
         }
 
         public core.collision_mode GetMode(XdeCollisionGroup groupA, XdeCollisionGroup groupB) {
@@ -377,7 +378,7 @@ namespace RalmeTor.Core.Collision {
                     return GetMode(I, J);
                 }
                 else
-                    return core.collision_mode.no_interaction;
+                    return core.collision_mode.NONE;
             }
             else
                 return GetModeRaw(groupA, groupB);
@@ -395,7 +396,7 @@ namespace RalmeTor.Core.Collision {
                     }
                 }
             }
-            return core.collision_mode.no_interaction;
+            return core.collision_mode.NONE;
         }
 
         /// <summary>
@@ -925,8 +926,8 @@ namespace RalmeTor.Core.Collision {
         public float compliance;
 
         public ContactInfo() {
-            frictionLaw = core.contact_friction_law.merge_min;
-            normalLaw = core.contact_normal_law.merge_min;
+            frictionLaw = core.contact_friction_law.FNone;
+            normalLaw = core.contact_normal_law.NSignorini;
         }
         public ContactInfo(ContactInfo ci) {
             frictionLaw = ci.frictionLaw;

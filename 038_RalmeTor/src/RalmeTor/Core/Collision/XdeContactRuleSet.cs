@@ -100,8 +100,8 @@ namespace RalmeTor.Core.Collision
 				ContactInfo info = new ContactInfo();
 				info.materialA = mat;
 				info.materialB = mat;
-				info.frictionLaw = xde_types.core.contact_friction_law.FRICTION_COULOMB_REGULARIZED;
-				info.normalLaw = xde_types.core.contact_normal_law.CONTACT_NORMAL_HERTZ_HUNT_CROSSLEY;
+				info.frictionLaw = xde_types.core.contact_friction_law.FCoulomb;
+				info.normalLaw = xde_types.core.contact_normal_law.NCompliant;
         
 				info.frictionFactor = 0.2f;
 				info.radius = 0.0f;

@@ -4,7 +4,6 @@ using xde.client;
 using xde.client.core;
 using xde.unity.math;
 using RalmeTor.Core.Component;
-using RalmeTor.Core.Component.Multi;
 
 namespace RalmeTor.Core.Component
 {
@@ -43,9 +42,9 @@ namespace RalmeTor.Core.Component
         }
     }
 
-    public class JointComponent
+    public static class JointComponent
     {
-        public static void ConfigureJoint(IJointComponent ijc, bool playMode)
+        public static void ConfigureJoint(this IJointComponent ijc, bool playMode)
         {
             // Throws if the behaviour is not an XdeJoint.
             var joint = ijc.GetBehaviour() as XdeJoint;
@@ -89,7 +88,7 @@ namespace RalmeTor.Core.Component
 
             var reductionStatus = joint.ReductionStatus;
 
-            if (reductionStatus == ReductionStatus.AUTO)
+            if (reductionStatus == ReductionStatus.UNDECIDED)
             {
                 Debug.LogWarning("auto reduction hasn't settled on joint " + joint.name +
                                  ", switching to not reduced if possible");
@@ -119,8 +118,8 @@ namespace RalmeTor.Core.Component
             // The reduction flag read back is pinned as an ALWAYS mode, so auto reduction does not
             // switch it again.
             joint.reductionMode = cjoint.p_reduced
-                ? ReductionMode.ALWAYS_REDUCED
-                : ReductionMode.ALWAYS_NOT_REDUCED;
+                ? ReductionMode.REDUCED
+                : ReductionMode.NOT_REDUCED;
 
             joint.ReductionStatus = cjoint.p_reduced
                 ? ReductionStatus.REDUCED

@@ -28,7 +28,7 @@ namespace RalmeTor.Core.Component
       get { return m_client; }
     }
 
-    public async Task<bool> InitializeServerConnection(XdeClient client)
+    public async Task<bool> InitializeServerConnection(XdeClient client = null)
     {
       try
       {
@@ -210,7 +210,7 @@ namespace RalmeTor.Core.Component
       return success;
     }
 
-    public void EndResolveComponentsClientSide(IUnityEditorComponent[] references)
+    public void EndResolveComponentsClientSide(IUnityEditorComponent[] references = null)
     {
       if (references != null)
       {

@@ -6,7 +6,6 @@ using UnityEngine;
 using xde_types;
 using xde_types.core;
 using xde.unity.math;
-using xde.unity.devices;
 namespace RalmeTor.Core.Component
 {
     /// <summary>

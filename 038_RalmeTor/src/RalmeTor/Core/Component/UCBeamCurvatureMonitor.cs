@@ -5,10 +5,8 @@ using xde_types;
 
 using BaseUCBeamCurvatureMonitor=xde.client.core.BeamCurvatureMonitor;
 using ICC_vector_vector3d=xde_types.vector_vector3d;
-using ICC_beam_curvature=xde_types.beam_curvature;
 using ICC_beam_state=xde_types.core.beam_state;
 using ICC_xde_vector_vector3d=xde_types.xde_vector_vector3d;
-using ICC_xde_beam_curvature=xde_types.xde_beam_curvature;
 
 namespace RalmeTor.Core.Component
 {

@@ -5,7 +5,6 @@ using xde.client;
 using xde.unity.math;
 using UnityEngine;
 
-using ICC_axisval=xde_types.joint_limits;
 
 namespace RalmeTor.Core.Component
 {

@@ -6,7 +6,6 @@ using xde.unity.math;
 using xde_types;
 using xde_types.core;
 using RalmeTor.Core.Monitoring;
-using RalmeTor.Core.XdeLang;
 using XdeNetwork;
 using Zenject;
 
@@ -49,7 +48,7 @@ namespace RalmeTor.Core.Component
 			}
 			m_icc.p_damping_coeff = beamMaterial.damping;
 			m_icc.p_stiffness_computation_mode = beamMaterial.stiffnessComputationMode;
-			if (beamMaterial.stiffnessComputationMode == beam_stiffness_computation_mode.stiffnesses_from_material_properties)
+			if (beamMaterial.stiffnessComputationMode == beam_stiffness_computation_mode.material_layers)
 			{
 				m_icc.p_linear_mass = beamMaterial.LinearMass;
 				if (beamMaterial.composition != null && beamMaterial.composition.Length != 0)
@@ -88,17 +87,17 @@ namespace RalmeTor.Core.Component
 			// converted to displacements before the type is read below.
 			if ((int)m_behaviour.configurationType == Enum.GetNames(typeof(beam_configuration)).Length)
 			{
-				Debug.LogWarning((object)"Deprecation warning : configuration type positions has been removed, converting it to displacements", (object)((UnityEngine.Component)behaviour).gameObject);
+				Debug.LogWarning((object)"Deprecation warning : configuration type positions has been removed, converting it to displacements", ((UnityEngine.Component)behaviour).gameObject);
 				m_behaviour.ConvertPositionsConfig();
 			}
 			m_icc.p_configuration_type = behaviour.configurationType;
-			if (behaviour.configurationType == beam_configuration.straight_beam)
+			if (behaviour.configurationType == beam_configuration.straight)
 			{
 				m_icc.p_reference_start = behaviour.referenceStartPosition.position;
 				m_icc.p_reference_end = behaviour.referenceEndPosition.position;
 				m_icc.p_nb_nodes = behaviour.straightBeamNbNodes;
 			}
-			else if (behaviour.configurationType == beam_configuration.custom_configuration)
+			else if (behaviour.configurationType == beam_configuration.displacements)
 			{
 				m_icc.p_reference_displacements.positions.Clear();
 				for (int j = 0; j < behaviour.referenceConfiguration.Length; j++)
@@ -117,12 +116,12 @@ namespace RalmeTor.Core.Component
 			{
 				// The start configuration must have the same node count as the reference. On a
 				// mismatch the custom start is dropped and the default start is used.
-				if (behaviour.configurationType == beam_configuration.straight_beam && behaviour.straightBeamNbNodes != behaviour.startConfiguration.Length)
+				if (behaviour.configurationType == beam_configuration.straight && behaviour.straightBeamNbNodes != behaviour.startConfiguration.Length)
 				{
 					Debug.LogError((object)("XdeBeam : Start configuration should have " + behaviour.straightBeamNbNodes + " nodes. Ignoring"));
 					flag = false;
 				}
-				if (behaviour.configurationType == beam_configuration.custom_configuration && behaviour.referenceConfiguration.Length != behaviour.startConfiguration.Length)
+				if (behaviour.configurationType == beam_configuration.displacements && behaviour.referenceConfiguration.Length != behaviour.startConfiguration.Length)
 				{
 					Debug.LogError((object)("XdeBeam : Start configuration should have " + behaviour.referenceConfiguration.Length + " nodes. Ignoring"));
 					flag = false;

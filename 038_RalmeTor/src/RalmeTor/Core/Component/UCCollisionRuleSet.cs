@@ -8,7 +8,6 @@ using xde.unity;
 using xde_types;
 using xde_types.core;
 using xde.unity.math;
-using Unity.XDE;
 using RalmeTor.Core.Collision;
 using System.Threading.Tasks;
 
@@ -211,7 +210,7 @@ namespace RalmeTor.Core.Component
             {
                 for (int j = 0; j <= i; j++)
                 {
-                    if (matrix[i, j] != collision_mode.COLLISION_DISABLED)
+                    if (matrix[i, j] != collision_mode.NONE)
                     {
                         group_interaction ginteraction = xde_group_interaction.default_value();
                         ginteraction.groupA = i;

@@ -37,13 +37,13 @@ namespace RalmeTor.Core.Component
             m_icc.p_damping_coeff = mat.damping;
 
             // Only DIRECT maps to DIRECT; every other beam mode is sent as COMPUTE.
-            var smode = mat.stiffnessComputationMode == beam_stiffness_computation_mode.DIRECT ?
-                wire_stiffness_computation_mode.DIRECT :
-                wire_stiffness_computation_mode.COMPUTE;
+            var smode = mat.stiffnessComputationMode == beam_stiffness_computation_mode.material_layers ?
+                wire_stiffness_computation_mode.ws_young :
+                wire_stiffness_computation_mode.ws_axial_stiffness;
 
             m_icc.p_stiffness_computation_mode = smode;
             m_icc.p_radius = mat.Radius;
-            if (smode == wire_stiffness_computation_mode.DIRECT)
+            if (smode == wire_stiffness_computation_mode.ws_young)
             {
                 m_icc.p_linear_mass = mat.LinearMass;
                 // DIRECT mode reads Young's modulus from exactly one layer; zero or several layers
@@ -71,13 +71,13 @@ namespace RalmeTor.Core.Component
             // turned into world frame with this displacement.
             var H_w_se3 = xde.unity.math.Displacement.FromTransformWorld(m_behaviour.transform);
             m_icc.p_configuration_type = m_behaviour.configurationType;
-            if (m_behaviour.configurationType == wire_configuration.CONTROL_POINTS)
+            if (m_behaviour.configurationType == wire_configuration.wc_straight)
             {
                 m_icc.p_reference_start = m_behaviour.referenceStartPosition.position;
                 m_icc.p_reference_end = m_behaviour.referenceEndPosition.position;
                 m_icc.p_nb_nodes = m_behaviour.nbNodes;
             }
-            else if (m_behaviour.configurationType == wire_configuration.REFERENCE)
+            else if (m_behaviour.configurationType == wire_configuration.wc_positions)
             {
                 // Clearing first keeps repeated Configure calls from adding the reference points
                 // twice.
@@ -96,7 +96,7 @@ namespace RalmeTor.Core.Component
 
             if (m_behaviour.customStartConfiguration)
             {
-                if (m_behaviour.configurationType == wire_configuration.CONTROL_POINTS)
+                if (m_behaviour.configurationType == wire_configuration.wc_straight)
                 {
                     // In CONTROL_POINTS mode the start configuration must give one position per
                     // node.
@@ -106,7 +106,7 @@ namespace RalmeTor.Core.Component
                         boolCustomStart = false;
                     }
                 }
-                if (m_behaviour.configurationType == wire_configuration.REFERENCE)
+                if (m_behaviour.configurationType == wire_configuration.wc_positions)
                 {
                     // In REFERENCE mode the start configuration must match the reference
                     // configuration point for point.

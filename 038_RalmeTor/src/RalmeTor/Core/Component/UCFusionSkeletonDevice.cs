@@ -7,8 +7,6 @@ using xde.unity;
 using UnityEngine;
 using xde_types;
 using xde.unity.math;
-using xde.unity.devices;
-using xde_types_json;
 
 namespace RalmeTor.Core.Component
 {

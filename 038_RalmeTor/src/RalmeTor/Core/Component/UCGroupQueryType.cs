@@ -7,7 +7,6 @@ using xde.unity;
 using xde_types;
 using xde_types.core;
 using xde.unity.math;
-using Unity.XDE;
 using RalmeTor.Core.Collision;
 namespace RalmeTor.Core.Component
 {

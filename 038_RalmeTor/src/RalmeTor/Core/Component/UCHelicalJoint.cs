@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using UnityEngine;
 using xde.client;
 using xde.client.core;
-using RalmeTor.Core.Logging;
 using Joint = xde.client.core.Joint;
 
 namespace RalmeTor.Core.Component
@@ -13,7 +12,7 @@ namespace RalmeTor.Core.Component
     /// Bridges a helical joint behaviour to its simulation component; angles are entered in degrees
     /// and sent to the simulation in radians.
     /// </summary>
-    public class UCHelicalJoint : UnityComponent<HelicalJoint, XdeHelicalJoint>, IUnitJointComponent
+    public class UCHelicalJoint : UnityComponent<HelicalJoint, XdeHelicalJoint>, IUnitJointComponent, IUnityEditorComponent
     {
         public Joint Joint => m_icc;
         public UnitJoint UnitJoint => m_icc;

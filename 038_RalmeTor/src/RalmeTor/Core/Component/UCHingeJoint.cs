@@ -4,7 +4,6 @@ using UnityEngine;
 using xde.client;
 using xde.client.core;
 using xde.unity.math;
-using RalmeTor.Core.Logging;
 using Joint = xde.client.core.Joint;
 using HingeJoint = xde.client.core.HingeJoint;
 
@@ -15,7 +14,7 @@ namespace RalmeTor.Core.Component
     /// Bridges a hinge joint behaviour to its simulation component; the setup mirrors the helical
     /// joint, but limits sit inside p_limits.
     /// </summary>
-    public class UCHingeJoint : UnityComponent<HingeJoint, XdeHingeJoint>, IUnitJointComponent
+    public class UCHingeJoint : UnityComponent<HingeJoint, XdeHingeJoint>, IUnitJointComponent, IUnityEditorComponent
     {
         public Joint Joint => m_icc;
         public UnitJoint UnitJoint => m_icc;

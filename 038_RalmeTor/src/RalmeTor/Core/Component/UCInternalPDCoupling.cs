@@ -4,7 +4,6 @@ using UnityEngine;
 using xde.client;
 using xde.client.core;
 using xde.unity.math;
-using RalmeTor.Core.Logging;
 
 namespace RalmeTor.Core.Component
 {

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using UnityEngine;
 using xde.client.core;
 using xde.unity.math;
-using RalmeTor.Core.Logging;
 
 namespace RalmeTor.Core.Component
 {

@@ -1,7 +1,6 @@
 using UnityEngine;
 using xde.client.core;
 using xde.unity.math;
-using RalmeTor.Core.Logging;
 
 namespace RalmeTor.Core.Component
 {

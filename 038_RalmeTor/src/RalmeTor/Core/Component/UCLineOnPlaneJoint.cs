@@ -3,7 +3,6 @@ using UnityEngine;
 using xde.client;
 using xde.client.core;
 using xde.unity.math;
-using RalmeTor.Core.Logging;
 using xde_types;
 using Joint = xde.client.core.Joint;
 
@@ -14,7 +13,7 @@ namespace RalmeTor.Core.Component
     /// Line-on-plane joint: the plane is spanned by U and V from the transform's right and forward
     /// axes, and the line lies at an angle within that plane.
     /// </summary>
-    public class UCLineOnPlaneJoint : UnityComponent<LineOnPlaneJoint, XdeLineOnPlaneJoint>, IJointComponent
+    public class UCLineOnPlaneJoint : UnityComponent<LineOnPlaneJoint, XdeLineOnPlaneJoint>, IJointComponent, IUnityEditorComponent
     {
         public Joint Joint => m_icc;
         public override void Configure()

@@ -14,7 +14,7 @@ namespace RalmeTor.Core.Component
     /// Unity-side wrapper that pushes an XdeMappedJoint's settings to the server MappedJoint and
     /// converts positions between the two unit conventions.
     /// </summary>
-    public class UCMappedJoint : UnityComponent<MappedJoint, XdeMappedJoint>, IJointComponent
+    public class UCMappedJoint : UnityComponent<MappedJoint, XdeMappedJoint>, IJointComponent, IUnityEditorComponent
     {
         public Joint Joint {  get { return m_icc; } }
 

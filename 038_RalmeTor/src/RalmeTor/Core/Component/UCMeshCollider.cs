@@ -7,7 +7,6 @@ using xde.client.core;
 using xde;
 using xde.unity.math;
 using xde_types;
-using wamp_cs;
 
 namespace RalmeTor.Core.Component
 {
@@ -15,7 +14,7 @@ namespace RalmeTor.Core.Component
     /// Server collider built from a Unity mesh and attached either to a rigid body or to a parent
     /// collider.
     /// </summary>
-    public class UCMeshCollider : UnityComponent<xde.client.core.Collider, XdeMeshCollider>
+    public class UCMeshCollider : UnityComponent<xde.client.core.Collider, XdeMeshCollider>, IMeshComponent, IUnityEditorComponent
     {
         public int VertexCount
         {

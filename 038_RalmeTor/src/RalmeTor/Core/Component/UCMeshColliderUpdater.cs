@@ -1,6 +1,5 @@
 using System.Threading.Tasks;
 using UnityEngine;
-using wamp_cs;
 using xde;
 using xde.unity.math;
 using xde_types;

@@ -9,7 +9,6 @@ using xde.unity;
 using xde_types;
 using xde_types.core;
 using xde.unity.math;
-using Unity.XDE;
 using RalmeTor.Core.Collision;
 using RalmeTor.Core.Collision.Monitoring;
 
@@ -41,7 +40,7 @@ namespace RalmeTor.Core.Component
             // component id, so a body outside every collision group cannot be monitored and throws
             // below.
             Dictionary<XdeBody, int> bodyRefs = collisionRuleSet.RuleSet.BodyIdMap;
-            if (m_behaviour.filter == xde_types.core.monitoring_filter.XDE_MONITOR_BODY) {
+            if (m_behaviour.filter == xde_types.core.monitoring_filter.MONITORING_BODY) {
                 foreach(XdeBody body in m_behaviour.bodies)
                 {
                     // Disabled bodies are skipped silently rather than treated as unreferenced, so
@@ -64,7 +63,7 @@ namespace RalmeTor.Core.Component
 
             //bodypairs
 
-            if (m_behaviour.filter == monitoring_filter.XDE_MONITOR_BODYPAIR)
+            if (m_behaviour.filter == monitoring_filter.MONITORING_BODY_BODY)
             {
                 foreach (XdeCollisionGroupsMonitor.BodyPair pair in m_behaviour.bodyPairs)
                 {
@@ -93,7 +92,7 @@ namespace RalmeTor.Core.Component
 
             //groups
             var groupRefs = collisionRuleSet.GroupIdMap;
-            if (m_behaviour.filter == xde_types.core.monitoring_filter.XDE_MONITOR_GROUP)
+            if (m_behaviour.filter == xde_types.core.monitoring_filter.MONITORING_GROUP)
             {
                 foreach(XdeCollisionGroup group in m_behaviour.groups)
                 {
@@ -115,7 +114,7 @@ namespace RalmeTor.Core.Component
 
 
             //groupPairs
-            if (m_behaviour.filter == xde_types.core.monitoring_filter.XDE_MONITOR_GROUPPAIR)
+            if (m_behaviour.filter == xde_types.core.monitoring_filter.MONITORING_GROUP_GROUP)
             {
                 foreach (XdeCollisionGroupsMonitor.GroupPair pair in m_behaviour.groupPairs)
                 {
@@ -201,7 +200,7 @@ namespace RalmeTor.Core.Component
                 Body body2 = m_manager.Client.getComponent(cinterf.body2) as Body;
                 i_info.body2 = m_manager.GetBody(body2);
                 for (int j = 0; j < cinterf.meshes.Count; j++) {
-                    Collider meshc = m_manager.Client.getComponent(cinterf.meshes[j]) as Collider;
+                    xde.client.core.Collider meshc = m_manager.Client.getComponent(cinterf.meshes[j]) as xde.client.core.Collider;
                     // Meshes that do not resolve to a known collider are dropped, so meshes can
                     // hold fewer entries than the event lists.
                     if (meshc != null) {

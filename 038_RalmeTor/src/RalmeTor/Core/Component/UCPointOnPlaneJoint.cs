@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using System.Threading.Tasks;
-using RalmeTor.Core.Behaviour;
 using xde.client;
 
 namespace RalmeTor.Core.Component

@@ -1,5 +1,4 @@
 using UnityEngine;
-using RalmeTor.Core.Behaviour;
 using RalmeTor.Core.Monitoring;
 using xde.client.core;
 using xde.unity.math;

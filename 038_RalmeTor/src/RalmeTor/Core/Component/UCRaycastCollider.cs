@@ -1,5 +1,4 @@
 using UnityEngine;
-using RalmeTor.Core.Behaviour;
 
 namespace RalmeTor.Core.Component
 {

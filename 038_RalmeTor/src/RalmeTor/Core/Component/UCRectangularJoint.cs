@@ -11,7 +11,7 @@ namespace RalmeTor.Core.Component
     /// Two-axis sliding joint: axes U and V are the local right and up directions of the
     /// configuration transform, sent in the parent body's frame when there is one.
     /// </summary>
-    public class UCRectangularJoint : UnityComponent<RectangularJoint, XdeRectangularJoint>, IJointComponent
+    public class UCRectangularJoint : UnityComponent<RectangularJoint, XdeRectangularJoint>, IJointComponent, IUnityEditorComponent
     {
         public Joint Joint => m_icc;
 

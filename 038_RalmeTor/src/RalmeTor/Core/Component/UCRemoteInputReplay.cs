@@ -9,7 +9,6 @@ using xde.client;
 using xde.client.core;
 using xde_types;
 using System.Diagnostics;
-using xde.client.xsm;
 using xde.unity.utils;
 
 namespace RalmeTor.Core.Component

@@ -1,6 +1,6 @@
 using System;
 using System.Threading.Tasks;
-using RalmeTor.XdeNetwork;
+using XdeNetwork;
 using xde.client;
 using xde.client.core;
 using xde.unity.utils;
@@ -15,7 +15,7 @@ namespace RalmeTor.Core.Component {
     /// read-back, cached inertia queries and manipulator-driven state changes.
     /// </summary>
     public class UCRigidBody : UnityComponent<RigidBody, XdeRigidBody>,
-        IBodyComponent
+        IBodyComponent, IUnityEditorComponent
     {
         private static XdeScene scene;
         [Inject]
@@ -368,7 +368,7 @@ namespace RalmeTor.Core.Component {
         public Task CreateInNoPlayModeAsync(XdeClient client)
         {
             noplaymode = true;
-            m_icc = (RigidBody)client.CreateComponent(RigidBody.Type);
+            m_icc = (RigidBody)client.CreateComponent(xde.client.core.RigidBody.Type);
             return Task.FromResult(0);
         }
 

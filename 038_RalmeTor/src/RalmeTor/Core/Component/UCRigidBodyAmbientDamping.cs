@@ -1,5 +1,4 @@
 using System.Threading.Tasks;
-using xde_types.core.component.rigidbody_ambient_damping;
 
 namespace RalmeTor.Core.Component
 {

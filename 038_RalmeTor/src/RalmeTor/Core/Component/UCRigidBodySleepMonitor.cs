@@ -1,5 +1,4 @@
 using RalmeTor.Core.Monitoring;
-using xde_types.core.component.rigidbody_sleep_monitor;
 
 namespace RalmeTor.Core.Component
 {

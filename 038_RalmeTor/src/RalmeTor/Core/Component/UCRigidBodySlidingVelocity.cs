@@ -1,4 +1,3 @@
-using xde_types.core.component.rigidbody_sliding_velocity;
 
 namespace RalmeTor.Core.Component
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 //--- remote ICC ----
-using xde_types.core.component.serial_hinge2;
 using static RalmeTor.Core.XdeSuperBehaviour;
 
 
@@ -12,7 +11,7 @@ namespace RalmeTor.Core.Component
 	/// </summary>
 	[UnityEngine.DisallowMultipleComponent]
     [UnityEngine.RequireComponent(typeof(XdeJointChild2))]
-    public class UCSerialHinge2 : UnityComponent<xde.client.core.SerialHinge2, XdeSerialHinge2>, ISerialHingeComponent
+    public class UCSerialHinge2 : UnityComponent<xde.client.core.SerialHinge2, XdeSerialHinge2>, ISerialHingeComponent, IUnityEditorComponent
     {
         /// <summary>
         /// Exposes the remote joint so monitors and controllers can target it through

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 //--- remote ICC ----
-using xde_types.core.component.serial_hinge3;
 using static RalmeTor.Core.XdeSuperBehaviour;
 
 namespace RalmeTor.Core.Component
@@ -11,7 +10,7 @@ namespace RalmeTor.Core.Component
     /// </summary>
     [UnityEngine.DisallowMultipleComponent]
     [UnityEngine.RequireComponent(typeof(XdeJointChild2))]
-    public class UCSerialHinge3 : UnityComponent<xde.client.core.SerialHinge3, XdeSerialHinge3>, ISerialHingeComponent
+    public class UCSerialHinge3 : UnityComponent<xde.client.core.SerialHinge3, XdeSerialHinge3>, ISerialHingeComponent, IUnityEditorComponent
     {
         /// <summary>
         /// Exposes the remote joint so monitors and controllers can target it through

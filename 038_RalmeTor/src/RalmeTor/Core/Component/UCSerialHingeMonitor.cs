@@ -1,6 +1,4 @@
 using RalmeTor.Core.Monitoring;
-using xde_types.core.component.serial_hinge_monitor;
-using xde_types.vector_serial_hinge_dof;
 
 namespace RalmeTor.Core.Component
 {

@@ -1,8 +1,6 @@
 using System.Threading.Tasks;
 using RalmeTor.Core.Monitoring;
 using xde_types;
-using xde_types.core.component.serial_hinge_pd_controller;
-using xde_types.vector_serial_hinge_dof;
 
 namespace RalmeTor.Core.Component
 {

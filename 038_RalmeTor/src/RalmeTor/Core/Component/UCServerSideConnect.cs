@@ -1,6 +1,4 @@
 using System.Threading.Tasks;
-using xde_types.core.component.rigid_body_monitor;
-using xde_types.core.component.server_side_connect;
 
 namespace RalmeTor.Core.Component
 {

@@ -1,9 +1,7 @@
 using System.Threading.Tasks;
 using UnityEngine;
 using RalmeTor.Core.Device;
-using xde.client.core.skeleton;
 using xde.unity.math;
-using xde_types.core.component.skeleton_tracker;
 
 namespace RalmeTor.Core.Component
 {

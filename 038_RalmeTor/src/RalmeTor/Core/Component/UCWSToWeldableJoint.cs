@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using xde.client.core;
-using xde.unity.app;
 using almedor;
 
 namespace RalmeTor.Core.Component

@@ -1,7 +1,6 @@
 using UnityEngine;
 using xde.client;
 using xde.client.core;
-using xde.unity.app;
 
 namespace RalmeTor.Core.Component
 {

@@ -1,14 +1,11 @@
 using UnityEngine;
 using System.Collections.Generic;
-using xde.unity.app;
 using System;
 using xde.client.core;
 using System.Threading.Tasks;
 using xde.client;
 using RalmeTor.Core.Collision;
 using xde_types.core;
-using xde_common_service;
-using RalmeTor.Core.AppData;
 using almedor;
 
 namespace RalmeTor.Core.Component
@@ -20,7 +17,7 @@ namespace RalmeTor.Core.Component
   /// <remarks>See the corresponding client object \c WeldableJoint for more
   /// details
   /// </remarks>
-  public class UCWeldableJoint : UnityComponent<WeldableJoint, XdeWeldableJoint>, IJointComponent
+  public class UCWeldableJoint : UnityComponent<WeldableJoint, XdeWeldableJoint>, IJointComponent, IUnityEditorComponent
   {
     /// <summary>
     /// All weldable joints share one Welder as their controller; the count is how many joints use
@@ -283,7 +280,7 @@ namespace RalmeTor.Core.Component
           {
             // Groups whose mode with this body's group is enabled are skipped; only the remaining
             // relations collect bodies.
-            if (ruleset.GetMode(id_i, k_j) == collision_mode.enabled)
+            if (ruleset.GetMode(id_i, k_j) == collision_mode.CONTACT)
               continue; // Skip 'enabled' relations
 
             if (ruleset.GroupMap == null)
@@ -326,7 +323,7 @@ namespace RalmeTor.Core.Component
           for (int j = 0; j < num_layer; j++)
           {
             // Unlike the rule set branch, here only enabled interactions are collected.
-            if (layers.GetLayerInteraction(j, layer).interaction == LayerInteraction.enabled)
+            if (layers.GetLayerInteraction(j, layer).interaction == LayerInteraction.Contact)
             {
               // retrieve all the bodies in this j-th layer
               List<XdeBody> interacting_bodies =

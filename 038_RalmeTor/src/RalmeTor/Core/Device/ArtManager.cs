@@ -48,13 +48,13 @@ namespace RalmeTor.Core.Device
             int id = at.bodyId;
             switch (at.type)
             {
-                case xde_types.art_device.TRACKED_MODEL:
+                case xde_types.art_device.art_model_body:
                     id = id + modelOffset;
                     break;
-                case xde_types.art_device.TRACKED_FLYSTICK:
+                case xde_types.art_device.art_flystick:
                     id = id + flystickOffset;
                     break;
-                case xde_types.art_device.TRACKED_HAND:
+                case xde_types.art_device.art_hand:
                     // Each hand has six slots; e.g. hand 2, finger 3 becomes 6*1+3+3000 = 3009.
                     // Tick writes the hand pose to slot 1 and fingers to slots 2 and up.
                     id = 6 * (at.handId - 1) + at.fingerId;
@@ -87,13 +87,13 @@ namespace RalmeTor.Core.Device
             int id = at.bodyId;
             switch (at.type)
             {
-                case xde_types.art_device.TRACKED_MODEL:
+                case xde_types.art_device.art_model_body:
                     id = id + modelOffset;
                     break;
-                case xde_types.art_device.TRACKED_FLYSTICK:
+                case xde_types.art_device.art_flystick:
                     id = id + flystickOffset;
                     break;
-                case xde_types.art_device.TRACKED_HAND:
+                case xde_types.art_device.art_hand:
                     id = 6 * (at.handId - 1) + at.fingerId;
                     id = id + handOffset;
                     break;

@@ -118,7 +118,7 @@ namespace RalmeTor.Core.Device
 				if (m_client.serverOK) {
 					// The id list is refreshed only while the server reports OK; otherwise the
 					// last known list is reused.
-					kinect_ids = m_client.client.kinect_ids;
+					kinect_ids = m_client.client.get_kinect_ids();
 					if (kinect_ids.Count > 0 && !kinect_started) {
 						kinect_started = true;
 					}

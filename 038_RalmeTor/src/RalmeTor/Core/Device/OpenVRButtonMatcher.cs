@@ -2,7 +2,6 @@ using xde.unity.math;
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using RalmeTor.Core.Event;
 using Zenject;
 using RalmeTor.Core.Utils;
 using RalmeTor.Core.UI;

@@ -47,10 +47,10 @@ namespace RalmeTor.Core.Device
 			{
 				case xde_types.openvr_device.hmd:
 					break;
-				case xde_types.openvr_device.right_hand:
+				case xde_types.openvr_device.right_controller:
 					id += 1;
 					break;
-				case xde_types.openvr_device.left_hand:
+				case xde_types.openvr_device.left_controller:
 					id += 2;
 					break;
 				case xde_types.openvr_device.tracker_id:
@@ -81,10 +81,10 @@ namespace RalmeTor.Core.Device
 			{
 				case xde_types.openvr_device.hmd:
 					break;
-				case xde_types.openvr_device.right_hand:
+				case xde_types.openvr_device.right_controller:
 					id += 1;
 					break;
-				case xde_types.openvr_device.left_hand:
+				case xde_types.openvr_device.left_controller:
 					id += 2;
 					break;
 				case xde_types.openvr_device.tracker_id:
@@ -163,10 +163,10 @@ namespace RalmeTor.Core.Device
 			{
 				case xde_types.openvr_device.hmd:
 					break;
-				case xde_types.openvr_device.right_hand:
+				case xde_types.openvr_device.right_controller:
 					id += 1;
 					break;
-				case xde_types.openvr_device.left_hand:
+				case xde_types.openvr_device.left_controller:
 					id += 2;
 					break;
 				case xde_types.openvr_device.tracker_id:
@@ -200,10 +200,10 @@ namespace RalmeTor.Core.Device
 			{
 				case xde_types.openvr_device.hmd:
 					break;
-				case xde_types.openvr_device.right_hand:
+				case xde_types.openvr_device.right_controller:
 					id += 1;
 					break;
-				case xde_types.openvr_device.left_hand:
+				case xde_types.openvr_device.left_controller:
 					id += 2;
 					break;
 				case xde_types.openvr_device.tracker_id:
@@ -234,7 +234,7 @@ namespace RalmeTor.Core.Device
 			// The OpenVR id list is read once; users appearing later are not picked up.
 			if (!openvr_started) {
 				if (m_client.serverOK) {
-					openvr_ids = m_client.client.openvr_ids;
+					openvr_ids = m_client.client.get_openvr_ids();
 					if (openvr_ids.Count > 0) {
 						openvr_started = true;
 					}

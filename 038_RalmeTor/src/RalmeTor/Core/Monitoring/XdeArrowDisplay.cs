@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Serialization;
-using xde.unity.app;
-using xde_geom_service;
 using xde_types;
 using xde_types.core;
 
@@ -271,7 +269,7 @@ namespace RalmeTor.Core.Monitoring
               // stiffness; either is clamped to 0..1, so ForceBased arrows never exceed the fixed
               // size.
               relative_scale
-                = Mathf.Clamp(scene.engine == collision_solver.projected_gauss_seidel
+                = Mathf.Clamp(scene.engine == collision_solver.LMD
                               ? contact.n_force
                               : contact.gap < 0.0f ? -contact.gap * (float)scene.contactPenaltyStiffness : 0.0f,
                               0.0f,

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Zenject;
 using UnityEngine;
 using xde.client.core;
-using xde.unity.app;
 using RalmeTor.Core.Component;
 
 namespace RalmeTor.Core.Monitoring

@@ -1,8 +1,6 @@
 using Zenject;
 using UnityEngine;
-using xde.unity.app;
 using xde.unity.math;
-using xde.unity.render;
 using RalmeTor.Core.Component;
 
 namespace RalmeTor.Core.Monitoring

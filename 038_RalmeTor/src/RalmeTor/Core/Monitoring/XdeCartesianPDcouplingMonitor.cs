@@ -1,6 +1,5 @@
 using Zenject;
 using UnityEngine;
-using xde.unity.app;
 using xde.unity.math;
 using RalmeTor.Core.Component;
 

@@ -1,6 +1,5 @@
 using System;
 using xde;
-using RalmeTor.Core.Factory;
 using RalmeTor.Core.Component;
 using System.Collections.Generic;
 using UnityEngine;

@@ -34,7 +34,7 @@ namespace RalmeTor.Core.Monitoring
 
             public int MeshID { get { return meshID; } }
 
-            public ColliderData(Component collider, bool interference, MeshRenderer renderer, int meshID)
+            public ColliderData(UnityEngine.Component collider, bool interference, MeshRenderer renderer, int meshID)
             {
                 this.meshID = meshID;
                 if (renderer != null)
@@ -89,7 +89,7 @@ namespace RalmeTor.Core.Monitoring
         //******************
         public  XdeLayers                                       layers;
         public  Color                                            kColor = Color.red;
-        private Dictionary<Component, ColliderData> colliders_map = new Dictionary<Component, ColliderData>();
+        private Dictionary<UnityEngine.Component, ColliderData> colliders_map = new Dictionary<UnityEngine.Component, ColliderData>();
         private bool initialized = false;
         
 
@@ -97,7 +97,7 @@ namespace RalmeTor.Core.Monitoring
         //**   FUNCTIONS   **
         //*******************
 
-        private void RegisterElement(Component collider, bool in_interference)
+        private void RegisterElement(UnityEngine.Component collider, bool in_interference)
         {
             if (collider == null)
                 return;

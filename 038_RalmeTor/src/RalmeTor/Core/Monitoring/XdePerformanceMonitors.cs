@@ -5,7 +5,6 @@ using System.Text;
 using System.IO;//for saving
 using UnityEngine;
 using RalmeTor.Core.Component;
-using RalmeTor.Core.Extensions;
 
 namespace RalmeTor.Core.Monitoring
 {

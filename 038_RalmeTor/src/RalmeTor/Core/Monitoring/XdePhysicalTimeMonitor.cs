@@ -1,5 +1,4 @@
 using UnityEngine;
-using XDE;
 using Zenject;
 
 namespace RalmeTor.Core.Monitoring

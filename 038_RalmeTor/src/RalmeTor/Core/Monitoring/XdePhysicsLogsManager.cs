@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using UnityEngine;
-using XDE;
 using Zenject;
 
 namespace RalmeTor.Core.Monitoring

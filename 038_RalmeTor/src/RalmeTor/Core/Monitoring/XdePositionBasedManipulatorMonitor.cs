@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using XDE;
 using xde.unity.math;
 using Zenject;
 

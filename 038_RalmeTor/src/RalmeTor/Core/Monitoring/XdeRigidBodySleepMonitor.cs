@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using XDE;
 using Zenject;
 
 namespace RalmeTor.Core.Monitoring

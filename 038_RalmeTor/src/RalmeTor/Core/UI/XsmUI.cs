@@ -4,9 +4,7 @@ using System.Reflection;
 using System.Xml.Serialization;
 
 using xde.unity.math;
-using xde.unity.service;
 using xde.unity.utils;
-using xde.unity.ssm;
 
 using UnityEngine;
 using System.Text;
@@ -48,7 +46,7 @@ namespace RalmeTor.Core.UI
 		/// <summary>
 		/// Component containing the method to call
 		/// </summary>
-		public Component targetComponent;
+		public UnityEngine.Component targetComponent;
 		/// <summary>
 		/// Name of the method to call
 		/// </summary>
@@ -71,7 +69,7 @@ namespace RalmeTor.Core.UI
 		public Vector3 a_Vector3 = Vector3.zero;
 		public Quaternion a_Quaternion = Quaternion.identity;
 		public xde.unity.math.Displacement a_Displacement = xde.unity.math.Displacement.identity;
-		public Component a_Component;
+		public UnityEngine.Component a_Component;
 		public string arg_type;
 		public int methodIndex = -1;
 
@@ -164,7 +162,7 @@ namespace RalmeTor.Core.UI
 		/// rejected by CheckArguments. Enum is tested before Component, and both take priority over
 		/// the type-name field.
 		/// </summary>
-		public void Fill(GameObject go, Component target, MethodInfo method )
+		public void Fill(GameObject go, UnityEngine.Component target, MethodInfo method )
 		{
 			if (target == null || method == null) return;
 			
@@ -191,7 +189,7 @@ namespace RalmeTor.Core.UI
 				argumentName = "a_Enum";
 				return;
 			}
-			if (type.IsSubclassOf(typeof(Component))) // the case of Component is handled by IsSubclassof, it seems
+			if (type.IsSubclassOf(typeof(UnityEngine.Component))) // the case of Component is handled by IsSubclassof, it seems
 			{
 				argumentName = "a_Component";
 				return;
@@ -244,7 +242,7 @@ namespace RalmeTor.Core.UI
 						|| par.ParameterType == typeof(string)
 						|| par.ParameterType == typeof(xde.unity.math.Displacement)
 						|| par.ParameterType.IsEnum
-						|| par.ParameterType.IsSubclassOf(typeof(Component)))
+						|| par.ParameterType.IsSubclassOf(typeof(UnityEngine.Component)))
 					{
 						return true;
 					}

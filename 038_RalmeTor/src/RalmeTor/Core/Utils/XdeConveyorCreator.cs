@@ -22,7 +22,7 @@ namespace RalmeTor.Core.Utils
 		public XdeContactMaterial conveyorContactMaterial;
 
 		[Obsolete("Use conveyorCollisionGroup instead.")]
-		public XdeLayerRef conveyorLayer = null;
+		public XdeLayerRef conveyorLayer;
 
 		public XdeCollisionGroup conveyorCollisionGroup = null;
 
@@ -31,7 +31,7 @@ namespace RalmeTor.Core.Utils
 		public XdeContactMaterial guidesContactMaterial;
 
 		[Obsolete("Use guidesCollisionGroup instead.")]
-		public XdeLayerRef guidesLayer = null;
+		public XdeLayerRef guidesLayer;
 
 		public XdeCollisionGroup guidesCollisionGroup = null;
 
@@ -172,7 +172,7 @@ namespace RalmeTor.Core.Utils
 			xdeHingeJoint.axis = new Vector3(1f, 0f, 0f);
 			XdeUnitJointPDController xdeUnitJointPDController = gameObject.AddComponent<XdeUnitJointPDController>();
 			xdeUnitJointPDController.targetJoint = xdeHingeJoint;
-			xdeUnitJointPDController.mode = xde_types.core.coupling_mode.COUPLING_FORCE_VELOCITY;
+			xdeUnitJointPDController.mode = xde_types.core.coupling_mode.VELOCITY;
 			// Same conversion as UpdateDesiredVelocity; both must change together or a rebuilt
 			// conveyor and an updated one would run at different speeds.
 			xdeUnitJointPDController.desiredVelocity = 57.29578f * desiredVelocity / ((double)cylinderDiameter / 2.0);
@@ -428,13 +428,13 @@ namespace RalmeTor.Core.Utils
 			xdeRigidBody.collisionGroups.Add(conveyorCollisionGroup);
 			XdeMappedJoint xdeMappedJoint = gameObject.AddComponent<XdeMappedJoint>();
 			xdeMappedJoint.parentBody = xdeRoot;
-			xdeMappedJoint.mappedType = xde_types.core.mapped_joint_type.MAP_EQUAL;
+			xdeMappedJoint.mappedType = xde_types.core.mapped_joint_type.HINGE;
 			xdeMappedJoint.controllingJoint = motorJoint;
-			xdeMappedJoint.configurationTransform = ((Component)xdeMappedJoint).transform;
+			xdeMappedJoint.configurationTransform = ((UnityEngine.Component)xdeMappedJoint).transform;
 			xdeMappedJoint.axis = new Vector3(0f, 0f, 1f);
 			// Every roller copies the single motor joint's angle with a negated scale, so one
 			// velocity controller drives them all in the same sense.
-			xdeMappedJoint.scale = -1.0;
+			xdeMappedJoint.scale = -1.0f;
 			GameObject gameObject2 = new GameObject("Phy");
 			gameObject2.transform.parent = gameObject.transform;
 			gameObject2.transform.localPosition = new Vector3(0f, 0f, 0f);

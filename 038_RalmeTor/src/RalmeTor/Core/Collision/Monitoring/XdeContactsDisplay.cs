@@ -239,7 +239,7 @@ namespace RalmeTor.Core.Collision.Monitoring
                             // is estimated as penetration depth times penalty stiffness, and is
                             // zero when the gap is positive. Example: gap -0.002 with stiffness
                             // 500 gives 1.
-                            float force = scene.engine == collision_solver.PROX_SI ? p.n_force : (p.gap < 0 ? -p.gap * (float)scene.contactPenaltyStiffness : 0);
+                            float force = scene.engine == collision_solver.LMD ? p.n_force : (p.gap < 0 ? -p.gap * (float)scene.contactPenaltyStiffness : 0);
                             // Clamped so the force-based arrow is never larger than its fixed
                             // scale. A force of 0 gives a zero-size arrow.
                             factor = Mathf.Clamp(force, 0, 1);

@@ -1,0 +1,19 @@
+// Stand-in for the Unity engine: LineRenderer, the points and widths of a drawn polyline (nothing is drawn).
+namespace UnityEngine
+{
+    public class LineRenderer : Renderer
+    {
+        Vector3[] m_Positions = new Vector3[0];
+
+        public float startWidth { get; set; } = 1f;
+        public float endWidth { get; set; } = 1f;
+        public bool useWorldSpace { get; set; } = true;
+        public int positionCount
+        {
+            get { return m_Positions.Length; }
+            set { System.Array.Resize(ref m_Positions, value); }
+        }
+        public void SetPosition(int index, Vector3 position) { m_Positions[index] = position; }
+        public Vector3 GetPosition(int index) { return m_Positions[index]; }
+    }
+}
