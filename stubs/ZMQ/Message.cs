@@ -48,6 +48,8 @@ namespace ZMQ
 
         /// <summary>Appends a frame; the message keeps it (owned or not, the bytes are its own).</summary>
         public void Add(Message frame, bool owned) { frames.Add(frame); }
+        /// <summary>Appends a frame holding the string's ASCII bytes.</summary>
+        public void Add(string frame) { frames.Add(Message.Init(Encoding.ASCII.GetBytes(frame))); }
 
         public void Reset() { frames.Clear(); }
 

@@ -4,7 +4,6 @@ using System.Collections;
 
 namespace XdeNetwork
 {
-    using XdeNetwork;
     /// <summary>
     /// Runs a replica's frame lock: it gets the sync port from the primary, then exchanges one
     /// request and reply per frame. Each reply gives the primary's frame number and time data.
@@ -128,7 +127,7 @@ namespace XdeNetwork
                     ZMQ.ZMQFrameBox syncport = mm[0];
 
                     // The port is expected as a single 4-byte int in the machine's own byte order.
-                    if (syncport.size == 4)
+                    if (syncport.Size == 4)
                     {
                         byte[] portbuffer = new byte[4];
                         syncport.GetBytes(portbuffer);

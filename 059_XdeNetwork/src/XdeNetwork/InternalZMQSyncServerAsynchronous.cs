@@ -3,6 +3,7 @@ using System.Diagnostics;
 
 using xde.core;
 using ZMQ;
+using ZMQ.Binding;
 using System;
 using Debug = UnityEngine.Debug;
 using UnityEngine.UI;

@@ -105,7 +105,7 @@ namespace XdeNetwork
             sync_enabled = !sync_enabled;
             Debug.LogWarning("SYNC " + sync_enabled);
             // The primary only toggles its own ticking. Replicas switch mode through the RPC.
-            GetComponent<XdeIdentity>().CallRPC<bool>(RpcToggleSynchro, XdeRPCMode.NETWORK_GROUP, null, sync_enabled);
+            GetComponent<XdeIdentity>().CallRPC<bool>(RpcToggleSynchro, XdeRPCMode.Others, null, sync_enabled);
         }
 
 

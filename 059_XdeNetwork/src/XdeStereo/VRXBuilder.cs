@@ -274,7 +274,7 @@ namespace XdeStereo
                             {
                                 GameObject cam = myNodeMap[vd.camera];
                                 XdeNetworkCuller culler = cam.AddComponent<XdeNetworkCuller>();
-                                culler.rule = XdeNetworkCuller.Mode.INCLUDE;
+                                culler.rule = XdeNetworkCuller.Mode.ONLY_THIS_ID;
                                 culler.filter = nnd.id;
                             }
                         }

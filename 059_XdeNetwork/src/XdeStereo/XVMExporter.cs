@@ -6,8 +6,6 @@ using System.Globalization;
 using XdeNetwork;
 using RalmeTor.Core;
 using RalmeTor.Core.Device;
-using RalmeTor.Scene;
-
 /** 
  * @XdeGroup Unity Support
  */

@@ -69,7 +69,7 @@ namespace RalmeTor.Zmq
 			{
 				var obj = objects[i];
 				string line = string.Format("'{0}' {1} is now deprecated. Please replace it with XdeStereo.XdeZMQOpenGlWindow", obj.gameObject.name, obj.GetType());
-				issues.Add(new Issue(line,obj.gameObject,Issue.LEVEL.Level_Warning,"The component XdeStereo.XdeOpenGlWindow will be replaced by a XdeStereo.XdeZMQOpenGlWindow"));
+				issues.Add(new Issue(line,obj.gameObject,Issue.LEVEL.WARNING,"The component XdeStereo.XdeOpenGlWindow will be replaced by a XdeStereo.XdeZMQOpenGlWindow"));
 				if(!dryrun)
 				{
 					modifiedGameObjects.Add(obj.gameObject);
@@ -92,7 +92,7 @@ namespace RalmeTor.Zmq
 			{
 				var obj = objects2[i];
 				string line = string.Format("'{0}' {1} is now deprecated. Please replace it with XdeStereo.XdeZMQHoloScene", obj.gameObject.name, obj.GetType());
-				issues.Add(new Issue(line,obj.gameObject,Issue.LEVEL.Level_Warning,"The component XdeStereo.XdeHoloScene will be replaced by a XdeStereo.XdeZMQHoloScene"));
+				issues.Add(new Issue(line,obj.gameObject,Issue.LEVEL.WARNING,"The component XdeStereo.XdeHoloScene will be replaced by a XdeStereo.XdeZMQHoloScene"));
 				if(!dryrun)
 				{
 					modifiedGameObjects.Add(obj.gameObject);
@@ -112,7 +112,7 @@ namespace RalmeTor.Zmq
 			{
 				var obj = objects3[i];
 				string line = string.Format("'{0}' {1} is now deprecated. Please replace it with XdeNetwork.XdeZMQFrameLock", obj.gameObject.name, obj.GetType());
-				issues.Add(new Issue(line,obj.gameObject,Issue.LEVEL.Level_Warning,"The component XdeNetwork.XdeFrameLock will be replaced by a XdeNetwork.XdeZMQFrameLock"));
+				issues.Add(new Issue(line,obj.gameObject,Issue.LEVEL.WARNING,"The component XdeNetwork.XdeFrameLock will be replaced by a XdeNetwork.XdeZMQFrameLock"));
 				if(!dryrun)
 				{
 					modifiedGameObjects.Add(obj.gameObject);
