@@ -1,4 +1,5 @@
 using LicenseManager.Core;
+using LicenseManager.Utils;
 using System;
 using System.Collections.Generic;
 using System.Linq;

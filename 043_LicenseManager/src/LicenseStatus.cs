@@ -23,7 +23,8 @@ namespace LicenseManager
         /// </summary>
         UNKNOWN,   // state has not been checked yet
         ERROR,     // something prevents the license state to be evaluated
-        VALID      // license state has been evaluate and is valid
+        VALID,     // license state has been evaluate and is valid
+        UNSET = UNKNOWN
     }
 
     /// <summary>

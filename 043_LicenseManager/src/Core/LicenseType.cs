@@ -10,5 +10,6 @@ namespace LicenseManager.Core
         MachineOffline = 1,
         Floating = 2,
         Undefined = -1,
+        Machine = MachineOnline,
     }
 }

@@ -2,7 +2,6 @@ using LicenseManager.Core;
 using UnityEngine;
 using UnityEngine.UI;
 
-using ViewType = LS.LicenseWizard.Presenter.LicenseActivationWizard.ViewType;
 
 namespace LicenseManager.View
 {

@@ -1,5 +1,4 @@
 using LicenseManager.Core;
-using LS.LicenseWizard.Presenter;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -12,5 +12,7 @@ namespace LicenseManager.View
         LightBackground,
         DarkBackground,
         Disabled,
+        MissingMandatory,
+        NotMandatory,
     }
 }

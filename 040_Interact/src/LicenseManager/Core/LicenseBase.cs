@@ -43,6 +43,7 @@ internal abstract class LicenseBase {
     public enum LicenseInstallationMode : int       {
         Online,
         Offline,
+        LicenseInstalledOnline = Online,
     }
 
     public struct Date                              {
@@ -77,6 +78,7 @@ internal abstract class LicenseBase {
     /// </summary>
     public enum LicenseReturn : int                 {
         LicenseActivated                    = 0,
+        OK                                  = LicenseActivated,
         LicenseActivatedButWarning          = 1,
 
         Error                               =-1,
