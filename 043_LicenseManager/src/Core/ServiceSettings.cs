@@ -2,7 +2,7 @@ using System.Xml.Serialization;
 
 namespace LicenseManager.Core
 {
-    internal struct ServiceSettings
+    public struct ServiceSettings
     {
         [XmlAttribute("name")]
         public string tag;
