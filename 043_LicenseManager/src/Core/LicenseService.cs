@@ -389,13 +389,13 @@ namespace LicenseManager.Core
         /// </summary>
         public void DisposeLicense()
         {
-            // swallow error
-            ClearErrorMessage(); // clear error
-
             if (LicenseType == LicenseType.Floating)
             {
                 DropLease();
             }
+
+            // swallow error
+            ClearErrorMessage(); // clear error
 
             // Runs after the lease drop, which needs the library still initialized.
             m_licenseBase.Release();
