@@ -11,6 +11,7 @@ namespace UnityEngine.UI
         public virtual bool raycastTarget { get; set; } = true;
         public virtual Texture mainTexture => null;
         public RectTransform rectTransform => transform as RectTransform;
+        public CanvasRenderer canvasRenderer { get { var r = GetComponent<CanvasRenderer>(); return r != null ? r : gameObject.AddComponent<CanvasRenderer>(); } }
         public Canvas canvas => GetComponentInParent<Canvas>();
         public int depth => transform.GetSiblingIndex();
         public virtual void SetAllDirty() { }

@@ -1,0 +1,10 @@
+// Stand-in for the Unity engine: CanvasRenderer, the renderer of a UI Graphic; it keeps the alpha it is set (no drawing).
+namespace UnityEngine
+{
+    public sealed class CanvasRenderer : Component
+    {
+        private float m_Alpha = 1f;
+        public void SetAlpha(float alpha) { m_Alpha = alpha; }
+        public float GetAlpha() { return m_Alpha; }
+    }
+}
