@@ -9,6 +9,7 @@ using Object = UnityEngine.Object;
 
 namespace Tests.Pcl
 {
+    using Licence = cysario.unity.octopcl.bindings.Licence;   // not the Tests.Licence namespace
     public class PointCloudTests : PclScene
     {
         static readonly Vector3[] Three = { new Vector3(0, 0, 0), new Vector3(1, 0, 0), new Vector3(0, 2, 0) };
