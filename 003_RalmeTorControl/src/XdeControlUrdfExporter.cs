@@ -58,7 +58,7 @@ namespace RalmeTor.Control
 
         public xde.client.IClientComponent GetClientComponentForResolve()
         {
-            return (m_component_for_resolve as Core.Component.IUnityComponent).ClientComponent;
+            return (m_component_for_resolve as Core.Component.IUnityComponent).ICComponent;
         }
 
         public override Core.Component.IUnitySuperComponent GetSuperComponentForResolve()

@@ -126,7 +126,7 @@ namespace RalmeTor.Haptic
 			XdeScene xdeScene = GameObject.FindObjectOfType<XdeScene>();
 			// Nothing to check with no scene, a factor already at zero, or the penalty collision
 			// solver.
-			if (xdeScene == null || xdeScene.ucRelaxationFactor == 0 || xdeScene.engine == xde_types.core.collision_solver.PENALTY)
+			if (xdeScene == null || xdeScene.ucRelaxationFactor == 0 || xdeScene.engine == xde_types.core.collision_solver.CDDIF)
 			{
 				return;
 			}
@@ -147,7 +147,7 @@ namespace RalmeTor.Haptic
 			if (hasActiveMaster)
 			{
 				string msg = ("'" + xdeScene.gameObject.name + "' Uc Relaxation Factor > 0");
-				issues.Add(new Issue(msg, xdeScene.gameObject, Issue.LEVEL.IMPACTFULL, "Set Uc Relaxation Factor to 0"));
+				issues.Add(new Issue(msg, xdeScene.gameObject, Issue.LEVEL.WARNING, "Set Uc Relaxation Factor to 0"));
 				if (!dryrun)
 				{
 					modifiedGameObjects.Add(xdeScene.gameObject);
@@ -184,7 +184,7 @@ namespace RalmeTor.Haptic
 				{
 					cur = virtuoses[i];
 					string msg = "'" + cur.name + "' Loop in the dependency order of the virtuoses (starts with " + cur.name + ")";
-					issues.Add(new Issue(msg, cur.gameObject, Issue.LEVEL.CRITICALL, null));
+					issues.Add(new Issue(msg, cur.gameObject, Issue.LEVEL.ERROR, null));
 					// Only the first loop found is reported.
 					return;
 				}
@@ -197,14 +197,14 @@ namespace RalmeTor.Haptic
 		/// </summary>
 		private void CheckMethodCaller()
 		{
-			var callerAndBehaviour = new List<KeyValuePair<UI.MethodCaller, MonoBehaviour>>();
+			var callerAndBehaviour = new List<KeyValuePair<Core.UI.MethodCaller, MonoBehaviour>>();
 			foreach (XdeVirtuoseMatcher matcher in GameObject.FindObjectsOfType<XdeVirtuoseMatcher>())
 			{
 				if (matcher.callbacks != null)
 				{
 					foreach (var xdecallback in matcher.callbacks)
 					{
-						callerAndBehaviour.Add(new KeyValuePair<UI.MethodCaller, MonoBehaviour>(xdecallback.caller, matcher));
+						callerAndBehaviour.Add(new KeyValuePair<Core.UI.MethodCaller, MonoBehaviour>(xdecallback.caller, matcher));
 					}
 				}
 			}
@@ -228,7 +228,7 @@ namespace RalmeTor.Haptic
 				foreach (var virty in virtuoses)
 				{
 					string msg = "The library VirtuoseAPI.dll was not found, skipping the connection test for the virtuose "+ virty.address;
-					issues.Add(new Issue(msg, virty.gameObject, Issue.LEVEL.IMPACTFULL, null));
+					issues.Add(new Issue(msg, virty.gameObject, Issue.LEVEL.WARNING, null));
 				}
 				return;
 			}
@@ -238,7 +238,7 @@ namespace RalmeTor.Haptic
 				if (!TestVirtuoseConnection(xdeVirtuose.address))
 				{
 					string msg = ("'" + xdeVirtuose.name + "' Unable to connect to virtuose " + xdeVirtuose.address);
-					issues.Add(new Issue(msg, xdeVirtuose.gameObject, Issue.LEVEL.CRITICALL, null));
+					issues.Add(new Issue(msg, xdeVirtuose.gameObject, Issue.LEVEL.ERROR, null));
 				}
 			}
 		}

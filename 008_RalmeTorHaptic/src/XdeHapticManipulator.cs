@@ -50,7 +50,7 @@ namespace RalmeTor.Haptic
 			}
 		}
 
-		public override Component.IUnityComponent UnityComponent
+		public override Core.Component.IUnityComponent UnityComponent
 		{
 			get
 			{

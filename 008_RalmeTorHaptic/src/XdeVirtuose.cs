@@ -70,7 +70,7 @@ namespace RalmeTor.Haptic
         [SerializeField,HideInInspector]
         public bool speedControlRotationActive = false;
 
-        public xde_types.haptic.button_mode buttonMode = xde_types.haptic.button_mode.BUTTON_MODE_POLLING;
+        public xde_types.haptic.button_mode buttonMode = xde_types.haptic.button_mode.DEFAULT;
 
         public Transform observationFrame;
 

@@ -4,6 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using xde_types;
 using RalmeTor.Core;
+using RalmeTor.Haptic.Component;
 
 namespace RalmeTor.Haptic
 {

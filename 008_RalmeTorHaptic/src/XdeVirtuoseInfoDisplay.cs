@@ -4,6 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using xde_types;
 using RalmeTor.Core;
+using RalmeTor.Haptic.Component;
 
 namespace RalmeTor.Haptic
 {
@@ -146,7 +147,7 @@ namespace RalmeTor.Haptic
 
 		private void ReadButtonPort(ref StringBuilder sb)
 		{
-			if (virtuose.buttonMode == xde_types.haptic.button_mode.NOT_USED)
+			if (virtuose.buttonMode == xde_types.haptic.button_mode.NONE)
 			{
 				return;
 			}
@@ -186,7 +187,7 @@ namespace RalmeTor.Haptic
 			}
 			sb.Append("\n");
 
-			sb.Append(trigger_input.ADDITIONAL_DATA).Append(": ");
+			sb.Append(xde_types.haptic.trigger_input.ADDITIONAL_AXIS).Append(": ");
 			((virtuose as XdeBehaviour).UnityComponent as UCVirtuose).GetAdditionalData(ref additionalData);
 			size = (additionalData == null || additionalData.data == null) ? 0 : additionalData.data.Count;
 			sb.Append('[').Append(size).Append("] ");
@@ -196,7 +197,7 @@ namespace RalmeTor.Haptic
 			}
 			sb.Append("\n");
 
-			sb.Append(trigger_input.ANALOGIC).Append(": ");
+			sb.Append(xde_types.haptic.trigger_input.ANALOGIC_INPUT).Append(": ");
 			((virtuose as XdeBehaviour).UnityComponent as UCVirtuose).GetAnalogicData(ref analogicData);
 			size = (analogicData == null || analogicData.data == null) ? 0 : analogicData.data.Count;
 			sb.Append('[').Append(size).Append("] ");
@@ -206,7 +207,7 @@ namespace RalmeTor.Haptic
 			}
 			sb.Append("\n");
 
-			sb.Append(trigger_input.ADC).Append(": ");
+			sb.Append(xde_types.haptic.trigger_input.ADC_INPUT).Append(": ");
 			((virtuose as XdeBehaviour).UnityComponent as UCVirtuose).GetADCData(ref adcData);
 			size = (adcData == null || adcData.data == null) ? 0 : adcData.data.Count;
 			sb.Append('[').Append(size).Append("] ");

@@ -2,7 +2,6 @@ using Zenject;
 using UnityEngine;
 using RalmeTor.Core;
 using RalmeTor.Core.Utils;
-using RalmeTor.Core.Serialisation;
 using System.Threading.Tasks;
 using xde.client.core;
 using RalmeTor.Haptic.Component;
@@ -22,7 +21,7 @@ namespace RalmeTor.Haptic
 		public XdeUnitJointPDController controller;
 		public double closeAngle = 0.8;
 		public double openAngle = 0.0;
-		public xde_types.haptic.trigger_input triggerSource = xde_types.haptic.trigger_input.ADDITIONAL_DATA;
+		public xde_types.haptic.trigger_input triggerSource = xde_types.haptic.trigger_input.ADDITIONAL_AXIS;
 		public int triggerIndex = 0;
 
 		/// <summary>
@@ -37,7 +36,7 @@ namespace RalmeTor.Haptic
 			}
 		}
 
-		public override Component.IUnityComponent UnityComponent
+		public override Core.Component.IUnityComponent UnityComponent
 		{
 			get
 			{

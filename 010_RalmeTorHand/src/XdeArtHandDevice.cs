@@ -6,7 +6,6 @@ using RalmeTor.Core;
 using RalmeTor.Core.Collision;
 using RalmeTor.Core.Component;
 using RalmeTor.Core.Device;
-using RalmeTor.Core.Network;
 using RalmeTor.Hand;
 using RalmeTor.Hand.Component;
 using RalmeTor.Hand.Device;

@@ -3,6 +3,7 @@ using System.Linq;
 using UnityEngine;
 
 using xde;
+using xde.client;
 using xde.unity.math;
 using xde_types;
 using xde_types.hand;

@@ -1,6 +1,4 @@
 using xde_types;
-using xde._hand_dynamics_;
-using xde._application_;
 using UnityEngine;
 using xde;
 using xde.client;
@@ -9,7 +7,6 @@ using RalmeTor.Core;
 using RalmeTor.Core.Collision;
 using RalmeTor.Hand;
 using RalmeTor.Hand.Device;
-using xde.number;
 
 namespace RalmeTor.Hand
 {
@@ -156,7 +153,7 @@ namespace RalmeTor.Hand
 						foreach (var bone in leapBones)
 						{
 							// With several matching palms, the last one found wins.
-							if (bone.handSide == leapDevice.handSide && bone.boneId == xde_types.leap_bones.PALM)
+							if (bone.handSide == leapDevice.handSide && bone.boneId == xde_types.leap_bones.leap_palm)
 								trackedBodyPart = bone.transform;
 						}
 					}
@@ -170,7 +167,7 @@ namespace RalmeTor.Hand
 		{
 			// Once recorded, test if there is a need to recovering
 			if (trackedBodyPart != null && physicalBodyPart != null && scene != null
-				&& scene.SimulationState == SIMULATION_STATE.XDE_READY)
+				&& scene.SimulationState == SIMULATION_STATE.ACTIVE)
 			{
 				// Distance is in world units between the tracked pose and the simulated palm.
 				float distancePhantomToBody = Vector3.Distance(trackedBodyPart.position, physicalBodyPart.position);

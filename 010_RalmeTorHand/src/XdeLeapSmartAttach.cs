@@ -1,11 +1,11 @@
 using System.Threading.Tasks;
 using System.Linq;
-using xde.number;
 using xde;
 using xde.unity.math;
 using UnityEngine;
 
 using RalmeTor.Core;
+using RalmeTor.Core.Component;
 
 using Zenject;
 using RalmeTor.Hand.Component;

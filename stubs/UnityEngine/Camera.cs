@@ -42,6 +42,8 @@ namespace UnityEngine
         public static int allCamerasCount { get { return allCameras.Length; } }
 
         public void Render() { }
+        public void SetReplacementShader(Shader shader, string replacementTag) { }
+        public void ResetReplacementShader() { }
 
         // Matrices set by a script replace the computed ones until they are reset.
         Matrix4x4? m_WorldToCamera, m_Projection;

@@ -79,6 +79,8 @@ namespace UnityEngine
         }
 
         /// <summary>Each vertex gets the normalised sum of the (area-weighted) normals of its triangles.</summary>
+        /// <summary>Tangents only serve the renderer: left as they are.</summary>
+        public void RecalculateTangents() { }
         public void RecalculateNormals()
         {
             var n = new Vector3[m_Vertices.Length];

@@ -3,8 +3,8 @@ namespace UnityEngine
 {
     public class Texture2D : Texture
     {
-        public int width { get; private set; }
-        public int height { get; private set; }
+        public int width { get; internal set; }
+        public int height { get; internal set; }
         public TextureFormat format { get; private set; } = TextureFormat.RGBA32;
 
         public Texture2D() { }

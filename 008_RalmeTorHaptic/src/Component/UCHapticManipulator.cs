@@ -87,7 +87,7 @@ namespace RalmeTor.Haptic.Component
         /// </summary>
         public async Task<bool> Attach(bool attachAtCenterOfmass)
         {
-            bool success = m_icc != null && m_behaviour.targetRigidBody != null && m_manager.SimulationState == SIMULATION_STATE.SIMULATION_RUNNING;
+            bool success = m_icc != null && m_behaviour.targetRigidBody != null && m_manager.SimulationState == SIMULATION_STATE.ACTIVE;
 
             if (success)
             {
@@ -101,7 +101,7 @@ namespace RalmeTor.Haptic.Component
                 }
                 if (success)
                 {
-                    status = (m_behaviour.manipulationMode == gvm_evolution.QUASI_STATIC_EVOLUTION) ? MANIPULATOR_STATUS.QUASI_STATICALLY_ATTACHED : MANIPULATOR_STATUS.DYNAMICALLY_ATTACHED;
+                    status = (m_behaviour.manipulationMode == gvm_evolution.QuasiStatic) ? MANIPULATOR_STATUS.QUASI_STATICALLY_ATTACHED : MANIPULATOR_STATUS.DYNAMICALLY_ATTACHED;
                     // Quasi-static mode also adds a manipulator to the body; Detach removes it
                     // using the recorded status.
                     if (status == MANIPULATOR_STATUS.QUASI_STATICALLY_ATTACHED)
@@ -118,7 +118,7 @@ namespace RalmeTor.Haptic.Component
 
         public async Task<bool> AttachAutoGains(bool attachAtCenterOfmass)
         {
-            bool success = m_icc != null && m_behaviour.targetRigidBody != null && m_manager.SimulationState == SIMULATION_STATE.SIMULATION_RUNNING;
+            bool success = m_icc != null && m_behaviour.targetRigidBody != null && m_manager.SimulationState == SIMULATION_STATE.ACTIVE;
 
             if (success)
             {
@@ -132,7 +132,7 @@ namespace RalmeTor.Haptic.Component
 
             if (success)
             {
-                status = (m_behaviour.manipulationMode == gvm_evolution.QUASI_STATIC_EVOLUTION) ? MANIPULATOR_STATUS.QUASI_STATICALLY_ATTACHED : MANIPULATOR_STATUS.DYNAMICALLY_ATTACHED;
+                status = (m_behaviour.manipulationMode == gvm_evolution.QuasiStatic) ? MANIPULATOR_STATUS.QUASI_STATICALLY_ATTACHED : MANIPULATOR_STATUS.DYNAMICALLY_ATTACHED;
                 if (status == MANIPULATOR_STATUS.QUASI_STATICALLY_ATTACHED)
                 {
                     await m_behaviour.targetRigidBody.Body.AddQuasiStaticManipulator();
@@ -146,7 +146,7 @@ namespace RalmeTor.Haptic.Component
 
         public async Task<bool> Detach()
         {
-            if (m_icc == null || m_manager.SimulationState != SIMULATION_STATE.SIMULATION_RUNNING)
+            if (m_icc == null || m_manager.SimulationState != SIMULATION_STATE.ACTIVE)
                 return false;
 
             // The quasi-static manipulator is removed before the detach call, whatever that call

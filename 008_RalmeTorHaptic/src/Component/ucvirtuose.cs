@@ -5,7 +5,6 @@ using UnityEngine;
 
 using RalmeTor.Core;
 using RalmeTor.Core.Component;
-using RalmeTor.Log;
 
 using xde.client.core;
 using xde.client.haptic;
@@ -52,7 +51,7 @@ public class UCVirtuose :
     public long GetDeviceId() {
         // The id is only reported while a simulation step is started; otherwise -1.
         if ( m_manager == null ||
-            m_manager.SimulationState != SIMULATION_STATE.SIM_STEP_STARTED) {
+            m_manager.SimulationState != SIMULATION_STATE.ACTIVE) {
             return -1;
         }
         return m_icc.getId();
@@ -125,7 +124,7 @@ public class UCVirtuose :
     // ~~~~~ Client methods ////////////////////////////////////////////////
     public async Task<int> GetVirtuoseIndex() {
         if (virtuoseIndex == -1 && m_icc != null && m_manager != null &&
-            m_manager.SimulationState == SIMULATION_STATE.SIM_STEP_STARTED) {
+            m_manager.SimulationState == SIMULATION_STATE.ACTIVE) {
 
             virtuoseIndex = await m_icc.call_get_indexAsync();
         }
@@ -251,13 +250,13 @@ public class UCVirtuose :
             // fires.
             if ( buttons.data[i] > 0 && previousButtons.data[i] <= 0) {
                 previousButtons.data[i] = buttons.data[i];
-                m_behaviour.OnButtonChanged (XdeDevice.DeviceType.DT_VIRTUOSE,
-                    virtuoseIndex, i, XdeDevice.ButtonState.BS_PRESSED);
+                m_behaviour.OnButtonChanged (XdeDevice.DeviceType.VIRTUOSE,
+                    virtuoseIndex, i, XdeDevice.ButtonState.Pressed);
             }
             if ( buttons.data[i] == 0 && previousButtons.data[i] != 0) {
                 previousButtons.data[i] = buttons.data[i];
-                m_behaviour.OnButtonChanged (XdeDevice.DeviceType.DT_VIRTUOSE,
-                    virtuoseIndex, i, XdeDevice.ButtonState.BS_RELEASED);
+                m_behaviour.OnButtonChanged (XdeDevice.DeviceType.VIRTUOSE,
+                    virtuoseIndex, i, XdeDevice.ButtonState.Released);
             }
         }
     }
@@ -269,7 +268,7 @@ public class UCVirtuose :
         foreach (int alarm in alarms_.data) {
             if (previousAlarms.Contains (alarm) == false) {
                 m_behaviour.OnAlarmRaised (
-                    XdeDevice.DeviceType.DT_VIRTUOSE,
+                    XdeDevice.DeviceType.VIRTUOSE,
                     virtuoseIndex, alarm, true);
             }
             else {
@@ -280,7 +279,7 @@ public class UCVirtuose :
         // Alarms present last time but missing now are reported as cleared with false.
         foreach (int prevAlarm in notFound) {
             m_behaviour.OnAlarmRaised (
-                    XdeDevice.DeviceType.DT_VIRTUOSE,
+                    XdeDevice.DeviceType.VIRTUOSE,
                     virtuoseIndex, prevAlarm, false);
         }
 

@@ -4,7 +4,6 @@ using UnityEngine;
 
 using RalmeTor.Core;
 using RalmeTor.Core.Component;
-using RalmeTor.Log;
 
 using xde.client.core;
 using xde.client.haptic;

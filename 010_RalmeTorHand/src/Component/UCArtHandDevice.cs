@@ -5,7 +5,6 @@ using Zenject;
 
 using RalmeTor.Core;
 using RalmeTor.Hand.Device;
-using RalmeTor.Hand.Internal;
 using dbg = System.Diagnostics.Debug;
 
 namespace RalmeTor.Hand.Component

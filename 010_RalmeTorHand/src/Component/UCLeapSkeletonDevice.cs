@@ -6,7 +6,6 @@ using Zenject;
 
 using RalmeTor.Core;
 using RalmeTor.Hand.Device;
-using RalmeTor.Hand.Internal;
 using dbg = System.Diagnostics.Debug;
 
 namespace RalmeTor.Hand.Component
@@ -62,7 +61,7 @@ namespace RalmeTor.Hand.Component
         {
             m_leap.p_device_id = m_leap_behaviour.deviceId;
             // The client stores a boolean, so every side other than LEFT counts as right.
-            m_leap.p_is_left = m_leap_behaviour.handSide == XdeLeapSkeletonDevice.HandSide.LEFT;
+            m_leap.p_is_left = m_leap_behaviour.handSide == xde_types.leap_hands.leap_lefthand;
         }
         
         public override void GenericConfigure()
@@ -85,7 +84,7 @@ namespace RalmeTor.Hand.Component
         public async Task GenerateHandXmlFile(String fileName)
         {
             if (m_leap != null
-                && m_manager.SimulationState == SIMULATION_STATE.STATE_SIM)
+                && m_manager.SimulationState == SIMULATION_STATE.ACTIVE)
             {
                 await m_leap.call_generateHandXmlFileAsync(fileName);
             }
@@ -98,9 +97,9 @@ namespace RalmeTor.Hand.Component
         public async Task UpdateHandSide()
         {
             if(m_leap != null
-                && m_manager.SimulationState == SIMULATION_STATE.STATE_SIM )
+                && m_manager.SimulationState == SIMULATION_STATE.ACTIVE )
             {
-                await m_leap.call_setHandSideAsync(m_leap_behaviour.handSide == XdeLeapSkeletonDevice.HandSide.LEFT);
+                await m_leap.call_setHandSideAsync(m_leap_behaviour.handSide == xde_types.leap_hands.leap_lefthand);
             }
         }
     }

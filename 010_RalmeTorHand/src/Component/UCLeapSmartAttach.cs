@@ -6,7 +6,6 @@ using Zenject;
 
 using RalmeTor.Core;
 using RalmeTor.Hand.Device;
-using RalmeTor.Hand.Internal;
 using dbg = System.Diagnostics.Debug;
 
 namespace RalmeTor.Hand.Component
@@ -41,7 +40,7 @@ namespace RalmeTor.Hand.Component
         public async Task Enable(bool enable)
         {
             if( m_icc != null
-                && m_manager.SimulationState == SIMULATION_STATE.STATE_SIM )
+                && m_manager.SimulationState == SIMULATION_STATE.ACTIVE )
             {
                 await m_icc.call_enableAsync(enable);
             }

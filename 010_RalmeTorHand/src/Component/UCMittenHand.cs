@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using RalmeTor.Core;
 using RalmeTor.Core.Component;
 using RalmeTor.Hand.Device;
-using RalmeTor.Hand.Internal;
 using dbg = System.Diagnostics.Debug;
 
 namespace RalmeTor.Hand.Component

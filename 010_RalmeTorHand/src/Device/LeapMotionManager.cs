@@ -82,7 +82,7 @@ namespace RalmeTor.Hand.Device
                 if (m_client.serverOK)
                 {
                     // get leap ids
-                    leap_ids = m_client.client.leap_ids;
+                    leap_ids = m_client.client.get_leap_ids();
 
                     // Stays unstarted while the server reports no devices, and retries on the next
                     // tick.
@@ -120,7 +120,7 @@ namespace RalmeTor.Hand.Device
                         // with t increasing by one each time.
                         int t = leap_ids[i] * 2 * 23 + (hd.is_left ? 23 : 0);
 
-                        handIds[leap_ids[i]].Add(hd.is_left ? xde_types.leap_hands.LEFT : xde_types.leap_hands.RIGHT);
+                        handIds[leap_ids[i]].Add(hd.is_left ? xde_types.leap_hands.leap_lefthand : xde_types.leap_hands.leap_righthand);
 
                         // update transforms
                         AddLeapTransform(t++, hd.wrist_position, hd.confidence > 0.5);

@@ -14,8 +14,8 @@ namespace RalmeTor.Hand.Device
     public class LeapMotionTransform : MonoBehaviour
     {
         public int deviceId = 0;
-        public xde_types.leap_hands handSide = xde_types.leap_hands.RIGHT;
-        public xde_types.leap_bones boneId = xde_types.leap_bones.METACARPAL;
+        public xde_types.leap_hands handSide = xde_types.leap_hands.leap_righthand;
+        public xde_types.leap_bones boneId = xde_types.leap_bones.leap_thumb_metacarp;
         public Boolean absolute = false;
         public Transform baseFrame = null;
         /// <summary>

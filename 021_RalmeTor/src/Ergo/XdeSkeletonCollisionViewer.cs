@@ -15,7 +15,7 @@ namespace RalmeTor.Ergo
         /// <summary>
         /// Replaces this deprecated component with XdeColliderViewer from the Inspector.
         /// </summary>
-        [InspectorButton(nameof(Convert), Core.BUTTON_CONDITION.ALWAYS)]
+        [InspectorButton(nameof(Convert), Core.BUTTON_CONDITION.NONE)]
         public bool convert;
 
         public XdeSkeletonCollisionMonitor monitor = null;

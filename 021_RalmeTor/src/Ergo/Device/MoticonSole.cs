@@ -18,7 +18,7 @@ namespace RalmeTor.Ergo.Device
         {
             // Only soles active when injected are registered; later enabling does not register
             // them.
-            if(this.EnabledInHierarchy())
+            if(XdeBehaviour.EnabledInHierarchy(this))
                 m_manager.Register(this);
         }
 

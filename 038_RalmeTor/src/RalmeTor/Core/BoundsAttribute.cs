@@ -17,7 +17,7 @@ namespace RalmeTor.Core
 
 		public string tooltip = "";
 
-		public BoundsAttribute(double value, bool isMin, string tooltip="")
+		public BoundsAttribute(double value, bool isMin = true, string tooltip="")
 		{
 			this.useMin = isMin;
 			this.useMax = !isMin;

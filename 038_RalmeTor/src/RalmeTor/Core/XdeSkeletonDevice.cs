@@ -21,7 +21,11 @@ namespace RalmeTor.Core
             LEAP,
             CUSTOM,
             OPENVR,
-            STEAMVR
+            STEAMVR,
+            IGS,
+            ZOOMIERS,
+            PRIME,
+            CONTROLLER
         }
 
         /// <summary>
