@@ -5,7 +5,8 @@
 //   PlayerLoop.RunUntil(() => done);   // frames until the condition holds, or Quit (returns the condition)
 //   PlayerLoop.RunUntilQuit();         // frames until Application.Quit
 // Each frame: Time advances by DeltaTime (a fixed step, so runs repeat), FixedUpdate at FixedStep, Start before
-// a behaviour's first Update, Update, Invoke timers, coroutines, scene loads, LateUpdate, WaitForEndOfFrame
+// a behaviour's first Update, Update, Invoke timers, coroutines, the continuations posted to the main thread's
+// synchronization context (an await resumes there, as in Unity), scene loads, LateUpdate, WaitForEndOfFrame
 // coroutines, then the Destroy calls due. Awake/OnEnable/OnDisable/OnDestroy are sent as Unity sends them, by
 // GameObject, MonoBehaviour and Object. Exceptions in a message are logged and the loop goes on.
 // Paced = true makes each frame last at least DeltaTime of wall time (for the interactive program).
@@ -35,6 +36,7 @@ namespace UnityEngine
         static readonly List<Tuple<MonoBehaviour, string, float>> s_Invokes = new List<Tuple<MonoBehaviour, string, float>>();
         static readonly Dictionary<Tuple<Type, string, int>, MethodInfo> s_Methods = new Dictionary<Tuple<Type, string, int>, MethodInfo>();
         static bool s_QuitRequested;
+        static readonly UnitySynchronizationContext s_SyncContext = new UnitySynchronizationContext();
 
         public static void AddScene(string name, Action build) { s_BuildScenes.Add(new KeyValuePair<string, Action>(name, build)); }
         public static void AddResource(string path, Object asset) { Resources.s_Assets[path] = asset; }
@@ -61,6 +63,7 @@ namespace UnityEngine
         public static void Step()
         {
             float start = Time.realtimeSinceStartup;
+            s_SyncContext.Install();
             Time.frameCount++;
             Time.s_DeltaTime = DeltaTime * Time.timeScale;
             Time.s_Time += Time.s_DeltaTime;
@@ -80,6 +83,7 @@ namespace UnityEngine
             Broadcast("Update", false);
             RunInvokes();
             RunCoroutines(Phase.Update);
+            s_SyncContext.Exec();
             foreach (var op in s_Operations.ToArray()) if (op.Advance()) s_Operations.Remove(op);
             Broadcast("LateUpdate", false);
             RunCoroutines(Phase.EndOfFrame);
