@@ -49,7 +49,7 @@ namespace RalmeTor.Core
         /// <summary>
         /// Bodies the beam is attached to; the attach mode gives the node
         /// </summary>
-        public XdeCircularBeamAttach[] attachPoints;
+        public XdeCircularBeamAttach[] attachPoints = new XdeCircularBeamAttach[0];
 
         /// <summary>
         /// Angle tolerance (degrees) used to skip nodes of the rendered trajectory
