@@ -8,6 +8,7 @@ using System.Collections;
 using System;
 using RalmeTor.Core;
 using System.Text;
+using Debug = UnityEngine.Debug;
 
 
 namespace RalmeTor.Studio
@@ -253,7 +254,7 @@ namespace RalmeTor.Studio
             OctopclAbstractAppearance appearance = pclObject.GetComponent<OctopclAppearance>() as OctopclAbstractAppearance;
 
             octree.filePath = pathDB;
-            appearance.appearance = cysario.unity.Appearance.APPEARANCE_METALLIC_RGB_NORMAL;
+            appearance.appearance = cysario.unity.Appearance.Splat;
 
             // Each step adds 0.1 on top of the encoding share of up to 0.66, and the bar is then
             // set to 1.
@@ -399,9 +400,9 @@ namespace RalmeTor.Studio
                         octo_child_t.localRotation = octo.go.transform.localRotation;
                         octo_child_t.localScale = octo.go.transform.localScale;
 
-                        var octcol = octo_child_t.GetComponent<CysarioMeshCollider>();
+                        var octcol = octo_child_t.GetComponent<XdeMeshCollider>();
                         if (octcol == null)
-                            octcol = octo_child_t.gameObject.AddComponent<CysarioMeshCollider>();
+                            octcol = octo_child_t.gameObject.AddComponent<XdeMeshCollider>();
                         // Shares the pooled mesh object itself, so later changes the pool makes to
                         // that mesh reach the collider too.
                         octcol.mesh = octo.go.GetComponent<MeshFilter>().sharedMesh;
@@ -412,13 +413,13 @@ namespace RalmeTor.Studio
 
 
         /// <summary>
-        /// Parts with no CysarioRigidBody above them are handled at once as fixed; the others wait
+        /// Parts with no XdeRigidBody above them are handled at once as fixed; the others wait
         /// secs seconds for the rigid body to be set up before getting colliders.
         /// </summary>
         IEnumerator PhysicalizeOctopclTreeServerIfNeeded(Transform target, int secs)
         {
             // wait for parent to load, then call PhysicalizeOctopclTreeServer
-            if (target.GetComponentInParent<CysarioRigidBody>() == null)
+            if (target.GetComponentInParent<XdeRigidBody>() == null)
             {
                 PhysicalizeOctopclTreeServer(target, KinematicsManager.PartType.FIXED);
             }

@@ -1,8 +1,10 @@
 using System;
 using UnityEngine;
 using cysario.unity;
-using xsm.scene;
-using cysario_types;
+using cysario_int = xde_types.xde_int;
+using cysario_float = xde_types.xde_float;
+using cysario_string = xde_types.xde_string;
+using cysario_uint32 = xde_types.xde_uint32;
 using RalmeTor.Studio.SerializerV8;
 
 namespace RalmeTor.Studio.SerializerV7

@@ -1,8 +1,9 @@
 using System;
-using xsm.scene;
 using almedor.serialization.msgpack;
-using cysario_types;
-using xsm.types;
+using cysario_int = xde_types.xde_int;
+using cysario_float = xde_types.xde_float;
+using cysario_string = xde_types.xde_string;
+using cysario_uint32 = xde_types.xde_uint32;
 using UnityEngine;
 using almedor;
 using cysario.unity;
