@@ -135,7 +135,7 @@ namespace RalmeTor.Assembly
             XdeIdentity identity = this.GetComponent<XdeIdentity>();
             if (identity)
             {
-                identity.CallRPC(RPCReinitialise, XdeRPCMode.ALL);
+                identity.CallRPC(RPCReinitialise, XdeRPCMode.All);
             }
             else
             {

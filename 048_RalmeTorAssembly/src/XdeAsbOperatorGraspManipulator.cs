@@ -68,7 +68,7 @@ namespace RalmeTor.Assembly
                 }
                 // Targets are refreshed only while the simulation is started; otherwise the edited
                 // list waits for the next refresh.
-                if (scene && scene.SimulationState == Core.SIMULATION_STATE.START)
+                if (scene && scene.SimulationState == Core.SIMULATION_STATE.ACTIVE)
                     graspManipulatorLeft.UpdateTargets();
             }
             if (graspManipulatorRight != null)
@@ -81,7 +81,7 @@ namespace RalmeTor.Assembly
                         graspManipulatorRight.targetBodies.Add(part.RigidBody);
                     }
                 }
-                if (scene && scene.SimulationState == Core.SIMULATION_STATE.START)
+                if (scene && scene.SimulationState == Core.SIMULATION_STATE.ACTIVE)
                     graspManipulatorRight.UpdateTargets();
             }
         }
@@ -98,14 +98,14 @@ namespace RalmeTor.Assembly
                 if (!part.Grabbable)
                 {
                     graspManipulatorLeft.targetBodies.Remove(part.RigidBody);
-                    if (scene && scene.SimulationState == Core.SIMULATION_STATE.START)
+                    if (scene && scene.SimulationState == Core.SIMULATION_STATE.ACTIVE)
                         graspManipulatorLeft.UpdateTargets();
                 }
                 else
                 {
                     if (!graspManipulatorLeft.targetBodies.Contains(part.RigidBody))
                         graspManipulatorLeft.targetBodies.Add(part.RigidBody);
-                    if (scene && scene.SimulationState == Core.SIMULATION_STATE.START)
+                    if (scene && scene.SimulationState == Core.SIMULATION_STATE.ACTIVE)
                         graspManipulatorLeft.UpdateTargets();
                 }
             }
@@ -114,14 +114,14 @@ namespace RalmeTor.Assembly
                 if (!part.Grabbable)
                 {
                     graspManipulatorRight.targetBodies.Remove(part.RigidBody);
-                    if (scene && scene.SimulationState == Core.SIMULATION_STATE.START)
+                    if (scene && scene.SimulationState == Core.SIMULATION_STATE.ACTIVE)
                         graspManipulatorRight.UpdateTargets();
                 }
                 else
                 {
                     if (!graspManipulatorRight.targetBodies.Contains(part.RigidBody))
                         graspManipulatorRight.targetBodies.Add(part.RigidBody);
-                    if (scene && scene.SimulationState == Core.SIMULATION_STATE.START)
+                    if (scene && scene.SimulationState == Core.SIMULATION_STATE.ACTIVE)
                         graspManipulatorRight.UpdateTargets();
                 }
             }

@@ -28,7 +28,7 @@ namespace RalmeTor.Assembly
                 // Only the primary client in a running simulation drives the gripper; other
                 // clients only track completion through the shared state.
                 if (clientConfig != null && clientConfig.isPrimary &&
-                    simulationState == RalmeTor.Core.SIMULATION_STATE.RUNNING) { 
+                    simulationState == RalmeTor.Core.SIMULATION_STATE.ACTIVE) { 
                     if (gripperPosture == XdeAsbRobotGripperBase.GripperPosture.Close) {
                         gripper.CloseGripper(grippingAction);
                     }
@@ -58,7 +58,7 @@ namespace RalmeTor.Assembly
         private void UpdateState()
         {
             if (clientConfig != null && clientConfig.isPrimary &&
-                    simulationState == RalmeTor.Core.SIMULATION_STATE.RUNNING &&
+                    simulationState == RalmeTor.Core.SIMULATION_STATE.ACTIVE &&
                     isActive && !isCompleted && gripper != null) {
                 var currentGripperState = gripper.State;
                 if (gripperPosture == XdeAsbRobotGripperBase.GripperPosture.Close) {

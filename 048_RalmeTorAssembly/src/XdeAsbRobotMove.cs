@@ -40,7 +40,7 @@ namespace RalmeTor.Assembly
 
             if (UpdateForbidden || isCompleted) { return; }
 
-            if (simulationState == RalmeTor.Core.SIMULATION_STATE.RUNNING && isActive)
+            if (simulationState == RalmeTor.Core.SIMULATION_STATE.ACTIVE && isActive)
             {
                 // Null keypoints are not skipped: the step stays on that index and never
                 // completes.
@@ -228,7 +228,7 @@ namespace RalmeTor.Assembly
                 if (robotCoupling == null) {
                     return;
                 }
-                if (simulationState == RalmeTor.Core.SIMULATION_STATE.RUNNING && clientConfig != null &&
+                if (simulationState == RalmeTor.Core.SIMULATION_STATE.ACTIVE && clientConfig != null &&
                     clientConfig.isPrimary) {
                     // Saved so undo can restore the coupling to how it was before this step.
                     initialCartesianCouplingActivation = robotCoupling.CouplingEnabled;

@@ -30,7 +30,7 @@ namespace RalmeTor.Assembly
             
             base.FixedUpdate();
 
-            if (isActive && !isCompleted && simulationState == RalmeTor.Core.SIMULATION_STATE.RUNNING)
+            if (isActive && !isCompleted && simulationState == RalmeTor.Core.SIMULATION_STATE.ACTIVE)
             {
                 if (robotCoupling == null) {
                     return;

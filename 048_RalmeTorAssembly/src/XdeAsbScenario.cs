@@ -477,7 +477,7 @@ namespace RalmeTor.Assembly
             {
                 // The RPC goes only to OTHERS, so the local call below the else branch is expected
                 // to happen through the RPC layer when an identity is present.
-                xdeIdentity.CallRPC(RPCReinitialise, XdeRPCMode.OTHERS);
+                xdeIdentity.CallRPC(RPCReinitialise, XdeRPCMode.Others);
             }
             else
             {
@@ -571,7 +571,7 @@ namespace RalmeTor.Assembly
         {
             if (xdeIdentity)
             {
-                xdeIdentity.CallRPC(GoToNextStepRPC, XdeRPCMode.OTHERS);
+                xdeIdentity.CallRPC(GoToNextStepRPC, XdeRPCMode.Others);
             }
             else
             {
@@ -707,7 +707,7 @@ namespace RalmeTor.Assembly
         {
             if (xdeIdentity)
             {
-                xdeIdentity.CallRPC<int>(GoToPreviousStepRPC, XdeRPCMode.OTHERS, nbStepBack);
+                xdeIdentity.CallRPC<int>(GoToPreviousStepRPC, XdeRPCMode.Others, nbStepBack);
             }
             else
             {

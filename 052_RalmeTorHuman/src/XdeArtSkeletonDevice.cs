@@ -21,7 +21,7 @@ namespace RalmeTor.Human
         [Inject]
         void Register()
         {
-            if (EnabledInHierarchy())
+            if (EnabledInHierarchy(this))
             {
                 m_art.RegisterBehaviour(this);
             }

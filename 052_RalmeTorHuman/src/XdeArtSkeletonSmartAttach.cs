@@ -45,7 +45,7 @@ namespace RalmeTor.Human
         [Inject]
         void Register()
         {
-            if (EnabledInHierarchy())
+            if (EnabledInHierarchy(this))
             {
                 m_art.RegisterBehaviour(this);
             }

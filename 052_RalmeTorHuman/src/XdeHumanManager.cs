@@ -94,7 +94,7 @@ namespace RalmeTor.Human
         {
             // Couplings left enabled after a stop would disturb the next calibration, so every
             // user is forced off here.
-            if (state == SIMULATION_STATE.STOP)
+            if (state == SIMULATION_STATE.INACTIVE)
             {
                 // Force disabling couplings to avoid calibration problems
                 for (int userId=0; userId<users.Count; ++userId)
@@ -125,7 +125,7 @@ namespace RalmeTor.Human
         {
             RPCAddUser();
             if (Application.isPlaying)
-                xdeIdentity.CallRPC(RPCAddUser, XdeRPCMode.OTHERS, null);
+                xdeIdentity.CallRPC(RPCAddUser, XdeRPCMode.Others, null);
         }
 
         public void CreateUser(int userId)
@@ -134,49 +134,49 @@ namespace RalmeTor.Human
             // calling side acts as the generating host.
             RPCCreateUser(userId, false);
             if (Application.isPlaying)
-                xdeIdentity.CallRPC(RPCCreateUser, XdeRPCMode.OTHERS, null, userId, true);
+                xdeIdentity.CallRPC(RPCCreateUser, XdeRPCMode.Others, null, userId, true);
         }
 
         public void DeleteUser(int userId)
         {
             RPCDeleteUser(userId);
             if (Application.isPlaying)
-                xdeIdentity.CallRPC(RPCDeleteUser, XdeRPCMode.OTHERS, null, userId);
+                xdeIdentity.CallRPC(RPCDeleteUser, XdeRPCMode.Others, null, userId);
         }
 
         public void RemoveUser()
         {
             RPCRemoveUser();
             if (Application.isPlaying)
-                xdeIdentity.CallRPC(RPCRemoveUser, XdeRPCMode.OTHERS, null);
+                xdeIdentity.CallRPC(RPCRemoveUser, XdeRPCMode.Others, null);
         }
 
         public void ColorUser(int userId, Color color)
         {
             RPCColorUser(userId, color.r, color.g, color.b, color.a);
             if (Application.isPlaying)
-                xdeIdentity.CallRPC(RPCColorUser, XdeRPCMode.OTHERS, null, userId, color.r, color.g, color.b, color.a);
+                xdeIdentity.CallRPC(RPCColorUser, XdeRPCMode.Others, null, userId, color.r, color.g, color.b, color.a);
         }
 
         public void CreateJointControllers(int userId)
         {
             RPCCreateJointControllers(userId);
             if (Application.isPlaying)
-                xdeIdentity.CallRPC(RPCCreateJointControllers, XdeRPCMode.OTHERS, null, userId);
+                xdeIdentity.CallRPC(RPCCreateJointControllers, XdeRPCMode.Others, null, userId);
         }
 
         public void DeleteJointControllers(int userId)
         {
             RPCDeleteJointControllers(userId);
             if (Application.isPlaying)
-                xdeIdentity.CallRPC(RPCDeleteJointControllers, XdeRPCMode.OTHERS, null, userId);
+                xdeIdentity.CallRPC(RPCDeleteJointControllers, XdeRPCMode.Others, null, userId);
         }
 
         public void ConfigureUser(int userId)
         {
             RPCConfigureUser(userId);
             if (Application.isPlaying)
-                xdeIdentity.CallRPC(RPCConfigureUser, XdeRPCMode.OTHERS, null, userId);
+                xdeIdentity.CallRPC(RPCConfigureUser, XdeRPCMode.Others, null, userId);
         }
 
         public void ActivateIdentities(int userId)
@@ -186,7 +186,7 @@ namespace RalmeTor.Human
             byte[] identityData = null;
             ActivateLocalIdentities(userId, ref identityData);
             if (Application.isPlaying)
-                xdeIdentity.CallRPC(ActivateRemoteIdentities, XdeRPCMode.OTHERS, null, userId, identityData);
+                xdeIdentity.CallRPC(ActivateRemoteIdentities, XdeRPCMode.Others, null, userId, identityData);
         }
 
         [XdeRPC]
@@ -348,7 +348,7 @@ namespace RalmeTor.Human
             if (!CheckUserInstance(userId, "deleting joint controllers") || !CheckPhysicsStop("deleting joint controllers"))
                 return;
 
-            List<Component> controllers = new List<Component>();
+            List<UnityEngine.Component> controllers = new List<UnityEngine.Component>();
             controllers.AddRange(users[userId].instance.GetComponentsInChildren<XdeUnitJointPDController>());
             controllers.AddRange(users[userId].instance.GetComponentsInChildren<XdeSerialHingePDController>());
 
@@ -672,9 +672,9 @@ namespace RalmeTor.Human
                 if (!runtime)
                 {
                     if (clientMode)
-                        await human.GenerateClientSubComponentsAsync();
+                        await human.GenerateClientSubComponentsAsync(false);
                     else
-                        await human.GenerateSubComponentsAsync(cleanup: cleanAfterGeneration);
+                        await human.GenerateSubComponentsAsync(false, cleanAfterGeneration);
                 }
                 else
                     await human.UpdateMorphologyAsync();
@@ -700,7 +700,7 @@ namespace RalmeTor.Human
             // enough.
             if (!Application.isPlaying) // Offline/runtime mode
                 await UpdateBodyMorphologyAsync(userId, (float)users[userId].height, (float)users[userId].mass, false);
-            else if (xdeScene.SimulationState == SIMULATION_STATE.STOP) // Startup mode
+            else if (xdeScene.SimulationState == SIMULATION_STATE.INACTIVE) // Startup mode
             {
                 // Startup order matters: generate locally without cleanup, let remote clients
                 // generate in client mode through the synchronized RPC, then clean up locally once
@@ -709,7 +709,7 @@ namespace RalmeTor.Human
                 await rpcApi.CallSynchronizedRPCAsync(update_morpho_topic_rpc, false, userId, (float)users[userId].height, (float)users[userId].mass, true);
                 await UpdateBodyMorphologyCleanupAsync(userId);
             }
-            else if (xdeScene.SimulationState == SIMULATION_STATE.START) // DT mode
+            else if (xdeScene.SimulationState == SIMULATION_STATE.ACTIVE) // DT mode
                 await UpdateBodyMorphologyAsync(userId, (float)users[userId].height, (float)users[userId].mass, false, runtime: true);
             else
                 Debug.Log("Physics must be active or inactive before updating body morphology");
@@ -726,7 +726,7 @@ namespace RalmeTor.Human
                 tracker.device = users[userId].device;
                 // The device is pushed to the running component only in play mode with physics
                 // started; otherwise it is only stored for later.
-                if (Application.isPlaying && xdeScene.SimulationState == SIMULATION_STATE.START)
+                if (Application.isPlaying && xdeScene.SimulationState == SIMULATION_STATE.ACTIVE)
                     await tracker.Component.SetDevice();
             }
         }
@@ -735,7 +735,7 @@ namespace RalmeTor.Human
         {
             // Outside play mode this always fails, so attach, detach and calibrate never run in
             // the editor.
-            if (!Application.isPlaying || xdeScene.SimulationState != SIMULATION_STATE.START)
+            if (!Application.isPlaying || xdeScene.SimulationState != SIMULATION_STATE.ACTIVE)
             {
                 Debug.Log("Physics must be running before " + message);
                 return false;
@@ -746,7 +746,7 @@ namespace RalmeTor.Human
         private bool CheckPhysicsStop(string message)
         {
             // Outside play mode this always passes, so editor edits are allowed.
-            if (Application.isPlaying && xdeScene.SimulationState != SIMULATION_STATE.STOP)
+            if (Application.isPlaying && xdeScene.SimulationState != SIMULATION_STATE.INACTIVE)
             {
                 Debug.Log("Physics must be stopped before " + message);
                 return false;

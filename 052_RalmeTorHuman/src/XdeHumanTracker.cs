@@ -3,10 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Zenject;
 
-using xde.client.device;
 using xde.client.core;
-using xde_types.core.enumerations;
-using xde_types.core.spatial;
 using xde_types.human.device.skeleton;
 
 namespace RalmeTor.Human
@@ -24,7 +21,7 @@ namespace RalmeTor.Human
             switch (deviceType) {
                 // ART tracking has two layouts: the short IGS-indexed set, or the full ART
                 // skeleton when the device is an ART device with useArtHuman set.
-                case Core.XdeSkeletonDevice.SkeletonDeviceType.XDE_SKELETON_ARTTRACK: {
+                case Core.XdeSkeletonDevice.SkeletonDeviceType.ART: {
                     // The cast yields null when the current device is not an ART device; that case
                     // falls back to the IGS layout below instead of failing.
                     var artDevice = device as XdeArtSkeletonDevice;
@@ -85,7 +82,7 @@ namespace RalmeTor.Human
 
                 // IGS devices use the fourteen-bone set: head, both arms in three segments, waist
                 // and both legs in three segments.
-                case Core.XdeSkeletonDevice.SkeletonDeviceType.XDE_SKELETON_IGS: {
+                case Core.XdeSkeletonDevice.SkeletonDeviceType.IGS: {
                     boneMapping = new List<PairIntString>()
                     {
                         new PairIntString((int) skeleton_bone_index_igs.SKELETON_BONE_HEAD_IGS, "Head"),
@@ -109,7 +106,7 @@ namespace RalmeTor.Human
                 
                 // Kinect uses one of two index enums chosen by a global setting, not by the device
                 // instance, so the table follows that setting even if the device differs.
-                case Core.XdeSkeletonDevice.SkeletonDeviceType.XDE_SKELETON_KINECT: {
+                case Core.XdeSkeletonDevice.SkeletonDeviceType.KINECT: {
                     if (Core.XdeKinectSettings.GetKinectSettings().kinectAzure) {
                         // The Azure table has a thoracic joint and maps 17 joints; joint indices
                         // come from the Azure enum and must not be mixed with the classic enum
@@ -181,7 +178,7 @@ namespace RalmeTor.Human
 
                 // Although written after default, this case is still matched by value; switch
                 // order in C# does not affect which case runs.
-                case Core.XdeSkeletonDevice.SkeletonDeviceType.XDE_SKELETON_OPENVR: {
+                case Core.XdeSkeletonDevice.SkeletonDeviceType.OPENVR: {
 
                     // Null when the device is not an OpenVR device, which selects the default
                     // role-less table.

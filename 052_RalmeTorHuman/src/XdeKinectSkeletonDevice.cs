@@ -31,7 +31,7 @@ namespace RalmeTor.Human
         [Inject]
         void Register()
         {
-            if (EnabledInHierarchy())
+            if (EnabledInHierarchy(this))
             {
                 m_kinect.RegisterBehaviour(this);
             }

@@ -7,7 +7,6 @@ using RalmeTor.Human.Component;
 using System.Threading.Tasks;
 
 using xde.client.core;
-using xde_types.core.spatial;
 using RalmeTor.Core.Component;
 
 namespace RalmeTor.Human

@@ -6,7 +6,6 @@ using xde_types.human;
 using RalmeTor.Human.Component;
 
 using xde.client.core;
-using xde_types.core.spatial;
 using System.Threading.Tasks;
 using RalmeTor.Core.Component;
 

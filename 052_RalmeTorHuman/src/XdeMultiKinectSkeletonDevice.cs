@@ -39,7 +39,7 @@ namespace RalmeTor.Human
         [Inject]
         void Register()
         {
-            if (EnabledInHierarchy())
+            if (EnabledInHierarchy(this))
             {
                 m_kinect.RegisterBehaviour(this);
             }

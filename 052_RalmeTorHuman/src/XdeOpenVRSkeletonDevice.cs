@@ -23,7 +23,7 @@ namespace RalmeTor.Human
         [Inject]
         void Register()
         {
-            if (EnabledInHierarchy())
+            if (EnabledInHierarchy(this))
             {
                 m_openvr.RegisterBehaviour(this);
             }

@@ -3,7 +3,6 @@ using UnityEngine;
 using Zenject;
 using xde;
 using xde_types.human;
-using xde_types.core.spatial;
 using RalmeTor.Human.Component;
 
 using xde.client.core;
@@ -28,7 +27,7 @@ namespace RalmeTor.Human
             /// By default both orientation and position are tracked; Clear sets the mode to no
             /// flags.
             /// </summary>
-            public controller_mode mode = controller_mode.CTRLMODE_ORIEN | controller_mode.CTRLMODE_POS;
+            public controller_mode mode = controller_mode.disp;
             public double weight = 1.0;
             public Transform position;
 

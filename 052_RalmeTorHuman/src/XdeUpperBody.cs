@@ -55,7 +55,7 @@ namespace RalmeTor.Human
         {
             // Inactive objects stay unregistered, so their accessors return the component's unset
             // skeleton and humanoid.
-            if (EnabledInHierarchy())
+            if (EnabledInHierarchy(this))
             {
                 m_component.RegisterBehaviour(this);
             }

@@ -1,18 +1,15 @@
 namespace RalmeTor.Human.Component
 {
-    using Actor;
     using Core;
     using Core.Component;
     using global::System;
     using global::System.Collections.Generic;
     using global::System.Threading.Tasks;
-    using Math;
     using Monitoring;
     using UnityEngine;
     using xde.client;
     using xde.client.core;
     using xde.client.human;
-    using xde.unity.actor;
     using xde.unity.math;
     using xde_types.human;
     using Vector3 = UnityEngine.Vector3;
@@ -113,7 +110,7 @@ namespace RalmeTor.Human.Component
             // This does nothing before Create or after Destroy (m_kinect is null), or while the
             // simulation is not running. In those cases the references are not pushed to the
             // engine.
-            if (m_kinect!= null && m_manager.SimulationState == SIMULATION_STATE.RUNNING)
+            if (m_kinect!= null && m_manager.SimulationState == SIMULATION_STATE.ACTIVE)
             {
                 // The list is rebuilt from every entry of kinectRefs, in order, without the
                 // enabled-device filter that Configure applies.
@@ -291,7 +288,7 @@ namespace RalmeTor.Human.Component
         }
     }
 
-    public class UCArtHumanSkeleton : UnityComponent<ARTHumanSkeleton, XdeArtHumanSkeleton>
+    public class UCArtHumanSkeleton : UnityComponent<ARTHumanSkeleton, XdeArtHumanSkeleton>, IUnitySuperComponent
     {
         public xde.client.core.Skeleton skeleton_component => m_icc;
         public xde.client.core.Humanoid humanoid_component => m_icc;
@@ -382,7 +379,7 @@ namespace RalmeTor.Human.Component
         }
     }
     
-    public class UCArtHumanUpperSkeleton : UnityComponent<ARTHumanUpperSkeleton, XdeArtHumanUpperSkeleton>
+    public class UCArtHumanUpperSkeleton : UnityComponent<ARTHumanUpperSkeleton, XdeArtHumanUpperSkeleton>, IUnitySuperComponent
     {
         public xde.client.core.Skeleton skeleton_component => m_icc;
         public xde.client.core.Humanoid humanoid_component => m_icc;
@@ -464,7 +461,7 @@ namespace RalmeTor.Human.Component
         }
     }
     
-    public class UCFullBody : UnityComponent<FullBody, XdeFullBody>
+    public class UCFullBody : UnityComponent<FullBody, XdeFullBody>, IUnitySuperComponent
     {
         public xde.client.core.Skeleton skeleton_component => m_icc;
         public xde.client.core.Humanoid humanoid_component => m_icc;
@@ -540,7 +537,7 @@ namespace RalmeTor.Human.Component
         }
     }
     
-    public class UCLowerBody : UnityComponent<LowerBody, XdeLowerBody>
+    public class UCLowerBody : UnityComponent<LowerBody, XdeLowerBody>, IUnitySuperComponent
     {
         public xde.client.core.Skeleton skeleton_component => m_icc;
         public xde.client.core.Humanoid humanoid_component => m_icc;
@@ -613,7 +610,7 @@ namespace RalmeTor.Human.Component
         }
     }
     
-    public class UCMorphologicalParameters : UnityComponent<MorphologicalParameters, XdeMorphologicalParameters>
+    public class UCMorphologicalParameters : UnityComponent<MorphologicalParameters, XdeMorphologicalParameters>, IUnityEditorComponent
     {
         public Task CreateInNoPlayModeAsync(XdeClient client)
         {

@@ -101,7 +101,7 @@ namespace RalmeTor.Human.Component
         {
             // The server is called only while the simulation runs; otherwise the call quietly does
             // nothing.
-            if (m_kinect != null && m_manager.SimulationState == SIMULATION_STATE.RUNNING)
+            if (m_kinect != null && m_manager.SimulationState == SIMULATION_STATE.ACTIVE)
             {
                 XdeKinectSettings settings = XdeKinectSettings.GetKinectSettings();
                 // The camera model comes from global settings, so every device uses the same one.
@@ -113,7 +113,7 @@ namespace RalmeTor.Human.Component
 
         public async Task UpdateBodyId()
         {
-            if (m_kinect != null && m_manager.SimulationState == SIMULATION_STATE.RUNNING)
+            if (m_kinect != null && m_manager.SimulationState == SIMULATION_STATE.ACTIVE)
             {
                 // Sends the behaviour's current bodyId.
                 await m_kinect.call_setBodyIdAsync(m_kinect_behaviour.bodyId);
@@ -122,7 +122,7 @@ namespace RalmeTor.Human.Component
 
         public async Task UpdateAutoChooseBodyIdAsync()
         {
-            if (m_kinect != null && m_manager.SimulationState == SIMULATION_STATE.RUNNING)
+            if (m_kinect != null && m_manager.SimulationState == SIMULATION_STATE.ACTIVE)
             {
                 await m_kinect.call_autoChooseBodyIdAsync(m_kinect_behaviour.autoChooseBodyId);
             }

@@ -59,7 +59,7 @@ namespace RalmeTor.Human.Monitoring
         [Inject]
         void Register()
         {
-            if (EnabledInHierarchy())
+            if (EnabledInHierarchy(this))
             {
                 m_component.RegisterBehaviour(this);
             }

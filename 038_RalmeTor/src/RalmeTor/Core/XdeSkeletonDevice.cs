@@ -21,7 +21,8 @@ namespace RalmeTor.Core
             LEAP,
             CUSTOM,
             OPENVR,
-            STEAMVR
+            STEAMVR,
+            IGS
         }
 
         /// <summary>
