@@ -7,11 +7,7 @@ using Zenject;
 using xde.client;
 using xde.client.robots;
 using xde.unity;
-using xde.unity.core;
-using xde.unity.geometry;
 using xde.unity.math;
-using xde.unity.serialization.data;
-using xde.unity.serialization.data.core;
 using RalmeTor.Core;
 using RalmeTor.Core.Component;
 using RalmeTor.Robots.Component;
@@ -502,7 +498,7 @@ namespace RalmeTor.Robots
             // with a paused or missing scene it still runs.
             if (Application.isPlaying ) {
                 var scene = FindObjectOfType<XdeScene>();
-                if (scene != null && scene.SimulationState == SIMULATION_STATE.PLAYING)
+                if (scene != null && scene.SimulationState == SIMULATION_STATE.ACTIVE)
                 {
                     Debug.LogError($"[{name}] This operation can only be done in editor mode", this);
                     return;                    

@@ -84,7 +84,7 @@ namespace RalmeTor.Robots
             if (HasComponent)
             {
                 await m_component.StopRecording();
-                state = RecordState.Stopped;
+                state = RecordState.None;
             }
         }
 

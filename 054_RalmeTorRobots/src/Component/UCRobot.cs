@@ -88,7 +88,7 @@ namespace RalmeTor.Robots.Component
 			
 			m_icc.robot_joints = new List<xde.client.core.Joint>();
 			m_icc.p_robot_body_parameters = new robot_body_parameters();
-			m_icc.p_robot_body_parameters.data = new xde_types.XSMList<xde_types.robots.robot_body_parameter>(m_behaviour.robotBodies.Length);
+			m_icc.p_robot_body_parameters.data = new XSMList<xde_types.robots.robot_body_parameter>(m_behaviour.robotBodies.Length);
 			for (int k = 0; k < m_behaviour.robotBodies.Length; k++)
 			{
 				var body = m_behaviour.robotBodies[k];
@@ -136,7 +136,7 @@ namespace RalmeTor.Robots.Component
 			m_icc.runtime_connections = new List<xde.client.robots.Robot>();
 			// A missing semantic layer or connection array counts as zero connections.
 			int num_runtime = m_behaviour.semanticLayer != null && m_behaviour.semanticLayer.runtimeConnections != null ? m_behaviour.semanticLayer.runtimeConnections.Length : 0;
-			m_icc.p_runtime_connections_names.data = new xde_types.XSMList<string>(num_runtime);
+			m_icc.p_runtime_connections_names.data = new XSMList<string>(num_runtime);
 			for (int k = 0; k < num_runtime; k++)
 			{
 				// Disabled child robots are skipped, so connection names stay index-aligned with
@@ -150,7 +150,7 @@ namespace RalmeTor.Robots.Component
             }
 
 			int num_females = m_behaviour.semanticLayer != null && m_behaviour.semanticLayer.femaleSlots != null ? m_behaviour.semanticLayer.femaleSlots.Length : 0;
-			m_icc.p_female_slots_parameters.data = new xde_types.XSMList<robot_slot>(num_females);
+			m_icc.p_female_slots_parameters.data = new XSMList<robot_slot>(num_females);
 			// Unlike the other slot lists, this loop reads femaleSlots directly, so the count
 			// check above does not protect it from a null semantic layer.
 			foreach (var slot in m_behaviour.semanticLayer.femaleSlots)
@@ -175,7 +175,7 @@ namespace RalmeTor.Robots.Component
 
 			m_icc.male_slots_support = new List<xde.client.core.RigidBody>();
 			int num_males = m_behaviour.semanticLayer != null && m_behaviour.semanticLayer.maleSlots != null ? m_behaviour.semanticLayer.maleSlots.Length : 0;
-			m_icc.p_male_slots_parameters.data = new xde_types.XSMList<robot_slot>(num_males);
+			m_icc.p_male_slots_parameters.data = new XSMList<robot_slot>(num_males);
 			for (int k = 0; k < num_males; k++)
 			{
 				var s = m_behaviour.semanticLayer.maleSlots[k].support;
@@ -269,7 +269,7 @@ namespace RalmeTor.Robots.Component
 		{
 			// Connecting only succeeds while the simulation is started and the child robot is
 			// enabled; otherwise false is returned without a server call.
-			bool ok = m_icc != null && XdeBehaviour.EnabledInHierarchy(rob) && m_manager.SimulationState == SIMULATION_STATE.SIM_STATE_STARTED;
+			bool ok = m_icc != null && XdeBehaviour.EnabledInHierarchy(rob) && m_manager.SimulationState == SIMULATION_STATE.ACTIVE;
 			if (ok)
 			{
 				ok = await m_icc.call_connectAsync(rob.Component.getId(), connectPoint, offset);
@@ -279,7 +279,7 @@ namespace RalmeTor.Robots.Component
 
 		public async Task<bool> Disconnect(XdeRobot rob)
 		{
-			bool ok = (m_icc != null && XdeBehaviour.EnabledInHierarchy(rob) && m_manager.SimulationState == SIMULATION_STATE.SIM_STATE_STARTED);
+			bool ok = (m_icc != null && XdeBehaviour.EnabledInHierarchy(rob) && m_manager.SimulationState == SIMULATION_STATE.ACTIVE);
 			if (ok)
 			{
 				ok = await m_icc.call_disconnectAsync(rob.Component.getId());
@@ -316,7 +316,7 @@ namespace RalmeTor.Robots.Component
 
 			m_icc.robot_joints = new List<xde.client.core.Joint>();
 			m_icc.p_robot_body_parameters = new robot_body_parameters();
-			m_icc.p_robot_body_parameters.data = new xde_types.XSMList<xde_types.robots.robot_body_parameter>(m_behaviour.robotBodies.Length);
+			m_icc.p_robot_body_parameters.data = new XSMList<xde_types.robots.robot_body_parameter>(m_behaviour.robotBodies.Length);
 			for (int k = 0; k < m_behaviour.robotBodies.Length; k++)
 			{
 				var body = m_behaviour.robotBodies[k];
@@ -362,7 +362,7 @@ namespace RalmeTor.Robots.Component
 
 			m_icc.runtime_connections = new List<xde.client.robots.Robot>();
 			int num_runtime = m_behaviour.semanticLayer != null && m_behaviour.semanticLayer.runtimeConnections != null ? m_behaviour.semanticLayer.runtimeConnections.Length : 0;
-			m_icc.p_runtime_connections_names.data = new xde_types.XSMList<string>(num_runtime);
+			m_icc.p_runtime_connections_names.data = new XSMList<string>(num_runtime);
 			for (int k = 0; k < num_runtime; k++)
 			{
 				XdeRobot child = m_behaviour.semanticLayer.runtimeConnections[k].childRobot;
@@ -374,7 +374,7 @@ namespace RalmeTor.Robots.Component
 			}
 
 			int num_females = m_behaviour.semanticLayer != null && m_behaviour.semanticLayer.femaleSlots != null ? m_behaviour.semanticLayer.femaleSlots.Length : 0;
-			m_icc.p_female_slots_parameters.data = new xde_types.XSMList<robot_slot>(num_females);
+			m_icc.p_female_slots_parameters.data = new XSMList<robot_slot>(num_females);
 			foreach (var slot in m_behaviour.semanticLayer.femaleSlots)
 			{
 				var s = slot.support;
@@ -395,7 +395,7 @@ namespace RalmeTor.Robots.Component
 
 			m_icc.male_slots_support = new List<xde.client.core.RigidBody>();
 			int num_males = m_behaviour.semanticLayer != null && m_behaviour.semanticLayer.maleSlots != null ? m_behaviour.semanticLayer.maleSlots.Length : 0;
-			m_icc.p_male_slots_parameters.data = new xde_types.XSMList<robot_slot>(num_males);
+			m_icc.p_male_slots_parameters.data = new XSMList<robot_slot>(num_males);
 			for (int k = 0; k < num_males; k++)
 			{
 				var s = m_behaviour.semanticLayer.maleSlots[k].support;

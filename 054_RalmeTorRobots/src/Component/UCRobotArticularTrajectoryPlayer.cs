@@ -2,13 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using UnityEngine;
-using xde.client.robots.trajectory;
 using xde.unity;
 using RalmeTor.Core;
 using RalmeTor.Core.Component;
 using RalmeTor.Robots;
 using xde_types;
-using xde_types.robots.trajectory;
 
 namespace RalmeTor.Robots.Component
 {

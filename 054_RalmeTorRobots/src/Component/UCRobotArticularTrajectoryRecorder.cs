@@ -5,7 +5,6 @@ using UnityEngine;
 using RalmeTor.Core;
 using RalmeTor.Core.Component;
 using xde_types;
-using xde_types.robots.trajectory;
 using xde.unity.math;
 
 namespace RalmeTor.Robots.Component
@@ -66,13 +65,13 @@ namespace RalmeTor.Robots.Component
 			{
 				// Only reflects recordAtStart in the behaviour; the server starts recording from
 				// p_record_at_startup.
-				m_behaviour.state = RecordState.START;
+				m_behaviour.state = RecordState.Recording;
 			}
 		}
 
 		public override void Destroy()
 		{
-			m_behaviour.state = RecordState.STOP;
+			m_behaviour.state = RecordState.None;
 			base.Destroy();
 		}
 

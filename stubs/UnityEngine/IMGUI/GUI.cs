@@ -104,6 +104,9 @@ namespace UnityEngine
         public static string TextField(Rect position, string text, GUIStyle style) { return text; }
         public static float HorizontalSlider(Rect position, float value, float leftValue, float rightValue) { return Mathf.Clamp(value, Mathf.Min(leftValue, rightValue), Mathf.Max(leftValue, rightValue)); }
         public static void DrawTexture(Rect position, Texture image) { }
+        public static bool Toggle(Rect position, bool value, string text) { return value; }
+        public static void BeginGroup(Rect position) { }
+        public static void EndGroup() { }
     }
 
     public static class GUILayout
