@@ -3,7 +3,8 @@
 // xsm.<module>.<Type>.<id>.operation.<op>, and once started, xsm.scene.registered and each period
 // xsm.server.update. It keeps the scene it is handed, read with the SDK's own component proxies, and publishes each
 // registered component's state as the proxy's update_state reads it. No physics: bodies keep the poses they were
-// given or last set; an operation it has no answer for returns the reply type's default.
+// given or last set; an operation it has no answer for returns the reply type's default. Each component operation
+// is printed with its arguments.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -309,6 +310,7 @@ namespace xsm_server
         void ClearScene()
         {
             components.Clear();
+            attached.Clear();
             scene.Clear();
             // the ids that proxies take for the sub-components they make themselves (a hand's bodies and joints)
             // stay clear of the ids the clients give
@@ -406,6 +408,24 @@ namespace xsm_server
             var body = c as RigidBody;
             if (body != null && f.FieldType == typeof(NormalizedDisplacement))
                 return new NormalizedDisplacement(Displacementd.CastAndNormalize(body.p_absolute_position)) { compression_level = compression_level };
+            // no physics: a zero torque on each body of an estimator's model, under the body's name
+            var estimator = c as xde.client.control.TorquesEstimator;
+            if (estimator != null && f.Name == "m_published_tau" && estimator.model != null)
+            {
+                var tau = new vector_pair_string_vector_double { data = new XSMList<pair_string_vector_double>() };
+                foreach (var b in estimator.model.rigid_bodies)
+                {
+                    var zero = new vector_double { data = new XSMList<double>() };
+                    zero.data.Add(0);
+                    tau.data.Add(new pair_string_vector_double { first = b.p_name, second = zero });
+                }
+                return tau;
+            }
+            // and a robot monitor's eigenvalues and eigenvectors, of its three dimensions, all zero
+            if (c is xde.client.control.RobotMonitor && f.FieldType == typeof(vector_double))
+                return new vector_double { data = new XSMList<double>(3) { Count = 3 } };
+            if (c is xde.client.control.RobotMonitor && f.FieldType == typeof(vector_vector3f))
+                return new vector_vector3f { positions = new XSMList<Vector3>(3) { Count = 3 } };
             return f.GetValue(c) ?? Codec.Default(f.FieldType);
         }
         #endregion
@@ -425,25 +445,61 @@ namespace xsm_server
             if (op == null) throw new Exception("wamp.error.no_such_procedure");
             var reply = op.ReturnType.GetGenericArguments()[0];
             var args = op.GetParameters().Select((p, i) => Codec.Arg(m, p.ParameterType, i)).ToArray();
+            Console.WriteLine("xsm-server: " + procedure + "(" + string.Join(", ", args) + ")");
             return Args(reply, Answer(c, op.Name, args) ?? Codec.Default(reply));
         }
 
         /// <summary>
-        /// The operations the stand-in answers: a rigid body's pose and mass.
+        /// The bodies that haptic manipulators hold, by manipulator id.
         /// </summary>
-        static object Answer(IClientComponent c, string op, object[] args)
+        readonly Dictionary<long, long> attached = new Dictionary<long, long>();
+
+        /// <summary>
+        /// The operations the stand-in answers: a rigid body's pose, mass and name; an exporter's file, which it
+        /// keeps, and its export, begun when that file can be written; a haptic manipulator's device and the body
+        /// of the scene it holds, one at a time.
+        /// </summary>
+        object Answer(IClientComponent c, string op, object[] args)
         {
             var body = c as RigidBody;
-            if (body == null) return null;
-            switch (op)
+            if (body != null)
+                switch (op)
+                {
+                    case "call_setPositionAsync":
+                        body.p_absolute_position = (Displacementd)args[0];
+                        return 0;
+                    case "call_getMassAsync": return body.p_mass;
+                    case "call_setMassAsync":
+                        body.p_mass = (double)args[0];
+                        return true;
+                    case "call_getNameAsync": return body.p_name;
+                }
+            var file = c.GetType().GetField("p_export_file");
+            if (file != null)
+                switch (op)
+                {
+                    case "call_setExportFileAsync":
+                        file.SetValue(c, args[0]);
+                        return 0;
+                    case "call_beginExportAsync":
+                        try { File.AppendAllText((string)file.GetValue(c), ""); return true; }
+                        catch (Exception) { return false; }
+                    case "call_endExportAsync": return 0;
+                }
+            if (c is xde.client.haptic.HapticManipulator)
             {
-                case "call_setPositionAsync":
-                    body.p_absolute_position = (Displacementd)args[0];
-                    return 0;
-                case "call_getMassAsync": return body.p_mass;
-                case "call_setMassAsync":
-                    body.p_mass = (double)args[0];
-                    return true;
+                IClientComponent target;
+                switch (op)
+                {
+                    case "call_setDeviceAsync": return components.ContainsKey((long)args[0]);
+                    case "call_attachAsync":
+                    case "call_attachAutoGainsAsync":
+                        if (attached.ContainsKey(c.getId()) || !components.TryGetValue((long)args[0], out target) || !(target is RigidBody)) return false;
+                        attached[c.getId()] = (long)args[0];
+                        return true;
+                    case "call_detachAsync": return attached.Remove(c.getId());
+                    case "call_isAttachedAsync": return attached.ContainsKey(c.getId());
+                }
             }
             return null;
         }

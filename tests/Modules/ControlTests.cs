@@ -1,5 +1,8 @@
 using System.Linq;
+using RalmeTor.Control;
 using RalmeTor.Control.Component;
+using RalmeTor.Core;
+using UnityEngine;
 using Xunit;
 
 namespace Tests.Modules
@@ -15,6 +18,96 @@ namespace Tests.Modules
             Assert.NotNull(container.Resolve<UCControlUrdfExporter>());
             var client = new xde.client.XdeClient(new xsm2.XsmClient("plugins"));
             Assert.Contains(xde.client.control.PluginFactory.pluginName, client.loadPlugins());
+        }
+
+        XdeRigidBody arm;
+
+        /// <summary>A robot of a base and an arm on a hinge, with its control model.</summary>
+        XdeControlModel Robot()
+        {
+            Add<XdeScene>("World");
+            var robot = Add<XdeControlModel>("Robot");
+            robot.rootBody = Add<XdeRigidBody>("Base", robot.transform);
+            arm = Add<XdeRigidBody>("Arm", robot.rootBody.transform);
+            var hinge = arm.gameObject.AddComponent<XdeHingeJoint>();
+            hinge.parentBody = robot.rootBody;
+            hinge.childBody = arm;
+            return robot;
+        }
+
+        [Fact]
+        public void The_efforts_of_each_body_of_the_model_are_read_from_the_server()
+        {
+            Serve();
+            var robot = Robot();
+            var efforts = robot.gameObject.AddComponent<XdeControlEfforts>();
+            efforts.model = robot;
+            var manager = Start();
+
+            Assert.True(Frames(() => efforts.bodyEfforts.Count == 2 && efforts.bodyEfforts.Values.All(e => e.Count > 0)));
+        }
+
+        [Fact]
+        public void An_efforts_export_begins_into_a_new_csv_file_of_the_export_folder_and_ends()
+        {
+            Serve();
+            var robot = Robot();
+            var efforts = robot.gameObject.AddComponent<XdeControlEfforts>();
+            efforts.model = robot;
+            var exporter = robot.gameObject.AddComponent<XdeControlEffortsExporter>();
+            exporter.efforts = efforts;
+            exporter.exportFolder = System.IO.Path.Combine(dir, "efforts");
+            Start();
+
+            Await(exporter.BeginExportAsync());
+
+            Assert.True(exporter.IsExporting);
+            var file = System.IO.Directory.GetFiles(exporter.exportFolder).Single();
+            Assert.Matches(@"\d+-\d+-\d+--\d+h\d+min\d+s\.csv$", file);
+            Assert.True(ServerLogged("TorquesExporter", "setExportFile(", System.IO.Path.GetFileName(file)));
+            Assert.True(Frames(() => exporter.NewExportTime > exporter.samplingPeriod));
+
+            Await(exporter.EndExportAsync());
+            Assert.False(exporter.IsExporting);
+            Assert.True(ServerLogged("TorquesExporter", "endExport"));
+        }
+    
+
+        [Fact]
+        public void A_robot_monitor_is_configured_on_the_server_with_its_body_and_max_torques()
+        {
+            Serve();
+            var robot = Robot();
+            var monitor = robot.gameObject.AddComponent<XdeControlRobotMonitor>();
+            monitor.model = robot;
+            monitor.body = arm;
+            monitor.defaultMaxTorque = 12;
+            monitor.maxTorques.Add(new XdeControlRobotMonitor.PairRBDouble(monitor.body, 3.5));
+            Start();
+
+            var copy = OnServer(monitor.Component.ClientComponent);
+            Assert.Equal(12, copy.p_default_max_torque);
+            Assert.Equal(monitor.body.Component.getId(), copy.m_body_id);
+            Assert.Equal(robot.Component.ClientComponent.getId(), copy.m_model_id);
+            var torque = copy.p_max_torques.data.Single();
+            Assert.Equal(monitor.body.Component.getId(), torque.first);
+            Assert.Equal(3.5, torque.second);
+        }
+    
+
+        [Fact]
+        public void A_urdf_export_of_the_model_is_asked_of_the_server_with_the_file_and_the_robot_name()
+        {
+            Serve();
+            var robot = Robot();
+            var urdf = robot.gameObject.AddComponent<XdeControlUrdfExporter>();
+            urdf.model = robot;
+            urdf.fileName = System.IO.Path.Combine(dir, "robot.urdf");
+            Start();
+
+            Await(urdf.ExportModelAsync());
+
+            Assert.True(ServerLogged("UrdfExporter", "exportModel(" + robot.Component.ClientComponent.getId() + ", " + urdf.fileName + ", Robot)"));
         }
     }
 }

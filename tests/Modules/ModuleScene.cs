@@ -75,10 +75,35 @@ namespace Tests.Modules
             }
         }
 
-        /// <summary>True once the server stand-in printed a line holding every given text.</summary>
+        /// <summary>The server's copy of a component of the scene, read by a second client pumped by the frames.</summary>
+        protected T OnServer<T>(T component) where T : class, xde.client.IClientComponent
+        {
+            var xsm = new xsm2.XsmClient("observer") { Logger = new UnityLogger() };
+            var xde = new xde.client.XdeClient(xsm);
+            xde.loadPlugins();
+            Action<System.Threading.Tasks.Task> pumped = t => { Assert(Frames(() => { xsm.Update(); return t.IsCompleted; }), "no answer"); t.Wait(); };
+            try
+            {
+                pumped(xsm.TransportConnect("ws://127.0.0.1:" + port + "/ws", null, false, false));
+                pumped(xsm.OpenSession("xsm", "observer", "", "observer", ""));
+                Assert(Frames(() => { xsm.Update(); return xsm.ConnectedToServer; }), "no server");
+                pumped(xde.init());
+                pumped(xde.get_server_scene());
+                return (T)xde.getComponent(component.getId());
+            }
+            finally { xsm.Dispose(); }
+        }
+
+        /// <summary>True once the server stand-in printed a line holding every given text (its output comes with a delay).</summary>
         protected bool ServerLogged(params string[] texts)
         {
-            lock (serverLog) return serverLog.Any(l => texts.All(l.Contains));
+            var watch = Stopwatch.StartNew();
+            while (true)
+            {
+                lock (serverLog) if (serverLog.Any(l => texts.All(l.Contains))) return true;
+                if (watch.Elapsed.TotalSeconds > 5) return false;
+                System.Threading.Thread.Sleep(20);
+            }
         }
 
         /// <summary>The SceneContext with the core installer (and the given ones), which installs and injects at once.</summary>

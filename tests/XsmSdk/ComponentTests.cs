@@ -126,10 +126,12 @@ namespace Tests.XsmSdk
         {
             XdeClient.AddBasePlugin("core");
             var c = new XdeClient(new XsmClient("offline"));
-            c.loadPlugins();
+            // the plug-ins that an installer registered already load as base plug-ins; the folder gives the others
+            var basePlugins = c.loadPlugins();
             List<string> errors;
             var loaded = c.LoadPluginsInFolder(Path.GetDirectoryName(typeof(ComponentTests).Assembly.Location), out errors);
             Assert.Empty(errors);
+            loaded.AddRange(basePlugins.FindAll(p => p != "core"));
             loaded.Sort();
             Assert.Equal(new[] { "control", "ergo", "hand", "haptic", "human", "opc", "robots" }, loaded);
             var robot = c.CreateComponent("robots/Robot");
