@@ -456,8 +456,8 @@ namespace xsm_server
 
         /// <summary>
         /// The operations the stand-in answers: a rigid body's pose, mass and name; an exporter's file, which it
-        /// keeps, and its export, begun when that file can be written; a haptic manipulator's device and the body
-        /// of the scene it holds, one at a time.
+        /// keeps, and its export, begun when that file can be written; an OPC client's connection to its endpoint;
+        /// a haptic manipulator's device and the body of the scene it holds, one at a time.
         /// </summary>
         object Answer(IClientComponent c, string op, object[] args)
         {
@@ -486,6 +486,15 @@ namespace xsm_server
                         catch (Exception) { return false; }
                     case "call_endExportAsync": return 0;
                 }
+            // the OPC UA server is another machine: it is reached when its endpoint takes a connection
+            if (c is xde.client.opc.OpcClient && op == "call_connectAsync")
+                try
+                {
+                    var endpoint = new Uri((string)args[0]);
+                    using (var tcp = new System.Net.Sockets.TcpClient())
+                        return tcp.ConnectAsync(endpoint.Host, endpoint.Port).Wait(2000) && tcp.Connected;
+                }
+                catch (Exception) { return false; }
             if (c is xde.client.haptic.HapticManipulator)
             {
                 IClientComponent target;

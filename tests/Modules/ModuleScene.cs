@@ -119,9 +119,9 @@ namespace Tests.Modules
         }
 
         /// <summary>Boots, then runs frames until the scene manager has started the simulation on the server.</summary>
-        protected XsmSceneManager Start()
+        protected XsmSceneManager Start(params Type[] installers)
         {
-            Boot();
+            Boot(installers);
             var manager = context.Container.Resolve<XsmSceneManager>();
             Assert(Frames(() => manager.SimulationState == SIMULATION_STATE.ACTIVE), "the simulation did not start");
             return manager;
