@@ -457,7 +457,7 @@ namespace xsm_server
         /// <summary>
         /// The operations the stand-in answers: a rigid body's pose, mass and name; an exporter's file, which it
         /// keeps, and its export, begun when that file can be written; an OPC client's connection to its endpoint;
-        /// a haptic manipulator's device and the body of the scene it holds, one at a time.
+        /// the hand parameters to use; a haptic manipulator's device and the body of the scene it holds, one at a time.
         /// </summary>
         object Answer(IClientComponent c, string op, object[] args)
         {
@@ -495,6 +495,18 @@ namespace xsm_server
                         return tcp.ConnectAsync(endpoint.Host, endpoint.Port).Wait(2000) && tcp.Connected;
                 }
                 catch (Exception) { return false; }
+            // no hand is generated: the parameters given to be used as they are (intern) are kept, else those held stay
+            var hand = c as xde.client.hand.HandParameters;
+            if (hand != null && op == "call_updateParamsAsync")
+            {
+                hand.p_generator_mode = (xde_types.hand.hand_parameters_generator)args[0];
+                hand.p_xml_file = (string)args[1];
+                hand.p_drf_file = (string)args[2];
+                hand.p_drf_handId = (int)args[3];
+                if (hand.p_generator_mode == xde_types.hand.hand_parameters_generator.intern)
+                    hand.p_internal_params = (xde_types.hand.hand_parameters)args[4];
+                return hand.p_internal_params;
+            }
             if (c is xde.client.haptic.HapticManipulator)
             {
                 IClientComponent target;
