@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using ICSharpCode.SharpZipLib.Core;
 using ICSharpCode.SharpZipLib.Zip;
 
 namespace GARTATRO.Utility
@@ -25,14 +26,21 @@ namespace GARTATRO.Utility
 		public static void ExportFolder(string p_folder, string p_archive, FastZipEvents p_events, Func<bool> p_shouldContinue)
 		{
 			p_folder = Path.GetFullPath(p_folder).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
-			var zip = new FastZip(WithStop(p_events, p_shouldContinue))
+			var names = new ZipNameTransform(Path.GetDirectoryName(p_folder));
+			using (var zip = new ZipOutputStream(File.Create(p_archive)))
 			{
-				CreateEmptyDirectories = true,
-				EntryFactory = new ZipEntryFactory { NameTransform = new ZipNameTransform(Path.GetDirectoryName(p_folder)) },
-			};
-			using (var stream = File.Create(p_archive))
-			{
-				zip.CreateZip(stream, p_folder, true, null, null);
+				foreach (string directory in Directory.GetDirectories(p_folder, "*", SearchOption.AllDirectories))
+					zip.PutNextEntry(new ZipEntry(names.TransformDirectory(directory)));
+				foreach (string file in Directory.GetFiles(p_folder, "*", SearchOption.AllDirectories))
+				{
+					var args = new ScanEventArgs(file);
+					zip.PutNextEntry(new ZipEntry(names.TransformFile(file)) { DateTime = File.GetLastWriteTime(file) });
+					using (var input = File.OpenRead(file))
+						input.CopyTo(zip);
+					p_events?.ProcessFile?.Invoke(null, args);
+					if (!p_shouldContinue())
+						break;
+				}
 			}
 		}
 

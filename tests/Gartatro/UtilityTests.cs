@@ -1,0 +1,50 @@
+using GARTATRO.String;
+using GARTATRO.Tools;
+using UnityEngine;
+using Xunit;
+
+namespace Tests.Gartatro
+{
+    public class UtilityTests
+    {
+        [Fact]
+        public void PathUtilsCleansNames()
+        {
+            Assert.Equal("Creme brulee", PathUtils.RemoveDiacritics("Crème brûlée"));
+            Assert.Equal("ab.txt", PathUtils.FilterFileName("a<b>:.txt"));
+            Assert.Equal("abc", PathUtils.GetValidAsciiString("a b\u00e9c"));
+        }
+
+        [Fact]
+        public void StringManagerParsesValues()
+        {
+            Assert.Equal(1.5f, StringManager.ConvertToFloat("1,5"));
+            Assert.Equal(-2, StringManager.ConvertToInt("-2.7"));
+            Assert.True(StringManager.ConvertToBool("TRUE"));
+            Assert.True(StringManager.ConvertToBool("1.7"));
+            Assert.False(StringManager.ConvertToBool("2"));
+            Assert.Equal(new[] { "a", "", "b" }, StringManager.Split("a;;\tb"));
+            Assert.Equal(new Vector3(1, 2.5f, -3), StringManager.ConvertToVector3("(1, 2.5, -3)"));
+            Color c = StringManager.ConvertToColor("255, 0, -10");
+            Assert.Equal(1f, c.r);
+            Assert.Equal(0f, c.b);
+            Assert.Equal(1f, c.a);
+        }
+
+        [Fact]
+        public void StringManagerRejectsShortVectors()
+        {
+            Assert.Throws<System.IndexOutOfRangeException>(() => StringManager.ConvertToVector3("1, 2"));
+        }
+
+        [Fact]
+        public void CliReadsTheValueAfterAName()
+        {
+            var args = new[] { "app", "-xdePort", "6000", "-verbose" };
+            Assert.Equal("6000", Cli.GetArg(args, "-xdePort"));
+            Assert.Null(Cli.GetArg(args, "-verbose"));
+            Assert.True(Cli.HasArg(args, "-verbose"));
+            Assert.False(Cli.HasArg(args, "-missing"));
+        }
+    }
+}
