@@ -2,10 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using System.Linq;
-using xde.unity.core.data;
 using RalmeTor.Assembly;
-using RalmeTor.Assembly.Khepera4;
-using xde.sdk.core.msg;
 using static RalmeTor.Assembly.XdeAsbScenario;
 
 namespace RalmeTor.Assembly

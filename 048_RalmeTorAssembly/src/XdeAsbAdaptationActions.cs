@@ -1,7 +1,5 @@
 using UnityEngine;
-using xde.sdk.core.msg;
 using RalmeTor.Assembly;
-using xde.unity.core.data;
 using static RalmeTor.Assembly.XdeAsbScenario;
 
 namespace RalmeTor.Assembly
@@ -182,7 +180,7 @@ namespace RalmeTor.Assembly
         /// </summary>
         void ChangeTolerance(XdeAsbKeypoint keypoint, float newTolerance)
         {
-            if (keypoint.validationTarget == XdeAsbKeypoint.ValidationTarget.Position)
+            if (keypoint.validationTarget == XdeAsbKeypoint.ValidationTarget.KeypointTransform)
             {
                 keypoint.distanceTolerance = newTolerance;
             }
@@ -281,7 +279,7 @@ namespace RalmeTor.Assembly
 
         void ChangeAngleTolerance(XdeAsbKeypoint keypoint, float newToleranceAxis1, float newToleranceAxis2)
         {
-            if (keypoint != null && keypoint.validationTarget == XdeAsbKeypoint.ValidationTarget.Position)
+            if (keypoint != null && keypoint.validationTarget == XdeAsbKeypoint.ValidationTarget.KeypointTransform)
             {
                 keypoint.angleToleranceAxis1 = newToleranceAxis1;
                 keypoint.angleToleranceAxis2 = newToleranceAxis2;
@@ -297,7 +295,7 @@ namespace RalmeTor.Assembly
             if (keypoint != null && !keypoint.isUsed && metrics.isGraspingCurrentStepPart)
             {
 
-                if (keypoint.validationTarget == XdeAsbKeypoint.ValidationTarget.Position)
+                if (keypoint.validationTarget == XdeAsbKeypoint.ValidationTarget.KeypointTransform)
                 {
                     float newValueAngle1 = keypoint.angleToleranceAxis1;
                     float newValueAngle2 = keypoint.angleToleranceAxis2;
@@ -337,7 +335,7 @@ namespace RalmeTor.Assembly
             if (metrics.theClosestKeypoint != null && !metrics.theClosestKeypoint.isUsed && metrics.isGraspingCurrentStepPart)
             {
 
-                if (metrics.theClosestKeypoint.validationTarget == XdeAsbKeypoint.ValidationTarget.Position)
+                if (metrics.theClosestKeypoint.validationTarget == XdeAsbKeypoint.ValidationTarget.KeypointTransform)
                 {
                     if (axisIndex == 1)
                     {
@@ -376,7 +374,7 @@ namespace RalmeTor.Assembly
             if (keypoint != null && !keypoint.isUsed && metrics.isGraspingCurrentStepPart)
             {
 
-                if (keypoint.validationTarget == XdeAsbKeypoint.ValidationTarget.Position)
+                if (keypoint.validationTarget == XdeAsbKeypoint.ValidationTarget.KeypointTransform)
                 {
                     if (axisIndex == 1)
                     {
@@ -413,7 +411,7 @@ namespace RalmeTor.Assembly
         /// </summary>
         void ChangeAngleAxisTolerance(XdeAsbKeypoint keypoint, float newToleranceAxis, int axisIndex)
         {
-            if (keypoint != null && keypoint.validationTarget == XdeAsbKeypoint.ValidationTarget.Position)
+            if (keypoint != null && keypoint.validationTarget == XdeAsbKeypoint.ValidationTarget.KeypointTransform)
             {
                 if (axisIndex == 1)
                 {

@@ -521,7 +521,7 @@ namespace RalmeTor.Assembly
         /// </summary>
         private List<float> GetAngleDifference(XdeAsbPart part, XdeAsbKeypoint keypoint)
         {
-            if (keypoint.validationTarget == XdeAsbKeypoint.ValidationTarget.PartTolerance)
+            if (keypoint.validationTarget == XdeAsbKeypoint.ValidationTarget.KeypointTransform)
                 return 
                     new List<float> { Vector3.Angle(part.transform.forward, keypoint.transform.forward),
                     Vector3.Angle(part.transform.up, keypoint.transform.up), 
@@ -537,7 +537,7 @@ namespace RalmeTor.Assembly
         /// </summary>
         private List<float> GetMainAxisAngTolerance(XdeAsbPart part, XdeAsbKeypoint keypoint)
         {
-            if (keypoint.validationTarget == XdeAsbKeypoint.ValidationTarget.PartTolerance)
+            if (keypoint.validationTarget == XdeAsbKeypoint.ValidationTarget.KeypointTransform)
             {
 
                 if (keypoint.mainAxis == XdeAsbKeypoint.MainAxis.ForwardAndUp)

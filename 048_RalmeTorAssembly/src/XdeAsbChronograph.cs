@@ -1,5 +1,4 @@
 using UnityEngine;
-using Sdk;
 
 namespace RalmeTor.Assembly
 {

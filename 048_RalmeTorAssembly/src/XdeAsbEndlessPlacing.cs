@@ -29,7 +29,7 @@ namespace RalmeTor.Assembly
             }
 
             // Check if the simulation state is running and the scenario is active.
-            if (this.simulationState == Xde.SIMULATION_STATE.XDE_RUNNING && isActive)
+            if (this.simulationState == Xde.SIMULATION_STATE.ACTIVE && isActive)
             {
                 // Iterate through all the interest points and set the nearest keypoint to each interest point.
                 for (int i = 0; i < this.interestPoints.Count; i++)
@@ -64,7 +64,7 @@ namespace RalmeTor.Assembly
                         bool isSelfParent = false;
                         // A non-welded keypoint that belongs to this part or its descendants would
                         // let a part snap to itself.
-                        if (keypoints[i].parent != null && keypoints[i].welding == XdeAsbKeypoint.WELDING.FALSE)
+                        if (keypoints[i].parent != null && keypoints[i].welding == XdeAsbKeypoint.Welding.None)
                         {
                             XdeAsbPart partparent = keypoints[i].parent.GetComponent<XdeAsbPart>();
                             if (intpoint.part.IsPartDescendants(partparent))

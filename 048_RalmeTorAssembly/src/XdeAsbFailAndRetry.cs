@@ -136,7 +136,7 @@ namespace RalmeTor.Assembly
         void Update()
         {
             // Pause or Edit Mode
-            if (scene != null && scene.SimulationState != RalmeTor.Core.SIMULATION_STATE.XDE_RUNNING)
+            if (scene != null && scene.SimulationState != RalmeTor.Core.SIMULATION_STATE.ACTIVE)
             {
                 // Monitors are only rebuilt while paused or editing, and only when the array sizes
                 // changed.
@@ -175,7 +175,7 @@ namespace RalmeTor.Assembly
                             int k = i * doNotTouchBodies.Length + j;
                             contactsMonitors[k] = gameObject.AddComponent<Xde.Collision.Monitoring.XdeContactsMonitor>();
                             contactsMonitors[k].monitor = scene.GetComponent<Xde.Collision.Monitoring.XdeCollisionGroupsMonitor>();
-                            contactsMonitors[k].mode = Xde.Collision.Monitoring.XdeContactsMonitor.MonitorMode.PerBody;
+                            contactsMonitors[k].mode = Xde.Collision.Monitoring.XdeContactsMonitor.MonitorMode.Body;
                             contactsMonitors[k].bodyA = manipulatedParts[i].RigidBody;
                             contactsMonitors[k].bodyB = doNotTouchBodies[j];
                             contactsMonitors[k].OnBodyCollision += new Xde.Collision.Monitoring.XdeContactsMonitor.BodyPairCollisionHandler(OnContact);

@@ -226,7 +226,7 @@ namespace RalmeTor.Assembly
 		{
 			// The ghost is hidden while the simulation runs and shown again on stop, if
 			// showPreview is set.
-			if(state==RalmeTor.Core.SIMULATION_STATE.STARTED){
+			if(state==RalmeTor.Core.SIMULATION_STATE.ACTIVE){
 				RemovePartPreview();
 			}
 			else if(state==RalmeTor.Core.SIMULATION_STATE.STOPPED && showPreview){
@@ -335,7 +335,7 @@ namespace RalmeTor.Assembly
                 // Before the simulation starts, the part's cached monitor and joint properties may
                 // not be filled, so components are read directly from the GameObject. During a
                 // run, the cached references on the part are used.
-                if(scene?.SimulationState!= RalmeTor.Core.SIMULATION_STATE.STARTED){
+                if(scene?.SimulationState!= RalmeTor.Core.SIMULATION_STATE.ACTIVE){
                     jointMonitor = part.GetComponent<RalmeTor.Core.Monitoring.XdeUnitJointMonitor>();
                 }else
                 {
@@ -345,7 +345,7 @@ namespace RalmeTor.Assembly
 					RalmeTor.Core.XdeHingeJoint hinge = null;
 					RalmeTor.Core.XdePrismaticJoint prismatic = null;
 					RalmeTor.Core.XdeHelicalJoint helical = null;
-                    if (scene?.SimulationState != RalmeTor.Core.SIMULATION_STATE.STARTED){
+                    if (scene?.SimulationState != RalmeTor.Core.SIMULATION_STATE.ACTIVE){
 						hinge = part.GetComponent<RalmeTor.Core.XdeHingeJoint>();
 						prismatic = part.GetComponent<RalmeTor.Core.XdePrismaticJoint>();
 						helical = part.GetComponent<RalmeTor.Core.XdeHelicalJoint>();
@@ -364,7 +364,7 @@ namespace RalmeTor.Assembly
                         // simulation the joint's reference angle stands in for the current
                         // position, because the joint monitor has no live reading yet.
                         float angle = positionToReach;
-                        if (scene?.SimulationState != RalmeTor.Core.SIMULATION_STATE.STARTED){
+                        if (scene?.SimulationState != RalmeTor.Core.SIMULATION_STATE.ACTIVE){
 							angle-= (float)hinge.referenceAngle;
 						}else{
 							angle-= (float)jointMonitor.currentPosition;
@@ -391,7 +391,7 @@ namespace RalmeTor.Assembly
 					}
 					if(prismatic!=null){
                         float dist = positionToReach;
-                        if (scene?.SimulationState != RalmeTor.Core.SIMULATION_STATE.STARTED){
+                        if (scene?.SimulationState != RalmeTor.Core.SIMULATION_STATE.ACTIVE){
 							dist-= (float)prismatic.referencePosition;
 						}else{
 							dist-= (float)jointMonitor.currentPosition;
@@ -415,7 +415,7 @@ namespace RalmeTor.Assembly
 					}
 					if(helical!=null){
 						float angle = positionToReach;
-						if (scene?.SimulationState != RalmeTor.Core.SIMULATION_STATE.STARTED){
+						if (scene?.SimulationState != RalmeTor.Core.SIMULATION_STATE.ACTIVE){
 							angle-= (float)helical.referenceAngle;
 						}else{
 							angle-= (float)jointMonitor.currentPosition;
@@ -484,7 +484,7 @@ namespace RalmeTor.Assembly
                                     var monitor = gameObject.AddComponent<RalmeTor.Core.Monitoring.XdeContactMonitor>();
 
                                     monitor.layers = bLayerRef.matrix;
-                                    monitor.mode = RalmeTor.Core.Monitoring.XdeContactMonitor.MonitorMode.BODY;
+                                    monitor.mode = RalmeTor.Core.Monitoring.XdeContactMonitor.MonitorMode.Body;
                                     monitor.bodyA = monitoredRigidBodies[j];
                                     monitor.bodyB = parts[i].RigidBody;
                                     monitor.OnBodyCollision += OnBodyCollision;
@@ -523,7 +523,7 @@ namespace RalmeTor.Assembly
 								// A monitor is reused when mode, group monitor and both bodies
 								// match. This avoids stacking duplicate components each time the
 								// placing is assigned.
-								if(monitor.mode == RalmeTor.Core.Collision.Monitoring.XdeContactsMonitor.MonitorMode.BODY 
+								if(monitor.mode == RalmeTor.Core.Collision.Monitoring.XdeContactsMonitor.MonitorMode.Body 
 									&& monitor.monitor==collisionGroupsMonitor 
 									&& monitor.bodyA==monitoredRigidBodies[j] 
 									&& monitor.bodyB == parts[i].RigidBody
@@ -536,7 +536,7 @@ namespace RalmeTor.Assembly
 							if(contactMonitor == null)
 							{
 								contactMonitor = gameObject.AddComponent<RalmeTor.Core.Collision.Monitoring.XdeContactsMonitor>();
-								contactMonitor.mode = RalmeTor.Core.Collision.Monitoring.XdeContactsMonitor.MonitorMode.BODY;
+								contactMonitor.mode = RalmeTor.Core.Collision.Monitoring.XdeContactsMonitor.MonitorMode.Body;
 								contactMonitor.monitor = collisionGroupsMonitor;
 								contactMonitor.bodyA = monitoredRigidBodies[j];
 								contactMonitor.bodyB = parts[i].RigidBody;
@@ -560,7 +560,7 @@ namespace RalmeTor.Assembly
 						RalmeTor.Core.Collision.Monitoring.XdeInterferencesMonitor interferenceMonitor = null;
 						foreach (var monitor in interferenceMonitors)
 						{
-							if(monitor.mode == RalmeTor.Core.Collision.Monitoring.XdeInterferencesMonitor.MonitorMode.BODY 
+							if(monitor.mode == RalmeTor.Core.Collision.Monitoring.XdeInterferencesMonitor.MonitorMode.Body 
 								&& monitor.monitor==collisionGroupsMonitor 
 								&& monitor.bodyA==monitoredRigidBodies[j] 
 								)
@@ -572,7 +572,7 @@ namespace RalmeTor.Assembly
 						if(interferenceMonitor == null)
 						{
 							interferenceMonitor = gameObject.AddComponent<RalmeTor.Core.Collision.Monitoring.XdeInterferencesMonitor>();
-							interferenceMonitor.mode = RalmeTor.Core.Collision.Monitoring.XdeInterferencesMonitor.MonitorMode.BODY;
+							interferenceMonitor.mode = RalmeTor.Core.Collision.Monitoring.XdeInterferencesMonitor.MonitorMode.Body;
 							interferenceMonitor.monitor = collisionGroupsMonitor;
 							interferenceMonitor.bodyA = monitoredRigidBodies[j];
 						}
@@ -888,12 +888,12 @@ namespace RalmeTor.Assembly
 					}
 
 					if(validationTarget == ValidationTarget.Collision){ 
-						collisionGroupsMonitor.type = xde_types.core.monitoring_type.COLLISION; 
+						collisionGroupsMonitor.type = xde_types.core.monitoring_type.MONITORING_CONTACT; 
 					} else { 
-						collisionGroupsMonitor.type = xde_types.core.monitoring_type.INTERFERENCE;
+						collisionGroupsMonitor.type = xde_types.core.monitoring_type.MONITORING_INTERFERENCE;
 					}
 
-                    collisionGroupsMonitor.filter = xde_types.core.monitoring_filter.BODY;
+                    collisionGroupsMonitor.filter = xde_types.core.monitoring_filter.MONITORING_BODY;
 					// A fresh array copy decouples the monitor's list from later edits to
 					// monitoredRigidBodies.
 					collisionGroupsMonitor.bodies = new RalmeTor.Core. XdeBody[monitoredRigidBodies.Length];
@@ -945,7 +945,7 @@ namespace RalmeTor.Assembly
 										if(bodyA.collisionGroups.Count>0 && bodyA.collisionGroups[0]!=null && bodyB.collisionGroups.Count>0 &&  bodyB.collisionGroups[0] !=null)
 										{
 											var mode = rules.GetMode(bodyA.collisionGroups[0],bodyB.collisionGroups[0]);
-											if(validationTarget == ValidationTarget.Collision && mode!=xde_types.core.collision_mode.COLLISION )
+											if(validationTarget == ValidationTarget.Collision && mode!=xde_types.core.collision_mode.CONTACT )
 											{
 												Debug.LogWarning("XdeAsbKeypoint \""+ this.name +"\" needs that collision rules between groups \"" +bodyA.collisionGroups[0].name+"\" and \"" + bodyB.collisionGroups[0].name + "\"  be set on Collision in order to work.",this);
 											}

@@ -75,48 +75,48 @@ namespace RalmeTor.Assembly
 			foreach (LeapMotionTransform transform in componentsInChildren)
 			{
 				// Every bone whose side is not right is taken as left.
-				if (transform.handSide == leap_hands.right_hand)
+				if (transform.handSide == leap_hands.leap_righthand)
 				{
-					if (transform.boneId == leap_bones.eBone_Palm)
+					if (transform.boneId == leap_bones.leap_palm)
 					{
 						this.palmRight = transform.transform;
 					}
-					else if (transform.boneId == leap_bones.eBone_Index)
+					else if (transform.boneId == leap_bones.leap_index_intermediate)
 					{
 						this.fingersRight[0] = transform.transform;
 					}
-					else if (transform.boneId == leap_bones.eBone_Middle)
+					else if (transform.boneId == leap_bones.leap_middle_intermediate)
 					{
 						this.fingersRight[1] = transform.transform;
 					}
-					else if (transform.boneId == leap_bones.eBone_Ring)
+					else if (transform.boneId == leap_bones.leap_annular_intermediate)
 					{
 						this.fingersRight[2] = transform.transform;
 					}
-					else if (transform.boneId == leap_bones.eBone_Pinky)
+					else if (transform.boneId == leap_bones.leap_little_intermediate)
 					{
 						this.fingersRight[3] = transform.transform;
 					}
 				}
 				else
 				{
-					if (transform.boneId == leap_bones.eBone_Palm)
+					if (transform.boneId == leap_bones.leap_palm)
 					{
 						this.palmLeft = transform.transform;
 					}
-					else if (transform.boneId == leap_bones.eBone_Index)
+					else if (transform.boneId == leap_bones.leap_index_intermediate)
 					{
 						this.fingersLeft[0] = transform.transform;
 					}
-					else if (transform.boneId == leap_bones.eBone_Middle)
+					else if (transform.boneId == leap_bones.leap_middle_intermediate)
 					{
 						this.fingersLeft[1] = transform.transform;
 					}
-					else if (transform.boneId == leap_bones.eBone_Ring)
+					else if (transform.boneId == leap_bones.leap_annular_intermediate)
 					{
 						this.fingersLeft[2] = transform.transform;
 					}
-					else if (transform.boneId == leap_bones.eBone_Pinky)
+					else if (transform.boneId == leap_bones.leap_little_intermediate)
 					{
 						this.fingersLeft[3] = transform.transform;
 					}

@@ -158,7 +158,7 @@ namespace RalmeTor.Assembly
             }
             // Only the primary client moves parts in play mode: it holds the scene lock, resets
             // all positions in parallel, then restores interactions.
-            if (clientConfig != null && clientConfig.isPrimary && scene != null && scene.SimulationState==SIMULATION_STATE.SIMULATION_STATE_PLAY)
+            if (clientConfig != null && clientConfig.isPrimary && scene != null && scene.SimulationState==SIMULATION_STATE.ACTIVE)
             {
                 List<Task> tasks = new List<Task>();
                 await scene.AcquireLock();

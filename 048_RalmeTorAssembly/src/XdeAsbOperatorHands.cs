@@ -7,7 +7,6 @@ using RalmeTor.Core.Collision.Monitoring;
 using System;
 using Zenject;
 using XdeNetwork;
-using xde.client.core;
 
 namespace RalmeTor.Assembly {
     [AddComponentMenu("XDE/Assembly/Xde Asb Operator Hands")]
@@ -261,7 +260,7 @@ namespace RalmeTor.Assembly {
                     for (int j = 0; j < rightHandBodies.Length; j++) {
                         monitorsRight[indexRH] = go.AddComponent<XdeContactsMonitor>();
                         monitorsRight[indexRH].monitor = serverMonitor;
-                        monitorsRight[indexRH].mode = XdeContactsMonitor.MonitorMode.messagesAndEvents;
+                        monitorsRight[indexRH].mode = XdeContactsMonitor.MonitorMode.BodyPair;
                         monitorsRight[indexRH].bodyA = rightHandBodies[j];
                         monitorsRight[indexRH].bodyB = parts[i].RigidBody;
                         indexRH++;
@@ -269,7 +268,7 @@ namespace RalmeTor.Assembly {
                     for (int j = 0; j < leftHandBodies.Length; j++) {
                         monitorsLeft[indexLH] = go.AddComponent<XdeContactsMonitor>();
                         monitorsLeft[indexLH].monitor = serverMonitor;
-                        monitorsLeft[indexLH].mode = XdeContactsMonitor.MonitorMode.messagesAndEvents;
+                        monitorsLeft[indexLH].mode = XdeContactsMonitor.MonitorMode.BodyPair;
                         monitorsLeft[indexLH].bodyA = leftHandBodies[j];
                         monitorsLeft[indexLH].bodyB = parts[i].RigidBody;
                         indexLH++;
@@ -970,7 +969,7 @@ namespace RalmeTor.Assembly {
                 await RPCAttachRightHandAsync();
             }
             else {
-                GetComponent<XdeIdentity>().CallRPC(RPCAttachRightHand);
+                GetComponent<XdeIdentity>().CallRPC(RPCAttachRightHand, XdeRPCMode.Others);
             }
         }
 
@@ -1176,7 +1175,7 @@ namespace RalmeTor.Assembly {
                 await RPCAttachLeftHandAsync();
             }
             else {
-                GetComponent<XdeIdentity>().CallRPC(RPCAttachLeftHand);
+                GetComponent<XdeIdentity>().CallRPC(RPCAttachLeftHand, XdeRPCMode.Others);
             }
         }
 
@@ -1460,7 +1459,7 @@ namespace RalmeTor.Assembly {
                 await RPCDetachRightHandAsync();
             }
             else {
-                GetComponent<XdeIdentity>().CallRPC(RPCDetachRightHand);
+                GetComponent<XdeIdentity>().CallRPC(RPCDetachRightHand, XdeRPCMode.Others);
             }
         }
 
@@ -1553,7 +1552,7 @@ namespace RalmeTor.Assembly {
                 await RPCDetachLeftHandAsync();
             }
             else {
-                GetComponent<XdeIdentity>().CallRPC(RPCDetachLeftHand);
+                GetComponent<XdeIdentity>().CallRPC(RPCDetachLeftHand, XdeRPCMode.Others);
             }
         }
 

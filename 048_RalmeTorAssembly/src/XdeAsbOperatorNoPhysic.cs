@@ -598,7 +598,7 @@ namespace RalmeTor.Assembly
             }
             else
             {
-                GetComponent<XdeNetwork.XdeIdentity>().CallRPC(RPCAttachRightHand);
+                GetComponent<XdeNetwork.XdeIdentity>().CallRPC(RPCAttachRightHand, XdeNetwork.XdeRPCMode.Others);
             }
         }
 
@@ -700,7 +700,7 @@ namespace RalmeTor.Assembly
             }
             else
             {
-                GetComponent<XdeNetwork.XdeIdentity>().CallRPC(RPCAttachLeftHand);
+                GetComponent<XdeNetwork.XdeIdentity>().CallRPC(RPCAttachLeftHand, XdeNetwork.XdeRPCMode.Others);
             }
         }
 
@@ -795,7 +795,7 @@ namespace RalmeTor.Assembly
             }
             else
             {
-                GetComponent<XdeNetwork.XdeIdentity>().CallRPC(RPCDetachRightHand);
+                GetComponent<XdeNetwork.XdeIdentity>().CallRPC(RPCDetachRightHand, XdeNetwork.XdeRPCMode.Others);
             }
         }
 
@@ -828,7 +828,7 @@ namespace RalmeTor.Assembly
             }
             else
             {
-                GetComponent<XdeNetwork.XdeIdentity>().CallRPC(RPCDetachLeftHand);
+                GetComponent<XdeNetwork.XdeIdentity>().CallRPC(RPCDetachLeftHand, XdeNetwork.XdeRPCMode.Others);
             }
         }
 

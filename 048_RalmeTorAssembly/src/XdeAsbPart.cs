@@ -41,7 +41,7 @@ namespace RalmeTor.Assembly
                 grabbable = value;
                 // The grasp manipulators are told about the change only while simulating, and only
                 // after Start has collected them.
-                if (operatorGraspManipulators != null && sceneManager != null && sceneManager.SimulationState == SIMULATION_STATE.Simulating)
+                if (operatorGraspManipulators != null && sceneManager != null && sceneManager.SimulationState == SIMULATION_STATE.ACTIVE)
                 {
                     foreach (XdeAsbOperatorGraspManipulator manipulator in operatorGraspManipulators)
                         manipulator.UpdatePart(this);
@@ -502,7 +502,7 @@ namespace RalmeTor.Assembly
                         // Physics changes are only applied on the primary instance while
                         // simulating; otherwise the weldable branch changes nothing but still
                         // cascades to its children.
-                        if (config != null && config.isPrimary && scene && sceneManager != null && sceneManager.SimulationState == SIMULATION_STATE.Simulating)
+                        if (config != null && config.isPrimary && scene && sceneManager != null && sceneManager.SimulationState == SIMULATION_STATE.ACTIVE)
                         {
                             // The lock covers the whole unweld, reparent, weld and move sequence,
                             // so the physics never sees the part half reparented.
@@ -545,7 +545,7 @@ namespace RalmeTor.Assembly
                     // Unit joint
                     else if (jointType == JointType.Hinge)
                     {
-                        if (config != null && config.isPrimary && scene && sceneManager != null && sceneManager.SimulationState == SIMULATION_STATE.Simulating)
+                        if (config != null && config.isPrimary && scene && sceneManager != null && sceneManager.SimulationState == SIMULATION_STATE.ACTIVE)
                         {
                             await scene.AcquireLock();
 
@@ -563,7 +563,7 @@ namespace RalmeTor.Assembly
                     // Unit joint
                     else if (jointType == JointType.Prismatic)
                     {
-                        if (config != null && config.isPrimary && scene && sceneManager != null && sceneManager.SimulationState == SIMULATION_STATE.Simulating)
+                        if (config != null && config.isPrimary && scene && sceneManager != null && sceneManager.SimulationState == SIMULATION_STATE.ACTIVE)
                         {
                             await scene.AcquireLock();
 
@@ -579,7 +579,7 @@ namespace RalmeTor.Assembly
                     // Unit joint
                     else if (jointType == JointType.Helical)
                     {
-                        if (config != null && config.isPrimary && scene && sceneManager != null && sceneManager.SimulationState == SIMULATION_STATE.Simulating)
+                        if (config != null && config.isPrimary && scene && sceneManager != null && sceneManager.SimulationState == SIMULATION_STATE.ACTIVE)
                         {
                             await scene.AcquireLock();
 
@@ -595,7 +595,7 @@ namespace RalmeTor.Assembly
                     // Ball joint
                     else if (jointType == JointType.Ball)
                     {
-                        if (config != null && config.isPrimary && scene && sceneManager != null && sceneManager.SimulationState == SIMULATION_STATE.Simulating)
+                        if (config != null && config.isPrimary && scene && sceneManager != null && sceneManager.SimulationState == SIMULATION_STATE.ACTIVE)
                         {
                             await scene.AcquireLock();
 
@@ -1876,7 +1876,7 @@ namespace RalmeTor.Assembly
                 if (config != null && config.isPrimary)
                 {
                     // During simulation
-                    if (scene != null && sceneManager != null && sceneManager.SimulationState == SIMULATION_STATE.Simulating)
+                    if (scene != null && sceneManager != null && sceneManager.SimulationState == SIMULATION_STATE.ACTIVE)
                     {
                         await scene.AcquireLock();
                         
@@ -1941,7 +1941,7 @@ namespace RalmeTor.Assembly
             {
                 if (config != null && config.isPrimary)
                 {
-                    if (scene != null && sceneManager != null && sceneManager.SimulationState == SIMULATION_STATE.Simulating)
+                    if (scene != null && sceneManager != null && sceneManager.SimulationState == SIMULATION_STATE.ACTIVE)
                     {
                         await scene.AcquireLock();
 
@@ -1966,7 +1966,7 @@ namespace RalmeTor.Assembly
             {
                 if (config != null && config.isPrimary)
                 {
-                    if (scene != null && sceneManager != null && sceneManager.SimulationState == SIMULATION_STATE.Simulating)
+                    if (scene != null && sceneManager != null && sceneManager.SimulationState == SIMULATION_STATE.ACTIVE)
                     {
                         await scene.AcquireLock();
 
@@ -1991,7 +1991,7 @@ namespace RalmeTor.Assembly
             {
                 if (config != null && config.isPrimary)
                 {
-                    if (scene != null && sceneManager != null && sceneManager.SimulationState == SIMULATION_STATE.Simulating)
+                    if (scene != null && sceneManager != null && sceneManager.SimulationState == SIMULATION_STATE.ACTIVE)
                     {
                         await scene.AcquireLock();
 
@@ -2016,12 +2016,12 @@ namespace RalmeTor.Assembly
             {
                 // Fixed and mapped parts are only reset while editing or when there is no scene
                 // manager; during simulation they are left as they are.
-                if (config != null && config.isPrimary && (sceneManager == null || sceneManager.SimulationState == SIMULATION_STATE.Editing))
+                if (config != null && config.isPrimary && (sceneManager == null || sceneManager.SimulationState == SIMULATION_STATE.INACTIVE))
                     this.initialLocalDisp.ToTransformLocal(this.transform);
             }
             else if (jointType == JointType.Mapped)
             {
-                if (config != null && config.isPrimary && (sceneManager == null || sceneManager.SimulationState == SIMULATION_STATE.Editing))
+                if (config != null && config.isPrimary && (sceneManager == null || sceneManager.SimulationState == SIMULATION_STATE.INACTIVE))
                 {
                     this.initialLocalDisp.ToTransformLocal(this.transform);
                     this.xdeMappedJoint.referencePosition = (float)this.initialReferenceAngle;
@@ -2031,7 +2031,7 @@ namespace RalmeTor.Assembly
             {
                 if (config != null && config.isPrimary)
                 {
-                    if (scene != null && sceneManager != null && sceneManager.SimulationState == SIMULATION_STATE.Simulating)
+                    if (scene != null && sceneManager != null && sceneManager.SimulationState == SIMULATION_STATE.ACTIVE)
                     {
                         await scene.AcquireLock();
 

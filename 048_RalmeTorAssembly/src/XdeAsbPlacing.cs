@@ -127,7 +127,7 @@ namespace RalmeTor.Assembly
             if (isCompleted && !repeatable)
                 return;
 
-            if (simulationState == Core.SIMULATION_STATE.Running && isActive)
+            if (simulationState == Core.SIMULATION_STATE.ACTIVE && isActive)
             {
                 for (int i = 0; i < interestPoints.Count; i++)
                 {
@@ -242,7 +242,7 @@ namespace RalmeTor.Assembly
                 {
                     if (keypoints[i] != null && !keypoints[i].isUsed)
                     {
-                        if (keypoints[i].validationTarget == XdeAsbKeypoint.ValidationTarget.Transform)
+                        if (keypoints[i].validationTarget == XdeAsbKeypoint.ValidationTarget.KeypointTransform)
                         {
                             bool discardKeypoint = false;
                             // A part cannot be welded onto a keypoint carried by one of its own
@@ -307,7 +307,7 @@ namespace RalmeTor.Assembly
                 return IsPartJointWithinTolerance(intpoint, keypoint);
             }
 
-            // else keypoint.validationTarget == XdeAsbKeypoint.ValidationTarget.Transform
+            // else keypoint.validationTarget == XdeAsbKeypoint.ValidationTarget.KeypointTransform
             Vector3 S1;
             Vector3 K1;
             Vector3 S2;
@@ -338,7 +338,7 @@ namespace RalmeTor.Assembly
             // A negative distance marks "not measured". It is only compared when distanceTolerance
             // is positive, and a tolerance of 0 or less disables the position test.
             float dist = -1;
-            if (keypoint.distanceTolerance > 0 && keypoint.validationTarget == XdeAsbKeypoint.ValidationTarget.Transform)
+            if (keypoint.distanceTolerance > 0 && keypoint.validationTarget == XdeAsbKeypoint.ValidationTarget.KeypointTransform)
             {
                 dist = Vector3.Distance(intpoint.transform.position, keypoint.transform.position);
             }
@@ -359,7 +359,7 @@ namespace RalmeTor.Assembly
 
             // Orientation is only checked once the position passes, or when position is not
             // tested. Both axes must pass.
-            if ((dist < keypoint.distanceTolerance) || (keypoint.distanceTolerance <= 0) || (keypoint.validationTarget != XdeAsbKeypoint.ValidationTarget.Transform))
+            if ((dist < keypoint.distanceTolerance) || (keypoint.distanceTolerance <= 0) || (keypoint.validationTarget != XdeAsbKeypoint.ValidationTarget.KeypointTransform))
             {
                 bool is1OK = false;
                 if (Mathf.Abs(a1) < keypoint.angleToleranceAxis1)
@@ -432,7 +432,7 @@ namespace RalmeTor.Assembly
                 // Equals and NotEquals use an absolute difference. GreaterThan and LessThan widen
                 // the target by the tolerance, e.g. target 1.0, tolerance 0.1: GreaterThan accepts
                 // values above 0.9.
-                if (keypoint.comparisonOperator == XdeAsbKeypoint.ComparisonOperator.Equals)
+                if (keypoint.comparisonOperator == XdeAsbKeypoint.ComparisonOperator.Equal)
                 {
                     if (Mathf.Abs((float)jointTestedValue - jointTargetValue) < jointTolerance)
                     {
@@ -726,7 +726,7 @@ namespace RalmeTor.Assembly
             {
                 XdeAsbPart part = intpoint.part;
 
-                if (part.XdeJointType == xde.Core.TYPE.none && part.GetParentBody() != null && await part.IsWeldedAsync())
+                if (part.XdeJointType == XdeAsbPart.JointType.NoJoint && part.GetParentBody() != null && await part.IsWeldedAsync())
                 {
                     adjustedKey.transform.SetParent(part.GetParentBody());
                 }
@@ -1293,7 +1293,7 @@ namespace RalmeTor.Assembly
                         {
                             if (clientConfig != null && clientConfig.isPrimary) // Server
                             {
-                                if (simulationState == Core.SIMULATION_STATE.Running)
+                                if (simulationState == Core.SIMULATION_STATE.ACTIVE)
                                 {
                                     // Only the primary instance unwelds while running. Parts
                                     // already placed elsewhere are left alone unless stealing is
@@ -1521,7 +1521,7 @@ namespace RalmeTor.Assembly
             {
                 if (keypoint != null)
                 {
-                    if (keypoint.validationTarget != XdeAsbKeypoint.ValidationTarget.Transform)
+                    if (keypoint.validationTarget != XdeAsbKeypoint.ValidationTarget.KeypointTransform)
                     {
                         foreach (XdeAsbInterestPoint intp in interestPoints)
                         {

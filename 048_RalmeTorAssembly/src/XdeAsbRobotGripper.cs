@@ -4,7 +4,6 @@ using RalmeTor.Core.Monitoring;
 using Zenject;
 using XdeNetwork;
 using System.Threading.Tasks;
-using RalmeTor.Ambassador;
 
 namespace RalmeTor.Assembly
 {
@@ -55,7 +54,7 @@ namespace RalmeTor.Assembly
             // Only the primary client drives the gripper and changes welds, and only while the
             // step is active, running and not yet completed.
             if (clientConfig != null && clientConfig.isPrimary
-                    && simulationState == SIMULATION_STATE.RUN && isActive && !isCompleted)
+                    && simulationState == SIMULATION_STATE.ACTIVE && isActive && !isCompleted)
             {
                 if (gripperAction == GripperAction.Close)
                 {
@@ -225,7 +224,7 @@ namespace RalmeTor.Assembly
         public JointControl[] jointControllers;
         public XdeGraspManipulator graspManipulator;
 
-        protected SIMULATION_STATE simulationState = SIMULATION_STATE.UNDEFINED;
+        protected SIMULATION_STATE simulationState = SIMULATION_STATE.INACTIVE;
 
         protected float startBlocked = 0; // record the time when the fingers reaches a stationnary configuration
 
@@ -245,7 +244,7 @@ namespace RalmeTor.Assembly
         protected virtual void OnSimulationStateChanged(SIMULATION_STATE simulation_state)
         {
             simulationState = simulation_state;
-            if (simulationState == SIMULATION_STATE.RUN)
+            if (simulationState == SIMULATION_STATE.ACTIVE)
             {
                 bool isClosed = true;
                 bool isOpened = true;
@@ -288,7 +287,7 @@ namespace RalmeTor.Assembly
         // Update is called once per frame
         void Update()
         {
-            if (simulationState == SIMULATION_STATE.RUN)
+            if (simulationState == SIMULATION_STATE.ACTIVE)
             {
                 // Closed, Opened and Positioned are settled states and are not re-checked. No
                 // branch below moves a gripper out of Blocked; only a new command does.
@@ -408,7 +407,7 @@ namespace RalmeTor.Assembly
                             {
                                 // Stalling counts as a grasp only for PickOrHold; for other
                                 // actions the return leaves the state unchanged and no timer runs.
-                                if (grippingAction == GrippingAction.PickOrHold )
+                                if (grippingAction == GrippingAction.Grip )
                                 {
                                     // start blocking timer
                                     if (startBlocked == 0)
@@ -559,7 +558,7 @@ namespace RalmeTor.Assembly
                 }
                 // The manipulator's targets are refreshed only while the simulation runs;
                 // otherwise only the list is updated.
-                if(sceneManager != null && sceneManager.SimulationState == SIMULATION_STATE.RUN)
+                if(sceneManager != null && sceneManager.SimulationState == SIMULATION_STATE.ACTIVE)
                 {
                     graspManipulator.UpdateTargets();
                 }

@@ -210,7 +210,7 @@ namespace RalmeTor.Assembly
                     // between the check and the call.
                     var handler = updateEvent;
                     if (handler != null) {
-                        handler(this);
+                        handler.Invoke(this);
                     }
                     if (keypointReached != null)
                     {

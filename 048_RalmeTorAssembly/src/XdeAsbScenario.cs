@@ -358,7 +358,7 @@ namespace RalmeTor.Assembly
         {
             // A delayed activation is only scheduled here. The updates of the scenario and its
             // steps start only on an immediate activation while the simulation runs.
-            if (!delayed && simulationState == SIMULATION_STATE.SIMULATION_RUNNING)
+            if (!delayed && simulationState == SIMULATION_STATE.ACTIVE)
             {
                 StartUpdate();
                 foreach (var s in steps)
@@ -373,7 +373,7 @@ namespace RalmeTor.Assembly
         protected override void OnSimulationStateChanged(SIMULATION_STATE state)
         {
             simulationState = state;
-            if (simulationState == SIMULATION_STATE.SIMULATION_RUNNING)
+            if (simulationState == SIMULATION_STATE.ACTIVE)
             {
                 Initialise();
                 Activate();
@@ -497,7 +497,7 @@ namespace RalmeTor.Assembly
         {
             // Deactivating first stops the steps from raising completion events while they are
             // reset.
-            if (scene != null && simulationState == SIMULATION_STATE.SIMULATION_RUNNING)
+            if (scene != null && simulationState == SIMULATION_STATE.ACTIVE)
             {
                 Deactivate();
             }
@@ -522,7 +522,7 @@ namespace RalmeTor.Assembly
             // Only the primary client moves the parts, holding the scene lock. All parts are reset
             // in parallel, and interactions are restored only after every part is back at its
             // start position.
-            if (clientConfig != null && clientConfig.isPrimary && scene != null && simulationState == SIMULATION_STATE.SIMULATION_RUNNING)
+            if (clientConfig != null && clientConfig.isPrimary && scene != null && simulationState == SIMULATION_STATE.ACTIVE)
             {
                 var tasks = new List<Task>();
 
@@ -555,7 +555,7 @@ namespace RalmeTor.Assembly
 
             // Activation is delayed, so the steps start again a few FixedUpdate ticks after the
             // reset.
-            if (activateAfterReset && scene != null && scene.SimulationState == SIMULATION_STATE.SIMULATION_RUNNING)
+            if (activateAfterReset && scene != null && scene.SimulationState == SIMULATION_STATE.ACTIVE)
             {
                 enabled = true;
                 Activate(true);
@@ -588,7 +588,7 @@ namespace RalmeTor.Assembly
 
         public async Task GoToNextStepAsync()
         {
-            if (scene == null || simulationState != SIMULATION_STATE.SIMULATION_RUNNING || !isActive)
+            if (scene == null || simulationState != SIMULATION_STATE.ACTIVE || !isActive)
                 return;
 
             if (activeSteps.Count == 0)
@@ -646,7 +646,7 @@ namespace RalmeTor.Assembly
 
         public async Task GoToPreviousStepAsync(XdeAsbStep step)
         {
-            if (scene == null || simulationState != SIMULATION_STATE.SIMULATION_RUNNING)
+            if (scene == null || simulationState != SIMULATION_STATE.ACTIVE)
                 return;
 
             if (clientConfig != null && clientConfig.isPrimary)
@@ -707,7 +707,7 @@ namespace RalmeTor.Assembly
         {
             if (xdeIdentity)
             {
-                xdeIdentity.CallRPC<int>(GoToPreviousStepRPC, XdeRPCMode.Others, nbStepBack);
+                xdeIdentity.CallRPC<int>(GoToPreviousStepRPC, XdeRPCMode.Others, null, nbStepBack);
             }
             else
             {
@@ -724,7 +724,7 @@ namespace RalmeTor.Assembly
         }
         public async Task GoToPreviousStepAsync(int nbStepBack = 1)
         {
-            if (scene == null || simulationState != SIMULATION_STATE.SIMULATION_RUNNING)
+            if (scene == null || simulationState != SIMULATION_STATE.ACTIVE)
                 return;
 
             if (!isActive)

@@ -181,7 +181,7 @@ namespace RalmeTor.Assembly
 
         protected virtual void FixedUpdate()
         {
-            if (simulationState != SIMULATION_STATE.SIMULATION_RUNNING)
+            if (simulationState != SIMULATION_STATE.ACTIVE)
                 return;
             if (UpdateForbidden)
                 return;

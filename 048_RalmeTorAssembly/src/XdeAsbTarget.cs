@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using RalmeTor.Core;
 using RalmeTor.Core.Monitoring;
-using RalmeTor.Hand;
 
 namespace RalmeTor.Assembly
 {

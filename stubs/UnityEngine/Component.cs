@@ -37,6 +37,7 @@ namespace UnityEngine
         public Component GetComponentInParent(Type type) { return m_GameObject.GetComponentInParent(type); }
         public T[] GetComponentsInParent<T>() { return m_GameObject.GetComponentsInParent<T>(); }
         public T[] GetComponentsInParent<T>(bool includeInactive) { return m_GameObject.GetComponentsInParent<T>(includeInactive); }
+        public void GetComponentsInParent<T>(bool includeInactive, List<T> results) { results.Clear(); results.AddRange(m_GameObject.GetComponentsInParent<T>(includeInactive)); }
 
         internal override void DestroyNow()
         {

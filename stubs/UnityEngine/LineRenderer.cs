@@ -7,6 +7,7 @@ namespace UnityEngine
 
         public float startWidth { get; set; } = 1f;
         public float endWidth { get; set; } = 1f;
+        public float widthMultiplier { get; set; } = 1f;
         public bool useWorldSpace { get; set; } = true;
         public int positionCount
         {

@@ -31,12 +31,14 @@ namespace UnityEngine
     {
         public static GUIStyle none => new GUIStyle();
         public GUIStyleState normal { get; set; } = new GUIStyleState();
+        public Font font { get; set; }
         public int fontSize { get; set; }
+        public FontStyle fontStyle { get; set; }
         public TextAnchor alignment { get; set; }
         public bool wordWrap { get; set; }
         public GUIStyle() { }
         public Vector2 CalcSize(GUIContent content) { float size = fontSize > 0 ? fontSize : 12; return new Vector2((content?.text?.Length ?? 0) * size * 0.5f, size * 1.2f); }
-        public GUIStyle(GUIStyle other) { normal = other.normal; fontSize = other.fontSize; alignment = other.alignment; wordWrap = other.wordWrap; }
+        public GUIStyle(GUIStyle other) { normal = other.normal; font = other.font; fontSize = other.fontSize; fontStyle = other.fontStyle; alignment = other.alignment; wordWrap = other.wordWrap; }
     }
 
     public class GUIContent

@@ -22,7 +22,10 @@ namespace RalmeTor.Core
             CUSTOM,
             OPENVR,
             STEAMVR,
-            IGS
+            IGS,
+            ZOOMIERS,
+            PRIME,
+            CONTROLLER
         }
 
         /// <summary>
