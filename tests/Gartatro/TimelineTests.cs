@@ -1,0 +1,33 @@
+using GARTATRO.RuntimeEditor;
+using Xunit;
+
+namespace Tests.Gartatro
+{
+    public class TimelineTests
+    {
+        [Fact]
+        public void KeysAreAddedSelectedMovedAndRemovedOnATrack()
+        {
+            var timeline = new Timeline(2.5f, 60f);
+            Assert.Equal(150u, timeline.FramesCount);
+            var track = new LSKeysSwimline();
+            Assert.True(timeline.AddTrack(track));
+
+            var key = new LSKey(0, 10, 1f, null, null);
+            Assert.True(track.AddItem(key));
+            Assert.False(track.AddItem(new LSKey(0, 10, 2f, null, null)));
+            Assert.Same(key, track.GetItem(10));
+
+            Assert.True(track.SelectItem(key));
+            Assert.True(track.IsSelected(10));
+            Assert.Single(track.SelectedItems);
+
+            Assert.True(track.RemoveAnyItem(key));
+            Assert.Empty(track.AllItems);
+
+            Assert.False(track.MoveBackward(key, 11));
+            Assert.True(track.MoveForward(key, 5));
+            Assert.Equal(15u, key.Frame);
+        }
+    }
+}
