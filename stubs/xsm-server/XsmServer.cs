@@ -3,7 +3,8 @@
 // xsm.<module>.<Type>.<id>.operation.<op>, and once started, xsm.scene.registered and each period
 // xsm.server.update. It keeps the scene it is handed, read with the SDK's own component proxies, and publishes each
 // registered component's state as the proxy's update_state reads it. No physics: bodies keep the poses they were
-// given or last set; an operation it has no answer for returns the reply type's default.
+// given or last set; a state saver saves the bodies' states, an input recorder records, saves, loads and replays
+// the body operations; an operation it has no answer for returns the reply type's default.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -94,6 +95,7 @@ namespace xsm_server
                     {
                         steps++;
                         last_step = now;
+                        ReplayStep();
                     }
                     if (phase == Phase.Registered && state != simulation_state.stopped && now - last_publish >= publish_period_ms)
                     {
@@ -423,9 +425,31 @@ namespace xsm_server
             if (at > 0 && long.TryParse(procedure.Substring(0, at).Split('.').Last(), out id)) components.TryGetValue(id, out c);
             var op = c == null ? null : c.GetType().GetMethod("call_" + procedure.Substring(at + ".operation.".Length) + "Async");
             if (op == null) throw new Exception("wamp.error.no_such_procedure");
+            if (c is StateSaver && op.Name == "call_save_stateAsync") return Args(SavedState());
             var reply = op.ReturnType.GetGenericArguments()[0];
             var args = op.GetParameters().Select((p, i) => Codec.Arg(m, p.ParameterType, i)).ToArray();
-            return Args(reply, Answer(c, op.Name, args) ?? Codec.Default(reply));
+            var answer = c is LocalInputRecorder ? Record((LocalInputRecorder)c, op.Name, (string)args.FirstOrDefault(x => x is string)) : Answer(c, op.Name, args);
+            if (answer != null && c is RigidBody)
+                foreach (var r in recording) recordings[r].Add(new Call { id = c.getId(), op = op.Name, args = args });
+            return Args(reply, answer ?? Codec.Default(reply));
+        }
+
+        /// <summary>
+        /// A state saver's save_state, as XdeStateSaver applies it: the ids the clients gave the rigid bodies, then
+        /// each body's state (its pose, and whether its weight is on).
+        /// </summary>
+        byte[] SavedState()
+        {
+            var bodies = components.Values.OfType<RigidBody>().ToList();
+            var states = bodies.Select(b => new xde_types.core.rigidbody_state { position = Displacementd.CastAndNormalize(b.p_absolute_position), weight_enabled = b.p_WeigthEnabled }).ToList();
+            int size = xsm_headers.headerSize3(2 * bodies.Count);
+            foreach (var b in bodies) { int id = b.getClientId(); size += xde_int.size(ref id); }
+            for (int i = 0; i < states.Count; i++) { var st = states[i]; size += xde_types.core.xde_rigidbody_state.size(ref st); }
+            var dest = new byte[size];
+            int offset = xsm_headers.serializeArrayHeader(dest, 2 * bodies.Count, 0);
+            foreach (var b in bodies) offset += xde_int.serialize(dest, b.getClientId(), offset);
+            foreach (var st in states) offset += xde_types.core.xde_rigidbody_state.serialize(dest, st, offset);
+            return dest;
         }
 
         /// <summary>
@@ -446,6 +470,100 @@ namespace xsm_server
                     return true;
             }
             return null;
+        }
+        #endregion
+
+        #region input recording
+        /// <summary>
+        /// A body operation that a client called.
+        /// </summary>
+        class Call { public long id; public string op; public object[] args; }
+        readonly Dictionary<long, List<Call>> recordings = new Dictionary<long, List<Call>>();
+        readonly HashSet<long> recording = new HashSet<long>();
+        LocalInputRecorder replayer;
+        int replayed;
+
+        /// <summary>
+        /// A LocalInputRecorder records, from startRecording to stopRecording, the body operations the clients
+        /// call; saveReplayData writes them to the file named ([component id, operation, its arguments] each),
+        /// loadReplayData reads such a file, and replay applies them again in order, one each step, publishing
+        /// the part done as the replay completion.
+        /// </summary>
+        object Record(LocalInputRecorder r, string op, string path)
+        {
+            long id = r.getId();
+            List<Call> calls;
+            recordings.TryGetValue(id, out calls);
+            switch (op)
+            {
+                case "call_startRecordingAsync":
+                    recordings[id] = new List<Call>();
+                    recording.Add(id);
+                    return 0;
+                case "call_stopRecordingAsync":
+                case "call_stopReplayAsync":
+                    recording.Remove(id);
+                    if (replayer == r) replayer = null;
+                    return calls == null ? 0 : calls.Count;
+                case "call_replayAsync":
+                case "call_replayPositionAsync":
+                    if (calls == null) return Fail(op + ": nothing recorded");
+                    replayer = r;
+                    replayed = 0;
+                    return 0;
+                case "call_saveReplayDataAsync":
+                    if (calls == null) return Fail(op + ": nothing recorded");
+                    using (var file = File.Create(path))
+                    {
+                        xsm_headers.WriteArrayHeader(calls.Count, file);
+                        foreach (var call in calls)
+                        {
+                            var types = CallTypes(call);
+                            xsm_headers.WriteArrayHeader(2 + types.Length, file);
+                            Registry.Write(file, call.id);
+                            Registry.Write(file, call.op);
+                            for (int i = 0; i < types.Length; i++) Codec.Write(file, types[i], call.args[i]);
+                        }
+                    }
+                    return 0;
+                case "call_loadReplayDataAsync":
+                    if (!File.Exists(path)) return Fail(op + ": no file " + path);
+                    calls = recordings[id] = new List<Call>();
+                    using (var file = File.OpenRead(path))
+                    {
+                        int n = xsm_headers.ReadArrayHeader(file);
+                        for (int i = 0; i < n; i++)
+                        {
+                            var call = new Call();
+                            xsm_headers.ReadArrayHeader(file);
+                            Registry.Read(file, ref call.id);
+                            Registry.Read(file, ref call.op);
+                            call.args = CallTypes(call).Select(t => Codec.Read(file, t)).ToArray();
+                            calls.Add(call);
+                        }
+                    }
+                    return 0;
+            }
+            return null;
+        }
+
+        Type[] CallTypes(Call call)
+        {
+            return components[call.id].GetType().GetMethod(call.op).GetParameters().Select(p => p.ParameterType).ToArray();
+        }
+
+        void ReplayStep()
+        {
+            if (replayer == null) return;
+            var calls = recordings[replayer.getId()];
+            if (replayed < calls.Count)
+            {
+                var call = calls[replayed++];
+                IClientComponent c;
+                if (components.TryGetValue(call.id, out c)) Answer(c, call.op, call.args);
+            }
+            typeof(LocalInputRecorder).GetField("m_published_replay_completion", BindingFlags.Instance | BindingFlags.NonPublic)
+                .SetValue(replayer, calls.Count == 0 ? 1f : (float)replayed / calls.Count);
         }
         #endregion
 
@@ -488,6 +606,13 @@ namespace xsm_server
         public static void Write(Stream s, Type t, object value)
         {
             typeof(ISerializer<>).MakeGenericType(t).GetMethod("Write").Invoke(Serializer(t), new[] { s, value });
+        }
+
+        public static object Read(Stream s, Type t)
+        {
+            var value = new[] { s, Default(t) };
+            typeof(ISerializer<>).MakeGenericType(t).GetMethod("Read").Invoke(Serializer(t), value);
+            return value[1];
         }
 
         public static object Default(Type t)

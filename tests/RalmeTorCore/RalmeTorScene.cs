@@ -21,11 +21,19 @@ namespace Tests.RalmeTorCore
 
         protected RalmeTorScene() { Directory.CreateDirectory(dir); }
 
-        public void Dispose()
+        public virtual void Dispose()
         {
             foreach (var go in Object.FindObjectsOfType<GameObject>(true).Where(g => g.transform.parent == null))
                 Object.DestroyImmediate(go);
             Directory.Delete(dir, true);
+        }
+
+        /// <summary>Loads a scene built by the given code, as the application loads its scenes.</summary>
+        protected static void Load(Action build)
+        {
+            string name = "RalmeTorTest" + Guid.NewGuid().ToString("N");
+            PlayerLoop.AddScene(name, build);
+            SceneManager.LoadScene(name);
         }
 
         /// <summary>Adds the SceneContext with the core installer, which installs and injects at once.</summary>

@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine: UnityEngine.SceneManagement. The stand-in knows only the scenes made in code:
-// PlayerLoop.AddScene(name, build) lists a scene and the code that builds its objects; loading runs that code.
+// PlayerLoop.AddScene(name, build) lists a scene and the code that builds its objects; loading runs that code,
+// then calls OnAfterDeserialize on the built components that receive serialization callbacks.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -83,6 +84,9 @@ namespace UnityEngine.SceneManagement
             s_Active = handle;
             try { PlayerLoop.s_BuildScenes[index].Value?.Invoke(); }
             finally { s_Active = mode == LoadSceneMode.Single || active == 0 ? handle : active; }
+            // the built objects are then those of a loaded scene: their serialization callbacks run
+            foreach (var root in new Scene(handle).GetRootGameObjects())
+                foreach (var r in root.GetComponentsInChildren<Component>(true).OfType<ISerializationCallbackReceiver>()) r.OnAfterDeserialize();
             sceneLoaded?.Invoke(new Scene(handle), mode);
         }
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) { return new AsyncOperation(() => LoadScene(sceneName, mode)); }

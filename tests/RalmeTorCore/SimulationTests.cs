@@ -1,0 +1,78 @@
+using System;
+using UnityEngine;
+using Xunit;
+using RalmeTor.Core;
+using xde.unity.math;
+
+namespace Tests.RalmeTorCore
+{
+    public class SimulationTests : SimulationScene
+    {
+        [Fact]
+        public void Boot_binds_the_services_installs_the_zmq_module_by_name_and_connects_to_the_physics_server()
+        {
+            BuildScene(autoStart: false);
+
+            var container = context.Container;
+            Assert.Same(container.Resolve<XsmSceneManager>(), scene.Manager);
+            Assert.NotNull(container.Resolve<XdeNetwork.XdeZMQContext>());
+            Assert.True(Frames(() => connected));
+            Assert.True(scene.Manager.ServerOK);
+            Assert.Equal(SIMULATION_STATE.STOPPED, scene.SimulationState);
+            // the scene, its state saver, the two bodies, the collider and the two joints
+            Assert.Equal(7, scene.Manager.NumComponents);
+        }
+
+        [Fact]
+        public void StartPhysic_registers_the_scene_then_ticks_read_the_published_poses_until_StopPhysic()
+        {
+            BuildScene(autoStart: true);
+            Assert.True(Active());
+            var manager = scene.Manager;
+            Assert.True(manager.Client.ComponentsRegistered);
+            Assert.Equal(manager.NumComponents, manager.ComponentMap.Count);
+
+            Assert.True(Run(box.SetPositionAsync(new Displacement(new Vector3(0, 2, 0)))));
+            Assert.True(Frames(() => box.transform.position.y > 1.99f));
+
+            var pause = manager.PauseSimulation();
+            Assert.True(Run(pause));
+            Assert.Equal(0, pause.Result);
+            manager.StepSimulation();
+            PlayerLoop.Step();
+            var resume = manager.ResumeSimulation();
+            Assert.True(Run(resume));
+            Assert.Equal(0, resume.Result);
+
+            Assert.True(Run(scene.StopPhysicAsync()));
+            Assert.Equal(SIMULATION_STATE.STOPPED, scene.SimulationState);
+            Assert.False(manager.Client.ComponentsRegistered);
+            Assert.Equal(2f, box.transform.position.y, 3);
+
+            // a stopped scene starts again
+            Assert.True(Run(scene.StartPhysicAsync()));
+            Assert.Equal(SIMULATION_STATE.ACTIVE, scene.SimulationState);
+        }
+
+        [Fact]
+        public void A_start_waits_for_the_connection_and_a_failed_one_can_be_started_again()
+        {
+            XdeRigidBody late = null;
+            BuildScene(autoStart: false);
+            Assert.True(Run(scene.StartPhysicAsync()));
+            Assert.Equal(SIMULATION_STATE.STOPPED, scene.SimulationState);
+            Assert.True(Frames(() => connected));
+
+            // a body added after the scene was injected has no component
+            late = Add<XdeRigidBody>("Late");
+            var failed = scene.StartPhysicAsync();
+            Frames(() => failed.IsCompleted);
+            Assert.True(failed.IsFaulted);
+            Assert.Equal(SIMULATION_STATE.FAILED, scene.SimulationState);
+
+            UnityEngine.Object.DestroyImmediate(late.gameObject);
+            Assert.True(Run(scene.Manager.StartPhysic()));
+            Assert.Equal(SIMULATION_STATE.ACTIVE, scene.SimulationState);
+        }
+    }
+}
