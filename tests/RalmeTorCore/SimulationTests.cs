@@ -74,5 +74,23 @@ namespace Tests.RalmeTorCore
             Assert.True(Run(scene.Manager.StartPhysic()));
             Assert.Equal(SIMULATION_STATE.ACTIVE, scene.SimulationState);
         }
+
+        [Fact]
+        public void Physics_locks_nest_and_a_top_level_lock_is_refused_while_one_is_held()
+        {
+            BuildScene(autoStart: true);
+            Assert.True(Active());
+            var manager = scene.Manager;
+            var top = manager.LockPhysic(true);
+            Assert.True(Run(top) && top.Result);
+            var refused = manager.LockPhysic(true);
+            Assert.True(Run(refused) && !refused.Result);
+            var nested = manager.LockPhysic();
+            Assert.True(Run(nested) && nested.Result);
+            var unlock = manager.UnlockPhysic();
+            Assert.True(Run(unlock) && unlock.Result == 1);
+            unlock = manager.UnlockPhysic();
+            Assert.True(Run(unlock) && unlock.Result == 0);
+        }
     }
 }
