@@ -54,14 +54,14 @@ namespace RalmeTor.Core
          Dictionary<Type,Type> UC2BMap = UC2BMapCore;
 
         /* human assembly special */
-        Type hType = Type.GetType("RalmeTor.Core.Component.UCMorphologicalParameters, xsm_human_unity");
+        Type hType = Type.GetType("RalmeTor.Human.Component.UCMorphologicalParameters, xsm_human_unity");
         // The morphological entry is added only when the xsm_human_unity assembly can be loaded;
         // without it the map holds just the core entries.
         if(hType != null)
         {
           // Indexer assignment rather than Add, so repeated reads of the property overwrite the
           // same key instead of throwing on a duplicate.
-          UC2BMap[Type.GetType("RalmeTor.Core.Component.UCMorphologicalParameters, xsm_human_unity")] = Type.GetType("XdeMorphologicalParameters, xsm_human_unity");
+          UC2BMap[Type.GetType("RalmeTor.Human.Component.UCMorphologicalParameters, xsm_human_unity")] = Type.GetType("RalmeTor.Human.XdeMorphologicalParameters, xsm_human_unity");
         }
         return UC2BMap;
       }
@@ -111,7 +111,7 @@ namespace RalmeTor.Core
         Type hType = Type.GetType("xde.client.human.MorphologicalParameters, xsm_human_sdk_cs");
         if (hType != null)
         {
-          CC2BMap[Type.GetType("xde.client.human.MorphologicalParameters, xsm_human_sdk_cs")] = Type.GetType("XdeMorphologicalParameters, xsm_human_unity");
+          CC2BMap[Type.GetType("xde.client.human.MorphologicalParameters, xsm_human_sdk_cs")] = Type.GetType("RalmeTor.Human.XdeMorphologicalParameters, xsm_human_unity");
         }
         return CC2BMap;
       }
@@ -158,7 +158,7 @@ namespace RalmeTor.Core
         Type hType = Type.GetType("xde.client.human.MorphologicalParameters, xsm_human_sdk_cs");
         if (hType != null)
         {
-          CC2UCMap[Type.GetType("xde.client.human.MorphologicalParameters, xsm_human_sdk_cs")] = Type.GetType("RalmeTor.Core.Component.UCMorphologicalParameters, xsm_human_unity");
+          CC2UCMap[Type.GetType("xde.client.human.MorphologicalParameters, xsm_human_sdk_cs")] = Type.GetType("RalmeTor.Human.Component.UCMorphologicalParameters, xsm_human_unity");
         }
         return CC2UCMap;
       }
