@@ -33,7 +33,7 @@ namespace RalmeTor.Studio
     /// </summary>
     public void SimulationStateChanged(RalmeTor.Core.SIMULATION_STATE state)
     {
-      bool showDisplays = (state == RalmeTor.Core.SIMULATION_STATE.RUNNING);
+      bool showDisplays = (state == RalmeTor.Core.SIMULATION_STATE.ACTIVE);
       ShowDisplay(showDisplays);
     }
     
@@ -335,7 +335,7 @@ namespace RalmeTor.Studio
       if(xdeIdentity != null)
       {
         // The argument order must match the parameter list of RPCUpdateMonitorParams.
-        xdeIdentity.CallRPC("RPCUpdateMonitorParams", XdeRPCMode.BROADCAST, null, GetMonitorId(monitor), monitor.maxEffort, monitor.maxEnergy, monitor.maxSpeed, monitor.maxPressure, monitor.contactArea);
+        xdeIdentity.CallRPC("RPCUpdateMonitorParams", XdeRPCMode.All, null, GetMonitorId(monitor), monitor.maxEffort, monitor.maxEnergy, monitor.maxSpeed, monitor.maxPressure, monitor.contactArea);
       }
     }
 
@@ -363,7 +363,7 @@ namespace RalmeTor.Studio
       {
         // Argument order must match RPCUpdateDisplayerParams: six show flags, then six scales in
         // the same order.
-        xdeIdentity.CallRPC("RPCUpdateDisplayerParams", XdeRPCMode.BROADCAST, null, GetDisplayerId(displayer), displayer.manipDisplay, displayer.massDisplay, displayer.projectedMassDisplay, displayer.effortDisplay, displayer.kineticEnergyDisplay, displayer.toolFrameVelocityDisplay, displayer.manipScale, displayer.massScale, displayer.projectedMassScale, displayer.effortScale, displayer.kineticEnergyScale, displayer.toolFrameVelocityScale);
+        xdeIdentity.CallRPC("RPCUpdateDisplayerParams", XdeRPCMode.All, null, GetDisplayerId(displayer), displayer.manipDisplay, displayer.massDisplay, displayer.projectedMassDisplay, displayer.effortDisplay, displayer.kineticEnergyDisplay, displayer.toolFrameVelocityDisplay, displayer.manipScale, displayer.massScale, displayer.projectedMassScale, displayer.effortScale, displayer.kineticEnergyScale, displayer.toolFrameVelocityScale);
       }
     }
 

@@ -8,7 +8,6 @@ using SerializerV8 = RalmeTor.Studio.SerializerV8;
 using System;
 namespace RalmeTor.Studio {
 
-    using SerializerV7 = RalmeTor.Studio.SerializerV7;
 
     //
     // This class defines how to encode and decode data to and from the binary file of Studio.

@@ -102,7 +102,7 @@ namespace RalmeTor.Studio {
                 return;
             }
             // Only presses act; release events fall through and do nothing.
-            if (state == XdeDevice.ButtonState.PRESSED) {
+            if (state == XdeDevice.ButtonState.Pressed) {
                 // When the attach and detach indices are the same (both default to 1), that one
                 // button toggles the manipulator. The index order matters: with attachButtonIndex
                 // = detachButtonIndex = 1, a press on button 0 does nothing.

@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using UnityEngine;
 using RalmeTor.Core;
-using RalmeTor.Core.Tools;
 using RalmeTor.Robots;
 
 namespace RalmeTor.Studio

@@ -47,7 +47,7 @@ namespace RalmeTor.Studio.SerializerV8
             
             int n = 0;
             // Header count is ignored; fields are read in fixed order whatever it says.
-            offset += xsm_headers.deserializeArrayHeader(src, offset, out n);
+            offset += xsm_headers.deserializeArrayHeader(src, offset, ref n);
             
             int readVersion = -1;
             offset += xde_types.xde_int.deserialize(src, ref readVersion, offset);

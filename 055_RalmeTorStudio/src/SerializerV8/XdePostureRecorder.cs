@@ -59,7 +59,7 @@ namespace RalmeTor.Studio.SerializerV8
             int n = 0;
             // The item count is read only to advance past the header; it is never checked against
             // 47.
-            offset += xsm_headers.deserializeArrayHeader(src, offset, out n);
+            offset += xsm_headers.deserializeArrayHeader(src, offset, ref n);
 
             int readVersion = -1;
             offset += xde_types.xde_int.deserialize(src, ref readVersion, offset);

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using xde_types = RalmeTor.Studio.xde_types;
 using RalmeTor.Haptic;
 using RalmeTor.Studio.SerializerV8;
 using RalmeTor.Core;

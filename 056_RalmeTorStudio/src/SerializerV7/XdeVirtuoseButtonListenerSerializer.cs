@@ -1,6 +1,6 @@
 using UnityEngine;
+using RalmeTor.Studio.SerializerV8;
 
-using xde_types = RalmeTor.Studio.xde_types;
 using RalmeTor.Studio;
 
 namespace RalmeTor.Studio.SerializerV7 {

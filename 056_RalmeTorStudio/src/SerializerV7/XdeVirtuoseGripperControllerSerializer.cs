@@ -1,6 +1,6 @@
 using UnityEngine;
+using RalmeTor.Studio.SerializerV8;
 
-using xde_types = RalmeTor.Studio.xde_types;
 using RalmeTor.Haptic;
 
 using haptic_gripper_controller = RalmeTor.Haptic.XdeVirtuoseGripperController;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using RalmeTor.Robots;
-using xde_mp_serialisation;
 using xde_types;
 namespace RalmeTor.Studio.SerializerV7
 {
@@ -39,7 +38,7 @@ namespace RalmeTor.Studio.SerializerV7
 		{
 			int ofs_orig = offset;
 			int ver = -1;
-			offset += xde_int.deserialize(src, out ver, offset);
+			offset += xde_int.deserialize(src, ref ver, offset);
 			if (ver == 0) {
 				offset += DeserializeV0(src, comp, offset);
 			} else {
@@ -50,10 +49,10 @@ namespace RalmeTor.Studio.SerializerV7
 		static int DeserializeV0(byte[] src, XdeManualGripperController comp, int offset)
 		{
 			int ofs_orig = offset;
-			offset += xde_double.deserialize(src, out comp.closeAngle, offset);
-			offset += xde_double.deserialize(src, out comp.currentAngle, offset);
-			offset += xde_double.deserialize(src, out comp.openAngle, offset);
-			offset += xde_double.deserialize(src, out comp.step, offset);
+			offset += xde_double.deserialize(src, ref comp.closeAngle, offset);
+			offset += xde_double.deserialize(src, ref comp.currentAngle, offset);
+			offset += xde_double.deserialize(src, ref comp.openAngle, offset);
+			offset += xde_double.deserialize(src, ref comp.step, offset);
 			return offset-ofs_orig;
 		}
 	}

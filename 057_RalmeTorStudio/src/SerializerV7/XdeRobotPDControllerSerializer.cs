@@ -89,7 +89,7 @@ namespace RalmeTor.Studio.SerializerV7
 		{
 			int ofs_orig = offset;
 			int ser_version = -1;
-			offset += xde_int.deserialize(src, out ser_version, offset);
+			offset += xde_int.deserialize(src, ref ser_version, offset);
 			if (ser_version == 0) {
 				offset += DeserializeV0(src, value, offset);
 			} else {
@@ -105,41 +105,41 @@ namespace RalmeTor.Studio.SerializerV7
 		{
 			int ofs_orig = offset;
 			int robotUid = -1;
-			offset += xde_int.deserialize(src, out robotUid, offset);
+			offset += xde_int.deserialize(src, ref robotUid, offset);
 			// The robot reference is set only when the saved ID is not -1 and was re-created in
 			// this load.
 			if (robotUid != -1 && SceneSerializer.oldUidToNewGO.ContainsKey(robotUid)) {
 				cont.robot = SceneSerializer.oldUidToNewGO[robotUid].GetComponent<XdeRobot>();
 			}
 			int num = 0;
-			offset += xde_int.deserialize(src, out num, offset);
+			offset += xde_int.deserialize(src, ref num, offset);
 			cont.enableOnStart = new bool[num];
 			for(int n = 0; n<num; ++n) {
-				offset += xde_bool.deserialize(src, out cont.enableOnStart[n], offset);
+				offset += xde_bool.deserialize(src, ref cont.enableOnStart[n], offset);
 			}
 			num = 0;
-			offset += xde_int.deserialize(src, out num, offset);
+			offset += xde_int.deserialize(src, ref num, offset);
 			cont.desiredPosition = new double[num];
 			for(int n = 0; n<num; ++n) {
-				offset += xde_double.deserialize(src, out cont.desiredPosition[n], offset);
+				offset += xde_double.deserialize(src, ref cont.desiredPosition[n], offset);
 			}
 			num = 0;
-			offset += xde_int.deserialize(src, out num, offset);
+			offset += xde_int.deserialize(src, ref num, offset);
 			cont.desiredVelocity = new double[num];
 			for(int n = 0; n<num; ++n) {
-				offset += xde_double.deserialize(src, out cont.desiredVelocity[n], offset);
+				offset += xde_double.deserialize(src, ref cont.desiredVelocity[n], offset);
 			}
 			num = 0;
-			offset += xde_int.deserialize(src, out num, offset);
+			offset += xde_int.deserialize(src, ref num, offset);
 			cont.proportionalGain = new double[num];
 			for(int n = 0; n<num; ++n) {
-				offset += xde_double.deserialize(src, out cont.proportionalGain[n], offset);
+				offset += xde_double.deserialize(src, ref cont.proportionalGain[n], offset);
 			}
 			num = 0;
-			offset += xde_int.deserialize(src, out num, offset);
+			offset += xde_int.deserialize(src, ref num, offset);
 			cont.derivedGain = new double[num];
 			for(int n = 0; n<num; ++n) {
-				offset += xde_double.deserialize(src, out cont.derivedGain[n], offset);
+				offset += xde_double.deserialize(src, ref cont.derivedGain[n], offset);
 			}
 			return offset-ofs_orig;
 		}

@@ -1,8 +1,8 @@
 using UnityEngine;
+using RalmeTor.Studio.SerializerV8;
 using RalmeTor.Core;
 using RalmeTor.Robots;
 using RalmeTor.Robots.Monitoring;
-using xde_mp_serialisation;
 using xde_types;
 namespace RalmeTor.Studio.SerializerV7
 {
@@ -63,7 +63,7 @@ namespace RalmeTor.Studio.SerializerV7
 		{
 			int ofs_orig = offset;
 			int ver = -1;
-			offset += xde_int.deserialize(src, out ver, offset);
+			offset += xde_int.deserialize(src, ref ver, offset);
 			if (ver == 0) {
 				offset += DeserializeV0(src, comp, offset);
 			} else {
@@ -74,7 +74,7 @@ namespace RalmeTor.Studio.SerializerV7
 		static int DeserializeV0(byte[] src, XdeRobotPositionMonitor comp, int offset)
 		{
 			int ofs_orig = offset;
-			offset += ComponentIdSerializer.Deserialize<XdeRobot>(src, out comp.robot, offset);
+			offset += ComponentIdSerializer.Deserialize<XdeRobot>(src, ref comp.robot, offset);
 			// Sized to the linked robot's DOF count, or empty when the robot did not resolve.
 			comp.currentPosition = new double[comp.robot?.NumDofs ?? 0];
 			return offset-ofs_orig;
@@ -89,7 +89,7 @@ namespace RalmeTor.Studio.SerializerV7
 			if (comp != null)
 			{
 				int num = 0;
-				offset += xde_int.deserialize(src, out num, offset);
+				offset += xde_int.deserialize(src, ref num, offset);
 				// The array is reused when its length already matches, avoiding a new allocation
 				// on each update.
 				if (comp.currentPosition == null || comp.currentPosition.Length != num)
@@ -98,7 +98,7 @@ namespace RalmeTor.Studio.SerializerV7
 				}
 				for (int n =0; n<num; ++n)
 				{
-					offset += xde_double.deserialize(src, out comp.currentPosition[n], offset);
+					offset += xde_double.deserialize(src, ref comp.currentPosition[n], offset);
 				}
 			}
 			return offset-ofs_orig;

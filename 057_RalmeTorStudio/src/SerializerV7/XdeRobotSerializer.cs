@@ -116,7 +116,7 @@ namespace RalmeTor.Studio.SerializerV7
 		{
 			int ofs_orig = offset;
 			int ser_version = -1;
-			offset += xde_int.deserialize(src, out ser_version, offset);
+			offset += xde_int.deserialize(src, ref ser_version, offset);
 			if (ser_version == 1) {
 				offset += DeserializeV1(src, value, offset);
 			} else if (ser_version == 0) {
@@ -134,71 +134,71 @@ namespace RalmeTor.Studio.SerializerV7
 		{
 			int ofs_orig = offset;
 			int uid = -1;
-			offset += xde_int.deserialize(src, out uid, offset);
+			offset += xde_int.deserialize(src, ref uid, offset);
 			// The root is assigned only when its saved ID was re-created in this load; otherwise
 			// it keeps whatever it had.
 			if (SceneSerializer.oldUidToNewGO.ContainsKey(uid)) robot.root = SceneSerializer.oldUidToNewGO[uid].GetComponent<XdeRigidBody>();
 			int numBodies = 0;
-			offset += xde_int.deserialize(src, out numBodies, offset);
+			offset += xde_int.deserialize(src, ref numBodies, offset);
 			// Replaces the body array wholesale, so a count of zero leaves the robot with an empty
 			// array, not null.
 			robot.robotBodies = new XdeRobot.XdeRobotBody[numBodies];
 			for(int n=0; n<numBodies; ++n) {
 				int rigidBodyUid = -1;
 				robot.robotBodies[n] = new XdeRobot.XdeRobotBody();
-				offset += xde_int.deserialize(src, out rigidBodyUid, offset);
+				offset += xde_int.deserialize(src, ref rigidBodyUid, offset);
 				// Unresolved body IDs leave body unset while the rest of the record is still read,
 				// keeping the offset aligned.
 				if (SceneSerializer.oldUidToNewGO.ContainsKey(rigidBodyUid)) {
 					GameObject go = SceneSerializer.oldUidToNewGO[rigidBodyUid];
 					robot.robotBodies[n].body = go.GetComponent<XdeRigidBody>();
 				}
-				offset += xde_string.deserialize(src, out robot.robotBodies[n].segment, offset);
-				offset += xde_bool.deserialize(src, out robot.robotBodies[n].trimmed, offset);
-				offset += xde_bool.deserialize(src, out robot.robotBodies[n].frozen, offset);
-				offset += xde_bool.deserialize(src, out robot.robotBodies[n].weldedJoint, offset);
+				offset += xde_string.deserialize(src, ref robot.robotBodies[n].segment, offset);
+				offset += xde_bool.deserialize(src, ref robot.robotBodies[n].trimmed, offset);
+				offset += xde_bool.deserialize(src, ref robot.robotBodies[n].frozen, offset);
+				offset += xde_bool.deserialize(src, ref robot.robotBodies[n].weldedJoint, offset);
 				int numDof = 0;
-				offset += xde_int.deserialize(src, out numDof, offset);
+				offset += xde_int.deserialize(src, ref numDof, offset);
 				robot.robotBodies[n].initialPosition = new double[numDof];
 				for(int j=0; j<numDof; ++j) {
-					offset += xde_double.deserialize(src, out robot.robotBodies[n].initialPosition[j], offset);
+					offset += xde_double.deserialize(src, ref robot.robotBodies[n].initialPosition[j], offset);
 				}
 			}
 			// A fresh semantic layer is built, so slots and connections always come only from the
 			// stream.
 			robot.semanticLayer = new XdeRobot.SemanticLayer();
 			int num = 0;
-			offset += xde_int.deserialize(src, out num, offset);
+			offset += xde_int.deserialize(src, ref num, offset);
 			robot.semanticLayer.femaleSlots = new XdeRobot.Slot[num];
 			for(int n=0; n<num; ++n) {
 				robot.semanticLayer.femaleSlots[n] = new XdeRobot.Slot();
-				offset += xde_string.deserialize(src, out robot.semanticLayer.femaleSlots[n].name, offset);
-				offset += xde_displacementf.deserialize(src, out robot.semanticLayer.femaleSlots[n].position, offset);
+				offset += xde_string.deserialize(src, ref robot.semanticLayer.femaleSlots[n].name, offset);
+				offset += xde_displacementf.deserialize(src, ref robot.semanticLayer.femaleSlots[n].position, offset);
 				int supportUid = 0;
-				offset += xde_int.deserialize(src, out supportUid, offset);
+				offset += xde_int.deserialize(src, ref supportUid, offset);
 				if (SceneSerializer.oldUidToNewGO.ContainsKey(supportUid)) {
 					robot.semanticLayer.femaleSlots[n].support = SceneSerializer.oldUidToNewGO[supportUid].GetComponent<XdeRigidBody>();
 				}
 			}
-			offset += xde_int.deserialize(src, out num, offset);
+			offset += xde_int.deserialize(src, ref num, offset);
 			robot.semanticLayer.maleSlots = new XdeRobot.Slot[num];
 			for(int n=0; n<num; ++n) {
 				robot.semanticLayer.maleSlots[n] = new XdeRobot.Slot();
-				offset += xde_string.deserialize(src, out robot.semanticLayer.maleSlots[n].name, offset);
-				offset += xde_displacementf.deserialize(src, out robot.semanticLayer.maleSlots[n].position, offset);
+				offset += xde_string.deserialize(src, ref robot.semanticLayer.maleSlots[n].name, offset);
+				offset += xde_displacementf.deserialize(src, ref robot.semanticLayer.maleSlots[n].position, offset);
 				int supportUid = 0;
-				offset += xde_int.deserialize(src, out supportUid, offset);
+				offset += xde_int.deserialize(src, ref supportUid, offset);
 				if (SceneSerializer.oldUidToNewGO.ContainsKey(supportUid)) { 
 					robot.semanticLayer.maleSlots[n].support = SceneSerializer.oldUidToNewGO[supportUid].GetComponent<XdeRigidBody>();
 				}
 			}
-			offset += xde_int.deserialize(src, out num, offset);
+			offset += xde_int.deserialize(src, ref num, offset);
 			robot.semanticLayer.runtimeConnections = new XdeRobot.RuntimeConnection[num];
 			for(int n=0; n<robot.semanticLayer.runtimeConnections.Length; ++n) {
 				robot.semanticLayer.runtimeConnections[n] = new XdeRobot.RuntimeConnection();
-				offset += xde_string.deserialize(src, out robot.semanticLayer.runtimeConnections[n].connectorName, offset);
+				offset += xde_string.deserialize(src, ref robot.semanticLayer.runtimeConnections[n].connectorName, offset);
 				int robotUid = 0;
-				offset += xde_int.deserialize(src, out robotUid, offset);
+				offset += xde_int.deserialize(src, ref robotUid, offset);
 				if (SceneSerializer.oldUidToNewGO.ContainsKey(robotUid)) {
 					// Child robots are looked up as XdeRobot components, unlike slot supports
 					// which are XdeRigidBody.
@@ -215,57 +215,57 @@ namespace RalmeTor.Studio.SerializerV7
 		{
 			int ofs_orig = offset;
 			int uid = -1;
-			offset += xde_int.deserialize(src, out uid, offset);
+			offset += xde_int.deserialize(src, ref uid, offset);
 			if (SceneSerializer.oldUidToNewGO.ContainsKey(uid)) robot.root = SceneSerializer.oldUidToNewGO[uid].GetComponent<XdeRigidBody>();
 			int numBodies = 0;
-			offset += xde_int.deserialize(src, out numBodies, offset);
+			offset += xde_int.deserialize(src, ref numBodies, offset);
 			robot.robotBodies = new XdeRobot.XdeRobotBody[numBodies];
 			for(int n=0; n<numBodies; ++n) {
 				int rigidBodyUid = -1;
 				robot.robotBodies[n] = new XdeRobot.XdeRobotBody();
-				offset += xde_int.deserialize(src, out rigidBodyUid, offset);
+				offset += xde_int.deserialize(src, ref rigidBodyUid, offset);
 				if (SceneSerializer.oldUidToNewGO.ContainsKey(rigidBodyUid)) {
 					GameObject go = SceneSerializer.oldUidToNewGO[rigidBodyUid];
 					robot.robotBodies[n].body = go.GetComponent<XdeRigidBody>();
 				}
-				offset += xde_string.deserialize(src, out robot.robotBodies[n].segment, offset);
-				offset += xde_bool.deserialize(src, out robot.robotBodies[n].trimmed, offset);
-				offset += xde_bool.deserialize(src, out robot.robotBodies[n].frozen, offset);
-				offset += xde_bool.deserialize(src, out robot.robotBodies[n].weldedJoint, offset);
+				offset += xde_string.deserialize(src, ref robot.robotBodies[n].segment, offset);
+				offset += xde_bool.deserialize(src, ref robot.robotBodies[n].trimmed, offset);
+				offset += xde_bool.deserialize(src, ref robot.robotBodies[n].frozen, offset);
+				offset += xde_bool.deserialize(src, ref robot.robotBodies[n].weldedJoint, offset);
 			}
 			robot.semanticLayer = new XdeRobot.SemanticLayer();
 			int num = 0;
-			offset += xde_int.deserialize(src, out num, offset);
+			offset += xde_int.deserialize(src, ref num, offset);
 			robot.semanticLayer.femaleSlots = new XdeRobot.Slot[num];
 			for(int n=0; n<num; ++n) {
 				robot.semanticLayer.femaleSlots[n] = new XdeRobot.Slot();
-				offset += xde_string.deserialize(src, out robot.semanticLayer.femaleSlots[n].name, offset);
-				offset += xde_displacementf.deserialize(src, out robot.semanticLayer.femaleSlots[n].position, offset);
+				offset += xde_string.deserialize(src, ref robot.semanticLayer.femaleSlots[n].name, offset);
+				offset += xde_displacementf.deserialize(src, ref robot.semanticLayer.femaleSlots[n].position, offset);
 				int supportUid = 0;
-				offset += xde_int.deserialize(src, out supportUid, offset);
+				offset += xde_int.deserialize(src, ref supportUid, offset);
 				if (SceneSerializer.oldUidToNewGO.ContainsKey(supportUid)) {
 					robot.semanticLayer.femaleSlots[n].support = SceneSerializer.oldUidToNewGO[supportUid].GetComponent<XdeRigidBody>();
 				}
 			}
-			offset += xde_int.deserialize(src, out num, offset);
+			offset += xde_int.deserialize(src, ref num, offset);
 			robot.semanticLayer.maleSlots = new XdeRobot.Slot[num];
 			for(int n=0; n<num; ++n) {
 				robot.semanticLayer.maleSlots[n] = new XdeRobot.Slot();
-				offset += xde_string.deserialize(src, out robot.semanticLayer.maleSlots[n].name, offset);
-				offset += xde_displacementf.deserialize(src, out robot.semanticLayer.maleSlots[n].position, offset);
+				offset += xde_string.deserialize(src, ref robot.semanticLayer.maleSlots[n].name, offset);
+				offset += xde_displacementf.deserialize(src, ref robot.semanticLayer.maleSlots[n].position, offset);
 				int supportUid = 0;
-				offset += xde_int.deserialize(src, out supportUid, offset);
+				offset += xde_int.deserialize(src, ref supportUid, offset);
 				if (SceneSerializer.oldUidToNewGO.ContainsKey(supportUid)) { 
 					robot.semanticLayer.maleSlots[n].support = SceneSerializer.oldUidToNewGO[supportUid].GetComponent<XdeRigidBody>();
 				}
 			}
-			offset += xde_int.deserialize(src, out num, offset);
+			offset += xde_int.deserialize(src, ref num, offset);
 			robot.semanticLayer.runtimeConnections = new XdeRobot.RuntimeConnection[num];
 			for(int n=0; n<robot.semanticLayer.runtimeConnections.Length; ++n) {
 				robot.semanticLayer.runtimeConnections[n] = new XdeRobot.RuntimeConnection();
-				offset += xde_string.deserialize(src, out robot.semanticLayer.runtimeConnections[n].connectorName, offset);
+				offset += xde_string.deserialize(src, ref robot.semanticLayer.runtimeConnections[n].connectorName, offset);
 				int robotUid = 0;
-				offset += xde_int.deserialize(src, out robotUid, offset);
+				offset += xde_int.deserialize(src, ref robotUid, offset);
 				if (SceneSerializer.oldUidToNewGO.ContainsKey(robotUid)) {
 					robot.semanticLayer.runtimeConnections[n].childRobot = SceneSerializer.oldUidToNewGO[robotUid].GetComponent<XdeRobot>();
 				}

@@ -1,4 +1,5 @@
 using UnityEngine;
+using RalmeTor.Studio.SerializerV8;
 using RalmeTor.Core;
 using RalmeTor.Robots;
 using xde_types;
@@ -39,7 +40,7 @@ namespace RalmeTor.Studio.SerializerV7
 		{
 			int ofs_orig = offset;
 			int ser_version = -1;
-			offset += xde_int.deserialize(src, out ser_version, offset);
+			offset += xde_int.deserialize(src, ref ser_version, offset);
 			if (ser_version == 1) {
 				offset += DeserializeV1(src, value, offset);
 			} else if (ser_version == 0) {
@@ -55,18 +56,18 @@ namespace RalmeTor.Studio.SerializerV7
 		static int DeserializeV0(byte[] src, XdeRobotSimpleController cont, int offset)
 		{
 			int ofs_orig = offset;
-			offset += ComponentIdSerializer.Deserialize<XdeRobot>(src, out cont.core, offset);
-			offset += ComponentIdSerializer.Deserialize<XdeRobot>(src, out cont.gripper, offset);
-			offset += xde_bool.deserialize(src, out cont.connectAtStartup, offset);
+			offset += ComponentIdSerializer.Deserialize<XdeRobot>(src, ref cont.core, offset);
+			offset += ComponentIdSerializer.Deserialize<XdeRobot>(src, ref cont.gripper, offset);
+			offset += xde_bool.deserialize(src, ref cont.connectAtStartup, offset);
 			return offset-ofs_orig;
 		}
 		static int DeserializeV1(byte[] src, XdeRobotSimpleController cont, int offset)
 		{
 			int ofs_orig = offset;
-			offset += ComponentIdSerializer.Deserialize<XdeRobot>(src, out cont.core, offset);
-			offset += ComponentIdSerializer.Deserialize<XdeRobot>(src, out cont.gripper, offset);
-			offset += ComponentIdSerializer.Deserialize<XdeGripperController>(src, out cont.gripperController, offset);
-			offset += xde_bool.deserialize(src, out cont.connectAtStartup, offset);
+			offset += ComponentIdSerializer.Deserialize<XdeRobot>(src, ref cont.core, offset);
+			offset += ComponentIdSerializer.Deserialize<XdeRobot>(src, ref cont.gripper, offset);
+			offset += ComponentIdSerializer.Deserialize<XdeGripperController>(src, ref cont.gripperController, offset);
+			offset += xde_bool.deserialize(src, ref cont.connectAtStartup, offset);
 			return offset-ofs_orig;
 		}
 	}

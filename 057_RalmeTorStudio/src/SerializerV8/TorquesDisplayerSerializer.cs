@@ -2,8 +2,6 @@ using UnityEngine;
 using RalmeTor.Core;
 using RalmeTor.Robots;
 using RalmeTor.Robots.Monitoring;
-using RalmeTor.Geometry3d;
-using RalmeTor.Devices;
 using RalmeTor.Studio.SerializerV8;
 using xde_types;
 

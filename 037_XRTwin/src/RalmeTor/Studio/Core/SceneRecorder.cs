@@ -247,7 +247,8 @@ namespace RalmeTor.Studio
             {
                 r.Int();
                 r.String();
-                r.offset += r.Int();
+                int length = r.Int();
+                r.offset += length;
             }
         }
 
@@ -255,27 +256,34 @@ namespace RalmeTor.Studio
         /// Reads the recording at recordPath (fetched first when it is a web address), applies its
         /// global records to the scene's singletons and raises ReplayLoaded.
         /// </summary>
-        public async void LoadReplayScene()
+        public void LoadReplayScene()
         {
             if (IsOperating)
                 StopCurrentOperation();
-            string path = recordPath;
-            if (path.StartsWith("http://") || path.StartsWith("https://"))
+            if (recordPath.StartsWith("http://") || recordPath.StartsWith("https://"))
+                FetchReplay(recordPath);
+            else
+                LoadReplay(recordPath);
+        }
+
+        async void FetchReplay(string url)
+        {
+            IsFetchingFilesFromWeb = true;
+            FetchingWebFilesStarted?.Invoke();
+            string local = Path.Combine(Path.GetTempPath(), Path.GetFileName(new Uri(url).LocalPath));
+            bool fetched = await Task.Run(() =>
             {
-                IsFetchingFilesFromWeb = true;
-                FetchingWebFilesStarted?.Invoke();
-                string local = Path.Combine(Path.GetTempPath(), Path.GetFileName(new Uri(path).LocalPath));
-                bool fetched = await Task.Run(() =>
-                {
-                    try { new System.Net.WebClient().DownloadFile(path, local); return true; }
-                    catch (Exception e) { Debug.LogError("Cannot fetch '" + path + "': " + e.Message); return false; }
-                });
-                IsFetchingFilesFromWeb = false;
-                FetchingWebFilesEnded?.Invoke(fetched);
-                if (!fetched)
-                    return;
-                path = local;
-            }
+                try { new System.Net.WebClient().DownloadFile(url, local); return true; }
+                catch (Exception e) { Debug.LogError("Cannot fetch '" + url + "': " + e.Message); return false; }
+            });
+            IsFetchingFilesFromWeb = false;
+            FetchingWebFilesEnded?.Invoke(fetched);
+            if (fetched)
+                LoadReplay(local);
+        }
+
+        void LoadReplay(string path)
+        {
             if (!File.Exists(path))
             {
                 Debug.LogError("No record file '" + path + "'");
@@ -350,8 +358,15 @@ namespace RalmeTor.Studio
                 Component component = serializer == null ? null
                     : uid == -1 ? (Component)FindObjectOfType(serializer.Type())
                     : oldUidToNewGO.TryGetValue(uid, out go) && go != null ? go.GetComponent(serializer.Type()) : null;
-                if (component != null)
-                    serializer.Deserialize(r.src, component, offset);
+                try
+                {
+                    if (component != null)
+                        serializer.Deserialize(r.src, component, offset);
+                }
+                catch (Exception e)
+                {
+                    Debug.LogError("Cannot read " + key + " of " + component.name + ": " + e.Message);
+                }
             }
         }
 
