@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Texture2D (rendering: a plain object of a size and format).
+// Stand-in for the Unity engine: Texture2D (rendering: a plain object of a size and format). LoadImage reads the size of a PNG.
 namespace UnityEngine
 {
     public class Texture2D : Texture
@@ -12,5 +12,13 @@ namespace UnityEngine
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height) { format = textureFormat; }
 
         public void Apply() { }
+
+        public bool LoadImage(byte[] data)
+        {
+            if (data == null || data.Length < 24 || data[0] != 0x89 || data[1] != (byte)'P' || data[2] != (byte)'N' || data[3] != (byte)'G') return false;
+            width = (data[16] << 24) | (data[17] << 16) | (data[18] << 8) | data[19];
+            height = (data[20] << 24) | (data[21] << 16) | (data[22] << 8) | data[23];
+            return true;
+        }
     }
 }
