@@ -50,10 +50,19 @@ namespace ZMQ
             catch (NetMQException e) { throw new ZMQException(e.Message); }
         }
 
+        /// <summary>
+        /// ZMQ takes an inproc connection before the peer binds (another thread may bind it); NetMQ refuses it, so
+        /// the connection waits for the bind, up to two seconds.
+        /// </summary>
         public void Connect(string address)
         {
-            try { s.Connect(Endpoint(address)); }
-            catch (NetMQException e) { throw new ZMQException(e.Message); }
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            while (true)
+            {
+                try { s.Connect(Endpoint(address)); return; }
+                catch (EndpointNotFoundException) when (address.StartsWith("inproc://") && watch.ElapsedMilliseconds < 2000) { System.Threading.Thread.Sleep(1); }
+                catch (NetMQException e) { throw new ZMQException(e.Message); }
+            }
         }
 
         public void Subscribe(string topic) { ((SubscriberSocket)s).Subscribe(topic); }
