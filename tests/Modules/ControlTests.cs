@@ -109,5 +109,33 @@ namespace Tests.Modules
 
             Assert.True(ServerLogged("UrdfExporter", "exportModel(" + robot.Component.ClientComponent.getId() + ", " + urdf.fileName + ", Robot)"));
         }
+    
+
+        [Fact]
+        public void An_external_wrench_frame_is_made_under_its_body_and_removing_a_wrench_shifts_the_later_ids()
+        {
+            var robot = Robot();
+            var efforts = robot.gameObject.AddComponent<XdeControlEfforts>();
+            efforts.extWrench.Add(new XdeControlEfforts.XdeControlWrench(robot.rootBody, new xde.unity.math.Wrench(), null));
+            efforts.extWrench.Add(new XdeControlEfforts.XdeControlWrench(arm, new xde.unity.math.Wrench(), null));
+            efforts.extWrench.Add(new XdeControlEfforts.XdeControlWrench(null, new xde.unity.math.Wrench(), null));
+            arm.transform.position = new Vector3(0, 1, 0);
+
+            efforts.SetHext(1, new xde.unity.math.Displacement(new Vector3(0, 1.5f, 0)));
+            efforts.SetHext(2, xde.unity.math.Displacement.identity);
+            efforts.SetHext(7, xde.unity.math.Displacement.identity);
+
+            var frame = efforts.extWrench[1].frame;
+            Assert.Same(arm.transform, frame.parent);
+            Assert.Equal(0.5f, frame.localPosition.y, 4);
+            Assert.Null(efforts.extWrench[2].frame);
+
+            var wrench = new xde.unity.math.Wrench(new Vector3(0, 0, 1), new Vector3(0, 9.81f, 0));
+            efforts.SetWext(1, wrench);
+            Await(efforts.RemoveExtWrenchBodyAsync(0));
+            Assert.Equal(2, efforts.extWrench.Count);
+            Assert.Same(arm, efforts.extWrench[0].body);
+            Assert.Equal(wrench, efforts.extWrench[0].wrench);
+        }
     }
 }

@@ -174,6 +174,31 @@ namespace Tests.Modules
             Assert.Equal(before, cotation.parameters[1].scores.Select(r => r.data));
         }
 
+        [Fact]
+        public void The_instant_report_lists_the_scores_then_each_band_of_each_parameter_with_its_exposure_and_score()
+        {
+            var duration = new XdeGenericPostureCotation.XdePostureCotationDurationParameter { columnThresholds = new float[] { 1 } };
+            duration.scores = new[] { new[] { 0, 0 }, new[] { 1, 3 } }.Select(r => new XdeGenericPostureCotation.XdePostureCotationParameter.IntArray(r)).ToArray();
+            var cotation = Generic(duration, out var posture);
+            Set(posture, posture_parameters.trunk_flexion, 45);
+            PlayerLoop.Run(30);
+            var exporter = posture.gameObject.AddComponent<XdePostureCotationExporter>();
+            exporter.postureCotation = cotation;
+            exporter.recordFile = Path.Combine(dir, "report", "now.csv");
+
+            exporter.ExportInstantReport();
+
+            var lines = File.ReadAllLines(exporter.recordFile);
+            Assert.Equal(new[] { "Current Scores", "Trunk" }, lines[0].Split(';').Take(2));
+            Assert.Equal("1", lines[1].Split(';')[1]);
+            Assert.Equal(new[] { "Trunk", "Duration", "Score" }, lines[3].Split(';').Take(3));
+            Assert.Equal("< 20", lines[4].Split(';')[0]);
+            var band = lines[5].Split(';');
+            Assert.Equal("> 20", band[0]);
+            Assert.Equal(0.5, double.Parse(band[1], System.Globalization.CultureInfo.InvariantCulture), 3);
+            Assert.Equal("1", band[2]);
+        }
+
         /// <summary>A generic cotation of one parameter on the trunk flexion, above or below 20 degrees.</summary>
         static XdeGenericPostureCotation Generic(XdeGenericPostureCotation.XdePostureCotationParameter parameter, out XdePosture posture)
         {
