@@ -50,10 +50,18 @@ namespace ZMQ
             catch (NetMQException e) { throw new ZMQException(e.Message); }
         }
 
+        /// <summary>
+        /// An inproc connect may come before the bind, as with libzmq; NetMQ needs the bind first, so the
+        /// connect waits for it (up to a second).
+        /// </summary>
         public void Connect(string address)
         {
-            try { s.Connect(Endpoint(address)); }
-            catch (NetMQException e) { throw new ZMQException(e.Message); }
+            for (int tries = 0; ; tries++)
+            {
+                try { s.Connect(Endpoint(address)); return; }
+                catch (EndpointNotFoundException) when (address.StartsWith("inproc://") && tries < 100) { System.Threading.Thread.Sleep(10); }
+                catch (NetMQException e) { throw new ZMQException(e.Message); }
+            }
         }
 
         public void Subscribe(string topic) { ((SubscriberSocket)s).Subscribe(topic); }
