@@ -8,20 +8,22 @@ namespace Tests.RalmeTorCore
 {
     /// <summary>
     /// A scene of a free box (with a mesh collider) carrying an arm on a hinge, run against the
-    /// physics server stand-in that .ci/run starts (Resources/XsmClientSettings points at it).
+    /// physics server stand-in (its own process for these tests).
     /// </summary>
     public abstract class SimulationScene : RalmeTorScene
     {
+        protected SimulationScene(PhysicsServer server) { server.PointSettings(); }
+
         protected XdeScene scene;
         protected XdeRigidBody box, arm;
         protected bool connected;
 
-        protected void BuildScene(bool autoStart, Action more = null)
+        protected void BuildScene(Action more = null)
         {
             Load(() =>
             {
                 scene = Add<XdeScene>("World");
-                scene.autoStart = autoStart;
+                scene.autoStart = false;
                 box = Add<XdeRigidBody>("Box");
                 box.transform.position = new Vector3(0, 1, 0);
                 box.gameObject.AddComponent<XdeFreeJoint>();
@@ -49,6 +51,10 @@ namespace Tests.RalmeTorCore
 
         protected bool Run(System.Threading.Tasks.Task task) { return Frames(() => task.IsCompleted) && task.Status == System.Threading.Tasks.TaskStatus.RanToCompletion; }
 
-        protected bool Active() { return Frames(() => scene.SimulationState == SIMULATION_STATE.ACTIVE || scene.SimulationState == SIMULATION_STATE.FAILED) && scene.SimulationState == SIMULATION_STATE.ACTIVE; }
+        /// <summary>Once connected, starts the simulation.</summary>
+        protected bool Started()
+        {
+            return Frames(() => connected) && Run(scene.StartPhysicAsync()) && scene.SimulationState == SIMULATION_STATE.ACTIVE;
+        }
     }
 }

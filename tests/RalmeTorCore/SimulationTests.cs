@@ -6,12 +6,15 @@ using xde.unity.math;
 
 namespace Tests.RalmeTorCore
 {
+    [Collection("physics server")]
     public class SimulationTests : SimulationScene
     {
+        public SimulationTests(PhysicsServer server) : base(server) { }
+
         [Fact]
         public void Boot_binds_the_services_installs_the_zmq_module_by_name_and_connects_to_the_physics_server()
         {
-            BuildScene(autoStart: false);
+            BuildScene();
 
             var container = context.Container;
             Assert.Same(container.Resolve<XsmSceneManager>(), scene.Manager);
@@ -26,8 +29,8 @@ namespace Tests.RalmeTorCore
         [Fact]
         public void StartPhysic_registers_the_scene_then_ticks_read_the_published_poses_until_StopPhysic()
         {
-            BuildScene(autoStart: true);
-            Assert.True(Active());
+            BuildScene();
+            Assert.True(Started());
             var manager = scene.Manager;
             Assert.True(manager.Client.ComponentsRegistered);
             Assert.Equal(manager.NumComponents, manager.ComponentMap.Count);
@@ -58,7 +61,7 @@ namespace Tests.RalmeTorCore
         public void A_start_waits_for_the_connection_and_a_failed_one_can_be_started_again()
         {
             XdeRigidBody late = null;
-            BuildScene(autoStart: false);
+            BuildScene();
             Assert.True(Run(scene.StartPhysicAsync()));
             Assert.Equal(SIMULATION_STATE.STOPPED, scene.SimulationState);
             Assert.True(Frames(() => connected));
@@ -78,8 +81,8 @@ namespace Tests.RalmeTorCore
         [Fact]
         public void Physics_locks_nest_and_a_top_level_lock_is_refused_while_one_is_held()
         {
-            BuildScene(autoStart: true);
-            Assert.True(Active());
+            BuildScene();
+            Assert.True(Started());
             var manager = scene.Manager;
             var top = manager.LockPhysic(true);
             Assert.True(Run(top) && top.Result);

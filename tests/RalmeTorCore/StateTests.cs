@@ -6,13 +6,16 @@ using xde.unity.math;
 
 namespace Tests.RalmeTorCore
 {
+    [Collection("physics server")]
     public class StateTests : SimulationScene
     {
+        public StateTests(PhysicsServer server) : base(server) { }
+
         [Fact]
         public void A_state_saved_to_a_file_puts_the_bodies_back_where_they_were()
         {
-            BuildScene(autoStart: true);
-            Assert.True(Active());
+            BuildScene();
+            Assert.True(Started());
             Assert.True(Run(box.SetPositionAsync(new Displacement(new Vector3(0, 3, 0)))));
             Assert.True(Frames(() => box.transform.position.y > 2.99f));
 
@@ -34,8 +37,8 @@ namespace Tests.RalmeTorCore
         public void Inputs_recorded_on_the_server_are_saved_loaded_and_replayed()
         {
             XdeInputReplay recorder = null;
-            BuildScene(autoStart: true, () => recorder = Add<XdeInputReplay>("Recorder"));
-            Assert.True(Active());
+            BuildScene(() => recorder = Add<XdeInputReplay>("Recorder"));
+            Assert.True(Started());
 
             Assert.True(Run(recorder.StartRecordingAsync()));
             Assert.Equal(RecordState.Recording, recorder.state);
