@@ -142,7 +142,7 @@ namespace GARTATRO
             int i;
             for (i = 0; i < array.Length; i++)
             {
-                res += (String.Format("{0:x02} ", array[i]));
+                res += (string.Format("{0:x02} ", array[i]));
             }
         }
     }
