@@ -17,7 +17,7 @@ namespace Tests.Licence
     public class WizardTests
     {
         [Fact]
-        public void WizardShowsTheRefusedKeyAndSavesTheFloatingServerItCouldNotReach()
+        public void LicencePageShowsTheRefusalsAndSavesTheFloatingServerItCouldNotReach()
         {
             Scene.NewSettingsFolder();
             var validator = Scene.Validator<XRKittingLicenseValidator>();
@@ -31,6 +31,14 @@ namespace Tests.Licence
             Scene.Set(factory, "m_content", content.transform);
             Scene.Set(factory, "m_wizardPrefab", WizardPrefab());
             Scene.Set(factory, "m_validators", new LicenseValidator[] { validator });
+            GameObject bannerView = Child(page, "Banner");
+            bannerView.SetActive(false);
+            var banner = bannerView.AddComponent<LicenseBanner>();
+            Scene.Set(banner, "m_licenseValidator", validator);
+            Scene.Set(banner, "m_titleLabel", Text(bannerView, "Title"));
+            Scene.Set(banner, "m_messageLabel", Text(bannerView, "Message"));
+            Scene.Set(banner, "m_viewConfigurator", Status(bannerView));
+            bannerView.SetActive(true);
             PlayerLoop.Step();
 
             var activator = content.GetComponentInChildren<LicenseActivator>();
@@ -40,6 +48,9 @@ namespace Tests.Licence
             Assert.True(activator.isActiveAndEnabled);
             Assert.False(content.GetComponentInChildren<LicenseController>(true).gameObject.activeSelf);
             Assert.Equal(0, Configuration.LoadConfiguration("XRKitting").mode);
+            // the banner shows the library's refusal
+            Assert.Equal("XRKitting", Field<TextMeshProUGUI>(banner, "m_titleLabel").text);
+            Assert.Equal("Error 17: Refused: no licence is activated on this machine.", Field<TextMeshProUGUI>(banner, "m_messageLabel").text);
 
             TMP_InputField key = Field<TMP_InputField>(activator, "m_inputKey");
             key.text = "abcd-0123-ABCD-0123-ABCD-0123-ABCD";
@@ -64,7 +75,7 @@ namespace Tests.Licence
 
         static T Field<T>(object target, string name)
         {
-            return (T)target.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(target);
+            return (T)target.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).GetValue(target);
         }
 
         /// <summary>
@@ -116,7 +127,7 @@ namespace Tests.Licence
             return go;
         }
 
-        static TMP_Text Text(GameObject parent, string name) => Child(parent, name).AddComponent<TextMeshProUGUI>();
+        static TextMeshProUGUI Text(GameObject parent, string name) => Child(parent, name).AddComponent<TextMeshProUGUI>();
 
         static StatusConfigurator Status(GameObject parent)
         {
