@@ -90,8 +90,9 @@ namespace Tests.Studio
             }
             finally
             {
-                Directory.Delete(plugins, true);
-                if (Directory.Exists(databases)) Directory.Delete(databases, true);
+                File.Delete(Path.Combine(plugins, "octopclenc.exe"));
+                foreach (string db in Directory.GetFiles(databases, "hall_*.db"))
+                    File.Delete(db);
             }
         }
 
@@ -103,7 +104,6 @@ namespace Tests.Studio
             Assert.Equal("Point Cloud importer not found. Check your installation", outcome());
             Assert.False(loader.IsImporting);
             Assert.Empty(loader.sceneObjects.GetComponentsInChildren<OctopclTreeServer>());
-            if (Directory.Exists(databases)) Directory.Delete(databases, true);
         }
     }
 }
