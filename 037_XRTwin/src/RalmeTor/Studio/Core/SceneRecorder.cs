@@ -353,7 +353,7 @@ namespace RalmeTor.Studio
                 r.offset += length;
                 if (singletons != null && (uid == -1) != singletons)
                     continue;
-                IComponentSerializer serializer = table.Where(e => e.Key.FullName == key).Select(e => e.Value).FirstOrDefault();
+                IComponentSerializer serializer = table.Values.FirstOrDefault(s => s.Type().FullName == key);
                 GameObject go;
                 Component component = serializer == null ? null
                     : uid == -1 ? (Component)FindObjectOfType(serializer.Type())

@@ -261,7 +261,7 @@ namespace RalmeTor.Studio
             if (version >= 8f)
             {
                 string key = r.String();
-                record.serializer = table.Where(e => e.Key.FullName == key).Select(e => e.Value).FirstOrDefault();
+                record.serializer = table.Values.FirstOrDefault(s => s.Type().FullName == key);
                 if (record.serializer == null)
                     Debug.LogWarning("No serializer for component " + key + ": record skipped");
                 record.type = record.serializer?.Type();
