@@ -6,9 +6,12 @@ namespace UnityEngine
     [System.Serializable]
     public struct Keyframe
     {
-        public float time, value;
-        public Keyframe(float time, float value) { this.time = time; this.value = value; }
+        public float time, value, inTangent, outTangent;
+        public WeightedMode weightedMode;
+        public Keyframe(float time, float value) { this.time = time; this.value = value; inTangent = outTangent = 0f; weightedMode = WeightedMode.None; }
     }
+
+    public enum WeightedMode { None, In, Out, Both }
 
     [System.Serializable]
     public class AnimationCurve
@@ -19,6 +22,14 @@ namespace UnityEngine
 
         public Keyframe[] keys { get { return m_Keys.ToArray(); } set { m_Keys.Clear(); m_Keys.AddRange(value); m_Keys.Sort((a, b) => a.time.CompareTo(b.time)); } }
         public int length => m_Keys.Count;
+
+        public int AddKey(Keyframe key)
+        {
+            int i = m_Keys.FindIndex(k => k.time > key.time);
+            if (i < 0) i = m_Keys.Count;
+            m_Keys.Insert(i, key);
+            return i;
+        }
 
         public float Evaluate(float time)
         {

@@ -7,6 +7,7 @@ namespace UnityEngine
     public class Canvas : Behaviour
     {
         public RenderMode renderMode { get; set; }
+        public Camera worldCamera { get; set; }
         public float planeDistance { get; set; } = 100f;
         public int sortingOrder { get; set; }
         public bool overrideSorting { get; set; }

@@ -39,6 +39,7 @@ namespace UnityEngine
         public void SetVector(string name, Vector4 value) { m_Values[name] = value; }
         public Vector4 GetVector(string name) { return Get<Vector4>(name); }
         public void SetColor(string name, Color value) { m_Values[name] = value; }
+        public void SetColor(int nameID, Color value) { SetColor(Shader.NameOf(nameID), value); }
         public Color GetColor(string name) { return Get<Color>(name); }
         public void SetMatrix(string name, Matrix4x4 value) { m_Values[name] = value; }
         public Matrix4x4 GetMatrix(string name) { return Get<Matrix4x4>(name); }

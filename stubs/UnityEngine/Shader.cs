@@ -22,7 +22,9 @@ namespace UnityEngine
             return s;
         }
 
-        public static int PropertyToID(string name) { return name.GetHashCode(); }
+        static readonly Dictionary<int, string> s_Names = new Dictionary<int, string>();
+        public static int PropertyToID(string name) { int id = name.GetHashCode(); s_Names[id] = name; return id; }
+        internal static string NameOf(int nameID) { string n; return s_Names.TryGetValue(nameID, out n) ? n : "#" + nameID; }
         public static void EnableKeyword(string keyword) { s_Keywords.Add(keyword); }
         public static void DisableKeyword(string keyword) { s_Keywords.Remove(keyword); }
         public static bool IsKeywordEnabled(string keyword) { return s_Keywords.Contains(keyword); }

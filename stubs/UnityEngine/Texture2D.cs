@@ -13,6 +13,17 @@ namespace UnityEngine
 
         public void Apply() { }
 
+        Color32[] m_Pixels;
+        internal Color32[] pixels32 => m_Pixels ?? (m_Pixels = new Color32[width * height]);
+
+        /// <summary> Copies the active render target, which the stand-in renders blank (opaque black). </summary>
+        public void ReadPixels(Rect source, int destX, int destY)
+        {
+            for (int y = 0; y < (int)source.height; y++)
+                for (int x = 0; x < (int)source.width; x++)
+                    if (x + destX < width && y + destY < height) pixels32[(y + destY) * width + x + destX] = new Color32(0, 0, 0, 255);
+        }
+
         public bool LoadImage(byte[] data)
         {
             if (data == null || data.Length < 24 || data[0] != 0x89 || data[1] != (byte)'P' || data[2] != (byte)'N' || data[3] != (byte)'G') return false;

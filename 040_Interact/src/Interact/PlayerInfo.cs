@@ -1,6 +1,7 @@
 using Interact.Server;
 using Interact.Simulation;
 using UnityEngine;
+using Interact.Actors;
 using RalmeTor.Core;
 using RalmeTor.Core.Collision;
 using RalmeTor.Core.Collision.Monitoring;

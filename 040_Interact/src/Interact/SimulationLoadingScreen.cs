@@ -69,8 +69,8 @@ namespace Interact
                     this.m_updater = this.UpdateLoading;
                     break;
 
-                case SIMULATION_STATE.STOPPING:
-                    // STOPPING keeps the previous updater.
+                case SIMULATION_STATE.STATE_SET:
+                    // STATE_SET keeps the previous updater.
                     break;
 
                 default:

@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Threading.Tasks;
 using UnityEngine;
+using Interact.Actors;
 using UnityEngine.XR.Management;
 
 namespace Interact

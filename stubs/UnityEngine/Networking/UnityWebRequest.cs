@@ -11,7 +11,11 @@ namespace UnityEngine.Networking
     {
         readonly Dictionary<string, string> m_Headers = new Dictionary<string, string>();
 
+        public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
+
         public UnityWebRequest(string url, string method) { this.url = url; this.method = method; }
+        public static UnityWebRequest Get(string uri) { return new UnityWebRequest(uri, "GET") { downloadHandler = new DownloadHandlerBuffer() }; }
+        public Result result { get { return !isDone ? Result.InProgress : isNetworkError ? Result.ConnectionError : isHttpError ? Result.ProtocolError : Result.Success; } }
 
         public string url { get; set; }
         public string method { get; set; }

@@ -33,7 +33,7 @@ namespace Interact.RuntimeTools
             set
             {
                 // Relative paths are ignored without any error, and the previous folder is kept.
-                if (Path.IsPathFullyQualified(value))
+                if (Path.IsPathRooted(value))
                 {
                     m_folderPath = value;
                 }

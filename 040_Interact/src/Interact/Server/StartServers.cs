@@ -94,7 +94,7 @@ namespace Interact.Server
             SetupXdeMultiplayer(m_xdeServer, p_user, p_settings);
             AutoStartServers();
             // OpenXR starts only after the servers have been started, and only for a VR user.
-            if(p_user.Display == UserDisplayType.VR)
+            if(p_user.Display == Interact.Actors.DisplayDevice.HMD)
             { await m_startXr.StartOpenXr(); }
         }
 

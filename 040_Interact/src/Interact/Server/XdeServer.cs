@@ -1,6 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using UnityEngine;
+using Interact.Actors;
 using Zenject;
 using UnityEngine.SceneManagement;
 using Interact.LicenseManager;
@@ -46,7 +47,7 @@ namespace Interact.Server
         /// Reads m_xdeScene, which Awake fills with FindFirstObjectByType; it throws if no XdeScene
         /// exists in the loaded scenes.
         /// </summary>
-        public bool IsPhysicsStarted => m_xdeScene.SimulationState == SIMULATION_STATE.E_START;
+        public bool IsPhysicsStarted => m_xdeScene.SimulationState == SIMULATION_STATE.ACTIVE;
 
 
         public BeforeStartPhysicsHandler BeforeStartPhysics { get; set; }
@@ -372,7 +373,7 @@ namespace Interact.Server
             do 
             {
                 await Task.Delay(100);
-            }while (m_sceneManager == null || m_sceneManager.SimulationState != SIMULATION_STATE.E_STOP);
+            }while (m_sceneManager == null || m_sceneManager.SimulationState != SIMULATION_STATE.STOPPED);
         }
 
         private void CreateLoadingScreen()

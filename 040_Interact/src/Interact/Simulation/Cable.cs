@@ -76,7 +76,6 @@ namespace Interact.Simulation
         }
     }
 
-    [Serializable]
     public partial class Cable
     {
         [SerializeField] private XdeCircularBeam m_circularBeam;

@@ -7,10 +7,8 @@ using UnityEngine.Serialization;
 using Color = UnityEngine.Color;
 using Debug = UnityEngine.Debug;
 using Vector3 = UnityEngine.Vector3;
-using Interact.Heatmap;
 using xde.unity.math;
 using RalmeTor.Core;
-using XdeRendering = Interact.Rendering;
 
 namespace Interact.XdeExtension
 {
