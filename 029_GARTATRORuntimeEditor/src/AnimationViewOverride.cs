@@ -1,6 +1,5 @@
 using UnityEngine;
 using Battlehub.RTEditor;
-using Battlehub.Dispatcher;
 
 namespace GARTATRO.RuntimeEditor
 {

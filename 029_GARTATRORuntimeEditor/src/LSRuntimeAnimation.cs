@@ -1,4 +1,3 @@
-using Battlehub.Dispatcher;
 using Battlehub.Utils;
 using System.Collections.Generic;
 using System.Reflection;

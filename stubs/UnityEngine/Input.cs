@@ -19,5 +19,6 @@ namespace UnityEngine
         public static bool GetMouseButtonUp(int button) { return s_Up.Contains(MouseBase + button); }
         public static float GetAxis(string axisName) { float v; return s_Axes.TryGetValue(axisName, out v) ? v : 0f; }
         public static bool GetButtonUp(string buttonName) { return false; }
+        public static bool anyKeyDown { get { return s_Down.Count > 0; } }
     }
 }

@@ -18,3 +18,17 @@ namespace System.Collections.Generic
         }
     }
 }
+
+namespace System
+{
+    // An index from the start or from the end, for list[^1].
+    public readonly struct Index
+    {
+        readonly int m_value;
+        public Index(int value, bool fromEnd = false) { m_value = fromEnd ? ~value : value; }
+        public int Value => m_value < 0 ? ~m_value : m_value;
+        public bool IsFromEnd => m_value < 0;
+        public int GetOffset(int length) { return IsFromEnd ? length - Value : Value; }
+        public static implicit operator Index(int value) { return new Index(value); }
+    }
+}

@@ -7,6 +7,7 @@ namespace UnityEngine
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format, RenderTextureReadWrite readWrite) : this(width, height, depth) { this.format = format; }
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format) : this(width, height, depth) { this.format = format; }
         public RenderTextureFormat format { get; set; }
+        public static RenderTexture active { get; set; }
         public int antiAliasing { get; set; } = 1;
 
         public int width { get; set; }

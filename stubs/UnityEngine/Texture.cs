@@ -4,6 +4,7 @@ namespace UnityEngine
     public class Texture : Object
     {
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
+        public TextureWrapMode wrapMode { get; set; }
         public System.IntPtr GetNativeTexturePtr() { return System.IntPtr.Zero; }
     }
 }

@@ -13,6 +13,13 @@ namespace UnityEngine
 
         public void Apply() { }
 
+        // Pixels kept as data, row by row from the bottom; reading the screen (ReadPixels) draws nothing.
+        Color[] m_Pixels;
+        Color[] Pixels { get { return m_Pixels ?? (m_Pixels = new Color[width * height]); } }
+        public Color GetPixel(int x, int y) { return Pixels.Length == 0 ? Color.clear : Pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)]; }
+        public void SetPixels(Color[] colors) { m_Pixels = (Color[])colors.Clone(); }
+        public void ReadPixels(Rect source, int destX, int destY) { }
+
         public bool LoadImage(byte[] data)
         {
             if (data == null || data.Length < 24 || data[0] != 0x89 || data[1] != (byte)'P' || data[2] != (byte)'N' || data[3] != (byte)'G') return false;

@@ -17,7 +17,7 @@ namespace GARTATRO.XRSuite.UI
         public XRButton AddButton(string p_name, Sprite p_icon)
         {
             XRButton actionButton = Instantiate(m_prefab, m_layout);
-            actionButton.Icon = XRButton.Style.Left;
+            actionButton.Icon = XRButton.Style.LEFT_ICON;
             actionButton.Text = p_name;
             actionButton.SetLeftIcon = p_icon;
             return actionButton;

@@ -1,7 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Battlehub.RTSL;
-using Battlehub.UIControls.Demo;
 using TMPro;
 
 namespace GARTATRO.RuntimeEditor

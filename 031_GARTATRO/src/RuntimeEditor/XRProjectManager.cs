@@ -1,4 +1,3 @@
-using GARTATRO.Serialization;
 using System.IO;
 using UnityEngine;
 

@@ -9,6 +9,7 @@ namespace UnityEngine.EventSystems
         protected virtual void OnDisable() { }
         protected virtual void OnDestroy() { }
         protected virtual void OnRectTransformDimensionsChange() { }
+        protected virtual void OnValidate() { }
         public virtual bool IsActive() { return isActiveAndEnabled; }
         public bool IsDestroyed() { return this == null; }
     }

@@ -55,8 +55,16 @@ namespace TMPro
         public void AddOptions(List<string> options) { AddOptions(options.Select(o => new OptionData(o)).ToList()); }
         public void AddOptions(List<Sprite> options) { AddOptions(options.Select(o => new OptionData(o)).ToList()); }
         public void ClearOptions() { m_Options.Clear(); m_Value = 0; RefreshShownValue(); }
-        public void Show() { if (IsActive() && IsInteractable()) IsExpanded = true; }
-        public void Hide() { IsExpanded = false; }
+        private GameObject m_Blocker;
+        public void Show() { if (IsActive() && IsInteractable() && !IsExpanded) { IsExpanded = true; m_Blocker = CreateBlocker(GetComponentInParent<Canvas>()); } }
+        public void Hide() { IsExpanded = false; if (m_Blocker != null) Destroy(m_Blocker); m_Blocker = null; }
+        // The full-screen object under the open list that closes it when clicked.
+        protected virtual GameObject CreateBlocker(Canvas rootCanvas)
+        {
+            var blocker = new GameObject("Blocker", typeof(RectTransform));
+            if (rootCanvas != null) blocker.transform.SetParent(rootCanvas.transform, false);
+            return blocker;
+        }
 
         public virtual void OnPointerClick(PointerEventData eventData) { Show(); }
         public virtual void OnSubmit(BaseEventData eventData) { Show(); }

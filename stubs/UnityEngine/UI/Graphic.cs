@@ -9,6 +9,7 @@ namespace UnityEngine.UI
         [SerializeField] protected Color m_Color = Color.white;
         public virtual Color color { get { return m_Color; } set { m_Color = value; } }
         public virtual bool raycastTarget { get; set; } = true;
+        public virtual Material material { get; set; }
         public virtual Texture mainTexture => null;
         public RectTransform rectTransform => transform as RectTransform;
         public CanvasRenderer canvasRenderer { get { var r = GetComponent<CanvasRenderer>(); return r != null ? r : gameObject.AddComponent<CanvasRenderer>(); } }

@@ -1,0 +1,7 @@
+namespace GARTATRO.RuntimeEditor
+{
+    /// <summary>Casts the application's rays into the scene.</summary>
+    public class RaycastController
+    {
+    }
+}

@@ -1,0 +1,29 @@
+// Stand-in for Battlehub's runtime editor, namespace Battlehub.RTEditor: editor service interfaces, the
+// appearance component, editor overrides, the animation editor (views, runtime animation and clip, properties)
+// and the timeline control with its dopesheet data. State and events only, no drawing.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Battlehub.RTCommon;
+using UnityEngine;
+
+namespace Battlehub.RTEditor
+{
+    public interface IResourcePreviewUtility { }
+    public interface IRuntimeEditor : IRTE { }
+    public interface IRuntimeConsole { }
+    public interface IGameObjectCmd { }
+    public interface IEditCmd { }
+    public interface IRTEAppearance { }
+    public class RTEAppearance : MonoBehaviour, IRTEAppearance { }
+
+    /// <summary>Runs OnEditorExist once an editor (IRTE) is registered.</summary>
+    public abstract class EditorOverride : MonoBehaviour
+    {
+        protected virtual void Awake()
+        {
+            if (IOC.Resolve<IRTE>() != null) OnEditorExist();
+        }
+        protected virtual void OnEditorExist() { }
+    }
+}
