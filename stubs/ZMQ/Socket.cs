@@ -51,16 +51,15 @@ namespace ZMQ
         }
 
         /// <summary>
-        /// ZMQ takes an inproc connection before the peer binds (another thread may bind it); NetMQ refuses it, so
-        /// the connection waits for the bind, up to two seconds.
+        /// An inproc connect may come before the bind, as with libzmq; NetMQ needs the bind first, so the
+        /// connect waits for it (up to a second).
         /// </summary>
         public void Connect(string address)
         {
-            var watch = System.Diagnostics.Stopwatch.StartNew();
-            while (true)
+            for (int tries = 0; ; tries++)
             {
                 try { s.Connect(Endpoint(address)); return; }
-                catch (EndpointNotFoundException) when (address.StartsWith("inproc://") && watch.ElapsedMilliseconds < 2000) { System.Threading.Thread.Sleep(1); }
+                catch (EndpointNotFoundException) when (address.StartsWith("inproc://") && tries < 100) { System.Threading.Thread.Sleep(10); }
                 catch (NetMQException e) { throw new ZMQException(e.Message); }
             }
         }
