@@ -132,6 +132,7 @@ public class TestImporter<T> where T : IObjectCreator, new()
     m_reader = new FileReader();
     m_creator = new T();
     m_creator.Observer = m_observer;
+    m_creator.ImportData = ImportData.Geometry;
     m_creator.CreationSucceed += OnImportSucceed;
     m_creator.CreationFailed += OnImportFailed;
     m_isImporting = false;

@@ -47,5 +47,7 @@ namespace UnityEngine
         public void SetBuffer(string name, ComputeBuffer value) { m_Values[name] = value; }
         public void SetVectorArray(string name, Vector4[] values) { m_Values[name] = values == null ? null : (Vector4[])values.Clone(); }
         public Vector4[] GetVectorArray(string name) { return Get<Vector4[]>(name); }
+        readonly Dictionary<string, string> m_Tags = new Dictionary<string, string>();
+        public void SetOverrideTag(string tag, string val) { m_Tags[tag] = val; }
     }
 }

@@ -1,7 +1,11 @@
-// Stand-in for the Unity engine: Mesh, a holder of vertex data and of submeshes of indices; bounds and
-// normals are computed as Unity does, nothing is drawn.
+// Stand-in for the Unity engine: Mesh, a holder of vertex data and of one index buffer cut into submeshes; bounds and
+// normals are computed as Unity does, nothing is drawn. Mesh.MeshData is the writable mesh data API: vertex streams and
+// an index buffer in unmanaged memory, laid out by VertexAttributeDescriptors, that ApplyAndDisposeWritableMeshData
+// turns into the mesh's vertices, normals, tangents, colours, UVs, indices and submeshes.
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using Unity.Collections;
 using UnityEngine.Rendering;
 
 namespace UnityEngine
@@ -12,7 +16,8 @@ namespace UnityEngine
         Vector3[] m_Normals = new Vector3[0];
         Color[] m_Colors = new Color[0];
         Vector2[] m_UV = new Vector2[0];
-        readonly List<KeyValuePair<MeshTopology, int[]>> m_SubMeshes = new List<KeyValuePair<MeshTopology, int[]>>();
+        int[] m_Indices = new int[0];
+        readonly List<SubMeshDescriptor> m_SubMeshes = new List<SubMeshDescriptor>();
 
         public Mesh() { m_Name = ""; }
 
@@ -30,40 +35,60 @@ namespace UnityEngine
         public void SetVertices(List<Vector3> inVertices) { vertices = inVertices.ToArray(); }
         public void SetNormals(List<Vector3> inNormals) { normals = inNormals.ToArray(); }
 
+        /// <summary>More submeshes are added empty; fewer drop the last ones. The index buffer stays as it is.</summary>
         public int subMeshCount
         {
             get { return m_SubMeshes.Count; }
             set
             {
                 while (m_SubMeshes.Count > value) m_SubMeshes.RemoveAt(m_SubMeshes.Count - 1);
-                while (m_SubMeshes.Count < value) m_SubMeshes.Add(new KeyValuePair<MeshTopology, int[]>(MeshTopology.Triangles, new int[0]));
+                while (m_SubMeshes.Count < value) m_SubMeshes.Add(new SubMeshDescriptor(m_Indices.Length, 0));
             }
         }
 
         /// <summary>The indices of every triangle submesh, one after the other.</summary>
         public int[] triangles
         {
-            get { return m_SubMeshes.Where(s => s.Key == MeshTopology.Triangles).SelectMany(s => s.Value).ToArray(); }
-            set { m_SubMeshes.Clear(); SetIndices(value, MeshTopology.Triangles, 0); }
+            get { return Enumerable.Range(0, subMeshCount).Where(s => GetTopology(s) == MeshTopology.Triangles).SelectMany(GetIndices).ToArray(); }
+            set { m_SubMeshes.Clear(); m_Indices = new int[0]; SetIndices(value, MeshTopology.Triangles, 0); }
         }
 
         public void SetTriangles(int[] triangles, int submesh) { SetIndices(triangles, MeshTopology.Triangles, submesh); }
+        public void SetTriangles(List<int> triangles, int submesh) { SetIndices(triangles.ToArray(), MeshTopology.Triangles, submesh); }
         public int[] GetTriangles(int submesh) { return GetTopology(submesh) == MeshTopology.Triangles ? GetIndices(submesh) : new int[0]; }
 
+        public void SetIndices(List<int> indices, MeshTopology topology, int submesh) { SetIndices(indices.ToArray(), topology, submesh, true); }
         public void SetIndices(int[] indices, MeshTopology topology, int submesh) { SetIndices(indices, topology, submesh, true); }
+        /// <summary>The index buffer is rebuilt: the submesh's range takes the new indices, the other submeshes keep theirs.</summary>
         public void SetIndices(int[] indices, MeshTopology topology, int submesh, bool calculateBounds)
         {
             if (subMeshCount <= submesh) subMeshCount = submesh + 1;
-            m_SubMeshes[submesh] = new KeyValuePair<MeshTopology, int[]>(topology, (int[])indices.Clone());
+            var parts = Enumerable.Range(0, subMeshCount).Select(s => s == submesh ? (int[])indices.Clone() : GetIndices(s)).ToList();
+            var topologies = m_SubMeshes.Select(s => s.topology).ToList();
+            topologies[submesh] = topology;
+            m_Indices = parts.SelectMany(p => p).ToArray();
+            int start = 0;
+            for (int s = 0; s < parts.Count; s++) { m_SubMeshes[s] = new SubMeshDescriptor(start, parts[s].Length, topologies[s]); start += parts[s].Length; }
             if (calculateBounds) RecalculateBounds();
         }
-        public int[] GetIndices(int submesh) { return (int[])m_SubMeshes[submesh].Value.Clone(); }
-        public MeshTopology GetTopology(int submesh) { return m_SubMeshes[submesh].Key; }
+        public int[] GetIndices(int submesh) { var d = m_SubMeshes[submesh]; return m_Indices.Skip(d.indexStart).Take(d.indexCount).Select(i => i + d.baseVertex).ToArray(); }
+        public MeshTopology GetTopology(int submesh) { return m_SubMeshes[submesh].topology; }
+
+        public SubMeshDescriptor GetSubMesh(int index) { return m_SubMeshes[index]; }
+        /// <summary>Points a submesh at a range of the index buffer, as set before.</summary>
+        public void SetSubMesh(int index, SubMeshDescriptor desc, MeshUpdateFlags flags = MeshUpdateFlags.Default)
+        {
+            if (desc.indexStart < 0 || desc.indexCount < 0 || desc.indexStart + desc.indexCount > m_Indices.Length)
+                throw new ArgumentException("SubMesh index range [" + desc.indexStart + ", " + (desc.indexStart + desc.indexCount) + ") is out of the index buffer (" + m_Indices.Length + ")");
+            m_SubMeshes[index] = desc;
+            if ((flags & MeshUpdateFlags.DontRecalculateBounds) == 0) RecalculateBounds();
+        }
 
         public void Clear() { Clear(true); }
         public void Clear(bool keepVertexLayout)
         {
             m_Vertices = new Vector3[0]; m_Normals = new Vector3[0]; m_Colors = new Color[0]; m_UV = new Vector2[0];
+            m_Indices = new int[0];
             m_SubMeshes.Clear();
             bounds = new Bounds();
         }
@@ -78,9 +103,9 @@ namespace UnityEngine
             bounds = b;
         }
 
-        /// <summary>Each vertex gets the normalised sum of the (area-weighted) normals of its triangles.</summary>
         /// <summary>Tangents only serve the renderer: left as they are.</summary>
         public void RecalculateTangents() { }
+        /// <summary>Each vertex gets the normalised sum of the (area-weighted) normals of its triangles.</summary>
         public void RecalculateNormals()
         {
             var n = new Vector3[m_Vertices.Length];
@@ -95,5 +120,108 @@ namespace UnityEngine
 
         public void MarkDynamic() { }
         public void UploadMeshData(bool markNoLongerReadable) { }
+
+        // --- the writable mesh data API
+
+        public static MeshDataArray AllocateWritableMeshData(int meshCount) { return new MeshDataArray(meshCount); }
+
+        public static unsafe void ApplyAndDisposeWritableMeshData(MeshDataArray data, Mesh mesh, MeshUpdateFlags flags = MeshUpdateFlags.Default)
+        {
+            var d = data[0].m_Data;
+            int n = d.m_VertexCount;
+            var values = new Dictionary<VertexAttribute, float[][]>();
+            foreach (var a in d.m_Layout)
+            {
+                byte* stream = (byte*)d.m_Streams[a.stream].m_Buffer;
+                int offset = d.Offset(a.attribute), stride = d.Stride(a.stream);
+                values[a.attribute] = Enumerable.Range(0, n).Select(v => Enumerable.Range(0, a.dimension).Select(c => a.Read(stream + v * stride + offset + c * a.FormatSize)).ToArray()).ToArray();
+            }
+            Func<VertexAttribute, float[][]> get = a => values.TryGetValue(a, out var v) ? v : new float[0][];
+            float At(float[] v, int i) { return i < v.Length ? v[i] : 0f; }
+            mesh.Clear();
+            mesh.m_Vertices = get(VertexAttribute.Position).Select(v => new Vector3(At(v, 0), At(v, 1), At(v, 2))).ToArray();
+            mesh.m_Normals = get(VertexAttribute.Normal).Select(v => new Vector3(At(v, 0), At(v, 1), At(v, 2))).ToArray();
+            mesh.tangents = get(VertexAttribute.Tangent).Select(v => new Vector4(At(v, 0), At(v, 1), At(v, 2), At(v, 3))).ToArray();
+            mesh.m_Colors = get(VertexAttribute.Color).Select(v => new Color(At(v, 0), At(v, 1), At(v, 2), v.Length > 3 ? v[3] : 1f)).ToArray();
+            mesh.m_UV = get(VertexAttribute.TexCoord0).Select(v => new Vector2(At(v, 0), At(v, 1))).ToArray();
+            mesh.uv2 = get(VertexAttribute.TexCoord1).Select(v => new Vector2(At(v, 0), At(v, 1))).ToArray();
+            mesh.uv3 = get(VertexAttribute.TexCoord2).Select(v => new Vector2(At(v, 0), At(v, 1))).ToArray();
+            mesh.indexFormat = d.m_IndexFormat;
+            mesh.m_Indices = new int[d.m_IndexCount];
+            for (int i = 0; i < d.m_IndexCount; i++)
+                mesh.m_Indices[i] = d.m_IndexFormat == IndexFormat.UInt32 ? (int)((uint*)d.m_Indices.m_Buffer)[i] : ((ushort*)d.m_Indices.m_Buffer)[i];
+            foreach (var s in d.m_SubMeshes) { mesh.m_SubMeshes.Add(new SubMeshDescriptor(0, 0)); mesh.SetSubMesh(mesh.m_SubMeshes.Count - 1, s, flags | MeshUpdateFlags.DontRecalculateBounds); }
+            if ((flags & MeshUpdateFlags.DontRecalculateBounds) == 0) mesh.RecalculateBounds();
+            data.Dispose();
+        }
+
+        public struct MeshDataArray : IDisposable
+        {
+            readonly MeshData[] m_Meshes;
+            internal MeshDataArray(int count) { m_Meshes = Enumerable.Range(0, count).Select(i => new MeshData { m_Data = new Data() }).ToArray(); }
+            public int Length { get { return m_Meshes.Length; } }
+            public MeshData this[int index] { get { return m_Meshes[index]; } }
+            public void Dispose() { foreach (var m in m_Meshes) m.m_Data.Free(); }
+        }
+
+        public struct MeshData
+        {
+            internal Data m_Data;
+
+            public int vertexCount { get { return m_Data.m_VertexCount; } }
+            public int subMeshCount
+            {
+                get { return m_Data.m_SubMeshes.Count; }
+                set { while (m_Data.m_SubMeshes.Count > value) m_Data.m_SubMeshes.RemoveAt(value); while (m_Data.m_SubMeshes.Count < value) m_Data.m_SubMeshes.Add(new SubMeshDescriptor(0, 0)); }
+            }
+
+            /// <summary>Allocates the vertex streams: per stream, the attributes one after the other in the order given.</summary>
+            public void SetVertexBufferParams(int vertexCount, params VertexAttributeDescriptor[] attributes)
+            {
+                foreach (var s in m_Data.m_Streams.Values) s.Dispose();
+                m_Data.m_Streams.Clear();
+                m_Data.m_VertexCount = vertexCount;
+                m_Data.m_Layout = (VertexAttributeDescriptor[])attributes.Clone();
+                foreach (var stream in attributes.Select(a => a.stream).Distinct())
+                    m_Data.m_Streams[stream] = new NativeArray<byte>(vertexCount * m_Data.Stride(stream), Allocator.Persistent);
+            }
+            public int GetVertexBufferStride(int stream) { return m_Data.Stride(stream); }
+            public int GetVertexAttributeOffset(VertexAttribute attr) { return m_Data.Offset(attr); }
+            public unsafe NativeArray<T> GetVertexData<T>(int stream = 0) where T : unmanaged
+            {
+                var s = m_Data.m_Streams[stream];
+                return new NativeArray<T>(s.m_Buffer, s.Length / sizeof(T));
+            }
+
+            public void SetIndexBufferParams(int indexCount, IndexFormat format)
+            {
+                m_Data.m_Indices.Dispose();
+                m_Data.m_IndexCount = indexCount;
+                m_Data.m_IndexFormat = format;
+                m_Data.m_Indices = new NativeArray<byte>(indexCount * (format == IndexFormat.UInt32 ? 4 : 2), Allocator.Persistent);
+            }
+            public unsafe NativeArray<T> GetIndexData<T>() where T : unmanaged { return new NativeArray<T>(m_Data.m_Indices.m_Buffer, m_Data.m_Indices.Length / sizeof(T)); }
+
+            public SubMeshDescriptor GetSubMesh(int index) { return m_Data.m_SubMeshes[index]; }
+            public void SetSubMesh(int index, SubMeshDescriptor desc, MeshUpdateFlags flags = MeshUpdateFlags.Default) { m_Data.m_SubMeshes[index] = desc; }
+        }
+
+        internal sealed class Data
+        {
+            internal int m_VertexCount, m_IndexCount;
+            internal VertexAttributeDescriptor[] m_Layout = new VertexAttributeDescriptor[0];
+            internal readonly Dictionary<int, NativeArray<byte>> m_Streams = new Dictionary<int, NativeArray<byte>>();
+            internal NativeArray<byte> m_Indices;
+            internal IndexFormat m_IndexFormat;
+            internal readonly List<SubMeshDescriptor> m_SubMeshes = new List<SubMeshDescriptor>();
+
+            internal int Stride(int stream) { return m_Layout.Where(a => a.stream == stream).Sum(a => a.dimension * a.FormatSize); }
+            internal int Offset(VertexAttribute attr)
+            {
+                int i = Array.FindIndex(m_Layout, a => a.attribute == attr);
+                return i < 0 ? -1 : m_Layout.Take(i).Where(a => a.stream == m_Layout[i].stream).Sum(a => a.dimension * a.FormatSize);
+            }
+            internal void Free() { foreach (var s in m_Streams.Values) s.Dispose(); m_Streams.Clear(); m_Indices.Dispose(); }
+        }
     }
 }

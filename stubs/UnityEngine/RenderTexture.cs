@@ -9,8 +9,6 @@ namespace UnityEngine
         public RenderTextureFormat format { get; set; }
         public int antiAliasing { get; set; } = 1;
 
-        public int width { get; set; }
-        public int height { get; set; }
         public int depth { get; set; }
         bool m_Created;
         public bool Create() { return m_Created = true; }

@@ -1,0 +1,62 @@
+// Stand-in for the Unity package Unity.Collections: NativeArray<T>, a fixed-size buffer in unmanaged memory that native
+// code can write through its pointer (GetUnsafePtr). An array made by its constructor owns its memory until Dispose;
+// one handed out by a mesh data view (GetVertexData, GetIndexData) points into that data and owns nothing.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Runtime.InteropServices;
+
+namespace Unity.Collections
+{
+    public enum Allocator { Invalid = 0, None = 1, Temp = 2, TempJob = 3, Persistent = 4 }
+    public enum NativeArrayOptions { UninitializedMemory = 0, ClearMemory = 1 }
+
+    public unsafe struct NativeArray<T> : IDisposable, IEnumerable<T> where T : unmanaged
+    {
+        internal void* m_Buffer;
+        int m_Length;
+        bool m_Owned;
+
+        public NativeArray(int length, Allocator allocator, NativeArrayOptions options = NativeArrayOptions.ClearMemory)
+        {
+            if (length < 0) throw new ArgumentOutOfRangeException(nameof(length));
+            m_Buffer = (void*)Marshal.AllocHGlobal(Math.Max(1, length * sizeof(T)));
+            m_Length = length;
+            m_Owned = true;
+            if (options == NativeArrayOptions.ClearMemory) for (int i = 0; i < length * sizeof(T); i++) ((byte*)m_Buffer)[i] = 0;
+        }
+
+        internal NativeArray(void* buffer, int length) { m_Buffer = buffer; m_Length = length; m_Owned = false; }
+
+        public int Length { get { return m_Length; } }
+        public bool IsCreated { get { return m_Buffer != null; } }
+
+        public T this[int index]
+        {
+            get { Check(index); return ((T*)m_Buffer)[index]; }
+            set { Check(index); ((T*)m_Buffer)[index] = value; }
+        }
+
+        void Check(int index) { if ((uint)index >= (uint)m_Length) throw new IndexOutOfRangeException("Index " + index + " is out of range of '" + m_Length + "' Length."); }
+
+        public T[] ToArray() { var a = new T[m_Length]; for (int i = 0; i < m_Length; i++) a[i] = ((T*)m_Buffer)[i]; return a; }
+
+        public void Dispose()
+        {
+            if (m_Owned && m_Buffer != null) Marshal.FreeHGlobal((IntPtr)m_Buffer);
+            m_Buffer = null;
+            m_Length = 0;
+        }
+
+        public IEnumerator<T> GetEnumerator() { for (int i = 0; i < m_Length; i++) yield return this[i]; }
+        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+    }
+}
+
+namespace Unity.Collections.LowLevel.Unsafe
+{
+    public static unsafe class NativeArrayUnsafeUtility
+    {
+        public static void* GetUnsafePtr<T>(this NativeArray<T> nativeArray) where T : unmanaged { return nativeArray.m_Buffer; }
+    }
+}
