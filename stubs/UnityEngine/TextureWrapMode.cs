@@ -1,5 +1,5 @@
-// Stand-in for the Unity engine: TextureWrapMode, how texture coordinates outside [0, 1] are sampled.
+// Stand-in for the Unity engine: how a texture repeats outside 0..1.
 namespace UnityEngine
 {
-    public enum TextureWrapMode { Repeat = 0, Clamp = 1, Mirror = 2, MirrorOnce = 3 }
+    public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
 }
