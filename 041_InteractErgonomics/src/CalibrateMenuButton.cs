@@ -49,7 +49,7 @@ namespace Interact.Ergonomics
             }
             else if(m_avatarIk)
             {
-                m_avatarIk.GetComponent<XdeIdentity>().CallRPC(m_avatarIk.CalibrateAvatar, remoteFunctionName: string.Empty);
+                m_avatarIk.GetComponent<XdeIdentity>().CallRPC(m_avatarIk.CalibrateAvatar, XdeRPCMode.All);
             }
 
         }

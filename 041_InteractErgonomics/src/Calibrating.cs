@@ -90,7 +90,7 @@ namespace Interact.Ergonomics
         {
             UnbindTrackingStateAction();
             CloseTPoseInstructions();
-            m_props.m_humanManager.GetComponent<XdeIdentity>().CallRPC("ShowOnlyRPC");
+            m_props.m_humanManager.GetComponent<XdeIdentity>().CallRPC("ShowOnlyRPC", XdeRPCMode.All, false);
             m_props.m_manikinManager.ShowOnly(m_props.m_manikinManager.DefaultAvatar);
             m_props.m_onCalibrationFinished?.Invoke();
         }

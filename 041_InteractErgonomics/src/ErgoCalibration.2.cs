@@ -139,7 +139,7 @@ namespace Interact.Ergonomics
 
             // The base frame follows the eye only while the simulation is stepping and a
             // calibration is running.
-            if (m_xdeScene.SimulationState != SIMULATION_STATE.STEPPING)
+            if (m_xdeScene.SimulationState != SIMULATION_STATE.ACTIVE)
                 return;
             
             if (m_isCalibrating)

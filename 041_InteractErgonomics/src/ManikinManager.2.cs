@@ -61,13 +61,13 @@ namespace Interact.Ergonomics
             // are assumed to be in the opposite state.
             if (!m_avatar.activeSelf)
             {
-                m_xdeIdentity.CallRPC(ShowAvatar);
-                m_xdeIdentity.CallRPC(HideErgo);
+                m_xdeIdentity.CallRPC(ShowAvatar, XdeRPCMode.All);
+                m_xdeIdentity.CallRPC(HideErgo, XdeRPCMode.All);
             }
             else
             {
-                m_xdeIdentity.CallRPC(HideAvatar);
-                m_xdeIdentity.CallRPC(ShowErgo);
+                m_xdeIdentity.CallRPC(HideAvatar, XdeRPCMode.All);
+                m_xdeIdentity.CallRPC(ShowErgo, XdeRPCMode.All);
             }
         }
         
@@ -105,8 +105,8 @@ namespace Interact.Ergonomics
         /// </summary>
         public void HidePlayer()
         {
-            m_xdeIdentity.CallRPC(HideErgo);
-            m_xdeIdentity.CallRPC(HideAvatar);
+            m_xdeIdentity.CallRPC(HideErgo, XdeRPCMode.All);
+            m_xdeIdentity.CallRPC(HideAvatar, XdeRPCMode.All);
         }
 
         public void ShowOnly(AvatarModes p_mode)
@@ -118,12 +118,12 @@ namespace Interact.Ergonomics
                 switch (p_mode)
                 {
                     case AvatarModes.ERGO:
-                        m_xdeIdentity.CallRPC(HideAvatar);
-                        m_xdeIdentity.CallRPC(ShowErgo);
+                        m_xdeIdentity.CallRPC(HideAvatar, XdeRPCMode.All);
+                        m_xdeIdentity.CallRPC(ShowErgo, XdeRPCMode.All);
                         break;
                     case AvatarModes.HUMAN:
-                        m_xdeIdentity.CallRPC(HideErgo);
-                        m_xdeIdentity.CallRPC(ShowAvatar);
+                        m_xdeIdentity.CallRPC(HideErgo, XdeRPCMode.All);
+                        m_xdeIdentity.CallRPC(ShowAvatar, XdeRPCMode.All);
                         break;
                 }
             }

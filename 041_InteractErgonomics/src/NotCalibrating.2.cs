@@ -3,8 +3,8 @@ using System.Threading.Tasks;
 namespace Interact.Ergonomics
 {
     /// <summary>
-    /// Idle calibration state. Calibrate always moves to Calibrating with the same props and does
-    /// no work itself.
+    /// Idle calibration state. With props, Calibrate moves to Calibrating with the same props and does
+    /// no work itself; without props (before a calibration process is started) it stays.
     /// </summary>
     public class NotCalibrating : ACalibrationState
     {
@@ -14,7 +14,7 @@ namespace Interact.Ergonomics
 
         public override Task<ICalibrationState> Calibrate()
         {
-            return Task.FromResult<ICalibrationState>(new Calibrating(m_props));
+            return Task.FromResult<ICalibrationState>(m_props is null ? null : new Calibrating(m_props));
         }
 
         public override void OnEnter()

@@ -5,7 +5,7 @@ namespace Interact.Ergonomics
 /// <summary>
     /// Manages the materials of a gameObject, this class is used for the InvCirclePlatform prefab.
     /// </summary>
-    public class PlatformMaterialHandler : MonoBehaviour
+    public partial class PlatformMaterialHandler : MonoBehaviour
     {
         /// <summary>
         /// The default/not interacting with material.

@@ -2,7 +2,7 @@ using UnityEngine;
 
 namespace Interact.Ergonomics
 {
-    public class PlatformMaterialHandler : MonoBehaviour
+    public partial class PlatformMaterialHandler : MonoBehaviour
     {
         /// <summary>
         /// Sets the renderer material, which instances a material per renderer.

@@ -17,7 +17,7 @@ namespace Interact.Ergonomics
         private List<XdeRigidBody> m_targets = new List<XdeRigidBody>();
 
         [SerializeField]
-        private xde_types.human.controller_mode m_tipMode = xde_types.human.controller_mode.Position;
+        private xde_types.human.controller_mode m_tipMode = xde_types.human.controller_mode.pos;
         [SerializeField]
         private bool m_reduceArmWeight = true;
         [SerializeField, Range(0.0f, 1.0f)]
@@ -111,7 +111,7 @@ namespace Interact.Ergonomics
 
         private void SimulationStateChangedEvent(SIMULATION_STATE state)
         {
-            if (state == SIMULATION_STATE.RUNNING)
+            if (state == SIMULATION_STATE.ACTIVE)
             {
                 SetControllerPositionMode();
                 InitializeArmWeights();
@@ -122,12 +122,12 @@ namespace Interact.Ergonomics
         {
             for (int i = 0; i < m_controller.targets.Length; ++i)
             {
-                m_controller.SetTargetMode(i, xde_types.human.controller_mode.Position);
+                m_controller.SetTargetMode(i, xde_types.human.controller_mode.pos);
             }
 
             // Every target is first set to Position, then the waist and the five tip targets are
             // overridden; the override must come after the loop or it is lost.
-            m_controller.SetTargetMode((int)SkeletonTarget.WaistTarget, xde_types.human.controller_mode.KeepTargetRotation);
+            m_controller.SetTargetMode((int)SkeletonTarget.WaistTarget, xde_types.human.controller_mode.rot);
             m_controller.SetTargetMode((int)SkeletonTarget.RightHandTarget, m_tipMode);
             m_controller.SetTargetMode((int)SkeletonTarget.LeftHandTarget, m_tipMode);
             m_controller.SetTargetMode((int)SkeletonTarget.RightFootTarget, m_tipMode);

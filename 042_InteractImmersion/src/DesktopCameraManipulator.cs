@@ -189,7 +189,7 @@ namespace Interact.Immersion
         public void Update()
         {
             // Mouse dragging works only while the simulation is initialized.
-            if( m_xdeScene.SimulationState != RalmeTor.Core.SIMULATION_STATE.INITIALIZED )
+            if( m_xdeScene.SimulationState != RalmeTor.Core.SIMULATION_STATE.ACTIVE )
             {
                 return;
             }

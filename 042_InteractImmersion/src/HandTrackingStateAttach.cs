@@ -59,7 +59,7 @@ namespace Interact.Immersion
             if (!CheckPermission())
                 return;
 
-            if (p_state == SIMULATION_STATE.RUNNING)
+            if (p_state == SIMULATION_STATE.ACTIVE)
             {
                 if (m_handDevice.IsTracked)
                 {
@@ -78,7 +78,7 @@ namespace Interact.Immersion
                 return;
 
             // The flag stops a second attach from starting while an earlier one is still awaiting.
-            if (!m_isAttaching && m_xdeScene.SimulationState == SIMULATION_STATE.RUNNING)
+            if (!m_isAttaching && m_xdeScene.SimulationState == SIMULATION_STATE.ACTIVE)
             {
                 await Attach();
             }
@@ -89,7 +89,7 @@ namespace Interact.Immersion
             if (!CheckPermission())
                 return;
 
-            if (!m_isDetaching && m_xdeScene.SimulationState == SIMULATION_STATE.RUNNING)
+            if (!m_isDetaching && m_xdeScene.SimulationState == SIMULATION_STATE.ACTIVE)
             {
                 await Detach();
             }

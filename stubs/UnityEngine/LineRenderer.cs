@@ -6,6 +6,8 @@ namespace UnityEngine
         Vector3[] m_Positions = new Vector3[0];
 
         public float startWidth { get; set; } = 1f;
+        public Color startColor { get; set; } = Color.white;
+        public Color endColor { get; set; } = Color.white;
         public float endWidth { get; set; } = 1f;
         public float widthMultiplier { get; set; } = 1f;
         public bool useWorldSpace { get; set; } = true;

@@ -19,6 +19,8 @@ namespace UnityEngine
         }
 
         public Shader shader { get; set; }
+        public Vector2 mainTextureOffset { get; set; }
+        public bool SetPass(int pass) { return true; }
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
         public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
         public int renderQueue { get; set; } = -1;

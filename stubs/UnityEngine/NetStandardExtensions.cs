@@ -1,13 +1,10 @@
 // Stand-in for the Unity engine's .NET Standard 2.1 profile: members that scripts call on base-library
 // types and that .NET Framework 4.8 lacks.
-namespace System
+public static class NetStandardStringExtensions
 {
-    public static class NetStandardStringExtensions
+    public static string[] Split(this string s, string separator, System.StringSplitOptions options = System.StringSplitOptions.None)
     {
-        public static string[] Split(this string s, string separator, StringSplitOptions options = StringSplitOptions.None)
-        {
-            return s.Split(new[] { separator }, options);
-        }
+        return s.Split(new[] { separator }, options);
     }
 }
 

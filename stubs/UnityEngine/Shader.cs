@@ -30,6 +30,8 @@ namespace UnityEngine
         public static bool IsKeywordEnabled(string keyword) { return s_Keywords.Contains(keyword); }
         public static void SetGlobalFloat(string name, float value) { s_Globals[name] = value; }
         public static void SetGlobalInt(string name, int value) { s_Globals[name] = value; }
+        public static void SetGlobalInt(int nameID, int value) { s_Globals[NameOf(nameID)] = value; }
+        public static void SetGlobalVector(int nameID, Vector4 value) { s_Globals[NameOf(nameID)] = value; }
         public static void SetGlobalVector(string name, Vector4 value) { s_Globals[name] = value; }
         public static void SetGlobalColor(string name, Color value) { s_Globals[name] = value; }
         public static void SetGlobalMatrix(string name, Matrix4x4 value) { s_Globals[name] = value; }

@@ -4,7 +4,6 @@ namespace Interact.Immersion.DesktopNavigation
     using System;
     using UnityEngine;
     using UnityEngine.InputSystem;
-    using UnityEngine.InputSystem.Layouts;
     using static Interact.Immersion.DesktopNavigation.Navigation;
     #pragma warning restore
 

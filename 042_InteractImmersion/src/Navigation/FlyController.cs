@@ -1,5 +1,3 @@
-using Interact.DesktopNavigation;
-using Interact.Immersion.Controls;
 using UnityEngine;
 
 namespace Interact.Immersion.Navigation

@@ -84,7 +84,7 @@ namespace Interact.Immersion.Navigation
         {
             // Without permission, simulation state changes leave the input maps as they are.
             if (!CheckPermission()) return;
-            if(p_state == SIMULATION_STATE.RUNNING)
+            if(p_state == SIMULATION_STATE.ACTIVE)
             {
                 // Each run starts again on the first strategy, whatever was selected before.
                 m_current = 0;

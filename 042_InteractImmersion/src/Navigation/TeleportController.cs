@@ -7,7 +7,7 @@ using UnityEngine.Events;
 using UnityEngine.InputSystem;
 using RalmeTor.Core;
 using Math = System.Math;
-using xde.unity;
+using cysario.unity;
 using xde.unity.math;
 using RalmeTor.Human;
 using RalmeTor.Hand;
@@ -156,7 +156,7 @@ namespace Interact.Immersion.Navigation
                 var l_raycastHits = m_scenePcl.Raycast(gameObject.GetInstanceID(), l_points.ToArray(), Mathf.Infinity);
                 if (l_raycastHits.Length > 0)
                 {
-                    xde.unity.RaycastHit? l_raycastHit = null;
+                    cysario.unity.RaycastHit? l_raycastHit = null;
                     foreach(var l_hit in l_raycastHits)
                     {
                         var l_hitPoint = l_hit.point;

@@ -29,7 +29,7 @@ namespace Interact.Immersion.Tools
 
         private UniversalRaycastHit[] m_hits;
 
-        private xde.unity.OctopclRaycastScene m_scenePcl;
+        private cysario.unity.OctopclRaycastScene m_scenePcl;
         
         private Snap.SnapPoint m_firstSnapPoint;
         private Snap.SnapPoint m_currentSnapPoint;
@@ -65,7 +65,7 @@ namespace Interact.Immersion.Tools
         {
             // Only the first scene found is used, and its server is started here so it is running
             // before the first raycast.
-            xde.unity.OctopclRaycastScene[] scenes = FindObjectsByType<xde.unity.OctopclRaycastScene>(FindObjectsSortMode.None);
+            cysario.unity.OctopclRaycastScene[] scenes = FindObjectsByType<cysario.unity.OctopclRaycastScene>(FindObjectsSortMode.None);
             if (scenes.Length > 0) 
             {
                 m_scenePcl = scenes[0];

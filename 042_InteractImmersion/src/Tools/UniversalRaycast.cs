@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Interact.Simulation;
-using xde.unity;
+using cysario.unity;
 using UnityEngine.EventSystems;
 
 namespace Interact.Immersion.Tools
@@ -46,12 +46,12 @@ namespace Interact.Immersion.Tools
         static UniversalRaycast m_instance = new UniversalRaycast();
         private static UniversalRaycast Instance => m_instance;
 
-        private static IEnumerable<xde.unity.RaycastHit> RaycastAgainstAllPcl(Vector3 p_origin, Vector3 p_direction, float p_maxDistance)
+        private static IEnumerable<cysario.unity.RaycastHit> RaycastAgainstAllPcl(Vector3 p_origin, Vector3 p_direction, float p_maxDistance)
         {
-            var l_raycastHits = new List<xde.unity.RaycastHit>();
+            var l_raycastHits = new List<cysario.unity.RaycastHit>();
             if (InteractPhysicsManager.Instance.RaycastScene != null)
             {
-                xde.unity.RaycastHit[] l_hitInfos;
+                cysario.unity.RaycastHit[] l_hitInfos;
                 // The instance ID of the single static instance is passed as the caller id.
                 l_hitInfos = InteractPhysicsManager.Instance.RaycastScene.Raycast(Instance.GetInstanceID(), p_origin, p_direction, p_maxDistance);
 

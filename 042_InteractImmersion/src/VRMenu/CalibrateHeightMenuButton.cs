@@ -23,7 +23,7 @@ public class CalibrateHeightMenuButton : MonoBehaviour
     private void CalibrateHeight()
     {
         // Calibration goes through the XdeIdentity RPC on the avatar rather than a direct call.
-        m_avatarIk.GetComponent<XdeNetwork.XdeIdentity>().CallRPC(m_avatarIk.CalibrateAvatar);
+        m_avatarIk.GetComponent<XdeNetwork.XdeIdentity>().CallRPC(m_avatarIk.CalibrateAvatar, XdeNetwork.XdeRPCMode.All);
     }    
 }
 }

@@ -97,6 +97,26 @@ namespace Interact.Immersion.VRMenu
             }
         }
 
+        /// <summary>
+        /// Disables the active mode and every mode's inputs, then enables p_mode and its input map.
+        /// </summary>
+        private void EnableMode(Mode p_mode)
+        {
+            if (m_activeMode != null)
+            {
+                m_activeMode.DisableMode();
+            }
+            DisableAllModesInputs();
+            m_activeMode = p_mode;
+            if (p_mode == null)
+            {
+                return;
+            }
+            m_menuInputs.FindActionMap(p_mode.InputMapName, false)?.Enable();
+            p_mode.EnableMode();
+            OnModeChanged(p_mode);
+        }
+
         private void RegisterMenuMode(Mode p_mode)
         {
             // A mode without a button is neither wired to a click nor registered with this

@@ -66,6 +66,7 @@ namespace UnityEngine.EventSystems
     /// <summary>Finds the objects under a screen position.</summary>
     public abstract class BaseRaycaster : UIBehaviour
     {
+        public virtual Camera eventCamera => null;
         public abstract void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList);
     }
 }

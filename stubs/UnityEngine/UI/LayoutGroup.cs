@@ -96,6 +96,7 @@ namespace UnityEngine.UI
     public class Mask : UIBehaviour
     {
         public bool showMaskGraphic { get; set; } = true;
+        public RectTransform rectTransform => transform as RectTransform;
     }
 
     public class RectMask2D : UIBehaviour { }

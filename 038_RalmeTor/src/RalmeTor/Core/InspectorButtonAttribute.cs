@@ -31,7 +31,7 @@ namespace RalmeTor.Core
 		/// <param name='cond'>
 		/// 	A <see cref="BUTTON_CONDITION"/>, representing the condition for the button to appear.
 		/// </param>
-		public InspectorButtonAttribute ( string callbackMethod, BUTTON_CONDITION cond )
+		public InspectorButtonAttribute ( string callbackMethod, BUTTON_CONDITION cond = BUTTON_CONDITION.NONE )
 		{
 			// With a fixed condition there is no condition method, so conditionMethod stays null.
 			this.callbackMethod		= callbackMethod;

@@ -51,7 +51,7 @@ namespace Interact.InputManagement
 
         private void OnSimulationStateChanged(RalmeTor.Core.SIMULATION_STATE p_state)
         {
-            if (p_state == RalmeTor.Core.SIMULATION_STATE.INITIALIZED)
+            if (p_state == RalmeTor.Core.SIMULATION_STATE.ACTIVE)
             {
                 // The client id is split on "_" and the second piece must parse as an int;
                 // otherwise int.Parse or the index throws.

@@ -30,11 +30,11 @@ namespace Interact.InputManagement
             if (!CheckPermission()) return;
 
             // Any other state leaves the asset unchanged; only these two states switch it.
-            if (p_state == RalmeTor.Core.SIMULATION_STATE.INITIALIZED)
+            if (p_state == RalmeTor.Core.SIMULATION_STATE.ACTIVE)
             {
                 m_playerInputs.Enable();
             }
-            else if(p_state == RalmeTor.Core.SIMULATION_STATE.ST_STOP ) 
+            else if(p_state == RalmeTor.Core.SIMULATION_STATE.STOPPED ) 
             {
                 m_playerInputs.Disable();
             }

@@ -60,7 +60,7 @@ namespace Interact.XdeExtension
         {
             if (!CheckPermission()) return;
             // Switching only happens while the simulation is in its INIT state.
-            if (skeletonNode == null || xdeScene.SimulationState != SIMULATION_STATE.INIT)
+            if (skeletonNode == null || xdeScene.SimulationState != SIMULATION_STATE.INACTIVE)
                 return;
             float dist = Vector3.Distance(headNode.position, skeletonNode.position);
             // Beyond the threshold the outfield tracker takes the hands; within it the infield
