@@ -13,8 +13,11 @@ namespace UnityEngine
 
         public void Apply() { }
 
+        // Pixels kept as data, row by row from the bottom.
         Color32[] m_Pixels;
         internal Color32[] pixels32 => m_Pixels ?? (m_Pixels = new Color32[width * height]);
+        public Color GetPixel(int x, int y) { return pixels32.Length == 0 ? Color.clear : (Color)pixels32[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)]; }
+        public void SetPixels(Color[] colors) { m_Pixels = System.Array.ConvertAll(colors, c => (Color32)c); }
 
         /// <summary> Copies the active render target, which the stand-in renders blank (opaque black). </summary>
         public void ReadPixels(Rect source, int destX, int destY)
