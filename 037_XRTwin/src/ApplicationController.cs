@@ -107,7 +107,7 @@ namespace XRTwin
             m_application.ApplicationModeMachine[XRApplicationMode.REPORTING].Exited += OnReportingExited;
 
             // OVERWRITE task: creating a project whose target already exists replaces it.
-            m_project.CreateTask = new CreateXRTwinProjectTask(DesktopProjectManager.ProjectTask.OVERWRITE, m_controllerCache.sceneController);
+            m_project.CreateTask = new CreateXRTwinProjectTask(DesktopProjectManager.ProjectTask.CREATE, m_controllerCache.sceneController);
 
             // Simulation
             m_controllerCache.simulationController.SetSimulationCmd(GOTOSIMULATION_CMD, STOPSIMULATION_CMD);

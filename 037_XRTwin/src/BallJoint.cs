@@ -1,6 +1,6 @@
 using GARTATRO.RuntimeEditor;
-using PropertyHandler;
-using RTEditor;
+using XRTwin.Data;
+using Battlehub.RTEditor;
 using System;
 using UnityEngine;
 using UnityEngine.UI;

@@ -3,7 +3,7 @@ using UnityEngine;
 using XRTwin.AppLogic.Scene;
 using XRTwin.AppLogic.Scene.Cameras;
 using XRTwin.Data;
-using XRTwin.UI.EnvironmentLibrary;
+using static XRTwin.UI.EnvironmentLibrary;
 
 namespace XRTwin
 {

@@ -50,7 +50,7 @@ namespace XRTwin
                 buttonLicense.button.gameObject.SetActive(true);
                 // Interactability is recomputed on close, since the licence may have changed while
                 // the page was open.
-                var licenseValid = m_application.License.Status.state == LicenseState.Valid;
+                var licenseValid = m_application.License.Status.state == LicenseState.VALID;
                 m_launcher.SetInteractableButtonFromLicence(buttonLicense, licenseValid);
             }
         }
@@ -64,11 +64,11 @@ namespace XRTwin
         {
             var licenseManager = m_application.License;
             // A valid licence with no reason, no internet or already-in-use shows no icon.
-            if (licenseManager.Status.state == LicenseState.Valid)
+            if (licenseManager.Status.state == LicenseState.VALID)
             {
-                if (licenseManager.Status.reason == LicenseReason.None ||
-                    licenseManager.Status.reason == LicenseReason.INVALID_NO_INTERNET ||
-                    licenseManager.Status.reason == LicenseReason.INVALID_ALREADY_IN_USE)
+                if (licenseManager.Status.reason == LicenseReason.NONE ||
+                    licenseManager.Status.reason == LicenseReason.UNVERIFIED ||
+                    licenseManager.Status.reason == LicenseReason.MISSING_TOKEN)
                 {
                     TabButton.SetRightIcon(null);
                     return;
@@ -77,12 +77,12 @@ namespace XRTwin
 
             // Any other valid reason except RETRY_ON_NEXT_LAUNCH leaves the current icon
             // unchanged.
-            if (licenseManager.Status.state == LicenseState.Invalid)
+            if (licenseManager.Status.state == LicenseState.ERROR)
             {
                 TabButton.SetRightIcon(m_error);
             }
-            else if (licenseManager.Status.state == LicenseState.Valid &&
-                     licenseManager.Status.reason == LicenseReason.RETRY_ON_NEXT_LAUNCH)
+            else if (licenseManager.Status.state == LicenseState.VALID &&
+                     licenseManager.Status.reason == LicenseReason.REMAINING_DAYS)
             {
                 TabButton.SetRightIcon(m_warning);
             }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using xde.unity;
+using cysario.unity;
 
 namespace XRTwin
 {

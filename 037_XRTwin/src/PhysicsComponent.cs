@@ -1,7 +1,6 @@
 using Battlehub.RTCommon;
 using GARTATRO.RuntimeEditor;
-using PropertyHandler;
-using RTEditor;
+using Battlehub.RTEditor;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -32,7 +32,7 @@ namespace XRTwin
             m_raycastController.AddEngine(m_unityRaycastEngine);
         }
 
-        public void CreateOctopclEngine(xde.unity.OctopclRaycastScene p_octopclRaycastScene)
+        public void CreateOctopclEngine(cysario.unity.OctopclRaycastScene p_octopclRaycastScene)
         {
             m_octopclRaycastEngine = new OctopclRaycastEngine(p_octopclRaycastScene);
 

@@ -133,7 +133,7 @@ namespace XRTwin
 
             UIControl.InitControls(GetComponentsInChildren<UIControl>(true), m_application.UIAppearance);
 
-            bool buttonsAreEnabled = m_application.License.Status.state == LicenseManager.LicenseState.valid;
+            bool buttonsAreEnabled = m_application.License.Status.state == LicenseManager.LicenseState.VALID;
             m_launcher.InitializeButtons(buttonsAreEnabled);
         }
 
@@ -162,9 +162,9 @@ namespace XRTwin
         private void InitLicenseStatus()
         {
             LicenseManager.LicenseValidator validator = m_application.License;
-            m_launcherItemInfo.Lock = !(validator.Status.state == LicenseManager.LicenseState.valid);
+            m_launcherItemInfo.Lock = !(validator.Status.state == LicenseManager.LicenseState.VALID);
 
-            if (validator.Status.state == LicenseManager.LicenseState.valid && (validator.Status.reason == LicenseManager.LicenseReason.noLicense || validator.Status.reason == LicenseManager.LicenseReason.onGracePeriod || validator.Status.reason == LicenseManager.LicenseReason.valid))
+            if (validator.Status.state == LicenseManager.LicenseState.VALID && (validator.Status.reason == LicenseManager.LicenseReason.NONE || validator.Status.reason == LicenseManager.LicenseReason.UNVERIFIED || validator.Status.reason == LicenseManager.LicenseReason.MISSING_TOKEN))
             {
                 m_licensePanel.gameObject.SetActive(false);
                 m_licensePanel.enabled = false;
@@ -177,19 +177,19 @@ namespace XRTwin
                 m_icon.sprite = m_warningBanner;
             }
 
-            if (validator.Status.state == LicenseManager.LicenseState.locked && validator.Status.reason == LicenseManager.LicenseReason.noLicense)
+            if (validator.Status.state == LicenseManager.LicenseState.ERROR && validator.Status.reason == LicenseManager.LicenseReason.NONE)
             {
                 m_licensePanel.color = m_application.ColorTheme.GetColor(Theme.licenseError);
                 m_licenseText.text = "No license detected. Please assign a license";
             }
             else
-            if (validator.Status.state == LicenseManager.LicenseState.locked && (validator.Status.reason == LicenseManager.LicenseReason.denyRead || validator.Status.reason == LicenseManager.LicenseReason.denyWrite || validator.Status.reason == LicenseManager.LicenseReason.expirationLimitWarning || validator.Status.reason == LicenseManager.LicenseReason.expired))
+            if (validator.Status.state == LicenseManager.LicenseState.ERROR && (validator.Status.reason == LicenseManager.LicenseReason.UNTRUSTED || validator.Status.reason == LicenseManager.LicenseReason.MISSING_MANDATORY || validator.Status.reason == LicenseManager.LicenseReason.START_INVALID || validator.Status.reason == LicenseManager.LicenseReason.EXPIRED))
             {
                 m_licensePanel.color = m_application.ColorTheme.GetColor(Theme.licenseError);
                 m_licenseText.text = "XR Twin license not valid. Please update your plan in License section.";
             }
             else
-            if (validator.Status.state == LicenseManager.LicenseState.valid && validator.Status.reason == LicenseManager.LicenseReason.almostExpirationWarning)
+            if (validator.Status.state == LicenseManager.LicenseState.VALID && validator.Status.reason == LicenseManager.LicenseReason.REMAINING_DAYS)
             {
                 m_licensePanel.color = m_application.ColorTheme.GetColor(Theme.licenseWarning);
                 var validate = validator.RemainingDays > 1 ? " days" : " day";
@@ -208,7 +208,7 @@ namespace XRTwin
 
         public void Execute(string p_cmd)
         {
-            if (m_application.License.Status.state != LicenseManager.LicenseState.valid)
+            if (m_application.License.Status.state != LicenseManager.LicenseState.VALID)
             {
                 if (p_cmd != IMPORTPROJECT_CMD)
                 {
@@ -565,13 +565,13 @@ namespace XRTwin
 
             switch (p_event.TaskMode)
             {
-                case XRTwin.XRTwinProjectManager.ProjectTask.SET_PROJECT:
+                case XRTwin.XRTwinProjectManager.ProjectTask.CREATE:
                     return;
-                case XRTwin.XRTwinProjectManager.ProjectTask.IMPORT_ARCHIVE:
+                case XRTwin.XRTwinProjectManager.ProjectTask.IMPORT:
                     m_application.LockApplication(this, true);
                     l_cmd = "Import";
                     break;
-                case XRTwin.XRTwinProjectManager.ProjectTask.EXPORT_ARCHIVE:
+                case XRTwin.XRTwinProjectManager.ProjectTask.EXPORT:
                     l_cmd = "Export";
                     break;
                 case XRTwin.XRTwinProjectManager.ProjectTask.ARCHIVE:
@@ -605,7 +605,7 @@ namespace XRTwin
                 m_progressDialog.CloseDialog();
             }
 
-            if (p_event.TaskMode != XRTwin.XRTwinProjectManager.ProjectTask.EXPORT_ARCHIVE)
+            if (p_event.TaskMode != XRTwin.XRTwinProjectManager.ProjectTask.EXPORT)
             {
                 m_application.LockApplication(this, false);
             }
@@ -613,7 +613,7 @@ namespace XRTwin
             m_loadingEnded = true;
             switch (p_event.TaskMode)
             {
-                case XRTwin.XRTwinProjectManager.ProjectTask.IMPORT_ARCHIVE:
+                case XRTwin.XRTwinProjectManager.ProjectTask.IMPORT:
 
                 case XRTwin.XRTwinProjectManager.ProjectTask.ARCHIVE:
                 case XRTwin.XRTwinProjectManager.ProjectTask.DELETE:

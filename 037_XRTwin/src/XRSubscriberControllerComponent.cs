@@ -6,7 +6,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using RalmeTor.Studio.KinematicsManager;
+using static RalmeTor.Studio.KinematicsManager;
 using XRTwin.Data;
 using XRTwin.UI.Inspector;
 using XRTwin.Utilities;

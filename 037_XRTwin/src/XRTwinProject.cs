@@ -303,11 +303,11 @@ namespace XRTwin
 
             m_tempMeta = null;
             m_isHistoryDirty = false;
-            m_deleteTask = new DeleteTask<XRTwinProject>(DesktopProjectManager.ProjectTask.Delete);
-            m_importTask = new ImportExportTask<XRTwinProject>(DesktopProjectManager.ProjectTask.Import);
-            m_exportTask = new ImportExportTask<XRTwinProject>(DesktopProjectManager.ProjectTask.Export);
-            m_archiveTask = new ImportExportTask<XRTwinProject>(DesktopProjectManager.ProjectTask.Archive);
-            m_duplicateTask = new DuplicateTask<XRTwinProject>(DesktopProjectManager.ProjectTask.Duplicate);
+            m_deleteTask = new DeleteTask<XRTwinProject>(DesktopProjectManager.ProjectTask.DELETE);
+            m_importTask = new ImportExportTask<XRTwinProject>(DesktopProjectManager.ProjectTask.IMPORT);
+            m_exportTask = new ImportExportTask<XRTwinProject>(DesktopProjectManager.ProjectTask.EXPORT);
+            m_archiveTask = new ImportExportTask<XRTwinProject>(DesktopProjectManager.ProjectTask.ARCHIVE);
+            m_duplicateTask = new DuplicateTask<XRTwinProject>(DesktopProjectManager.ProjectTask.DUPLICATE);
 
             ProjectTaskEnded += OnTaskEnded;
         }
@@ -353,6 +353,14 @@ namespace XRTwin
             ProjectSaved?.Invoke(projectToSave);
         }
         
+        /// <summary>
+        /// Makes the project of this guid the current one (its scene is opened by SceneSerializationController).
+        /// </summary>
+        public override void LoadProject(string p_project)
+        {
+            CurrentProjectID = p_project;
+        }
+
         // Helper functions to fetch XRAsset directory paths
         #region XRAsset Path functions
         private string GetReplayPath(string p_project)
@@ -527,7 +535,7 @@ namespace XRTwin
         {
             switch (p_args.TaskMode)
             {
-                case DesktopProjectManager.ProjectTask.Duplicate:
+                case DesktopProjectManager.ProjectTask.DUPLICATE:
                     // After duplication the copy's metadata is reloaded from disk, renamed so it
                     // does not clash, and written back.
                     XRTwinProject duplicatedTask = CreateXrtwinProjectEntry(p_args.ProjectTask.Target);

@@ -31,7 +31,7 @@ namespace XRTwin.AppLogic
 
         public FeatureRegistry.Feature[] GetLicenseFeatures()
         {
-            if (m_validator.Status.state != LicenseState.LICENSED)
+            if (m_validator.Status.state != LicenseState.VALID)
                 return new FeatureRegistry.Feature[0];
 
             List<FeatureRegistry.Feature> l_feacturesForToken = new List<FeatureRegistry.Feature>();
@@ -54,7 +54,7 @@ namespace XRTwin.AppLogic
 
         private void OnStateChanged(LicenseStatus p_status)
         {
-            bool l_isValid = p_status.state == LicenseState.LICENSED;
+            bool l_isValid = p_status.state == LicenseState.VALID;
             StatusChanged?.Invoke(l_isValid, this);
         }
 

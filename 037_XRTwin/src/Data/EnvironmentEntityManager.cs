@@ -3,7 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using XRTwin.UI.EnvironmentLibrary;
+using static XRTwin.UI.EnvironmentLibrary;
 
 namespace XRTwin.Data
 {

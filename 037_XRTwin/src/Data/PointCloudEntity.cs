@@ -3,6 +3,7 @@
 using System;
 using UnityEngine;
 using xde.unity;
+using cysario.unity;
 using XdeCore.Geometry.Mesh;
 using RalmeTor.Assembly;
 

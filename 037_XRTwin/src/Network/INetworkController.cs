@@ -1,5 +1,5 @@
 using UnityEngine;
-using octopcl;
+using cysario.unity;
 using xde;
 
 namespace XRTwin.Network

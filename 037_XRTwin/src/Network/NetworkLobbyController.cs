@@ -270,7 +270,7 @@ namespace XRTwin.Network
                 case CREATESESSION_CMD:
                     return m_application.FeatureRegistry.IsFeatureAvailable(AppLogic.FeatureRegistry.Feature.CREATE_GROUP_SESSION);
                 case JOINSESSION_CMD:
-                    return m_application.License.Status.state == LicenseManager.LicenseState.Valid;
+                    return m_application.License.Status.state == LicenseManager.LicenseState.VALID;
                 default:
                     return true;
             }
@@ -285,7 +285,7 @@ namespace XRTwin.Network
             if (p_cmd.Equals(CREATESESSION_CMD) && m_application.FeatureRegistry.IsFeatureAvailable(AppLogic.FeatureRegistry.Feature.CREATE_GROUP_SESSION))
                 OpenCreateSessionDialog();
 
-            var hasValidLicense = m_application.License.Status.state == LicenseManager.LicenseState.Valid;
+            var hasValidLicense = m_application.License.Status.state == LicenseManager.LicenseState.VALID;
             if (p_cmd.Equals(JOINSESSION_CMD) && hasValidLicense)
                 OpenJoinSessionDialog();
 

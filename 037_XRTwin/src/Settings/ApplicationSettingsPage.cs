@@ -82,7 +82,7 @@ namespace XRTwin.Settings
             {
                 xrButtonLicense.button.gameObject.SetActive(true);
                 // Buttons are made interactable again only while the licence state is ACTIVE.
-                m_launcher.SetInteractableButtonFromLicence(xrButtonLicense, m_application.License.Status.state == LicenseState.ACTIVE);
+                m_launcher.SetInteractableButtonFromLicence(xrButtonLicense, m_application.License.Status.state == LicenseState.VALID);
             }
         }
 

@@ -69,7 +69,7 @@ namespace XRTwin.UI
         public class Environment
         {
             public ushort identifier;
-            [Scene]
+            [SceneAttribute]
             public string Scene;
             public Vector3 Center;
             public Vector3 Size;

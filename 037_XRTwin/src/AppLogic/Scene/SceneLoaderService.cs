@@ -10,7 +10,7 @@ using RalmeTor.Core;
 using RalmeTor.Core.Collision;
 using RalmeTor.Studio;
 using XRTwin.Data;
-using XRTwin.UI.EnvironmentLibrary;
+using static XRTwin.UI.EnvironmentLibrary;
 using XRTwin.Utilities;
 
 namespace XRTwin.AppLogic.Scene

@@ -68,7 +68,7 @@ namespace XRTwin.AppLogic.Scene
         /// </summary>
         public async Task SaveScene(XRTwinProject p_project, bool p_saveDataModel = true)
         {
-            m_application.LockApplication(this);
+            m_application.LockApplication(this, true);
             IsWorking = true;
 
             // When the data model is skipped, its side counts as already saved, so only the scene

@@ -5,7 +5,7 @@ using GARTATRO.RuntimeEditor;
 using Battlehub.Utils;
 using TMPro;
 using UnityEngine.UI;
-using XRTwin.PlayerDevice;
+using static XRTwin.PlayerDevice;
 namespace XRTwin.Network.UI
 {
     public class CreateSessionDialog: DialogContent

@@ -19,7 +19,7 @@ namespace XRTwin.Pcl.UI
         [Header("XR Twin settings")]
         [SerializeField] private XRApplication m_application;
 
-        [SerializeField] private xde.unity.OctopclRaycastScene m_pclRaycastScene;
+        [SerializeField] private cysario.unity.OctopclRaycastScene m_pclRaycastScene;
 
         private Camera m_camera;
         /// <summary>

@@ -1,5 +1,5 @@
 using System.Linq;
-using Battlehub.Utils.Strong;
+using static Battlehub.Utils.Strong;
 using GARTATRO.RuntimeEditor;
 using GARTATRO.XRSuite.UI;
 using UnityEngine;

@@ -3,7 +3,8 @@ using System.Runtime.InteropServices;
 using System;
 using System.Collections;
 using System.IO;
-using xde.unity.octopcl.bindings;
+using cysario.unity;
+using cysario.unity.octopcl.bindings;
 
 namespace xde.unity
 {
@@ -168,7 +169,7 @@ namespace xde.unity
 
                         Importer.ImportFilePath(importer, tree.Manager, filePath);
 
-                        if (xde.unity.octopcl.bindings.Octree.has_normal_field(tree.Manager))
+                        if (cysario.unity.octopcl.bindings.Octree.has_normal_field(tree.Manager))
                         {
                             gameObject.GetComponent<OctopclFields>().SetFieldAvailable(Field.Normal, true);
                         }
@@ -198,7 +199,7 @@ namespace xde.unity
 
                             treeServer.LoadFile();
 
-                            if (xde.unity.octopcl.bindings.OctreeServer.has_normal_field(treeServer.Manager))
+                            if (cysario.unity.octopcl.bindings.OctreeServer.has_normal_field(treeServer.Manager))
                             {
                                 gameObject.GetComponent<OctopclFields>().SetFieldAvailable(Field.Normal, true);
                             }
@@ -280,7 +281,7 @@ namespace xde.unity
             treeServer.Initialize();
             treeServer.LoadFile();
 
-            if (xde.unity.octopcl.bindings.OctreeServer.has_normal_field(treeServer.Manager))
+            if (cysario.unity.octopcl.bindings.OctreeServer.has_normal_field(treeServer.Manager))
             {
                 gameObject.GetComponent<OctopclFields>().SetFieldAvailable(Field.Normal, true);
             }

@@ -1,8 +1,8 @@
 using System;
 using System.IO;
 using System.Text;
-using xde.unity.octopcl;
-using xde.unity.octopcl.bindings;
+using cysario.unity;
+using cysario.unity.octopcl.bindings;
 using UnityEngine;
 
 namespace xde.unity

@@ -1,5 +1,6 @@
 using UnityEngine;
-using xde.unity.octopcl.bindings;
+using cysario.unity;
+using cysario.unity.octopcl.bindings;
 
 namespace xde.unity
 {
