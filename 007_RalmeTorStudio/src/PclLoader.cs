@@ -426,7 +426,7 @@ namespace RalmeTor.Studio
             else
             {
                 yield return new WaitForSeconds(secs);
-                PhysicalizeOctopclTreeServer(target, KinematicsManager.PartType.MOVING);
+                PhysicalizeOctopclTreeServer(target, KinematicsManager.PartType.MOBILE);
             }
         }
         /// <summary>

@@ -95,15 +95,15 @@ namespace XRTwin
             // A CAD part with neither mimic flag keeps the gizmo type of a new Gizmo.
             switch (p_Entity.RigidBodyHandler.PartType)
             {
-                case KinematicsManager.PartType.ITEM_REVOLUTE:
+                case KinematicsManager.PartType.HINGE:
                     l_newGizmo.GizmoType = Gizmo.GizmoTypes.GIZMO_TYPE_REVOLUTE;
                     break;
 
-                case KinematicsManager.PartType.ITEM_PRISMATIC:
+                case KinematicsManager.PartType.PRISMATIC:
                     l_newGizmo.GizmoType = Gizmo.GizmoTypes.GIZMO_TYPE_PRISMATIC;
                     break;
 
-                case KinematicsManager.PartType.ITEM_CAD:
+                case KinematicsManager.PartType.MIMIC:
                     if (p_Entity.RigidBodyHandler.IsMimicHinge)
                     {
                         l_newGizmo.GizmoType = Gizmo.GizmoTypes.GIZMO_TYPE_REVOLUTE;
@@ -115,19 +115,19 @@ namespace XRTwin
                     }
                     break;
 
-                case KinematicsManager.PartType.ITEM_SPHERICAL:
+                case KinematicsManager.PartType.BALL:
                     l_newGizmo.GizmoType = Gizmo.GizmoTypes.GIZMO_TYPE_SPHERICAL;
                     break;
 
-                case KinematicsManager.PartType.ITEM_SCREW:
+                case KinematicsManager.PartType.HELICAL:
                     l_newGizmo.GizmoType = Gizmo.GizmoTypes.GIZMO_TYPE_SCREW;
                     break;
 
                 // Fixed and free parts have no joint axis, so no gizmo is drawn.
-                case KinematicsManager.PartType.ITEM_FIXED:
+                case KinematicsManager.PartType.FIXED:
                     return;
 
-                case KinematicsManager.PartType.ITEM_FREE:
+                case KinematicsManager.PartType.MOBILE:
                     return;
             }
 
@@ -175,7 +175,7 @@ namespace XRTwin
 
             // For screws the axis limits are scaled by ScrewValue / 360000: ScrewValue 10 and a
             // limit of 36000 give 1.
-            if (p_Entity.RigidBodyHandler.PartType == KinematicsManager.PartType.ITEM_SCREW)
+            if (p_Entity.RigidBodyHandler.PartType == KinematicsManager.PartType.HELICAL)
             {
                 l_newGizmo.MinLimit = p_Entity.RigidBodyHandler.ScrewValue * p_Entity.RigidBodyHandler.MinAxisValue / 360000;
                 l_newGizmo.MaxLimit = p_Entity.RigidBodyHandler.ScrewValue * p_Entity.RigidBodyHandler.MaxAxisValue / 360000;

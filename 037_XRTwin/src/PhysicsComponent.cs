@@ -440,23 +440,23 @@ namespace XRTwin
 
                 // A mimic joint shows the revolution or translation panel with its mimic section;
                 // if both flags are set the translation state is applied last and wins.
-                if (m_firstRigidBodyHandler.PartType == KinematicsManager.PartType.Joint)
+                if (m_firstRigidBodyHandler.PartType == KinematicsManager.PartType.MIMIC)
                 {
                     if (m_firstRigidBodyHandler.IsMimicHinge)
                     {
-                        m_configurator.ApplyState(KinematicsManager.PartType.Revolution);
+                        m_configurator.ApplyState(KinematicsManager.PartType.HINGE);
                         m_hingeJoint.ShowMimic(true);
                     }
                     if (m_firstRigidBodyHandler.IsMimicPrismatic)
                     {
-                        m_configurator.ApplyState(KinematicsManager.PartType.Translation);
+                        m_configurator.ApplyState(KinematicsManager.PartType.PRISMATIC);
                         m_prismaticJoint.ShowMimic(true);
                     }
                 }
             }
             else
             {
-                m_configurator.ApplyState(KinematicsManager.PartType.Undefined);
+                m_configurator.ApplyState(KinematicsManager.PartType.NONE);
             }
         }
     }

@@ -6,7 +6,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using RalmeTor.Studio.KinematicsManager;
+using static RalmeTor.Studio.KinematicsManager;
 using XRTwin.Data;
 using XRTwin.UI.Inspector;
 using XRTwin.Utilities;
@@ -173,7 +173,7 @@ namespace XRTwin
 
             // Revolute parts get angle units; every other part type gets length units. "custom" is
             // always the last option.
-            if (m_rigidBodyHandler.PartType == PartType.REVOLUTE)
+            if (m_rigidBodyHandler.PartType == PartType.HINGE)
             {
                 m_positionOptions = new Battlehub.RTEditor.RangeOptions.Option[] {
                 new Battlehub.RTEditor.RangeOptions.Option("rad", UnitType.RADIAN),
@@ -223,7 +223,7 @@ namespace XRTwin
         {
             m_velocityOptions = null;
 
-            if (m_rigidBodyHandler.PartType == PartType.REVOLUTE)
+            if (m_rigidBodyHandler.PartType == PartType.HINGE)
             {
                 m_velocityOptions = new Battlehub.RTEditor.RangeOptions.Option[] {
                 new Battlehub.RTEditor.RangeOptions.Option("rad/sec", UnitType.RADIAN_PER_SEC),

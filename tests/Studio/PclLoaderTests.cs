@@ -70,7 +70,7 @@ namespace Tests.Studio
 
                 // a moving part gets its (culled) point-cloud collider object, a fixed one none
                 var kinematics = new GameObject("kinematics").AddComponent<KinematicsManager>();
-                kinematics.PhysicalizeTarget(tree.transform, KinematicsManager.PartType.MOVING, false);
+                kinematics.PhysicalizeTarget(tree.transform, KinematicsManager.PartType.MOBILE, false);
                 Assert.NotNull(tree.transform.Find("pcl-colliders").GetComponent<SerializerCuller>());
                 Assert.True(KinematicsManager.IsPartPhysicalized(tree.transform));
                 kinematics.PhysicalizeTarget(tree.transform, KinematicsManager.PartType.FIXED, false);

@@ -13,9 +13,10 @@ namespace XRTwin.Data
 			FIXED		= 4,
 			HINGE		= 8,
 			PRISMATIC	= 16,
-			MAPPED		= 32,
+			MIMIC		= 32,
 			BALL		= 64,
 			HELICAL		= 128,
+			WELDABLE	= 256,
 		}
 
 		[SerializeField]

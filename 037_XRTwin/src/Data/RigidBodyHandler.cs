@@ -454,16 +454,16 @@ namespace XRTwin.Data
                     m_rigidBodyEntityManager.KinematicsManager.PhysicalizeTarget(m_transformHandler.Transform, KinematicsManager.PartType.MIMIC, false);
                     // The old type decides the mapping. A hinge maps as Hinge, and any other type
                     // maps as Linear.
-                    KinematicsManager.SetTargetMappingType(m_transformHandler.Transform, l_oldType == KinematicsManager.PartType.HINGE ? xde_types.core.mapped_joint_type.Hinge : xde_types.core.mapped_joint_type.Linear);
+                    KinematicsManager.SetTargetMappingType(m_transformHandler.Transform, l_oldType == KinematicsManager.PartType.HINGE ? xde_types.core.mapped_joint_type.HINGE : xde_types.core.mapped_joint_type.PRISMATIC);
                 } else
                 {
                     // Leaving mimic mode restores a hinge or a prismatic joint according to the
                     // stored mapping type.
-                    if (KinematicsManager.GetPartMappingType(m_transformHandler.Transform) == xde_types.core.mapped_joint_type.Hinge)
+                    if (KinematicsManager.GetPartMappingType(m_transformHandler.Transform) == xde_types.core.mapped_joint_type.HINGE)
                     {
                         m_rigidBodyEntityManager.KinematicsManager.PhysicalizeTarget(m_transformHandler.Transform, KinematicsManager.PartType.HINGE, false);
                     }
-                    if (KinematicsManager.GetPartMappingType(m_transformHandler.Transform) == xde_types.core.mapped_joint_type.Linear)
+                    if (KinematicsManager.GetPartMappingType(m_transformHandler.Transform) == xde_types.core.mapped_joint_type.PRISMATIC)
                     {
                         m_rigidBodyEntityManager.KinematicsManager.PhysicalizeTarget(m_transformHandler.Transform, KinematicsManager.PartType.PRISMATIC, false);
                     }
@@ -476,8 +476,8 @@ namespace XRTwin.Data
                 OnEntitiesDataUpdated();
             }
         }
-        public bool IsMimicHinge { get => IsMimic && KinematicsManager.GetPartMappingType(m_transformHandler.Transform) == xde_types.core.mapped_joint_type.Hinge; }
-        public bool IsMimicPrismatic { get => IsMimic && KinematicsManager.GetPartMappingType(m_transformHandler.Transform) == xde_types.core.mapped_joint_type.Linear; }
+        public bool IsMimicHinge { get => IsMimic && KinematicsManager.GetPartMappingType(m_transformHandler.Transform) == xde_types.core.mapped_joint_type.HINGE; }
+        public bool IsMimicPrismatic { get => IsMimic && KinematicsManager.GetPartMappingType(m_transformHandler.Transform) == xde_types.core.mapped_joint_type.PRISMATIC; }
 
         public Transform MimicControllingJoint
         {

@@ -1,7 +1,7 @@
 using Battlehub.RTEditor;
 using GARTATRO.RuntimeEditor;
 using UnityEngine;
-using RalmeTor.Studio.KinematicsManager;
+using static RalmeTor.Studio.KinematicsManager;
 
 namespace XRTwin.Utilities
 {

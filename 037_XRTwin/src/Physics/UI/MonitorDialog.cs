@@ -173,10 +173,10 @@ namespace XRTwin.Physics.UI
                 // Each panel has a hinge and a prismatic variant, and only the one matching the
                 // part type is shown. Both variants' fields are still filled below.
                 var l_type = KinematicsManager.GetPartType(p_target);
-                m_controllerPositionHingePanel.SetActive(l_type == KinematicsManager.PartType.UnitDoF);
-                m_controllerPositionPrismaticPanel.SetActive(l_type == KinematicsManager.PartType.UnitPrismatic);
-                m_controllerVelocityHingePanel.SetActive(l_type == KinematicsManager.PartType.UnitDoF);
-                m_controllerVelocityPrismaticPanel.SetActive(l_type == KinematicsManager.PartType.UnitPrismatic);
+                m_controllerPositionHingePanel.SetActive(l_type == KinematicsManager.PartType.HINGE);
+                m_controllerPositionPrismaticPanel.SetActive(l_type == KinematicsManager.PartType.PRISMATIC);
+                m_controllerVelocityHingePanel.SetActive(l_type == KinematicsManager.PartType.HINGE);
+                m_controllerVelocityPrismaticPanel.SetActive(l_type == KinematicsManager.PartType.PRISMATIC);
 
                 // Only the prismatic fields are scaled to millimetres. The hinge fields show the
                 // raw value.

@@ -219,9 +219,9 @@ namespace XRTwin.Physics.UI
                 // and helical.
                 RemoveActuator(p_entity);
 
-                if (p_partType == KinematicsManager.PartType.Prismatic ||
-                    p_partType == KinematicsManager.PartType.Revolute ||
-                    p_partType == KinematicsManager.PartType.Helical)
+                if (p_partType == KinematicsManager.PartType.PRISMATIC ||
+                    p_partType == KinematicsManager.PartType.HINGE ||
+                    p_partType == KinematicsManager.PartType.HELICAL)
                 {
                     AddActuator(p_entity);
                 }
@@ -246,16 +246,16 @@ namespace XRTwin.Physics.UI
                 // unused until limits are enabled.
                 KinematicsManager.SetTargetAxisMinUse(p_entity.ScenePart.transform, doUse: false);
                 KinematicsManager.SetTargetAxisMaxUse(p_entity.ScenePart.transform, doUse: false);
-                if (p_partType == KinematicsManager.PartType.Revolute)
+                if (p_partType == KinematicsManager.PartType.HINGE)
                 {
                     KinematicsManager.SetTargetAxisMinValue(p_entity.ScenePart.transform, value: -1);
                     KinematicsManager.SetTargetAxisMaxValue(p_entity.ScenePart.transform, value: 1);
                 }
-                if (p_partType == KinematicsManager.PartType.Helical)
+                if (p_partType == KinematicsManager.PartType.HELICAL)
                 {
                     KinematicsManager.SetTargetHelicalLead(p_entity.ScenePart.transform, value: 2);
                 }
-                if (p_partType == KinematicsManager.PartType.Planar)
+                if (p_partType == KinematicsManager.PartType.WELDABLE)
                 {
                     KinematicsManager.SetTargetTranslationDampingValue(p_entity.ScenePart.transform, value: 1);
                 }
@@ -313,8 +313,8 @@ namespace XRTwin.Physics.UI
             if (p_entity.EntityType == EntityType.RIGIDBODY)
             {
                 var entity = p_entity as SceneEntity;
-                // Physicalizing with PartType.None is how the physics is removed from the target.
-                PhysicalizeObject(KinematicsManager.PartType.None, entity);
+                // Physicalizing with PartType.NONE is how the physics is removed from the target.
+                PhysicalizeObject(KinematicsManager.PartType.NONE, entity);
                 if (p_entity.HasFeature(Feature.ACTUATOR))
                 {
                     RemoveActuator(p_entity as SceneEntity);

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using GARTATRO.XRSuite.UI;
 using UnityEngine;
-using RalmeTor.Studio.KinematicsManager;
+using static RalmeTor.Studio.KinematicsManager;
 
 namespace XRTwin.UI.Inspector
 {
