@@ -15,14 +15,14 @@ namespace XRTwin.Settings
         public override Dictionary<string, MetadataInfo> MetadataInfos =>
             new Dictionary<string, MetadataInfo>()
             {
-                { "XRTwinSettings_ShowConsole", new MetadataInfo(true, Metadata.KeywordType.BOOLEAN) },
-                { "XRTwinSettings_ShowContactArrows", new MetadataInfo(true, Metadata.KeywordType.BOOLEAN) },
-                { "XRTwinSettings_Preset", new MetadataInfo(true, Metadata.KeywordType.STRING) },
-                { "XRTwinSettings_LOD", new MetadataInfo(true, Metadata.KeywordType.FLOAT) },
-                { "XRTwinSettings_MeasureDetail", new MetadataInfo(true, Metadata.KeywordType.BOOLEAN) },
-                { "XRTwinSettings_ShadowsEnabled", new MetadataInfo(true, Metadata.KeywordType.BOOLEAN) },
-                { "XRTwinSettings_SnapMeasure", new MetadataInfo(true, Metadata.KeywordType.BOOLEAN) },
-                { "XRTwin_Activities_Notes", new MetadataInfo(true, Metadata.KeywordType.DICT) },
+                { "XRTwinSettings_ShowConsole", new MetadataInfo(true, KeywordType.BOOLEAN) },
+                { "XRTwinSettings_ShowContactArrows", new MetadataInfo(true, KeywordType.BOOLEAN) },
+                { "XRTwinSettings_Preset", new MetadataInfo(true, KeywordType.STRING) },
+                { "XRTwinSettings_LOD", new MetadataInfo(true, KeywordType.FLOAT) },
+                { "XRTwinSettings_MeasureDetail", new MetadataInfo(true, KeywordType.BOOLEAN) },
+                { "XRTwinSettings_ShadowsEnabled", new MetadataInfo(true, KeywordType.BOOLEAN) },
+                { "XRTwinSettings_SnapMeasure", new MetadataInfo(true, KeywordType.BOOLEAN) },
+                { "XRTwin_Activities_Notes", new MetadataInfo(true, KeywordType.DICT) },
             };
     }
 }

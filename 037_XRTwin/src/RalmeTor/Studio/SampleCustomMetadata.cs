@@ -1,6 +1,6 @@
 using System.Text;
 using UnityEngine;
-using Metadata;
+using RalmeTor.Studio.Metadata;
 using RalmeTor.Studio.SerializerV8;
 
 namespace RalmeTor.Studio
@@ -243,13 +243,13 @@ namespace RalmeTor.Studio
             {
                {"Sample_User_Name", new MetadataInfo(true, KeywordType.STRING)},
 
-               {"Sample_User_RightHanded", new MetadataInfo(true, KeywordType.BOOL)},
+               {"Sample_User_RightHanded", new MetadataInfo(true, KeywordType.BOOLEAN)},
 
                {"Sample_User_Age", new MetadataInfo(true, KeywordType.INT32)},
 
                {"Sample_User_Height", new MetadataInfo(true, KeywordType.DOUBLE)},
 
-               {"Sample_Replay_Keypoints", new MetadataInfo(true, KeywordType.Double_ARRAY)},
+               {"Sample_Replay_Keypoints", new MetadataInfo(true, KeywordType.DOUBLE_ARRAY)},
 
                {"Sample_Activities", new MetadataInfo(true, KeywordType.BINARY)}
             };
