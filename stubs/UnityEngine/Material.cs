@@ -19,6 +19,8 @@ namespace UnityEngine
         }
 
         public Shader shader { get; set; }
+        public Vector2 mainTextureOffset { get; set; }
+        public bool SetPass(int pass) { return true; }
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
         public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
         public int renderQueue { get; set; } = -1;
@@ -48,5 +50,7 @@ namespace UnityEngine
         public void SetBuffer(string name, ComputeBuffer value) { m_Values[name] = value; }
         public void SetVectorArray(string name, Vector4[] values) { m_Values[name] = values == null ? null : (Vector4[])values.Clone(); }
         public Vector4[] GetVectorArray(string name) { return Get<Vector4[]>(name); }
+        readonly Dictionary<string, string> m_Tags = new Dictionary<string, string>();
+        public void SetOverrideTag(string tag, string val) { m_Tags[tag] = val; }
     }
 }
