@@ -1,4 +1,5 @@
 using Battlehub.RTCommon;
+using Battlehub.RTEditor;
 using GARTATRO.RuntimeEditor;
 using System.Linq;
 using TMPro;

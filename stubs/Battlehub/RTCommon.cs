@@ -270,5 +270,32 @@ namespace Battlehub.RTCommon
         public void Destroy() { UnityEngine.Object.Destroy(this); }
     }
 
+    /// <summary>Marks a scene object as editable and says which edits it allows.</summary>
+    public class ExposeToEditor : MonoBehaviour
+    {
+        public bool CanTransform { get; set; } = true;
+        public bool CanInspect { get; set; } = true;
+        public bool CanDuplicate { get; set; } = true;
+        public bool CanDelete { get; set; } = true;
+        public bool CanRename { get; set; } = true;
+        public bool CanCreatePrefab { get; set; } = true;
+        public bool AddColliders { get; set; } = true;
+        public event Action<ExposeToEditor, Component> ComponentAdded;
+        public T AddComponent<T>() where T : Component
+        {
+            T component = gameObject.AddComponent<T>();
+            ComponentAdded?.Invoke(this, component);
+            return component;
+        }
+    }
+
+    /// <summary>The objects about to be selected; Cancel keeps the current selection.</summary>
+    public class RuntimeSelectionChangingArgs : EventArgs
+    {
+        public IList<UnityEngine.Object> Selected { get; }
+        public bool Cancel { get; set; }
+        public RuntimeSelectionChangingArgs(IEnumerable<UnityEngine.Object> selected) { Selected = selected.ToList(); }
+    }
+
     public interface IRenderPipelineCameraUtility { }
 }
