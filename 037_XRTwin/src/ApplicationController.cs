@@ -106,7 +106,7 @@ namespace XRTwin
             m_application.ApplicationModeMachine[XRApplicationMode.REPORTING].Entered += OnReportingEntered;
             m_application.ApplicationModeMachine[XRApplicationMode.REPORTING].Exited += OnReportingExited;
 
-            // OVERWRITE task: creating a project whose target already exists replaces it.
+            // CREATE task: makes the project folder and its subfolders (kept if they exist).
             m_project.CreateTask = new CreateXRTwinProjectTask(DesktopProjectManager.ProjectTask.CREATE, m_controllerCache.sceneController);
 
             // Simulation
