@@ -1,0 +1,18 @@
+using System;
+using UnityEngine;
+
+namespace RalmeTor.Studio.UI
+{
+    /// <summary>
+    /// A Studio popup window: a panel shown and hidden by activating its object. PopupOpened tells
+    /// the panels that follow it when it is shown (true) or hidden (false).
+    /// </summary>
+    public class Popup : MonoBehaviour
+    {
+        public event Action<bool> PopupOpened;
+
+        void OnEnable() => PopupOpened?.Invoke(true);
+
+        void OnDisable() => PopupOpened?.Invoke(false);
+    }
+}
