@@ -1,5 +1,6 @@
 using UnityEngine;
 using xde_types;
+using human = xde_types.human;
 using xde.unity.math;
 using System.Threading.Tasks;
 using System.Collections.Generic;
@@ -234,7 +235,7 @@ namespace RalmeTor.Human {
             human.morphological_parameters xsmParams = morphoParams.internalParams.FromUnityToXsmParams();
             CopyKinectMorphoParams(ref xsmParams);
             morphoParams.internalParams.FromXsmToUnityParams(xsmParams);
-            morphoParams.generatorMode = human.morpho_parameters_generator.CUSTOM;
+            morphoParams.generatorMode = human.morpho_parameters_generator.intern;
 
             // xdeScene comes from Start, so this needs Start to have run and a scene to exist.
             if (xdeScene.SimulationState == Core.SIMULATION_STATE.UNINITIALIZED) {
