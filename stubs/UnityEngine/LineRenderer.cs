@@ -11,6 +11,7 @@ namespace UnityEngine
         public float endWidth { get; set; } = 1f;
         public float widthMultiplier { get; set; } = 1f;
         public bool useWorldSpace { get; set; } = true;
+        public bool loop { get; set; }
         public int positionCount
         {
             get { return m_Positions.Length; }
@@ -18,5 +19,6 @@ namespace UnityEngine
         }
         public void SetPosition(int index, Vector3 position) { m_Positions[index] = position; }
         public Vector3 GetPosition(int index) { return m_Positions[index]; }
+        public void SetPositions(Vector3[] positions) { System.Array.Copy(positions, m_Positions, System.Math.Min(positions.Length, m_Positions.Length)); }
     }
 }

@@ -104,6 +104,7 @@ namespace UnityEngine
         public static T FindObjectOfType<T>() where T : Object { return (T)FindAll(typeof(T), false).FirstOrDefault(); }
         public static T FindObjectOfType<T>(bool includeInactive) where T : Object { return (T)FindAll(typeof(T), includeInactive).FirstOrDefault(); }
         public static T FindFirstObjectByType<T>() where T : Object { return FindObjectOfType<T>(); }
+        public static T FindFirstObjectByType<T>(FindObjectsInactive findObjectsInactive) where T : Object { return FindObjectOfType<T>(findObjectsInactive == FindObjectsInactive.Include); }
         public static T FindAnyObjectByType<T>() where T : Object { return FindObjectOfType<T>(); }
         public static Object[] FindObjectsOfType(Type type) { return FindAll(type, false).ToArray(); }
         public static Object[] FindObjectsOfType(Type type, bool includeInactive) { return FindAll(type, includeInactive).ToArray(); }

@@ -82,7 +82,7 @@ namespace Interact.Immersion.VRMenu
         /// </summary>
         public void OnPointerHover(BaseEventData data)
         {
-            if(m_modeController.ActiveController == ActiveControllerTracker.Controller.Left)
+            if(m_modeController.ActiveController == ActiveControllerTracker.Controller.LEFT)
             {
                 OpenXRInput.SendHapticImpulse(m_leftHapticAction, m_amplitude, m_duration, XRController.leftHand);
             }
@@ -283,12 +283,12 @@ namespace Interact.Immersion.VRMenu
             // Only a user with permission switches the menu and calibration input maps.
             if (!CheckPermission())
                 return;
-            if (p_state == SIMULATION_STATE.START)
+            if (p_state == SIMULATION_STATE.ACTIVE)
             {
                 m_menuInputs.FindActionMap("Menu").Enable();
                 m_menuInputs.FindActionMap("Calibrate").Enable();
             }
-            else if (p_state == SIMULATION_STATE.STOP)
+            else if (p_state == SIMULATION_STATE.STOPPED)
             {
                 m_menuInputs.FindActionMap("Menu").Disable();
                 m_menuInputs.FindActionMap("Calibrate").Disable();

@@ -1,5 +1,6 @@
 using UnityEngine;
 using cysario.unity;
+using Interact.Geometry;
 using Interact.RuntimeTools;
 using Interact.Server;
 using RalmeTor.Core;
@@ -9,7 +10,8 @@ namespace Interact.Simulation
 {
     /// <summary>
     /// The scene's entry to the simulation and its shared tools: the physics scene, the server launcher, the
-    /// point cloud raycast scene, the collision groups monitor, and the screenshot, painting and ruler tools.
+    /// point cloud raycast scene, the collision groups monitor, the shape detection of the measure tools, and the
+    /// screenshot, painting and ruler tools.
     /// Components are taken from this object's children (the physics scene and monitor from anywhere in the
     /// scene); the painter is built on the children's mode manager and painting service.
     /// </summary>
@@ -25,6 +27,7 @@ namespace Interact.Simulation
 
         private Screener m_screener;
         private Painter m_painter;
+        private ShapeDetectionManager m_shapeDetectionManager;
 
         /// <summary> The manager of the loaded scene, or null when the scene has none. </summary>
         public static InteractPhysicsManager Instance
@@ -51,6 +54,7 @@ namespace Interact.Simulation
         public XdeCollisionGroupsMonitor CollisionGroupsMonitor => m_collisionGroupsMonitor ? m_collisionGroupsMonitor : (m_collisionGroupsMonitor = FindFirstObjectByType<XdeCollisionGroupsMonitor>());
         public Ruler Ruler => m_ruler ? m_ruler : (m_ruler = GetComponentInChildren<Ruler>());
         public Screener Screener => m_screener ?? (m_screener = new Screener());
+        public ShapeDetectionManager ShapeDetectionManager => m_shapeDetectionManager ?? (m_shapeDetectionManager = new ShapeDetectionManager());
         public Painter Painter => m_painter ?? (m_painter = new Painter(GetComponentInChildren<MyModeManager>(), GetComponentInChildren<PaintingService>()));
 
         private void Awake()
