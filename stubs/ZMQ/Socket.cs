@@ -50,10 +50,18 @@ namespace ZMQ
             catch (NetMQException e) { throw new ZMQException(e.Message); }
         }
 
+        /// <summary>
+        /// As in ZeroMQ, an inproc address may be connected before another thread binds it: it is waited for.
+        /// </summary>
         public void Connect(string address)
         {
-            try { s.Connect(Endpoint(address)); }
-            catch (NetMQException e) { throw new ZMQException(e.Message); }
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            while (true)
+            {
+                try { s.Connect(Endpoint(address)); return; }
+                catch (EndpointNotFoundException) when (address.StartsWith("inproc://") && watch.ElapsedMilliseconds < 10000) { System.Threading.Thread.Sleep(1); }
+                catch (NetMQException e) { throw new ZMQException(e.Message); }
+            }
         }
 
         public void Subscribe(string topic) { ((SubscriberSocket)s).Subscribe(topic); }

@@ -24,7 +24,7 @@ using xsm2;
 
 namespace xsm_server
 {
-    public class XsmServer
+    public partial class XsmServer
     {
         const string commands = "xsm.server.operation.";
 
@@ -97,6 +97,7 @@ namespace xsm_server
                         steps++;
                         last_step = now;
                         ReplayStep();
+                        TrajectoryStep(server_period_ms / 1000);
                     }
                     if (phase == Phase.Registered && state != simulation_state.stopped && now - last_publish >= publish_period_ms)
                     {
@@ -485,6 +486,8 @@ namespace xsm_server
         /// </summary>
         object Answer(IClientComponent c, string op, object[] args)
         {
+            var module = ModulesAnswer(c, op, args);
+            if (module != null) return module;
             var body = c as RigidBody;
             if (body != null)
                 switch (op)
