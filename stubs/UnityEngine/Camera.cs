@@ -104,5 +104,11 @@ namespace UnityEngine
             return new Ray(origin, orthographic ? transform.forward : (origin - transform.position).normalized);
         }
         public Ray ScreenPointToRay(Vector3 position) { return ViewportPointToRay(ScreenToViewportPoint(position)); }
+
+        // Command buffers are kept per camera event; nothing executes them.
+        readonly System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<Rendering.CameraEvent, Rendering.CommandBuffer>> m_CommandBuffers = new System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<Rendering.CameraEvent, Rendering.CommandBuffer>>();
+        public void AddCommandBuffer(Rendering.CameraEvent evt, Rendering.CommandBuffer buffer) { m_CommandBuffers.Add(new System.Collections.Generic.KeyValuePair<Rendering.CameraEvent, Rendering.CommandBuffer>(evt, buffer)); }
+        public void RemoveCommandBuffer(Rendering.CameraEvent evt, Rendering.CommandBuffer buffer) { m_CommandBuffers.RemoveAll(p => p.Key == evt && p.Value == buffer); }
+        public void RemoveAllCommandBuffers() { m_CommandBuffers.Clear(); }
     }
 }

@@ -1,0 +1,131 @@
+// Stand-in for the Unity Services voice and text chat package Unity.Services.Bellelia (its public API; 035 holds only
+// the native wrappers). There is no voice server: the service logs the local user in and out and lets it join and
+// leave channels alone, raising the same events in the same order; it carries no audio and offers the system's
+// default microphone and speaker as its only devices.
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Threading.Tasks;
+
+namespace Unity.Services.Bellelia
+{
+    public enum ChatCapability { TextOnly, AudioOnly, TextAndAudio }
+
+    public class LoginOptions
+    {
+        public string DisplayName { get; set; }
+        public bool EnableTTS { get; set; }
+    }
+
+    public class ChannelOptions { }
+
+    public class BelleliaInputDevice { public string DeviceName { get; internal set; } public string DeviceID { get; internal set; } }
+    public class BelleliaOutputDevice { public string DeviceName { get; internal set; } public string DeviceID { get; internal set; } }
+
+    public class BelleliaParticipant
+    {
+        public string PlayerId { get; internal set; }
+        public string DisplayName { get; internal set; }
+        public string ChannelName { get; internal set; }
+        public bool IsSelf { get; internal set; }
+        public bool IsMuted { get; private set; }
+        public bool SpeechDetected { get { return false; } }
+        public double AudioEnergy { get { return 0; } }
+
+        public event Action ParticipantMuteStateChanged;
+        public event Action ParticipantSpeechDetected;
+        public event Action ParticipantAudioEnergyChanged;
+
+        public void MutePlayerLocally() { if (IsMuted) return; IsMuted = true; ParticipantMuteStateChanged?.Invoke(); }
+        public void UnmutePlayerLocally() { if (!IsMuted) return; IsMuted = false; ParticipantMuteStateChanged?.Invoke(); }
+    }
+
+    public class BelleliaService
+    {
+        static BelleliaService s_Instance;
+        public static BelleliaService Instance { get { return s_Instance ?? (s_Instance = new BelleliaService()); } }
+
+        readonly Dictionary<string, List<BelleliaParticipant>> m_Channels = new Dictionary<string, List<BelleliaParticipant>>();
+        string m_PlayerId;
+        string m_DisplayName;
+
+        BelleliaService()
+        {
+            AvailableInputDevices = new ReadOnlyCollection<BelleliaInputDevice>(new[] { new BelleliaInputDevice { DeviceName = "Default microphone", DeviceID = "default" } });
+            AvailableOutputDevices = new ReadOnlyCollection<BelleliaOutputDevice>(new[] { new BelleliaOutputDevice { DeviceName = "Default speaker", DeviceID = "default" } });
+            ActiveInputDevice = AvailableInputDevices[0];
+            ActiveOutputDevice = AvailableOutputDevices[0];
+        }
+
+        public bool IsInitialized { get; private set; }
+        public bool IsLoggedIn { get { return m_PlayerId != null; } }
+        public ReadOnlyCollection<BelleliaInputDevice> AvailableInputDevices { get; }
+        public ReadOnlyCollection<BelleliaOutputDevice> AvailableOutputDevices { get; }
+        public BelleliaInputDevice ActiveInputDevice { get; private set; }
+        public BelleliaOutputDevice ActiveOutputDevice { get; private set; }
+
+        public event Action LoggedIn;
+        public event Action LoggedOut;
+        public event Action<BelleliaParticipant> ParticipantAddedToChannel;
+        public event Action<BelleliaParticipant> ParticipantRemovedFromChannel;
+        public event Action ConnectionRecovering;
+        public event Action ConnectionRecovered;
+        public event Action ConnectionFailedToRecover;
+        public event Action AvailableInputDevicesChanged;
+        public event Action AvailableOutputDevicesChanged;
+
+        public Task InitializeAsync() { IsInitialized = true; return Task.CompletedTask; }
+
+        public Task LoginAsync(LoginOptions options = null)
+        {
+            if (!IsInitialized) throw new InvalidOperationException("The voice service is not initialized.");
+            if (IsLoggedIn) return Task.CompletedTask;
+            m_DisplayName = options?.DisplayName ?? string.Empty;
+            m_PlayerId = Guid.NewGuid().ToString("N");
+            LoggedIn?.Invoke();
+            return Task.CompletedTask;
+        }
+
+        public async Task LogoutAsync()
+        {
+            if (!IsLoggedIn) return;
+            await LeaveAllChannelsAsync();
+            m_PlayerId = null;
+            LoggedOut?.Invoke();
+        }
+
+        public Task JoinGroupChannelAsync(string channelName, ChatCapability chatCapability, ChannelOptions channelOptions = null)
+        {
+            if (!IsLoggedIn) throw new InvalidOperationException("Log in before joining a channel.");
+            if (string.IsNullOrEmpty(channelName)) throw new ArgumentException("A channel needs a name.", nameof(channelName));
+            if (m_Channels.ContainsKey(channelName)) return Task.CompletedTask;
+            var l_self = new BelleliaParticipant { PlayerId = m_PlayerId, DisplayName = m_DisplayName, ChannelName = channelName, IsSelf = true };
+            m_Channels[channelName] = new List<BelleliaParticipant> { l_self };
+            ParticipantAddedToChannel?.Invoke(l_self);
+            return Task.CompletedTask;
+        }
+
+        public Task LeaveAllChannelsAsync()
+        {
+            var l_channels = new List<List<BelleliaParticipant>>(m_Channels.Values);
+            m_Channels.Clear();
+            foreach (List<BelleliaParticipant> l_participants in l_channels)
+                foreach (BelleliaParticipant l_participant in l_participants) ParticipantRemovedFromChannel?.Invoke(l_participant);
+            return Task.CompletedTask;
+        }
+
+        public Task SetActiveInputDeviceAsync(BelleliaInputDevice device)
+        {
+            if (!AvailableInputDevices.Contains(device)) throw new ArgumentException("Unknown input device.", nameof(device));
+            ActiveInputDevice = device;
+            return Task.CompletedTask;
+        }
+
+        public Task SetActiveOutputDeviceAsync(BelleliaOutputDevice device)
+        {
+            if (!AvailableOutputDevices.Contains(device)) throw new ArgumentException("Unknown output device.", nameof(device));
+            ActiveOutputDevice = device;
+            return Task.CompletedTask;
+        }
+    }
+}

@@ -1,0 +1,57 @@
+// Stand-in for the Unity engine: UnityEngine.Video. A VideoPlayer holds its clip or URL and its playing state; there is
+// no decoder, so a clip has no frames: Prepare completes on the next frame and a played clip reaches its end on the
+// next frame (loopPointReached), then stops unless it loops. It is a MonoBehaviour here so the frame loop updates it.
+namespace UnityEngine.Video
+{
+    public class VideoClip : Object
+    {
+        public string originalPath { get; set; } = string.Empty;
+        public ulong frameCount { get { return 0; } }
+        public double length { get { return 0; } }
+    }
+
+    public enum VideoSource { VideoClip = 0, Url = 1 }
+
+    public class VideoPlayer : MonoBehaviour
+    {
+        public delegate void EventHandler(VideoPlayer source);
+
+        bool m_Preparing;
+
+        public event EventHandler prepareCompleted;
+        public event EventHandler loopPointReached;
+
+        public VideoSource source { get; set; }
+        public VideoClip clip { get; set; }
+        public string url { get; set; } = string.Empty;
+        public bool playOnAwake { get; set; } = true;
+        public bool isLooping { get; set; }
+        public bool isPlaying { get; private set; }
+        public bool isPaused { get; private set; }
+        public bool isPrepared { get; private set; }
+        public long frame { get; set; } = -1;
+        public ulong frameCount { get { return clip != null ? clip.frameCount : 0; } }
+
+        public void Prepare() { if (!isPrepared) m_Preparing = true; }
+        public void Play() { isPlaying = true; isPaused = false; if (!isPrepared) m_Preparing = true; }
+        public void Pause() { isPlaying = false; isPaused = true; }
+        public void Stop() { isPlaying = false; isPaused = false; isPrepared = false; frame = -1; }
+
+        void Update()
+        {
+            if (m_Preparing)
+            {
+                m_Preparing = false;
+                isPrepared = true;
+                frame = 0;
+                prepareCompleted?.Invoke(this);
+            }
+            else if (isPlaying && (ulong)System.Math.Max(0, frame) >= frameCount)
+            {
+                if (!isLooping) isPlaying = false;
+                frame = 0;
+                loopPointReached?.Invoke(this);
+            }
+        }
+    }
+}
