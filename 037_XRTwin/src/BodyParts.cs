@@ -1,4 +1,3 @@
-using Mediapipe.Holistic;
 using System.Linq;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using Battlehub.RTCommon;
 using Battlehub.Utils;
-using BaroqueUI;
 using GARTATRO.RuntimeEditor;
 using GARTATRO.RuntimeEditor.Project;
 using System;
@@ -8,7 +7,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using Unity.VisualScripting;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -17,7 +15,6 @@ using XRTwin.UI;
 using XRTwin.UI.Inspector;
 using static DeviceController;
 using static ManipulatorComplement;
-using static Stability;
 /// <summary>
 /// Class to manage the player component on the inspector. 
 /// </summary>

@@ -12,8 +12,6 @@ using GARTATRO.RuntimeEditor;
 using GARTATRO.RuntimeEditor.Tools;
 using Battlehub.RTCommon;
 
-using XtiumXml.Settings;
-using XtiumXml;
 
 using Interact.Simulation;
 using RalmeTor.Core;

@@ -9,7 +9,6 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using GARTATRO.XRSuite.UI;
-using Paroxe.PdfRenderer;
 using GARTATRO.Tools;
 using GARTATRO.RuntimeEditor;
 using TMPro;
@@ -17,7 +16,6 @@ using TMPro;
 using UnityEngine.UI;
 using GARTATRO.XRSuite.Launcher;
 using UnityEngine.Events;
-using Logiciels.Robotics;
 using System.Windows.Forms;
 using System.Security.Cryptography;
 

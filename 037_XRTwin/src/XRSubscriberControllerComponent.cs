@@ -1,6 +1,5 @@
 using Battlehub.Utils;
 using GARTATRO.RuntimeEditor;
-using Nuance;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;

@@ -2,7 +2,6 @@ using GARTATRO.RuntimeEditor;
 using GARTATRO.Tasks;
 using GARTATRO.Tools;
 using GARTATRO.Utility;
-using QFSW.QC.Utilities;
 using System;
 using System.Collections;
 using System.Collections.Generic;

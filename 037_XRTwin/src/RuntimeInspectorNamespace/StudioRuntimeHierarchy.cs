@@ -1,6 +1,5 @@
 using UnityEngine.UI;
 using UnityEngine;
-using XDEXplorer;
 using RuntimeInspectorNamespace;
 using RalmeTor.Studio;
 using GARTATRO.XRSuite.UI;
