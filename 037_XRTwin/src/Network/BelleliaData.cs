@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using UnityEngine.Events;
 
-using LS.XRTwin.Data;
 using Unity.Services.Bellelia;
 
 namespace XRTwin.Network

@@ -310,13 +310,13 @@ namespace XRTwin.Network
 
         public void AddListeners()
         {
-            BelleliaService.Instance.LoggedIn += m_belleliaData.OnLoggedIn;
-            BelleliaService.Instance.LoggedOut += m_belleliaData.OnLoggedOut;
-            BelleliaService.Instance.ParticipantAddedToChannel += m_belleliaData.OnParticipantAddedToChannel;
-            BelleliaService.Instance.ParticipantRemovedFromChannel += m_belleliaData.OnParticipantRemovedFromChannel;
-            BelleliaService.Instance.ConnectionFailedToRecover += m_belleliaData.OnConnectionFailedToRecover;
-            BelleliaService.Instance.ConnectionRecovered += m_belleliaData.OnConnectionRecovered;
-            BelleliaService.Instance.ConnectionRecovering += m_belleliaData.OnConnectionRecovering;
+            Unity.Services.Bellelia.BelleliaService.Instance.LoggedIn += m_belleliaData.OnLoggedIn;
+            Unity.Services.Bellelia.BelleliaService.Instance.LoggedOut += m_belleliaData.OnLoggedOut;
+            Unity.Services.Bellelia.BelleliaService.Instance.ParticipantAddedToChannel += m_belleliaData.OnParticipantAddedToChannel;
+            Unity.Services.Bellelia.BelleliaService.Instance.ParticipantRemovedFromChannel += m_belleliaData.OnParticipantRemovedFromChannel;
+            Unity.Services.Bellelia.BelleliaService.Instance.ConnectionFailedToRecover += m_belleliaData.OnConnectionFailedToRecover;
+            Unity.Services.Bellelia.BelleliaService.Instance.ConnectionRecovered += m_belleliaData.OnConnectionRecovered;
+            Unity.Services.Bellelia.BelleliaService.Instance.ConnectionRecovering += m_belleliaData.OnConnectionRecovering;
         }
 
         /// <summary>
@@ -325,13 +325,13 @@ namespace XRTwin.Network
         /// </summary>
         public void RemoveListeners()
         {
-            BelleliaService.Instance.LoggedIn -= m_belleliaData.OnLoggedIn;
-            BelleliaService.Instance.LoggedOut -= m_belleliaData.OnLoggedOut;
-            BelleliaService.Instance.ParticipantAddedToChannel -= m_belleliaData.OnParticipantAddedToChannel;
-            BelleliaService.Instance.ParticipantRemovedFromChannel -= m_belleliaData.OnParticipantRemovedFromChannel;
-            BelleliaService.Instance.ConnectionFailedToRecover -= m_belleliaData.OnConnectionFailedToRecover;
-            BelleliaService.Instance.ConnectionRecovered -= m_belleliaData.OnConnectionRecovered;
-            BelleliaService.Instance.ConnectionRecovering -= m_belleliaData.OnConnectionRecovering;
+            Unity.Services.Bellelia.BelleliaService.Instance.LoggedIn -= m_belleliaData.OnLoggedIn;
+            Unity.Services.Bellelia.BelleliaService.Instance.LoggedOut -= m_belleliaData.OnLoggedOut;
+            Unity.Services.Bellelia.BelleliaService.Instance.ParticipantAddedToChannel -= m_belleliaData.OnParticipantAddedToChannel;
+            Unity.Services.Bellelia.BelleliaService.Instance.ParticipantRemovedFromChannel -= m_belleliaData.OnParticipantRemovedFromChannel;
+            Unity.Services.Bellelia.BelleliaService.Instance.ConnectionFailedToRecover -= m_belleliaData.OnConnectionFailedToRecover;
+            Unity.Services.Bellelia.BelleliaService.Instance.ConnectionRecovered -= m_belleliaData.OnConnectionRecovered;
+            Unity.Services.Bellelia.BelleliaService.Instance.ConnectionRecovering -= m_belleliaData.OnConnectionRecovering;
         }
         #endregion
     }

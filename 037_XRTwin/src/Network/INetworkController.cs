@@ -1,6 +1,4 @@
 using UnityEngine;
-using octopcl;
-using xde;
 
 namespace XRTwin.Network
 {

@@ -20,7 +20,7 @@ namespace XRTwin.Network
         /// </summary>
         public override async Task OnEnterAsync()
         {
-            await BelleliaService.Instance.InitializeAsync();
+            await Unity.Services.Bellelia.BelleliaService.Instance.InitializeAsync();
             base.OnEnterAsync();
 
             Initialized?.Invoke();
@@ -51,7 +51,7 @@ namespace XRTwin.Network
         {
             try
             {
-                await BelleliaService.Instance.LogoutAsync();
+                await Unity.Services.Bellelia.BelleliaService.Instance.LogoutAsync();
             }
             catch (System.Exception e)
             {
@@ -82,7 +82,7 @@ namespace XRTwin.Network
         {
             try
             {
-                await BelleliaService.Instance.LeaveAllChannelsAsync();
+                await Unity.Services.Bellelia.BelleliaService.Instance.LeaveAllChannelsAsync();
             }
             catch (System.Exception e)
             {
