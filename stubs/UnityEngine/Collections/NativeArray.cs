@@ -39,6 +39,26 @@ namespace Unity.Collections
 
         void Check(int index) { if ((uint)index >= (uint)m_Length) throw new IndexOutOfRangeException("Index " + index + " is out of range of '" + m_Length + "' Length."); }
 
+        /// <summary>A view of count items from start; it owns nothing.</summary>
+        public NativeArray<T> GetSubArray(int start, int length)
+        {
+            if (start < 0 || length < 0 || start + length > m_Length) throw new ArgumentOutOfRangeException(nameof(start));
+            return new NativeArray<T>((T*)m_Buffer + start, length);
+        }
+
+        /// <summary>The same bytes seen as items of another type of the same size.</summary>
+        public NativeArray<U> Reinterpret<U>() where U : unmanaged
+        {
+            if (sizeof(U) != sizeof(T)) throw new InvalidOperationException("Types of different sizes.");
+            return new NativeArray<U>(m_Buffer, m_Length);
+        }
+
+        public void CopyFrom(NativeArray<T> array)
+        {
+            if (array.Length != m_Length) throw new ArgumentException("Arrays of different lengths.");
+            for (int i = 0; i < m_Length; i++) ((T*)m_Buffer)[i] = ((T*)array.m_Buffer)[i];
+        }
+
         public T[] ToArray() { var a = new T[m_Length]; for (int i = 0; i < m_Length; i++) a[i] = ((T*)m_Buffer)[i]; return a; }
 
         public void Dispose()
