@@ -1,6 +1,4 @@
 using UnityEngine;
-using cysario.unity;
-using xde;
 
 namespace XRTwin.Network
 {
