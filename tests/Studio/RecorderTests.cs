@@ -1,4 +1,5 @@
 using System.IO;
+using RalmeTor.Studio.Metadata;
 using RalmeTor.Control;
 using RalmeTor.Studio;
 using UnityEngine;
@@ -68,6 +69,55 @@ namespace Tests.Studio
             Assert.Equal(new Vector3(5, 0, 0), again.transform.localPosition);
             Assert.Equal(50, again.kineticEnergy);
             Assert.False(replay.IsReplaying);
+        }
+        [Fact]
+        public void A_recording_carries_metadata_and_is_compatible_only_with_the_scene_file_it_was_made_on()
+        {
+            var author = Serializer<SceneLoader>("author");
+            author.scenePath = Path.Combine(dir, "cell.xbf");
+            Add<XdeControlRobotMonitor>("arm", author.sceneObjects);
+            author.metadata.AddMetadata("Cell", "XRTwin_Name");
+            bool saved = false;
+            author.SavingEnded += ok => saved = ok;
+            author.SaveSceneObjectsAsync();
+            Assert.True(Frames(() => saved));
+            var sceneInfos = new SceneProcessor.SceneInfos();
+            Assert.True(SceneProcessor.GetSceneInfosFromFile(author.scenePath, sceneInfos, false));
+            Assert.Equal("Cell", sceneInfos.metadata.GetMetadata("XRTwin_Name"));
+
+            SceneLoader session = LoadedScene("session", author.scenePath);
+            Assert.Equal("Cell", session.metadata.GetMetadata("XRTwin_Name"));
+            var recorder = Serializer<SceneRecorder>("recorder");
+            recorder.sceneObjects = session.sceneObjects;
+            recorder.recordPath = Path.Combine(dir, "take.xbr");
+            recorder.RecordScene();
+            for (int i = 0; i < 3; i++)
+                PlayerLoop.Step();
+            recorder.StopCurrentOperation();
+
+            var set = new MetadataSet();
+            set.AddMetadata("12.5", "XRTwin_Duration");
+            Assert.True(SceneProcessor.SetReplayMetadata(recorder.recordPath, set));
+            set = new MetadataSet();
+            set.AddMetadata(new byte[] { 1, 2 }, "XRTwin_Activities_Notes");
+            Assert.True(SceneProcessor.SetReplayMetadata(recorder.recordPath, set, true));
+            var infos = new SceneProcessor.ReplayInfos();
+            Assert.True(SceneProcessor.GetReplayInfosFromFile(recorder.recordPath, infos));
+            Assert.Equal(3, infos.frameCount);
+            Assert.Equal("12.5", infos.metadata.GetMetadata("XRTwin_Duration"));
+            Assert.Equal(new byte[] { 1, 2 }, infos.metadata.GetMetadata("XRTwin_Activities_Notes"));
+            var replay = Serializer<SceneRecorder>("replay");
+            replay.recordPath = recorder.recordPath;
+            replay.LoadReplayScene();
+            Assert.Equal(3, replay.FrameCount);
+
+            Assert.True(SceneProcessor.CheckCompatibilityFromFiles(author.scenePath, recorder.recordPath));
+            session.scenePath = Path.Combine(dir, "resaved.xbf");
+            saved = false;
+            session.SavingEnded += ok => saved = ok;
+            session.SaveSceneObjectsAsync();
+            Assert.True(Frames(() => saved));
+            Assert.False(SceneProcessor.CheckCompatibilityFromFiles(session.scenePath, recorder.recordPath));
         }
     }
 }

@@ -87,7 +87,7 @@ namespace RalmeTor.Studio
                 return;
             }
             var w = new Writer();
-            WriteHeader(w, Xde_SCENESERIALIZER_VERSION);
+            WriteHeader(w, Xde_SCENESERIALIZER_VERSION, metadata);
             var fileUids = oldUidToNewGO.Where(e => e.Value != null && e.Value.GetInstanceID() != e.Key).ToList();
             w.Int(fileUids.Count);
             foreach (var e in fileUids)
@@ -240,7 +240,7 @@ namespace RalmeTor.Studio
             }
         }
 
-        static void SkipRecords(Reader r)
+        internal static void SkipRecords(Reader r)
         {
             int count = r.Int();
             for (int i = 0; i < count; i++)
@@ -301,6 +301,7 @@ namespace RalmeTor.Studio
             InitRecorder(version, true);
             DeserializedVersion = version;
             replay = r.src;
+            metadata = r.Metadata(version);
             int mapped = r.Int();
             for (int i = 0; i < mapped; i++)
             {

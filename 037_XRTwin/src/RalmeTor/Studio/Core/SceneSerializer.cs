@@ -7,6 +7,7 @@ using UnityEngine;
 using RalmeTor.Studio.SerializerV8;
 using xde_types;
 using xde.unity.math;
+using RalmeTor.Studio.Metadata;
 
 namespace RalmeTor.Studio
 {
@@ -18,12 +19,14 @@ namespace RalmeTor.Studio
     /// its bytes: since version 8 the key is the component's type name, before it the integer id of
     /// the version's table (LegacyPluginSerializer). Objects marked DontSave or by a SerializerCuller
     /// are left out. Reading maps each written id to its new object in oldUidToNewGO, adds every
-    /// component, then reads them, so a record may name any object of the file.
+    /// component, then reads them, so a record may name any object of the file. From version 8.6
+    /// the version is followed by the file's metadata (MetadataSet.Write), kept in metadata.
     /// </summary>
     public class SceneSerializer : MonoBehaviour
     {
         /// <summary>The version written; 8.6 frame records follow the 8.5 ones.</summary>
         public const float Xde_SCENESERIALIZER_VERSION = 8.6f;
+        public const float METADATA_VERSION = 8.6f;
         protected const string Tag = "RalmeTor.Studio";
 
         public static Dictionary<int, GameObject> oldUidToNewGO = new Dictionary<int, GameObject>();
@@ -45,6 +48,8 @@ namespace RalmeTor.Studio
 
         public GameObject sceneObjects;
         public List<PluginSerializer> pluginSerializers = new List<PluginSerializer>();
+        /// <summary>The metadata of the file last read, written with the next file.</summary>
+        public MetadataSet metadata = new MetadataSet();
 
         public float LoadingProgress { get; protected set; }
         public float SavingProgress { get; protected set; }
@@ -115,7 +120,7 @@ namespace RalmeTor.Studio
 
         // ---- writing
 
-        protected class Writer
+        protected internal class Writer
         {
             readonly MemoryStream stream = new MemoryStream();
             void Put(byte[] buffer, int length) { stream.Write(buffer, 0, length); }
@@ -139,13 +144,16 @@ namespace RalmeTor.Studio
                 Int(length);
                 Put(b, length);
             }
+            public void Metadata(MetadataSet m) { var b = new BinaryWriter(stream); m.Write(b); b.Flush(); }
             public byte[] ToArray() { return stream.ToArray(); }
         }
 
-        protected static void WriteHeader(Writer w, float version)
+        protected internal static void WriteHeader(Writer w, float version, MetadataSet metadata)
         {
             w.String(Tag);
             w.Float(version);
+            if (version >= METADATA_VERSION)
+                w.Metadata(metadata);
         }
 
         protected static void Collect(Transform parent, List<GameObject> objects)
@@ -191,7 +199,7 @@ namespace RalmeTor.Studio
 
         // ---- reading
 
-        protected class Reader
+        protected internal class Reader
         {
             public readonly byte[] src;
             public int offset;
@@ -200,6 +208,18 @@ namespace RalmeTor.Studio
             public int Int() { int v = 0; offset += xde_int.deserialize(src, ref v, offset); return v; }
             public float Float() { float v = 0; offset += xde_float.deserialize(src, ref v, offset); return v; }
             public string String() { string v = ""; offset += xde_string.deserialize(src, ref v, offset); return v; }
+            /// <summary>The metadata of a file of the version: empty before 8.6.</summary>
+            public MetadataSet Metadata(float version)
+            {
+                if (version < METADATA_VERSION)
+                    return new MetadataSet();
+                using (var stream = new MemoryStream(src, offset, src.Length - offset))
+                {
+                    MetadataSet m = MetadataSet.Read(new BinaryReader(stream));
+                    offset += (int)stream.Position;
+                    return m;
+                }
+            }
             public void Pose(Transform t)
             {
                 Vector3 p = Vector3.zero;
@@ -226,26 +246,26 @@ namespace RalmeTor.Studio
         }
 
         /// <summary>Reads the tag and the version; false, with an error, for what no reader here can read.</summary>
-        protected static bool ReadHeader(Reader r, float newest, out float version)
+        protected internal static bool ReadHeader(Reader r, float newest, out float version, bool verbose = true)
         {
             version = 0;
             try
             {
                 if (r.String() != Tag)
                 {
-                    Debug.LogError("Not a Studio file");
+                    if (verbose) Debug.LogError("Not a Studio file");
                     return false;
                 }
                 version = r.Float();
             }
             catch (Exception e)
             {
-                Debug.LogError("Not a Studio file: " + e.Message);
+                if (verbose) Debug.LogError("Not a Studio file: " + e.Message);
                 return false;
             }
             if (version < 4f || version > newest)
             {
-                Debug.LogError("Studio file version " + version + " not supported");
+                if (verbose) Debug.LogError("Studio file version " + version + " not supported");
                 return false;
             }
             return true;
@@ -366,7 +386,7 @@ namespace RalmeTor.Studio
         protected byte[] WriteScene(GameObject root)
         {
             var w = new Writer();
-            WriteHeader(w, Xde_SCENESERIALIZER_VERSION);
+            WriteHeader(w, Xde_SCENESERIALIZER_VERSION, metadata);
             WriteObjects(w, root, Table(p => p.Serializers));
             return w.ToArray();
         }
@@ -381,6 +401,7 @@ namespace RalmeTor.Studio
             oldUidToNewGO.Clear();
             try
             {
+                metadata = r.Metadata(version);
                 ReadRecords(r, ReadObjects(r, root, version, Table(p => p.Serializers)));
             }
             catch (Exception e)
