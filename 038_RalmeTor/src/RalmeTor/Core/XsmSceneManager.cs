@@ -30,6 +30,13 @@ namespace RalmeTor.Core
         public event SimulationLoadingHandler SimulationLoadingEnd;
         public event PostconfigurationHandler OnPostConfiguration;
         public event LogPublisher LogReport;
+        /// <summary>
+        /// The steps of a start (0 meshes uploaded, 1 components created, 2 configured, 3 written,
+        /// 4 ended) and of a stop (5 stopped, 6 state applied, 7 components destroyed): each is
+        /// reported at 0, then with the ratio done.
+        /// </summary>
+        public delegate void ProgressHandler(int step, float ratio);
+        public event ProgressHandler Progress;
 
         enum STARTING_STATE { OFF, RUNNING, DONE, FAILED };
 
@@ -413,8 +420,11 @@ namespace RalmeTor.Core
                 await m_client.client.PAUSE_SIMULATIONAsync();
             }
 
+            Progress?.Invoke(3, 0);
+            int written = 0;
             foreach (var c in m_components)
             {
+                Progress?.Invoke(3, (float)written++ / m_components.Count);
                 if (c == null) continue;
                 if (c.GetBehaviour() != null)
                 {
@@ -429,6 +439,7 @@ namespace RalmeTor.Core
             }
             starting_state = STARTING_STATE.DONE;
             m_state = SIMULATION_STATE.ACTIVE;
+            Progress?.Invoke(4, 1);
             if (SimulationStarted != null)
                 await SimulationStarted();
 
@@ -446,11 +457,14 @@ namespace RalmeTor.Core
         {
             if (m_state == SIMULATION_STATE.ACTIVE)
             {
+                Progress?.Invoke(5, 0);
                 if (m_client.serverOK)
                 {
                     if (isPrimary())
                     {
                         await m_client.client.STOP_SIMULATIONAsync();
+                        Progress?.Invoke(5, 1);
+                        Progress?.Invoke(6, 0);
 
                         // Captures the final server state and applies it back to the scene before
                         // the components are torn down.
@@ -461,13 +475,16 @@ namespace RalmeTor.Core
                             XdeStateSaver.ApplyState(sstate2, true);
                         }
                         m_auto_reduction.ResetReduction();
-
+                        Progress?.Invoke(6, 1);
                     }
                     starting_state = STARTING_STATE.OFF;
                     // Components are destroyed in reverse registration order, so later components
                     // go before the ones registered earlier.
                     for (int i = m_components.Count - 1; i >= 0; i--)
+                    {
+                        Progress?.Invoke(7, (float)(m_components.Count - 1 - i) / m_components.Count);
                         m_components[i].Destroy();
+                    }
                     
                     if (isPrimary())
                     {
@@ -589,7 +606,7 @@ namespace RalmeTor.Core
             }
             if (isPrimary())
             {
-
+                Progress?.Invoke(0, 0);
                 if (await UploadStartData() == -1)
                 {
                     await logError();
@@ -597,6 +614,8 @@ namespace RalmeTor.Core
                     await CleanupFailedLoading();
                     throw new Exception("Failure during Scene Upload");
                 }
+                Progress?.Invoke(0, 1);
+                Progress?.Invoke(1, 0);
                 if (await m_client.client.CREATE_COMPONENTSAsync() == -1)
                 {
                     await logError();
@@ -604,6 +623,8 @@ namespace RalmeTor.Core
                     await CleanupFailedLoading();
                     throw new Exception("Failure during Create");
                 }
+                Progress?.Invoke(1, 1);
+                Progress?.Invoke(2, 0);
                 if (await m_client.client.CONFIGURE_COMPONENTSAsync() == -1)
                 {
                     await logError();
@@ -611,6 +632,7 @@ namespace RalmeTor.Core
                     await CleanupFailedLoading();
                     throw new Exception("Failure during Configure");
                 }
+                Progress?.Invoke(2, 1);
                 if (await m_client.client.REGISTER_COMPONENTS() == -1)
                 {
                     await logError();
