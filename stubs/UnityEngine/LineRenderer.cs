@@ -1,9 +1,12 @@
-// Stand-in for the Unity engine: LineRenderer, the points and widths of a drawn polyline (nothing is drawn).
+// Stand-in for the Unity engine: LineRenderer, the points and widths of a drawn polyline (nothing is drawn); a new one
+// holds two points at the origin and the default line material, as in Unity.
 namespace UnityEngine
 {
     public class LineRenderer : Renderer
     {
-        Vector3[] m_Positions = new Vector3[0];
+        Vector3[] m_Positions = new Vector3[2];
+
+        public LineRenderer() { sharedMaterial = new Material(Shader.Find("Default-Line")); }
 
         public float startWidth { get; set; } = 1f;
         public Color startColor { get; set; } = Color.white;

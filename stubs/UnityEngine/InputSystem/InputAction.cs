@@ -63,28 +63,27 @@ namespace UnityEngine.InputSystem
         {
             if (!enabled) return;
             m_Value = p_value;
-            var context = new CallbackContext(this);
             if (Magnitude(p_value) > 0f)
             {
                 if (m_Phase == InputActionPhase.Waiting)
                 {
                     m_PressFrame = Time.frameCount;
                     m_Phase = InputActionPhase.Started;
-                    started?.Invoke(context);
+                    started?.Invoke(new CallbackContext(this));
                 }
                 m_Phase = InputActionPhase.Performed;
-                performed?.Invoke(context);
+                performed?.Invoke(new CallbackContext(this));
             }
             else if (m_Phase == InputActionPhase.Started || m_Phase == InputActionPhase.Performed)
             {
                 m_ReleaseFrame = Time.frameCount;
                 m_Phase = InputActionPhase.Canceled;
-                canceled?.Invoke(context);
+                canceled?.Invoke(new CallbackContext(this));
                 m_Phase = InputActionPhase.Waiting;
             }
             else if (type == InputActionType.PassThrough)
             {
-                performed?.Invoke(context);
+                performed?.Invoke(new CallbackContext(this));
             }
         }
 
