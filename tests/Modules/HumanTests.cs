@@ -123,5 +123,28 @@ namespace Tests.Modules
             Await(morpho.GenerateMorphoParamsFileAsync());
             Assert.True(ServerLogged("MorphologicalParameters", "generateXmlFile(" + morpho.xmlOutputFile + ")"));
         }
+
+        [Fact]
+        public void The_human_checker_reports_a_manager_without_rpc_api_and_replica_auto_start_and_fixes_them()
+        {
+            HumanScene();
+            var humans = manager;
+            Object.DestroyImmediate(humans.GetComponent<XdeRPCApi>());
+            var issues = new System.Collections.Generic.List<Issue>();
+            var modified = new System.Collections.Generic.List<GameObject>();
+
+            new HumanChecker().CheckScene(true, issues, modified);
+
+            Assert.Contains(issues, i => i.obj == humans.gameObject && i.level == Issue.LEVEL.ERROR);
+            Assert.Contains(issues, i => i.obj == scene.gameObject && i.level == Issue.LEVEL.WARNING);
+            Assert.Empty(modified);
+            Assert.Null(humans.GetComponent<XdeRPCApi>());
+
+            new HumanChecker().CheckScene(false, issues, modified);
+
+            Assert.NotNull(humans.GetComponent<XdeRPCApi>());
+            Assert.False(scene.replicaAutoStart);
+            Assert.Equal(new[] { humans.gameObject, scene.gameObject }, modified);
+        }
     }
 }

@@ -171,5 +171,28 @@ namespace Tests.Modules
 
             Assert.Equal(3, robot.robotBodies.Length);
         }
+
+        [Fact]
+        public void The_robot_checker_moves_a_welded_flag_from_the_robot_to_its_joint_when_fixing()
+        {
+            var robot = Robot();
+            var arm = robot.robotBodies[1];
+            var hinge = arm.body.GetComponent<XdeHingeJoint>();
+#pragma warning disable 618
+            arm.weldedJoint = true;
+            var issues = new System.Collections.Generic.List<Issue>();
+            var modified = new System.Collections.Generic.List<GameObject>();
+
+            new RobotChecker().CheckScene(true, issues, modified);
+            Assert.Equal(Issue.LEVEL.ERROR, issues.Single(i => i.obj == robot.gameObject).level);
+            Assert.Empty(modified);
+            Assert.False(hinge.weldedAtStart);
+
+            new RobotChecker().CheckScene(false, issues, modified);
+            Assert.True(hinge.weldedAtStart);
+            Assert.False(arm.weldedJoint);
+#pragma warning restore 618
+            Assert.Equal(new[] { robot.gameObject, hinge.gameObject }, modified);
+        }
     }
 }
