@@ -14,7 +14,9 @@ namespace Unity.Netcode
     public class NetworkManager : MonoBehaviour
     {
         public const ulong ServerClientId = 0;
-        public static NetworkManager Singleton { get; private set; }
+        static NetworkManager s_Singleton;
+        /// <summary>The scene's network manager, found when first asked for.</summary>
+        public static NetworkManager Singleton { get { if (s_Singleton == null) s_Singleton = FindObjectOfType<NetworkManager>(); return s_Singleton; } }
 
         readonly List<ulong> m_ConnectedClientsIds = new List<ulong>();
         float m_TickTime;
@@ -37,9 +39,6 @@ namespace Unity.Netcode
 
         public NetworkManager() { CustomMessagingManager = new CustomMessagingManager(this); }
 
-        void Awake() { if (Singleton == null) Singleton = this; }
-        void OnDestroy() { if (Singleton == this) Singleton = null; }
-
         public bool StartHost()
         {
             if (IsListening) return false;
@@ -50,6 +49,7 @@ namespace Unity.Netcode
             foreach (NetworkObject l_object in FindObjectsOfType<NetworkObject>())
                 if (!l_object.IsSpawned) l_object.SpawnWithOwnership(ServerClientId);
             OnClientConnectedCallback?.Invoke(LocalClientId);
+            StartCoroutine(RunTicks());
             return true;
         }
 
@@ -73,15 +73,19 @@ namespace Unity.Netcode
             if (l_wasClient) OnClientDisconnectCallback?.Invoke(LocalClientId);
         }
 
-        void Update()
+        System.Collections.IEnumerator RunTicks()
         {
-            if (!IsListening) return;
-            m_TickTime += Time.deltaTime;
-            float l_period = 1f / NetworkTickSystem.TickRate;
-            while (m_TickTime >= l_period)
+            m_TickTime = 0;
+            while (IsListening)
             {
-                m_TickTime -= l_period;
-                NetworkTickSystem.RaiseTick();
+                yield return null;
+                m_TickTime += Time.deltaTime;
+                float l_period = 1f / NetworkTickSystem.TickRate;
+                while (m_TickTime >= l_period && IsListening)
+                {
+                    m_TickTime -= l_period;
+                    NetworkTickSystem.RaiseTick();
+                }
             }
         }
     }

@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine: UnityEngine.Video. A VideoPlayer holds its clip or URL and its playing state; there is
 // no decoder, so a clip has no frames: Prepare completes on the next frame and a played clip reaches its end on the
-// next frame (loopPointReached), then stops unless it loops. It is a MonoBehaviour here so the frame loop updates it.
+// next frame (loopPointReached), then stops unless it loops. It is a MonoBehaviour here so it can run that coroutine.
 namespace UnityEngine.Video
 {
     public class VideoClip : Object
@@ -17,6 +17,7 @@ namespace UnityEngine.Video
         public delegate void EventHandler(VideoPlayer source);
 
         bool m_Preparing;
+        Coroutine m_Run;
 
         public event EventHandler prepareCompleted;
         public event EventHandler loopPointReached;
@@ -32,12 +33,24 @@ namespace UnityEngine.Video
         public long frame { get; set; } = -1;
         public ulong frameCount { get { return clip != null ? clip.frameCount : 0; } }
 
-        public void Prepare() { if (!isPrepared) m_Preparing = true; }
-        public void Play() { isPlaying = true; isPaused = false; if (!isPrepared) m_Preparing = true; }
+        public void Prepare() { if (!isPrepared) m_Preparing = true; Run(); }
+        public void Play() { isPlaying = true; isPaused = false; if (!isPrepared) m_Preparing = true; Run(); }
         public void Pause() { isPlaying = false; isPaused = true; }
         public void Stop() { isPlaying = false; isPaused = false; isPrepared = false; frame = -1; }
 
-        void Update()
+        void Run() { if (m_Run == null) m_Run = StartCoroutine(Advance()); }
+
+        System.Collections.IEnumerator Advance()
+        {
+            while (m_Preparing || isPlaying)
+            {
+                yield return null;
+                Step();
+            }
+            m_Run = null;
+        }
+
+        void Step()
         {
             if (m_Preparing)
             {
