@@ -6,9 +6,12 @@ namespace UnityEngine
         Vector3[] m_Positions = new Vector3[0];
 
         public float startWidth { get; set; } = 1f;
+        public Color startColor { get; set; } = Color.white;
+        public Color endColor { get; set; } = Color.white;
         public float endWidth { get; set; } = 1f;
         public float widthMultiplier { get; set; } = 1f;
         public bool useWorldSpace { get; set; } = true;
+        public bool loop { get; set; }
         public int positionCount
         {
             get { return m_Positions.Length; }
@@ -16,5 +19,6 @@ namespace UnityEngine
         }
         public void SetPosition(int index, Vector3 position) { m_Positions[index] = position; }
         public Vector3 GetPosition(int index) { return m_Positions[index]; }
+        public void SetPositions(Vector3[] positions) { System.Array.Copy(positions, m_Positions, System.Math.Min(positions.Length, m_Positions.Length)); }
     }
 }

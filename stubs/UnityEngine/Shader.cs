@@ -22,12 +22,16 @@ namespace UnityEngine
             return s;
         }
 
-        public static int PropertyToID(string name) { return name.GetHashCode(); }
+        static readonly Dictionary<int, string> s_Names = new Dictionary<int, string>();
+        public static int PropertyToID(string name) { int id = name.GetHashCode(); s_Names[id] = name; return id; }
+        internal static string NameOf(int nameID) { string n; return s_Names.TryGetValue(nameID, out n) ? n : "#" + nameID; }
         public static void EnableKeyword(string keyword) { s_Keywords.Add(keyword); }
         public static void DisableKeyword(string keyword) { s_Keywords.Remove(keyword); }
         public static bool IsKeywordEnabled(string keyword) { return s_Keywords.Contains(keyword); }
         public static void SetGlobalFloat(string name, float value) { s_Globals[name] = value; }
         public static void SetGlobalInt(string name, int value) { s_Globals[name] = value; }
+        public static void SetGlobalInt(int nameID, int value) { s_Globals[NameOf(nameID)] = value; }
+        public static void SetGlobalVector(int nameID, Vector4 value) { s_Globals[NameOf(nameID)] = value; }
         public static void SetGlobalVector(string name, Vector4 value) { s_Globals[name] = value; }
         public static void SetGlobalColor(string name, Color value) { s_Globals[name] = value; }
         public static void SetGlobalMatrix(string name, Matrix4x4 value) { s_Globals[name] = value; }

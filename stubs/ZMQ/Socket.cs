@@ -51,15 +51,15 @@ namespace ZMQ
         }
 
         /// <summary>
-        /// As in ZeroMQ, an inproc address may be connected before another thread binds it: it is waited for.
+        /// An inproc connect may come before the bind, as with libzmq; NetMQ needs the bind first, so the
+        /// connect waits for it (up to a second).
         /// </summary>
         public void Connect(string address)
         {
-            var watch = System.Diagnostics.Stopwatch.StartNew();
-            while (true)
+            for (int tries = 0; ; tries++)
             {
                 try { s.Connect(Endpoint(address)); return; }
-                catch (EndpointNotFoundException) when (address.StartsWith("inproc://") && watch.ElapsedMilliseconds < 10000) { System.Threading.Thread.Sleep(1); }
+                catch (EndpointNotFoundException) when (address.StartsWith("inproc://") && tries < 100) { System.Threading.Thread.Sleep(10); }
                 catch (NetMQException e) { throw new ZMQException(e.Message); }
             }
         }

@@ -70,7 +70,7 @@ namespace Tests.Studio
 
                 // a moving part gets its (culled) point-cloud collider object, a fixed one none
                 var kinematics = new GameObject("kinematics").AddComponent<KinematicsManager>();
-                kinematics.PhysicalizeTarget(tree.transform, KinematicsManager.PartType.MOVING, false);
+                kinematics.PhysicalizeTarget(tree.transform, KinematicsManager.PartType.MOBILE, false);
                 Assert.NotNull(tree.transform.Find("pcl-colliders").GetComponent<SerializerCuller>());
                 Assert.True(KinematicsManager.IsPartPhysicalized(tree.transform));
                 kinematics.PhysicalizeTarget(tree.transform, KinematicsManager.PartType.FIXED, false);
@@ -90,8 +90,9 @@ namespace Tests.Studio
             }
             finally
             {
-                Directory.Delete(plugins, true);
-                if (Directory.Exists(databases)) Directory.Delete(databases, true);
+                File.Delete(Path.Combine(plugins, "octopclenc.exe"));
+                foreach (string db in Directory.GetFiles(databases, "hall_*.db"))
+                    File.Delete(db);
             }
         }
 
@@ -103,7 +104,6 @@ namespace Tests.Studio
             Assert.Equal("Point Cloud importer not found. Check your installation", outcome());
             Assert.False(loader.IsImporting);
             Assert.Empty(loader.sceneObjects.GetComponentsInChildren<OctopclTreeServer>());
-            if (Directory.Exists(databases)) Directory.Delete(databases, true);
         }
     }
 }
