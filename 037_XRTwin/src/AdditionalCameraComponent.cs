@@ -5,7 +5,6 @@ using System.Linq;
 using System.Windows.Forms;
 using Battlehub.Utils;
 using GARTATRO.RuntimeEditor;
-using GARTATRO.RuntimeEditor.Project;
 using ModestTree;
 using TMPro;
 using UnityEngine;

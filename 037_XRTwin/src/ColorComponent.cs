@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using GARTATRO.RuntimeEditor;
-using GARTATRO.RuntimeEditor.Project;
-using GARTATRO.RuntimeEditor.Window;
 using GARTATRO.XRSuite.UI;
 using Battlehub.RTCommon;
 using UnityEngine;

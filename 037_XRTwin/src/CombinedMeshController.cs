@@ -5,7 +5,6 @@ using System.Linq;
 using GARTATRO.RuntimeEditor;
 using GARTATRO.Tools;
 using UnityEngine;
-using GARTATRO.RuntimeEditor.Enums;
 using xde.unity.combinedmesh;
 using RalmeTor.Core;
 using Assert = UnityEngine.Assertions.Assert;

@@ -1,7 +1,6 @@
 using Battlehub.RTCommon;
 using Battlehub.Utils;
 using GARTATRO.RuntimeEditor;
-using GARTATRO.RuntimeEditor.Project;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,5 +1,4 @@
 using GARTATRO.RuntimeEditor;
-using GARTATRO.RuntimeEditor.ModelView;
 using System;
 using System.Collections.Generic;
 using System.Linq;

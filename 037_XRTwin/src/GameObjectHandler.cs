@@ -1,6 +1,5 @@
 using Battlehub.RTCommon;
 using Battlehub.RTEditor;
-using Battlehub.RTHierarchy;
 using GARTATRO.RuntimeEditor;
 using TMPro;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using Interact.Immersion;
-using GARTATRO.RuntimeEditor.Window;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.InputSystem.UI;

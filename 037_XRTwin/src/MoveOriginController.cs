@@ -1,7 +1,6 @@
 using GARTATRO.RuntimeEditor;
 using GARTATRO.XRSuite.UI;
 using UnityEngine;
-using GARTATRO.RuntimeEditor.Commands;
 using XRTwin.Data;
 using Zenject;
 

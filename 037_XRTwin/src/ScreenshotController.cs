@@ -1,7 +1,5 @@
 using System.IO;
 using GARTATRO.RuntimeEditor;
-using GARTATRO.RuntimeEditor.Commands;
-using GARTATRO.RuntimeEditor.Key;
 using UnityEngine;
 using GARTATRO.Tools;
 using XRTwin.AppLogic.Scene.Cameras;

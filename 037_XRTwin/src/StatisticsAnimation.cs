@@ -1,16 +1,12 @@
 namespace XRTwin
 {
 	using Battlehub.RTEditor;
-	using Battlehub.RTEditor.ViewModels;
-	using Battlehub.RTGizmos;
 	using Battlehub.RTHandles;
-	using Battlehub.RTSL.Interface;
 	using UnityEngine;
     using UnityEngine.Serialization;
     using UnityEngine.UI;
     using UnityEngine.SceneManagement;
     using UnityEngine.Video;
-    using Battlehub.Dispatcher;
 
     using Battlehub.Utils;
     using GARTATRO.RuntimeEditor;

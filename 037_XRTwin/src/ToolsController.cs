@@ -1,6 +1,5 @@
 using Battlehub.RTCommon;
 using Battlehub.RTEditor;
-using Battlehub.RTEditor.Models;
 using Interact;
 using GARTATRO.RuntimeEditor;
 using GARTATRO.XRSuite.UI;

@@ -1,4 +1,3 @@
-using Battlehub.RTSaveLoad2;
 using GARTATRO.RuntimeEditor;
 using System;
 using System.Collections.Generic;

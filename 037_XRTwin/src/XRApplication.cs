@@ -9,7 +9,6 @@ using UnityEngine.InputSystem.UI;
 using UnityEngine.SceneManagement;
 
 using GARTATRO.RuntimeEditor;
-using GARTATRO.RuntimeEditor.Tools;
 using Battlehub.RTCommon;
 
 

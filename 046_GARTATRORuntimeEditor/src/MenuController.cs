@@ -26,7 +26,7 @@ namespace GARTATRO.RuntimeEditor
             m_enabled.Clear();
             foreach (IMenuItem item in m_items.Where(p_item => p_item.Info.m_isVisible))
             {
-                MenuItemValidationArgs args = new MenuItemValidationArgs(item.Info.m_command);
+                MenuItemValidationArgs args = new MenuItemValidationArgs(item.Info.m_command) { Context = item };
                 item.Info.m_validate?.Invoke(args);
                 m_enabled[item] = args.IsValid;
             }

@@ -12,6 +12,8 @@ namespace GARTATRO.RuntimeEditor
         public string Command { get; private set; }
         public bool IsValid { get; set; }
         public bool IsVisible { get; set; } = true;
+        /// <summary>The item being validated.</summary>
+        public object Context { get; set; }
 
         public MenuItemValidationArgs(string p_command, bool p_isValid = true)
         {

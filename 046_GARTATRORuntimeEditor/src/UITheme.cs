@@ -11,12 +11,14 @@ namespace GARTATRO.RuntimeEditor
         Highlighted,
         Pressed,
         Selected,
-        Disabled
+        Disabled,
+        ACTIVE,
+        LOCKED
     }
 
     /// <summary>The colours of a named control, one per state.</summary>
     [Serializable]
-    public class ControlColor
+    public class UIStateColor
     {
         public string m_name;
         public Color m_normal = Color.white;
@@ -24,6 +26,8 @@ namespace GARTATRO.RuntimeEditor
         public Color m_pressed = Color.white;
         public Color m_selected = Color.white;
         public Color m_disabled = Color.grey;
+        public Color m_active = Color.white;
+        public Color m_locked = Color.grey;
 
         public Color GetColor(State p_state)
         {
@@ -33,6 +37,8 @@ namespace GARTATRO.RuntimeEditor
                 case State.Pressed: return m_pressed;
                 case State.Selected: return m_selected;
                 case State.Disabled: return m_disabled;
+                case State.ACTIVE: return m_active;
+                case State.LOCKED: return m_locked;
                 default: return m_normal;
             }
         }
@@ -45,11 +51,11 @@ namespace GARTATRO.RuntimeEditor
     [CreateAssetMenu(fileName = "UITheme", menuName = "GARTATRO/UI Theme", order = 1)]
     public class UITheme : ScriptableObject
     {
-        [SerializeField] private List<ControlColor> m_controls = new List<ControlColor>();
+        [SerializeField] private List<UIStateColor> m_controls = new List<UIStateColor>();
 
-        public ControlColor GetControlColor(string p_name)
+        public UIStateColor GetControlColor(string p_name)
         {
-            return m_controls.FirstOrDefault(p_control => p_control.m_name == p_name) ?? new ControlColor { m_name = p_name };
+            return m_controls.FirstOrDefault(p_control => p_control.m_name == p_name) ?? new UIStateColor { m_name = p_name };
         }
     }
 }

@@ -120,6 +120,14 @@ namespace Battlehub.UIControls
         public virtual bool IsVerticalButtonDown => Input.GetKeyDown(KeyCode.UpArrow) || Input.GetKeyDown(KeyCode.DownArrow);
     }
 
+    /// <summary>The keys of an items control: multi-select, range-select and cancel.</summary>
+    public class VirtualizingItemsControlInputProvider : InputProvider
+    {
+        public virtual bool IsFunctionalButtonPressed => Input.GetKey(KeyCode.LeftControl);
+        public virtual bool IsFunctional2ButtonPressed => Input.GetKey(KeyCode.LeftShift);
+        public virtual bool IsCancelButtonDown => Input.GetKeyDown(KeyCode.Escape);
+    }
+
     /// <summary>Calls an action at once (after a delay), then again after the first interval, then every interval.</summary>
     public class Repeater
     {

@@ -1,5 +1,4 @@
 using Battlehub.RTCommon;
-using Battlehub.RTHierarchy;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using XRTwin.UI;
