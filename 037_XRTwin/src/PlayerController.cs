@@ -18,7 +18,6 @@ using UnityEngine;
 using XRTwin.AppLogic;
 using XRTwin.AppLogic.Scene.Cameras;
 using XRTwin.Data;
-using XRTwin.Data.UserBehaviour;
 using XRTwin.Network;
 using XRTwin.Settings;
 using XRTwin.UI;

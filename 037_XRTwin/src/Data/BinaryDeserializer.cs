@@ -26,7 +26,7 @@ namespace XRTwin.Data
                 return s_fieldsInfoCache[p_type];
             }
 
-            FieldInfo[] inspected = p_type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.Static);
+            FieldInfo[] inspected = p_type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static);
             FieldsAttributeList result = new();
 
             foreach (FieldInfo fieldInfo in inspected)

@@ -1,5 +1,4 @@
 using UnityEngine;
-using XDataHolder;
 
 namespace XRTwin.Data
 {

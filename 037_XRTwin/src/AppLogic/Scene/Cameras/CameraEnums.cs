@@ -1,0 +1,41 @@
+using System;
+
+namespace XRTwin.AppLogic.Scene.Cameras
+{
+    /// <summary>
+    /// What a camera shows from: a desktop view, a headset, a tablet, a stereo display, or a view
+    /// from outside, within, first or third person.
+    /// </summary>
+    public enum ViewType
+    {
+        DESKTOP,
+        VR,
+        TABLET,
+        STEREO,
+        EXTERNAL,
+        FIRST_PERSON,
+        THIRD_PERSON,
+        WITHIN
+    }
+
+    /// <summary>
+    /// Application modes a camera serves; flags, so a camera may serve both.
+    /// </summary>
+    [Flags]
+    public enum Mode
+    {
+        NONE = 0,
+        EDITOR = 1 << 0,
+        PLAY = 1 << 1
+    }
+
+    /// <summary>
+    /// Who uses the camera: the acting user, a viewer, or the system.
+    /// </summary>
+    public enum Role
+    {
+        ACTOR,
+        VIEWER,
+        SYSTEM
+    }
+}
