@@ -4,6 +4,7 @@ using Battlehub.RTEditor;
 using GARTATRO.CadEx.Exception;
 using UnityEngine;
 using EventArgs = System.EventArgs;
+using AsyncOperation = System.ComponentModel.AsyncOperation;
 using GARTATRO.CadEx;
 using GARTATRO.CadEx.Data;
 using cadex;

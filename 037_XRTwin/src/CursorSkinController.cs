@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using Battlehub.Utils;
-using Interact.Immersion.DesktopNavigation.Navigation;
+using static Interact.Immersion.DesktopNavigation.Navigation;
 using UnityEngine.EventSystems;
 using GARTATRO.RuntimeEditor;
 using XRTwin.AppLogic.Events;

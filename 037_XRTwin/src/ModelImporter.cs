@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using UnityEngine;
 using EventArgs = System.EventArgs;
+using AsyncOperation = System.ComponentModel.AsyncOperation;
 using GARTATRO.CadEx;
 using GARTATRO.CadEx.Data;
 using GARTATRO.CadEx.Exception;

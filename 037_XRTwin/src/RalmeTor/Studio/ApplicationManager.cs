@@ -1,12 +1,13 @@
+using UnityEngine;
 using UnityEngine.SceneManagement;
 
 namespace RalmeTor.Studio
 {
     /// <summary>
-    /// The Studio's application state: the mode its panels are shown in, and the scene that
-    /// follows the splash screen.
+    /// The Studio's application state (a scene object): the mode its panels are shown in, and the
+    /// scene that follows the splash screen.
     /// </summary>
-    public static class ApplicationManager
+    public class ApplicationManager : MonoBehaviour
     {
         public enum ApplicationMode { PREPARATION, SIMULATION, REPORTING, CAPTURE, COLLABORATION }
 
