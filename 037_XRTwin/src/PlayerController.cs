@@ -575,7 +575,7 @@ namespace XRTwin
                 switch ((PlayerDevice.DisplayDevice)m_application.NetworkDataModel.ReadOnlyClientRegistry[l_clientId].displayDevice)
                 {
                     case PlayerDevice.DisplayDevice.DESKTOP:
-                        l_playerInfo.playerRule = new PlayerRule(PlayerDevice.DisplayDevice.DESKTOP, PlayerDevice.ManipulationDevice.MOUSE_AND_KEYBOARD, PlayerDevice.BodyTracker.NONE);
+                        l_playerInfo.playerRule = new PlayerRule(PlayerDevice.DisplayDevice.DESKTOP, PlayerDevice.ManipulationDevice.NONE, PlayerDevice.BodyTracker.NONE);
                         break;
                     case PlayerDevice.DisplayDevice.VR:
                         l_playerInfo.playerRule = new PlayerRule(PlayerDevice.DisplayDevice.VR, PlayerDevice.ManipulationDevice.CONTROLLERS, l_playerInfo.playerRule.BodyTracker);

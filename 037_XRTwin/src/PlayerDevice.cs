@@ -33,6 +33,11 @@ namespace XRTwin
 		public enum ManipulationDevice
 		{
 			/// <summary>
+			/// No hand device (mouse and keyboard)
+			/// </summary>
+			NONE = 0,
+
+			/// <summary>
 			/// Controller manipulation
 			/// </summary>
 			CONTROLLERS = 1,
@@ -54,6 +59,11 @@ namespace XRTwin
 		[Flags]
 		public enum BodyTracker
 		{
+			/// <summary>
+			/// No body tracking
+			/// </summary>
+			NONE = 0,
+
 			/// <summary>
 			/// Body manipulation via VIVE Tracker
 			/// </summary>

@@ -56,9 +56,8 @@ namespace XRTwin
 		public bool CalibrateBeforeAttach => m_calibrateBeforeAttach;
 
 		/// <summary>
-		/// Leaves the manipulation device and body tracker at 0, which matches no flag member, so
-		/// the rule starts with neither selected. The display device is set explicitly because that
-		/// enum has no member valued 0.
+		/// Leaves the manipulation device and body tracker at NONE, so the rule starts with neither
+		/// selected. The display device is set explicitly because that enum has no member valued 0.
 		/// </summary>
 		public PlayerRule()
 		{

@@ -166,7 +166,7 @@ namespace XRTwin.Data
          switch (p_entity.EntityType)
          {
             case EntityType.PLAYER:
-               if ((p_entity as PlayerEntity).PlayerInfo.playerRule.BodyTracker != GARTATRO.XRSuite.DesignSystem.Runtime.TrackerKind.NONE)
+               if ((p_entity as PlayerEntity).PlayerInfo.playerRule.BodyTracker != PlayerDevice.BodyTracker.NONE)
                {
                   p_entity.AddFeature(Feature.ERGO);
                }

@@ -627,9 +627,9 @@ namespace XRTwin.UI
             m_selectedDisplayDevice = p_library.DisplayDevice;
             bool isVR = m_selectedDisplayDevice == PlayerDevice.DisplayDevice.VR;
 
-            // Choosing a display resets the hand device: TRACKED_CONTROLLERS for VR, NONE
+            // Choosing a display resets the hand device: CONTROLLERS for VR, NONE
             // otherwise, discarding any earlier hand choice.
-            m_selectedManipulationDevice = isVR ? PlayerDevice.ManipulationDevice.TRACKED_CONTROLLERS : PlayerDevice.ManipulationDevice.NONE;
+            m_selectedManipulationDevice = isVR ? PlayerDevice.ManipulationDevice.CONTROLLERS : PlayerDevice.ManipulationDevice.NONE;
 
             // Hands are updated before the body because the body check uses the hand device set
             // just above.
