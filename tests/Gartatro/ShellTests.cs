@@ -168,5 +168,28 @@ namespace Tests.Gartatro
             PlayerLoop.Step();
             Assert.True(dialog == null);
         }
+
+        [Fact]
+        public void ContextMenuRunsTheChosenItemWhenItsValidationAcceptsIt()
+        {
+            Battlehub.RTCommon.IOC.Register<IContextMenu>(new GameObject("Deps").AddComponent<GARTATRO.RuntimeEditor.ContextMenu>());
+            IContextMenu menu = Battlehub.RTCommon.IOC.Resolve<IContextMenu>();
+            List<string> run = new List<string>();
+            ContextMenuItem<string> copy = new ContextMenuItem<string> { Context = "cube" };
+            copy.Info.m_path = "Copy";
+            copy.Info.m_validate.AddListener(p_args => p_args.IsValid = (p_args.Context as ContextMenuItem<string>)?.Context == "cube");
+            copy.Info.m_action.AddListener(p_item => run.Add(((ContextMenuItem<string>)p_item).Context));
+            IMenuItem paste = MenuCreator.CreateContextMenuItem("Paste", () => run.Add("paste"), () => false);
+
+            menu.Open(new[] { copy, paste });
+            Assert.True(menu.IsOpened);
+            var contextMenu = (GARTATRO.RuntimeEditor.ContextMenu)menu;
+            Assert.False(contextMenu.Select("Paste"));
+            Assert.True(contextMenu.Select("Copy"));
+            Assert.False(menu.IsOpened);
+            Assert.False(contextMenu.Select("Copy"));
+            Assert.Equal(new[] { "cube" }, run);
+            Battlehub.RTCommon.IOC.Unregister(menu);
+        }
     }
 }
