@@ -203,6 +203,33 @@ namespace Tests.XsmServer
         }
 
         [Fact]
+        public void AbortInLanModeLeavesTheRealm()
+        {
+            using (var first = new Client(standIn.Url, "primary").Connected())
+            using (var second = new Client(standIn.Url, "replica").Connected())
+            {
+                Pump.Until(() => second.Xsm.getPeerData().clients.Contains("primary"), first.Update, second.Update);
+                first.Xsm.Abort("wamp.close.normal");
+                second.Until(() => !second.Xsm.getPeerData().clients.Contains("primary"));
+            }
+        }
+
+        /// <summary>The server's process ends mid-session: the transport reports it and the client goes on.</summary>
+        [Fact]
+        public void ServerKilledMidSessionIsNoticed()
+        {
+            var server = new StandIn();
+            using (var c = new Client(server.Url, "primary").Connected())
+            {
+                bool lost = false;
+                c.Xsm.onServerDisconnection = () => lost = true;
+                server.Dispose();
+                c.Until(() => lost);
+                Assert.False(c.Xsm.ConnectedToTransport);
+            }
+        }
+
+        [Fact]
         public void WrongTicketIsRefused()
         {
             using (var c = new Client(standIn.Url, "intruder"))

@@ -166,7 +166,8 @@ namespace xsm2
 		public void Abort(string reason)
 		{
 			foreach(var d in device_clients) d.Abort(reason);
-			if(physics_client!=null) physics_client.Abort(reason);
+			// In LAN or remote mode physics_client is client: its session is aborted once.
+			if(physics_client!=null && physics_client!=client) physics_client.Abort(reason);
 			client.Abort(reason);
 		}
 
@@ -271,7 +272,8 @@ namespace xsm2
 		/// </summary>
 		void sendHeartBeat(DateTime now)
 		{
-			if(!connectedToRealm) return;
+			// A lost transport sends nothing, so Update goes on and checkPeers reports the server gone.
+			if(!connectedToRealm || !ConnectedToTransport) return;
 			if((now - last_hb).TotalMilliseconds > 1000)
 			{
 				client.publisher.Publish<long>("xsm.ping", (long)sessionId.Value);

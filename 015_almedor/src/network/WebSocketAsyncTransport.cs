@@ -232,7 +232,7 @@ namespace network
 					WebSocketReceiveResult result;
 					try
 					{
-						// Cancelled by Stop, which ends the loop.
+						// Cancelled by Stop, or the connection lost, which ends the loop.
 						result = await ws.ReceiveAsync(seg, cancel_source.Token);
 						
 						if(timing_enabled)
@@ -241,7 +241,7 @@ namespace network
 							timing_enabled = false;
 						}
 					}
-					catch(OperationCanceledException)
+					catch(Exception)
 					{
 						break;
 					}
@@ -256,6 +256,7 @@ namespace network
 						mesg.Clear();
 					}
 				}
+				connected = false;
 				logger?.Log("Websocket transport : recv thread finished.");
 			});
 			send_thread.Start();
