@@ -171,6 +171,8 @@ namespace GARTATRO.RuntimeEditor
 
         public void AddKey(LSKey p_key)
         {
+            // A new key goes on the timeline's track of its row.
+            p_key.Track = p_key.Track ?? m_timelineControl.m_timeline.GetVisibleTrack(p_key.Row);
             RuntimeAnimationProperty[] m_props = m_propertiesView.SelectedProps;
             if (m_props.Length == 0)
             {

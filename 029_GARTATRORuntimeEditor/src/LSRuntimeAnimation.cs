@@ -36,7 +36,7 @@ namespace GARTATRO.RuntimeEditor
             property.Component = m_animationProperty;
             // The type name is given as a literal and is not derived from the AnimationProperty
             // type.
-            property.ComponentTypeName = "XRTWIN.AnimationProperty,Assembly-CSharp";
+            property.ComponentTypeName = "GARTATRO.RuntimeEditor.AnimationProperty,GARTATRO";
             property.ComponentDisplayName = "AnimationProperty";
 
             property.AnimationPropertyName = " ";
@@ -48,7 +48,7 @@ namespace GARTATRO.RuntimeEditor
 
             property = new Battlehub.RTEditor.RuntimeAnimationProperty();
             property.Component = m_animationProperty;
-            property.ComponentTypeName = "XRTWIN.AnimationProperty,Assembly-CSharp";
+            property.ComponentTypeName = "GARTATRO.RuntimeEditor.AnimationProperty,GARTATRO";
             property.ComponentDisplayName = "AnimationProperty";
 
             property.AnimationPropertyName = " ";

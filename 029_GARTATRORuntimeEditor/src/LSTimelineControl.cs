@@ -159,14 +159,17 @@ namespace GARTATRO.RuntimeEditor
         }
 
         /// <summary>
-        /// The swimlines are created here only so the managers start with their item lists. A
-        /// missing child only logs an error, and Awake carries on.
+        /// The swimlines are the timeline's rows, intervals on row 0 and keys on row 1, and give the
+        /// managers their item lists. A missing child only logs an error, and Awake carries on.
         /// </summary>
         protected override void Awake()
         {
             base.Awake();
             LSIntervalsSwimline interval = new LSIntervalsSwimline(false);
             LSKeysSwimline keys = new LSKeysSwimline();
+            m_timeline = new Timeline(60f, 60f);
+            m_timeline.AddTrack(interval);
+            m_timeline.AddTrack(keys);
             m_lsFixedHeight = 26;
             m_lsDopesheet = GetComponentInChildren<Dopesheet>(true);
             if (!m_lsDopesheet) Debug.LogError("lsDopeSheet Script not found");

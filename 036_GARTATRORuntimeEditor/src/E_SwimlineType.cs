@@ -5,6 +5,9 @@ namespace GARTATRO.RuntimeEditor{
     /// </summary>
     public enum E_SwimlineType{
         KEYS,
-        INTERVALS
+        INTERVALS,
+        // The timeline editor's names: activity keys stand alone, shape keys pair into intervals.
+        Activity = KEYS,
+        Shape = INTERVALS
     }
 }

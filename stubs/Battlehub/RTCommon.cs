@@ -170,6 +170,7 @@ namespace Battlehub.RTCommon
         IRuntimeSelection Selection { get; }
         IDragDrop DragDrop { get; }
         RuntimeWindow ActiveWindow { get; }
+        Transform Root { get; }
         bool IsInputFieldFocused { get; }
         void ActivateWindow(RuntimeWindow window);
     }
@@ -184,10 +185,12 @@ namespace Battlehub.RTCommon
         RuntimeWindow m_activeWindow;
 
         public event Action<RuntimeWindow> ActiveWindowChanged;
+        public event Action Closed;
         public virtual IInput Input { get; protected set; } = new InputLow();
         public virtual IRuntimeSelection Selection { get; protected set; } = new RuntimeSelection();
         public virtual IDragDrop DragDrop { get; protected set; } = new DragDrop();
         public virtual RuntimeWindow ActiveWindow => m_activeWindow;
+        public virtual Transform Root => transform;
         public virtual bool IsInputFieldFocused => (m_currentInputField != null && m_currentInputField.isFocused) || (m_currentInputFieldTMP != null && m_currentInputFieldTMP.isFocused);
 
         protected virtual void Awake()
@@ -195,7 +198,7 @@ namespace Battlehub.RTCommon
             IOC.RegisterFallback<IRTE>(this);
         }
         protected virtual void Update() { UpdateCurrentInputField(); }
-        protected virtual void OnDestroy() { IOC.UnregisterFallback<IRTE>(); }
+        protected virtual void OnDestroy() { IOC.UnregisterFallback<IRTE>(); Closed?.Invoke(); }
 
         protected void UpdateCurrentInputField()
         {
@@ -242,6 +245,7 @@ namespace Battlehub.RTCommon
         [SerializeField] RawImage m_output;
         public RectTransform OutputRoot { get => m_outputRoot; set => m_outputRoot = value; }
         public RawImage Output { get => m_output; set => m_output = value; }
+        public bool Fullscreen { get; set; }
         public bool TryResizeRenderTexture(bool force = true)
         {
             if (m_outputRoot == null) return false;
@@ -262,11 +266,14 @@ namespace Battlehub.RTCommon
         void Destroy();
     }
 
+    /// <summary>A camera's command buffer, cleared and refilled by the CommandBufferRefresh handlers.</summary>
     public class RTECamera : MonoBehaviour, IRTECamera
     {
         public event Action<IRTECamera> CommandBufferRefresh;
         public Camera Camera => GetComponent<Camera>();
-        public void RefreshCommandBuffer() { CommandBufferRefresh?.Invoke(this); }
+        public UnityEngine.Rendering.CameraEvent Event { get; set; }
+        public UnityEngine.Rendering.CommandBuffer CommandBuffer { get; } = new UnityEngine.Rendering.CommandBuffer();
+        public void RefreshCommandBuffer() { CommandBuffer.Clear(); CommandBufferRefresh?.Invoke(this); }
         public void Destroy() { UnityEngine.Object.Destroy(this); }
     }
 
@@ -297,5 +304,9 @@ namespace Battlehub.RTCommon
         public RuntimeSelectionChangingArgs(IEnumerable<UnityEngine.Object> selected) { Selected = selected.ToList(); }
     }
 
-    public interface IRenderPipelineCameraUtility { }
+    public interface IRenderPipelineCameraUtility
+    {
+        void EnablePostProcessing(Camera camera, bool enable);
+        void SetBackgroundColor(Camera camera, Color color);
+    }
 }

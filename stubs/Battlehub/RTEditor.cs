@@ -17,13 +17,22 @@ namespace Battlehub.RTEditor
     public interface IRTEAppearance { }
     public class RTEAppearance : MonoBehaviour, IRTEAppearance { }
 
-    /// <summary>Runs OnEditorExist once an editor (IRTE) is registered.</summary>
+    /// <summary>Runs OnEditorExist once an editor (IRTE) is registered, OnEditorClosed when that editor goes.</summary>
     public abstract class EditorOverride : MonoBehaviour
     {
+        RTEBase m_editor;
         protected virtual void Awake()
         {
-            if (IOC.Resolve<IRTE>() != null) OnEditorExist();
+            if (IOC.Resolve<IRTE>() == null) return;
+            m_editor = IOC.Resolve<IRTE>() as RTEBase;
+            if (m_editor != null) m_editor.Closed += OnEditorClosed;
+            OnEditorExist();
         }
         protected virtual void OnEditorExist() { }
+        protected virtual void OnEditorClosed() { }
+        protected virtual void OnDestroy()
+        {
+            if (m_editor != null) m_editor.Closed -= OnEditorClosed;
+        }
     }
 }

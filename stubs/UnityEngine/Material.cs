@@ -47,6 +47,8 @@ namespace UnityEngine
         public Matrix4x4 GetMatrix(string name) { return Get<Matrix4x4>(name); }
         public void SetTexture(string name, Texture value) { m_Values[name] = value; }
         public Texture GetTexture(string name) { return Get<Texture>(name); }
+        public string[] GetTexturePropertyNames() { return m_Values.Where(p => p.Value is Texture).Select(p => p.Key).ToArray(); }
+        public void SetTextureScale(string name, Vector2 value) { m_Values[name + "_ST"] = value; }
         public void SetBuffer(string name, ComputeBuffer value) { m_Values[name] = value; }
         public void SetVectorArray(string name, Vector4[] values) { m_Values[name] = values == null ? null : (Vector4[])values.Clone(); }
         public Vector4[] GetVectorArray(string name) { return Get<Vector4[]>(name); }

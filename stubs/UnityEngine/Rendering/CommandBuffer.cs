@@ -20,5 +20,6 @@ namespace UnityEngine.Rendering
 
         public void Clear() { m_Commands.Clear(); }
         public void Blit(Texture source, Texture dest) { m_Commands.Add("Blit"); }
+        public void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int submeshIndex) { m_Commands.Add("DrawMesh"); }
     }
 }
