@@ -154,6 +154,25 @@ namespace Tests.Interact
             Assert.InRange(centre.m_radius, 0.199f, 0.201f);
             Assert.InRange(Mathf.Abs(centre.m_axis.y), 0.999f, 1.001f);
 
+            // an L-shaped plate: its six-cornered outline is one polygon; all snaps take its nearest corner, edge snaps
+            // the nearest point of its outline
+            var plate = new GameObject("Plate");
+            plate.AddComponent<MeshFilter>().sharedMesh = new Mesh
+            {
+                vertices = new[] { new Vector3(0, 0, 0), new Vector3(1, 0, 0), new Vector3(1, 0, 0.5f), new Vector3(0.5f, 0, 0.5f), new Vector3(0.5f, 0, 1), new Vector3(0, 0, 1) },
+                triangles = new[] { 0, 2, 1, 0, 3, 2, 0, 4, 3, 0, 5, 4 }
+            };
+            var nearCorner = Hit(plate, new Vector3(0.9f, 0, 0.02f), 0);
+            nearCorner.m_barycentricCoordinate = new Vector3(0.1f, 0.2f, 0.7f);
+            var corner = Snap.GetSnapPoint(nearCorner, null, camera);
+            Assert.Equal(Shape.Type.Polygon, corner.m_shape.m_type);
+            Assert.Equal(7, corner.m_shape.m_lines.Length);
+            Assert.Equal(Snap.SnapType.VERTEX, corner.m_snapType);
+            Assert.Equal(new Vector3(1, 0, 0), corner.m_point);
+            var onEdge = Snap.GetSnapPoint(nearCorner, null, camera, Snap.SnapType.EDGE);
+            Assert.Equal(Snap.SnapType.EDGE, onEdge.m_snapType);
+            Assert.True(Vector3.Distance(new Vector3(0.9f, 0, 0), onEdge.m_point) < 1e-5f);
+
             // no triangle: the hit itself
             var none = Snap.GetSnapPoint(Hit(cube, new Vector3(0.1f, 0.5f, 0.1f), -1), null, camera);
             Assert.Equal(Snap.SnapType.VERTEX, none.m_snapType);
