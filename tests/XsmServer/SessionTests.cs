@@ -147,10 +147,15 @@ namespace Tests.XsmServer
                 Assert.Equal(new UnityEngine.Vector3(-1, 0, 3), c.Xde.BoundingBoxMin(b1.getId()));
 
                 Assert.Equal(0, c.Await(c.Xde.PAUSE_SIMULATIONAsync()));
+                // A paused scene is still published, each frame with the steps since the last one: no frame
+                // comes between the steps here, and the first step's frame also holds the steps before the pause.
+                Assert.Equal(0, c.Await(c.Xde.SET_PUBLISH_PERIOD_MSAsync(60000)));
+                c.Await(c.Xde.sync_step());
                 c.Await(c.Xde.sync_step());
                 var stats = new frame_stats();
                 Assert.True(c.Xde.GetFrameStats(ref stats));
                 Assert.Equal(1, stats.num_integration_steps);
+                Assert.Equal(0, c.Await(c.Xde.SET_PUBLISH_PERIOD_MSAsync(20)));
                 Assert.Equal(0, c.Await(c.Xde.STOP_SIMULATIONAsync()));
                 Assert.Equal(0, c.Await(c.Xde.UNREGISTER_COMPONENTS()));
                 c.Until(() => !c.Xde.ComponentsRegistered);
