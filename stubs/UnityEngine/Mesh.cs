@@ -1,7 +1,9 @@
 // Stand-in for the Unity engine: Mesh, a holder of vertex data and of one index buffer cut into submeshes; bounds and
 // normals are computed as Unity does, nothing is drawn. Mesh.MeshData is the writable mesh data API: vertex streams and
 // an index buffer in unmanaged memory, laid out by VertexAttributeDescriptors, that ApplyAndDisposeWritableMeshData
-// turns into the mesh's vertices, normals, tangents, colours, UVs, indices and submeshes.
+// turns into the mesh's vertices, normals, tangents, colours, UVs, indices and submeshes. The read-only mesh data
+// (AcquireReadOnlyMeshData) is the same view filled from a mesh, in the layout its mesh data gave it, else in Unity's
+// default one (every attribute it holds, as floats in stream 0).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -18,6 +20,7 @@ namespace UnityEngine
         Vector2[] m_UV = new Vector2[0];
         int[] m_Indices = new int[0];
         readonly List<SubMeshDescriptor> m_SubMeshes = new List<SubMeshDescriptor>();
+        VertexAttributeDescriptor[] m_Layout;
 
         public Mesh() { m_Name = ""; }
 
@@ -72,6 +75,8 @@ namespace UnityEngine
             for (int s = 0; s < parts.Count; s++) { m_SubMeshes[s] = new SubMeshDescriptor(start, parts[s].Length, topologies[s]); start += parts[s].Length; }
             if (calculateBounds) RecalculateBounds();
         }
+        public uint GetIndexCount(int submesh) { return (uint)m_SubMeshes[submesh].indexCount; }
+        public bool HasVertexAttribute(VertexAttribute attr) { return Layout().Any(a => a.attribute == attr); }
         public int[] GetIndices(int submesh) { var d = m_SubMeshes[submesh]; return m_Indices.Skip(d.indexStart).Take(d.indexCount).Select(i => i + d.baseVertex).ToArray(); }
         public MeshTopology GetTopology(int submesh) { return m_SubMeshes[submesh].topology; }
 
@@ -126,9 +131,24 @@ namespace UnityEngine
 
         public static MeshDataArray AllocateWritableMeshData(int meshCount) { return new MeshDataArray(meshCount); }
 
-        public static unsafe void ApplyAndDisposeWritableMeshData(MeshDataArray data, Mesh mesh, MeshUpdateFlags flags = MeshUpdateFlags.Default)
+        public static void ApplyAndDisposeWritableMeshData(MeshDataArray data, Mesh mesh, MeshUpdateFlags flags = MeshUpdateFlags.Default)
         {
-            var d = data[0].m_Data;
+            ApplyAndDisposeWritableMeshData(data, new[] { mesh }, flags);
+        }
+        public static void ApplyAndDisposeWritableMeshData(MeshDataArray data, List<Mesh> meshes, MeshUpdateFlags flags = MeshUpdateFlags.Default)
+        {
+            ApplyAndDisposeWritableMeshData(data, meshes.ToArray(), flags);
+        }
+        /// <summary>Each mesh data goes into the mesh of the same index.</summary>
+        public static void ApplyAndDisposeWritableMeshData(MeshDataArray data, Mesh[] meshes, MeshUpdateFlags flags = MeshUpdateFlags.Default)
+        {
+            if (meshes.Length != data.Length) throw new ArgumentException("The mesh data array and the mesh array differ in length.");
+            for (int i = 0; i < meshes.Length; i++) Apply(data[i].m_Data, meshes[i], flags);
+            data.Dispose();
+        }
+
+        static unsafe void Apply(Data d, Mesh mesh, MeshUpdateFlags flags)
+        {
             int n = d.m_VertexCount;
             var values = new Dictionary<VertexAttribute, float[][]>();
             foreach (var a in d.m_Layout)
@@ -153,7 +173,68 @@ namespace UnityEngine
                 mesh.m_Indices[i] = d.m_IndexFormat == IndexFormat.UInt32 ? (int)((uint*)d.m_Indices.m_Buffer)[i] : ((ushort*)d.m_Indices.m_Buffer)[i];
             foreach (var s in d.m_SubMeshes) { mesh.m_SubMeshes.Add(new SubMeshDescriptor(0, 0)); mesh.SetSubMesh(mesh.m_SubMeshes.Count - 1, s, flags | MeshUpdateFlags.DontRecalculateBounds); }
             if ((flags & MeshUpdateFlags.DontRecalculateBounds) == 0) mesh.RecalculateBounds();
-            data.Dispose();
+            mesh.m_Layout = (VertexAttributeDescriptor[])d.m_Layout.Clone();
+        }
+
+        // --- the read-only mesh data API
+
+        public static MeshDataArray AcquireReadOnlyMeshData(Mesh mesh) { return AcquireReadOnlyMeshData(new[] { mesh }); }
+        public static MeshDataArray AcquireReadOnlyMeshData(List<Mesh> meshes) { return AcquireReadOnlyMeshData(meshes.ToArray()); }
+        public static MeshDataArray AcquireReadOnlyMeshData(Mesh[] meshes)
+        {
+            var array = new MeshDataArray(meshes.Length);
+            for (int i = 0; i < meshes.Length; i++) meshes[i].Fill(array[i]);
+            return array;
+        }
+
+        VertexAttributeDescriptor[] Layout()
+        {
+            if (m_Layout != null) return m_Layout;
+            var l = new List<VertexAttributeDescriptor>();
+            if (m_Vertices.Length > 0) l.Add(new VertexAttributeDescriptor(VertexAttribute.Position));
+            if (m_Normals.Length > 0) l.Add(new VertexAttributeDescriptor(VertexAttribute.Normal));
+            if (tangents.Length > 0) l.Add(new VertexAttributeDescriptor(VertexAttribute.Tangent, dimension: 4));
+            if (m_Colors.Length > 0) l.Add(new VertexAttributeDescriptor(VertexAttribute.Color, dimension: 4));
+            if (m_UV.Length > 0) l.Add(new VertexAttributeDescriptor(VertexAttribute.TexCoord0, dimension: 2));
+            if (uv2.Length > 0) l.Add(new VertexAttributeDescriptor(VertexAttribute.TexCoord1, dimension: 2));
+            if (uv3.Length > 0) l.Add(new VertexAttributeDescriptor(VertexAttribute.TexCoord2, dimension: 2));
+            return l.ToArray();
+        }
+
+        /// <summary>Component c of attribute a of vertex v; 0 where the mesh has no such value.</summary>
+        float Component(VertexAttribute a, int v, int c)
+        {
+            switch (a)
+            {
+                case VertexAttribute.Position: return v < m_Vertices.Length ? m_Vertices[v][c] : 0f;
+                case VertexAttribute.Normal: return v < m_Normals.Length ? m_Normals[v][c] : 0f;
+                case VertexAttribute.Tangent: return v < tangents.Length ? tangents[v][c] : 0f;
+                case VertexAttribute.Color: return v < m_Colors.Length ? m_Colors[v][c] : 0f;
+                case VertexAttribute.TexCoord0: return v < m_UV.Length ? m_UV[v][c] : 0f;
+                case VertexAttribute.TexCoord1: return v < uv2.Length ? uv2[v][c] : 0f;
+                case VertexAttribute.TexCoord2: return v < uv3.Length ? uv3[v][c] : 0f;
+                default: return 0f;
+            }
+        }
+
+        unsafe void Fill(MeshData data)
+        {
+            var layout = Layout();
+            data.SetVertexBufferParams(m_Vertices.Length, layout);
+            foreach (var a in layout)
+            {
+                byte* stream = (byte*)data.m_Data.m_Streams[a.stream].m_Buffer;
+                int offset = data.m_Data.Offset(a.attribute), stride = data.m_Data.Stride(a.stream);
+                for (int v = 0; v < m_Vertices.Length; v++)
+                    for (int c = 0; c < a.dimension; c++) a.Write(stream + v * stride + offset + c * a.FormatSize, Component(a.attribute, v, c));
+            }
+            data.SetIndexBufferParams(m_Indices.Length, indexFormat);
+            for (int i = 0; i < m_Indices.Length; i++)
+            {
+                if (indexFormat == IndexFormat.UInt32) ((uint*)data.m_Data.m_Indices.m_Buffer)[i] = (uint)m_Indices[i];
+                else ((ushort*)data.m_Data.m_Indices.m_Buffer)[i] = (ushort)m_Indices[i];
+            }
+            data.m_Data.m_SubMeshes.AddRange(m_SubMeshes);
         }
 
         public struct MeshDataArray : IDisposable
@@ -202,6 +283,25 @@ namespace UnityEngine
                 m_Data.m_Indices = new NativeArray<byte>(indexCount * (format == IndexFormat.UInt32 ? 4 : 2), Allocator.Persistent);
             }
             public unsafe NativeArray<T> GetIndexData<T>() where T : unmanaged { return new NativeArray<T>(m_Data.m_Indices.m_Buffer, m_Data.m_Indices.Length / sizeof(T)); }
+
+            public IndexFormat indexFormat { get { return m_Data.m_IndexFormat; } }
+            public bool HasVertexAttribute(VertexAttribute attr) { return m_Data.m_Layout.Any(a => a.attribute == attr); }
+            public unsafe void GetVertices(NativeArray<Vector3> outVertices) { Read(VertexAttribute.Position, (float*)outVertices.m_Buffer, 3, outVertices.Length); }
+            public unsafe void GetNormals(NativeArray<Vector3> outNormals) { Read(VertexAttribute.Normal, (float*)outNormals.m_Buffer, 3, outNormals.Length); }
+            public unsafe void GetUVs(int channel, NativeArray<Vector2> outUVs) { Read(VertexAttribute.TexCoord0 + channel, (float*)outUVs.m_Buffer, 2, outUVs.Length); }
+            /// <summary>dim floats per vertex, for the first count vertices; 0 for the components the layout lacks.</summary>
+            unsafe void Read(VertexAttribute attr, float* values, int dim, int count)
+            {
+                count = Math.Min(count, m_Data.m_VertexCount);
+                for (int k = 0; k < count * dim; k++) values[k] = 0f;
+                int i = Array.FindIndex(m_Data.m_Layout, l => l.attribute == attr);
+                if (i < 0) return;
+                var a = m_Data.m_Layout[i];
+                byte* stream = (byte*)m_Data.m_Streams[a.stream].m_Buffer;
+                int offset = m_Data.Offset(attr), stride = m_Data.Stride(a.stream);
+                for (int v = 0; v < count; v++)
+                    for (int c = 0; c < Math.Min(dim, a.dimension); c++) values[v * dim + c] = a.Read(stream + v * stride + offset + c * a.FormatSize);
+            }
 
             public SubMeshDescriptor GetSubMesh(int index) { return m_Data.m_SubMeshes[index]; }
             public void SetSubMesh(int index, SubMeshDescriptor desc, MeshUpdateFlags flags = MeshUpdateFlags.Default) { m_Data.m_SubMeshes[index] = desc; }

@@ -24,6 +24,11 @@ namespace System.Collections.Generic
             dictionary.Add(key, value);
             return true;
         }
+
+        public static TValue GetValueOrDefault<TKey, TValue>(this IReadOnlyDictionary<TKey, TValue> dictionary, TKey key, TValue defaultValue)
+        {
+            return dictionary.TryGetValue(key, out TValue value) ? value : defaultValue;
+        }
     }
 }
 

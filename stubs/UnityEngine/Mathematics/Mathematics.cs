@@ -63,6 +63,7 @@ namespace Unity.Mathematics
     {
         public float4 c0, c1, c2, c3;
         public float4x4(float4 c0, float4 c1, float4 c2, float4 c3) { this.c0 = c0; this.c1 = c1; this.c2 = c2; this.c3 = c3; }
+        public static readonly float4x4 identity = new float4x4(new float4(1, 0, 0, 0), new float4(0, 1, 0, 0), new float4(0, 0, 1, 0), new float4(0, 0, 0, 1));
 
         public static implicit operator float4x4(Matrix4x4 m)
         {
@@ -95,6 +96,8 @@ namespace Unity.Mathematics
         public static float4x4 inverse(float4x4 m) { return ((Matrix4x4)m).inverse; }
         public static float3 min(float3 a, float3 b) { return new float3(Math.Min(a.x, b.x), Math.Min(a.y, b.y), Math.Min(a.z, b.z)); }
         public static float3 max(float3 a, float3 b) { return new float3(Math.Max(a.x, b.x), Math.Max(a.y, b.y), Math.Max(a.z, b.z)); }
+        public static int min(int a, int b) { return Math.Min(a, b); }
+        public static int max(int a, int b) { return Math.Max(a, b); }
 
         public static float3 normalize(float3 v)
         {

@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine: VertexAttributeDescriptor, one attribute of a vertex buffer layout and its size in bytes.
+// Stand-in for the Unity engine: VertexAttributeDescriptor, one attribute of a vertex buffer layout, its size in bytes, and how a
+// component of it is read and written.
 namespace UnityEngine.Rendering
 {
     public struct VertexAttributeDescriptor
@@ -43,6 +44,26 @@ namespace UnityEngine.Rendering
                 case VertexAttributeFormat.SInt16: return *(short*)p;
                 case VertexAttributeFormat.UInt32: return *(uint*)p;
                 default: return *(int*)p;
+            }
+        }
+
+        /// <summary>One component written into a vertex buffer, the other way round.</summary>
+        internal unsafe void Write(byte* p, float v)
+        {
+            switch (format)
+            {
+                case VertexAttributeFormat.Float32: *(float*)p = v; break;
+                case VertexAttributeFormat.Float16: throw new System.NotSupportedException("Float16 vertex data is not written by the stand-in");
+                case VertexAttributeFormat.UNorm8: *p = (byte)System.Math.Round(System.Math.Min(System.Math.Max(v, 0f), 1f) * 255f); break;
+                case VertexAttributeFormat.SNorm8: *(sbyte*)p = (sbyte)System.Math.Round(System.Math.Min(System.Math.Max(v, -1f), 1f) * 127f); break;
+                case VertexAttributeFormat.UNorm16: *(ushort*)p = (ushort)System.Math.Round(System.Math.Min(System.Math.Max(v, 0f), 1f) * 65535f); break;
+                case VertexAttributeFormat.SNorm16: *(short*)p = (short)System.Math.Round(System.Math.Min(System.Math.Max(v, -1f), 1f) * 32767f); break;
+                case VertexAttributeFormat.UInt8: *p = (byte)v; break;
+                case VertexAttributeFormat.SInt8: *(sbyte*)p = (sbyte)v; break;
+                case VertexAttributeFormat.UInt16: *(ushort*)p = (ushort)v; break;
+                case VertexAttributeFormat.SInt16: *(short*)p = (short)v; break;
+                case VertexAttributeFormat.UInt32: *(uint*)p = (uint)v; break;
+                default: *(int*)p = (int)v; break;
             }
         }
     }
