@@ -72,12 +72,24 @@ namespace UnityEngine
             topologies[submesh] = topology;
             m_Indices = parts.SelectMany(p => p).ToArray();
             int start = 0;
-            for (int s = 0; s < parts.Count; s++) { m_SubMeshes[s] = new SubMeshDescriptor(start, parts[s].Length, topologies[s]); start += parts[s].Length; }
+            for (int s = 0; s < parts.Count; s++) { m_SubMeshes[s] = Described(new SubMeshDescriptor(start, parts[s].Length, topologies[s])); start += parts[s].Length; }
             if (calculateBounds) RecalculateBounds();
         }
         public uint GetIndexCount(int submesh) { return (uint)m_SubMeshes[submesh].indexCount; }
         public bool HasVertexAttribute(VertexAttribute attr) { return Layout().Any(a => a.attribute == attr); }
         public int[] GetIndices(int submesh) { var d = m_SubMeshes[submesh]; return m_Indices.Skip(d.indexStart).Take(d.indexCount).Select(i => i + d.baseVertex).ToArray(); }
+        /// <summary>The vertex range the submesh's indices use, and its bounds, as Unity computes them.</summary>
+        SubMeshDescriptor Described(SubMeshDescriptor d)
+        {
+            var used = m_Indices.Skip(d.indexStart).Take(d.indexCount).Select(i => i + d.baseVertex).Where(i => i >= 0 && i < m_Vertices.Length).ToList();
+            if (used.Count == 0) { d.firstVertex = 0; d.vertexCount = 0; d.bounds = new Bounds(); return d; }
+            d.firstVertex = used.Min();
+            d.vertexCount = used.Max() - d.firstVertex + 1;
+            var b = new Bounds(m_Vertices[used[0]], Vector3.zero);
+            foreach (int i in used) b.Encapsulate(m_Vertices[i]);
+            d.bounds = b;
+            return d;
+        }
         public MeshTopology GetTopology(int submesh) { return m_SubMeshes[submesh].topology; }
 
         public SubMeshDescriptor GetSubMesh(int index) { return m_SubMeshes[index]; }
@@ -86,8 +98,9 @@ namespace UnityEngine
         {
             if (desc.indexStart < 0 || desc.indexCount < 0 || desc.indexStart + desc.indexCount > m_Indices.Length)
                 throw new ArgumentException("SubMesh index range [" + desc.indexStart + ", " + (desc.indexStart + desc.indexCount) + ") is out of the index buffer (" + m_Indices.Length + ")");
-            m_SubMeshes[index] = desc;
-            if ((flags & MeshUpdateFlags.DontRecalculateBounds) == 0) RecalculateBounds();
+            if ((flags & MeshUpdateFlags.DontRecalculateBounds) != 0) { m_SubMeshes[index] = desc; return; }
+            m_SubMeshes[index] = Described(desc);
+            RecalculateBounds();
         }
 
         public void Clear() { Clear(true); }
