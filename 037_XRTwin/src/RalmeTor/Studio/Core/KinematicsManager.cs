@@ -44,6 +44,10 @@ namespace RalmeTor.Studio
             { PartType.WELDABLE, typeof(XdeWeldableJoint) }, { PartType.BALL, typeof(XdeBallJoint) }
         };
 
+        public static bool IsPartValid<T>(Transform target, out T result) where T : Component => WebserviceManager.IsPartValid(target, out result);
+
+        public static bool IsPartValid<T>(Transform target) where T : Component => WebserviceManager.IsPartValid<T>(target);
+
         public static bool IsPartPhysicalized(Transform part)
         {
             return part != null && part.GetComponent<XdeRigidBody>() != null;
