@@ -1,4 +1,7 @@
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
 using RalmeTor.Core;
 using RalmeTor.Studio;
 using UnityEngine;
@@ -55,6 +58,40 @@ namespace Tests.Studio
             WebserviceManager.DeleteAllWsDuplicates();
             Assert.Equal(new[] { source.transform }, line.transform.Cast<Transform>());
             Assert.Equal(2, WebserviceManager.GetPartWSDuplicateNumCopies(source.transform));
+        }
+    
+        [Fact]
+        public void A_command_is_sent_as_a_get_on_the_webservice_and_reports_the_answer()
+        {
+            var socket = new TcpListener(IPAddress.Loopback, 0);
+            socket.Start();
+            int port = ((IPEndPoint)socket.LocalEndpoint).Port;
+            socket.Stop();
+            var listener = new HttpListener();
+            listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+            listener.Start();
+            try
+            {
+                var manager = new GameObject("webservice").AddComponent<WebserviceManager>();
+                manager.webservice = manager.gameObject.AddComponent<XdeWebService>();
+                manager.webservice.url = $"http://127.0.0.1:{port}";
+                string asked = null;
+                var server = Task.Run(() =>
+                {
+                    for (int i = 0; i < 2; i++)
+                    {
+                        var context = listener.GetContext();
+                        asked = asked ?? context.Request.Url.PathAndQuery;
+                        context.Response.StatusCode = context.Request.Url.AbsolutePath == "/start" ? 200 : 404;
+                        context.Response.Close();
+                    }
+                });
+                Assert.True(manager.SendHttpGetAsync("/start?line=2").Result);
+                Assert.Equal("/start?line=2", asked);
+                Assert.False(manager.SendHttpGetAsync("/unknown").Result);
+                server.Wait(5000);
+            }
+            finally { listener.Close(); }
         }
     }
 }

@@ -1,5 +1,8 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Threading.Tasks;
 using UnityEngine;
 using RalmeTor.Core;
 using RalmeTor.Core.Collision.Monitoring;
@@ -15,10 +18,35 @@ namespace RalmeTor.Studio
     /// the gripper and the conveyor, a weldable joint for positions, assembly and part sources, a
     /// unit joint for the trigger. Adding fails where that is missing or a link of the kind is
     /// already there; removing tells whether there was one. A part source is copied at the start
-    /// of a run and its copies deleted at its end.
+    /// of a run and its copies deleted at its end. The scene's manager also keeps the commands
+    /// that the user sends to the webservice.
     /// </summary>
-    public static class WebserviceManager
+    public class WebserviceManager : MonoBehaviour
     {
+        public XdeWebService webservice;
+        public List<string> wsCommands = new List<string>();
+
+        /// <summary>Sends the command as a GET on the webservice's url; true when it answers with success.</summary>
+        public async Task<bool> SendHttpGetAsync(string command)
+        {
+            XdeWebService l_webservice = webservice != null ? webservice : FindObjectOfType<XdeWebService>();
+            if (l_webservice == null || string.IsNullOrEmpty(l_webservice.url)) return false;
+            try
+            {
+                var l_request = (HttpWebRequest)WebRequest.Create(l_webservice.url + command);
+                l_request.Method = "GET";
+                using (var l_response = (HttpWebResponse)await l_request.GetResponseAsync())
+                {
+                    return (int)l_response.StatusCode >= 200 && (int)l_response.StatusCode < 300;
+                }
+            }
+            catch (Exception l_exception) when (l_exception is WebException || l_exception is UriFormatException || l_exception is NotSupportedException)
+            {
+                Debug.LogWarning("Webservice command " + command + " failed: " + l_exception.Message);
+                return false;
+            }
+        }
+
         public static bool IsPartValid<T>(Transform target, out T result) where T : Component
         {
             result = target != null ? target.GetComponent<T>() : null;
@@ -41,7 +69,7 @@ namespace RalmeTor.Studio
         static bool Remove<T>(Transform target) where T : Component
         {
             if (!IsPartValid(target, out T component)) return false;
-            Object.DestroyImmediate(component);
+            DestroyImmediate(component);
             return true;
         }
 
@@ -271,7 +299,7 @@ namespace RalmeTor.Studio
         public static bool RemoveWSRaycastPublisherFromTarget(Transform target, bool destroyObject)
         {
             if (!IsPartValid<XdeWSRaycastPublisher>(target)) return false;
-            if (destroyObject) Object.DestroyImmediate(target.gameObject);
+            if (destroyObject) DestroyImmediate(target.gameObject);
             else Remove<XdeWSRaycastPublisher>(target);
             return true;
         }
@@ -349,13 +377,13 @@ namespace RalmeTor.Studio
 
         public static void CreateAllWsDuplicates()
         {
-            foreach (var source in Object.FindObjectsOfType<XdeWSTargetDuplicate>().ToArray())
+            foreach (var source in FindObjectsOfType<XdeWSTargetDuplicate>().ToArray())
                 source.CreateDuplicates();
         }
 
         public static void DeleteAllWsDuplicates()
         {
-            foreach (var source in Object.FindObjectsOfType<XdeWSTargetDuplicate>())
+            foreach (var source in FindObjectsOfType<XdeWSTargetDuplicate>())
                 source.DeleteDuplicates();
         }
         #endregion
