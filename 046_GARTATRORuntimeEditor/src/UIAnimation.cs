@@ -168,5 +168,24 @@ namespace GARTATRO.RuntimeEditor
         {
             ((LayoutElement)p_target).flexibleWidth = p_value;
         }
+
+        /// <summary>Turns the transform about its Z axis to the value, in degrees.</summary>
+        public static void RotateZ(object p_target, float p_value, float p_t, bool p_completed)
+        {
+            Transform transform = (Transform)p_target;
+            Vector3 angles = transform.localEulerAngles;
+            transform.localEulerAngles = new Vector3(angles.x, angles.y, p_value);
+        }
+
+        public static void ChangePosition(object p_target, Vector2 p_value, float p_t, bool p_completed)
+        {
+            ((RectTransform)p_target).anchoredPosition = p_value;
+        }
+
+        public static void ChangeYSize(object p_target, float p_value, float p_t, bool p_completed)
+        {
+            RectTransform rect = (RectTransform)p_target;
+            rect.sizeDelta = new Vector2(rect.sizeDelta.x, p_value);
+        }
     }
 }

@@ -125,6 +125,7 @@ namespace Battlehub.RTCommon
         void RaiseDrag(PointerEventData eventData);
         void RaiseDrop(PointerEventData pointerEventData);
         void Reset();
+        void SetCursor(Utils.KnownCursor cursor);
     }
 
     /// <summary>A drag in progress between BeginDrag and Drop.</summary>
@@ -150,7 +151,11 @@ namespace Battlehub.RTCommon
             Drop?.Invoke(data);
             Reset();
         }
-        public void Reset() { InProgress = false; Source = null; DragObjects = null; }
+        public void Reset() { InProgress = false; Source = null; DragObjects = null; ResetCursor(); }
+        /// <summary>The cursor the drag shows (where the items may or may not be dropped).</summary>
+        public Utils.KnownCursor Cursor { get; private set; }
+        public void SetCursor(Utils.KnownCursor cursor) { Cursor = cursor; }
+        public void ResetCursor() { Cursor = Utils.KnownCursor.Default; }
     }
 
     public enum RuntimeWindowType
@@ -158,6 +163,17 @@ namespace Battlehub.RTCommon
         None, Game, Scene, Hierarchy, Project, ProjectTree, ProjectFolder, Inspector, Console, Animation, SceneView = Scene,
         ImportFile, OpenProject, SelectAssetLibrary, ToolsPanel, SaveScene, About, SaveFile, OpenFile, SelectColor, SelectObject, Custom
     }
+
+    public enum RPType { Standard, URP, HDRP }
+
+    /// <summary>The render pipeline in use: the stand-in renders nothing, with the standard pipeline.</summary>
+    public static class RenderPipelineInfo
+    {
+        public static RPType Type => RPType.Standard;
+    }
+
+    /// <summary>The layer a window's editor graphics are drawn on (standard pipeline only).</summary>
+    public class RTEGraphicsLayer : MonoBehaviour { }
 
     public interface IUIRaycaster
     {
@@ -173,12 +189,14 @@ namespace Battlehub.RTCommon
         Transform Root { get; }
         bool IsInputFieldFocused { get; }
         void ActivateWindow(RuntimeWindow window);
+        RuntimeWindow GetWindow(RuntimeWindowType windowType);
     }
 
     /// <summary>The editor root: input, selection, drag and drop and the registered windows.</summary>
     public class RTEBase : MonoBehaviour, IRTE
     {
         protected readonly HashSet<GameObject> m_windows = new HashSet<GameObject>();
+        readonly List<RuntimeWindow> m_windowList = new List<RuntimeWindow>();
         protected int m_zAxis;
         protected InputField m_currentInputField;
         protected TMPro.TMP_InputField m_currentInputFieldTMP;
@@ -207,19 +225,31 @@ namespace Battlehub.RTCommon
             m_currentInputFieldTMP = selected != null ? selected.GetComponent<TMPro.TMP_InputField>() : null;
         }
 
-        public virtual void RegisterWindow(RuntimeWindow window) { m_windows.Add(window.gameObject); }
-        public virtual void UnregisterWindow(RuntimeWindow window) { m_windows.Remove(window.gameObject); }
+        public virtual void RegisterWindow(RuntimeWindow window) { m_windows.Add(window.gameObject); m_windowList.Add(window); }
+        public virtual void UnregisterWindow(RuntimeWindow window) { m_windows.Remove(window.gameObject); m_windowList.Remove(window); }
+
+        /// <summary>The first registered window of that type, null when there is none.</summary>
+        public virtual RuntimeWindow GetWindow(RuntimeWindowType windowType)
+        {
+            return m_windowList.FirstOrDefault(w => w != null && w.WindowType == windowType);
+        }
 
         public virtual void ActivateWindow(RuntimeWindow window)
         {
             if (m_activeWindow == window) return;
+            RuntimeWindow previous = m_activeWindow;
             m_activeWindow = window;
+            if (previous != null) previous.RaiseDeactivated();
+            if (window != null) window.RaiseActivated();
             ActiveWindowChanged?.Invoke(window);
         }
     }
 
-    /// <summary>A window of the editor; it registers itself with the editor root.</summary>
-    public class RuntimeWindow : MonoBehaviour
+    /// <summary>
+    /// A window of the editor; it registers itself with the editor root, which tells it when it is activated
+    /// and deactivated. Subclasses override the *Override hooks and OnEnable/OnDisable.
+    /// </summary>
+    public class RuntimeWindow : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler
     {
         [SerializeField] protected RuntimeWindowType m_windowType = RuntimeWindowType.Custom;
         [SerializeField] protected Camera m_camera;
@@ -234,8 +264,26 @@ namespace Battlehub.RTCommon
         {
             Editor = IOC.Resolve<IRTE>();
             (Editor as RTEBase)?.RegisterWindow(this);
+            AwakeOverride();
         }
-        protected virtual void OnDestroy() { (Editor as RTEBase)?.UnregisterWindow(this); }
+        protected virtual void AwakeOverride() { }
+        protected virtual void OnEnable() { }
+        protected virtual void OnDisable() { }
+        protected virtual void OnDestroy()
+        {
+            if (Editor != null && Editor.ActiveWindow == this) Editor.ActivateWindow(null);
+            (Editor as RTEBase)?.UnregisterWindow(this);
+            OnDestroyOverride();
+        }
+        protected virtual void OnDestroyOverride() { }
+        protected virtual void OnActivated() { }
+        protected virtual void OnDeactivated() { }
+        protected virtual void OnPointerEnterOverride(PointerEventData eventData) { }
+        protected virtual void OnPointerExitOverride(PointerEventData eventData) { }
+        internal void RaiseActivated() { OnActivated(); }
+        internal void RaiseDeactivated() { OnDeactivated(); }
+        void IPointerEnterHandler.OnPointerEnter(PointerEventData eventData) { OnPointerEnterOverride(eventData); }
+        void IPointerExitHandler.OnPointerExit(PointerEventData eventData) { OnPointerExitOverride(eventData); }
     }
 
     /// <summary>A camera that renders into a render texture shown by a RawImage.</summary>

@@ -90,4 +90,7 @@ namespace Battlehub.Utils
             return ((MethodCallExpression)expression.Body).Method;
         }
     }
+
+    /// <summary>The cursors the editor knows, such as the one of a drag that can't be dropped here.</summary>
+    public enum KnownCursor { Default, InvalidDrag }
 }
