@@ -5,7 +5,6 @@ using Interact.UI;
 using GARTATRO.RuntimeEditor;
 using GARTATRO.String;
 using GARTATRO.XRSuite.UI;
-using GARTATRO.XRSuite.UI.ColorPicker;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

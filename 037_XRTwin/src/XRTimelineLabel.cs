@@ -3,7 +3,6 @@ using System.Linq;
 using Battlehub.RTCommon;
 using GARTATRO.RuntimeEditor;
 using GARTATRO.XRSuite.UI;
-using GARTATRO.XRSuite.UI.Core;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -3,7 +3,6 @@ using System.IO;
 using GARTATRO.RuntimeEditor;
 using GARTATRO.String;
 using GARTATRO.XRSuite.Launcher;
-using GARTATRO.XRSuite.Tools.Screenshot;
 using GARTATRO.XRSuite.UI;
 using TMPro;
 using UnityEngine;

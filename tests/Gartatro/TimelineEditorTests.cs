@@ -138,5 +138,41 @@ namespace Tests.Gartatro
             Assert.False(m_dopesheet.Clip.HasKeyframe(0, 10) || m_dopesheet.Clip.HasKeyframe(0, 30));
             Assert.Empty(m_intervals.m_timelineLabel.LabelDictionary);
         }
+
+        [Fact]
+        public void IntervalRulesOfTheKeyAndIntervalManagers()
+        {
+            Material material = new Material((Shader)null);
+
+            // A second pair over the same frames adds no interval and raises no add event.
+            LSKey first = AddAt(10, m_addInterval);
+            LSKey second = AddAt(30, m_addInterval);
+            List<LSInterval> added = new List<LSInterval>();
+            m_intervals.m_intervalAddEvent.AddListener(added.Add);
+            m_intervals.AddInterval(new LSKey(0, 10, 0, null, material), new LSKey(0, 30, 0, null, material), "BLEU", null, material);
+            Assert.Single(m_intervals.Intervals);
+            Assert.Empty(added);
+
+            // A key on a cell that holds a keyframe updates that keyframe's value and adds no key.
+            LSKey activity = AddAt(20, m_addKey);
+            int keys = m_keys.Keys.Count;
+            m_keys.AddKey(new LSKey(1, 20, 5f, null, material));
+            Assert.Equal(keys, m_keys.Keys.Count);
+            Assert.Equal(5f, m_dopesheet.Clip.GetSelectedKeyframe(1, 20).Value);
+
+            // On a contiguous track each key chains to its neighbours, and removing a middle key
+            // bridges them with one interval.
+            m_intervals.RefreshList(first);
+            m_keys.RemoveKey(activity);
+            Assert.Empty(m_intervals.Intervals);
+            m_control.m_timeline.GetVisibleTrack(0).m_contiguous.Value = true;
+            LSKey a = AddAt(10, m_addInterval), b = AddAt(30, m_addInterval), c = AddAt(50, m_addInterval);
+            Assert.Equal(new[] { "10-30", "30-50" }, m_intervals.Intervals.Select(i => i.KeyStart.Frame + "-" + i.KeyEnd.Frame));
+            m_intervals.RefreshContiguousList(b);
+            LSInterval bridge = Assert.Single(m_intervals.Intervals);
+            Assert.Same(a, bridge.KeyStart);
+            Assert.Same(c, bridge.KeyEnd);
+            Assert.DoesNotContain(b, m_keys.Keys);
+        }
     }
 }

@@ -2,7 +2,6 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using GARTATRO.RuntimeEditor;
-using GARTATRO.XRSuite.Core.Diagnostic;
 using UnityEngine;
 using RalmeTor.Studio;
 using XRTwin.AppLogic.Scene;

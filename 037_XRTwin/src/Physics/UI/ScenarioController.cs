@@ -1,5 +1,4 @@
 using GARTATRO.RuntimeEditor;
-using GARTATRO.XRSuite.DesignSystem.Runtime;
 using System.Linq;
 using System.Threading.Tasks;
 using UnityEngine;

@@ -1,0 +1,88 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using GARTATRO.Tools.Recorder;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace Tests.Gartatro
+{
+    /// <summary>
+    /// The record/replay tool (033): a RecorderManager with one RecorderCommonData records a moving object's
+    /// transform to a .rec file in the working folder, then replays the file onto the object.
+    /// </summary>
+    public class RecorderTests : IDisposable
+    {
+        private readonly string m_folder = Path.Combine(Path.GetTempPath(), "recorder-" + Guid.NewGuid().ToString("N"));
+        private readonly string m_previousFolder = Environment.CurrentDirectory;
+
+        public RecorderTests()
+        {
+            Directory.CreateDirectory(m_folder);
+            Environment.CurrentDirectory = m_folder;
+        }
+
+        public void Dispose()
+        {
+            foreach (GameObject go in Object.FindObjectsOfType<GameObject>(true).Where(g => g.transform.parent == null))
+                Object.DestroyImmediate(go);
+            Environment.CurrentDirectory = m_previousFolder;
+            Directory.Delete(m_folder, true);
+        }
+
+        private static void Set(object p_target, string p_field, object p_value)
+        {
+            p_target.GetType().GetField(p_field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(p_target, p_value);
+        }
+
+        [Fact]
+        public void TransformsRecordedToARecFileAreReplayed()
+        {
+            GameObject target = new GameObject("Target");
+            GameObject host = new GameObject("Recorder");
+            host.SetActive(false);
+            RecorderCommonData data = host.AddComponent<RecorderCommonData>();
+            data.RecData = new CRecorder { gameObject = target };
+            RecorderManager recorder = host.AddComponent<RecorderManager>();
+            Set(recorder, "m_dataToRecord", new RecorderData[] { data });
+            host.SetActive(true);
+            PlayerLoop.Step();
+
+            recorder.StartRecord();
+            for (int i = 1; i <= 10; i++)
+            {
+                target.transform.position = new Vector3(i, 2 * i, 0);
+                PlayerLoop.Step();
+            }
+            recorder.StopRecord();
+
+            string file = Path.Combine(m_folder, "1.rec");
+            string header = null;
+            for (int wait = 0; wait < 100 && (header == null || !header.Contains("Length")); wait++)
+            {
+                Thread.Sleep(20);
+                header = File.ReadLines(file).First();
+            }
+            string[] lines = File.ReadAllLines(file);
+            Assert.StartsWith("Save Change Only=False|Length=" + (lines.Length - 1), header);
+            Assert.Equal(10, lines.Length - 1);
+            Assert.Contains("0=Pos:", lines[1]);
+
+            // The new file is the last of the list: going back from the first one loops to it.
+            target.transform.position = new Vector3(-5, -5, -5);
+            recorder.PreviousFile();
+            recorder.StartPlay();
+            Assert.True(recorder.IsPlaying);
+            for (int frame = 0; frame < 300 && recorder.IsPlaying; frame++)
+            {
+                PlayerLoop.Step();
+                Thread.Sleep(1);
+            }
+            Assert.False(recorder.IsPlaying);
+            Assert.Equal(new Vector3(10, 20, 0), target.transform.position);
+        }
+    }
+}
