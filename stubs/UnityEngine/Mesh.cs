@@ -3,7 +3,7 @@
 // an index buffer in unmanaged memory, laid out by VertexAttributeDescriptors, that ApplyAndDisposeWritableMeshData
 // turns into the mesh's vertices, normals, tangents, colours, UVs, indices and submeshes. The read-only mesh data
 // (AcquireReadOnlyMeshData) is the same view filled from a mesh, in the layout its mesh data gave it, else in Unity's
-// default one (every attribute it holds, as floats in stream 0).
+// default one (every attribute it holds, as floats in stream 0); GetVertexBuffer copies one of its streams.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -198,6 +198,21 @@ namespace UnityEngine
             var array = new MeshDataArray(meshes.Length);
             for (int i = 0; i < meshes.Length; i++) meshes[i].Fill(array[i]);
             return array;
+        }
+
+        /// <summary>The vertex streams of the layout: one more than the last stream an attribute uses.</summary>
+        public int vertexBufferCount { get { var l = Layout(); return l.Length == 0 ? 0 : l.Max(a => a.stream) + 1; } }
+        /// <summary>A copy of vertex stream index: every vertex's attributes of that stream, laid out as the read-only mesh data.</summary>
+        public GraphicsBuffer GetVertexBuffer(int index)
+        {
+            var data = AcquireReadOnlyMeshData(this);
+            try
+            {
+                var buffer = new GraphicsBuffer(GraphicsBuffer.Target.Vertex, vertexCount, data[0].GetVertexBufferStride(index));
+                buffer.SetData(data[0].GetVertexData<byte>(index).ToArray());
+                return buffer;
+            }
+            finally { data.Dispose(); }
         }
 
         VertexAttributeDescriptor[] Layout()

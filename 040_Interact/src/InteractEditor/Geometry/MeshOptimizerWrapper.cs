@@ -233,7 +233,7 @@ namespace InteractEditor.Geometry
 
                 return (int)MeshOptimizerNative.Simplify(p_newIndices,
                                                          p_indices, p_indices.Length,
-                                                         skinnedVerticesPtr, p_vertices.Length, structSize,
+                                                         skinnedVerticesPtr, p_vertices.Length / 3, structSize,
                                                          targetIndexCount,
                                                          p_targetError,
                                                          p_options, lockedVerticesPtr);
