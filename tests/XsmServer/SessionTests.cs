@@ -234,6 +234,17 @@ namespace Tests.XsmServer
             }
         }
 
+        /// <summary>A client disposed with its sends under way: the transport's threads end, the process lives.</summary>
+        [Fact]
+        public void ClientDisposedWhileSendingEndsQuietly()
+        {
+            var c = new Client(standIn.Url, "primary").Connected();
+            for (int i = 0; i < 4; i++) c.Xde.SEND_SCENEAsync(new byte[1 << 20]);
+            c.Dispose();
+            Pump.Until(() => !c.Xsm.ConnectedToTransport);
+            System.Threading.Thread.Sleep(200);
+        }
+
         [Fact]
         public void WrongTicketIsRefused()
         {

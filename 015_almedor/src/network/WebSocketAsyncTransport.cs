@@ -200,7 +200,9 @@ namespace network
 								if(timing_enabled)
 								watch.Restart();
 							
-								await ws.SendAsync(seg, item.type, true, CancellationToken.None);
+								// Stop or a lost connection aborts the socket; the receive thread reports it.
+								try { await ws.SendAsync(seg, item.type, true, CancellationToken.None); }
+								catch(Exception) { break; }
 								// String items come from outside the pool; ReleaseSendBuffer keeps
 								// them only if they are large enough.
 								ReleaseSendBuffer(item.data);
