@@ -13,8 +13,6 @@ namespace RalmeTor.Studio
     /// </summary>
     public class SceneLoader : SceneSerializer
     {
-        public string scenePath = "";
-
         Coroutine saving;
 
         public bool IsOperating => saving != null;

@@ -47,6 +47,8 @@ namespace RalmeTor.Studio
         public event SavingEndedHandler SavingEnded;
 
         public GameObject sceneObjects;
+        /// <summary>The file read or written.</summary>
+        public string scenePath = "";
         public List<PluginSerializer> pluginSerializers = new List<PluginSerializer>();
         /// <summary>The metadata of the file last read, written with the next file.</summary>
         public MetadataSet metadata = new MetadataSet();
