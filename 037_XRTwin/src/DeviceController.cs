@@ -306,6 +306,9 @@ public class DeviceController : MonoBehaviour, ICommandHandler
         return true;
     }
 
+    /// <summary>The configuration of the slot's Virtuose; the default one when it has none.</summary>
+    public VirtuoseController.VirtuoseConfig GetVirtuoseConfig(int p_index) => GetHandler(p_index)?.m_virtuoseConfig ?? default;
+
     public void SaveVirtuoseConfigurationFile(int p_index, VirtuoseController.VirtuoseConfig p_config, string p_path)
     {
         m_virtuoseController.SaveVirtuoseConfigurationFile(p_index, p_config, p_path);
