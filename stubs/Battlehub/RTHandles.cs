@@ -1,5 +1,7 @@
-// Stand-in for Battlehub's runtime editor, namespace Battlehub.RTHandles: the handles settings component. No drawing.
+// Stand-in for Battlehub's runtime editor, namespace Battlehub.RTHandles: the handles settings component and the
+// transform handles (their targets and drop event). No drawing.
 using UnityEngine;
+using UnityEngine.Events;
 
 namespace Battlehub.RTHandles
 {
@@ -20,4 +22,17 @@ namespace Battlehub.RTHandles
         public bool IsSceneGizmoEnabled { get; set; } = true;
         public bool IsGridVisible { get; set; } = true;
     }
+
+    public class BaseHandleUnityEvent : UnityEvent<BaseHandle> { }
+
+    /// <summary>A transform handle: the objects it moves, and Drop, raised when a drag on it ends.</summary>
+    public abstract class BaseHandle : MonoBehaviour
+    {
+        public BaseHandleUnityEvent Drop = new BaseHandleUnityEvent();
+        public Transform[] Targets { get; set; } = new Transform[0];
+    }
+
+    public class PositionHandle : BaseHandle { }
+    public class RotationHandle : BaseHandle { }
+    public class ScaleHandle : BaseHandle { }
 }
