@@ -1,5 +1,6 @@
 // Stand-in for Battlehub's runtime editor, namespace Battlehub.Utils: value animations (from, to, duration,
-// easing) run by whoever steps them, the read-only inspector attribute, strong member names.
+// easing) run by whoever steps them, the read-only inspector attribute, strong member names, the cursor set on
+// behalf of an owner.
 using System;
 using System.Linq.Expressions;
 using System.Reflection;
@@ -67,6 +68,34 @@ namespace Battlehub.Utils
         public Vector3AnimationInfo(Vector3 from, Vector3 to, float duration, Func<float, float> easingFunction, AnimationCallback<object, Vector3> callback, object target = null)
             : base(from, to, duration, easingFunction, callback, target) { }
         protected override Vector3 Lerp(Vector3 from, Vector3 to, float t) { return Vector3.Lerp(from, to, t); }
+    }
+
+    public class Vector2AnimationInfo : AnimationInfo<object, Vector2>
+    {
+        public Vector2AnimationInfo(Vector2 from, Vector2 to, float duration, Func<float, float> easingFunction, AnimationCallback<object, Vector2> callback, object target = null)
+            : base(from, to, duration, easingFunction, callback, target) { }
+        protected override Vector2 Lerp(Vector2 from, Vector2 to, float t) { return Vector2.Lerp(from, to, t); }
+    }
+
+    /// <summary>The cursor, set on behalf of an owner: only the owner that set it last resets it.</summary>
+    public class CursorHelper
+    {
+        object m_owner;
+
+        public void SetCursor(object owner, Texture2D texture) { SetCursor(owner, texture, Vector2.zero, CursorMode.Auto); }
+
+        public void SetCursor(object owner, Texture2D texture, Vector2 hotspot, CursorMode mode = CursorMode.Auto)
+        {
+            m_owner = owner;
+            Cursor.SetCursor(texture, hotspot, mode);
+        }
+
+        public void ResetCursor(object owner)
+        {
+            if (m_owner != owner) return;
+            m_owner = null;
+            Cursor.SetCursor(null, Vector2.zero, CursorMode.Auto);
+        }
     }
 
     /// <summary>Shows a serialized field as read-only in the inspector.</summary>
