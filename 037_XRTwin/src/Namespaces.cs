@@ -1,7 +1,8 @@
 // Namespaces that files import and whose types are gone from the tree or stand elsewhere: the inspector
 // libraries and XRManager (XRTwin.Data.*), EntityGizmoDrawer (its gizmos are XRTwin.Gizmo and GizmoController), the
 // robot, rigid body and point cloud entities, PointCloudType, the alias of PointCloudComponent, the application
-// states, the ergonomics, web-service trigger, joint, snapping, settings, cursor, timeline, launcher and Virtuose files.
+// states, the ergonomics, web-service trigger, joint, snapping, settings, cursor, timeline, launcher, Virtuose and
+// scenario inspector files.
 namespace XRTwin.Data.Video { }
 namespace XRTwin.Data.Publisher { }
 namespace XRTwin.Data.Subscriber { }
@@ -26,3 +27,4 @@ namespace Replays { }
 namespace XRTwin.AppLogic.Events { }
 namespace xde_types.studio.reports { }
 namespace VirtuoseOutput { }
+namespace XRTwin.UI.Inspector.PropertyEditors { }
