@@ -3,9 +3,9 @@ using XRTwin.Data;
 namespace XRTwin
 {
     /// <summary>
-    /// An assembly step that shows or plays a media entity (image, video, sound): how long it is
-    /// watched, whether it hides once complete, and the entity, found again on load by the
-    /// instance id of its scene part.
+    /// An assembly step that shows a media entity of the scene (audio, image, video) for a while.
+    /// ScenePart is the instance id of the media's object, which a loaded scene maps to the new
+    /// object through the serializer's table.
     /// </summary>
     public interface IAsbMedia
     {
@@ -13,7 +13,6 @@ namespace XRTwin
         bool HideWhenCompete { get; set; }
         SceneEntity SceneEntity { get; }
         int ScenePart { get; set; }
-
         void Init(XRApplication p_application, SceneEntity p_sceneEntity);
         void Disable();
         void SetAtInitialState();
