@@ -1,6 +1,5 @@
 using GARTATRO.RuntimeEditor;
 using GARTATRO.Utility;
-using LS.XRTwin.Common;
 using System;
 using System.Collections.Generic;
 using System.Linq;
