@@ -6,7 +6,6 @@ using UnityEngine;
 using UnityEngine.Assertions;
 using RalmeTor.Core;
 using RalmeTor.Studio;
-using xde_types.studio.reports;
 
 namespace XRTwin
 {

@@ -1,4 +1,3 @@
-using GARTATRO.Utility.Unity;
 using UnityEngine;
 
 namespace XRTwin

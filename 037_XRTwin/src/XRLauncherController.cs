@@ -25,7 +25,6 @@ using System.Runtime.Serialization.Json;
 
 using Version = System.Version;
 using XRTwin.AppLogic.Scene;
-using Replays;
 
 namespace XRTwin
 {

@@ -4,7 +4,6 @@ using System;
 using UnityEngine;
 using xde.unity;
 using cysario.unity;
-using XdeCore.Geometry.Mesh;
 using RalmeTor.Assembly;
 
 #endregion

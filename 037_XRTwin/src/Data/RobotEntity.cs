@@ -5,8 +5,6 @@ using XRTwin.Graphics;
 using RalmeTor.Assembly;
 using UnityEngine;
 using xde;
-using XdeCore;
-using XdeCore.Command;
 using xde.unity;
 using RalmeTor.Command;
 

@@ -6,7 +6,6 @@ using UnityEngine;
 using RalmeTor.Core;
 using RalmeTor.Core.Collision;
 using RalmeTor.Core.Collision.Monitoring;
-using RalmeTor.Core.Environment.Modifiers;
 using RalmeTor.Studio;
 
 namespace XRTwin.Settings

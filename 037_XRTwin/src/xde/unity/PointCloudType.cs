@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.Rendering;
 using XRTwin.Network;
-using xde.network.data;
 
 namespace xde.unity
 {

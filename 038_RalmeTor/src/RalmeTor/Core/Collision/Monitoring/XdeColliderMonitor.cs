@@ -34,6 +34,10 @@ namespace RalmeTor.Core.Collision.Monitoring
         public MonitoringType monitoring = MonitoringType.Contacts;
         public XdeCollisionGroupsMonitor monitor;
         public List<XdeRigidBody> bodies = new List<XdeRigidBody>();
+        /// <summary>When not empty, only these bodies count as colliders of the monitored ones.</summary>
+        public List<XdeRigidBody> otherBodies = new List<XdeRigidBody>();
+        /// <summary>Draws the contacts or interferences found from the start.</summary>
+        public bool displayAtStart;
 
         protected List<XdeBodyColliders> bodyColliders = new List<XdeBodyColliders>();
         public List<XdeBodyColliders> BodyColliders { get { return bodyColliders; } }
@@ -46,6 +50,15 @@ namespace RalmeTor.Core.Collision.Monitoring
                 CreateContactMonitors();
             else
                 CreateInterferenceMonitors();
+            if (displayAtStart && monitoring == MonitoringType.Contacts && GetComponent<XdeContactsDisplay>() == null)
+                gameObject.AddComponent<XdeContactsDisplay>();
+            else if (displayAtStart && monitoring == MonitoringType.Interferences && GetComponent<XdeInterferencesDisplay>() == null)
+                gameObject.AddComponent<XdeInterferencesDisplay>();
+        }
+
+        bool Counts(XdeBody other)
+        {
+            return otherBodies.Count == 0 || otherBodies.Contains(other as XdeRigidBody);
         }
 
         public virtual void CreateContactMonitors()
@@ -72,7 +85,7 @@ namespace RalmeTor.Core.Collision.Monitoring
                             points.Add(new XdeBodyColliderData { contactPoint = cp.a_i, normal = cp.n_i, force = cp.n_force });
                     data.collidersData[other] = points;
                 };
-                m.OnBodyCollisionStart += other => data.colliders.Add(other);
+                m.OnBodyCollisionStart += other => { if (Counts(other)) data.colliders.Add(other); };
                 m.OnBodyCollisionEnd += other => { data.colliders.Remove(other); data.collidersData.Remove(other); };
             }
         }
@@ -90,7 +103,7 @@ namespace RalmeTor.Core.Collision.Monitoring
                 m.mode = XdeInterferencesMonitor.MonitorMode.Body;
                 m.bodyA = body;
                 m.monitor = monitor;
-                m.OnBodyInterferenceStart += other => { data.colliders.Add(other); data.collidersData[other] = new List<XdeBodyColliderData>(); };
+                m.OnBodyInterferenceStart += other => { if (!Counts(other)) return; data.colliders.Add(other); data.collidersData[other] = new List<XdeBodyColliderData>(); };
                 m.OnBodyInterferenceEnd += other => { data.colliders.Remove(other); data.collidersData.Remove(other); };
             }
         }
