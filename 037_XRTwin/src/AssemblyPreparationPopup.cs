@@ -486,16 +486,16 @@ namespace XRTwin
                         OnSoundLoaded(m_soundPath);
                     break;
                 case 2: // Activate
-                    m_scenarioManager.CreateManagementStep(XdeAsbActionStep.XdeAsbActionType.Activate, scenario);
+                    m_scenarioManager.CreateManagementStep(XdeAsbActionStep.XdeAsbActionType.ACTIVATE, scenario);
                     break;
                 case 3: // Break
-                    m_scenarioManager.CreateManagementStep(XdeAsbActionStep.XdeAsbActionType.Break, scenario);
+                    m_scenarioManager.CreateManagementStep(XdeAsbActionStep.XdeAsbActionType.RESET_ALL, scenario);
                     break;
                 case 4: // Desactivate
-                    m_scenarioManager.CreateManagementStep(XdeAsbActionStep.XdeAsbActionType.Desactivate, scenario);
+                    m_scenarioManager.CreateManagementStep(XdeAsbActionStep.XdeAsbActionType.DEACTIVATE, scenario);
                     break;
                 case 5: // Validate step
-                    m_scenarioManager.CreateManagementStep(XdeAsbActionStep.XdeAsbActionType.ValidateStep, scenario);
+                    m_scenarioManager.CreateManagementStep(XdeAsbActionStep.XdeAsbActionType.RESET, scenario);
                     break;
             }
             RefreshScenarioPanel();

@@ -215,7 +215,7 @@ namespace XRTwin.Physics.UI
                 }
                 else
                 {
-                    Debug.LogWarning($"Media entity with instance ID : {media.ScenePart} of {nameof(MediaStep)} not found in XRScene.");
+                    Debug.LogWarning($"Media entity with instance ID : {media.ScenePart} of {nameof(IAsbMedia)} not found in XRScene.");
                 }
             }
             // Init placing actions

@@ -19,10 +19,9 @@ namespace RalmeTor.Studio
         public override Dictionary<Type, IComponentSerializer> Serializers => new Dictionary<Type, IComponentSerializer>()
         {
             { typeof(EnvironmentSingleton), new EnvironmentSingletonSerializer() },
-            { typeof(CameraOpenGLGenerator), new CameraOpenGLGeneratorSerializer() },
+            { typeof(CameraOpenGLGenerator), new SerializerV7.CameraPopupGenerationSerializer() },
             { typeof(XdeManipulatorComplement), new XdeManipulatorComplementSerializer() },
             { typeof(XdeSteamVrVelocityManipulator), new XdeSteamVrVelocityManipulatorSerializer() },
-            { typeof(XdeAsbTrajectoryReader), new XdeAsbTrajectoryReaderSerializer() },
         };
 
         public override Dictionary<Type, IComponentSerializer> GlobalRecorders => new Dictionary<Type, IComponentSerializer>()
@@ -32,7 +31,6 @@ namespace RalmeTor.Studio
 
         public override Dictionary<Type, IComponentSerializer> FrameRecorders => new Dictionary<Type, IComponentSerializer>()
         {
-            { typeof(ZedRecorder), new ZedRecorderRecorder() },
         };
 
         /// <summary>
