@@ -1,3 +1,4 @@
+using Battlehub.UIControls;
 using GARTATRO.RuntimeEditor;
 using UnityEngine;
 using UnityEngine.Rendering;

@@ -180,12 +180,30 @@ namespace Battlehub.RTCommon
         void Raycast(List<RaycastResult> results);
     }
 
+    public enum RuntimeTool { None, Move, Rotate, Scale, View, Rect, Custom }
+
+    /// <summary>The editor's current transform tool, and the tool (such as a box selection) that holds the pointer.</summary>
+    public class RuntimeTools
+    {
+        RuntimeTool m_current = RuntimeTool.Move;
+        public event Action ToolChanged;
+        public RuntimeTool Current
+        {
+            get => m_current;
+            set { if (m_current == value) return; m_current = value; ToolChanged?.Invoke(); }
+        }
+        public UnityEngine.Object ActiveTool { get; set; }
+    }
+
     public interface IRTE
     {
         IInput Input { get; }
         IRuntimeSelection Selection { get; }
         IDragDrop DragDrop { get; }
         RuntimeWindow ActiveWindow { get; }
+        event Action<RuntimeWindow> ActiveWindowChanged;
+        RuntimeTools Tools { get; }
+        Utils.CursorHelper CursorHelper { get; }
         Transform Root { get; }
         bool IsInputFieldFocused { get; }
         void ActivateWindow(RuntimeWindow window);
@@ -208,6 +226,8 @@ namespace Battlehub.RTCommon
         public virtual IRuntimeSelection Selection { get; protected set; } = new RuntimeSelection();
         public virtual IDragDrop DragDrop { get; protected set; } = new DragDrop();
         public virtual RuntimeWindow ActiveWindow => m_activeWindow;
+        public virtual RuntimeTools Tools { get; } = new RuntimeTools();
+        public virtual Utils.CursorHelper CursorHelper { get; } = new Utils.CursorHelper();
         public virtual Transform Root => transform;
         public virtual bool IsInputFieldFocused => (m_currentInputField != null && m_currentInputField.isFocused) || (m_currentInputFieldTMP != null && m_currentInputFieldTMP.isFocused);
 
@@ -259,6 +279,8 @@ namespace Battlehub.RTCommon
         public virtual Camera Camera { get => m_camera; set => m_camera = value; }
         public bool ActivateOnAnyKey { get => m_activateOnAnyKey; set => m_activateOnAnyKey = value; }
         public bool IsActiveWindow => Editor != null && Editor.ActiveWindow == this;
+        /// <summary>True between the pointer entering the window and leaving it.</summary>
+        public virtual bool IsPointerOver { get; protected set; }
 
         protected virtual void Awake()
         {
@@ -282,8 +304,8 @@ namespace Battlehub.RTCommon
         protected virtual void OnPointerExitOverride(PointerEventData eventData) { }
         internal void RaiseActivated() { OnActivated(); }
         internal void RaiseDeactivated() { OnDeactivated(); }
-        void IPointerEnterHandler.OnPointerEnter(PointerEventData eventData) { OnPointerEnterOverride(eventData); }
-        void IPointerExitHandler.OnPointerExit(PointerEventData eventData) { OnPointerExitOverride(eventData); }
+        void IPointerEnterHandler.OnPointerEnter(PointerEventData eventData) { IsPointerOver = true; OnPointerEnterOverride(eventData); }
+        void IPointerExitHandler.OnPointerExit(PointerEventData eventData) { IsPointerOver = false; OnPointerExitOverride(eventData); }
     }
 
     /// <summary>A camera that renders into a render texture shown by a RawImage.</summary>

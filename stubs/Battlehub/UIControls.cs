@@ -163,7 +163,8 @@ namespace Battlehub.UIControls
     public class ContentSizeEmitter : MonoBehaviour
     {
         public event Action<ContentSizeEmitter> ContentSizeChanged;
-        void OnRectTransformDimensionsChange() { ContentSizeChanged?.Invoke(this); }
+        public event Action<RectTransform> DimensionsChanged;
+        void OnRectTransformDimensionsChange() { ContentSizeChanged?.Invoke(this); DimensionsChanged?.Invoke(transform as RectTransform); }
     }
 
     /// <summary>Keeps its RectTransform at the size of the emitter's.</summary>

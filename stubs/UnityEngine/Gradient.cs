@@ -33,6 +33,10 @@ namespace UnityEngine
 
         public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys) { this.colorKeys = colorKeys; this.alphaKeys = alphaKeys; }
 
+        /// <summary>Two gradients are equal when their mode and keys are.</summary>
+        public override bool Equals(object o) { return o is Gradient g && g.mode == mode && g.m_colorKeys.SequenceEqual(m_colorKeys) && g.m_alphaKeys.SequenceEqual(m_alphaKeys); }
+        public override int GetHashCode() { return mode.GetHashCode() ^ m_colorKeys.Length ^ (m_alphaKeys.Length << 8); }
+
         public Color Evaluate(float time)
         {
             Color c = Sample(m_colorKeys.Select(k => (k.time, k.color)).ToArray(), time, Color.white);

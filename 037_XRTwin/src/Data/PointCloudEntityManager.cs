@@ -146,7 +146,7 @@ namespace XRTwin.Data
             // The file path and RGB appearance are set before Initialize and LoadFile, and the
             // material is refreshed only after loading.
             l_pclTree.filePath = p_path;
-            l_pclAppearance.appearance = Appearance.rgb;
+            l_pclAppearance.colors = Colors.RGB;
             l_pclTree.Initialize();
             l_pclTree.LoadFile();
             l_pclAppearance.UpdateMaterial();

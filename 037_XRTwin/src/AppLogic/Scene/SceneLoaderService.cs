@@ -309,7 +309,7 @@ namespace XRTwin.AppLogic.Scene
                 m_application.IconLibrary.FetchDialog("warning").icon,
                 "Continue",
                 "",
-                "User was not found. A default one has been created."
+                "User was not found. A default one has been created.", ""
             );
 
             // Unsubscribe so the handler runs once for this dialog.
