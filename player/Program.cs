@@ -1,0 +1,229 @@
+// The start of the application outside Unity: builds the main scene in code (Scene.cs fills what the scene file
+// would), runs the Unity stand-in's frame loop until the application quits, and hands each line typed on
+// standard input to the application as the menu command it names, through the application's own routing
+// (OnValidateCommand, then OnExecuteCommand, as a menu item does). Two lines play the user's mouse where the
+// launcher has no command: "select <n|name>" clicks a project of the launcher's grid, "projects" lists them.
+// The application's log (Debug) goes to the console.
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using Battlehub.RTCommon;
+using GARTATRO.RuntimeEditor;
+using GARTATRO.XRSuite.Launcher;
+using GARTATRO.XRSuite.UI;
+using LicenseManager;
+using LicenseManager.View;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.Events;
+using UnityEngine.InputSystem.UI;
+using UnityEngine.SceneManagement;
+using XRTwin;
+using Zenject;
+
+namespace XRTwinPlayer
+{
+    static class Program
+    {
+        static XRApplication s_application;
+
+        [STAThread]
+        static int Main(string[] p_args)
+        {
+            Scene.Verbose = p_args.Contains("--verbose");
+            PlayerLoop.Paced = true;
+            PlayerLoop.AddScene("Main", BuildMain);
+            SceneManager.LoadScene("Main");
+
+            var lines = new BlockingCollection<string>();
+            var reader = new Thread(() =>
+            {
+                string line;
+                while ((line = Console.ReadLine()) != null) lines.Add(line);
+                lines.CompleteAdding();
+            }) { IsBackground = true };
+            reader.Start();
+
+            int idleFrames = 0;
+            while (!PlayerLoop.HasQuit)
+            {
+                // one line at a time, the frames between them letting the command's work go on
+                if (idleFrames <= 0 && lines.TryTake(out string line))
+                {
+                    Command(line.Trim());
+                    idleFrames = 30;
+                }
+                else if (idleFrames <= 0 && lines.IsCompleted)
+                {
+                    Application.Quit();
+                }
+                PlayerLoop.Step();
+                idleFrames--;
+            }
+            return 0;
+        }
+
+        static void Command(string p_line)
+        {
+            if (p_line.Length == 0) return;
+            Debug.Log("> " + p_line);
+            string[] words = p_line.Split(new[] { ' ' }, 2);
+            switch (words[0])
+            {
+                case "select": Select(words.Length > 1 ? words[1] : ""); return;
+                case "projects": Projects(); return;
+            }
+            var args = new MenuItemValidationArgs(p_line, false);
+            s_application.OnValidateCommand(args);
+            if (!args.IsValid)
+            {
+                Debug.Log("[player] " + p_line + ": not available now");
+                return;
+            }
+            s_application.OnExecuteCommand(p_line);
+        }
+
+        static IList<LauncherItemData> GridItems(out LauncherGridController p_grid)
+        {
+            p_grid = UnityEngine.Object.FindObjectOfType<LauncherGridController>();
+            return p_grid?.Model?.Data?.ToList() ?? new List<LauncherItemData>();
+        }
+
+        static void Projects()
+        {
+            IList<LauncherItemData> items = GridItems(out LauncherGridController grid);
+            if (grid == null) { Debug.Log("[player] the launcher is not showing"); return; }
+            for (int i = 0; i < items.Count; i++)
+                Debug.Log("[player] " + (i + 1) + ". " + items[i].Name + (items[i] == grid.SelectedItemData ? "  (selected)" : ""));
+            if (items.Count == 0) Debug.Log("[player] no project");
+        }
+
+        static void Select(string p_which)
+        {
+            IList<LauncherItemData> items = GridItems(out LauncherGridController grid);
+            LauncherItemData item = int.TryParse(p_which, out int n) && n >= 1 && n <= items.Count ? items[n - 1]
+                : items.FirstOrDefault(p_item => p_item.Name == p_which);
+            if (item == null) { Debug.Log("[player] no project " + p_which); return; }
+            grid.SelectItem(item);
+        }
+
+        /// <summary>The main scene, as the scene file holds it.</summary>
+        static void BuildMain()
+        {
+            // --- assets
+            var validator = Scene.Asset<XRTwinLicenseValidator>();
+            Scene.Set(validator, "m_title", "XR Twin");
+            Scene.Set(validator, "m_remainingDays", 30);
+
+            s_application = Scene.Asset<XRApplication>();
+            Scene.Set(s_application, "m_isUndoActivated", true);
+            Scene.Set(s_application, "m_undoLimitSize", 50);
+            Scene.Set(s_application, "m_debugModeKeyCode", new List<KeyCode> { KeyCode.LeftControl, KeyCode.LeftShift, KeyCode.F12 });
+
+            var project = Scene.Asset<XRTwinProjectManager>();
+            Scene.Set(project, "m_archiveExtension", "xrtwin");
+            Scene.Set(project, "m_sceneExtension", "xrscene");
+            Scene.Set(project, "m_replayExtension", "xrreplay");
+            Scene.Set(project, "m_screenshotsFolder", "screenshots");
+            Scene.Set(project, "m_assetsFolder", "assets");
+            Scene.Set(project, "m_replayFolder", "replays");
+
+            // --- the SceneContext with the RalmeTor installer
+            GameObject context = Scene.Root("SceneContext");
+            Scene.Add<SceneContext>(context).Installers.Add(Scene.Add<RalmeTor.Core.Installer>(context));
+
+            GameObject events = Scene.Root("EventSystem");
+            Scene.Add<EventSystem>(events);
+            Scene.Add<InputSystemUIInputModule>(events);
+
+            // the licence checker starts the licence service of the application's validator
+            GameObject licence = Scene.Root("License");
+            Scene.Set(Scene.Add<LicenseChecker>(licence), "m_licenses", new LicenseValidator[] { validator });
+
+            // --- the main window and the editor services that ApplicationDeps registers in IOC
+            GameObject window = Scene.Root("MainWindow");
+            MainWindow mainWindow = Scene.Add<MainWindow>(window);
+            Scene.Add<RTEBase>(window);
+            Scene.Add<GARTATRO.RuntimeEditor.ContextMenu>(window);
+            Scene.Add<ApplicationDeps>(window);
+            Scene.Set(s_application, "m_windowDatas", WindowLibrary());
+
+            // --- the application's controllers
+            GameObject app = Scene.Root("Application");
+            Scene.Add<ApplicationController>(app);
+            Scene.Add<ApplicationStartServers>(app);
+
+            Scene.Wire();
+            Scene.Enable(context, events, licence, window, app);
+        }
+
+        /// <summary>
+        /// The window library: the launcher in the zone "L" (LoadLauncher's full-screen layout), the 3D view in the
+        /// default layout.
+        /// </summary>
+        static WindowLibrary WindowLibrary()
+        {
+            var library = Scene.Asset<WindowLibrary>();
+            var layout = Scene.Asset<WindowLayout>();
+            Scene.Set(layout, "m_root", new PersistentLayoutInfo { WindowType = "V", Ratio = 1f, IsOn = true });
+            Scene.Set(library, "m_subwindows", new[]
+            {
+                Window("launcher", "L", Launcher()),
+                Window("3dviewer", "V", Scene.Prefab("3dviewer")),
+            });
+            Scene.Set(library, "m_layouts", new[] { new LibraryItem<WindowLayout> { Name = "default", Item = layout } });
+            return library;
+        }
+
+        static SubWindow Window(string p_name, string p_zone, GameObject p_content)
+        {
+            return new SubWindow { name = p_name, zones = new[] { p_zone }, descriptor = new WindowDescriptor { m_header = p_name, m_contentPrefab = p_content } };
+        }
+
+        /// <summary>The launcher window: its pages (projects, licence) and its action buttons.</summary>
+        static GameObject Launcher()
+        {
+            GameObject launcher = Scene.Prefab("launcher");
+            Scene.Add<TabView>(launcher);
+            Scene.Add<ActionView>(launcher);
+            LauncherController controller = Scene.Add<LauncherController>(launcher);
+
+            GameObject projects = Scene.Prefab("projects");
+            Scene.Add<XRLauncherController>(projects);
+            GameObject license = Scene.Prefab("license");
+            Scene.Add<LicensePage>(license);
+            Type pageType = typeof(LauncherController).GetNestedType("LauncherPage", System.Reflection.BindingFlags.NonPublic);
+            Type actionType = typeof(LauncherController).GetNestedType("LauncherAction", System.Reflection.BindingFlags.NonPublic);
+            Scene.Set(controller, "m_pages", List(pageType,
+                Struct(pageType, ("name", "Projects"), ("prefab", projects.GetComponent<TabViewPage>()), ("defaultPage", true)),
+                Struct(pageType, ("name", "License"), ("prefab", license.GetComponent<TabViewPage>()), ("defaultPage", false))));
+            Scene.Set(controller, "m_actions", List(actionType,
+                Struct(actionType, ("name", "New project"), ("action", Command("newproject")), ("requireLicense", true)),
+                Struct(actionType, ("name", "Import"), ("action", Command("import")), ("requireLicense", false))));
+            return launcher;
+        }
+
+        static UnityEvent Command(string p_command)
+        {
+            var e = new UnityEvent();
+            e.AddListener(() => s_application.OnExecuteCommand(p_command));
+            return e;
+        }
+
+        static System.Collections.IList List(Type p_type, params object[] p_items)
+        {
+            var list = (System.Collections.IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(p_type));
+            foreach (object item in p_items) list.Add(item);
+            return list;
+        }
+
+        static object Struct(Type p_type, params (string, object)[] p_fields)
+        {
+            object value = Activator.CreateInstance(p_type);
+            foreach ((string field, object v) in p_fields) p_type.GetField(field).SetValue(value, v);
+            return value;
+        }
+    }
+}
