@@ -1,4 +1,5 @@
 using UnityEngine;
+using XRTwin.Network;
 
 namespace XRTwin
 {
@@ -8,8 +9,8 @@ namespace XRTwin
     [CreateAssetMenu(fileName = "UIPalette", menuName = "XRTwin/UI Palette")]
     public class UIPalette : ScriptableObject
     {
-        [SerializeField] private Color[] m_colors = new Color[0];
+        [SerializeField] private ColorInfo[] m_colors = new ColorInfo[0];
 
-        public Color[] Colors => m_colors;
+        public ColorInfo[] Colors => m_colors;
     }
 }

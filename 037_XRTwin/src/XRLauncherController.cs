@@ -660,7 +660,7 @@ namespace XRTwin
             {
                 string l_imageName = Path.GetFileName(l_form.FileName);
                 var sourceImagePath = Path.GetFullPath(l_form.FileName);
-                string l_newThumbnailPath = Path.Join(m_projectManager.CurrentProject.ScreenshotsPath, l_imageName);
+                string l_newThumbnailPath = Path.Combine(m_projectManager.CurrentProject.ScreenshotsPath, l_imageName);
 
                 if (!sourceImagePath.Equals(l_newThumbnailPath))
                 {
@@ -830,7 +830,7 @@ namespace XRTwin
                 Author = p_project.Metadata.Author,
                 Tags = p_project.Metadata.Tags,
                 Description = p_project.Metadata.Description,
-                PreviewImagePath = Path.Join(p_project.ScreenshotsPath, p_project.Metadata.PreviewImage),
+                PreviewImagePath = Path.Combine(p_project.ScreenshotsPath, p_project.Metadata.PreviewImage),
                 CreationDate = File.GetCreationTime(p_project.ScenePath),
                 ModifyDate = File.GetLastWriteTime(p_project.ScenePath),
                 OpeningDate = p_project.Metadata.OpeningDate,

@@ -382,12 +382,12 @@ namespace XRTwin
         {
             // Unlike the other helpers, this joins onto the given string directly, so it expects a
             // project path rather than a guid.
-            return Path.Join(p_project, m_screenshotsFolder, THUMBNAIL_FILE_NAME);
+            return Path.Combine(p_project, m_screenshotsFolder, THUMBNAIL_FILE_NAME);
         }
 
         private string GetScreenshotsPath(string p_project)
         {
-            return Path.Join(GetProjectPath(p_project), m_screenshotsFolder);
+            return Path.Combine(GetProjectPath(p_project), m_screenshotsFolder);
         }
         #endregion
 

@@ -45,3 +45,15 @@ namespace System
         public static implicit operator Index(int value) { return new Index(value); }
     }
 }
+
+namespace System.Text.RegularExpressions
+{
+    public static class NetStandardRegexExtensions
+    {
+        // MatchCollection is an IEnumerable<Match> in .NET Standard 2.1
+        public static Match FirstOrDefault(this MatchCollection matches)
+        {
+            return matches.Count > 0 ? matches[0] : null;
+        }
+    }
+}

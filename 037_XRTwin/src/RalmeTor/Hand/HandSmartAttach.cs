@@ -92,7 +92,7 @@ namespace RalmeTor.Hand {
             if (!CheckPermission()) {
                 return;
             }
-            if (xdeScene.SimulationState != SIMULATION_STATE.RUNNING)
+            if (xdeScene.SimulationState != SIMULATION_STATE.ACTIVE)
                 return;
 
             if (detachWhenOutOfField) {

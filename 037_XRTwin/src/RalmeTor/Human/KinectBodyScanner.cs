@@ -242,7 +242,7 @@ namespace RalmeTor.Human {
                 // This will update all the parameters for montage, shadow, active and support agents
                 await humanoid.GenerateSubComponentsAsync(false, true);
                 humanoid.UpdateMeshMaterial();
-            } else if (xdeScene.SimulationState == Core.SIMULATION_STATE.RUNNING) {
+            } else if (xdeScene.SimulationState == Core.SIMULATION_STATE.ACTIVE) {
                 await humanoid.UpdateMorphologyAsync();
                 humanoid.UpdateMeshMaterial();
             } else {

@@ -296,7 +296,7 @@ namespace RalmeTor.Studio
         /// </summary>
         public async Task<bool> SwitchPlayerTypeAsync(int playerId, int templateId)
         {
-            if (xdeScene.SimulationState != SIMULATION_STATE.RUNNING) return await Task.FromResult(false);
+            if (xdeScene.SimulationState != SIMULATION_STATE.ACTIVE) return await Task.FromResult(false);
             if (!PlayerIsValid(playerId)) return await Task.FromResult(false);
             if (PlayerIsCreated(playerId) && CheckPlayerMorpho(playerId) && templateId == players[playerId].templateId) return await Task.FromResult(false);
             if (!PlayerIsCreated(playerId) && templateId == -1) return await Task.FromResult(false);
