@@ -200,12 +200,12 @@ namespace XRTwinPlayer
                 Struct(pageType, ("name", "Projects"), ("prefab", projects.GetComponent<TabViewPage>()), ("defaultPage", true)),
                 Struct(pageType, ("name", "License"), ("prefab", license.GetComponent<TabViewPage>()), ("defaultPage", false))));
             Scene.Set(controller, "m_actions", List(actionType,
-                Struct(actionType, ("name", "New project"), ("action", Command("newproject")), ("requireLicense", true)),
-                Struct(actionType, ("name", "Import"), ("action", Command("import")), ("requireLicense", false))));
+                Struct(actionType, ("name", "New project"), ("action", CommandEvent("newproject")), ("requireLicense", true)),
+                Struct(actionType, ("name", "Import"), ("action", CommandEvent("import")), ("requireLicense", false))));
             return launcher;
         }
 
-        static UnityEvent Command(string p_command)
+        static UnityEvent CommandEvent(string p_command)
         {
             var e = new UnityEvent();
             e.AddListener(() => s_application.OnExecuteCommand(p_command));
