@@ -243,7 +243,7 @@ namespace XRTwin
             
             // Children keep their world pose by taking the same change of basis on their local
             // position and rotation.
-            foreach (var child in selectedEntity.Children)
+            foreach (SceneEntity child in selectedEntity.Children)
             {
                 child.ScenePart.transform.localPosition = worldToPivot.MultiplyPoint3x4(child.ScenePart.transform.localPosition); 
                 child.ScenePart.transform.localRotation = (Quaternion) (worldToPivot.rotation * child.ScenePart.transform.localRotation);

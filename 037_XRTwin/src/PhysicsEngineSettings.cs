@@ -228,9 +228,9 @@ namespace XRTwin
 
 		public void CheckEngine()
 		{
-            // Restitution is off with the TRIDENT solver and simplified with every other one; run
-            // again after each engine change.
-            m_xdeScene.contactMode = (m_xdeScene.engine == xde_types.core.collision_solver.TRIDENT) ? xde_types.core.contact_restitution_mode.MODE_OFF : xde_types.core.contact_restitution_mode.MODE_SIMPLIFIED;
+            // Non-smooth restitution with the LMD solver and penalty with every other one (as
+            // XdeScene.SetDefaultParameters pairs them); run again after each engine change.
+            m_xdeScene.contactMode = (m_xdeScene.engine == xde_types.core.collision_solver.LMD) ? xde_types.core.contact_restitution_mode.NON_SMOOTH : xde_types.core.contact_restitution_mode.PENALTY;
         }
 
 		public void RemoveCompositePersistenceFolder()

@@ -123,7 +123,7 @@ namespace XRTwin
 			m_calibFile.text = calibTool.calibFile;
 
 			m_modePanel.SetActive(ApplicationManager.CurrentMode==ApplicationManager.ApplicationMode.PREPARATION);
-			m_calibPointsPanel.SetActive(calibTool.mode==XdeCalibrationTool.CalibrationMode.POINTS);
+			m_calibPointsPanel.SetActive(calibTool.mode==XdeCalibrationTool.CalibrationMode.THREE_POINTS);
 			m_calibFramePanel.SetActive(calibTool.mode==XdeCalibrationTool.CalibrationMode.FRAME);
 			m_calibPointsPrepaPanel.SetActive(ApplicationManager.CurrentMode==ApplicationManager.ApplicationMode.PREPARATION);
 			m_calibPointsSimuPanel.SetActive(ApplicationManager.CurrentMode==ApplicationManager.ApplicationMode.SIMULATION);

@@ -36,6 +36,7 @@ using XdeNetwork;
 using xde_types.human;
 using UnityEngine.InputSystem;
 using PlayerInfo = XRTwin.Data.UserBehaviour.PlayerInfo;
+using MenuController = Interact.Immersion.VRMenu.MenuController;
 
 namespace XRTwin
 {
@@ -593,7 +594,7 @@ namespace XRTwin
         {
             // Nothing is built until the XDE scene is READY. Callers get null and must not assume
             // a scene part exists.
-            if (m_xdeScene.SimulationState != SIMULATION_STATE.READY || p_entity == null)
+            if (m_xdeScene.SimulationState != SIMULATION_STATE.STOPPED || p_entity == null)
             {
                 return null;
             }
@@ -1127,7 +1128,7 @@ namespace XRTwin
 
             XdeMorphologicalParameters l_xdeMorphologicalParameters =
                 p_playerGo.GetComponentInChildren<XdeMorphologicalParameters>();
-            l_xdeMorphologicalParameters.generatorMode = morpho_parameters_generator.from_mass_and_stature;
+            l_xdeMorphologicalParameters.generatorMode = morpho_parameters_generator.basic;
             l_xdeMorphologicalParameters.stature = p_height;
             l_xdeMorphologicalParameters.mass = p_mass;
             // An empty client id makes the update apply locally without a peer filter.
@@ -1156,7 +1157,7 @@ namespace XRTwin
                 // rescale below still runs.
                 if (PeersMonitor == null || PeersMonitor.serverList.Length != 0)
                 {
-                    if (m_xdeScene.SimulationState == SIMULATION_STATE.READY)
+                    if (m_xdeScene.SimulationState == SIMULATION_STATE.STOPPED)
                     {
                         // The master generates the full sub-components and may clean up after
                         // itself. Other peers only generate the client-side parts.

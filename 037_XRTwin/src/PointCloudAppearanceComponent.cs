@@ -148,7 +148,7 @@ namespace XRTwin
                         ? m_mixedGradient
                         : m_pcAppearanceHandler.Gradient.Equals(new Gradient())
                             ? m_defaultGradient
-                            : m_pcAppearanceHandler.Gradient);
+                            : m_pcAppearanceHandler.Gradient, false);
             // A new picker is created on each open and subscribed here. Both the live-preview
             // handler and the commit handler write to every selected cloud.
             picker.CurrentGradientChanged += OnCurrentGradientChanged;

@@ -26,7 +26,7 @@ namespace XRTwin {
         /// <summary>
         /// Create a Gizmo based on a shape
         /// </summary>
-        public static Gizmo GetGizmoFromShape(Shape p_shape, Transform p_parent, bool p_withNormal, bool p_invert = false) {
+        public static Gizmo GetGizmoFromShape(Shape p_shape, Transform p_parent, bool p_withNormal = true, bool p_invert = false) {
             Gizmo gizmo = null;
             var type = p_withNormal ? Gizmo.GizmoTypes.gizmoWithNormal : Gizmo.GizmoTypes.gizmoWithoutNormal;
             switch (p_shape.type) {

@@ -185,7 +185,7 @@ public class SimulationProgressDisplay
 
         // The error state is checked after the load ends, so the failure step is the last reported
         // step.
-        if ((m_scene.SimulationState == SIMULATION_STATE.SIMULATION_LOAD_ERROR))
+        if ((m_scene.SimulationState == SIMULATION_STATE.FAILED))
         {
             m_failed = true;
             m_failureStep = m_lastStep;
@@ -202,7 +202,7 @@ public class SimulationProgressDisplay
         // No null check here, unlike the start handler, so the end event needs a dialog that was
         // already created.
         m_progressDialog.CloseDialog();
-        if (m_scene.SimulationState == SIMULATION_STATE.SIMULATION_LOAD_ERROR)
+        if (m_scene.SimulationState == SIMULATION_STATE.FAILED)
         {
             m_failed = true;
             m_failureStep = m_lastStep;

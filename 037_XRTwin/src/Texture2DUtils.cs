@@ -94,7 +94,7 @@ namespace XRTwin
         private static Texture2D RenderMaterial(ref Material p_material, Vector2Int p_resolution)
         {
             RenderTexture l_rt = RenderTexture.GetTemporary(p_resolution.x, p_resolution.y);
-            Graphics.Blit(null, l_rt, p_material);
+            UnityEngine.Graphics.Blit(null, l_rt, p_material);
 
             var l_returnTexture = new Texture2D(p_resolution.x, p_resolution.y, TextureFormat.RGBA32, true)
             {

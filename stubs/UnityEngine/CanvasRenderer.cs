@@ -4,6 +4,7 @@ namespace UnityEngine
     public sealed class CanvasRenderer : Component
     {
         private float m_Alpha = 1f;
+        public bool cull { get; set; }
         public void SetAlpha(float alpha) { m_Alpha = alpha; }
         public float GetAlpha() { return m_Alpha; }
     }

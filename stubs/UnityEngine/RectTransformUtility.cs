@@ -16,5 +16,19 @@ namespace UnityEngine
             }
             return screenPoint.x >= xMin && screenPoint.x <= xMax && screenPoint.y >= yMin && screenPoint.y <= yMax;
         }
+
+        public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint)
+        {
+            Vector3 p = cam != null ? cam.WorldToScreenPoint(worldPoint) : worldPoint;
+            return new Vector2(p.x, p.y);
+        }
+
+        /// <summary>The screen point in the rectangle's local plane (the screen space is the world space without a camera).</summary>
+        public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector2 localPoint)
+        {
+            Vector3 local = rect.InverseTransformPoint(new Vector3(screenPoint.x, screenPoint.y, rect.position.z));
+            localPoint = new Vector2(local.x, local.y);
+            return true;
+        }
     }
 }

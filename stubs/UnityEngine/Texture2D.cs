@@ -29,6 +29,14 @@ namespace UnityEngine
         Color32[] m_Pixels;
         internal Color32[] pixels32 => m_Pixels ?? (m_Pixels = new Color32[width * height]);
         public Color GetPixel(int x, int y) { return pixels32.Length == 0 ? Color.clear : (Color)pixels32[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)]; }
+        public Color[] GetPixels() { return System.Array.ConvertAll(pixels32, c => (Color)c); }
+        public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
+        {
+            var block = new Color[blockWidth * blockHeight];
+            for (int j = 0; j < blockHeight; j++)
+                for (int i = 0; i < blockWidth; i++) block[j * blockWidth + i] = GetPixel(x + i, y + j);
+            return block;
+        }
         public void SetPixels(Color[] colors) { m_Pixels = System.Array.ConvertAll(colors, c => (Color32)c); }
 
         /// <summary> Copies the active render target, which the stand-in renders blank (opaque black). </summary>

@@ -4,12 +4,13 @@ using UnityEngine.EventSystems;
 
 namespace GARTATRO.RuntimeEditor
 {
-    /// <summary>Tells the pointer entering, leaving and clicking the object it sits on.</summary>
-    public class SelectableListener : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler, IPointerClickHandler
+    /// <summary>Tells the pointer entering, leaving, pressing and clicking the object it sits on.</summary>
+    public class SelectableListener : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler, IPointerClickHandler, IPointerDownHandler
     {
         public event Action<PointerEventData> PointerEntered;
         public event Action<PointerEventData> PointerExited;
         public event Action<PointerEventData> Clicked;
+        public event Action<PointerEventData> PointerDown;
 
         public void OnPointerEnter(PointerEventData p_eventData)
         {
@@ -24,6 +25,11 @@ namespace GARTATRO.RuntimeEditor
         public void OnPointerClick(PointerEventData p_eventData)
         {
             Clicked?.Invoke(p_eventData);
+        }
+
+        public void OnPointerDown(PointerEventData p_eventData)
+        {
+            PointerDown?.Invoke(p_eventData);
         }
     }
 }

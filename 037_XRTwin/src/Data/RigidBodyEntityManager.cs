@@ -16,12 +16,19 @@ namespace XRTwin.Data
         public Func<GameObject, SceneEntity> GetEntityFromGameobject { get; set; }
         public Action<SceneEntity> UncombineEntity;
         public Action<SceneEntity> MoveOrigin;
+        /// <summary>Physicalizes the parts; set by the physics controller through Init.</summary>
+        public KinematicsManager KinematicsManager { get; private set; }
 
         public event Action<Color[]> PastColors;
         public event Action JointTypeChanged;
 
         public RigidBodyEntityManager(string p_iconName, XRModelConfiguration p_xrModelConfiguration) : base(p_iconName, p_xrModelConfiguration, 500)
         {
+        }
+
+        public void Init(KinematicsManager p_kinematicsManager)
+        {
+            KinematicsManager = p_kinematicsManager;
         }
 
         public override bool CanManageScenePart(GameObject p_scenePart)

@@ -71,6 +71,7 @@ namespace UnityEngine
     {
         private static int s_Id;
         public static int hotControl { get; set; }
+        public static string systemCopyBuffer { get; set; } = "";
         public static int GetControlID(FocusType focus) { return ++s_Id; }
         public static int GetControlID(int hint, FocusType focus) { return ++s_Id; }
         public static int GetControlID(FocusType focus, Rect position) { return ++s_Id; }

@@ -27,6 +27,9 @@ namespace TMPro
         public virtual float preferredWidth => text.Length * fontSize * 0.5f;
         public virtual float preferredHeight => fontSize * 1.2f;
         public void ForceMeshUpdate() { }
+        public bool autoSizeTextContainer { get; set; }
+        /// <summary>The bounds of the laid-out text, from its preferred size.</summary>
+        public Bounds textBounds => new Bounds(Vector3.zero, new Vector3(preferredWidth, preferredHeight, 0f));
     }
 
     public class TextMeshProUGUI : TMP_Text { }

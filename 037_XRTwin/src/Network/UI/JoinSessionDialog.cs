@@ -80,7 +80,7 @@ namespace XRTwin.Network.UI
 			m_joinButton.onClick.AddListener(OnJoinSessionClicked);
 			m_cancelButton.onClick.AddListener(() =>
 			{
-				m_parent.Close(isToggleValue: true, applyAction: true);
+				m_parent.Close(true);
 			});
 		}
 
@@ -158,7 +158,7 @@ namespace XRTwin.Network.UI
 		public void OnConnectionSucceeded()
 		{
 			m_spinnerAnimation.Stop();
-			m_parent.Close(isToggleValue: true, applyAction: true);
+			m_parent.Close(true);
 		}
 
 		private void OnJoinSessionClicked()

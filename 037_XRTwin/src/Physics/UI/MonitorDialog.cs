@@ -164,8 +164,8 @@ namespace XRTwin.Physics.UI
                 // OnSetControllerMode casts the index straight back to the enum.
                 m_controllerMode.value = (int) l_mode;
                 // position_and_velocity shows both the position and velocity panels.
-                m_controllerPositionPanel.SetActive(l_mode == xde_types.core.coupling_mode.position || l_mode == xde_types.core.coupling_mode.position_and_velocity);
-                m_controllerVelocityPanel.SetActive(l_mode == xde_types.core.coupling_mode.velocity || l_mode == xde_types.core.coupling_mode.position_and_velocity);
+                m_controllerPositionPanel.SetActive(l_mode == xde_types.core.coupling_mode.POSITION || l_mode == xde_types.core.coupling_mode.POSITION_VELOCITY);
+                m_controllerVelocityPanel.SetActive(l_mode == xde_types.core.coupling_mode.VELOCITY || l_mode == xde_types.core.coupling_mode.POSITION_VELOCITY);
 
                 m_proportionalGainValue.text = KinematicsManager.GetPartControllerProportionalGain(p_target).ToString(CultureInfo.InvariantCulture.NumberFormat);
                 m_derivedGainValue.text = KinematicsManager.GetPartControllerDerivedGain(p_target).ToString(CultureInfo.InvariantCulture.NumberFormat);
