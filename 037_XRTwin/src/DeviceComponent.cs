@@ -13,7 +13,7 @@ using XRTwin.Data;
 using XRTwin.UI;
 using XRTwin.UI.Inspector;
 using static DeviceController;
-using static ManipulatorComplement;
+using static XRTwin.ManipulatorComplement;
 /// <summary>
 /// Class to manage the player component on the inspector. 
 /// </summary>

@@ -3,13 +3,13 @@ using UnityEngine;
 namespace XRTwin
 {
     /// <summary>
-    /// A list of colours, e.g. the colours given to the users of a network session.
+    /// A list of named colours, e.g. the colours given to the users of a network session.
     /// </summary>
     [CreateAssetMenu(fileName = "UIPalette", menuName = "XRTwin/UI Palette")]
     public class UIPalette : ScriptableObject
     {
-        [SerializeField] private Color[] m_colors = new Color[0];
+        [SerializeField] private Network.ColorInfo[] m_colors = new Network.ColorInfo[0];
 
-        public Color[] Colors => m_colors;
+        public Network.ColorInfo[] Colors => m_colors;
     }
 }

@@ -176,7 +176,7 @@ namespace XRTwin
         /// </summary>
         public async Task SwitchMode(XRApplicationMode p_mode)
         {
-            if (m_xdeScene != null && m_xdeScene.SimulationState == RalmeTor.Core.SIMULATION_STATE.RUNNING)
+            if (m_xdeScene != null && m_xdeScene.SimulationState == RalmeTor.Core.SIMULATION_STATE.ACTIVE)
                 return;
 
             try

@@ -479,7 +479,7 @@ namespace XRTwin.Data
                 var ent = queue.Dequeue();
                 maxId = (ent.Id > maxId) ? ent.Id : maxId;
                 result.Add(ent);
-                foreach (var child in ent.Children)
+                foreach (SceneEntity child in ent.Children)
                 {
                     queue.Enqueue(child);
                 }
@@ -532,7 +532,7 @@ namespace XRTwin.Data
 
             try
             {
-                using (BinaryExplorer explorer = new(p_dataPath, disableSizeCheck: false))
+                using (BinaryExplorer explorer = new(p_dataPath))
                 {
                     dataModelEnd += explorer.DataModelSize;
                     if (explorer.FileSize > dataModelEnd)
@@ -556,7 +556,7 @@ namespace XRTwin.Data
         public static Version ReadVersion(string p_dataPath)
         {
             Version result = null;
-            using (BinaryExplorer explorer = new(p_dataPath, disableSizeCheck: false))
+            using (BinaryExplorer explorer = new(p_dataPath))
             {
                 result = explorer.SceneVersion;
             }

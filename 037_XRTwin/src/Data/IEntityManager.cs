@@ -850,7 +850,7 @@ namespace XRTwin.Data
             }
         }
 
-        protected void NotifyEntityCreation(T p_entity, bool p_shouldBeSelected, bool p_shouldBeAttached)
+        protected void NotifyEntityCreation(T p_entity, bool p_shouldBeSelected = false, bool p_shouldBeAttached = false)
         {
             // The entity is registered in the sparse set at once. Only the event waits for
             // EndOperation, so Entities already lists it while the batch is still open.
@@ -1056,6 +1056,8 @@ namespace XRTwin.Data
         
         // Runtime Editor Events
         Action<SceneEntity> ScenePartProvider { get; set; }
+        Func<Entity, GameObject> ScenePartCreator { get; set; }
+        Action<Entity> ScenePartDestructor { get; set; }
         XRClipboard Clipboard { get; set; }
 
         /// <summary>
@@ -1174,7 +1176,7 @@ namespace XRTwin.Data
     /// <summary>
     /// Interface for internal calls of the <see cref="EntityManager{T}"/> implementation
     /// </summary>
-    public interface IEntityManagerInternal
+    public interface IEntityManagerInternal : IEntityManager
     {
         /// <summary>
         /// <see cref="Func{T}"/> called to create a <see cref="Entity"/>
@@ -1185,7 +1187,7 @@ namespace XRTwin.Data
         /// </summary>
         Action<Entity> ScenePartDestructor { get; set; }
 
-        SceneEntity CreateEntityWithId(List<Behaviour> p_data, int p_id, Entity p_parent);
+        SceneEntity CreateEntityWithId(List<Behaviour> p_data, int p_id, Entity p_parent = null);
     }
     
 

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using UnityEngine;
 using xde.unity;
+using cysario.unity;
 namespace XRTwin.Data
 {
     /// <summary>

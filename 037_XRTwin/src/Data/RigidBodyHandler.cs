@@ -247,7 +247,7 @@ namespace XRTwin.Data
                         // While the simulation runs, the weld state can only be read through the
                         // scene lock. The result lands in m_welded asynchronously, so this getter
                         // may return the previous value.
-                        if (l_scene.SimulationState == SIMULATION_STATE.RUNNING)
+                        if (l_scene.SimulationState == SIMULATION_STATE.ACTIVE)
                         {
                             l_scene.RunWithLock(async () =>
                             {

@@ -7,6 +7,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Video;
 using xde.unity;
+using cysario.unity;
 using RalmeTor.Assembly;
 using RalmeTor.Core;
 using RalmeTor.Studio;
