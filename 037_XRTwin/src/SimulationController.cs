@@ -95,7 +95,7 @@ public class SimulationController : MonoBehaviour
     {
         // Any state but stopped, including loading or a load error, turns the call into a no-op,
         // so a repeated request cannot start the simulation twice.
-        if (m_xdeScene.SimulationState != SIMULATION_STATE.SIMULATION_STOPPED)
+        if (m_xdeScene.SimulationState != SIMULATION_STATE.STOPPED)
         {
             return;
         }

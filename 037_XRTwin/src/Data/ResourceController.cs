@@ -438,7 +438,7 @@ namespace XRTwin.Data
 
                     l_warningDialog.CancelAction = (p_sender, _) =>
                     {
-                        p_sender.Close(closeViaCallback: true, closeWithoutAnimation: true);
+                        p_sender.Close();
                     };
 
                     WarningDialog l_warningDialogComponent = l_warningDialog
@@ -448,7 +448,7 @@ namespace XRTwin.Data
                     // Without the warning content the dialog is closed and nothing is loaded.
                     if (l_warningDialogComponent == null)
                     {
-                        l_warningDialog.Close(closeViaCallback: true, closeWithoutAnimation: true);
+                        l_warningDialog.Close();
                         return;
                     }
 

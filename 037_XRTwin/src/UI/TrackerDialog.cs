@@ -154,7 +154,7 @@ namespace XRTwin.UI
             m_trackerPlayerId.text = TrackerManager.GetTrackerPlayerId(p_target).ToString();
             openvr_device tracker_type = TrackerManager.GetTrackerType(p_target);
             m_trackerType.value = (int)tracker_type;
-            m_trackerSensorId.gameObject.SetActive(tracker_type == openvr_device.VR_TRACKER);
+            m_trackerSensorId.gameObject.SetActive(tracker_type == openvr_device.tracker_id);
             // The sensor id is stored zero-based and shown one-based; stored 0 displays as "1".
             // OnSetTrackerSensorId subtracts 1 back.
             m_trackerSensorId.text = (TrackerManager.GetTrackerSensorId(p_target) + 1).ToString();
