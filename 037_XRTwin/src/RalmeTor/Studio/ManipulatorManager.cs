@@ -635,7 +635,7 @@ namespace RalmeTor.Studio
         /// </summary>
         public bool GetDesiredVelocity(Transform trans, out Twist velocity)
         {
-            if (!IsPartValid<XdeCustomVelocityProvider>(trans, out XdeCustomVelocityProvider provider))
+            if (!IsPartValid<XdeVelocityProvider>(trans, out XdeVelocityProvider provider))
             {
                 // On failure the velocity is a default Twist and the method returns false.
                 velocity = new Twist();
@@ -652,7 +652,7 @@ namespace RalmeTor.Studio
         /// </summary>
         public void SetDesiredVelocity(Transform trans, Twist velocity)
         {
-            if (IsPartValid<XdeCustomVelocityProvider>(trans, out XdeCustomVelocityProvider provider))
+            if (IsPartValid<XdeVelocityProvider>(trans, out XdeVelocityProvider provider))
             {
                 provider.velocity = velocity;
             }
