@@ -51,6 +51,23 @@ namespace GARTATRO.RuntimeEditor
         public bool AutoExpand => m_autoExpand;
         public bool IsFocused { get; private set; }
         public IEnumerable<TreeViewData> Data => m_data;
+        public bool interactable { get; set; } = true;
+        /// <summary>Whether rows may be dragged (off while the hierarchy is locked).</summary>
+        public bool CanDrag { get; set; } = true;
+        /// <summary>The item under the pointer during a drag, and where the dragged items would go.</summary>
+        public object DropTarget { get; set; }
+        public ItemDropAction DropAction { get; set; }
+
+        /// <summary>Scrolls the tree's VirtualizingScrollRect, when it has one, to the item's row.</summary>
+        public void ScrollIntoView(object p_item)
+        {
+            VirtualizingScrollRect scroll = GetComponent<VirtualizingScrollRect>();
+            if (scroll != null && Visible(p_item) >= 0)
+            {
+                scroll.ItemsCount = m_data.Count;
+                scroll.RoundedIndex = Visible(p_item);
+            }
+        }
 
         /// <summary>The root items; setting them collapses the whole tree.</summary>
         public IEnumerable Items

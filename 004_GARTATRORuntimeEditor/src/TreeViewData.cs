@@ -18,7 +18,9 @@ namespace GARTATRO.RuntimeEditor
         public bool IsExpanded { get; set; }
         public bool CanExpand { get; set; }
         public bool IsSelected { get; set; }
-        public int Depth => Parent == null ? 0 : Parent.Depth + 1;
+        /// <summary>The depth under the parents, unless an item sets its own (e.g. flat, without indentation).</summary>
+        public int Depth { get => m_depth ?? (Parent == null ? 0 : Parent.Depth + 1); set => m_depth = value; }
+        private int? m_depth;
 
         public float Indent
         {

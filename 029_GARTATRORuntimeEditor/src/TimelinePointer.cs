@@ -37,10 +37,16 @@ namespace GARTATRO.RuntimeEditor
 
         public bool IsDragInProgress { get; set; }
 
+        /// <summary>The width of one sample's column, and the samples of the record (0: no limit).</summary>
+        public float ColumnWidth { get; set; }
+        public int SampleCount { get; set; }
+
         public int GetSample() => m_sample;
 
+        /// <summary>The sample is held to the record's samples when their count is set.</summary>
         public void SetSample(int p_sample)
         {
+            if (SampleCount > 0) p_sample = Mathf.Clamp(p_sample, 0, SampleCount - 1);
             if (p_sample == m_sample) return;
             m_sample = p_sample;
             SampleChanged?.Invoke(p_sample);

@@ -236,7 +236,7 @@ namespace XRTwin
             // starts in the current file's folder.
             if (p_metadataManager.xmlFile.Length == 0)
             {
-                l_browser.InitialDirectory = Application.dataPath;
+                l_browser.InitialDirectory = UnityEngine.Application.dataPath;
             }
             else
             {

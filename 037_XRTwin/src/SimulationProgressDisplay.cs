@@ -63,7 +63,7 @@ public class SimulationProgressDisplay
             dialog = m_application.WindowManager.CreateDialogWindow(PROGRESS_CMD);
             dialog.HeaderText = "Initialization";
             m_progressDialog = dialog.GetDialogContent<ProgressDialog>().FirstOrDefault();
-            m_progressDialog.Init("Starting physics engine", "Please Wait ...", 1);
+            m_progressDialog.Init("Starting physics engine", "Please Wait ...", 1, 1);
             // Closing by the user or by code clears the flag, so later reports skip a dialog that
             // is gone.
             m_progressDialog.Closed += (DialogContent p_dialog) => { m_isDialogAlive = false;};

@@ -1,4 +1,5 @@
 using Battlehub.RTCommon;
+using static Battlehub.Utils.Strong;
 using GARTATRO.RuntimeEditor;
 using System;
 using System.Linq;

@@ -1,4 +1,5 @@
 using Battlehub.RTCommon;
+using static Battlehub.Utils.Strong;
 using Battlehub.RTEditor;
 using GARTATRO.RuntimeEditor;
 using System.Linq;

@@ -4,6 +4,7 @@ using System.Linq;
 using Battlehub.RTCommon;
 using Battlehub.UIControls.DockPanels;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace GARTATRO.RuntimeEditor
 {
@@ -65,10 +66,28 @@ namespace GARTATRO.RuntimeEditor
             m_layoutController.SetDefaultLayout(this);
         }
 
-        /// <summary>While deferred, the window under the pointer is not activated.</summary>
+        /// <summary>While deferred, the window under the pointer is not activated; ending it lets the windows take pointer rays again.</summary>
         public void DeferUpdate(bool p_value)
         {
             IsUpdateDeferred = p_value;
+            if (!p_value)
+            {
+                SetRaycasts(true);
+            }
+        }
+
+        /// <summary>The windows stop taking pointer rays until the update is no longer deferred.</summary>
+        public void DisableRaycasts()
+        {
+            SetRaycasts(false);
+        }
+
+        private void SetRaycasts(bool p_enabled)
+        {
+            foreach (GraphicRaycaster raycaster in GetComponentsInChildren<GraphicRaycaster>(true))
+            {
+                raycaster.enabled = p_enabled;
+            }
         }
 
         public Transform CreateWindow(string p_windowTypeName, out WindowDescriptor p_descriptor, out GameObject p_content, out bool p_isDialog)

@@ -23,6 +23,9 @@ namespace GARTATRO.RuntimeEditor
         }
 
         public event Action<UIAnimation> AnimationEnded;
+        /// <summary>A track (its index) starts or ends playing.</summary>
+        public event Action<UIAnimation, int> TrackStarted;
+        public event Action<UIAnimation, int> TrackEnded;
 
         private readonly PlayMode m_playMode;
         private readonly RepeatMode m_repeatMode;
@@ -33,6 +36,11 @@ namespace GARTATRO.RuntimeEditor
         private static MonoBehaviour s_runner;
 
         public bool IsRunning { get; private set; }
+
+        /// <summary>Plays the tracks once, one after the other.</summary>
+        public UIAnimation() : this(PlayMode.Forward, RepeatMode.Keep)
+        {
+        }
 
         public UIAnimation(PlayMode p_playMode, RepeatMode p_repeatMode)
         {
@@ -102,11 +110,16 @@ namespace GARTATRO.RuntimeEditor
                     for (int i = 0; i < m_tracks.Count; i++)
                     {
                         m_running.Add(Create(i));
+                        TrackStarted?.Invoke(this, i);
                     }
                     while (m_running.Exists(p_info => p_info != null && p_info.InProgress))
                     {
                         yield return null;
                         m_running.ForEach(p_info => p_info?.Step(Time.deltaTime));
+                    }
+                    for (int i = 0; i < m_tracks.Count; i++)
+                    {
+                        TrackEnded?.Invoke(this, i);
                     }
                 }
                 else
@@ -114,11 +127,13 @@ namespace GARTATRO.RuntimeEditor
                     foreach (int i in Order())
                     {
                         IAnimationInfo info = Create(i);
+                        TrackStarted?.Invoke(this, i);
                         while (info != null && info.InProgress)
                         {
                             yield return null;
                             info.Step(Time.deltaTime);
                         }
+                        TrackEnded?.Invoke(this, i);
                     }
                 }
 

@@ -35,9 +35,15 @@ namespace GARTATRO.RuntimeEditor
 
         public void ApplyTheme()
         {
-            if (m_target != null && m_appearance?.Theme != null)
+            ApplyTheme(m_appearance?.Theme);
+        }
+
+        /// <summary>Shows the theme's colour for the control's state.</summary>
+        public void ApplyTheme(UITheme p_theme)
+        {
+            if (m_target != null && p_theme != null)
             {
-                m_target.color = m_appearance.Theme.GetControlColor(m_controlName).GetColor(m_isInteractable ? State.Normal : State.Disabled);
+                m_target.color = p_theme.GetControlColor(m_controlName).GetColor(m_isInteractable ? State.Normal : State.Disabled);
             }
         }
 

@@ -193,7 +193,10 @@ namespace Battlehub.RTCommon
             set { if (m_current == value) return; m_current = value; ToolChanged?.Invoke(); }
         }
         public UnityEngine.Object ActiveTool { get; set; }
+        public RuntimePivotRotation PivotRotation { get; set; }
     }
+
+    public enum RuntimePivotRotation { Local, Global }
 
     public interface IRTE
     {
@@ -203,6 +206,8 @@ namespace Battlehub.RTCommon
         RuntimeWindow ActiveWindow { get; }
         event Action<RuntimeWindow> ActiveWindowChanged;
         RuntimeTools Tools { get; }
+        IRuntimeObjects Object { get; }
+        bool IsDirty { get; set; }
         Utils.CursorHelper CursorHelper { get; }
         Transform Root { get; }
         bool IsInputFieldFocused { get; }
@@ -227,6 +232,8 @@ namespace Battlehub.RTCommon
         public virtual IDragDrop DragDrop { get; protected set; } = new DragDrop();
         public virtual RuntimeWindow ActiveWindow => m_activeWindow;
         public virtual RuntimeTools Tools { get; } = new RuntimeTools();
+        public virtual IRuntimeObjects Object { get; } = new RuntimeObjects();
+        public virtual bool IsDirty { get; set; }
         public virtual Utils.CursorHelper CursorHelper { get; } = new Utils.CursorHelper();
         public virtual Transform Root => transform;
         public virtual bool IsInputFieldFocused => (m_currentInputField != null && m_currentInputField.isFocused) || (m_currentInputFieldTMP != null && m_currentInputFieldTMP.isFocused);
@@ -358,11 +365,28 @@ namespace Battlehub.RTCommon
         public bool CanCreatePrefab { get; set; } = true;
         public bool AddColliders { get; set; } = true;
         public event Action<ExposeToEditor, Component> ComponentAdded;
+        internal static event Action<ExposeToEditor, Component> AnyComponentAdded;
         public T AddComponent<T>() where T : Component
         {
             T component = gameObject.AddComponent<T>();
             ComponentAdded?.Invoke(this, component);
+            AnyComponentAdded?.Invoke(this, component);
             return component;
+        }
+    }
+
+    public interface IRuntimeObjects
+    {
+        event Action<ExposeToEditor, Component> ComponentAdded;
+    }
+
+    /// <summary>The objects exposed to the editor: tells a component added to any of them.</summary>
+    public class RuntimeObjects : IRuntimeObjects
+    {
+        public event Action<ExposeToEditor, Component> ComponentAdded
+        {
+            add => ExposeToEditor.AnyComponentAdded += value;
+            remove => ExposeToEditor.AnyComponentAdded -= value;
         }
     }
 

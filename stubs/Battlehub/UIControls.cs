@@ -11,6 +11,19 @@ namespace Battlehub.UIControls
 {
     public enum ItemDropAction { None, SetLastChild, SetPrevSibling, SetNextSibling }
 
+    /// <summary>
+    /// A scrolled list of ItemsCount rows shown from RoundedIndex on; nothing is laid out, so all rows fit
+    /// (VisibleItemsCount) unless it is set.
+    /// </summary>
+    public class VirtualizingScrollRect : MonoBehaviour
+    {
+        private int m_index;
+        private int? m_visibleItemsCount;
+        public int ItemsCount { get; set; }
+        public int VisibleItemsCount { get => m_visibleItemsCount ?? ItemsCount; set => m_visibleItemsCount = value; }
+        public int RoundedIndex { get => m_index; set => m_index = Mathf.Clamp(value, 0, Mathf.Max(0, ItemsCount - VisibleItemsCount)); }
+    }
+
     public class ItemArgs : EventArgs
     {
         public object[] Items { get; private set; }

@@ -30,6 +30,12 @@ namespace GARTATRO.XRSuite.Launcher
             OpeningDate = p_creationDate;
         }
 
+        /// <summary>A copy to edit without touching this one.</summary>
+        public LauncherItemData Clone()
+        {
+            return (LauncherItemData)MemberwiseClone();
+        }
+
         /// <summary>The project opened last comes first.</summary>
         public int CompareTo(object p_other)
         {

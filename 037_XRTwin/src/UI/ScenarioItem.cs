@@ -119,12 +119,12 @@ namespace XRTwin.UI
             State state;
             if (p_value)
             {
-                state = State.NORMAL;
+                state = State.Normal;
                 m_controlUi.SetState(true);
             }
             else
             {
-                state = State.DISABLED;
+                state = State.Disabled;
                 m_controlUi.SetState(false);
             }
             

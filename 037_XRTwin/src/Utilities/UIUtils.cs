@@ -9,7 +9,7 @@ namespace XRTwin.Utilities
         /// Refreshes the content fitters on p_transform and its children.
         /// </summary>
         /// <param name="p_transform">The transform to refresh.</param>
-        public static void RefreshContentFitter(RectTransform p_transform)
+        public static void RefreshContentFitter(this RectTransform p_transform)
         {
             // Inactive subtrees are skipped, and so are their children.
             if (p_transform == null || !p_transform.gameObject.activeSelf)

@@ -77,7 +77,7 @@ namespace XRTwin.UI.Inspector
             m_stringEditor.enabled = true;
             m_stringEditor.SetState(true);
             ((Battlehub.RTEditor.PropertyEditor) m_stringEditor).Init(entity,
-                Strong.MemberInfo<Data.SceneEntity, string>(p_entity => p_entity.Name), string.Empty, true,
+                MemberInfo<Data.SceneEntity, string>(p_entity => p_entity.Name), string.Empty, true,
                 null, null, null, null);
 
             m_icon.sprite = GetIcon(m_targets);
