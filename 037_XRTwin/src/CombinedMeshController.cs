@@ -210,7 +210,7 @@ namespace XRTwin
             // anchor group.
             if (m_application.DataModel.Selection.Entities.Contains(p_entity))
             {
-                m_application.DataModel.Selection.RemoveEntities(p_entity);
+                m_application.DataModel.Selection.RemoveEntities(new[] { p_entity });
             }
 
             StartCoroutine(CombineCoroutine(p_entity));
@@ -353,7 +353,7 @@ namespace XRTwin
                 // RemoveEntities will seek the topmost "unselected entity" in the 
                 // selection and reselect it if the operation renders the selection
                 // empty
-                m_application.DataModel.Selection.UpdateSelectionIfNecessary(l_group);
+                m_application.DataModel.Selection.UpdateSelectionIfNecessary(new[] { l_group });
                 SetCombinedConfiguration(l_allEntities);
 
                 // Releases meshes that are no longer referenced after their source parts were
@@ -449,7 +449,7 @@ namespace XRTwin
                 // m_rigidbodyCopy is never null while it runs.
                 m_application.DataModel.Managers.RigidBodies.EntitiesTypeChanged += OnEntityPhysicalized;
                 m_physicsController.PhysicalizeObject(m_rigidbodyCopy.m_partType, l_combinedChild);
-                m_application.DataModel.Managers.RigidBodies.ChangeEntityType(l_combinedChild);
+                m_application.DataModel.Managers.RigidBodies.ChangeEntityType(new[] { l_combinedChild });
                 m_application.DataModel.Managers.RigidBodies.EntitiesTypeChanged -= OnEntityPhysicalized;
                 m_rigidbodyCopy = null;
             }
@@ -474,7 +474,7 @@ namespace XRTwin
 
             // The selection is rebuilt from the restored child after the group is gone.
             m_application.DataModel.Selection.ClearSelection();
-            m_application.DataModel.Selection.UpdateSelectionIfNecessary(l_combinedChild);
+            m_application.DataModel.Selection.UpdateSelectionIfNecessary(new[] { l_combinedChild });
 
             m_application.DataModel.Invalidate();
 

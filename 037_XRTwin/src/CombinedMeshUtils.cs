@@ -207,7 +207,7 @@ namespace XRTwin
 		/// Drops empty submeshes and any submesh without a matching material, keeping materials
 		/// aligned index by index with the remaining submeshes. Bounds are not recalculated.
 		/// </summary>
-		public static bool SanitizeMesh(MeshFilter p_meshFilter, MeshRenderer p_meshRenderer)
+		public static bool SanitizeMesh(this MeshFilter p_meshFilter, MeshRenderer p_meshRenderer)
 		{
 			int nbSubMesh = p_meshFilter.sharedMesh.subMeshCount;
 			int min = Mathf.Min(p_meshRenderer.sharedMaterials.Length, nbSubMesh);
@@ -233,7 +233,7 @@ namespace XRTwin
 			return true;
 		}
 
-		public static Dictionary<int, SceneEntity> BuildScenePartToEntity(IEnumerable<SceneEntity> p_entities)
+		public static Dictionary<int, SceneEntity> BuildScenePartToEntity(this IEnumerable<SceneEntity> p_entities)
 		{
 			Dictionary<int, SceneEntity> scenePartToEntity = new Dictionary<int, SceneEntity>();
 
@@ -254,7 +254,7 @@ namespace XRTwin
 		/// Each manager gets BeginOperation once, shared across calls through p_managers, then one
 		/// batched UpdateSceneParts.
 		/// </summary>
-		public static void DistributeScenePart(SceneEntity p_entity, Dictionary<int, GameObject> p_uidToGo, CombinedBehaviour p_behaviour, HashSet<IEntityManager> p_managers)
+		public static void DistributeScenePart(this SceneEntity p_entity, Dictionary<int, GameObject> p_uidToGo, CombinedBehaviour p_behaviour, HashSet<IEntityManager> p_managers)
 		{
 			Stack<SceneEntity> entities = new Stack<SceneEntity>();
 			Dictionary<IEntityManager, List<Entity>> managerToEntityList = new Dictionary<IEntityManager, List<Entity>>();
@@ -280,7 +280,7 @@ namespace XRTwin
 					managerToEntityList.Add(manager, new List<Entity>());
 				}
 
-				entity.BindScenePart(entityGo, isPrefab: false);
+				entity.BindScenePart(entityGo, false);
 
 				// Models get a MeshCollider only when they have no collider yet, so raycasts can
 				// still hit them.

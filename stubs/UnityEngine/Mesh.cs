@@ -103,6 +103,12 @@ namespace UnityEngine
             RecalculateBounds();
         }
 
+        public void SetSubMeshes(List<SubMeshDescriptor> desc, MeshUpdateFlags flags = MeshUpdateFlags.Default)
+        {
+            subMeshCount = desc.Count;
+            for (int i = 0; i < desc.Count; i++) SetSubMesh(i, desc[i], flags);
+        }
+
         public void Clear() { Clear(true); }
         public void Clear(bool keepVertexLayout)
         {

@@ -199,7 +199,7 @@ namespace RuntimeInspectorNamespace
             if (rootWasExpanded)
             {
                 Refresh();
-                if (objectManager.SelectMode == SelectModes.TREE)
+                if (objectManager.SelectMode == ObjectManager.SelectionMode.TREE)
                 {
                     Select(objectManager.CurrentTarget);
                 }

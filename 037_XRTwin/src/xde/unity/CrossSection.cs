@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.Rendering;
+using cysario.unity;
 
 namespace xde.unity
 {

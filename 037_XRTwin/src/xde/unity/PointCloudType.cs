@@ -10,6 +10,7 @@ namespace xde.unity
     public enum PointCloudType
     {
         PointCloud,
+        InMemory = PointCloud,
         Octree,
         OctreeDB
     }

@@ -1,5 +1,6 @@
 using UnityEngine;
 using cysario.unity;
+using RaycastHit = cysario.unity.RaycastHit;
 using cysario.unity.octopcl.bindings;
 
 namespace xde.unity

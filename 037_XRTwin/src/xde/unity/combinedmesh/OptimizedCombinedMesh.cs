@@ -13,6 +13,7 @@ using UnityEngine.Rendering;
 namespace xde.unity.combinedmesh
 {
     using xde.unity.combinedmesh.utilities;
+    using math = Unity.Mathematics.math;
 
     /// <summary>
     /// A combined mesh whose node list has a fixed layout. Node 0 is the top node. Its child 0 is

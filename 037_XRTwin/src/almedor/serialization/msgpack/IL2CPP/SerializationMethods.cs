@@ -27,7 +27,7 @@ namespace almedor.serialization.msgpack.IL2CPP
             // Write within a block does not matter here.
             xmp_bool _xmp_bool = new xmp_bool();
             System.Boolean _uint8_t = _xmp_bool.DefaultValue();
-            System.Int32 _uint8_t_size = xmp_bool.fixedSize;
+            System.Boolean _uint8_t_size = xmp_bool.fixedSize;
             xmp_bool.size(ref _uint8_t);
             xmp_bool.serialize(buffer, _uint8_t, 0);
             xmp_bool.deserialize(buffer, ref _uint8_t, 0);
@@ -36,7 +36,7 @@ namespace almedor.serialization.msgpack.IL2CPP
 
             xmp_integer _xmp_integer = new xmp_integer();
             System.Int32 _int32_t = _xmp_integer.DefaultValue();
-            System.Int32 _int32_t_size = xmp_integer.fixedSize;
+            System.Boolean _int32_t_size = xmp_integer.fixedSize;
             xmp_integer.size(ref _int32_t);
             xmp_integer.serialize(buffer, _int32_t, 0);
             xmp_integer.deserialize(buffer, ref _int32_t, 0);
@@ -45,7 +45,7 @@ namespace almedor.serialization.msgpack.IL2CPP
 
             xmp_long_integer _xmp_long_integer = new xmp_long_integer();
             System.Int64 _int64_t = _xmp_long_integer.DefaultValue();
-            System.Int32 _int64_t_size = xmp_long_integer.fixedSize;
+            System.Boolean _int64_t_size = xmp_long_integer.fixedSize;
             xmp_long_integer.size(ref _int64_t);
             xmp_long_integer.serialize(buffer, _int64_t, 0);
             xmp_long_integer.deserialize(buffer, ref _int64_t, 0);
@@ -54,7 +54,7 @@ namespace almedor.serialization.msgpack.IL2CPP
 
             xmp_fixed32_integer _xmp_fixed32_integer = new xmp_fixed32_integer();
             System.UInt32 _uint32_t = _xmp_fixed32_integer.DefaultValue();
-            System.Int32 _uint32_t_size = xmp_fixed32_integer.fixedSize;
+            System.Boolean _uint32_t_size = xmp_fixed32_integer.fixedSize;
             xmp_fixed32_integer.size(ref _uint32_t);
             xmp_fixed32_integer.serialize(buffer, _uint32_t, 0);
             xmp_fixed32_integer.deserialize(buffer, ref _uint32_t, 0);
@@ -63,7 +63,7 @@ namespace almedor.serialization.msgpack.IL2CPP
 
             xmp_float _xmp_float = new xmp_float();
             System.Single _float = _xmp_float.DefaultValue();
-            System.Int32 _float_size = xmp_float.fixedSize;
+            System.Boolean _float_size = xmp_float.fixedSize;
             xmp_float.size(ref _float);
             xmp_float.serialize(buffer, _float, 0);
             xmp_float.deserialize(buffer, ref _float, 0);
@@ -72,7 +72,7 @@ namespace almedor.serialization.msgpack.IL2CPP
 
             xmp_double _xmp_double = new xmp_double();
             System.Double _double = _xmp_double.DefaultValue();
-            System.Int32 _double_size = xmp_double.fixedSize;
+            System.Boolean _double_size = xmp_double.fixedSize;
             xmp_double.size(ref _double);
             xmp_double.serialize(buffer, _double, 0);
             xmp_double.deserialize(buffer, ref _double, 0);
@@ -81,7 +81,7 @@ namespace almedor.serialization.msgpack.IL2CPP
 
             xmp_string _xmp_string = new xmp_string();
             System.String _std_string = _xmp_string.DefaultValue();
-            System.Int32 _std_string_size = xmp_string.fixedSize;
+            System.Boolean _std_string_size = xmp_string.fixedSize;
             xmp_string.size(ref _std_string);
             xmp_string.serialize(buffer, _std_string, 0);
             xmp_string.deserialize(buffer, ref _std_string, 0);
@@ -90,7 +90,7 @@ namespace almedor.serialization.msgpack.IL2CPP
 
             xmp_bytearray _xmp_bytearray = new xmp_bytearray();
             System.Byte[] _std_vector_uint8_t = _xmp_bytearray.DefaultValue();
-            System.Int32 _std_vector_uint8_t_size = xmp_bytearray.fixedSize;
+            System.Boolean _std_vector_uint8_t_size = xmp_bytearray.fixedSize;
             xmp_bytearray.size(ref _std_vector_uint8_t);
             xmp_bytearray.serialize(buffer, _std_vector_uint8_t, 0);
             xmp_bytearray.deserialize(buffer, ref _std_vector_uint8_t, 0);
@@ -99,7 +99,7 @@ namespace almedor.serialization.msgpack.IL2CPP
 
             xmp_displacementf _xmp_displacementf = new xmp_displacementf();
             xde.unity.math.Displacement _xde_unity_math_Displacement = _xmp_displacementf.DefaultValue();
-            System.Int32 _xde_unity_math_Displacement_size = xmp_displacementf.fixedSize;
+            System.Boolean _xde_unity_math_Displacement_size = xmp_displacementf.fixedSize;
             xmp_displacementf.size(ref _xde_unity_math_Displacement);
             xmp_displacementf.serialize(buffer, _xde_unity_math_Displacement, 0);
             xmp_displacementf.deserialize(buffer, ref _xde_unity_math_Displacement, 0);
@@ -108,7 +108,7 @@ namespace almedor.serialization.msgpack.IL2CPP
 
             xmp_displacementd _xmp_displacementd = new xmp_displacementd();
             xde.unity.math.Displacementd _xde_unity_math_Displacementd = _xmp_displacementd.DefaultValue();
-            System.Int32 _xde_unity_math_Displacementd_size = xmp_displacementd.fixedSize;
+            System.Boolean _xde_unity_math_Displacementd_size = xmp_displacementd.fixedSize;
             xmp_displacementd.size(ref _xde_unity_math_Displacementd);
             xmp_displacementd.serialize(buffer, _xde_unity_math_Displacementd, 0);
             xmp_displacementd.deserialize(buffer, ref _xde_unity_math_Displacementd, 0);
@@ -117,7 +117,7 @@ namespace almedor.serialization.msgpack.IL2CPP
 
             xmp_wrench _xmp_wrench = new xmp_wrench();
             xde.unity.math.Wrench _xde_unity_math_Wrench = _xmp_wrench.DefaultValue();
-            System.Int32 _xde_unity_math_Wrench_size = xmp_wrenchd.fixedSize;
+            System.Boolean _xde_unity_math_Wrench_size = xmp_wrenchd.fixedSize;
             xmp_wrench.size(ref _xde_unity_math_Wrench);
             xmp_wrench.serialize(buffer, _xde_unity_math_Wrench, 0);
             xmp_wrench.deserialize(buffer, ref _xde_unity_math_Wrench, 0);
@@ -126,7 +126,7 @@ namespace almedor.serialization.msgpack.IL2CPP
 
             xmp_twist _xmp_twist = new xmp_twist();
             xde.unity.math.Twist _xde_unity_math_Twist = _xmp_twist.DefaultValue();
-            System.Int32 _xde_unity_math_Twist_size = xmp_twistd.fixedSize;
+            System.Boolean _xde_unity_math_Twist_size = xmp_twistd.fixedSize;
             xmp_twist.size(ref _xde_unity_math_Twist);
             xmp_twist.serialize(buffer, _xde_unity_math_Twist, 0);
             xmp_twist.deserialize(buffer, ref _xde_unity_math_Twist, 0);
@@ -135,7 +135,7 @@ namespace almedor.serialization.msgpack.IL2CPP
 
             xmp_vector3f _xmp_vector3f = new xmp_vector3f();
             UnityEngine.Vector3 _xde_unity_math_Vector3f = _xmp_vector3f.DefaultValue();
-            System.Int32 _xde_unity_math_Vector3f_size = xmp_vector3f.fixedSize;
+            System.Boolean _xde_unity_math_Vector3f_size = xmp_vector3f.fixedSize;
             xmp_vector3f.size(ref _xde_unity_math_Vector3f);
             xmp_vector3f.serialize(buffer, _xde_unity_math_Vector3f, 0);
             xmp_vector3f.deserialize(buffer, ref _xde_unity_math_Vector3f, 0);
@@ -144,7 +144,7 @@ namespace almedor.serialization.msgpack.IL2CPP
 
             xmp_vector3d _xmp_vector3d = new xmp_vector3d();
             xde.unity.math.Vector3d _xde_unity_math_Vector3d = _xmp_vector3d.DefaultValue();
-            System.Int32 _xde_unity_math_Vector3d_size = xmp_vector3d.fixedSize;
+            System.Boolean _xde_unity_math_Vector3d_size = xmp_vector3d.fixedSize;
             xmp_vector3d.size(ref _xde_unity_math_Vector3d);
             xmp_vector3d.serialize(buffer, _xde_unity_math_Vector3d, 0);
             xmp_vector3d.deserialize(buffer, ref _xde_unity_math_Vector3d, 0);
@@ -153,7 +153,7 @@ namespace almedor.serialization.msgpack.IL2CPP
 
             xmp_vector2d _xmp_vector2d = new xmp_vector2d();
             xde.unity.math.Vector2d _xde_unity_math_Vector2d = _xmp_vector2d.DefaultValue();
-            System.Int32 _xde_unity_math_Vector2d_size = xmp_vector2d.fixedSize;
+            System.Boolean _xde_unity_math_Vector2d_size = xmp_vector2d.fixedSize;
             xmp_vector2d.size(ref _xde_unity_math_Vector2d);
             xmp_vector2d.serialize(buffer, _xde_unity_math_Vector2d, 0);
             xmp_vector2d.deserialize(buffer, ref _xde_unity_math_Vector2d, 0);
@@ -162,7 +162,7 @@ namespace almedor.serialization.msgpack.IL2CPP
 
             xmp_vector2f _xmp_vector2f = new xmp_vector2f();
             UnityEngine.Vector2 _xde_unity_math_Vector2f = _xmp_vector2f.DefaultValue();
-            System.Int32 _xde_unity_math_Vector2f_size = xmp_vector2f.fixedSize;
+            System.Boolean _xde_unity_math_Vector2f_size = xmp_vector2f.fixedSize;
             xmp_vector2f.size(ref _xde_unity_math_Vector2f);
             xmp_vector2f.serialize(buffer, _xde_unity_math_Vector2f, 0);
             xmp_vector2f.deserialize(buffer, ref _xde_unity_math_Vector2f, 0);
@@ -171,7 +171,7 @@ namespace almedor.serialization.msgpack.IL2CPP
 
             xmp_quaternionf _xmp_quaternionf = new xmp_quaternionf();
             UnityEngine.Quaternion _xde_unity_math_Quaternionf = _xmp_quaternionf.DefaultValue();
-            System.Int32 _xde_unity_math_Quaternionf_size = xmp_quaternionf.fixedSize;
+            System.Boolean _xde_unity_math_Quaternionf_size = xmp_quaternionf.fixedSize;
             xmp_quaternionf.size(ref _xde_unity_math_Quaternionf);
             xmp_quaternionf.serialize(buffer, _xde_unity_math_Quaternionf, 0);
             xmp_quaternionf.deserialize(buffer, ref _xde_unity_math_Quaternionf, 0);
@@ -180,7 +180,7 @@ namespace almedor.serialization.msgpack.IL2CPP
 
             xmp_quaterniond _xmp_quaterniond = new xmp_quaterniond();
             xde.unity.math.Quaterniond _xde_unity_math_Quaterniond = _xmp_quaterniond.DefaultValue();
-            System.Int32 _xde_unity_math_Quaterniond_size = xmp_quaterniond.fixedSize;
+            System.Boolean _xde_unity_math_Quaterniond_size = xmp_quaterniond.fixedSize;
             xmp_quaterniond.size(ref _xde_unity_math_Quaterniond);
             xmp_quaterniond.serialize(buffer, _xde_unity_math_Quaterniond, 0);
             xmp_quaterniond.deserialize(buffer, ref _xde_unity_math_Quaterniond, 0);
@@ -190,12 +190,12 @@ namespace almedor.serialization.msgpack.IL2CPP
             // For the heterogeneous array and map, only DefaultValue, Read and Write are
             // referenced, so only these are registered.
             xmp_heterogeneous_array _xmp_heterogeneous_array = new xmp_heterogeneous_array();
-            almedor.HeterogeneousArray _std_vector_xsm_HeterogeneousValue = _xmp_heterogeneous_array.DefaultValue();
+            HeterogeneousArray _std_vector_xsm_HeterogeneousValue = _xmp_heterogeneous_array.DefaultValue();
             _xmp_heterogeneous_array.Read(stream, ref _std_vector_xsm_HeterogeneousValue);
             _xmp_heterogeneous_array.Write(stream, _std_vector_xsm_HeterogeneousValue);
 
             xmp_heterogeneous_map _xmp_heterogeneous_map = new xmp_heterogeneous_map();
-            almedor.HeterogeneousMap _std_map_std_string_xsm_HeterogeneousValue = _xmp_heterogeneous_map.DefaultValue();
+            HeterogeneousMap _std_map_std_string_xsm_HeterogeneousValue = _xmp_heterogeneous_map.DefaultValue();
             _xmp_heterogeneous_map.Read(stream, ref _std_map_std_string_xsm_HeterogeneousValue);
             _xmp_heterogeneous_map.Write(stream, _std_map_std_string_xsm_HeterogeneousValue);
         }
