@@ -114,7 +114,7 @@ namespace XRTwin
             // The primary monitor hosts the editor, so only the other screens are offered. Keys
             // run from 0 to count minus one, so with three monitors keys 0 and 1 show as "Display
             // 1" and "Display 2".
-            IEnumerable<Screen> l_screens = Screen.AllScreens.Except(Screen.PrimaryScreen);
+            IEnumerable<Screen> l_screens = Screen.AllScreens.Except(new[] { Screen.PrimaryScreen });
             if (l_screens.Any())
             {
                 m_displayGb.SetActive(true); 
@@ -200,7 +200,7 @@ namespace XRTwin
         /// </summary>
         private void SwitchDisplayType()
         {
-            if (m_additionalCameraHandler.DisplayType == AdditionalCamera.DisplayType.VIRTUALSCREEN)
+            if (m_additionalCameraHandler.DisplayType == AdditionalCamera.DisplayType.VIRTUAL)
             {
                 m_additionalCameraHandler.KillPreview();
                 m_virtualDisplay.SetActive(true);

@@ -46,6 +46,7 @@ namespace UnityEngine
         public void SetMatrix(string name, Matrix4x4 value) { m_Values[name] = value; }
         public Matrix4x4 GetMatrix(string name) { return Get<Matrix4x4>(name); }
         public void SetTexture(string name, Texture value) { m_Values[name] = value; }
+        public void SetTexture(int nameID, Texture value) { SetTexture(Shader.NameOf(nameID), value); }
         public Texture GetTexture(string name) { return Get<Texture>(name); }
         public string[] GetTexturePropertyNames() { return m_Values.Where(p => p.Value is Texture).Select(p => p.Key).ToArray(); }
         public void SetTextureScale(string name, Vector2 value) { m_Values[name + "_ST"] = value; }

@@ -47,7 +47,7 @@ namespace XRTwin.Data
             ApplyMetadataValues(p_cameraBehaviour);
 
             //There was a metadata naming issue on serialization. This fix is a workaround for this issue, but does not solve it
-            if (m_cameraBehaviour.Type == AdditionalCamera.DisplayType.PREVIEW && m_cameraBehaviour.scenePart != -1 && m_cameraBehaviour.ScreenEntityId == -1)
+            if (m_cameraBehaviour.Type == AdditionalCamera.DisplayType.VIRTUAL && m_cameraBehaviour.scenePart != -1 && m_cameraBehaviour.ScreenEntityId == -1)
             {
                 var match = SceneSerializer.oldUidToNewGO[m_cameraBehaviour.scenePart];
                 // scenePart is overwritten with the instance id, but ScreenEntityId stays at -1.
