@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using GARTATRO.RuntimeEditor;
 using RalmeTor.Core;
+using RalmeTor.Studio;
 
 namespace XRTwin.Data
 {
