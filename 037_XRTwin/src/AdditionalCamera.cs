@@ -222,11 +222,11 @@ namespace XRTwin
 
         public void Go()
         {
-            GetComponent<XdeIdentity>().CallRPC("RPCGo", XdeRPCMode.All);
+            GetComponent<XdeIdentity>().CallRPC(RPCGo, XdeRPCMode.All);
         }
         public void Kill()
         {
-            GetComponent<XdeIdentity>().CallRPC("RPCKill", XdeRPCMode.All);
+            GetComponent<XdeIdentity>().CallRPC(RPCKill, XdeRPCMode.All);
         }
 
         private void InitRenderTexture()

@@ -91,7 +91,7 @@ namespace XRTwin
                     m_application.ColorTheme.GetColor(Theme.DEFAULT);
                     foreach (ColorEditor l_colorEditor in m_colorEditors)
                     {
-                        l_colorEditor.SetInteractable();
+                        l_colorEditor.SetInteractable(true);
                     }
                 }
             }

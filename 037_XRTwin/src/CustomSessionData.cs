@@ -164,7 +164,7 @@ namespace XRTwin
                 // m_scenePath is kept and a load is still tried with that path.
                 popup.m_popupEvent.AddListener(delegate
                 {
-                    if (SceneLoaderPopup.BrowseFile(m_sceneLoader, "Load Scene", new string[] { "xrscene", "xbf" }))
+                    if (AppLogic.Scene.LibrarySerializationController.BrowseFile(m_sceneLoader, "Load Scene", out _, "xrscene", "xbf"))
                     {
                         m_scenePath = m_sceneLoader.scenePath;
                     }

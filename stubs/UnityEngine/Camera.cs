@@ -21,6 +21,8 @@ namespace UnityEngine
         public DepthTextureMode depthTextureMode { get; set; }
         public RenderingPath renderingPath { get; set; } = RenderingPath.UsePlayerSettings;
         public Rect rect { get; set; } = new Rect(0, 0, 1, 1);
+        public int targetDisplay { get; set; }
+        public StereoTargetEyeMask stereoTargetEye { get; set; } = StereoTargetEyeMask.Both;
         public Rect pixelRect
         {
             get

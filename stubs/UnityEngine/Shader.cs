@@ -34,6 +34,8 @@ namespace UnityEngine
         public static void SetGlobalVector(int nameID, Vector4 value) { s_Globals[NameOf(nameID)] = value; }
         public static void SetGlobalVector(string name, Vector4 value) { s_Globals[name] = value; }
         public static void SetGlobalColor(string name, Color value) { s_Globals[name] = value; }
+        public static void SetGlobalColor(int nameID, Color value) { s_Globals[NameOf(nameID)] = value; }
+        public static void SetGlobalFloat(int nameID, float value) { s_Globals[NameOf(nameID)] = value; }
         public static void SetGlobalMatrix(string name, Matrix4x4 value) { s_Globals[name] = value; }
         public static void SetGlobalTexture(string name, Texture value) { s_Globals[name] = value; }
     }

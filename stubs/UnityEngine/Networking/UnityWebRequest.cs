@@ -36,6 +36,13 @@ namespace UnityEngine.Networking
         {
             try
             {
+                // A local path or file URI (Unity reads those too) is read from the disk.
+                if (Path.IsPathRooted(url) || url.StartsWith("file:", StringComparison.OrdinalIgnoreCase))
+                {
+                    downloadHandler?.Receive(File.ReadAllBytes(Path.IsPathRooted(url) ? url : new Uri(url).LocalPath));
+                    responseCode = 200; isDone = true;
+                    return;
+                }
                 var request = (HttpWebRequest)WebRequest.Create(url);
                 request.Method = method;
                 foreach (var h in m_Headers)

@@ -212,7 +212,7 @@ namespace XRTwin.AppLogic.Scene
           (modelEntity as SceneEntity).ScenePart.transform.rotation = (entityToReplace as SceneEntity).ScenePart.transform.rotation;
           entityToReplaceParent.AddChild( modelEntity, index, true );
           m_application.DataModel.DestroyEntity(entityToReplace as SceneEntity );
-          m_application.DataModel.Selection.UpdateSelectionIfNecessary(  modelEntity as SceneEntity );
+          m_application.DataModel.Selection.UpdateSelectionIfNecessary( new[] { modelEntity as SceneEntity } );
           m_application.DataModel.Invalidate();
         };
       }
@@ -297,7 +297,7 @@ namespace XRTwin.AppLogic.Scene
       m_savingLibraryProgress  = null;
     }
 
-    static bool BrowseFile( SceneSerializer p_loader, string p_title, out string p_filePath, params string[] p_filter )
+    internal static bool BrowseFile( SceneSerializer p_loader, string p_title, out string p_filePath, params string[] p_filter )
     {
       var openFileDialog = new OpenFileDialog
       {

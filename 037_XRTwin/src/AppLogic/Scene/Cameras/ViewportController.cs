@@ -74,14 +74,14 @@ namespace XRTwin.AppLogic.Scene.Cameras
                 FireViewportSpawned(m_viewport);
                 // The scene view camera is registered as ACTOR, EDITOR and DESKTOP. The removal
                 // below uses the same triple, so the two must stay matched.
-                CameraData cameraData = new CameraData(m_viewport.Camera, ViewType.DESKTOP, Data.Mode.EDITOR, Role.ACTOR);
-                m_application.NavigationController.Configuration.AddCameraForConfigRestore(new Tuple<Role, Data.Mode, ViewType>(cameraData.Role, cameraData.Mode, cameraData.ViewType));
+                CameraData cameraData = new CameraData(m_viewport.Camera, ViewType.DESKTOP, Mode.EDITOR, Role.ACTOR);
+                m_application.NavigationController.Configuration.AddCameraForConfigRestore(new Tuple<Role, Mode, ViewType>(cameraData.Role, cameraData.Mode, cameraData.ViewType));
                 this.m_application.SceneCameraManager.CameraInventory.AddCameraData(cameraData);
                 ConfigureViewport(this.m_viewport);
             }
             else if (this.m_viewport != null)
             {
-                m_application.NavigationController.Configuration.RemoveCameraForConfigRestore(new Tuple<Role, Data.Mode, ViewType>(Role.ACTOR, Data.Mode.EDITOR, ViewType.DESKTOP));
+                m_application.NavigationController.Configuration.RemoveCameraForConfigRestore(new Tuple<Role, Mode, ViewType>(Role.ACTOR, Mode.EDITOR, ViewType.DESKTOP));
                 FireViewportDestroyed();
             }
             // This is assigned on every path, so a failed lookup leaves the stored viewport null.
@@ -106,7 +106,7 @@ namespace XRTwin.AppLogic.Scene.Cameras
             // current mouse position.
             Ray ray = m_viewport.Camera.GetComponentInChildren<Camera>().ScreenPointToRay(Input.mousePosition);
             // The raycast engine is reset to the default layers before every double-click pick.
-            m_application.RaycastConfigurator.SetUnityRaycastEngine(Physics.DefaultRaycastLayers, QueryTriggerInteraction.UseGlobal);
+            m_application.RaycastConfigurator.SetUnityRaycastEngine(UnityEngine.Physics.DefaultRaycastLayers, QueryTriggerInteraction.UseGlobal);
             if (m_application.RaycastController.Raycast(ray, out UniversalRaycastHit hit, Mathf.Infinity))
             {
                 Bounds? bounds = Interact.Immersion.DesktopNavigation.Focus.CalculateBounds(new Transform[] { hit.transform });
