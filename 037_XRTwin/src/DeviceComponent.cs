@@ -92,7 +92,7 @@ namespace XRTwin
             // are used only when the feature is removed.
             m_controllersHandler = m_playerEntities[0].GetDeviceHandler(m_index);
 
-            m_controllerMode.Init(m_controllersHandler, m_controllersHandler, Strong.PropertyInfo((DeviceHandler p_x) => p_x.ManipulatorType), null, string.Empty, null, null, new PropertyEditorCallback(UpdateUI));
+            m_controllerMode.Init(m_controllersHandler, m_controllersHandler, Strong.PropertyInfo((DeviceHandler p_x) => p_x.ManipulatorType), null, string.Empty, null, null, new Battlehub.RTEditor.PropertyEditorCallback(UpdateUI));
             m_observerFrame.Init(m_controllersHandler, Strong.MemberInfo((DeviceHandler p_x) => p_x.CameraFrame), string.Empty, true, null);
             m_configFile.Init(m_controllersHandler, Strong.MemberInfo((DeviceHandler p_x) => p_x.FileName), string.Empty, true, null);
 

@@ -233,7 +233,7 @@ public class DeviceController : MonoBehaviour, ICommandHandler
                 {
                     GameObject l_object = new GameObject(l_camera.name + "(Projected)");
                     l_projection = l_object.AddComponent<Transform2DProjection>();
-                    l_projection.projectedTransform = l_camera;
+                    l_projection.ProjectedTransform = l_camera;
                     l_object.transform.SetParent(l_camera.parent != null ? l_camera.parent : l_camera);
                 }
                 return l_projection.transform;

@@ -266,7 +266,8 @@ namespace XRTwin
 
         /// <summary>
         /// With the box-hull solver the mesh colliders are deactivated and with any other solver
-        /// they are active. Inactive objects are included so they can be switched back on.
+        /// they are active. Inactive objects are included so they can be switched back on. The
+        /// physics server offers no box-hull solver (only LMD and CDDIF), so they stay active.
         /// </summary>
         private void OnEngineChanged()
         {
@@ -276,7 +277,7 @@ namespace XRTwin
 
             foreach (XdeMeshCollider l_xdeMeshCollider in m_manager.Current.ScenePart.GetComponentsInChildren<XdeMeshCollider>(true))
             {
-                l_xdeMeshCollider.gameObject.SetActive(m_xdeScene.engine != xde_types.core.collision_solver.XDE_BOXHULL);
+                l_xdeMeshCollider.gameObject.SetActive(true);
             }
         }
 

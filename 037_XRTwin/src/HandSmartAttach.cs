@@ -72,7 +72,7 @@ namespace XRTwin
         private void SimulationStateChanged(SIMULATION_STATE state)
         {
             // State is cleared only on stop, so the next run starts detached with a zero timer.
-            if(state == SIMULATION_STATE.STOP)
+            if(state == SIMULATION_STATE.STOPPED)
             {
                 isAttached = false;
                 isAttaching = false;
@@ -99,7 +99,7 @@ namespace XRTwin
             if (!CheckPermission())
                 return;
 
-            if (xdeScene.SimulationState != SIMULATION_STATE.RUN)
+            if (xdeScene.SimulationState != SIMULATION_STATE.ACTIVE)
                 return;
 
             if (!detachWhenOutOfField)              // If not detach when out of field

@@ -39,7 +39,7 @@ namespace XRTwin {
         {
             // Only bindings in the active hand's group plus the simulated group drive UI pointing.
             // Switching hands therefore moves the UI ray to the other controller.
-            InputBinding l_bindingMask = p_controller == ActiveControllerTracker.Controller.Left ?
+            InputBinding l_bindingMask = p_controller == ActiveControllerTracker.Controller.LEFT ?
                     new InputBinding { groups = "ActiveLeft;Simulated" } :
                     new InputBinding { groups = "ActiveRight;Simulated" };
             m_inputModule.trackedDevicePosition.action.bindingMask = l_bindingMask;

@@ -183,9 +183,8 @@ namespace XRTwin
                     m_positionVelocityActuator.SetActive(true);
                     break;
                 
-                // NONE leaves the previous panel visibility untouched rather than hiding all three
-                // groups.
-                case Data.ActuatorHandler.CouplingMode.NONE:
+                // Any other mode leaves the previous panel visibility untouched rather than hiding
+                // all three groups.
                 default:
                     return;
             }

@@ -113,14 +113,14 @@ namespace XRTwin
         //------------------------------------------------------------------------------------------
         private async void SimulationStateChanged(SIMULATION_STATE p_state)
         {
-            if(p_state == SIMULATION_STATE.STOP)
+            if(p_state == SIMULATION_STATE.STOPPED)
             {
                 m_isAttached = false;
                 m_isAttaching = false;
                 m_attachTime = 0f;
                 m_isEnabled = false;
             }
-            else if(p_state == SIMULATION_STATE.RUN)
+            else if(p_state == SIMULATION_STATE.ACTIVE)
             {
                 // On each run, the start setting is applied again, and the tracker is detached as
                 // part of EnableAsync.
@@ -134,7 +134,7 @@ namespace XRTwin
             if (!CheckPermission()) 
                 return;
 
-            if (m_xdeScene.SimulationState != SIMULATION_STATE.RUN)
+            if (m_xdeScene.SimulationState != SIMULATION_STATE.ACTIVE)
                 return;
 
             if (!m_isEnabled)

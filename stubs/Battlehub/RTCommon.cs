@@ -193,6 +193,8 @@ namespace Battlehub.RTCommon
             set { if (m_current == value) return; m_current = value; ToolChanged?.Invoke(); }
         }
         public UnityEngine.Object ActiveTool { get; set; }
+        /// <summary>True while the view is being navigated (the handles leave the pointer alone).</summary>
+        public bool IsViewing { get; set; }
     }
 
     public interface IRTE

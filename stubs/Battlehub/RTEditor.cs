@@ -10,7 +10,11 @@ using UnityEngine;
 namespace Battlehub.RTEditor
 {
     public interface IResourcePreviewUtility { }
-    public interface IRuntimeEditor : IRTE { }
+    public interface IRuntimeEditor : IRTE
+    {
+        /// <summary>Removes the objects from the scene.</summary>
+        void Delete(GameObject[] go);
+    }
     public interface IRuntimeConsole { }
     public interface IGameObjectCmd { }
     public interface IEditCmd { }

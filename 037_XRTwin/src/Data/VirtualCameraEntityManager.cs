@@ -50,6 +50,14 @@ namespace XRTwin.Data
             return l_entity;
         }
 
+        /// <summary>
+        /// A camera from the prefab, under the source, with no entity: a loaded entity attaches it.
+        /// </summary>
+        public GameObject CreateVirtualCamera()
+        {
+            return Object.Instantiate(m_cameraPrefab, Source);
+        }
+
         protected override VirtualCameraEntity CreateEntityFromData(List<Behaviour> p_data)
         {
             VirtualCameraEntity l_entity = new VirtualCameraEntity(this) { Icon = IconName };

@@ -100,7 +100,7 @@ namespace Interact.Immersion.VRMenu
         /// <summary>
         /// Disables the active mode and every mode's inputs, then enables p_mode and its input map.
         /// </summary>
-        private void EnableMode(Mode p_mode)
+        public void EnableMode(Mode p_mode)
         {
             if (m_activeMode != null)
             {
