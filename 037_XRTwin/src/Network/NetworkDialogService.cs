@@ -102,13 +102,14 @@ namespace XRTwin.Network
 
         private void LeaveLobby(Dialog p_dialog)
         {
-            // Force-close skips the cancel action, which would otherwise reopen this confirmation.
-            p_dialog.Close(forceClose: true);
+            // Closing with no result skips the cancel action, which would otherwise reopen this
+            // confirmation.
+            p_dialog.Close();
             // Also closes the host lobby when one was opened, even if a different dialog was
             // passed in.
             if (m_hostLobbyDialog != null)
             {
-                m_hostLobbyDialog.Close(forceClose: true);
+                m_hostLobbyDialog.Close();
             }
             m_application.SwitchNetworkMode(NetworkMode.SOLO);
         }
