@@ -137,6 +137,36 @@ namespace UnityEngine
             m_Normals = n.Select(v => v.normalized).ToArray();
         }
 
+        /// <summary>
+        /// The mesh becomes the given submeshes, their vertices placed by their matrices (normals turned and normalised), one
+        /// after the other: one submesh in all, or one per instance. An attribute some meshes lack is filled with zeros.
+        /// </summary>
+        public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes = true, bool useMatrices = true)
+        {
+            var parts = combine.Where(c => c.mesh != null).ToArray();
+            var v = new List<Vector3>(); var n = new List<Vector3>(); var c32 = new List<Color>(); var uvs = new List<Vector2>();
+            bool hasN = parts.Any(c => c.mesh.m_Normals.Length > 0), hasC = parts.Any(c => c.mesh.m_Colors.Length > 0), hasUV = parts.Any(c => c.mesh.m_UV.Length > 0);
+            var indices = new List<int[]>(); var topologies = new List<MeshTopology>();
+            foreach (var c in parts)
+            {
+                Mesh m = c.mesh;
+                Matrix4x4 t = useMatrices ? c.transform : Matrix4x4.identity;
+                int start = v.Count;
+                v.AddRange(m.m_Vertices.Select(p => t.MultiplyPoint3x4(p)));
+                if (hasN) n.AddRange(m.m_Normals.Length == m.m_Vertices.Length ? m.m_Normals.Select(d => t.MultiplyVector(d).normalized) : new Vector3[m.m_Vertices.Length]);
+                if (hasC) c32.AddRange(m.m_Colors.Length == m.m_Vertices.Length ? m.m_Colors : new Color[m.m_Vertices.Length]);
+                if (hasUV) uvs.AddRange(m.m_UV.Length == m.m_Vertices.Length ? m.m_UV : new Vector2[m.m_Vertices.Length]);
+                bool has = c.subMeshIndex >= 0 && c.subMeshIndex < m.subMeshCount;
+                indices.Add(has ? m.GetIndices(c.subMeshIndex).Select(i => i + start).ToArray() : new int[0]);
+                topologies.Add(has ? m.GetTopology(c.subMeshIndex) : MeshTopology.Triangles);
+            }
+            Clear();
+            m_Vertices = v.ToArray(); m_Normals = n.ToArray(); m_Colors = c32.ToArray(); m_UV = uvs.ToArray();
+            if (mergeSubMeshes) SetIndices(indices.SelectMany(i => i).ToArray(), topologies.FirstOrDefault(), 0);
+            else for (int s = 0; s < indices.Count; s++) SetIndices(indices[s], topologies[s], s);
+            RecalculateBounds();
+        }
+
         public void MarkDynamic() { }
         public void UploadMeshData(bool markNoLongerReadable) { }
 

@@ -4,5 +4,6 @@ namespace UnityEngine
     public class MeshCollider : Collider
     {
         public bool convex { get; set; }
+        public Mesh sharedMesh { get; set; }
     }
 }

@@ -68,7 +68,7 @@ namespace RalmeTor.Hand {
         private void SimulationStateChanged(SIMULATION_STATE state) {
             // Leaving the simulation resets everything, so the next run starts detached with a
             // fresh timer.
-            if (state == SIMULATION_STATE.UNINITIALIZED) {
+            if (state == SIMULATION_STATE.INACTIVE) {
                 isAttached = false;
                 isAttaching = false;
                 attachTime = 0.0f;

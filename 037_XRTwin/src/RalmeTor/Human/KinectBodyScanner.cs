@@ -238,7 +238,7 @@ namespace RalmeTor.Human {
             morphoParams.generatorMode = human.morpho_parameters_generator.intern;
 
             // xdeScene comes from Start, so this needs Start to have run and a scene to exist.
-            if (xdeScene.SimulationState == Core.SIMULATION_STATE.UNINITIALIZED) {
+            if (xdeScene.SimulationState == Core.SIMULATION_STATE.INACTIVE) {
                 // This will update all the parameters for montage, shadow, active and support agents
                 await humanoid.GenerateSubComponentsAsync(false, true);
                 humanoid.UpdateMeshMaterial();

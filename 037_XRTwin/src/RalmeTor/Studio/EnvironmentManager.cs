@@ -188,10 +188,10 @@ namespace RalmeTor.Studio
             {
                 XdeScene scene = FindObjectOfType<XdeScene>();
                 // Includes inactive colliders so they can be switched back on when an engine is
-                // selected again.
+                // selected again; an engine value that no solver defines means none.
                 foreach (XdeMeshCollider collider in singleton.GetComponentsInChildren<XdeMeshCollider>(true))
                 {
-                    collider.gameObject.SetActive(scene.engine != xde_types.core.collision_solver.none);
+                    collider.gameObject.SetActive(System.Enum.IsDefined(typeof(xde_types.core.collision_solver), scene.engine));
                 }
             }
         }

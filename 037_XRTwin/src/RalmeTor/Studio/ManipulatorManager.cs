@@ -322,12 +322,12 @@ namespace RalmeTor.Studio
                 }
                 // The projection object is created only once. Later calls find it under the player
                 // through GetComponentInChildren and reuse it.
-                var t2d = vrPlayer.GetComponentInChildren<Transform2DProjection>();
+                var t2d = vrPlayer.GetComponentInChildren<XRTwin.Transform2DProjection>();
                 if (t2d == null)
                 {
                     GameObject obj = new GameObject(trans.name + "(Projected)");
-                    t2d = obj.AddComponent<Transform2DProjection>();
-                    t2d.projectedTransform = trans;
+                    t2d = obj.AddComponent<XRTwin.Transform2DProjection>();
+                    t2d.ProjectedTransform = trans;
                     // The projection is placed as a sibling right after the eye transform, or as
                     // its child when the eye has no parent.
                     if (trans.parent != null)
@@ -663,21 +663,21 @@ namespace RalmeTor.Studio
         public bool GetKeyboardInputs(Transform trans, out KeyCode upKey, out KeyCode downKey, out KeyCode leftKey, out KeyCode rightKey, out KeyCode backKey, out KeyCode frontKey)
         {
             // On failure every key is KeyCode.None and the method returns false.
-            XdeCustomKeyboard keyboardComponent = trans?.GetComponent<XdeCustomKeyboard>();
+            Interact.XdeExtension.XdeCustomKeyboard keyboardComponent = trans?.GetComponent<Interact.XdeExtension.XdeCustomKeyboard>();
 
             var keyboard = keyboardComponent != null ? keyboardComponent : null;
             {
-                if (!IsPartValid<XdeCustomKeyboard>(trans, out keyboard))
+                if (!IsPartValid<Interact.XdeExtension.XdeCustomKeyboard>(trans, out keyboard))
                 {
                     upKey = downKey = leftKey = rightKey = backKey = frontKey = KeyCode.None;
                     return false;
                 }
-                upKey = keyboard.upKey;
-                downKey = keyboard.downKey;
-                leftKey = keyboard.leftKey;
-                rightKey = keyboard.rightKey;
-                backKey = keyboard.backKey;
-                frontKey = keyboard.frontKey;
+                upKey = keyboard.m_upKey;
+                downKey = keyboard.m_downKey;
+                leftKey = keyboard.m_leftKey;
+                rightKey = keyboard.m_rightKey;
+                backKey = keyboard.m_backKey;
+                frontKey = keyboard.m_frontKey;
                 return true;
             }
         }
@@ -727,7 +727,7 @@ namespace RalmeTor.Studio
             // The device is queried only while the scene is in PLAY. Otherwise a fixed message is
             // returned, and null is returned when the transform has no space mouse. An XdeScene
             // must exist in the scene.
-            if (FindObjectOfType<XdeScene>().SimulationState == SIMULATION_STATE.PLAY)
+            if (FindObjectOfType<XdeScene>().SimulationState == SIMULATION_STATE.ACTIVE)
             {
                 return await mouse.GetSpacemouseTypeAsync();
             }

@@ -412,7 +412,7 @@ namespace RalmeTor.Studio
 
         public void SavePlayersPostures()
         {
-            xdeIdentity.CallRPC("RPCSavePlayersPostures");
+            xdeIdentity.CallRPC("RPCSavePlayersPostures", XdeRPCMode.All, null);
         }
 
         [XdeRPC()]
@@ -451,7 +451,7 @@ namespace RalmeTor.Studio
 
         public void ResetPlayersPostures()
         {
-            xdeIdentity.CallRPC("RPCResetPlayersPostures");
+            xdeIdentity.CallRPC("RPCResetPlayersPostures", XdeRPCMode.All, null);
         }
 
         [XdeRPC()]
@@ -745,7 +745,7 @@ namespace RalmeTor.Studio
 
         public void ShowPlayerSkin(int playerId, bool show)
         {
-            xdeIdentity.CallRPC("RPCShowPlayerSkin", XdeRPCMode.ALL, null, playerId, show);
+            xdeIdentity.CallRPC("RPCShowPlayerSkin", XdeRPCMode.All, null, playerId, show);
         }
 
         [XdeRPC()]
@@ -756,7 +756,7 @@ namespace RalmeTor.Studio
 
         public void ShowXdeBody(int playerId, bool showUpper, bool showLower)
         {
-            xdeIdentity.CallRPC("RPCShowXdeBody", XdeRPCMode.ALL, null, playerId, showUpper, showLower);
+            xdeIdentity.CallRPC("RPCShowXdeBody", XdeRPCMode.All, null, playerId, showUpper, showLower);
         }
 
         [XdeRPC()]
@@ -825,7 +825,7 @@ namespace RalmeTor.Studio
 
         public void UpdatePlayersOutlineGrab()
         {
-            xdeIdentity.CallRPC("RPCUpdatePlayersOutlineGrab");
+            xdeIdentity.CallRPC("RPCUpdatePlayersOutlineGrab", XdeRPCMode.All, null);
         }
 
         [XdeRPC()]

@@ -165,7 +165,7 @@ namespace RalmeTor.Studio
             if (transformGizmo == null)
                 return;
 
-            if (ApplicationManager.CurrentMode == ApplicationManager.Mode.DESIGN 
+            if (ApplicationManager.CurrentMode == ApplicationManager.ApplicationMode.PREPARATION 
                 && objectManager.SelectMode == ObjectManager.SelectionMode.OBJECT)
             {
                 var manipModeState = objectManager.ManipMode;

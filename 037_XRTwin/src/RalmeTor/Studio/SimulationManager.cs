@@ -47,7 +47,7 @@ namespace RalmeTor.Studio
 
             if (isSceneSynchronized)
             {
-                xdeIdentity.CallRPC(nameof(StartSimulationLocally));
+                xdeIdentity.CallRPC(nameof(StartSimulationLocally), XdeRPCMode.All, null);
             }
             else
             {
@@ -59,7 +59,7 @@ namespace RalmeTor.Studio
         private void SynchronizationEnded()
         {
             sceneSynchronizer.SynchronizationEnded -= SynchronizationEnded;
-            xdeIdentity.CallRPC(nameof(StartSimulationLocally));
+            xdeIdentity.CallRPC(nameof(StartSimulationLocally), XdeRPCMode.All, null);
         }
 
         [XdeRPC]
@@ -90,7 +90,7 @@ namespace RalmeTor.Studio
         /// </summary>
         public async Task StopSimulationAsync()
         {
-            xdeIdentity.CallRPC(StopSimulationLocally);
+            xdeIdentity.CallRPC(StopSimulationLocally, XdeRPCMode.All);
 
             while (xdeScene.SimulationState != SIMULATION_STATE.STOPPED)
             {

@@ -112,7 +112,7 @@ namespace RalmeTor.Studio{
                 attachTime = 0;
                 isEnabled = false;
             }
-            else if(state == SIMULATION_STATE.PLAYING)
+            else if(state == SIMULATION_STATE.ACTIVE)
             {
                 await EnableAsync(enableAtStart);
             }
@@ -127,7 +127,7 @@ namespace RalmeTor.Studio{
             }
 
             // The simulation is not playing.
-            if (xdeScene.SimulationState !=  SIMULATION_STATE.PLAYING)
+            if (xdeScene.SimulationState !=  SIMULATION_STATE.ACTIVE)
                 return;
 
             // Manual enable/disable.

@@ -156,8 +156,8 @@ namespace RalmeTor.Studio.UI
 			// Mode can only be changed in preparation. The Prepa and Simu subpanels follow the
 			// application mode, and the Points and Frame panels follow the calibration mode.
 			modePanel.SetActive(ApplicationManager.CurrentMode == ApplicationManager.ApplicationMode.PREPARATION);
-			calibPointsPanel.SetActive(calib.mode == XdeCalibrationTool.CalibrationMode.POINT_BASED);
-			calibFramePanel.SetActive(calib.mode == XdeCalibrationTool.CalibrationMode.WORLD_FRAME_BASED);
+			calibPointsPanel.SetActive(calib.mode == XdeCalibrationTool.CalibrationMode.THREE_POINTS);
+			calibFramePanel.SetActive(calib.mode == XdeCalibrationTool.CalibrationMode.FRAME);
 			calibPointsPrepaPanel.SetActive(ApplicationManager.CurrentMode == ApplicationManager.ApplicationMode.PREPARATION);
 			calibPointsSimuPanel.SetActive(ApplicationManager.CurrentMode == ApplicationManager.ApplicationMode.SIMULATION);
 			calibFramePrepaPanel.SetActive(ApplicationManager.CurrentMode == ApplicationManager.ApplicationMode.PREPARATION);
@@ -384,7 +384,7 @@ namespace RalmeTor.Studio.UI
 			openFileDialog.CheckFileExists = checkFileExists;
 			
 			if (string.IsNullOrEmpty(calib.calibFile))
-				openFileDialog.InitialDirectory = Application.dataPath;
+				openFileDialog.InitialDirectory = UnityEngine.Application.dataPath;
 			else
 				openFileDialog.InitialDirectory = System.IO.Path.GetDirectoryName(calib.calibFile);
 			openFileDialog.Filter = "Calibration files (*.xml)|*.xml";

@@ -190,7 +190,7 @@ namespace RalmeTor.Studio.UI
 			openFileDialog.RestoreDirectory = true;
 			openFileDialog.CheckFileExists = true;
 			if (playerXmlFile[playerId].text.Length == 0)
-				openFileDialog.InitialDirectory = Application.dataPath;
+				openFileDialog.InitialDirectory = UnityEngine.Application.dataPath;
 			else
 				openFileDialog.InitialDirectory = System.IO.Path.GetDirectoryName(playerXmlFile[playerId].text);
 			openFileDialog.Filter = "XML files (*.xml) | *.xml";

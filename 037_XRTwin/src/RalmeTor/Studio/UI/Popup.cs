@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace RalmeTor.Studio.UI
 {
@@ -14,5 +15,18 @@ namespace RalmeTor.Studio.UI
         void OnEnable() => PopupOpened?.Invoke(true);
 
         void OnDisable() => PopupOpened?.Invoke(false);
+
+        /// <summary>
+        /// While a recording or a replay runs, the menu around the popup (the other controls under its
+        /// parent) can't be used; the popup's own controls stay usable.
+        /// </summary>
+        protected void FreezeMenu(bool freeze)
+        {
+            if (transform.parent == null) return;
+            foreach (var selectable in transform.parent.GetComponentsInChildren<Selectable>(true))
+            {
+                if (!selectable.transform.IsChildOf(transform)) selectable.interactable = !freeze;
+            }
+        }
     }
 }
