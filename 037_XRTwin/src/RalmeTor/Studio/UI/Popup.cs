@@ -11,11 +11,6 @@ namespace RalmeTor.Studio.UI
     public class Popup : MonoBehaviour
     {
         public event Action<bool> PopupOpened;
-        /// <summary>Tells the menu that opens the popups to stay as it is (true) while a record or replay runs.</summary>
-        public event Action<bool> MenuFrozen;
-
-        protected void FreezeMenu(bool p_freeze) => MenuFrozen?.Invoke(p_freeze);
-
         void OnEnable() => PopupOpened?.Invoke(true);
 
         void OnDisable() => PopupOpened?.Invoke(false);
