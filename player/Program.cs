@@ -120,7 +120,7 @@ namespace XRTwinPlayer
             s_application = Scene.Asset<XRApplication>();
             Scene.Set(s_application, "m_isUndoActivated", true);
             Scene.Set(s_application, "m_undoLimitSize", 50);
-            Scene.Set(s_application, "m_debugModeKeyCode", new List<KeyCode> { KeyCode.LeftControl, KeyCode.LeftShift, KeyCode.F12 });
+            Scene.Set(s_application, "m_debugModeKeyCode", new List<KeyCode> { KeyCode.LeftControl, KeyCode.LeftShift, KeyCode.R });
 
             var project = Scene.Asset<XRTwinProjectManager>();
             Scene.Set(project, "m_archiveExtension", "xrtwin");
