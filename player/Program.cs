@@ -154,8 +154,12 @@ namespace XRTwinPlayer
             GameObject app = Scene.Root("Application");
             Scene.Add<ApplicationController>(app);
             Scene.Add<ApplicationStartServers>(app);
+            // design mode's library parts (loadlibrary, savelibrary): its loader reads into the scene's objects
+            var library = Scene.Add<XRTwin.AppLogic.Scene.LibrarySerializationController>(app);
 
             Scene.Wire();
+            ((RalmeTor.Studio.LibraryLoader)Scene.Get(library, "m_libraryLoader")).sceneObjects =
+                ((ControllerCache)Scene.Get(app.GetComponent<ApplicationController>(), "m_controllerCache")).sceneController.SceneObject;
             Scene.Enable(context, events, licence, window, app);
         }
 
