@@ -23,11 +23,13 @@ using UnityEngine.SceneManagement;
 using XRTwin;
 using Zenject;
 
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Tests")]
+
 namespace XRTwinPlayer
 {
     static class Program
     {
-        static XRApplication s_application;
+        internal static XRApplication s_application;
 
         [STAThread]
         static int Main(string[] p_args)
@@ -65,7 +67,7 @@ namespace XRTwinPlayer
             return 0;
         }
 
-        static void Command(string p_line)
+        internal static void Command(string p_line)
         {
             if (p_line.Length == 0) return;
             Debug.Log("> " + p_line);
@@ -110,8 +112,9 @@ namespace XRTwinPlayer
         }
 
         /// <summary>The main scene, as the scene file holds it.</summary>
-        static void BuildMain()
+        internal static void BuildMain()
         {
+            Scene.Clear();
             // --- assets
             var validator = Scene.Asset<XRTwinLicenseValidator>();
             Scene.Set(validator, "m_title", "XR Twin");

@@ -34,6 +34,13 @@ namespace XRTwinPlayer
 
         public static bool Verbose;
 
+        /// <summary>Forgets the objects of the scene last built: each load builds the scene anew.</summary>
+        public static void Clear()
+        {
+            s_assets.Clear(); s_roots.Clear(); s_toWire.Clear(); s_wired.Clear();
+            s_prefabs = null;
+        }
+
         /// <summary>An asset, its fields not yet filled (Unity enables it once it is read).</summary>
         public static T Asset<T>() where T : ScriptableObject { return (T)Asset(typeof(T)); }
         public static ScriptableObject Asset(Type p_type)

@@ -1,0 +1,106 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using XdeNetwork;
+using XRTwin;
+using Object = UnityEngine.Object;
+
+namespace Tests.App
+{
+    /// <summary>
+    /// The application's main scene, built by the start program's own BuildMain as the program loads it, with the
+    /// client settings pointing at 127.0.0.1 on a free port: nothing answers there unless the test calls Serve(),
+    /// which starts the physics server stand-in on it. Frames() runs the frame loop; Command() types a line into the
+    /// program. After each test the application quits as Unity quits it (without ending the frame loop for the
+    /// next tests) and everything is destroyed.
+    /// </summary>
+    public abstract class AppScene : IDisposable
+    {
+        protected readonly string dir = Path.Combine(Path.GetTempPath(), "app-tests-" + Guid.NewGuid().ToString("N"));
+        protected readonly int port;
+        Process server;
+        readonly ScriptableObject[] before = Object.FindObjectsOfType<ScriptableObject>(true);
+        static bool s_added;
+
+        protected XRApplication Application => XRTwinPlayer.Program.s_application;
+
+        protected AppScene()
+        {
+            Directory.CreateDirectory(dir);
+            var free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            var settings = ScriptableObject.CreateInstance<ClientSettings>();
+            settings.desc = new ClientDescription { isPrimary = true, id = "primary", role = "primary", appName = "app-tests" };
+            settings.desc.connection = ScriptableObject.CreateInstance<ConnectionSettings>();
+            settings.desc.connection.serverAddress = "127.0.0.1";
+            PlayerLoop.AddResource(ClientSettings.fname, settings);
+
+            if (!s_added) PlayerLoop.AddScene("Main", XRTwinPlayer.Program.BuildMain);
+            s_added = true;
+            SceneManager.LoadScene("Main");
+            // the application took the port of its command line (5555) in Awake; the servers start in Start
+            settings.desc.connection.serverPort = port;
+        }
+
+        public void Dispose()
+        {
+            try
+            {
+                foreach (var mb in Object.FindObjectsOfType<MonoBehaviour>().Where(b => b.gameObject.activeInHierarchy))
+                {
+                    try { mb.GetType().GetMethod("OnApplicationQuit", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(mb, null); }
+                    catch (TargetInvocationException e) { UnityEngine.Debug.LogException(e.InnerException); }
+                }
+                foreach (var go in Object.FindObjectsOfType<GameObject>(true).Where(g => g.transform.parent == null))
+                    Object.DestroyImmediate(go);
+                foreach (var asset in Object.FindObjectsOfType<ScriptableObject>(true).Except(before))
+                    Object.DestroyImmediate(asset);
+                PlayerLoop.AddResource(ClientSettings.fname, null);
+            }
+            finally
+            {
+                if (server != null)
+                {
+                    server.Kill();
+                    server.WaitForExit();
+                }
+                Directory.Delete(dir, true);
+            }
+        }
+
+        /// <summary>The physics server stand-in on the port of the client settings.</summary>
+        protected void Serve()
+        {
+            var exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "xsm-server.exe");
+            server = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" --port " + port + " --realm xsm") { UseShellExecute = false });
+            var watch = Stopwatch.StartNew();
+            while (true)
+            {
+                try { using (new TcpClient("127.0.0.1", port)) break; }
+                catch (SocketException) { if (watch.Elapsed.TotalSeconds > 20) throw; System.Threading.Thread.Sleep(50); }
+            }
+        }
+
+        /// <summary>A line typed into the program (a menu command, "projects", "select n"), then frames for its work.</summary>
+        protected static void Command(string line, int frames = 30)
+        {
+            XRTwinPlayer.Program.Command(line);
+            PlayerLoop.Run(frames);
+        }
+
+        /// <summary>Runs frames until the condition holds, for at most the given wall-clock seconds.</summary>
+        protected static bool Frames(Func<bool> condition, double seconds = 20)
+        {
+            var watch = Stopwatch.StartNew();
+            return PlayerLoop.RunUntil(() => condition() || watch.Elapsed.TotalSeconds > seconds) && condition();
+        }
+    }
+}
