@@ -152,6 +152,9 @@ namespace XRTwinPlayer
             Scene.Add<GARTATRO.RuntimeEditor.ContextMenu>(window);
             Scene.Add<ApplicationDeps>(window);
             Scene.Set(s_application, "m_windowDatas", WindowLibrary());
+            // the dialog frame that the dialog manager puts the dialogs' contents in
+            Scene.Set(Scene.Asset<DialogTemplateLibrary>(), "m_dialogTemplate",
+                new[] { new LibraryItem<Dialog> { Name = "default", Item = DialogFrame() } });
 
             // --- the application's controllers
             GameObject app = Scene.Root("Application");
@@ -179,9 +182,31 @@ namespace XRTwinPlayer
             {
                 Window("launcher", "L", Launcher()),
                 Window("3dviewer", "V", Scene.Prefab("3dviewer")),
+                // the dialogs of the project jobs: a view holding its dialog content
+                Window("progress", "D", Content<GARTATRO.RuntimeEditor.ProgressDialog>("progress")),
+                Window("warning", "D", Content<GARTATRO.RuntimeEditor.WarningDialog>("warning")),
+                Window("destructive-big", "D", Content<GARTATRO.RuntimeEditor.WarningDialog>("destructive-big")),
+                Window("settings", "D", Content<XRTwin.Settings.ProjectSettingsDialog>("settings")),
             });
             Scene.Set(library, "m_layouts", new[] { new LibraryItem<WindowLayout> { Name = "default", Item = layout } });
             return library;
+        }
+
+        static Dialog DialogFrame()
+        {
+            GameObject frame = Scene.Prefab("dialog");
+            Scene.Add<RectTransform>(frame);
+            Dialog dialog = Scene.Add<Dialog>(frame);
+            Scene.Set(dialog, "m_headerRoot", Scene.Add<RectTransform>(Scene.Child(dialog.gameObject, "header")));
+            return dialog;
+        }
+
+        static GameObject Content<T>(string p_name) where T : Component
+        {
+            GameObject content = Scene.Prefab(p_name);
+            Scene.Add<RectTransform>(content);
+            Scene.Add<T>(content);
+            return content;
         }
 
         static SubWindow Window(string p_name, string p_zone, GameObject p_content)

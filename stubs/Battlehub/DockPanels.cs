@@ -42,6 +42,7 @@ namespace Battlehub.UIControls.DockPanels
     }
 
     /// <summary>A rectangle of the dock panel: a header, a content panel and, when split, two child regions.</summary>
+    [RequireComponent(typeof(RectTransform))]
     public class Region : MonoBehaviour
     {
         [SerializeField] Image m_headerImage;

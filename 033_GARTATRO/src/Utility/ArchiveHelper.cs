@@ -17,7 +17,7 @@ namespace GARTATRO.Utility
 		/// </summary>
 		public static void ImportFolder(string p_archive, string p_targetFolder, FastZipEvents p_events, Func<bool> p_shouldContinue)
 		{
-			new FastZip(WithStop(p_events, p_shouldContinue)).ExtractZip(p_archive, p_targetFolder, null);
+			new FastZip(WithStop(p_events, p_shouldContinue)) { CreateEmptyDirectories = true }.ExtractZip(p_archive, p_targetFolder, null);
 		}
 
 		/// <summary>
