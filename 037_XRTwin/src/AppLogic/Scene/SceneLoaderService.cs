@@ -98,17 +98,13 @@ namespace XRTwin.AppLogic.Scene
                 m_sceneLoader.pluginSerializers = m_plugins;
             }
 
-            m_sceneLoader.scenePath = p_scenePath;
-            m_sceneLoader.LoadSceneObjects();
-
-            // The data model load starts only after the scene load has been started. Either side
-            // may finish first, so each completion handler checks both flags.
+            // Either side may finish first, so each completion handler checks both flags.
             if (!m_loadLegacyScene)
             {
                 m_dataModelProgress = 0;
                 // With no data file, or a file without a data model, the scene is converted as
-                // legacy. This switch happens after LoadSceneObjects has started, so
-                // OnLoadingXrsceneEnded must read the flag at the moment it fires.
+                // legacy. This is decided before the scene load starts, since that load may end
+                // within LoadSceneObjects.
                 if (File.Exists(p_dataPath) && BinaryDeserializer.HasDatamodel(p_dataPath))
                 {
                     var l_worker = new Worker(m_application.DataModel.CreateLoadSceneTask(p_dataPath));
@@ -121,6 +117,9 @@ namespace XRTwin.AppLogic.Scene
                     m_loadLegacyScene = true;
                 }
             }
+
+            m_sceneLoader.scenePath = p_scenePath;
+            m_sceneLoader.LoadSceneObjects();
         }
         /// <summary>
         /// Legacy scenes report the scene progress alone. Otherwise both halves are averaged, so
