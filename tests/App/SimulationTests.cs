@@ -1,0 +1,153 @@
+using System;
+using System.IO;
+using System.Linq;
+using NPOI.XSSF.UserModel;
+using RalmeTor.Studio;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using XRTwin;
+using ReportManager = XRTwin.ReportManager;
+using Object = UnityEngine.Object;
+
+namespace Tests.App
+{
+    /// <summary>
+    /// The simulation and reporting jobs: record and replay of a simulation, and the risk report written from the
+    /// replay's activities into the Excel template beside the program.
+    /// </summary>
+    public class SimulationTests : IDisposable
+    {
+        readonly string dir = Path.Combine(Path.GetTempPath(), "sim-tests-" + Guid.NewGuid().ToString("N"));
+
+        public SimulationTests() { Directory.CreateDirectory(dir); }
+
+        public void Dispose()
+        {
+            foreach (var go in Object.FindObjectsOfType<GameObject>(true).Where(g => g.transform.parent == null))
+                Object.DestroyImmediate(go);
+            Directory.Delete(dir, true);
+        }
+
+        /// <summary>Runs frames, a few milliseconds apart, until the condition holds (at most about 20 s).</summary>
+        static bool Frames(Func<bool> condition, int frames = 2000)
+        {
+            for (int i = 0; i < frames && !condition(); i++)
+            {
+                PlayerLoop.Step();
+                System.Threading.Thread.Sleep(10);
+            }
+            return condition();
+        }
+
+        static T Child<T>(GameObject parent, string name) where T : Component
+        {
+            var go = new GameObject(name);
+            go.transform.SetParent(parent.transform, false);
+            return go.AddComponent<T>();
+        }
+
+        /// <summary>The popup prefab the report shows its progress and result in, under the GUI canvas.</summary>
+        static LSPopup Popup()
+        {
+            new GameObject("GUI") { tag = "GUI" };
+            var holder = new GameObject("prefabs");
+            holder.SetActive(false);
+            LSPopup popup = Child<LSPopup>(holder, "LSPopup");
+            popup.m_popupTitle = Child<Text>(popup.gameObject, "Title");
+            popup.m_popupMessage = Child<Text>(popup.gameObject, "Message");
+            popup.m_applyButton = Child<Button>(popup.gameObject, "Apply");
+            popup.m_cancelButton = Child<Button>(popup.gameObject, "Cancel");
+            popup.m_close = Child<Button>(popup.gameObject, "Close");
+            popup.m_applyText = Child<Text>(popup.gameObject, "ApplyText");
+            popup.m_cancelText = Child<Text>(popup.gameObject, "CancelText");
+            popup.m_slider = Child<Slider>(popup.gameObject, "Slider");
+            popup.m_popupEvent = new UnityEngine.Events.UnityEvent();
+            return popup;
+        }
+
+        static void Set(object target, string field, object value)
+        {
+            target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).SetValue(target, value);
+        }
+
+        [Fact]
+        public void ReportWritesTheSessionTheHazardSheetsAndThePriorityList()
+        {
+            // the template's cells, as the scene's ReportTemplate asset points at them (column x, row y)
+            var template = ScriptableObject.CreateInstance<ReportTemplate>();
+            template.m_hazardTableSheet = 1;
+            template.m_priorityListSheet = 2;
+            template.m_sessionName = new Vector2Int(1, 0);
+            template.m_date = new Vector2Int(1, 1);
+            template.m_autor = new Vector2Int(1, 2);
+            template.m_site = new Vector2Int(1, 3);
+            template.m_workstation = new Vector2Int(1, 4);
+            template.m_description = new Vector2Int(1, 5);
+            template.m_keyIDHazardTableSheet = new Vector2Int(1, 0);
+            template.m_title = new Vector2Int(1, 1);
+            template.m_location = new Vector2Int(1, 2);
+            template.m_impactofHazard = new Vector2Int(1, 3);
+            template.m_activityName = new Vector2Int(1, 4);
+            template.m_TypeOfHazard = new Vector2Int(1, 5);
+            template.m_descriptionPreMeasures = new Vector2Int(1, 7);
+            template.m_descriptionPostMeasures = new Vector2Int(2, 7);
+            template.m_hazardRatingNumberHazardPreMeasures = new Vector2Int(1, 12);
+            template.m_hazardRatingNumberHazardPostMeasures = new Vector2Int(2, 12);
+            template.m_riskLevelHazardPreMeasures = new Vector2Int(1, 13);
+            template.m_riskLevelHazardPostMeasures = new Vector2Int(2, 13);
+            template.m_likelihoodOccurrencePreMeasures = template.m_frequencyExposurePreMeasures = template.m_degreeOfPossibleHarmPreMeasures = template.m_numberPersonsRiskPreMeasures = new Vector2Int(1, 8);
+            template.m_likelihoodOccurrencePostMeasures = template.m_frequencyExposurePostMeasures = template.m_degreeOfPossibleHarmPostMeasures = template.m_numberPersonsRiskPostMeasures = new Vector2Int(2, 8);
+            template.m_positionStart = new Vector2Int(1, 14);
+            template.m_positionFinish = new Vector2Int(3, 20);
+            template.m_keydIDPriorityListSheet = 1;
+            template.m_descriptionPriorityListSheet = 2;
+            template.m_hazardRatingPriorityListSheet = 3;
+            template.m_riskLevelPriorityListSheet = 4;
+
+            LSPopup popup = Popup();
+            new GameObject("Recorder").AddComponent<SceneRecorder>();
+            var session = new GameObject("Session");
+            CustomSessionData data = session.AddComponent<CustomSessionData>();
+            data.enabled = false;
+            KeysComponent keys = session.AddComponent<KeysComponent>();
+            ReportManager report = new GameObject("Report").AddComponent<ReportManager>();
+            Set(report, "m_reportTemplate", template);
+            Set(report, "m_lsPopup", popup);
+            PlayerLoop.Step();
+
+            data.m_sessionName = "Line 3";
+            data.m_author = "QA";
+            data.m_imagesPath = dir;
+            data.m_reportPath = Path.Combine(dir, "Line 3.xlsx");
+            data.m_recordName = "Line 3.xrreplay";
+            foreach (var (title, frame, hrn) in new[] { ("Lifting", 10u, 8f), ("Cutting", 20u, 120f) })
+            {
+                var activity = new XrTwinActivity { m_title = title, m_frameId = frame, m_hrnPreMeasures = hrn, m_preMeasuresDescription = title + " before", m_riskPreMeasures = keys.RateRisk(hrn) };
+                keys.AddActivity(activity);
+                keys.SaveImage(new Texture2D(4, 4), activity.m_guid);
+            }
+
+            keys.AddTask(new XrTwinTask { m_frameId = 0, m_endFrameId = 100 });
+
+            report.CreateReport(keys);
+            Assert.True(Frames(() => Object.FindObjectsOfType<LSPopup>().Any(p => p.m_popupMessage.text.Contains("successfully exported"))));
+
+            using (var stream = File.OpenRead(data.m_reportPath))
+            {
+                var book = new XSSFWorkbook(stream);
+                Assert.Equal(new[] { "Session", "Risk 1.1", "Risk 1.2", "Priority list" }, Enumerable.Range(0, book.NumberOfSheets).Select(i => book.GetSheetName(i)));
+                Assert.Equal("Line 3", book.GetSheetAt(0).GetRow(0).GetCell(1).StringCellValue);
+                Assert.Equal("QA", book.GetSheetAt(0).GetRow(2).GetCell(1).StringCellValue);
+                Assert.Equal("Cutting", book.GetSheetAt(2).GetRow(1).GetCell(1).StringCellValue);
+                Assert.Equal(120, book.GetSheetAt(2).GetRow(12).GetCell(1).NumericCellValue);
+                Assert.Single(((XSSFDrawing)book.GetSheetAt(2).CreateDrawingPatriarch()).GetShapes());
+                // highest hazard rating first
+                var priority = book.GetSheetAt(3);
+                Assert.Equal("Cutting before", priority.GetRow(3).GetCell(2).StringCellValue);
+                Assert.Equal("VERY HIGH RISK", priority.GetRow(3).GetCell(4).StringCellValue);
+                Assert.Equal("Lifting before", priority.GetRow(4).GetCell(2).StringCellValue);
+            }
+        }
+    }
+}
