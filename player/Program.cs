@@ -156,10 +156,15 @@ namespace XRTwinPlayer
             Scene.Add<ApplicationStartServers>(app);
             // design mode's library parts (loadlibrary, savelibrary): its loader reads into the scene's objects
             var library = Scene.Add<XRTwin.AppLogic.Scene.LibrarySerializationController>(app);
+            // the simulation's record (startrecording, stoprecording): its recorder records the scene's objects
+            RecordController record = Scene.Add<RecordController>(app);
 
             Scene.Wire();
             ((RalmeTor.Studio.LibraryLoader)Scene.Get(library, "m_libraryLoader")).sceneObjects =
                 ((ControllerCache)Scene.Get(app.GetComponent<ApplicationController>(), "m_controllerCache")).sceneController.SceneObject;
+            var recorder = (RalmeTor.Studio.SceneRecorder)Scene.Get(record, "m_sceneRecorder");
+            recorder.sceneObjects = ((ControllerCache)Scene.Get(app.GetComponent<ApplicationController>(), "m_controllerCache")).sceneController.SceneObject;
+            recorder.pluginSerializers = new List<RalmeTor.Studio.PluginSerializer> { new RalmeTor.Studio.XdeCoreSerializer(), new XRTwinCustomSerializer() };
             Scene.Enable(context, events, licence, window, app);
         }
 
