@@ -80,7 +80,7 @@ namespace Tests.App
         protected void Serve()
         {
             var exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "xsm-server.exe");
-            server = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" --port " + port + " --realm xsm") { UseShellExecute = false });
+            server = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" --port " + port + " --realm xsm_server") { UseShellExecute = false });
             var watch = Stopwatch.StartNew();
             while (true)
             {
