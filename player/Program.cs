@@ -145,6 +145,13 @@ namespace XRTwinPlayer
             GameObject licence = Scene.Root("License");
             Scene.Set(Scene.Add<LicenseChecker>(licence), "m_licenses", new LicenseValidator[] { validator });
 
+            // --- the physics: the scene of the physics server and the manager of the physics tools (the servers are
+            // started by the application's own ApplicationStartServers, so no Interact StartServers)
+            GameObject world = Scene.Root("World");
+            Scene.Add<RalmeTor.Core.XdeScene>(world).autoConnect = false;   // the application's XdeServer connects it
+            GameObject physics = Scene.Root("InteractPhysics");
+            Scene.Empty(Scene.Add<Interact.Simulation.InteractPhysicsManager>(physics), "m_startServers");
+
             // --- the main window and the editor services that ApplicationDeps registers in IOC
             GameObject window = Scene.Root("MainWindow");
             MainWindow mainWindow = Scene.Add<MainWindow>(window);
@@ -159,7 +166,24 @@ namespace XRTwinPlayer
             Scene.Add<ApplicationStartServers>(app);
 
             Scene.Wire();
-            Scene.Enable(context, events, licence, window, app);
+            Placeholders();
+            Scene.Enable(new[] { context, events, licence, world, physics, window }, app);
+        }
+
+        /// <summary>The art of the Resources folders that the tree lacks: blank placeholders, with the parts the code reads.</summary>
+        static void Placeholders()
+        {
+            Shader shader = Shader.Find("ContactArrowShader");
+            PlayerLoop.AddResource("ContactArrowShader", shader);
+            GameObject arrow = Scene.Prefab("ContactArrow");
+            Scene.Add<MeshFilter>(arrow).sharedMesh = new Mesh();
+            PlayerLoop.AddResource("ContactArrow", arrow);
+            PlayerLoop.AddResource("LaserBeam", new Material(shader) { name = "LaserBeam" });
+            PlayerLoop.AddResource("Ghost", new Material(shader) { name = "Ghost" });
+            GameObject indication = Scene.Prefab("ArrowIndication");
+            Scene.Add<MeshRenderer>(indication).sharedMaterial = new Material(shader);
+            PlayerLoop.AddResource("ArrowIndication", indication);
+            PlayerLoop.AddResource("Prefabs/TaskList", Scene.Prefab("TaskList"));
         }
 
         /// <summary>
@@ -190,7 +214,13 @@ namespace XRTwinPlayer
         {
             GameObject launcher = Scene.Prefab("launcher");
             Scene.Add<TabView>(launcher);
-            Scene.Add<ActionView>(launcher);
+            // the action buttons: a themed button, each icon in its own holder (the button shows or hides the holder)
+            GameObject button = Scene.Child(launcher, "actionButton");
+            Scene.Add<UIControl>(button);
+            XRButton xrButton = Scene.Add<XRButton>(button);
+            Scene.Set(xrButton, "m_iconLeft", Scene.Add<UnityEngine.UI.Image>(Scene.Child(Scene.Child(button, "left"), "icon")));
+            Scene.Set(xrButton, "m_iconRight", Scene.Add<UnityEngine.UI.Image>(Scene.Child(Scene.Child(button, "right"), "icon")));
+            Scene.Set(Scene.Add<ActionView>(launcher), "m_prefab", xrButton);
             LauncherController controller = Scene.Add<LauncherController>(launcher);
 
             GameObject projects = Scene.Prefab("projects");

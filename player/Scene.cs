@@ -1,6 +1,7 @@
 // The start: what Unity does when it loads the main scene and its assets, done in code. Objects are made
 // inactive, their serialized fields are filled as the scene file would fill them, then the assets get OnEnable
-// and the scene's objects are activated (Awake, OnEnable), SceneContext first.
+// and the scene's objects are activated (Awake, OnEnable), SceneContext first, the application's controller (which
+// reads the other controllers in its Awake and OnEnable) last.
 //
 // Where a serialized field's value comes from:
 // - set by name in Program.BuildMain: the values a designer typed (extensions, folders, undo size, the window
@@ -10,6 +11,7 @@
 // - a reference to a component or an asset: the scene's one object of that type (the scene holds one of each
 //   controller, and the objects those reference are made once: a blank GameObject with that component, or an
 //   asset with its defaults); inside a prefab, a new child of that prefab (a prefab holds its own parts);
+// - a reference the scene leaves empty (Scene.Empty): none;
 // - a GameObject or Transform: a blank one, the placeholder of missing art (in a prefab, a child of it);
 // - sprites, textures, materials, shaders, meshes, clips: none (null), as missing art.
 using System;
@@ -30,6 +32,7 @@ namespace XRTwinPlayer
         static readonly List<GameObject> s_roots = new List<GameObject>();
         static readonly List<Object> s_toWire = new List<Object>();
         static readonly HashSet<Object> s_wired = new HashSet<Object>();
+        static readonly HashSet<(object, string)> s_empty = new HashSet<(object, string)>();
         static GameObject s_prefabs;
 
         public static bool Verbose;
@@ -37,7 +40,7 @@ namespace XRTwinPlayer
         /// <summary>Forgets the objects of the scene last built: each load builds the scene anew.</summary>
         public static void Clear()
         {
-            s_assets.Clear(); s_roots.Clear(); s_toWire.Clear(); s_wired.Clear();
+            s_assets.Clear(); s_roots.Clear(); s_toWire.Clear(); s_wired.Clear(); s_empty.Clear();
             s_prefabs = null;
         }
 
@@ -97,6 +100,9 @@ namespace XRTwinPlayer
             throw new MissingFieldException(p_target.GetType().Name, p_field);
         }
 
+        /// <summary>A reference that the scene leaves empty (None in the inspector): Wire does not fill it.</summary>
+        public static void Empty(object p_target, string p_field) { s_empty.Add((p_target, p_field)); }
+
         public static object Get(object p_target, string p_field)
         {
             for (Type t = p_target.GetType(); t != null; t = t.BaseType)
@@ -119,12 +125,20 @@ namespace XRTwinPlayer
             }
         }
 
-        /// <summary>The assets get OnEnable (those they use first), then the roots wake in their order.</summary>
-        public static void Enable(params GameObject[] p_first)
+        /// <summary>The assets get OnEnable (those they use first), then the roots wake: the first ones, the others, the last one.</summary>
+        public static void Enable(GameObject[] p_first, GameObject p_last)
         {
+            // the last root's behaviours come last in the frame loop too: their Start after the Start of the controllers
+            // they read (made anew, fields and all, before anything is awake or injected)
+            foreach (MonoBehaviour mb in p_last.GetComponents<MonoBehaviour>())
+            {
+                Component again = p_last.AddComponent(mb.GetType());
+                foreach (FieldInfo f in SerializedFields(mb.GetType())) f.SetValue(again, f.GetValue(mb));
+                Object.DestroyImmediate(mb);
+            }
             var enabled = new HashSet<ScriptableObject>();
             foreach (ScriptableObject asset in s_assets.ToArray()) EnableAsset(asset, enabled);
-            foreach (GameObject go in p_first.Concat(s_roots).Distinct().ToArray()) go.SetActive(true);
+            foreach (GameObject go in p_first.Concat(s_roots.Except(new[] { p_last })).Append(p_last).Distinct().ToArray()) go.SetActive(true);
         }
 
         static void EnableAsset(ScriptableObject p_asset, HashSet<ScriptableObject> p_enabled)
@@ -191,6 +205,7 @@ namespace XRTwinPlayer
             {
                 Type type = f.FieldType;
                 object value = f.GetValue(p_target);
+                if (s_empty.Contains((p_target, f.Name))) continue;
                 if (value is Object o ? o != null : value != null)
                 {
                     if (value is IList list && !(value is Array a && a.GetType().GetElementType().IsValueType))

@@ -105,6 +105,8 @@ namespace XRTwin
             m_application.ApplicationModeMachine[XRApplicationMode.SIMULATION].Entered += OnSimulationEntered;
             m_application.ApplicationModeMachine[XRApplicationMode.REPORTING].Entered += OnReportingEntered;
             m_application.ApplicationModeMachine[XRApplicationMode.REPORTING].Exited += OnReportingExited;
+            // The machine entered the launcher in Awake (Init), before the subscription above.
+            OnLauncherEntered();
 
             // CREATE task: makes the project folder and its subfolders (kept if they exist).
             m_project.CreateTask = new CreateXRTwinProjectTask(DesktopProjectManager.ProjectTask.CREATE, m_controllerCache.sceneController);

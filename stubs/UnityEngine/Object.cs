@@ -174,6 +174,7 @@ namespace UnityEngine
                 if (c is Transform) continue;
                 Component copy = (Component)Activator.CreateInstance(c.GetType(), true);
                 go.Attach(copy);
+                if (copy is MonoBehaviour mb) PlayerLoop.Register(mb);
                 map[c] = copy;
             }
             foreach (Transform child in st)
