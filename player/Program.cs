@@ -167,8 +167,6 @@ namespace XRTwinPlayer
             // design mode's library parts (loadlibrary, savelibrary): its loader reads into the scene's objects
             var library = Scene.Add<XRTwin.AppLogic.Scene.LibrarySerializationController>(app);
 
-            Players();
-
             Scene.Wire();
             ((RalmeTor.Studio.LibraryLoader)Scene.Get(library, "m_libraryLoader")).sceneObjects =
                 ((ControllerCache)Scene.Get(app.GetComponent<ApplicationController>(), "m_controllerCache")).sceneController.SceneObject;
@@ -216,17 +214,6 @@ namespace XRTwinPlayer
             GameObject viewer = Scene.Prefab("3dviewer");
             Scene.Add<XRTwin.UI.Scene.XRSceneView>(viewer);
             return viewer;
-        }
-
-        /// <summary>The player library: the desktop player (mouse and keyboard, no tracker), a blank body with its camera.</summary>
-        static void Players()
-        {
-            GameObject desktop = Scene.Prefab("DesktopPlayer");
-            Scene.Add<Camera>(Scene.Child(desktop, "Camera"));
-            var template = new PlayerLibrary.PlayerTemplate();
-            Scene.Set(template, "m_playerRule", new PlayerRule(PlayerDevice.DisplayDevice.DESKTOP, PlayerDevice.ManipulationDevice.NONE, PlayerDevice.BodyTracker.NONE));
-            Scene.Set(template, "m_player", desktop);
-            Scene.Set(Scene.Asset<PlayerLibrary>(), "m_playerTemplates", new List<PlayerLibrary.PlayerTemplate> { template });
         }
 
         static SubWindow Window(string p_name, string p_zone, GameObject p_content)
