@@ -152,6 +152,19 @@ namespace XRTwinPlayer
             Scene.Add<GARTATRO.RuntimeEditor.ContextMenu>(window);
             Scene.Add<ApplicationDeps>(window);
             Scene.Set(s_application, "m_windowDatas", WindowLibrary());
+            // the environment that a project without a data model is given (the default identifier, 0); no scene of its own
+            Scene.Set(Scene.Asset<XRTwin.UI.EnvironmentLibrary>(), "m_environments",
+                new List<XRTwin.UI.EnvironmentLibrary.Environment> { new XRTwin.UI.EnvironmentLibrary.Environment { identifier = 0, Scene = "", Size = new Vector3(20, 10, 20) } });
+            // the desktop player (display on the desktop, mouse and keyboard, no body tracking): a blank placeholder
+            var desktopPlayer = new PlayerLibrary.PlayerTemplate();
+            Scene.Set(desktopPlayer, "m_playerRule", new PlayerRule());
+            GameObject body = Scene.Prefab("DesktopPlayer");
+            Scene.Add<Camera>(Scene.Child(body, "Camera")).tag = "MainCamera";
+            Scene.Set(desktopPlayer, "m_player", body);
+            Scene.Set(Scene.Asset<PlayerLibrary>(), "m_playerTemplates", new List<PlayerLibrary.PlayerTemplate> { desktopPlayer });
+            // the collision rules of the scene: one rule, as the editor makes it when the rule set is added (Reset)
+            var rules = Scene.Add<RalmeTor.Core.Collision.XdeCollisionRuleSet>(Scene.Root("Collisions"));
+            typeof(RalmeTor.Core.Collision.XdeCollisionRuleSet).GetMethod("Reset", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(rules, null);
             // the dialog frame that the dialog manager puts the dialogs' contents in
             Scene.Set(Scene.Asset<DialogTemplateLibrary>(), "m_dialogTemplate",
                 new[] { new LibraryItem<Dialog> { Name = "default", Item = DialogFrame() } });
