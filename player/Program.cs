@@ -76,6 +76,7 @@ namespace XRTwinPlayer
             {
                 case "select": Select(words.Length > 1 ? words[1] : ""); return;
                 case "projects": Projects(); return;
+                case "page": Page(words.Length > 1 ? words[1] : ""); return;
             }
             var args = new MenuItemValidationArgs(p_line, false);
             s_application.OnValidateCommand(args);
@@ -100,6 +101,17 @@ namespace XRTwinPlayer
             for (int i = 0; i < items.Count; i++)
                 Debug.Log("[player] " + (i + 1) + ". " + items[i].Name + (items[i] == grid.SelectedItemData ? "  (selected)" : ""));
             if (items.Count == 0) Debug.Log("[player] no project");
+        }
+
+        /// <summary>Clicks the launcher's tab of that name, then tells the texts that the page shows.</summary>
+        static void Page(string p_name)
+        {
+            TabView view = UnityEngine.Object.FindObjectOfType<TabView>();
+            if (view == null || !view.Pages.TryGetValue(p_name, out TabViewPage page)) { Debug.Log("[player] no page " + p_name); return; }
+            page.TabButton.isOn = true;
+            PlayerLoop.Run(2);
+            foreach (TMPro.TMP_Text text in page.GetComponentsInChildren<TMPro.TMP_Text>())
+                if (!string.IsNullOrEmpty(text.text)) Debug.Log("[player] " + p_name + ": " + text.text);
         }
 
         static void Select(string p_which)
@@ -158,7 +170,7 @@ namespace XRTwinPlayer
             Scene.Add<RTEBase>(window);
             Scene.Add<GARTATRO.RuntimeEditor.ContextMenu>(window);
             Scene.Add<ApplicationDeps>(window);
-            Scene.Set(s_application, "m_windowDatas", WindowLibrary());
+            Scene.Set(s_application, "m_windowDatas", WindowLibrary(validator));
 
             // --- the application's controllers
             GameObject app = Scene.Root("Application");
@@ -190,14 +202,14 @@ namespace XRTwinPlayer
         /// The window library: the launcher in the zone "L" (LoadLauncher's full-screen layout), the 3D view in the
         /// default layout.
         /// </summary>
-        static WindowLibrary WindowLibrary()
+        static WindowLibrary WindowLibrary(LicenseValidator p_validator)
         {
             var library = Scene.Asset<WindowLibrary>();
             var layout = Scene.Asset<WindowLayout>();
             Scene.Set(layout, "m_root", new PersistentLayoutInfo { WindowType = "V", Ratio = 1f, IsOn = true });
             Scene.Set(library, "m_subwindows", new[]
             {
-                Window("launcher", "L", Launcher()),
+                Window("launcher", "L", Launcher(p_validator)),
                 Window("3dviewer", "V", Scene.Prefab("3dviewer")),
             });
             Scene.Set(library, "m_layouts", new[] { new LibraryItem<WindowLayout> { Name = "default", Item = layout } });
@@ -210,7 +222,7 @@ namespace XRTwinPlayer
         }
 
         /// <summary>The launcher window: its pages (projects, licence) and its action buttons.</summary>
-        static GameObject Launcher()
+        static GameObject Launcher(LicenseValidator p_validator)
         {
             GameObject launcher = Scene.Prefab("launcher");
             Scene.Add<TabView>(launcher);
@@ -227,6 +239,12 @@ namespace XRTwinPlayer
             Scene.Add<XRLauncherController>(projects);
             GameObject license = Scene.Prefab("license");
             Scene.Add<LicensePage>(license);
+            // the licence page's wizards: one per licence of the checker, from the wizard prefab (its parts laid by Wire)
+            GameObject wizard = Scene.Prefab("wizard");
+            Scene.Add<WizardBase>(wizard);
+            WizardFactory factory = Scene.Add<WizardFactory>(license);
+            Scene.Set(factory, "m_wizardPrefab", wizard);
+            Scene.Set(factory, "m_validators", new LicenseValidator[] { p_validator });
             Type pageType = typeof(LauncherController).GetNestedType("LauncherPage", System.Reflection.BindingFlags.NonPublic);
             Type actionType = typeof(LauncherController).GetNestedType("LauncherAction", System.Reflection.BindingFlags.NonPublic);
             Scene.Set(controller, "m_pages", List(pageType,

@@ -8,6 +8,8 @@
 //   library's layouts, the launcher's pages and actions, the licence the checker checks);
 // - otherwise as Unity deserializes a field that the scene leaves at its default: a string is "", a list or an
 //   array is empty, a [Serializable] class is a new instance (its own fields filled the same way);
+// - a UI part (UnityEngine.UI, TMPro): a new child of the owner's object, the plain kind where the field names an
+//   abstract one (a TMP_Text is a TextMeshProUGUI, a Graphic an Image);
 // - a reference to a component or an asset: the scene's one object of that type (the scene holds one of each
 //   controller, and the objects those reference are made once: a blank GameObject with that component, or an
 //   asset with its defaults); inside a prefab, a new child of that prefab (a prefab holds its own parts);
@@ -198,6 +200,21 @@ namespace XRTwinPlayer
                 && p_type != typeof(string) && !p_type.IsArray && !(p_type.Namespace ?? "").StartsWith("System") && p_type.Assembly != typeof(object).Assembly;
         }
 
+        // a [Serializable] struct of the program or a library: its fields are filled in the boxed copy, then put back
+        static bool IsStruct(Type p_type)
+        {
+            return p_type.IsValueType && !p_type.IsPrimitive && !p_type.IsEnum && p_type.IsSerializable
+                && p_type.Assembly != typeof(object).Assembly && p_type.Assembly != typeof(Object).Assembly;
+        }
+
+        // the plain UI part that the scene lays where a field names an abstract one
+        static readonly Dictionary<Type, Type> s_concrete = new Dictionary<Type, Type>
+        {
+            { typeof(TMPro.TMP_Text), typeof(TMPro.TextMeshProUGUI) },
+            { typeof(UnityEngine.UI.Graphic), typeof(UnityEngine.UI.Image) },
+            { typeof(UnityEngine.UI.MaskableGraphic), typeof(UnityEngine.UI.Image) },
+        };
+
         static void WireObject(object p_target, Object p_owner, GameObject p_prefab, int p_depth)
         {
             if (p_depth > 6) return;
@@ -213,6 +230,7 @@ namespace XRTwinPlayer
                         foreach (object item in list) if (IsPlain(item?.GetType())) WireObject(item, p_owner, p_prefab, p_depth + 1);
                     }
                     else if (IsPlain(value.GetType())) WireObject(value, p_owner, p_prefab, p_depth + 1);
+                    else if (IsStruct(type)) { WireObject(value, p_owner, p_prefab, p_depth + 1); f.SetValue(p_target, value); }
                     continue;
                 }
                 if (type == typeof(string)) value = "";
@@ -245,12 +263,19 @@ namespace XRTwinPlayer
             if (p_type == typeof(GameObject)) return Place(name, p_owner, p_prefab, isPrefab);
             if (p_type == typeof(Transform)) return Place(name, p_owner, p_prefab, isPrefab).transform;
             if (!typeof(Component).IsAssignableFrom(p_type)) return null;
+            // a UI part (a text, an image, a toggle, a field...): the owner's own, a new child of its object
+            if (p_type.Namespace == "UnityEngine.UI" || p_type.Namespace == "TMPro")
+            {
+                if (s_concrete.TryGetValue(p_type, out Type part)) p_type = part;
+                if (!p_type.IsAbstract && p_owner is Component owner) return Add(Child(owner.gameObject, name), p_type);
+            }
             // the scene's own object of that type (in a prefab, the prefab's)
             IEnumerable<Component> candidates = p_prefab != null
                 ? p_prefab.GetComponentsInChildren<Component>(true)
                 : s_roots.SelectMany(r => r.GetComponentsInChildren<Component>(true));
             Component found = candidates.FirstOrDefault(c => c.GetType() == p_type) ?? candidates.FirstOrDefault(p_type.IsInstanceOfType);
             if (found != null) return found;
+            if (s_concrete.TryGetValue(p_type, out Type concrete)) p_type = concrete;
             if (p_type.IsAbstract || p_type.IsInterface || p_type.ContainsGenericParameters) return null;
             GameObject go = Place(p_type.Name, p_owner, p_prefab, isPrefab);
             return Add(go, p_type);

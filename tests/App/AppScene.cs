@@ -16,8 +16,8 @@ namespace Tests.App
     /// <summary>
     /// The application's main scene, built by the start program's own BuildMain as the program loads it, with the
     /// client settings pointing at 127.0.0.1 on a free port: nothing answers there unless the test calls Serve(),
-    /// which starts the physics server stand-in on it. Frames() runs the frame loop; Command() types a line into the
-    /// program. After each test the application quits as Unity quits it (without ending the frame loop for the
+    /// which starts the physics server stand-in on it; the projects folder is a folder of the test's own. Frames() runs the frame loop; Command() types a line into the
+    /// program (not "closeapplication": the frame loop would end for every later test). After each test the application quits as Unity quits it (without ending the frame loop for the
     /// next tests) and everything is destroyed.
     /// </summary>
     public abstract class AppScene : IDisposable
@@ -30,9 +30,17 @@ namespace Tests.App
 
         protected XRApplication Application => XRTwinPlayer.Program.s_application;
 
-        protected AppScene()
+        /// <summary>The scene, its projects folder (PlayerPrefs' ProjectsRootDirectory) holding the given projects (blank scene files).</summary>
+        protected AppScene(string[] projects = null)
         {
             Directory.CreateDirectory(dir);
+            foreach (string project in projects ?? new string[0])
+            {
+                // a project folder: named by a guid, holding its scene file (<guid>.xrscene)
+                Directory.CreateDirectory(Path.Combine(dir, "projects", project));
+                File.WriteAllBytes(Path.Combine(dir, "projects", project, project + ".xrscene"), new byte[0]);
+            }
+            PlayerPrefs.SetString("ProjectsRootDirectory", Path.Combine(dir, "projects"));
             var free = new TcpListener(IPAddress.Loopback, 0);
             free.Start();
             port = ((IPEndPoint)free.LocalEndpoint).Port;
