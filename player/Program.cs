@@ -176,7 +176,9 @@ namespace XRTwinPlayer
             recorder.sceneObjects = ((ControllerCache)Scene.Get(app.GetComponent<ApplicationController>(), "m_controllerCache")).sceneController.SceneObject;
             recorder.pluginSerializers = new List<RalmeTor.Studio.PluginSerializer> { new RalmeTor.Studio.XdeCoreSerializer(), new XRTwinCustomSerializer() };
             Placeholders();
-            Scene.Enable(new[] { context, events, licence, world, physics, window }, app);
+            // the physics scene is active when the SceneContext injects it (as in the scene file), so its manager takes
+            // its autoConnect (off: the application's XdeServer connects it) before the manager initializes
+            Scene.Enable(new[] { world, context, events, licence, physics, window }, app);
         }
 
         /// <summary>The art of the Resources folders that the tree lacks: blank placeholders, with the parts the code reads.</summary>
