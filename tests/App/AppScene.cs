@@ -72,6 +72,8 @@ namespace Tests.App
                 foreach (var asset in Object.FindObjectsOfType<ScriptableObject>(true).Except(before))
                     Object.DestroyImmediate(asset);
                 PlayerLoop.AddResource(ClientSettings.fname, null);
+                // the program's end: its licence services go with it
+                LicenseManager.LicenseServiceManager.Instance.Services.Clear();
             }
             finally
             {
