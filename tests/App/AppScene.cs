@@ -86,7 +86,7 @@ namespace Tests.App
             }
         }
 
-        /// <summary>The physics server stand-in on the port of the client settings.</summary>
+        /// <summary>The physics server stand-in on the port of the client settings, in the realm of the embedded server that the application connects to.</summary>
         protected void Serve()
         {
             var exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "xsm-server.exe");
