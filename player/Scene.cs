@@ -131,8 +131,9 @@ namespace XRTwinPlayer
         public static void Enable(GameObject[] p_first, GameObject p_last)
         {
             // the last root's behaviours come last in the frame loop too: their Start after the Start of the controllers
-            // they read (made anew, fields and all, before anything is awake or injected)
-            foreach (MonoBehaviour mb in p_last.GetComponents<MonoBehaviour>())
+            // they read (made anew, fields and all, before anything is awake or injected; those that others reference stay)
+            var referenced = new HashSet<object>(s_wired.SelectMany(o => References(o, 0)));
+            foreach (MonoBehaviour mb in p_last.GetComponents<MonoBehaviour>().Where(b => !referenced.Contains(b)))
             {
                 Component again = p_last.AddComponent(mb.GetType());
                 foreach (FieldInfo f in SerializedFields(mb.GetType())) f.SetValue(again, f.GetValue(mb));

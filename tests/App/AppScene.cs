@@ -72,6 +72,8 @@ namespace Tests.App
                 foreach (var asset in Object.FindObjectsOfType<ScriptableObject>(true).Except(before))
                     Object.DestroyImmediate(asset);
                 PlayerLoop.AddResource(ClientSettings.fname, null);
+                // the program's end: its licence services go with it
+                LicenseManager.LicenseServiceManager.Instance.Services.Clear();
             }
             finally
             {
@@ -84,7 +86,7 @@ namespace Tests.App
             }
         }
 
-        /// <summary>The physics server stand-in on the port of the client settings.</summary>
+        /// <summary>The physics server stand-in on the port of the client settings, in the realm of the embedded server that the application connects to.</summary>
         protected void Serve()
         {
             var exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "xsm-server.exe");
