@@ -1,12 +1,16 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using GARTATRO.RuntimeEditor;
 using NPOI.XSSF.UserModel;
 using RalmeTor.Studio;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 using XRTwin;
+using XRTwin.AppLogic;
 using ReportManager = XRTwin.ReportManager;
 using Object = UnityEngine.Object;
 
@@ -148,6 +152,53 @@ namespace Tests.App
                 Assert.Equal("VERY HIGH RISK", priority.GetRow(3).GetCell(4).StringCellValue);
                 Assert.Equal("Lifting before", priority.GetRow(4).GetCell(2).StringCellValue);
             }
+        }
+    }
+
+    /// <summary>
+    /// The simulation's record and its replay, through the application's own commands in the main scene: the top bar's
+    /// startrecording/stoprecording (behind the licence's SAVE_RECORD) and the replay list's loadreplay.
+    /// </summary>
+    public class RecordTests : AppScene
+    {
+        [Fact]
+        public void RecordIsLicensedAndItsReplayLoads()
+        {
+            Serve();
+            var server = Object.FindObjectOfType<global::Interact.Server.XdeServer>();
+            Assert.True(Frames(() => server.IsClientConnected));
+            var project = Resources.FindObjectsOfTypeAll<XRTwinProjectManager>().Single();
+            typeof(DesktopProjectManager).GetField("m_rootDirectory", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(project, dir);
+            project.CreateProject("Cell");
+            Assert.True(Frames(() => project.CurrentProject != null && File.Exists(project.CurrentProject.DataPath)));
+            // the project saved and listed, it is the one opened
+            string guid = project.CurrentProject.Guid;
+            PlayerLoop.Run(30);
+            project.CurrentProjectID = guid;
+            var recorder = Object.FindObjectOfType<SceneRecorder>();
+            new GameObject("Part").transform.SetParent(recorder.sceneObjects.transform, false);
+
+            // the licence refuses: no record
+            Command("startrecording");
+            Assert.False(recorder.IsRecording);
+
+            // the state the licence would open, set by the test itself
+            var features = (HashSet<FeatureRegistry.Feature>)typeof(FeatureRegistry).GetField("m_availableFeatures", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Application.FeatureRegistry);
+            features.Add(FeatureRegistry.Feature.SAVE_RECORD);
+            Command("startrecording");
+            Assert.True(recorder.IsRecording);
+            Command("startrecording");
+            Command("stoprecording");
+            Assert.False(recorder.IsRecording);
+            string record = Directory.GetFiles(project.CurrentProject.ReplaysPath, "*." + project.ReplayExtension).Single();
+            Assert.Equal(record, recorder.recordPath);
+
+            int loaded = 0;
+            recorder.ReplayLoaded += () => loaded++;
+            project.SelectedReplay = record;
+            Command("loadreplay");
+            Assert.Equal(1, loaded);
+            Assert.InRange(recorder.FrameCount, 30, 70);
         }
     }
 }
