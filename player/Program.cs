@@ -275,6 +275,10 @@ namespace XRTwinPlayer
 
             GameObject projects = Scene.Prefab("projects");
             Scene.Add<XRLauncherController>(projects);
+            // the projects' grid: a tile per project (its name, a toggle of the grid's group)
+            GameObject tile = Scene.Prefab("launcherItem");
+            Scene.Add<LauncherItem>(tile);
+            Scene.Set(Scene.Add<LauncherGridController>(Scene.Child(projects, "grid")), "m_itemPrefab", tile);
             GameObject license = Scene.Prefab("license");
             Scene.Add<LicensePage>(license);
             Type pageType = typeof(LauncherController).GetNestedType("LauncherPage", System.Reflection.BindingFlags.NonPublic);
