@@ -294,6 +294,10 @@ namespace XRTwinPlayer
 
             GameObject projects = Scene.Prefab("projects");
             Scene.Add<XRLauncherController>(projects);
+            // the projects' grid: a tile per project (its name, a toggle of the grid's group)
+            GameObject tile = Scene.Prefab("launcherItem");
+            Scene.Add<LauncherItem>(tile);
+            Scene.Set(Scene.Add<LauncherGridController>(Scene.Child(projects, "grid")), "m_itemPrefab", tile);
             GameObject license = Scene.Prefab("license");
             Scene.Add<LicensePage>(license);
             // the licence page's wizards: one per licence of the checker, from the wizard prefab (its parts laid by Wire)
