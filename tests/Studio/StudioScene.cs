@@ -47,9 +47,11 @@ namespace Tests.Studio
             return go.AddComponent<T>();
         }
 
-        protected static bool Frames(Func<bool> condition, int frames = 600)
+        /// <summary>Runs frames until the condition holds, for at most 20 wall-clock seconds (the saves run on the thread pool).</summary>
+        protected static bool Frames(Func<bool> condition)
         {
-            for (int i = 0; i < frames && !condition(); i++)
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            while (!condition() && watch.Elapsed.TotalSeconds < 20)
                 PlayerLoop.Step();
             return condition();
         }
