@@ -30,6 +30,7 @@ namespace XRTwinPlayer
     static class Program
     {
         internal static XRApplication s_application;
+        static bool s_environmentAdded;
 
         [STAThread]
         static int Main(string[] p_args)
@@ -152,9 +153,12 @@ namespace XRTwinPlayer
             Scene.Add<GARTATRO.RuntimeEditor.ContextMenu>(window);
             Scene.Add<ApplicationDeps>(window);
             Scene.Set(s_application, "m_windowDatas", WindowLibrary());
-            // the environment that a project without a data model is given (the default identifier, 0); no scene of its own
+            // the environment that a project without a data model is given (the default identifier, 0): its scene is a
+            // blank placeholder, one root and its light
+            if (!s_environmentAdded) PlayerLoop.AddScene("Environment", () => new GameObject("Light", typeof(Light)).transform.SetParent(new GameObject("Environment").transform));
+            s_environmentAdded = true;
             Scene.Set(Scene.Asset<XRTwin.UI.EnvironmentLibrary>(), "m_environments",
-                new List<XRTwin.UI.EnvironmentLibrary.Environment> { new XRTwin.UI.EnvironmentLibrary.Environment { identifier = 0, Scene = "", Size = new Vector3(20, 10, 20) } });
+                new List<XRTwin.UI.EnvironmentLibrary.Environment> { new XRTwin.UI.EnvironmentLibrary.Environment { identifier = 0, Scene = "Environment", Size = new Vector3(20, 10, 20) } });
             // the desktop player (display on the desktop, mouse and keyboard, no body tracking): a blank placeholder
             var desktopPlayer = new PlayerLibrary.PlayerTemplate();
             Scene.Set(desktopPlayer, "m_playerRule", new PlayerRule());

@@ -1,0 +1,90 @@
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using GARTATRO.RuntimeEditor;
+using LicenseManager;
+using UnityEngine;
+using XRTwin;
+using XRTwin.AppLogic.Scene;
+using XRTwin.Data;
+using XRTwin.Settings;
+using Xunit;
+
+namespace Tests.App
+{
+    /// <summary>
+    /// The project jobs of the main scene, behind the licence: each test enters the state a valid licence opens by
+    /// its own call, and keeps the projects in its temp folder.
+    /// </summary>
+    public class ProjectTests : AppScene
+    {
+        readonly XRTwinProjectManager projects;
+        readonly SceneSerializationController serialization;
+
+        public ProjectTests()
+        {
+            Frames(() => false, 2);
+            LicenseValidator validator = Application.License;
+            typeof(LicenseValidator).GetProperty("Status").SetValue(validator, new LicenseStatus { state = LicenseState.VALID, reason = LicenseReason.NONE });
+            typeof(LicenseValidator).GetMethod("OnStateChanged", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(validator, new object[] { validator.Status });
+            projects = Resources.FindObjectsOfTypeAll<XRTwinProjectManager>().Single();
+            typeof(DesktopProjectManager).GetField("m_rootDirectory", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(projects, dir);
+            serialization = Object.FindObjectOfType<SceneSerializationController>();
+            // as ApplicationController.Start sets it (its Start does not reach that line yet: see the report)
+            projects.CreateTask = new CreateXRTwinProjectTask(DesktopProjectManager.ProjectTask.CREATE, null);
+        }
+
+        XRTwinProject Create(string name)
+        {
+            // a frame first: the workers post back to the context of the thread they are made on, Unity's
+            PlayerLoop.Step();
+            int saved = 0;
+            serialization.SceneSaved += () => saved++;
+            projects.CreateProject(name);
+            Assert.True(Frames(() => saved == 1));
+            return projects.CurrentProject;
+        }
+
+        [Fact]
+        public void A_new_project_is_saved_with_its_scene_and_data_files_listed_and_opened_as_a_new_scene()
+        {
+            XRTwinProject project = Create("Cell");
+
+            Assert.True(File.Exists(project.ScenePath));
+            Assert.True(BinaryDeserializer.TryGetMetadata(project.DataPath, out XRTwinProjectMetadata metadata));
+            Assert.Equal("Cell", metadata.Name);
+            projects.UpdateProjectFolder();
+            Assert.Equal(new[] { "Cell" }, projects.XRTwinProjects.Select(p => p.Metadata.Name));
+
+            projects.CurrentProjectID = project.Guid;
+            int loaded = 0;
+            serialization.SceneLoaded += () => loaded++;
+            serialization.OpenCurrentProject(XRApplicationMode.DESIGN);
+            Assert.True(Frames(() => loaded == 1));
+            // a project without a data model is converted: the default environment and a default player
+            Assert.True(Application.DataModel.Managers.Environments.Current.TryGetBehaviour(Feature.ENVIRONMENT, out EnvironmentBehaviour environment));
+            Assert.Equal(0, environment.identifier);
+            Assert.Single(Application.DataModel.Managers.Players.Entities);
+        }
+
+        [Fact]
+        public void The_settings_saved_with_a_project_are_those_the_opened_project_applies()
+        {
+            XRTwinProject project = Create("Settings");
+            project.Metadata.LOD = 42f;
+            project.Metadata.ShadowsEnabled = true;
+            project.Metadata.ShowContactArrows = true;
+            project.SaveMetadata();
+
+            projects.UpdateProjectFolder();
+            projects.CurrentProjectID = project.Guid;
+            Assert.NotSame(project, projects.CurrentProject);
+            serialization.OpenCurrentProject(XRApplicationMode.DESIGN);
+
+            ProjectSettings settings = Object.FindObjectOfType<SettingsController>().CurrentProjectSettings;
+            Assert.Equal(42f, settings.CurrentGraphicsSettings.levelOfDetail);
+            Assert.True(settings.CurrentGraphicsSettings.shadowsEnabled);
+            Assert.True(settings.CurrentPhysicsSettings.showContactArrows);
+        }
+    }
+}
