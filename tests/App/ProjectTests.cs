@@ -45,6 +45,15 @@ namespace Tests.App
             return projects.CurrentProject;
         }
 
+        /// <summary>Opens the current project and waits for its environment's scene, loaded in the frames after.</summary>
+        void Open()
+        {
+            int loaded = 0;
+            serialization.SceneLoaded += () => loaded++;
+            serialization.OpenCurrentProject(XRApplicationMode.DESIGN);
+            Assert.True(Frames(() => loaded == 1 && Application.DataModel.Managers.Environments.Current?.ScenePart != null));
+        }
+
         [Fact]
         public void A_new_project_is_saved_with_its_scene_and_data_files_listed_and_opened_as_a_new_scene()
         {
@@ -57,10 +66,7 @@ namespace Tests.App
             Assert.Equal(new[] { "Cell" }, projects.XRTwinProjects.Select(p => p.Metadata.Name));
 
             projects.CurrentProjectID = project.Guid;
-            int loaded = 0;
-            serialization.SceneLoaded += () => loaded++;
-            serialization.OpenCurrentProject(XRApplicationMode.DESIGN);
-            Assert.True(Frames(() => loaded == 1));
+            Open();
             // a project without a data model is converted: the default environment and a default player
             Assert.True(Application.DataModel.Managers.Environments.Current.TryGetBehaviour(Feature.ENVIRONMENT, out EnvironmentBehaviour environment));
             Assert.Equal(0, environment.identifier);
@@ -79,7 +85,7 @@ namespace Tests.App
             projects.UpdateProjectFolder();
             projects.CurrentProjectID = project.Guid;
             Assert.NotSame(project, projects.CurrentProject);
-            serialization.OpenCurrentProject(XRApplicationMode.DESIGN);
+            Open();
 
             ProjectSettings settings = Object.FindObjectOfType<SettingsController>().CurrentProjectSettings;
             Assert.Equal(42f, settings.CurrentGraphicsSettings.levelOfDetail);
