@@ -296,6 +296,8 @@ namespace XRTwinPlayer
             Scene.Add<XRLauncherController>(projects);
             GameObject license = Scene.Prefab("license");
             Scene.Add<LicensePage>(license);
+            // the licence's banner: its title and what the licence service answers (its refusal)
+            Scene.Add<LicenseBanner>(Scene.Child(license, "banner"));
             // the licence page's wizards: one per licence of the checker, from the wizard prefab (its parts laid by Wire)
             GameObject wizard = Scene.Prefab("wizard");
             Scene.Add<WizardBase>(wizard);

@@ -16,7 +16,7 @@ namespace Tests.App
     /// <summary>
     /// The application's main scene, built by the start program's own BuildMain as the program loads it, with the
     /// client settings pointing at 127.0.0.1 on a free port: nothing answers there unless the test calls Serve(),
-    /// which starts the physics server stand-in on it; the projects folder is a folder of the test's own. Frames() runs the frame loop; Command() types a line into the
+    /// which starts the physics server stand-in on it; the projects folder and the licence settings folder are folders of the test's own. Frames() runs the frame loop; Command() types a line into the
     /// program (not "closeapplication": the frame loop would end for every later test). After each test the application quits as Unity quits it (without ending the frame loop for the
     /// next tests) and everything is destroyed.
     /// </summary>
@@ -41,6 +41,8 @@ namespace Tests.App
                 File.WriteAllBytes(Path.Combine(dir, "projects", project, project + ".xrscene"), new byte[0]);
             }
             PlayerPrefs.SetString("ProjectsRootDirectory", Path.Combine(dir, "projects"));
+            // the licence settings of a first start (none saved yet), in the test's folder
+            LicenseManager.Utils.Configuration.Folder = Path.Combine(dir, "licence");
             var free = new TcpListener(IPAddress.Loopback, 0);
             free.Start();
             port = ((IPEndPoint)free.LocalEndpoint).Port;

@@ -27,10 +27,12 @@ namespace Tests.App
             Command("select 1");
             Command("openproject");
             Assert.Equal(XRTwin.XRApplicationMode.LAUNCHER, Application.ApplicationModeMachine.CurrentState.Mode);
-            // the licence page offers the activation of a licence, none being activated
+            // the licence page offers the activation of a licence, none being activated, under the licence's refusal
             Command("page License");
             Assert.True(Object.FindObjectOfType<LicenseManager.View.LicenseActivator>().isActiveAndEnabled);
             Assert.Null(Object.FindObjectOfType<LicenseManager.View.LicenseController>());
+            Assert.Equal(new[] { "XRTwin", "Error 17: Refused: no licence is activated on this machine." },
+                Object.FindObjectOfType<LicenseManager.View.LicenseBanner>().GetComponentsInChildren<TMPro.TMP_Text>().Select(t => t.text));
         }
     }
 }
