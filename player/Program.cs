@@ -165,6 +165,10 @@ namespace XRTwinPlayer
             Scene.Empty(Scene.Add<Interact.Simulation.InteractPhysicsManager>(physics), "m_startServers");
 
             // --- the main window and the editor services that ApplicationDeps registers in IOC
+            // the controller of the main window's modes: it starts before the window lays its default layout, whose viewport
+            // it takes (its Start makes the widgets' behaviours)
+            GameObject windowController = Scene.Root("MainWindowController");
+            Scene.Add<MainWindowController>(windowController);
             GameObject window = Scene.Root("MainWindow");
             MainWindow mainWindow = Scene.Add<MainWindow>(window);
             Scene.Add<RTEBase>(window);
@@ -206,7 +210,7 @@ namespace XRTwinPlayer
             Placeholders();
             // the physics scene is active when the SceneContext injects it (as in the scene file), so its manager takes
             // its autoConnect (off: the application's XdeServer connects it) before the manager initializes
-            Scene.Enable(new[] { world, context, events, licence, physics, window }, app);
+            Scene.Enable(new[] { world, context, events, licence, physics, window, windowController }, app);
         }
 
         /// <summary>The art of the Resources folders that the tree lacks: blank placeholders, with the parts the code reads.</summary>
