@@ -166,6 +166,10 @@ namespace XRTwinPlayer
             Scene.Empty(Scene.Add<Interact.Simulation.InteractPhysicsManager>(physics), "m_startServers");
 
             // --- the main window and the editor services that ApplicationDeps registers in IOC
+            // the controller of the main window's modes: it starts before the window lays its default layout, whose viewport
+            // it takes (its Start makes the widgets' behaviours)
+            GameObject windowController = Scene.Root("MainWindowController");
+            Scene.Add<MainWindowController>(windowController);
             GameObject window = Scene.Root("MainWindow");
             MainWindow mainWindow = Scene.Add<MainWindow>(window);
             Scene.Add<RTEBase>(window);
@@ -210,7 +214,7 @@ namespace XRTwinPlayer
             Placeholders();
             // the physics scene is active when the SceneContext injects it (as in the scene file), so its manager takes
             // its autoConnect (off: the application's XdeServer connects it) before the manager initializes
-            Scene.Enable(new[] { world, context, events, licence, physics, window }, app);
+            Scene.Enable(new[] { world, context, events, licence, physics, window, windowController }, app);
         }
 
         /// <summary>The art of the Resources folders that the tree lacks: blank placeholders, with the parts the code reads.</summary>
@@ -304,6 +308,8 @@ namespace XRTwinPlayer
             Scene.Set(Scene.Add<LauncherGridController>(Scene.Child(projects, "grid")), "m_itemPrefab", tile);
             GameObject license = Scene.Prefab("license");
             Scene.Add<LicensePage>(license);
+            // the licence's banner: its title and what the licence service answers (its refusal)
+            Scene.Add<LicenseBanner>(Scene.Child(license, "banner"));
             // the licence page's wizards: one per licence of the checker, from the wizard prefab (its parts laid by Wire)
             GameObject wizard = Scene.Prefab("wizard");
             Scene.Add<WizardBase>(wizard);
