@@ -186,6 +186,10 @@ namespace XRTwinPlayer
             Scene.Wire();
             ((RalmeTor.Studio.LibraryLoader)Scene.Get(library, "m_libraryLoader")).sceneObjects =
                 ((ControllerCache)Scene.Get(app.GetComponent<ApplicationController>(), "m_controllerCache")).sceneController.SceneObject;
+            // the model shaders the importer gives the imported meshes' materials: blank placeholders
+            XRTwin.Data.ResourceController resources = ((ControllerCache)Scene.Get(app.GetComponent<ApplicationController>(), "m_controllerCache")).resourceController;
+            Scene.Set(resources, "m_standardShader", Shader.Find("Standard"));
+            Scene.Set(resources, "m_transparentShader", Shader.Find("Transparent"));
             Placeholders();
             Scene.Enable(new[] { context, events, licence, world, physics, window }, app);
         }
@@ -224,6 +228,8 @@ namespace XRTwinPlayer
                 Window("warning", "D", Content<GARTATRO.RuntimeEditor.WarningDialog>("warning")),
                 Window("destructive-big", "D", Content<GARTATRO.RuntimeEditor.WarningDialog>("destructive-big")),
                 Window("settings", "D", Content<XRTwin.Settings.ProjectSettingsDialog>("settings")),
+                // the import settings of a model (importfile's loadcad)
+                Window("loadcad", "D", Content<XRTwin.UI.ModelImportDialog>("loadcad")),
             });
             Scene.Set(library, "m_layouts", new[] { new LibraryItem<WindowLayout> { Name = "default", Item = layout } });
             return library;
