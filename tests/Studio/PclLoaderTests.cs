@@ -99,11 +99,21 @@ namespace Tests.Studio
         [Fact]
         public void Without_the_encoder_the_import_is_canceled()
         {
-            PclLoader loader = Loader(out var outcome);
-            loader.ImportPointCloud(Scan());
-            Assert.Equal("Point Cloud importer not found. Check your installation", outcome());
-            Assert.False(loader.IsImporting);
-            Assert.Empty(loader.sceneObjects.GetComponentsInChildren<OctopclTreeServer>());
+            // the build puts the encoder in Plugins/x86_64: set aside for this test
+            string encoder = Path.Combine(plugins, "x86_64", "octopclenc.exe"), aside = Path.Combine(dir, "octopclenc.exe");
+            if (File.Exists(encoder)) File.Move(encoder, aside);
+            try
+            {
+                PclLoader loader = Loader(out var outcome);
+                loader.ImportPointCloud(Scan());
+                Assert.Equal("Point Cloud importer not found. Check your installation", outcome());
+                Assert.False(loader.IsImporting);
+                Assert.Empty(loader.sceneObjects.GetComponentsInChildren<OctopclTreeServer>());
+            }
+            finally
+            {
+                if (File.Exists(aside)) File.Move(aside, encoder);
+            }
         }
     }
 }
