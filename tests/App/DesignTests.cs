@@ -36,12 +36,10 @@ namespace Tests.App
             Assert.True(Frames(() => saved == 1));
             projects.UpdateProjectFolder();
             projects.CurrentProjectID = Path.GetFileName(Directory.GetDirectories(dir).Single());
-            // what the end of the project's load does (SceneLoaderService.FinalizeSceneLoad): a default player, then design
-            PlayerEntityManager players = Application.DataModel.Managers.Players;
-            players.BeginOperation(EntityOperation.CREATION);
-            players.CreateDefaultPlayer();
-            players.EndOperation();
-            Application.SwitchMode(XRApplicationMode.DESIGN);
+            int loaded = 0;
+            serialization.SceneLoaded += () => loaded++;
+            serialization.OpenCurrentProject(XRApplicationMode.DESIGN);
+            Assert.True(Frames(() => loaded == 1 && Application.DataModel.Managers.Environments.Current?.ScenePart != null));
             Assert.True(Frames(() => Application.CurrentMode == XRApplicationMode.DESIGN));
         }
 
@@ -77,15 +75,15 @@ namespace Tests.App
 
         SceneEntity Entity(string p_name) => Application.DataModel.Entities.FirstOrDefault(e => e.Name == p_name);
 
-        [Fact(Skip = "blocked: the imported model's LOD needs the opened project's settings (SettingsController.CurrentProjectSettings), which OpenCurrentProject applies; see the design report")]
+        [Fact]
         public void A_mesh_file_is_imported_with_its_settings_into_an_entity()
         {
             CommandWithFile("importfile", Path.Combine(data, "bracket.fbx"));
             Assert.True(Frames(() => OpenDialog("Import settings") != null));
             OpenDialog("Import settings").Close(true);
 
-            Assert.True(Frames(() => Entity("bracket:MODEL") != null));
-            Assert.NotNull(Entity("bracket:MODEL").ScenePart.GetComponentInChildren<MeshFilter>().sharedMesh);
+            Assert.True(Frames(() => Entity("bracket") is ModelEntity));
+            Assert.NotNull(Entity("bracket").ScenePart.GetComponentInChildren<MeshFilter>().sharedMesh);
         }
     }
 }
