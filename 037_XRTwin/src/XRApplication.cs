@@ -124,6 +124,8 @@ namespace XRTwin
                 return DataModel.Selection.Entities.Select(p_entity => p_entity.ScenePart.transform).ToArray();
             };
             RegisterHandler(m_desktopNavigation);
+            // the application's own command handlers: undo/redo, node, robots, key points, trackers and the data model's
+            Reset();
 
             // Initialises the machine built in InternalEnable; switching modes before this call
             // would find no controllers.

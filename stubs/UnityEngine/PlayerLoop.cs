@@ -37,6 +37,11 @@ namespace UnityEngine
         static readonly Dictionary<Tuple<Type, string, int>, MethodInfo> s_Methods = new Dictionary<Tuple<Type, string, int>, MethodInfo>();
         static bool s_QuitRequested;
         static readonly UnitySynchronizationContext s_SyncContext = new UnitySynchronizationContext();
+        // once WinForms is in the program, each frame pumps the main thread's window messages, as Unity's frame does:
+        // what was posted to a WinForms dialog's context (a BackgroundWorker's completion, started while it was current) runs there
+        static bool s_WindowMessages = AppDomain.CurrentDomain.GetAssemblies().Any(IsWinForms);
+        static bool IsWinForms(Assembly a) => a.GetName().Name == "System.Windows.Forms";
+        static PlayerLoop() { AppDomain.CurrentDomain.AssemblyLoad += (sender, e) => s_WindowMessages |= IsWinForms(e.LoadedAssembly); }
 
         public static void AddScene(string name, Action build) { s_BuildScenes.Add(new KeyValuePair<string, Action>(name, build)); }
         public static void AddResource(string path, Object asset) { Resources.s_Assets[path] = asset; }
@@ -64,6 +69,7 @@ namespace UnityEngine
         {
             float start = Time.realtimeSinceStartup;
             s_SyncContext.Install();
+            if (s_WindowMessages) PumpWindowMessages();
             Time.frameCount++;
             Time.s_DeltaTime = DeltaTime * Time.timeScale;
             Time.s_Time += Time.s_DeltaTime;
@@ -98,6 +104,8 @@ namespace UnityEngine
                 if (wait > 0) Thread.Sleep(wait);
             }
         }
+
+        static void PumpWindowMessages() { System.Windows.Forms.Application.DoEvents(); }
 
         // --- behaviours, in the order of DefaultExecutionOrder, then of creation
 

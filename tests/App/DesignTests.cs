@@ -85,5 +85,60 @@ namespace Tests.App
             Assert.True(Frames(() => Entity("bracket") is ModelEntity));
             Assert.NotNull(Entity("bracket").ScenePart.GetComponentInChildren<MeshFilter>().sharedMesh);
         }
+
+        [Fact]
+        public void A_point_cloud_scan_is_encoded_into_the_projects_assets_and_shown_as_an_entity()
+        {
+            CommandWithFile("importfile", Path.Combine(data, "scan.pts"));
+
+            Assert.True(Frames(() => Entity("scan") is PointCloudEntity));
+            var entity = (PointCloudEntity)Entity("scan");
+            Assert.Equal(Path.Combine(Resources.FindObjectsOfTypeAll<XRTwinProjectManager>().Single().CurrentProject.AssetsPath, "scan.db"), entity.Path);
+            Assert.True(File.Exists(entity.Path));
+            Assert.Equal(3UL, entity.ScenePart.GetComponent<cysario.unity.OctopclTreeServer>().pointCount);
+        }
+
+        [Fact]
+        public void An_entity_is_selected_renamed_hidden_duplicated_and_deleted_and_a_node_made_undone_and_redone()
+        {
+            XRSelection selection = Application.DataModel.Selection;
+            CommandWithFile("importfile", Path.Combine(data, "bracket.fbx"));
+            Assert.True(Frames(() => OpenDialog("Import settings") != null));
+            OpenDialog("Import settings").Close(true);
+            Assert.True(Frames(() => Entity("bracket") != null));
+            SceneEntity bracket = Entity("bracket");
+
+            // a click in the hierarchy selects it; the inspector's name editor writes SceneEntity.Name
+            selection.Entities = new[] { bracket };
+            bracket.Name = "Fixture";
+            Assert.Equal("Fixture", bracket.ScenePart.name);
+
+            Command("hideshow");
+            Assert.False(bracket.IsVisible);
+            Assert.False(bracket.ScenePart.activeSelf);
+            Command("hideshow");
+            Assert.True(bracket.ScenePart.activeSelf);
+
+            Command("duplicateentity");
+            SceneEntity[] fixtures = Application.DataModel.Entities.Where(e => e.Name.StartsWith("Fixture")).ToArray();
+            Assert.Equal(2, fixtures.Length);
+            Assert.NotEqual(fixtures[0].Name, fixtures[1].Name);
+            Assert.NotSame(fixtures[0].ScenePart, fixtures[1].ScenePart);
+
+            Command("selectall");
+            Assert.Equal(Application.DataModel.Entities, selection.Entities);
+            selection.Entities = fixtures;
+            Command("deleteentity");
+            Assert.DoesNotContain(Application.DataModel.Entities, e => e.Name.StartsWith("Fixture"));
+            Assert.True(fixtures.All(f => f.ScenePart == null));
+
+            int count = Application.DataModel.Entities.Count();
+            Command("node");
+            Assert.Equal(count + 1, Application.DataModel.Entities.Count());
+            Command("undo");
+            Assert.Equal(count, Application.DataModel.Entities.Count());
+            Command("redo");
+            Assert.Equal(count + 1, Application.DataModel.Entities.Count());
+        }
     }
 }
