@@ -164,6 +164,13 @@ namespace XRTwinPlayer
             Scene.Add<RalmeTor.Core.XdeScene>(world).autoConnect = false;   // the application's XdeServer connects it
             GameObject physics = Scene.Root("InteractPhysics");
             Scene.Empty(Scene.Add<Interact.Simulation.InteractPhysicsManager>(physics), "m_startServers");
+            // its runtime tools, which the simulation's stop cleans (paintings, measures): the painter's mode manager beside the
+            // scene's RPC api, the painting service, the ruler
+            GameObject tools = Scene.Child(physics, "RuntimeTools");
+            Scene.Add<XdeNetwork.XdeRPCApi>(tools);
+            Scene.Add<Interact.RuntimeTools.MyModeManager>(tools);
+            Scene.Add<Interact.RuntimeTools.PaintingService>(tools);
+            Scene.Add<Interact.RuntimeTools.Ruler>(tools);
 
             // --- the main window and the editor services that ApplicationDeps registers in IOC
             // the controller of the main window's modes: it starts before the window lays its default layout, whose viewport
@@ -192,9 +199,18 @@ namespace XRTwinPlayer
             // the collision rules of the scene: one rule, as the editor makes it when the rule set is added (Reset)
             var rules = Scene.Add<RalmeTor.Core.Collision.XdeCollisionRuleSet>(Scene.Root("Collisions"));
             typeof(RalmeTor.Core.Collision.XdeCollisionRuleSet).GetMethod("Reset", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(rules, null);
+            // the dialogs' icons by name, the warning's (missing art: no sprite, the dialog hides its icon)
+            Scene.Set(Scene.Asset<XRTwin.UI.IconLibrary>(), "m_dialog", new List<XRTwin.UI.DialogSprite> { new XRTwin.UI.DialogSprite { name = "warning" } });
             // the dialog frame that the dialog manager puts the dialogs' contents in
             Scene.Set(Scene.Asset<DialogTemplateLibrary>(), "m_dialogTemplate",
                 new[] { new LibraryItem<Dialog> { Name = "default", Item = DialogFrame() } });
+
+            // the top bar: its record button holds its theme's control and its tooltip (where the licence's refusal shows)
+            XRTopBar topBar = Scene.Add<XRTopBar>(Scene.Root("TopBar"));
+            GameObject recordButton = Scene.Child(topBar.gameObject, "recordButton");
+            Scene.Add<UIControl>(recordButton);
+            Scene.Add<Tooltip>(recordButton);
+            Scene.Set(topBar, "m_recordButton", Scene.Add<XRToggle>(recordButton));
 
             // --- the application's controllers
             GameObject app = Scene.Root("Application");
@@ -214,7 +230,10 @@ namespace XRTwinPlayer
             Placeholders();
             // the physics scene is active when the SceneContext injects it (as in the scene file), so its manager takes
             // its autoConnect (off: the application's XdeServer connects it) before the manager initializes
-            Scene.Enable(new[] { world, context, events, licence, physics, window, windowController }, app);
+            // the scene objects' controller follows the selection, which the application's first launcher entry (in its Awake)
+            // clears: it wakes after the application (as the application's services come first in the script order)
+            GameObject sceneObjects = ((ControllerCache)Scene.Get(app.GetComponent<ApplicationController>(), "m_controllerCache")).sceneController.gameObject;
+            Scene.Enable(new[] { world, context, events, licence, physics, window, windowController }, app, sceneObjects);
         }
 
         /// <summary>The art of the Resources folders that the tree lacks: blank placeholders, with the parts the code reads.</summary>

@@ -127,8 +127,8 @@ namespace XRTwinPlayer
             }
         }
 
-        /// <summary>The assets get OnEnable (those they use first), then the roots wake: the first ones, the others, the last one.</summary>
-        public static void Enable(GameObject[] p_first, GameObject p_last)
+        /// <summary>The assets get OnEnable (those they use first), then the roots wake: the first ones, the others, the last one, those after it.</summary>
+        public static void Enable(GameObject[] p_first, GameObject p_last, params GameObject[] p_after)
         {
             // the last root's behaviours come last in the frame loop too: their Start after the Start of the controllers
             // they read (made anew, fields and all, before anything is awake or injected; those that others reference stay)
@@ -141,7 +141,7 @@ namespace XRTwinPlayer
             }
             var enabled = new HashSet<ScriptableObject>();
             foreach (ScriptableObject asset in s_assets.ToArray()) EnableAsset(asset, enabled);
-            foreach (GameObject go in p_first.Concat(s_roots.Except(new[] { p_last })).Append(p_last).Distinct().ToArray()) go.SetActive(true);
+            foreach (GameObject go in p_first.Concat(s_roots.Except(p_after.Append(p_last))).Append(p_last).Concat(p_after).Distinct().ToArray()) go.SetActive(true);
         }
 
         static void EnableAsset(ScriptableObject p_asset, HashSet<ScriptableObject> p_enabled)
@@ -264,8 +264,8 @@ namespace XRTwinPlayer
             if (p_type == typeof(GameObject)) return Place(name, p_owner, p_prefab, isPrefab);
             if (p_type == typeof(Transform)) return Place(name, p_owner, p_prefab, isPrefab).transform;
             if (!typeof(Component).IsAssignableFrom(p_type)) return null;
-            // a UI part (a text, an image, a toggle, a field...): the owner's own, a new child of its object
-            if (p_type.Namespace == "UnityEngine.UI" || p_type.Namespace == "TMPro")
+            // a UI part (a text, an image, a toggle, a field, a themed control...): the owner's own, a new child of its object
+            if (p_type.Namespace == "UnityEngine.UI" || p_type.Namespace == "TMPro" || typeof(UnityEngine.UI.Selectable).IsAssignableFrom(p_type))
             {
                 if (s_concrete.TryGetValue(p_type, out Type part)) p_type = part;
                 if (!p_type.IsAbstract && p_owner is Component owner) return Add(Child(owner.gameObject, name), p_type);

@@ -214,9 +214,12 @@ namespace GARTATRO.RuntimeEditor
             {
                 descriptor.m_created--;
             }
+            // the window leaves the editor's windows now, not when it is destroyed at the frame's end: the layout laid next
+            // looks its windows up in the same frame
             foreach (RuntimeWindow runtimeWindow in p_window.GetComponentsInChildren<RuntimeWindow>(true))
             {
                 ActiveWorkspace.SubWindowDatas.Remove(runtimeWindow);
+                (IOC.Resolve<IRTE>() as RTEBase)?.UnregisterWindow(runtimeWindow);
             }
             WindowDestroyed?.Invoke(p_window);
             Destroy(p_window.gameObject);

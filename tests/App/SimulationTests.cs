@@ -9,6 +9,7 @@ using RalmeTor.Studio;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using XRTwin.AppLogic.Scene;
 using XRTwin;
 using XRTwin.AppLogic;
 using ReportManager = XRTwin.ReportManager;
@@ -110,10 +111,14 @@ namespace Tests.App
             template.m_riskLevelPriorityListSheet = 4;
 
             LSPopup popup = Popup();
-            new GameObject("Recorder").AddComponent<SceneRecorder>();
+            SceneRecorder recorder = new GameObject("Recorder").AddComponent<SceneRecorder>();
             var session = new GameObject("Session");
             CustomSessionData data = session.AddComponent<CustomSessionData>();
             data.enabled = false;
+            // the scene's parts that the session data holds (it leaves them when it is destroyed)
+            data.m_sceneRecorder = recorder;
+            Set(data, "m_sceneLoader", recorder.gameObject.AddComponent<SceneLoader>());
+            Set(data, "m_objectManager", session.AddComponent<ObjectManager>());
             KeysComponent keys = session.AddComponent<KeysComponent>();
             ReportManager report = new GameObject("Report").AddComponent<ReportManager>();
             Set(report, "m_reportTemplate", template);
@@ -199,6 +204,74 @@ namespace Tests.App
             Command("loadreplay");
             Assert.Equal(1, loaded);
             Assert.InRange(recorder.FrameCount, 30, 70);
+            // the replay loaded from the launcher opens its project in reporting
+            Assert.True(Frames(() => Application.ApplicationModeMachine.CurrentState.Mode == XRApplicationMode.REPORTING));
+        }
+    }
+}
+
+namespace Tests.App
+{
+    /// <summary>
+    /// The simulation mode of an opened project, over the physics server stand-in: the checks before it, its run with
+    /// its record, its stop back to design.
+    /// </summary>
+    public class SimulationModeTests : AppScene
+    {
+        XRApplicationMode Mode => Application.ApplicationModeMachine.CurrentState.Mode;
+
+        /// <summary>A new project opened in design (once the physics engine's start has closed its progress dialog: one progress dialog at a time).</summary>
+        XRTwinProjectManager Design()
+        {
+            var project = Resources.FindObjectsOfTypeAll<XRTwinProjectManager>().Single();
+            typeof(DesktopProjectManager).GetField("m_rootDirectory", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(project, dir);
+            PlayerLoop.Step();
+            var serialization = Object.FindObjectOfType<SceneSerializationController>();
+            int saved = 0;
+            serialization.SceneSaved += () => saved++;
+            project.CreateProject("Cell");
+            Assert.True(Frames(() => saved == 1 && !Object.FindObjectsOfType<Dialog>().Any()));
+            serialization.OpenCurrentProject(XRApplicationMode.DESIGN);
+            Assert.True(Frames(() => Mode == XRApplicationMode.DESIGN));
+            return project;
+        }
+
+        [Fact]
+        public void The_simulation_runs_on_the_physics_server_with_its_record_and_stops_back_to_design()
+        {
+            Serve();
+            var server = Object.FindObjectOfType<global::Interact.Server.XdeServer>();
+            Assert.True(Frames(() => server.IsClientConnected));
+            XRTwinProjectManager project = Design();
+
+            Command("gotosimulation");
+            Assert.True(Frames(() => Mode == XRApplicationMode.SIMULATION && server.IsPhysicsStarted));
+            // the top bar's record toggle, with the feature a licence would grant set by the test itself
+            var features = (HashSet<FeatureRegistry.Feature>)typeof(FeatureRegistry).GetField("m_availableFeatures", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Application.FeatureRegistry);
+            features.Add(FeatureRegistry.Feature.SAVE_RECORD);
+            var recordButton = Object.FindObjectOfType<XRTopBar>().RecordButton;
+            var recorder = Object.FindObjectOfType<SceneRecorder>();
+            recordButton.isOn = true;
+            Assert.True(recorder.IsRecording);
+            PlayerLoop.Run(20);
+            recordButton.isOn = false;
+            Assert.False(recorder.IsRecording);
+            Assert.Equal(project.CurrentProject.ReplaysPath, Path.GetDirectoryName(recorder.recordPath));
+            Assert.True(File.Exists(recorder.recordPath));
+
+            Command("stopsimulation");
+            Assert.True(Frames(() => Mode == XRApplicationMode.DESIGN && !server.IsPhysicsStarted));
+        }
+
+        [Fact]
+        public void Without_the_physics_server_the_simulation_is_refused_with_a_warning()
+        {
+            Design();
+            Command("gotosimulation");
+            Assert.Equal(XRApplicationMode.DESIGN, Mode);
+            var texts = Object.FindObjectOfType<WarningDialog>().GetComponentsInChildren<TMPro.TMP_Text>(true).Select(t => t.text).ToList();
+            Assert.Contains("Cannot start simulation.", texts);
+            Assert.Contains(texts, t => t.StartsWith("The physics server is not responding."));
         }
     }
 }
