@@ -227,6 +227,10 @@ namespace XRTwinPlayer
             var recorder = (RalmeTor.Studio.SceneRecorder)Scene.Get(record, "m_sceneRecorder");
             recorder.sceneObjects = ((ControllerCache)Scene.Get(app.GetComponent<ApplicationController>(), "m_controllerCache")).sceneController.SceneObject;
             recorder.pluginSerializers = new List<RalmeTor.Studio.PluginSerializer> { new RalmeTor.Studio.XdeCoreSerializer(), new XRTwinCustomSerializer() };
+            // the model shaders the importer gives the imported meshes' materials: blank placeholders
+            XRTwin.Data.ResourceController resources = ((ControllerCache)Scene.Get(app.GetComponent<ApplicationController>(), "m_controllerCache")).resourceController;
+            Scene.Set(resources, "m_standardShader", Shader.Find("Standard"));
+            Scene.Set(resources, "m_transparentShader", Shader.Find("Transparent"));
             Placeholders();
             // the physics scene is active when the SceneContext injects it (as in the scene file), so its manager takes
             // its autoConnect (off: the application's XdeServer connects it) before the manager initializes
@@ -270,6 +274,8 @@ namespace XRTwinPlayer
                 Window("warning", "D", Content<GARTATRO.RuntimeEditor.WarningDialog>("warning")),
                 Window("destructive-big", "D", Content<GARTATRO.RuntimeEditor.WarningDialog>("destructive-big")),
                 Window("settings", "D", Content<XRTwin.Settings.ProjectSettingsDialog>("settings")),
+                // the import settings of a model (importfile's loadcad)
+                Window("loadcad", "D", Content<XRTwin.UI.ModelImportDialog>("loadcad")),
             });
             Scene.Set(library, "m_layouts", new[] { new LibraryItem<WindowLayout> { Name = "default", Item = layout } });
             return library;
