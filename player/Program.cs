@@ -77,6 +77,7 @@ namespace XRTwinPlayer
             {
                 case "select": Select(words.Length > 1 ? words[1] : ""); return;
                 case "projects": Projects(); return;
+                case "page": Page(words.Length > 1 ? words[1] : ""); return;
             }
             var args = new MenuItemValidationArgs(p_line, false);
             s_application.OnValidateCommand(args);
@@ -101,6 +102,17 @@ namespace XRTwinPlayer
             for (int i = 0; i < items.Count; i++)
                 Debug.Log("[player] " + (i + 1) + ". " + items[i].Name + (items[i] == grid.SelectedItemData ? "  (selected)" : ""));
             if (items.Count == 0) Debug.Log("[player] no project");
+        }
+
+        /// <summary>Clicks the launcher's tab of that name, then tells the texts that the page shows.</summary>
+        static void Page(string p_name)
+        {
+            TabView view = UnityEngine.Object.FindObjectOfType<TabView>();
+            if (view == null || !view.Pages.TryGetValue(p_name, out TabViewPage page)) { Debug.Log("[player] no page " + p_name); return; }
+            page.TabButton.isOn = true;
+            PlayerLoop.Run(2);
+            foreach (TMPro.TMP_Text text in page.GetComponentsInChildren<TMPro.TMP_Text>())
+                if (!string.IsNullOrEmpty(text.text)) Debug.Log("[player] " + p_name + ": " + text.text);
         }
 
         static void Select(string p_which)
@@ -146,13 +158,20 @@ namespace XRTwinPlayer
             GameObject licence = Scene.Root("License");
             Scene.Set(Scene.Add<LicenseChecker>(licence), "m_licenses", new LicenseValidator[] { validator });
 
+            // --- the physics: the scene of the physics server and the manager of the physics tools (the servers are
+            // started by the application's own ApplicationStartServers, so no Interact StartServers)
+            GameObject world = Scene.Root("World");
+            Scene.Add<RalmeTor.Core.XdeScene>(world).autoConnect = false;   // the application's XdeServer connects it
+            GameObject physics = Scene.Root("InteractPhysics");
+            Scene.Empty(Scene.Add<Interact.Simulation.InteractPhysicsManager>(physics), "m_startServers");
+
             // --- the main window and the editor services that ApplicationDeps registers in IOC
             GameObject window = Scene.Root("MainWindow");
             MainWindow mainWindow = Scene.Add<MainWindow>(window);
             Scene.Add<RTEBase>(window);
             Scene.Add<GARTATRO.RuntimeEditor.ContextMenu>(window);
             Scene.Add<ApplicationDeps>(window);
-            Scene.Set(s_application, "m_windowDatas", WindowLibrary());
+            Scene.Set(s_application, "m_windowDatas", WindowLibrary(validator));
             // the environment that a project without a data model is given (the default identifier, 0): its scene is a
             // blank placeholder, one root and its light
             if (!s_environmentAdded) PlayerLoop.AddScene("Environment", () => new GameObject("Light", typeof(Light)).transform.SetParent(new GameObject("Environment").transform));
@@ -179,26 +198,50 @@ namespace XRTwinPlayer
             Scene.Add<ApplicationStartServers>(app);
             // design mode's library parts (loadlibrary, savelibrary): its loader reads into the scene's objects
             var library = Scene.Add<XRTwin.AppLogic.Scene.LibrarySerializationController>(app);
+            // the simulation's record (startrecording, stoprecording): its recorder records the scene's objects
+            RecordController record = Scene.Add<RecordController>(app);
 
             Scene.Wire();
             ((RalmeTor.Studio.LibraryLoader)Scene.Get(library, "m_libraryLoader")).sceneObjects =
                 ((ControllerCache)Scene.Get(app.GetComponent<ApplicationController>(), "m_controllerCache")).sceneController.SceneObject;
-            Scene.Enable(context, events, licence, window, app);
+            var recorder = (RalmeTor.Studio.SceneRecorder)Scene.Get(record, "m_sceneRecorder");
+            recorder.sceneObjects = ((ControllerCache)Scene.Get(app.GetComponent<ApplicationController>(), "m_controllerCache")).sceneController.SceneObject;
+            recorder.pluginSerializers = new List<RalmeTor.Studio.PluginSerializer> { new RalmeTor.Studio.XdeCoreSerializer(), new XRTwinCustomSerializer() };
+            Placeholders();
+            // the physics scene is active when the SceneContext injects it (as in the scene file), so its manager takes
+            // its autoConnect (off: the application's XdeServer connects it) before the manager initializes
+            Scene.Enable(new[] { world, context, events, licence, physics, window }, app);
+        }
+
+        /// <summary>The art of the Resources folders that the tree lacks: blank placeholders, with the parts the code reads.</summary>
+        static void Placeholders()
+        {
+            Shader shader = Shader.Find("ContactArrowShader");
+            PlayerLoop.AddResource("ContactArrowShader", shader);
+            GameObject arrow = Scene.Prefab("ContactArrow");
+            Scene.Add<MeshFilter>(arrow).sharedMesh = new Mesh();
+            PlayerLoop.AddResource("ContactArrow", arrow);
+            PlayerLoop.AddResource("LaserBeam", new Material(shader) { name = "LaserBeam" });
+            PlayerLoop.AddResource("Ghost", new Material(shader) { name = "Ghost" });
+            GameObject indication = Scene.Prefab("ArrowIndication");
+            Scene.Add<MeshRenderer>(indication).sharedMaterial = new Material(shader);
+            PlayerLoop.AddResource("ArrowIndication", indication);
+            PlayerLoop.AddResource("Prefabs/TaskList", Scene.Prefab("TaskList"));
         }
 
         /// <summary>
         /// The window library: the launcher in the zone "L" (LoadLauncher's full-screen layout), the 3D view in the
         /// default layout.
         /// </summary>
-        static WindowLibrary WindowLibrary()
+        static WindowLibrary WindowLibrary(LicenseValidator p_validator)
         {
             var library = Scene.Asset<WindowLibrary>();
             var layout = Scene.Asset<WindowLayout>();
             Scene.Set(layout, "m_root", new PersistentLayoutInfo { WindowType = "V", Ratio = 1f, IsOn = true });
             Scene.Set(library, "m_subwindows", new[]
             {
-                Window("launcher", "L", Launcher()),
-                Window("3dviewer", "V", Scene.Prefab("3dviewer")),
+                Window("launcher", "L", Launcher(p_validator)),
+                Window("3dviewer", "V", Viewer()),
                 // the dialogs of the project jobs: a view holding its dialog content
                 Window("progress", "D", Content<GARTATRO.RuntimeEditor.ProgressDialog>("progress")),
                 Window("warning", "D", Content<GARTATRO.RuntimeEditor.WarningDialog>("warning")),
@@ -207,6 +250,14 @@ namespace XRTwinPlayer
             });
             Scene.Set(library, "m_layouts", new[] { new LibraryItem<WindowLayout> { Name = "default", Item = layout } });
             return library;
+        }
+
+        /// <summary>The 3D viewer: the scene view, the viewport the design tools (selection, handles) work in.</summary>
+        static GameObject Viewer()
+        {
+            GameObject viewer = Scene.Prefab("3dviewer");
+            Scene.Add<XRTwin.UI.Scene.XRSceneView>(viewer);
+            return viewer;
         }
 
         static Dialog DialogFrame()
@@ -232,17 +283,33 @@ namespace XRTwinPlayer
         }
 
         /// <summary>The launcher window: its pages (projects, licence) and its action buttons.</summary>
-        static GameObject Launcher()
+        static GameObject Launcher(LicenseValidator p_validator)
         {
             GameObject launcher = Scene.Prefab("launcher");
             Scene.Add<TabView>(launcher);
-            Scene.Add<ActionView>(launcher);
+            // the action buttons: a themed button, each icon in its own holder (the button shows or hides the holder)
+            GameObject button = Scene.Child(launcher, "actionButton");
+            Scene.Add<UIControl>(button);
+            XRButton xrButton = Scene.Add<XRButton>(button);
+            Scene.Set(xrButton, "m_iconLeft", Scene.Add<UnityEngine.UI.Image>(Scene.Child(Scene.Child(button, "left"), "icon")));
+            Scene.Set(xrButton, "m_iconRight", Scene.Add<UnityEngine.UI.Image>(Scene.Child(Scene.Child(button, "right"), "icon")));
+            Scene.Set(Scene.Add<ActionView>(launcher), "m_prefab", xrButton);
             LauncherController controller = Scene.Add<LauncherController>(launcher);
 
             GameObject projects = Scene.Prefab("projects");
             Scene.Add<XRLauncherController>(projects);
+            // the projects' grid: a tile per project (its name, a toggle of the grid's group)
+            GameObject tile = Scene.Prefab("launcherItem");
+            Scene.Add<LauncherItem>(tile);
+            Scene.Set(Scene.Add<LauncherGridController>(Scene.Child(projects, "grid")), "m_itemPrefab", tile);
             GameObject license = Scene.Prefab("license");
             Scene.Add<LicensePage>(license);
+            // the licence page's wizards: one per licence of the checker, from the wizard prefab (its parts laid by Wire)
+            GameObject wizard = Scene.Prefab("wizard");
+            Scene.Add<WizardBase>(wizard);
+            WizardFactory factory = Scene.Add<WizardFactory>(license);
+            Scene.Set(factory, "m_wizardPrefab", wizard);
+            Scene.Set(factory, "m_validators", new LicenseValidator[] { p_validator });
             Type pageType = typeof(LauncherController).GetNestedType("LauncherPage", System.Reflection.BindingFlags.NonPublic);
             Type actionType = typeof(LauncherController).GetNestedType("LauncherAction", System.Reflection.BindingFlags.NonPublic);
             Scene.Set(controller, "m_pages", List(pageType,

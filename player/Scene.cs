@@ -1,15 +1,19 @@
 // The start: what Unity does when it loads the main scene and its assets, done in code. Objects are made
 // inactive, their serialized fields are filled as the scene file would fill them, then the assets get OnEnable
-// and the scene's objects are activated (Awake, OnEnable), SceneContext first.
+// and the scene's objects are activated (Awake, OnEnable), SceneContext first, the application's controller (which
+// reads the other controllers in its Awake and OnEnable) last.
 //
 // Where a serialized field's value comes from:
 // - set by name in Program.BuildMain: the values a designer typed (extensions, folders, undo size, the window
 //   library's layouts, the launcher's pages and actions, the licence the checker checks);
 // - otherwise as Unity deserializes a field that the scene leaves at its default: a string is "", a list or an
 //   array is empty, a [Serializable] class is a new instance (its own fields filled the same way);
+// - a UI part (UnityEngine.UI, TMPro): a new child of the owner's object, the plain kind where the field names an
+//   abstract one (a TMP_Text is a TextMeshProUGUI, a Graphic an Image);
 // - a reference to a component or an asset: the scene's one object of that type (the scene holds one of each
 //   controller, and the objects those reference are made once: a blank GameObject with that component, or an
 //   asset with its defaults); inside a prefab, a new child of that prefab (a prefab holds its own parts);
+// - a reference the scene leaves empty (Scene.Empty): none;
 // - a GameObject or Transform: a blank one, the placeholder of missing art (in a prefab, a child of it);
 // - sprites, textures, materials, shaders, meshes, clips: none (null), as missing art.
 using System;
@@ -30,6 +34,7 @@ namespace XRTwinPlayer
         static readonly List<GameObject> s_roots = new List<GameObject>();
         static readonly List<Object> s_toWire = new List<Object>();
         static readonly HashSet<Object> s_wired = new HashSet<Object>();
+        static readonly HashSet<(object, string)> s_empty = new HashSet<(object, string)>();
         static GameObject s_prefabs;
 
         public static bool Verbose;
@@ -37,7 +42,7 @@ namespace XRTwinPlayer
         /// <summary>Forgets the objects of the scene last built: each load builds the scene anew.</summary>
         public static void Clear()
         {
-            s_assets.Clear(); s_roots.Clear(); s_toWire.Clear(); s_wired.Clear();
+            s_assets.Clear(); s_roots.Clear(); s_toWire.Clear(); s_wired.Clear(); s_empty.Clear();
             s_prefabs = null;
         }
 
@@ -97,6 +102,9 @@ namespace XRTwinPlayer
             throw new MissingFieldException(p_target.GetType().Name, p_field);
         }
 
+        /// <summary>A reference that the scene leaves empty (None in the inspector): Wire does not fill it.</summary>
+        public static void Empty(object p_target, string p_field) { s_empty.Add((p_target, p_field)); }
+
         public static object Get(object p_target, string p_field)
         {
             for (Type t = p_target.GetType(); t != null; t = t.BaseType)
@@ -119,12 +127,21 @@ namespace XRTwinPlayer
             }
         }
 
-        /// <summary>The assets get OnEnable (those they use first), then the roots wake in their order.</summary>
-        public static void Enable(params GameObject[] p_first)
+        /// <summary>The assets get OnEnable (those they use first), then the roots wake: the first ones, the others, the last one.</summary>
+        public static void Enable(GameObject[] p_first, GameObject p_last)
         {
+            // the last root's behaviours come last in the frame loop too: their Start after the Start of the controllers
+            // they read (made anew, fields and all, before anything is awake or injected; those that others reference stay)
+            var referenced = new HashSet<object>(s_wired.SelectMany(o => References(o, 0)));
+            foreach (MonoBehaviour mb in p_last.GetComponents<MonoBehaviour>().Where(b => !referenced.Contains(b)))
+            {
+                Component again = p_last.AddComponent(mb.GetType());
+                foreach (FieldInfo f in SerializedFields(mb.GetType())) f.SetValue(again, f.GetValue(mb));
+                Object.DestroyImmediate(mb);
+            }
             var enabled = new HashSet<ScriptableObject>();
             foreach (ScriptableObject asset in s_assets.ToArray()) EnableAsset(asset, enabled);
-            foreach (GameObject go in p_first.Concat(s_roots).Distinct().ToArray()) go.SetActive(true);
+            foreach (GameObject go in p_first.Concat(s_roots.Except(new[] { p_last })).Append(p_last).Distinct().ToArray()) go.SetActive(true);
         }
 
         static void EnableAsset(ScriptableObject p_asset, HashSet<ScriptableObject> p_enabled)
@@ -184,6 +201,21 @@ namespace XRTwinPlayer
                 && p_type != typeof(string) && !p_type.IsArray && !(p_type.Namespace ?? "").StartsWith("System") && p_type.Assembly != typeof(object).Assembly;
         }
 
+        // a [Serializable] struct of the program or a library: its fields are filled in the boxed copy, then put back
+        static bool IsStruct(Type p_type)
+        {
+            return p_type.IsValueType && !p_type.IsPrimitive && !p_type.IsEnum && p_type.IsSerializable
+                && p_type.Assembly != typeof(object).Assembly && p_type.Assembly != typeof(Object).Assembly;
+        }
+
+        // the plain UI part that the scene lays where a field names an abstract one
+        static readonly Dictionary<Type, Type> s_concrete = new Dictionary<Type, Type>
+        {
+            { typeof(TMPro.TMP_Text), typeof(TMPro.TextMeshProUGUI) },
+            { typeof(UnityEngine.UI.Graphic), typeof(UnityEngine.UI.Image) },
+            { typeof(UnityEngine.UI.MaskableGraphic), typeof(UnityEngine.UI.Image) },
+        };
+
         static void WireObject(object p_target, Object p_owner, GameObject p_prefab, int p_depth)
         {
             if (p_depth > 6) return;
@@ -191,6 +223,7 @@ namespace XRTwinPlayer
             {
                 Type type = f.FieldType;
                 object value = f.GetValue(p_target);
+                if (s_empty.Contains((p_target, f.Name))) continue;
                 if (value is Object o ? o != null : value != null)
                 {
                     if (value is IList list && !(value is Array a && a.GetType().GetElementType().IsValueType))
@@ -198,6 +231,7 @@ namespace XRTwinPlayer
                         foreach (object item in list) if (IsPlain(item?.GetType())) WireObject(item, p_owner, p_prefab, p_depth + 1);
                     }
                     else if (IsPlain(value.GetType())) WireObject(value, p_owner, p_prefab, p_depth + 1);
+                    else if (IsStruct(type)) { WireObject(value, p_owner, p_prefab, p_depth + 1); f.SetValue(p_target, value); }
                     continue;
                 }
                 if (type == typeof(string)) value = "";
@@ -230,12 +264,19 @@ namespace XRTwinPlayer
             if (p_type == typeof(GameObject)) return Place(name, p_owner, p_prefab, isPrefab);
             if (p_type == typeof(Transform)) return Place(name, p_owner, p_prefab, isPrefab).transform;
             if (!typeof(Component).IsAssignableFrom(p_type)) return null;
+            // a UI part (a text, an image, a toggle, a field...): the owner's own, a new child of its object
+            if (p_type.Namespace == "UnityEngine.UI" || p_type.Namespace == "TMPro")
+            {
+                if (s_concrete.TryGetValue(p_type, out Type part)) p_type = part;
+                if (!p_type.IsAbstract && p_owner is Component owner) return Add(Child(owner.gameObject, name), p_type);
+            }
             // the scene's own object of that type (in a prefab, the prefab's)
             IEnumerable<Component> candidates = p_prefab != null
                 ? p_prefab.GetComponentsInChildren<Component>(true)
                 : s_roots.SelectMany(r => r.GetComponentsInChildren<Component>(true));
             Component found = candidates.FirstOrDefault(c => c.GetType() == p_type) ?? candidates.FirstOrDefault(p_type.IsInstanceOfType);
             if (found != null) return found;
+            if (s_concrete.TryGetValue(p_type, out Type concrete)) p_type = concrete;
             if (p_type.IsAbstract || p_type.IsInterface || p_type.ContainsGenericParameters) return null;
             GameObject go = Place(p_type.Name, p_owner, p_prefab, isPrefab);
             return Add(go, p_type);

@@ -16,8 +16,8 @@ namespace Tests.App
     /// <summary>
     /// The application's main scene, built by the start program's own BuildMain as the program loads it, with the
     /// client settings pointing at 127.0.0.1 on a free port: nothing answers there unless the test calls Serve(),
-    /// which starts the physics server stand-in on it. Frames() runs the frame loop; Command() types a line into the
-    /// program. After each test the application quits as Unity quits it (without ending the frame loop for the
+    /// which starts the physics server stand-in on it; the projects folder is a folder of the test's own. Frames() runs the frame loop; Command() types a line into the
+    /// program (not "closeapplication": the frame loop would end for every later test). After each test the application quits as Unity quits it (without ending the frame loop for the
     /// next tests) and everything is destroyed.
     /// </summary>
     public abstract class AppScene : IDisposable
@@ -30,9 +30,17 @@ namespace Tests.App
 
         protected XRApplication Application => XRTwinPlayer.Program.s_application;
 
-        protected AppScene()
+        /// <summary>The scene, its projects folder (PlayerPrefs' ProjectsRootDirectory) holding the given projects (blank scene files).</summary>
+        protected AppScene(string[] projects = null)
         {
             Directory.CreateDirectory(dir);
+            foreach (string project in projects ?? new string[0])
+            {
+                // a project folder: named by a guid, holding its scene file (<guid>.xrscene)
+                Directory.CreateDirectory(Path.Combine(dir, "projects", project));
+                File.WriteAllBytes(Path.Combine(dir, "projects", project, project + ".xrscene"), new byte[0]);
+            }
+            PlayerPrefs.SetString("ProjectsRootDirectory", Path.Combine(dir, "projects"));
             var free = new TcpListener(IPAddress.Loopback, 0);
             free.Start();
             port = ((IPEndPoint)free.LocalEndpoint).Port;
@@ -64,6 +72,8 @@ namespace Tests.App
                 foreach (var asset in Object.FindObjectsOfType<ScriptableObject>(true).Except(before))
                     Object.DestroyImmediate(asset);
                 PlayerLoop.AddResource(ClientSettings.fname, null);
+                // the program's end: its licence services go with it
+                LicenseManager.LicenseServiceManager.Instance.Services.Clear();
             }
             finally
             {
@@ -76,11 +86,11 @@ namespace Tests.App
             }
         }
 
-        /// <summary>The physics server stand-in on the port of the client settings.</summary>
+        /// <summary>The physics server stand-in on the port of the client settings, in the realm of the embedded server that the application connects to.</summary>
         protected void Serve()
         {
             var exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "xsm-server.exe");
-            server = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" --port " + port + " --realm xsm") { UseShellExecute = false });
+            server = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" --port " + port + " --realm xsm_server") { UseShellExecute = false });
             var watch = Stopwatch.StartNew();
             while (true)
             {
