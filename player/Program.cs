@@ -166,6 +166,10 @@ namespace XRTwinPlayer
             Scene.Empty(Scene.Add<Interact.Simulation.InteractPhysicsManager>(physics), "m_startServers");
 
             // --- the main window and the editor services that ApplicationDeps registers in IOC
+            // the controller of the main window's modes: it starts before the window lays its default layout, whose viewport
+            // it takes (its Start makes the widgets' behaviours)
+            GameObject windowController = Scene.Root("MainWindowController");
+            Scene.Add<MainWindowController>(windowController);
             GameObject window = Scene.Root("MainWindow");
             MainWindow mainWindow = Scene.Add<MainWindow>(window);
             Scene.Add<RTEBase>(window);
@@ -207,10 +211,14 @@ namespace XRTwinPlayer
             var recorder = (RalmeTor.Studio.SceneRecorder)Scene.Get(record, "m_sceneRecorder");
             recorder.sceneObjects = ((ControllerCache)Scene.Get(app.GetComponent<ApplicationController>(), "m_controllerCache")).sceneController.SceneObject;
             recorder.pluginSerializers = new List<RalmeTor.Studio.PluginSerializer> { new RalmeTor.Studio.XdeCoreSerializer(), new XRTwinCustomSerializer() };
+            // the model shaders the importer gives the imported meshes' materials: blank placeholders
+            XRTwin.Data.ResourceController resources = ((ControllerCache)Scene.Get(app.GetComponent<ApplicationController>(), "m_controllerCache")).resourceController;
+            Scene.Set(resources, "m_standardShader", Shader.Find("Standard"));
+            Scene.Set(resources, "m_transparentShader", Shader.Find("Transparent"));
             Placeholders();
             // the physics scene is active when the SceneContext injects it (as in the scene file), so its manager takes
             // its autoConnect (off: the application's XdeServer connects it) before the manager initializes
-            Scene.Enable(new[] { world, context, events, licence, physics, window }, app);
+            Scene.Enable(new[] { world, context, events, licence, physics, window, windowController }, app);
         }
 
         /// <summary>The art of the Resources folders that the tree lacks: blank placeholders, with the parts the code reads.</summary>
@@ -247,6 +255,8 @@ namespace XRTwinPlayer
                 Window("warning", "D", Content<GARTATRO.RuntimeEditor.WarningDialog>("warning")),
                 Window("destructive-big", "D", Content<GARTATRO.RuntimeEditor.WarningDialog>("destructive-big")),
                 Window("settings", "D", Content<XRTwin.Settings.ProjectSettingsDialog>("settings")),
+                // the import settings of a model (importfile's loadcad)
+                Window("loadcad", "D", Content<XRTwin.UI.ModelImportDialog>("loadcad")),
             });
             Scene.Set(library, "m_layouts", new[] { new LibraryItem<WindowLayout> { Name = "default", Item = layout } });
             return library;
@@ -304,6 +314,8 @@ namespace XRTwinPlayer
             Scene.Set(Scene.Add<LauncherGridController>(Scene.Child(projects, "grid")), "m_itemPrefab", tile);
             GameObject license = Scene.Prefab("license");
             Scene.Add<LicensePage>(license);
+            // the licence's banner: its title and what the licence service answers (its refusal)
+            Scene.Add<LicenseBanner>(Scene.Child(license, "banner"));
             // the licence page's wizards: one per licence of the checker, from the wizard prefab (its parts laid by Wire)
             GameObject wizard = Scene.Prefab("wizard");
             Scene.Add<WizardBase>(wizard);
