@@ -24,6 +24,8 @@ using XRTwin;
 using Zenject;
 
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Tests")]
+// the product's version (Unity's Application.version), stamped in the projects it saves and checked when it opens them
+[assembly: System.Reflection.AssemblyVersion("1.0.0")]
 
 namespace XRTwinPlayer
 {
@@ -137,6 +139,9 @@ namespace XRTwinPlayer
             Scene.Set(s_application, "m_isUndoActivated", true);
             Scene.Set(s_application, "m_undoLimitSize", 50);
             Scene.Set(s_application, "m_debugModeKeyCode", new List<KeyCode> { KeyCode.LeftControl, KeyCode.LeftShift, KeyCode.R });
+
+            // the dialogs' icons that the launcher's dialogs and the warnings fetch: blank, as missing art
+            Scene.Set(Scene.Asset<XRTwin.UI.IconLibrary>(), "m_dialog", new[] { "import", "warning", "error_delete" }.Select(p_name => new XRTwin.UI.DialogSprite { name = p_name }).ToList());
 
             var project = Scene.Asset<XRTwinProjectManager>();
             Scene.Set(project, "m_archiveExtension", "xrtwin");
