@@ -535,7 +535,7 @@ namespace XRTwin
                 m_projectManager.CurrentProject.SaveMetadata();
 
                 XRApplicationMode mode = m_application.CurrentNetworkMode == NetworkMode.HOST ?
-                    XRApplicationMode.DESIGN : XRApplicationMode.SIMULATION;
+                    XRApplicationMode.SIMULATION : XRApplicationMode.DESIGN;
 
                 m_sceneSerializationController.OpenCurrentProject(mode);
             }
