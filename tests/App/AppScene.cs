@@ -34,6 +34,8 @@ namespace Tests.App
         protected AppScene(string[] projects = null)
         {
             Directory.CreateDirectory(dir);
+            // the program is the player (the runner has no entry assembly): Application.version is its version
+            typeof(UnityEngine.Application).GetField("s_Program", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, typeof(XRTwinPlayer.Program).Assembly.GetName());
             foreach (string project in projects ?? new string[0])
             {
                 // a project folder: named by a guid, holding its scene file (<guid>.xrscene)

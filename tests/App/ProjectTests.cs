@@ -30,8 +30,6 @@ namespace Tests.App
             projects = Resources.FindObjectsOfTypeAll<XRTwinProjectManager>().Single();
             typeof(DesktopProjectManager).GetField("m_rootDirectory", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(projects, dir);
             serialization = Object.FindObjectOfType<SceneSerializationController>();
-            // as ApplicationController.Start sets it (its Start does not reach that line yet: see the report)
-            projects.CreateTask = new CreateXRTwinProjectTask(DesktopProjectManager.ProjectTask.CREATE, null);
         }
 
         XRTwinProject Create(string name)
