@@ -535,7 +535,7 @@ namespace XRTwin
                 m_projectManager.CurrentProject.SaveMetadata();
 
                 XRApplicationMode mode = m_application.CurrentNetworkMode == NetworkMode.HOST ?
-                    XRApplicationMode.SIMULATION : XRApplicationMode.DESIGN;
+                    XRApplicationMode.DESIGN : XRApplicationMode.SIMULATION;
 
                 m_sceneSerializationController.OpenCurrentProject(mode);
             }
