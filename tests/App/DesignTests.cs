@@ -140,5 +140,33 @@ namespace Tests.App
             Command("redo");
             Assert.Equal(count + 1, Application.DataModel.Entities.Count());
         }
+
+        [Fact]
+        public void A_selected_entity_is_saved_as_a_library_part_and_loaded_back()
+        {
+            CommandWithFile("importfile", Path.Combine(data, "bracket.fbx"));
+            Assert.True(Frames(() => OpenDialog("Import settings") != null));
+            OpenDialog("Import settings").Close(true);
+            Assert.True(Frames(() => Entity("bracket") != null));
+            Application.DataModel.Selection.Entities = new[] { Entity("bracket") };
+
+            // beside the binaries: the file dialogs start in the folder last used (a folder removed after the test would stall the next one)
+            string part = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Path.GetFileName(dir) + ".xrlib");
+            try
+            {
+                CommandWithFile("savelibrary", Path.ChangeExtension(part, null));
+                Assert.True(Frames(() => File.Exists(part) && OpenDialog("XR Library export") == null));
+
+                Application.DataModel.DestroyEntity(Application.DataModel.Selection.Entities.ToArray());
+                Assert.True(Frames(() => Entity("bracket") == null));
+                CommandWithFile("loadlibrary", part);
+                Assert.True(Frames(() => Entity("bracket") != null));
+            }
+            finally
+            {
+                File.Delete(part);
+            }
+            Assert.NotNull(Entity("bracket").ScenePart.GetComponentInChildren<MeshFilter>().sharedMesh);
+        }
     }
 }
