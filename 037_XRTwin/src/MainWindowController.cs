@@ -59,10 +59,7 @@ namespace XRTwin
         private void OnEnable()
         {
             m_application.ApplicationModeMachine[XRApplicationMode.LAUNCHER].Entered += OnLauncherEntered;
-            // Launcher entry and exit are wired the other way round: entering runs
-            // OnLauncherExited as well, and exiting runs OnLauncherEntered.
-            m_application.ApplicationModeMachine[XRApplicationMode.LAUNCHER].Entered += OnLauncherExited;
-            m_application.ApplicationModeMachine[XRApplicationMode.LAUNCHER].Exited += OnLauncherEntered;
+            m_application.ApplicationModeMachine[XRApplicationMode.LAUNCHER].Exited += OnLauncherExited;
             m_application.ApplicationModeMachine[XRApplicationMode.DESIGN].Entered += OnDesignEntered;
             m_application.ApplicationModeMachine[XRApplicationMode.DESIGN].Exited += OnDesignExited;
             m_application.ApplicationModeMachine[XRApplicationMode.SIMULATION].Entered += OnSimulationEntered;
@@ -80,10 +77,7 @@ namespace XRTwin
         private void OnDisable()
         {
             m_application.ApplicationModeMachine[XRApplicationMode.LAUNCHER].Entered -= OnLauncherEntered;
-            m_application.ApplicationModeMachine[XRApplicationMode.LAUNCHER].Entered -= OnLauncherExited;
-            // Unsubscriptions must mirror OnEnable exactly, including the crossed launcher
-            // handlers.
-            m_application.ApplicationModeMachine[XRApplicationMode.LAUNCHER].Exited -= OnLauncherEntered;
+            m_application.ApplicationModeMachine[XRApplicationMode.LAUNCHER].Exited -= OnLauncherExited;
             m_application.ApplicationModeMachine[XRApplicationMode.DESIGN].Entered -= OnDesignEntered;
             m_application.ApplicationModeMachine[XRApplicationMode.DESIGN].Exited -= OnDesignExited;
             m_application.ApplicationModeMachine[XRApplicationMode.SIMULATION].Entered -= OnSimulationEntered;
