@@ -90,5 +90,30 @@ namespace Tests.App
             Assert.True(settings.CurrentGraphicsSettings.shadowsEnabled);
             Assert.True(settings.CurrentPhysicsSettings.showContactArrows);
         }
-    }
+            /// <summary>The launcher's button: its command run on the project selected in the grid, as the player's "select" clicks it.</summary>
+        void Button(string p_command, string p_project)
+        {
+            Command("select " + p_project, 2);
+            Object.FindObjectOfType<XRLauncherController>().Execute(p_command);
+        }
+
+        static string[] Grid() => Object.FindObjectOfType<GARTATRO.XRSuite.Launcher.LauncherGridController>().Model.Data.Select(p => p.Name).ToArray();
+
+        [Fact]
+        public void A_duplicated_project_is_listed_beside_its_original_and_deleted_once_confirmed()
+        {
+            Create("Cell");
+            Assert.True(Frames(() => Grid().Length == 1));
+
+            Button("duplicate", "Cell");
+            Assert.True(Frames(() => Grid().Length == 2));
+            Assert.Equal(2, Directory.GetDirectories(dir).Length);
+
+            Button("delete", "2");
+            Dialog confirm = Object.FindObjectsOfType<Dialog>().Single(d => d.HeaderText == "Delete project");
+            confirm.Close(true);
+            Assert.True(Frames(() => Grid().Length == 1));
+            Assert.Single(Directory.GetDirectories(dir));
+        }
+}
 }
