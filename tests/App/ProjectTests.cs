@@ -9,6 +9,7 @@ using XRTwin.AppLogic.Scene;
 using XRTwin.Data;
 using XRTwin.Settings;
 using Xunit;
+using Forms = System.Windows.Forms;
 
 namespace Tests.App
 {
@@ -114,6 +115,56 @@ namespace Tests.App
             confirm.Close(true);
             Assert.True(Frames(() => Grid().Length == 1));
             Assert.Single(Directory.GetDirectories(dir));
+        }
+        /// <summary>The launcher's button, its file dialog answered as the user answers it once it shows.</summary>
+        void Button(string p_command, string p_project, System.Action<Forms.Form, Forms.Control[]> p_answer)
+        {
+            var timer = new Forms.Timer { Interval = 300 };
+            timer.Tick += (sender, args) =>
+            {
+                Forms.Form form = Forms.Application.OpenForms.Cast<Forms.Form>().LastOrDefault(f => f.Modal);
+                if (form == null) return;
+                timer.Stop();
+                p_answer(form, All(form).ToArray());
+            };
+            timer.Start();
+            Button(p_command, p_project);
+            timer.Dispose();
+        }
+
+        static System.Collections.Generic.IEnumerable<Forms.Control> All(Forms.Control p_control) =>
+            p_control.Controls.Cast<Forms.Control>().SelectMany(c => new[] { c }.Concat(All(c)));
+
+        /// <summary>The folder browser's tree opened down to the folder, from My Computer's drive that holds its first part, then OK.</summary>
+        static void Browse(Forms.Control[] p_controls, string p_folder)
+        {
+            System.Func<Forms.TreeNode, Forms.TreeNode[]> open = n => { n.Collapse(); n.Expand(); Forms.Application.DoEvents(); return n.Nodes.Cast<Forms.TreeNode>().ToArray(); };
+            string[] parts = p_folder.Split(new[] { '/' }, System.StringSplitOptions.RemoveEmptyEntries);
+            Forms.TreeView tree = p_controls.OfType<Forms.TreeView>().First();
+            Forms.TreeNode node = open(tree.Nodes[0]).Where(n => n.Text == "My Computer").SelectMany(open).First(d => open(d).Any(n => n.Text == parts[0]));
+            foreach (string part in parts) node = open(node).First(n => n.Text == part);
+            tree.SelectedNode = node;
+            p_controls.OfType<Forms.Button>().First(b => b.Text.Replace("&", "") == "OK").PerformClick();
+        }
+
+        [Fact]
+        public void An_archived_project_leaves_the_workspace_for_its_archive_file_and_is_imported_back_from_it()
+        {
+            Create("Cell");
+            string archives = Directory.CreateDirectory(Path.Combine(dir, "archives")).FullName;
+            Assert.True(Frames(() => Grid().Length == 1));
+
+            Button("archive", "Cell", (form, controls) => Browse(controls, archives));
+            string archive = Path.Combine(archives, "Cell.xrtwin");
+            Assert.True(Frames(() => Grid().Length == 0 && File.Exists(archive)));
+
+            Button("import", "Cell", (form, controls) =>
+            {
+                controls.OfType<Forms.ComboBox>().First(c => c.DropDownStyle == Forms.ComboBoxStyle.DropDown).Text = archive;
+                controls.OfType<Forms.Button>().First(b => b.Text.Replace("&", "") == "Open").PerformClick();
+            });
+            Assert.True(Frames(() => Grid().Length == 1));
+            Assert.Equal("Cell", Grid().Single());
         }
 }
 }
