@@ -148,11 +148,19 @@ namespace Tests.App
         }
 
         [Fact]
-        public void An_archived_project_leaves_the_workspace_for_its_archive_file_and_is_imported_back_from_it()
+        public void An_exported_project_stays_an_archived_one_leaves_the_workspace_for_its_archive_file_and_is_imported_back_from_it()
         {
             Create("Cell");
             string archives = Directory.CreateDirectory(Path.Combine(dir, "archives")).FullName;
             Assert.True(Frames(() => Grid().Length == 1));
+
+            // exported: a copy in the archive, the project stays
+            int ended = 0;
+            projects.ProjectTaskEnded += (sender, args) => ended++;
+            string exports = Directory.CreateDirectory(Path.Combine(dir, "exports")).FullName;
+            Button("export", "Cell", (form, controls) => Browse(controls, exports));
+            Assert.True(Frames(() => ended == 1 && File.Exists(Path.Combine(exports, "Cell.xrtwin"))));
+            Assert.Equal(new[] { "Cell" }, Grid());
 
             Button("archive", "Cell", (form, controls) => Browse(controls, archives));
             string archive = Path.Combine(archives, "Cell.xrtwin");
