@@ -281,6 +281,7 @@ namespace XRTwinPlayer
                 Window("settings", "D", Content<XRTwin.Settings.ProjectSettingsDialog>("settings")),
                 // the import settings of a model (importfile's loadcad)
                 Window("loadcad", "D", Content<XRTwin.UI.ModelImportDialog>("loadcad")),
+                Window("closeapplication", "D", Content<CloseApplicationManager>("closeapplication")),
             });
             Scene.Set(library, "m_layouts", new[] { new LibraryItem<WindowLayout> { Name = "default", Item = layout } });
             return library;

@@ -17,6 +17,7 @@ namespace Tests.RalmeTorCore
             bool ended = false;
             exporter.ReplayEnded += () => ended = true;
 
+            PlayerLoop.Step(); // the first frame (the window messages' first pump may take long)
             exporter.StartRecording();
             var watch = System.Diagnostics.Stopwatch.StartNew();
             Frames(() => watch.Elapsed.TotalSeconds > 0.2);
