@@ -9,6 +9,8 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using XdeNetwork;
 using XRTwin;
+using Xunit;
+using Forms = System.Windows.Forms;
 using Object = UnityEngine.Object;
 
 namespace Tests.App
@@ -109,6 +111,41 @@ namespace Tests.App
             XRTwinPlayer.Program.Command(line);
             PlayerLoop.Run(frames);
         }
+
+        /// <summary>
+        /// Runs what opens a modal WinForms dialog and answers the dialog as a user does, once it shows; the answer is given again
+        /// while the dialog stays (a click on a form not yet shown does nothing). An answer that throws, or a dialog still open after
+        /// the seconds given, closes the dialog and fails the test with what the dialog held.
+        /// </summary>
+        protected static void Answered(Action p_open, Action<Forms.Form, Forms.Control[]> p_answer, double p_seconds = 60)
+        {
+            var watch = Stopwatch.StartNew();
+            string failure = null;
+            var timer = new Forms.Timer { Interval = 300 };
+            timer.Tick += (sender, args) =>
+            {
+                Forms.Form form = Forms.Application.OpenForms.Cast<Forms.Form>().LastOrDefault(f => f.Modal);
+                if (form == null || !form.Visible) return;
+                Forms.Control[] controls = All(form).ToArray();
+                try
+                {
+                    if (watch.Elapsed.TotalSeconds > p_seconds) throw new TimeoutException("not answered in " + p_seconds + " s");
+                    p_answer(form, controls);
+                }
+                catch (Exception e)
+                {
+                    failure = form.GetType().Name + " '" + form.Text + "' [" + string.Join(", ", controls.Select(c => c.GetType().Name + " '" + c.Text + "' " + (c.Visible ? "visible" : "hidden"))) + "]: " + e;
+                    form.DialogResult = Forms.DialogResult.Cancel;
+                }
+            };
+            timer.Start();
+            try { p_open(); }
+            finally { timer.Dispose(); }
+            Assert.True(failure == null, failure);
+        }
+
+        static System.Collections.Generic.IEnumerable<Forms.Control> All(Forms.Control p_control) =>
+            p_control.Controls.Cast<Forms.Control>().SelectMany(c => new[] { c }.Concat(All(c)));
 
         /// <summary>Runs frames until the condition holds, for at most the given wall-clock seconds.</summary>
         protected static bool Frames(Func<bool> condition, double seconds = 20)

@@ -44,31 +44,11 @@ namespace Tests.App
         }
 
         /// <summary>The command, its file dialog answered with the file as a user types it and clicks Open.</summary>
-        static void CommandWithFile(string p_command, string p_file)
+        static void CommandWithFile(string p_command, string p_file) => Answered(() => Command(p_command), (form, controls) =>
         {
-            var timer = new Forms.Timer { Interval = 300 };
-            timer.Tick += (sender, args) =>
-            {
-                Forms.Form form = Forms.Application.OpenForms.Cast<Forms.Form>().LastOrDefault(f => f.Modal);
-                if (form == null) return;
-                timer.Stop();
-                Forms.Control[] controls = All(form).ToArray();
-                controls.OfType<Forms.ComboBox>().First(c => c.DropDownStyle == Forms.ComboBoxStyle.DropDown).Text = p_file;
-                controls.OfType<Forms.Button>().First(b => b.Text.Replace("&", "") == "Open" || b.Text.Replace("&", "") == "Save").PerformClick();
-            };
-            timer.Start();
-            Command(p_command);
-            timer.Dispose();
-        }
-
-        static System.Collections.Generic.IEnumerable<Forms.Control> All(Forms.Control p_control)
-        {
-            foreach (Forms.Control child in p_control.Controls)
-            {
-                yield return child;
-                foreach (Forms.Control deeper in All(child)) yield return deeper;
-            }
-        }
+            controls.OfType<Forms.ComboBox>().First(c => c.DropDownStyle == Forms.ComboBoxStyle.DropDown).Text = p_file;
+            controls.OfType<Forms.Button>().First(b => b.Text.Replace("&", "") == "Open" || b.Text.Replace("&", "") == "Save").PerformClick();
+        });
 
         static Dialog OpenDialog(string p_header) =>
             UnityEngine.Object.FindObjectsOfType<Dialog>().FirstOrDefault(d => d.HeaderText == p_header);

@@ -117,23 +117,8 @@ namespace Tests.App
             Assert.Single(Directory.GetDirectories(dir));
         }
         /// <summary>The launcher's button, its file dialog answered as the user answers it once it shows.</summary>
-        void Button(string p_command, string p_project, System.Action<Forms.Form, Forms.Control[]> p_answer)
-        {
-            var timer = new Forms.Timer { Interval = 300 };
-            timer.Tick += (sender, args) =>
-            {
-                Forms.Form form = Forms.Application.OpenForms.Cast<Forms.Form>().LastOrDefault(f => f.Modal);
-                if (form == null) return;
-                timer.Stop();
-                p_answer(form, All(form).ToArray());
-            };
-            timer.Start();
-            Button(p_command, p_project);
-            timer.Dispose();
-        }
-
-        static System.Collections.Generic.IEnumerable<Forms.Control> All(Forms.Control p_control) =>
-            p_control.Controls.Cast<Forms.Control>().SelectMany(c => new[] { c }.Concat(All(c)));
+        void Button(string p_command, string p_project, System.Action<Forms.Form, Forms.Control[]> p_answer) =>
+            Answered(() => Button(p_command, p_project), p_answer);
 
         /// <summary>The folder browser's tree opened down to the folder, from My Computer's drive that holds its first part, then OK.</summary>
         static void Browse(Forms.Control[] p_controls, string p_folder)
