@@ -120,29 +120,38 @@ namespace Tests.App
         void Button(string p_command, string p_project, System.Action<Forms.Form, Forms.Control[]> p_answer) =>
             Answered(() => Button(p_command, p_project), p_answer);
 
-        /// <summary>The folder browser's tree opened down to the folder, from My Computer's drive that holds its first part, then OK.</summary>
+        /// <summary>The folder browser's tree opened from Personal (the home folder, whatever the machine's drives) down to the folder, then OK.</summary>
         static void Browse(Forms.Control[] p_controls, string p_folder)
         {
             System.Func<Forms.TreeNode, Forms.TreeNode[]> open = n => { n.Collapse(); n.Expand(); Forms.Application.DoEvents(); return n.Nodes.Cast<Forms.TreeNode>().ToArray(); };
-            string[] parts = p_folder.Split(new[] { '/' }, System.StringSplitOptions.RemoveEmptyEntries);
+            string[] parts = p_folder.Substring(Home.Length).Split(new[] { '/' }, System.StringSplitOptions.RemoveEmptyEntries);
             Forms.TreeView tree = p_controls.OfType<Forms.TreeView>().First();
-            Forms.TreeNode node = open(tree.Nodes[0]).Where(n => n.Text == "My Computer").SelectMany(open).First(d => open(d).Any(n => n.Text == parts[0]));
+            Forms.TreeNode node = open(tree.Nodes[0]).First(n => n.Text == "Personal");
             foreach (string part in parts) node = open(node).First(n => n.Text == part);
             tree.SelectedNode = node;
             p_controls.OfType<Forms.Button>().First(b => b.Text.Replace("&", "") == "OK").PerformClick();
         }
 
+        static string Home => System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
+
         [Fact]
         public void An_exported_project_stays_an_archived_one_leaves_the_workspace_for_its_archive_file_and_is_imported_back_from_it()
         {
+            string browsed = Path.Combine(Home, Path.GetFileName(dir));
+            try { ExportArchiveImport(browsed); }
+            finally { if (Directory.Exists(browsed)) Directory.Delete(browsed, true); }
+        }
+
+        void ExportArchiveImport(string p_browsed)
+        {
             Create("Cell");
-            string archives = Directory.CreateDirectory(Path.Combine(dir, "archives")).FullName;
+            string archives = Directory.CreateDirectory(Path.Combine(p_browsed, "archives")).FullName;
             Assert.True(Frames(() => Grid().Length == 1));
 
             // exported: a copy in the archive, the project stays
             int ended = 0;
             projects.ProjectTaskEnded += (sender, args) => ended++;
-            string exports = Directory.CreateDirectory(Path.Combine(dir, "exports")).FullName;
+            string exports = Directory.CreateDirectory(Path.Combine(p_browsed, "exports")).FullName;
             Button("export", "Cell", (form, controls) => Browse(controls, exports));
             Assert.True(Frames(() => ended == 1 && File.Exists(Path.Combine(exports, "Cell.xrtwin"))));
             Assert.Equal(new[] { "Cell" }, Grid());
