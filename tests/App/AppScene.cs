@@ -114,34 +114,64 @@ namespace Tests.App
 
         /// <summary>
         /// Runs what opens a modal WinForms dialog and answers the dialog as a user does, once it shows; the answer is given again
-        /// while the dialog stays (a click on a form not yet shown does nothing). An answer that throws, or a dialog still open after
-        /// the seconds given, closes the dialog and fails the test with what the dialog held.
+        /// while the dialog stays (a click on a form not yet shown does nothing). An answer that throws, a dialog shown over the one
+        /// being answered (a message box), or a dialog still open after the seconds given, closes the dialogs and fails the test
+        /// with what the dialog held. The answer runs from the dialog's messages, not in the timer's tick (a tick that waits on a
+        /// message box stops the timer).
         /// </summary>
         protected static void Answered(Action p_open, Action<Forms.Form, Forms.Control[]> p_answer, double p_seconds = 60)
         {
             var watch = Stopwatch.StartNew();
             string failure = null;
+            Forms.Form answered = null;
             var timer = new Forms.Timer { Interval = 300 };
             timer.Tick += (sender, args) =>
             {
                 Forms.Form form = Forms.Application.OpenForms.Cast<Forms.Form>().LastOrDefault(f => f.Modal);
-                if (form == null || !form.Visible) return;
+                if (form == null || !form.Visible || form == answered) return;
                 Forms.Control[] controls = All(form).ToArray();
-                try
+                string held = form.GetType().Name + " '" + (form.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(form) ?? form.Text) + "' [" + string.Join(", ", controls.Select(c => c.GetType().Name + " '" + c.Text + "'")) + "]";
+                if (failure == null && answered != null) failure = held + ": shown over the dialog answered";
+                if (failure == null && watch.Elapsed.TotalSeconds > p_seconds) failure = held + ": not answered in " + p_seconds + " s";
+                if (failure != null)
                 {
-                    if (watch.Elapsed.TotalSeconds > p_seconds) throw new TimeoutException("not answered in " + p_seconds + " s");
-                    p_answer(form, controls);
-                }
-                catch (Exception e)
-                {
-                    failure = form.GetType().Name + " '" + form.Text + "' [" + string.Join(", ", controls.Select(c => c.GetType().Name + " '" + c.Text + "' " + (c.Visible ? "visible" : "hidden"))) + "]: " + e;
                     form.DialogResult = Forms.DialogResult.Cancel;
+                    return;
                 }
+                answered = form;
+                form.BeginInvoke(new Action(() =>
+                {
+                    try { p_answer(form, controls); }
+                    catch (Exception e)
+                    {
+                        failure = failure ?? held + ": " + e;
+                        form.DialogResult = Forms.DialogResult.Cancel;
+                    }
+                    finally { answered = null; }
+                }));
             };
             timer.Start();
             try { p_open(); }
             finally { timer.Dispose(); }
             Assert.True(failure == null, failure);
+        }
+
+        /// <summary>
+        /// A file dialog answered as a user does: Personal clicked in its places (it opens in the folder last used, which may be gone
+        /// by now, a test's folder or a Desktop the machine hasn't, and refuses a file while it stands there), then the file's
+        /// folder typed, then the file, each with Open (or Save).
+        /// </summary>
+        protected static void ChooseFile(Forms.Control[] p_controls, string p_file)
+        {
+            Forms.Control personal = p_controls.First(c => c.GetType().Name == "PopupButton" && c.Text == "Personal");
+            personal.GetType().GetMethod("PerformClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(personal, null);
+            Forms.ComboBox name = p_controls.OfType<Forms.ComboBox>().First(c => c.DropDownStyle == Forms.ComboBoxStyle.DropDown);
+            Forms.Button open = p_controls.OfType<Forms.Button>().First(b => b.Text.Replace("&", "") == "Open" || b.Text.Replace("&", "") == "Save");
+            foreach (string text in new[] { Path.GetDirectoryName(p_file), p_file })
+            {
+                name.Text = text;
+                open.PerformClick();
+            }
         }
 
         static System.Collections.Generic.IEnumerable<Forms.Control> All(Forms.Control p_control) =>

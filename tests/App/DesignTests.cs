@@ -44,11 +44,8 @@ namespace Tests.App
         }
 
         /// <summary>The command, its file dialog answered with the file as a user types it and clicks Open.</summary>
-        static void CommandWithFile(string p_command, string p_file) => Answered(() => Command(p_command), (form, controls) =>
-        {
-            controls.OfType<Forms.ComboBox>().First(c => c.DropDownStyle == Forms.ComboBoxStyle.DropDown).Text = p_file;
-            controls.OfType<Forms.Button>().First(b => b.Text.Replace("&", "") == "Open" || b.Text.Replace("&", "") == "Save").PerformClick();
-        });
+        static void CommandWithFile(string p_command, string p_file) =>
+            Answered(() => Command(p_command), (form, controls) => ChooseFile(controls, p_file));
 
         static Dialog OpenDialog(string p_header) =>
             UnityEngine.Object.FindObjectsOfType<Dialog>().FirstOrDefault(d => d.HeaderText == p_header);

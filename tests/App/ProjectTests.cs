@@ -134,37 +134,38 @@ namespace Tests.App
 
         static string Home => System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
 
+        /// <summary>
+        /// The archive goes to the home folder itself: the file dialog that imports it keeps its folder as the one it opens in next,
+        /// and a file dialog opened in a folder since removed never shows (the run hangs).
+        /// </summary>
         [Fact]
         public void An_exported_project_stays_an_archived_one_leaves_the_workspace_for_its_archive_file_and_is_imported_back_from_it()
         {
-            string browsed = Path.Combine(Home, Path.GetFileName(dir));
-            try { ExportArchiveImport(browsed); }
-            finally { if (Directory.Exists(browsed)) Directory.Delete(browsed, true); }
+            string exports = Path.Combine(Home, Path.GetFileName(dir)), archive = Path.Combine(Home, "Cell.xrtwin");
+            try { ExportArchiveImport(Directory.CreateDirectory(exports).FullName, archive); }
+            finally
+            {
+                if (Directory.Exists(exports)) Directory.Delete(exports, true);
+                File.Delete(archive);
+            }
         }
 
-        void ExportArchiveImport(string p_browsed)
+        void ExportArchiveImport(string p_exports, string p_archive)
         {
             Create("Cell");
-            string archives = Directory.CreateDirectory(Path.Combine(p_browsed, "archives")).FullName;
             Assert.True(Frames(() => Grid().Length == 1));
 
             // exported: a copy in the archive, the project stays
             int ended = 0;
             projects.ProjectTaskEnded += (sender, args) => ended++;
-            string exports = Directory.CreateDirectory(Path.Combine(p_browsed, "exports")).FullName;
-            Button("export", "Cell", (form, controls) => Browse(controls, exports));
-            Assert.True(Frames(() => ended == 1 && File.Exists(Path.Combine(exports, "Cell.xrtwin"))));
+            Button("export", "Cell", (form, controls) => Browse(controls, p_exports));
+            Assert.True(Frames(() => ended == 1 && File.Exists(Path.Combine(p_exports, "Cell.xrtwin"))));
             Assert.Equal(new[] { "Cell" }, Grid());
 
-            Button("archive", "Cell", (form, controls) => Browse(controls, archives));
-            string archive = Path.Combine(archives, "Cell.xrtwin");
-            Assert.True(Frames(() => Grid().Length == 0 && File.Exists(archive)));
+            Button("archive", "Cell", (form, controls) => Browse(controls, Home));
+            Assert.True(Frames(() => Grid().Length == 0 && File.Exists(p_archive)));
 
-            Button("import", "Cell", (form, controls) =>
-            {
-                controls.OfType<Forms.ComboBox>().First(c => c.DropDownStyle == Forms.ComboBoxStyle.DropDown).Text = archive;
-                controls.OfType<Forms.Button>().First(b => b.Text.Replace("&", "") == "Open").PerformClick();
-            });
+            Button("import", "Cell", (form, controls) => ChooseFile(controls, p_archive));
             Assert.True(Frames(() => Grid().Length == 1));
             Assert.Equal("Cell", Grid().Single());
         }
