@@ -281,7 +281,7 @@ namespace XRTwinPlayer
                 Window("settings", "D", Content<XRTwin.Settings.ProjectSettingsDialog>("settings")),
                 // the import settings of a model (importfile's loadcad)
                 Window("loadcad", "D", Content<XRTwin.UI.ModelImportDialog>("loadcad")),
-                Window("closeapplication", "D", Content<CloseApplicationManager>("closeapplication")),
+                Window("closeapplication", "D", CloseContent()),
             });
             Scene.Set(library, "m_layouts", new[] { new LibraryItem<WindowLayout> { Name = "default", Item = layout } });
             return library;
@@ -309,6 +309,16 @@ namespace XRTwinPlayer
             GameObject content = Scene.Prefab(p_name);
             Scene.Add<RectTransform>(content);
             Scene.Add<T>(content);
+            return content;
+        }
+
+        /// <summary>The close dialog's content: its save-and-exit and close-without-saving buttons.</summary>
+        static GameObject CloseContent()
+        {
+            GameObject content = Content<CloseApplicationManager>("closeapplication");
+            CloseApplicationManager manager = content.GetComponent<CloseApplicationManager>();
+            Scene.Set(manager, "m_saveAndExitButton", Scene.Add<UnityEngine.UI.Button>(Scene.Child(content, "saveAndExit")));
+            Scene.Set(manager, "m_closeWithoutSavingButton", Scene.Add<UnityEngine.UI.Button>(Scene.Child(content, "closeWithoutSaving")));
             return content;
         }
 

@@ -118,6 +118,25 @@ namespace Tests.App
             Assert.Equal(count + 1, Application.DataModel.Entities.Count());
         }
 
+        /// <summary>Closing the window out of the launcher asks first; the test refuses the quit itself, to keep the frame loop for the next tests.</summary>
+        [Fact]
+        public void Closing_in_design_asks_and_save_and_exit_saves_the_project_then_quits()
+        {
+            var serialization = UnityEngine.Object.FindObjectOfType<SceneSerializationController>();
+            int saved = 0, quits = 0;
+            serialization.SceneSaved += () => saved++;
+            Func<bool> refuse = () => { quits++; return false; };
+            UnityEngine.Application.wantsToQuit += refuse;
+            try
+            {
+                Command("closeapplication");
+                Assert.Equal(0, quits);
+                OpenDialog("Close").GetDialogContent<UnityEngine.UI.Button>().Single(b => b.name == "saveAndExit").onClick.Invoke();
+                Assert.True(Frames(() => saved == 1 && quits == 1));
+            }
+            finally { UnityEngine.Application.wantsToQuit -= refuse; }
+        }
+
         [Fact]
         public void A_selected_entity_is_saved_as_a_library_part_and_loaded_back()
         {
