@@ -103,6 +103,8 @@ namespace XRTwin
             m_application.DataModel.Managers.Models.EntitiesCreated += OnModeledCreated;
             m_application.DataModel.Managers.Models.EntitiesUpdated += OnModelsUpdated;
             m_application.DataModel.Managers.Models.EntitiesGameObjectUpdated += OnModelsUpdated;
+            // The nodes manager asks this controller for a node's scene part when a node is made.
+            m_application.DataModel.Managers.Nodes.ScenePartCreator = CreateNodeScenePart;
 
             m_settingsController.ProjectSettingsApplied += OnProjectSettingsControllerChanged;
             m_viewportController.ViewportSpawned += OnViewportSpawned;
@@ -120,6 +122,7 @@ namespace XRTwin
             m_application.DataModel.Managers.Models.EntitiesCreated -= OnModeledCreated;
             m_application.DataModel.Managers.Models.EntitiesUpdated -= OnModelsUpdated;
             m_application.DataModel.Managers.Models.EntitiesGameObjectUpdated -= OnModelsUpdated;
+            m_application.DataModel.Managers.Nodes.ScenePartCreator = null;
 
             m_settingsController.ProjectSettingsApplied -= OnProjectSettingsControllerChanged;
             m_viewportController.ViewportSpawned -= OnViewportSpawned;
@@ -172,6 +175,16 @@ namespace XRTwin
             m_handlesController.IsGridEnabled = false;
         }
 
+
+        /// <summary>
+        /// An empty node is a blank object under the scene objects, named after its entity.
+        /// </summary>
+        GameObject CreateNodeScenePart(Entity p_entity)
+        {
+            GameObject l_node = new GameObject(p_entity.Name);
+            l_node.transform.SetParent(m_sceneObjects.transform, false);
+            return l_node;
+        }
 
         void OnViewportSpawned(IViewport p_viewport)
         {

@@ -91,6 +91,27 @@ namespace Tests.App
             Assert.True(settings.CurrentGraphicsSettings.shadowsEnabled);
             Assert.True(settings.CurrentPhysicsSettings.showContactArrows);
         }
+        [Fact]
+        public void A_node_made_and_a_renamed_player_are_saved_with_the_project_and_back_when_it_is_reopened()
+        {
+            projects.CurrentProjectID = Create("Cell").Guid;
+            Open();
+            Assert.True(Frames(() => Application.CurrentMode == XRApplicationMode.DESIGN));
+            Command("node");
+            Application.DataModel.Managers.Players.CurrentPlayer.Name = "Operator";
+            int saved = 0;
+            serialization.SceneSaved += () => saved++;
+            serialization.SaveScene();
+            Assert.True(Frames(() => saved == 1));
+
+            // reopened from the launcher, as the user goes back to it
+            Application.SwitchMode(XRApplicationMode.LAUNCHER);
+            Assert.True(Frames(() => Application.CurrentMode == XRApplicationMode.LAUNCHER));
+            Open();
+            Assert.NotNull(Application.DataModel.Entities.Single(e => e.Name == "Empty Node").ScenePart);
+            Assert.Equal("Operator", Application.DataModel.Managers.Players.CurrentPlayer.Name);
+        }
+
             /// <summary>The launcher's button: its command run on the project selected in the grid, as the player's "select" clicks it.</summary>
         void Button(string p_command, string p_project)
         {

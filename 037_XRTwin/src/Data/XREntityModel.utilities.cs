@@ -172,6 +172,9 @@ namespace XRTwin.Data
                }
                
                l_gameObject = p_manager.ScenePartCreator?.Invoke(p_entity);
+               // The new player object takes the loaded name, as the other rebuilt objects do; the
+               // creator gives none while the simulation runs or the player spawns over the network.
+               if (l_gameObject != null) l_gameObject.name = p_entity.Name;
                p_entity.AttachScenePart(l_gameObject);
                break;
             case EntityType.ENVIRONMENT:
