@@ -204,8 +204,6 @@ namespace XRTwinPlayer
             // the collision rules of the scene: one rule, as the editor makes it when the rule set is added (Reset)
             var rules = Scene.Add<RalmeTor.Core.Collision.XdeCollisionRuleSet>(Scene.Root("Collisions"));
             typeof(RalmeTor.Core.Collision.XdeCollisionRuleSet).GetMethod("Reset", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(rules, null);
-            // the dialogs' icons by name, the warning's (missing art: no sprite, the dialog hides its icon)
-            Scene.Set(Scene.Asset<XRTwin.UI.IconLibrary>(), "m_dialog", new List<XRTwin.UI.DialogSprite> { new XRTwin.UI.DialogSprite { name = "warning" } });
             // the dialog frame that the dialog manager puts the dialogs' contents in
             Scene.Set(Scene.Asset<DialogTemplateLibrary>(), "m_dialogTemplate",
                 new[] { new LibraryItem<Dialog> { Name = "default", Item = DialogFrame() } });

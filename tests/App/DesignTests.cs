@@ -9,7 +9,6 @@ using XRTwin;
 using XRTwin.AppLogic.Scene;
 using XRTwin.Data;
 using Xunit;
-using Forms = System.Windows.Forms;
 
 namespace Tests.App
 {
