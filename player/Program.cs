@@ -2,7 +2,8 @@
 // would), runs the Unity stand-in's frame loop until the application quits, and hands each line typed on
 // standard input to the application as the menu command it names, through the application's own routing
 // (OnValidateCommand, then OnExecuteCommand, as a menu item does). Two lines play the user's mouse where the
-// launcher has no command: "select <n|name>" clicks a project of the launcher's grid, "projects" lists them.
+// launcher has no command: "select <n|name>" clicks a project of the launcher's grid, "projects" lists them;
+// three play it on the dialogs and windows shown (Ui.cs): "dialog", "type <name> <text>", "press <name>".
 // The application's log (Debug) goes to the console.
 using System;
 using System.Collections.Concurrent;
@@ -29,7 +30,7 @@ using Zenject;
 
 namespace XRTwinPlayer
 {
-    static class Program
+    static partial class Program
     {
         internal static XRApplication s_application;
         static bool s_environmentAdded;
@@ -50,6 +51,7 @@ namespace XRTwinPlayer
                 lines.CompleteAdding();
             }) { IsBackground = true };
             reader.Start();
+            WatchWindows(lines);
 
             int idleFrames = 0;
             while (!PlayerLoop.HasQuit)
@@ -57,7 +59,9 @@ namespace XRTwinPlayer
                 // one line at a time, the frames between them letting the command's work go on
                 if (idleFrames <= 0 && lines.TryTake(out string line))
                 {
+                    s_inCommand = true;
                     Command(line.Trim());
+                    s_inCommand = false;
                     idleFrames = 30;
                 }
                 else if (idleFrames <= 0 && lines.IsCompleted)
@@ -80,6 +84,9 @@ namespace XRTwinPlayer
                 case "select": Select(words.Length > 1 ? words[1] : ""); return;
                 case "projects": Projects(); return;
                 case "page": Page(words.Length > 1 ? words[1] : ""); return;
+                case "dialog": ShowDialog(); return;
+                case "type": TypeInto(words.Length > 1 ? words[1] : ""); return;
+                case "press": Press(words.Length > 1 ? words[1] : ""); return;
             }
             var args = new MenuItemValidationArgs(p_line, false);
             s_application.OnValidateCommand(args);

@@ -254,7 +254,7 @@ namespace XRTwinPlayer
         static Object Resolve(Type p_type, string p_field, Object p_owner, GameObject p_prefab)
         {
             if (s_general.Contains(p_type)) return null;
-            string name = p_field.TrimStart('m', '_');
+            string name = p_field.StartsWith("m_") ? p_field.Substring(2) : p_field.TrimStart('_');
             if (typeof(ScriptableObject).IsAssignableFrom(p_type))
             {
                 ScriptableObject asset = s_assets.FirstOrDefault(p_type.IsInstanceOfType);

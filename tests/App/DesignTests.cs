@@ -56,7 +56,9 @@ namespace Tests.App
         {
             CommandWithFile("importfile", Path.Combine(data, "bracket.fbx"));
             Assert.True(Frames(() => OpenDialog("Import settings") != null));
-            OpenDialog("Import settings").Close(true);
+            // the start's lines on the dialog: what it shows, then its OK pressed
+            Command("dialog");
+            Command("press Add to scene");
 
             Assert.True(Frames(() => Entity("bracket") is ModelEntity));
             Assert.NotNull(Entity("bracket").ScenePart.GetComponentInChildren<MeshFilter>().sharedMesh);
