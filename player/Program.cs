@@ -173,7 +173,9 @@ namespace XRTwinPlayer
             // --- the physics: the scene of the physics server and the manager of the physics tools (the servers are
             // started by the application's own ApplicationStartServers, so no Interact StartServers)
             GameObject world = Scene.Root("World");
-            Scene.Add<RalmeTor.Core.XdeScene>(world).autoConnect = false;   // the application's XdeServer connects it
+            RalmeTor.Core.XdeScene xdeScene = Scene.Add<RalmeTor.Core.XdeScene>(world);
+            xdeScene.autoConnect = false;   // the application's XdeServer connects it
+            xdeScene.autoStart = false;     // the simulation mode starts it (SimulationController, from STOPPED)
             GameObject physics = Scene.Root("InteractPhysics");
             Scene.Empty(Scene.Add<Interact.Simulation.InteractPhysicsManager>(physics), "m_startServers");
             // its runtime tools, which the simulation's stop cleans (paintings, measures): the painter's mode manager beside the
