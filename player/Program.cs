@@ -89,7 +89,7 @@ namespace XRTwinPlayer
                 case "press": Press(words.Length > 1 ? words[1] : ""); return;
             }
             var args = new MenuItemValidationArgs(p_line, false);
-            s_application.OnValidateCommand(args);
+            if (Shown(p_line)) s_application.OnValidateCommand(args);
             if (!args.IsValid)
             {
                 Debug.Log("[player] " + p_line + ": not available now");
@@ -223,6 +223,7 @@ namespace XRTwinPlayer
             Scene.Add<UIControl>(recordButton);
             Scene.Add<Tooltip>(recordButton);
             Scene.Set(topBar, "m_recordButton", Scene.Add<XRToggle>(recordButton));
+            Bars(mainWindow, windowController.GetComponent<MainWindowController>(), topBar);
 
             // --- the application's controllers
             GameObject app = Scene.Root("Application");
@@ -247,9 +248,10 @@ namespace XRTwinPlayer
             // the physics scene is active when the SceneContext injects it (as in the scene file), so its manager takes
             // its autoConnect (off: the application's XdeServer connects it) before the manager initializes
             // the scene objects' controller follows the selection, which the application's first launcher entry (in its Awake)
-            // clears: it wakes after the application (as the application's services come first in the script order)
+            // clears: it wakes after the application (as the application's services come first in the script order); so does the
+            // main window's mode controller, whose launcher entry clears the scene view that its Start makes
             GameObject sceneObjects = ((ControllerCache)Scene.Get(app.GetComponent<ApplicationController>(), "m_controllerCache")).sceneController.gameObject;
-            Scene.Enable(new[] { world, context, events, licence, physics, window, windowController }, app, sceneObjects);
+            Scene.Enable(new[] { world, context, events, licence, physics, window }, app, sceneObjects, windowController);
         }
 
         /// <summary>The art of the Resources folders that the tree lacks: blank placeholders, with the parts the code reads.</summary>

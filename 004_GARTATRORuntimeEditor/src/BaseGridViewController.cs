@@ -90,6 +90,8 @@ namespace GARTATRO.RuntimeEditor
         protected virtual void OnEnable()
         {
             Model.DataRefreshed += OnDataRefreshed;
+            // the data given while the grid was not listening (a parent's OnEnable comes before its child's): its views are built now
+            if (Model.Data != null) OnDataRefreshed(Model.Data);
         }
 
         protected virtual void OnDisable()

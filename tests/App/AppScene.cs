@@ -40,8 +40,8 @@ namespace Tests.App
             typeof(UnityEngine.Application).GetField("s_Program", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, typeof(XRTwinPlayer.Program).Assembly.GetName());
             foreach (string project in projects ?? new string[0])
             {
-                // a project folder: named by a guid, holding its scene file (<guid>.xrscene)
-                Directory.CreateDirectory(Path.Combine(dir, "projects", project));
+                // a project folder: named by a guid, holding its scene file (<guid>.xrscene) and the folders the application makes in it
+                foreach (string folder in new[] { "screenshots", "assets", "replays" }) Directory.CreateDirectory(Path.Combine(dir, "projects", project, folder));
                 File.WriteAllBytes(Path.Combine(dir, "projects", project, project + ".xrscene"), new byte[0]);
             }
             PlayerPrefs.SetString("ProjectsRootDirectory", Path.Combine(dir, "projects"));

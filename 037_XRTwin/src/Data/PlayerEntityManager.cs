@@ -60,6 +60,10 @@ namespace XRTwin.Data
         public PlayerEntity CreateDefaultPlayer()
         {
             PlayerEntity l_playerEntity = new PlayerEntity(this);
+            // its identity takes its id as a bound scene part's features take it: none is bound while the simulation runs,
+            // and a player saved without its id can't be read back
+            l_playerEntity.TryGetBehaviour(Feature.IDENTITY, out IdentityBehaviour l_identity);
+            l_identity.Init(l_playerEntity);
 
             RegisterConfigurations(l_playerEntity, l_playerEntity.EntityType);
             NotifyEntityCreation(l_playerEntity);
