@@ -90,7 +90,7 @@ namespace XRTwinPlayer
             }
             var args = new MenuItemValidationArgs(p_line, false);
             s_application.OnValidateCommand(args);
-            if (!args.IsValid)
+            if (!args.IsValid || !Shown(p_line))
             {
                 Debug.Log("[player] " + p_line + ": not available now");
                 return;
@@ -232,6 +232,7 @@ namespace XRTwinPlayer
             var library = Scene.Add<XRTwin.AppLogic.Scene.LibrarySerializationController>(app);
             // the simulation's record (startrecording, stoprecording): its recorder records the scene's objects
             RecordController record = Scene.Add<RecordController>(app);
+            NetworkObjects(body);
 
             Scene.Wire();
             ((RalmeTor.Studio.LibraryLoader)Scene.Get(library, "m_libraryLoader")).sceneObjects =
@@ -289,6 +290,12 @@ namespace XRTwinPlayer
                 // the import settings of a model (importfile's loadcad)
                 Window("loadcad", "D", Content<XRTwin.UI.ModelImportDialog>("loadcad")),
                 Window("closeapplication", "D", CloseContent()),
+                // the group session's dialogs (Session.cs)
+                Window("createsession", "D", CreateSessionContent()),
+                Window("joinsession", "D", JoinSessionContent()),
+                Window("lobby-layout", "D", LobbyContent()),
+                Window("confirmation-destructive", "D", Content<GARTATRO.RuntimeEditor.WarningDialog>("confirmation-destructive")),
+                Window("session-stopped", "D", Content<GARTATRO.RuntimeEditor.WarningDialog>("session-stopped")),
             });
             Scene.Set(library, "m_layouts", new[] { new LibraryItem<WindowLayout> { Name = "default", Item = layout } });
             return library;

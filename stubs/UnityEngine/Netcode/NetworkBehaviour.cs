@@ -1,7 +1,9 @@
 // Stand-in for the Unity package Unity.Netcode: NetworkObject, NetworkBehaviour and NetworkObjectReference. A spawned
 // object calls OnNetworkSpawn on the behaviours under it, a despawn calls OnNetworkDespawn. Spawned objects are found
-// again by their id.
+// again by their id. An RPC is sent by the code that Netcode's code generation puts at the top of the RPC method
+// (stubs/NetcodeCodegen): __RpcRuns tells whether the method runs here.
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 namespace Unity.Netcode
@@ -54,6 +56,35 @@ namespace Unity.Netcode
 
         public virtual void OnNetworkSpawn() { }
         public virtual void OnNetworkDespawn() { }
+
+        /// <summary>
+        /// Sends an RPC as Netcode does: before the NetworkManager listens, or from an object that is not spawned, the
+        /// RPC is refused with an error; otherwise it goes to its targets, and the method runs in this process (the
+        /// host: the server and client 0) when this process is one of them: a ClientRpc whose params name other
+        /// clients only does not run here.
+        /// </summary>
+        protected bool __RpcRuns(string p_method, SendTo p_target, object p_clientRpcParams)
+        {
+            if (NetworkManager == null || !NetworkManager.IsListening)
+            {
+                Debug.LogError("Rpc methods can only be invoked after starting the NetworkManager!");
+                return false;
+            }
+            if (!IsSpawned)
+            {
+                Debug.LogError("[Netcode] " + GetType().Name + "." + p_method + ": the RPC of a NetworkObject that is not spawned is not sent.");
+                return false;
+            }
+            IReadOnlyList<ulong> l_targets = p_clientRpcParams is ClientRpcParams l_params ? l_params.Send.TargetClientIds : null;
+            switch (p_target)
+            {
+                case SendTo.NotServer: case SendTo.NotMe: case SendTo.NotAuthority: return false;
+                case SendTo.Owner: return IsOwner;
+                case SendTo.NotOwner: return !IsOwner;
+                case SendTo.ClientsAndHost: return l_targets == null || l_targets.Contains(NetworkManager.LocalClientId);
+                default: return true;
+            }
+        }
     }
 
     public struct NetworkObjectReference

@@ -1,6 +1,6 @@
-// Stand-in for the Unity package Unity.Netcode: the RPC attributes and their parameters. Without Netcode's code
-// generation an RPC method runs where it is called, as it does on a host that sends to itself; the sender in the
-// received parameters is then the local client.
+// Stand-in for the Unity package Unity.Netcode: the RPC attributes and their parameters. Netcode's code generation
+// (stubs/NetcodeCodegen) sends the RPC methods through NetworkBehaviour.__RpcRuns; one that runs here runs where it is
+// called, as it does on a host that sends to itself; the sender in the received parameters is then the local client.
 using System;
 
 namespace Unity.Netcode

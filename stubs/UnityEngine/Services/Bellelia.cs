@@ -1,7 +1,8 @@
 // Stand-in for the Unity Services voice and text chat package Unity.Services.Bellelia (its public API; 035 holds only
 // the native wrappers). There is no voice server: the service logs the local user in and out and lets it join and
-// leave channels alone, raising the same events in the same order; it carries no audio and offers the system's
-// default microphone and speaker as its only devices.
+// leave channels alone, raising the same events in the same order; as the service's answers come back from its server,
+// each of these calls completes (and raises its events) on a later frame, not within the call. It carries no audio and
+// offers the system's default microphone and speaker as its only devices.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -76,42 +77,43 @@ namespace Unity.Services.Bellelia
 
         public Task InitializeAsync() { IsInitialized = true; return Task.CompletedTask; }
 
-        public Task LoginAsync(LoginOptions options = null)
+        public async Task LoginAsync(LoginOptions options = null)
         {
             if (!IsInitialized) throw new InvalidOperationException("The voice service is not initialized.");
-            if (IsLoggedIn) return Task.CompletedTask;
+            await Task.Yield();
+            if (IsLoggedIn) return;
             m_DisplayName = options?.DisplayName ?? string.Empty;
             m_PlayerId = Guid.NewGuid().ToString("N");
             LoggedIn?.Invoke();
-            return Task.CompletedTask;
         }
 
         public async Task LogoutAsync()
         {
+            await Task.Yield();
             if (!IsLoggedIn) return;
             await LeaveAllChannelsAsync();
             m_PlayerId = null;
             LoggedOut?.Invoke();
         }
 
-        public Task JoinGroupChannelAsync(string channelName, ChatCapability chatCapability, ChannelOptions channelOptions = null)
+        public async Task JoinGroupChannelAsync(string channelName, ChatCapability chatCapability, ChannelOptions channelOptions = null)
         {
             if (!IsLoggedIn) throw new InvalidOperationException("Log in before joining a channel.");
             if (string.IsNullOrEmpty(channelName)) throw new ArgumentException("A channel needs a name.", nameof(channelName));
-            if (m_Channels.ContainsKey(channelName)) return Task.CompletedTask;
+            await Task.Yield();
+            if (m_Channels.ContainsKey(channelName)) return;
             var l_self = new BelleliaParticipant { PlayerId = m_PlayerId, DisplayName = m_DisplayName, ChannelName = channelName, IsSelf = true };
             m_Channels[channelName] = new List<BelleliaParticipant> { l_self };
             ParticipantAddedToChannel?.Invoke(l_self);
-            return Task.CompletedTask;
         }
 
-        public Task LeaveAllChannelsAsync()
+        public async Task LeaveAllChannelsAsync()
         {
+            await Task.Yield();
             var l_channels = new List<List<BelleliaParticipant>>(m_Channels.Values);
             m_Channels.Clear();
             foreach (List<BelleliaParticipant> l_participants in l_channels)
                 foreach (BelleliaParticipant l_participant in l_participants) ParticipantRemovedFromChannel?.Invoke(l_participant);
-            return Task.CompletedTask;
         }
 
         public Task SetActiveInputDeviceAsync(BelleliaInputDevice device)
