@@ -60,12 +60,12 @@ namespace Tests.Gartatro
             recorder.StopRecord();
 
             string file = Path.Combine(m_folder, "1.rec");
-            string header = null;
-            for (int wait = 0; wait < 100 && (header == null || !header.Contains("Length")); wait++)
-            {
-                Thread.Sleep(20);
-                header = File.ReadLines(file).First();
-            }
+            // the header is written over the file's start by a thread of its own, which empties its line once done: the file
+            // is read after that (a reader's handle meanwhile would refuse the writer's)
+            object writer = typeof(RecorderManager).GetField("m_recorder", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(recorder);
+            FieldInfo firstLine = typeof(RecorderWrite).GetField("m_firstLine", BindingFlags.Instance | BindingFlags.NonPublic);
+            for (int wait = 0; wait < 500 && (string)firstLine.GetValue(writer) != ""; wait++) Thread.Sleep(20);
+            string header = File.ReadLines(file).First();
             string[] lines = File.ReadAllLines(file);
             Assert.StartsWith("Save Change Only=False|Length=" + (lines.Length - 1), header);
             Assert.Equal(10, lines.Length - 1);
