@@ -186,6 +186,7 @@ namespace Calnelix.SDK.Projects
 					throw new IOException("Unknown project format");
 			}
 			_container.SetSourcePath(path);
+			SavingPath = path;
 		}
 
 		/// <summary>

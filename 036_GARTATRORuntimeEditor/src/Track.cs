@@ -240,13 +240,15 @@ namespace GARTATRO.RuntimeEditor
         }
 
         /// <summary>
-        /// The dictionary keys are not updated. The item stays keyed under its old frame, and uint
+        /// The item is keyed again under its new frame, in the dictionary that holds it; uint
         /// addition can wrap around.
         /// </summary>
         public virtual bool MoveForward(TrackItem p_track, uint p_delta)
         {
             var oldValue = p_track.Frame;
+            var items = IsSelected(oldValue) ? m_selectedItems : m_visibleItems;
             p_track.Frame   += p_delta;
+            if (items.Remove(oldValue)) items.Add(p_track.Frame, p_track);
             OnItemChanged(p_track, oldValue);
             return true;
         }
@@ -259,7 +261,9 @@ namespace GARTATRO.RuntimeEditor
                 return false;
             }
             var oldValue = p_track.Frame;
+            var items = IsSelected(oldValue) ? m_selectedItems : m_visibleItems;
             p_track.Frame   -= p_delta;
+            if (items.Remove(oldValue)) items.Add(p_track.Frame, p_track);
             OnItemChanged(p_track, oldValue);
             return true;
         }

@@ -74,15 +74,15 @@ namespace GARTATRO.RuntimeEditor {
 
             switch(TaskMode) {
                 case DesktopProjectManager.ProjectTask.IMPORT: {
-                        ZipFile l_projectZip = new(Project.Path);
+                        ZipFile l_projectZip = new(Target);
                         if(l_projectZip.Count > 0) {
                             // The first entry's leading path segment is taken as the project
                             // folder name inside the archive.
                             string l_projectName = l_projectZip[0].
                                 Name.Split('/', '\\')[0];
 
-                            string l_tempPath = Path.Combine(Target,
-                                l_projectName);
+                            string l_tempPath = Path.Combine(
+                                Directory.GetParent(Project.Path).FullName, l_projectName);
                             Debug.Log(l_tempPath);
                             if(Directory.Exists(l_tempPath)) {
                                 Directory.Delete(l_tempPath, true);

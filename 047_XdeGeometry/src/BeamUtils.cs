@@ -65,8 +65,8 @@ namespace XdeGeometry {
             int org_length = positions.Length;
             for (int i = 0; i < dlimit; i++) {
                 // Maps sample i onto the source index range; the last sample gets p equal to the
-                // length and takes the final point exactly.
-                float p = (float)(i * org_length) / (dlimit - 1);
+                // last index and takes the final point exactly.
+                float p = (float)(i * (org_length - 1)) / (dlimit - 1);
                 int pm = (int)p;
                 float pr = p - pm;
                 if (pm < (org_length - 1)) {
@@ -119,7 +119,7 @@ namespace XdeGeometry {
                 Vector3 dir = (original_positions[current + 1].pos - original_positions[current].pos).normalized;
                 dns[i] = new Disp(original_positions[current].pos + rate * dir,
                     Quaternion.Lerp(original_positions[current].rot, original_positions[current + 1].rot
-                        , rate));
+                        , rate / (mcoss[current + 1] - mcoss[current])));
             }
             return dns;
         }

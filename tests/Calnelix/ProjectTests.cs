@@ -55,6 +55,19 @@ namespace Tests.Calnelix
         }
 
         [Fact]
+        public void AnArchiveProjectGivesTheDatesOfItsArchiveAndIsDeletedWithIt()
+        {
+            var dir = Host.NewDir();
+            CalnelixProject.CreateCalnelixProject("Plant.zvx", null, "Press line").Save("Plant.dpp", dir);
+            var archive = Path.Combine(dir, "Plant.dpp");
+            var project = Project.Load(archive);
+            Assert.Equal(File.GetLastWriteTime(archive), project.DateModified);
+            Assert.Equal(string.Format("{0:dd.MM.yy - HH:mm}", File.GetCreationTime(archive)), project.DateAddedString);
+            project.Delete();
+            Assert.False(File.Exists(archive));
+        }
+
+        [Fact]
         public void MissingProjectsAndNonEmptyTargetsAreRefused()
         {
             var dir = Host.NewDir();

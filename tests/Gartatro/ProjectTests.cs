@@ -98,6 +98,24 @@ namespace Tests.Gartatro
         }
 
         [Fact]
+        public void ACancelledImportLeavesNoProjectFolder()
+        {
+            var manager = ScriptableObject.CreateInstance<Manager>();
+            manager.RootDirectory = m_root;
+            var project = NewProject(manager);
+            Directory.CreateDirectory(project.Path);
+            File.WriteAllText(Path.Combine(project.Path, "data.txt"), "data");
+            string zip = Path.Combine(m_root, "export.zip");
+            manager.Run(new ImportExportTask<Project>(DesktopProjectManager.ProjectTask.EXPORT), project, zip);
+            Directory.Delete(project.Path, true);
+
+            // the launcher's cancel, as the import starts
+            manager.ProjectTaskStarted += (s, e) => manager.CancelOperation();
+            Assert.Equal(TaskState.CANCELED, manager.Run(new ImportExportTask<Project>(DesktopProjectManager.ProjectTask.IMPORT), NewProject(manager), zip));
+            Assert.False(Directory.Exists(project.Path));
+        }
+
+        [Fact]
         public void OnlyGuidFoldersHaveAProjectPathAndAMissingRootIsRefused()
         {
             var manager = ScriptableObject.CreateInstance<Manager>();

@@ -29,5 +29,24 @@ namespace Tests.Gartatro
             Assert.True(track.MoveForward(key, 5));
             Assert.Equal(15u, key.Frame);
         }
+
+        [Fact]
+        public void ADraggedKeyIsFoundAtItsNewFrameAndDeselected()
+        {
+            var timeline = new Timeline(2.5f, 60f);
+            var track = new LSKeysSwimline();
+            timeline.AddTrack(track);
+            var key = new LSKey(0, 10, 1f, null, null);
+            track.AddItem(key);
+            track.SelectItem(key);
+
+            // the timeline's drag (TimelineController.OnTimelineDrag) moves the selected keys
+            Assert.True(track.MoveForward(key, 5));
+            Assert.True(track.MoveBackward(key, 2));
+            Assert.Same(key, track.GetSelectedItem(13));
+            timeline.ClearSelectedItems();
+            Assert.Same(key, track.GetItem(13));
+            Assert.False(track.HasItem(10));
+        }
     }
 }

@@ -49,6 +49,18 @@ namespace Tests.Pcl
             Assert.Empty(BeamUtils.GetSimplifiedDisplacements(disps, 0.5f));
         }
 
+        [Fact]
+        public void Beam_resampling_turns_by_the_fraction_of_the_segment_and_keeps_the_points_with_divider_1()
+        {
+            // an 8-long segment turning 90 degrees, then 3 more: 5 points every 2.75, the first 2.75 into the segment
+            Quaternion turned = Quaternion.AngleAxis(90, Vector3.right);
+            Disp[] path = new[] { 0f, 8, 9, 10, 11 }.Select((x, i) => new Disp(new Vector3(x, 0, 0), i == 0 ? Quaternion.identity : turned)).ToArray();
+            Assert.InRange(Quaternion.Angle(Quaternion.identity, BeamUtils.GetModifiedDisplacements(path, 1)[1].rot), 30f, 31f);
+
+            Disp[] line = Enumerable.Range(0, 5).Select(z => new Disp(new Vector3(0, 0, z), Quaternion.identity)).ToArray();
+            Assert.Equal(new[] { 0f, 1, 2, 3, 4 }, BeamUtils.GetSimplifiedDisplacements(line, 1).Select(d => d.pos.z));
+        }
+
         static int[] Box(out float[] vertices)
         {
             // 24 vertices, four per side as a renderer mesh has them

@@ -34,6 +34,19 @@ namespace Tests.RalmeTorCore
         }
 
         [Fact]
+        public void CheckScene_reports_a_joint_whose_parent_body_is_its_child_body()
+        {
+            Add<XdeScene>("World");
+            var joint = Add<XdeHingeJoint>("Hinge");
+            joint.parentBody = joint.gameObject.AddComponent<XdeRigidBody>();
+            var issues = new List<Issue>();
+
+            new CoreChecker().CheckScene(true, issues, new List<GameObject>());
+
+            Assert.Contains(issues, i => i.obj == joint.gameObject && i.level == Issue.LEVEL.ERROR && i.message.Contains("parent body cannot be child body"));
+        }
+
+        [Fact]
         public void CheckScene_moves_a_deprecated_clientId_into_an_XdeIdentity_only_when_fixing()
         {
             Add<XdeScene>("World");

@@ -76,6 +76,7 @@ namespace Tests.Studio
             var author = Serializer<SceneLoader>("author");
             author.scenePath = Path.Combine(dir, "cell.xbf");
             Add<XdeControlRobotMonitor>("arm", author.sceneObjects);
+            Add<XdeControlRobotMonitor>("gripper", author.sceneObjects);
             author.metadata.AddMetadata("Cell", "XRTwin_Name");
             bool saved = false;
             author.SavingEnded += ok => saved = ok;

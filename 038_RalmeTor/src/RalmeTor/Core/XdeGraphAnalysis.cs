@@ -560,8 +560,8 @@ namespace RalmeTor.Core
                     awaiting = swap;
                 }
             }
-            // No cycle has been found : unexpected situation, but we have the return value already.
-            return new List<GraphLink>();
+            // No path back to the parent : the link joins a body to itself and is its own cycle.
+            return new List<GraphLink> { startLink };
         }
 
         // Implements test #3 of Penestri et al., article "Closed-Loop MB" 

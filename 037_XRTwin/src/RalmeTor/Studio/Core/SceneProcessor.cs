@@ -171,7 +171,8 @@ namespace RalmeTor.Studio
                     for (int c = 0; c < components; c++)
                     {
                         if (scene.version >= 8f) s.String(); else s.Int();
-                        s.offset += s.Int();
+                        int length = s.Int();
+                        s.offset += length;
                     }
                 }
                 return ReadMap(r).All(uids.Contains);
