@@ -487,7 +487,8 @@ namespace GARTATRO.RuntimeEditor
         {
             Debug.Log("Drag...");
             var items = Timeline.SelectedItems.ToList();
-            foreach (var item in items)
+            // the leading key moves first, so that no key moves onto the frame of a selected key not yet moved
+            foreach (var item in items.OrderBy(p_item => p_delta > 0 ? -(long)p_item.Frame : p_item.Frame))
             {
                 // A delta of zero goes to MoveBackward with 0.
                 if (p_delta > 0)
