@@ -60,8 +60,10 @@ namespace XRTwin
                 new DesignToLauncherTransition(m_states[XRApplicationMode.DESIGN], m_states[XRApplicationMode.LAUNCHER], IsStateTargeted, p_resourceController);
             ApplicationTransition transitionLauncherToSimulation =
                 new LauncherToSimulationTransition(m_states[XRApplicationMode.LAUNCHER], m_states[XRApplicationMode.SIMULATION], IsStateTargeted, p_simulationController, p_application, p_checkerManager);
+            // A project opened in simulation has its loaders too (its design is entered from there), released back to the launcher.
+            transitionLauncherToSimulation.Processed += p_resourceController.InitializeLoaders;
             ApplicationTransition transitionSimulationToLauncher =
-                new ToLauncherTransition(m_states[XRApplicationMode.SIMULATION], m_states[XRApplicationMode.LAUNCHER], IsStateTargeted);
+                new DesignToLauncherTransition(m_states[XRApplicationMode.SIMULATION], m_states[XRApplicationMode.LAUNCHER], IsStateTargeted, p_resourceController);
             ApplicationTransition transitionDesignToSimulation = new DesignToSimulationTransition(m_states[XRApplicationMode.DESIGN], m_states[XRApplicationMode.SIMULATION], IsStateTargeted, p_application, p_simulationController, p_checkerManager);
             ApplicationTransition transitionSimulationToDesign = new SimulationToDesignTransition(m_states[XRApplicationMode.SIMULATION], m_states[XRApplicationMode.DESIGN], IsStateTargeted, p_application);
             // Launcher to replay needs no extra work, so it uses the plain transition.

@@ -76,7 +76,7 @@ namespace XRTwin
 
         protected override Task OnProcessInternal()
         {
-            // Releases what InitializeLoaders subscribed when design was entered.
+            // Releases what InitializeLoaders subscribed when the project was opened (in design or simulation).
             m_resourceController.UnsubscribeEvent();
             return base.OnProcessInternal();
         }

@@ -263,6 +263,37 @@ namespace Tests.App
             Assert.True(Frames(() => Mode == XRApplicationMode.DESIGN && !server.IsPhysicsStarted));
         }
 
+        /// <summary>A solo project opened from the launcher opens in simulation; its design imports, then the launcher is back.</summary>
+        [Fact]
+        public void The_design_entered_from_a_simulation_opened_from_the_launcher_imports_and_goes_back_to_the_launcher()
+        {
+            Serve();
+            var server = Object.FindObjectOfType<global::Interact.Server.XdeServer>();
+            Assert.True(Frames(() => server.IsClientConnected));
+            // the state a valid licence opens, set by the test itself
+            LicenseManager.LicenseValidator validator = Application.License;
+            typeof(LicenseManager.LicenseValidator).GetProperty("Status").SetValue(validator, new LicenseManager.LicenseStatus { state = LicenseManager.LicenseState.VALID, reason = LicenseManager.LicenseReason.NONE });
+            typeof(LicenseManager.LicenseValidator).GetMethod("OnStateChanged", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(validator, new object[] { validator.Status });
+            var project = Resources.FindObjectsOfTypeAll<XRTwinProjectManager>().Single();
+            typeof(DesktopProjectManager).GetField("m_rootDirectory", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(project, dir);
+            PlayerLoop.Step();
+            project.CreateProject("Cell");
+            Assert.True(Frames(() => Object.FindObjectOfType<GARTATRO.XRSuite.Launcher.LauncherGridController>().Model.Data.Count() == 1 && !Object.FindObjectsOfType<Dialog>().Any()));
+
+            Command("select Cell");
+            Command("openproject");
+            Assert.True(Frames(() => Mode == XRApplicationMode.SIMULATION));
+            Command("stopsimulation");
+            Assert.True(Frames(() => Mode == XRApplicationMode.DESIGN));
+            Answered(() => Command("importfile"), (form, controls) => ChooseFile(controls, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "App", "Data", "bracket.fbx")));
+            Assert.True(Frames(() => Object.FindObjectsOfType<Dialog>().Any(d => d.HeaderText == "Import settings")));
+            Command("press Add to scene");
+            Assert.True(Frames(() => Application.DataModel.Entities.Any(e => e.Name == "bracket")));
+            Command("gotolauncher");
+            Command("press Leave project");
+            Assert.True(Frames(() => Mode == XRApplicationMode.LAUNCHER));
+        }
+
         [Fact]
         public void Without_the_physics_server_the_simulation_is_refused_with_a_warning()
         {
