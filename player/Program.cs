@@ -285,7 +285,7 @@ namespace XRTwinPlayer
                 Window("progress", "D", Content<GARTATRO.RuntimeEditor.ProgressDialog>("progress")),
                 Window("warning", "D", Content<GARTATRO.RuntimeEditor.WarningDialog>("warning")),
                 Window("destructive-big", "D", Content<GARTATRO.RuntimeEditor.WarningDialog>("destructive-big")),
-                Window("settings", "D", Content<XRTwin.Settings.ProjectSettingsDialog>("settings")),
+                Window("settings", "D", SettingsContent()),
                 // the import settings of a model (importfile's loadcad)
                 Window("loadcad", "D", Content<XRTwin.UI.ModelImportDialog>("loadcad")),
                 Window("closeapplication", "D", CloseContent()),

@@ -91,6 +91,30 @@ namespace Tests.App
             Assert.True(settings.CurrentGraphicsSettings.shadowsEnabled);
             Assert.True(settings.CurrentPhysicsSettings.showContactArrows);
         }
+        /// <summary>The settings dialog, from the start's lines: its choices changed, Apply pressed, the project reopened.</summary>
+        [Fact]
+        public void The_settings_changed_in_the_dialog_and_applied_are_saved_with_the_project_and_read_back()
+        {
+            projects.CurrentProjectID = Create("Cell").Guid;
+            Open();
+            Assert.True(Frames(() => Application.CurrentMode == XRApplicationMode.DESIGN));
+            Command("settings");
+            Command("dialog");
+            Command("type shadows on");
+            Command("type preset Assembly");
+            Command("type navigationsDropdown CATIA");
+            Command("press Apply");
+            Assert.Equal((int)NavigationSoftware.CATIA, PlayerPrefs.GetInt("Navigation"));
+            PlayerPrefs.DeleteKey("Navigation");
+
+            Application.SwitchMode(XRApplicationMode.LAUNCHER);
+            Assert.True(Frames(() => Application.CurrentMode == XRApplicationMode.LAUNCHER));
+            Open();
+            ProjectSettings settings = Object.FindObjectOfType<SettingsController>().CurrentProjectSettings;
+            Assert.True(settings.CurrentGraphicsSettings.shadowsEnabled);
+            Assert.Equal(PhysicsEngineSettings.PhysicsEnginePreset.ASSEMBLY, settings.CurrentPhysicsSettings.preset);
+        }
+
         [Fact]
         public void A_node_made_and_a_renamed_player_are_saved_with_the_project_and_back_when_it_is_reopened()
         {
