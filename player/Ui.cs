@@ -31,9 +31,11 @@ namespace XRTwinPlayer
         static void ShowDialog()
         {
             Dialog dialog = TopDialog;
-            if (dialog == null) { Debug.Log("[player] no dialog"); return; }
-            Debug.Log("[player] dialog: " + dialog.HeaderText);
-            Transform root = dialog.Content != null ? dialog.Content : dialog.transform;
+            // else the popup on top (the reporting mode's popups, under the GUI canvas)
+            XRTwin.LSPopup popup = dialog == null ? Object.FindObjectsOfType<XRTwin.LSPopup>().LastOrDefault() : null;
+            if (dialog == null && popup == null) { Debug.Log("[player] no dialog"); return; }
+            Debug.Log("[player] dialog: " + (dialog != null ? dialog.HeaderText : popup.m_popupTitle.text));
+            Transform root = popup != null ? popup.transform : dialog.Content != null ? dialog.Content : dialog.transform;
             foreach (Component part in root.GetComponentsInChildren<Component>())
             {
                 string off = part is Selectable s && !s.IsInteractable() ? " (off)" : "";
@@ -51,6 +53,7 @@ namespace XRTwinPlayer
                 else if (!string.IsNullOrEmpty(Text(part)) && !part.GetComponentsInParent<Selectable>().Any())
                     Debug.Log("[player]   text: " + Text(part));
             }
+            if (dialog == null) return;
             if (dialog.IsOkVisible) Debug.Log("[player]   button " + dialog.OkText + (dialog.IsOkInteractable ? "" : " (off)"));
             if (dialog.IsCancelVisible) Debug.Log("[player]   button " + dialog.CancelText);
         }

@@ -105,7 +105,7 @@ namespace Tests.App
             Command("type navigationsDropdown CATIA");
             Command("press Apply");
             Assert.Equal((int)NavigationSoftware.CATIA, PlayerPrefs.GetInt("Navigation"));
-            PlayerPrefs.DeleteKey("Navigation");
+            PlayerPrefs.SetInt("Navigation", (int)NavigationSoftware.UNITY);
 
             Application.SwitchMode(XRApplicationMode.LAUNCHER);
             Assert.True(Frames(() => Application.CurrentMode == XRApplicationMode.LAUNCHER));

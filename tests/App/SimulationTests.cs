@@ -206,6 +206,14 @@ namespace Tests.App
             Assert.InRange(recorder.FrameCount, 30, 70);
             // the replay loaded from the launcher opens its project in reporting
             Assert.True(Frames(() => Application.ApplicationModeMachine.CurrentState.Mode == XRApplicationMode.REPORTING));
+
+            // the reporting window's buttons, from the start's lines: an activity at the current sample, the report exported
+            for (int i = 0; i < 5; i++) Command("press nextFrameButton");
+            Command("press Add activity");
+            Assert.Equal(2, Object.FindObjectOfType<XRTimelineController>().GetReplayMetas().recordActivityNotes.m_Activities.Count);
+            // the report's keys hold no activity (the timeline's activities are the replay's): the report's own answer
+            Command("press Export report");
+            Assert.Equal("Can not export file, it requires at least one activity.", Object.FindObjectsOfType<LSPopup>().Single().m_popupMessage.text);
         }
     }
 }
