@@ -162,12 +162,12 @@ namespace Tests.App
 
     /// <summary>
     /// The simulation's record and its replay, through the application's own commands in the main scene: the top bar's
-    /// startrecording/stoprecording (behind the licence's SAVE_RECORD) and the replay list's loadreplay.
+    /// startrecording/stoprecording (behind the licence's SAVE_RECORD), the replay list's loadreplay and the reporting window's buttons.
     /// </summary>
     public class RecordTests : AppScene
     {
         [Fact]
-        public void RecordIsLicensedAndItsReplayLoads()
+        public void RecordIsLicensedAndItsReplayLoadsIntoTheReportingWindow()
         {
             Serve();
             var server = Object.FindObjectOfType<global::Interact.Server.XdeServer>();
