@@ -16,14 +16,17 @@ namespace Tests.RalmeTorCore
         public readonly int Port;
         readonly Process server;
 
-        public PhysicsServer()
+        public PhysicsServer() : this("xsm") { }
+
+        /// <summary>A server of the given realm (the application's embedded path opens "xsm_server").</summary>
+        internal PhysicsServer(string realm)
         {
             var free = new TcpListener(IPAddress.Loopback, 0);
             free.Start();
             Port = ((IPEndPoint)free.LocalEndpoint).Port;
             free.Stop();
             var exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "xsm-server.exe");
-            server = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" --port " + Port + " --realm xsm")
+            server = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" --port " + Port + " --realm " + realm)
                 { UseShellExecute = false, RedirectStandardOutput = true });
             server.BeginOutputReadLine();
             var watch = Stopwatch.StartNew();

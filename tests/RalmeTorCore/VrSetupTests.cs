@@ -56,6 +56,29 @@ namespace Tests.RalmeTorCore
         }
 
         [Fact]
+        public void A_vrx_cluster_exports_to_xvm_which_reads_back_with_its_clients()
+        {
+            // the project's network settings asset, which the cluster section fills
+            var network = ScriptableObject.CreateInstance<XdeNetwork.NetworkSettings>();
+            PlayerLoop.AddResource(XdeNetwork.NetworkSettings.fname, network);
+            string address = XdeNetwork.ClientSettings.getClientSettings().desc.connection.serverAddress;
+            string cluster = Path.Combine(dir, "cluster.vrx");
+            File.WriteAllText(cluster, File.ReadAllText(vrx).Replace("</MiddleVR>", "<ClusterManager><ClusterServer Address=\"" + address
+                + "\" /><ClusterClient ClusterID=\"left\" Address=\"" + address + "\" Viewports=\"Viewport0\" /><ClusterClient ClusterID=\"right\" Address=\""
+                + address + "\" /></ClusterManager></MiddleVR>"));
+            var holo = Add<XdeZMQHoloScene>("Stereo");
+            holo.vrPath = cluster;
+            holo.GenerateScene();
+            string xvm = Path.Combine(dir, "cluster.xvm");
+            new XVMExporter { xvmPath = xvm, stereoRoot = holo.gameObject, head = holo.transform.Find("Wall/Head") }.Write();
+
+            network.replicas.Clear();
+            XdeZMQHoloScene.ReadNetwork(xvm);
+            Object.DestroyImmediate(network);
+            Assert.Equal(new[] { "left", "right" }, network.replicas.Select(r => r.id));
+        }
+
+        [Fact]
         public void A_missing_setup_file_builds_nothing()
         {
             var holo = Add<XdeZMQHoloScene>("Stereo");

@@ -56,7 +56,7 @@ namespace XdeNetwork
     /// Owns the xsm and xde clients, loads plugins and drives the connection to a local or remote
     /// physics server.
     /// </summary>
-    public class XsmClient : IInitializable, IDisposable // xsm client
+    public class XsmClient : IInitializable, ITickable, IDisposable // xsm client
     {
         public delegate Task OnSessionConnectionHandle(ulong id);
         public event OnSessionConnectionHandle OnSessionConnection;
@@ -192,6 +192,30 @@ namespace XdeNetwork
         }
 
         LinkedList<PropertyRequest> repeated_requests = new LinkedList<PropertyRequest>();
+
+        /// <summary>
+        /// Asks the server for each queued property once its interval has passed since the last
+        /// try; an answered request calls back and leaves the queue.
+        /// </summary>
+        public void Tick()
+        {
+            foreach (PropertyRequest req in repeated_requests)
+            {
+                req.current_interval += Time.deltaTime;
+                if (server_ok && req.current_interval >= req.retry_interval)
+                {
+                    req.current_interval = 0;
+                    AskProperty(req);
+                }
+            }
+        }
+
+        async void AskProperty(PropertyRequest req)
+        {
+            string value = await GetProperty(req.topic);
+            if (value != null && repeated_requests.Remove(req))
+                req.callback(req.topic, value);
+        }
 
         DateTime last_failed_log = DateTime.Now;
 

@@ -183,9 +183,13 @@ namespace XdeNetwork
             }
         }
 
+        /// <summary>
+        /// Publishes this machine's name and the bound unity port as the XSM property the replicas
+        /// poll.
+        /// </summary>
         System.Threading.Tasks.Task SendUnityEndpoint()
         {
-            return System.Threading.Tasks.Task.FromResult(0);
+            return m_client.client.SET_PROPERTYAsync(UNITY_ENDPOINT_PROPERTY, System.Net.Dns.GetHostName() + ":" + unity_port);
         }
 
         void GetUnityEndpoint(string property, string endpoint)
@@ -219,9 +223,11 @@ namespace XdeNetwork
         /// <param name="socket"></param>
         private void AnswerINTREQ(ZMQ.Socket socket)
         {
-            // The ROUTER identity frame is read as the command int by xde_int.recv. The reply is
-            // routed back to the internal DEALER.
+            // The ROUTER's identity frame comes first; it is sent back ahead of the reply, which
+            // routes the reply to the internal DEALER.
             ZMQ.Message welcomeMessage = ZMQ.Message.Init();
+            welcomeMessage.Recv(socket);
+            welcomeMessage.Send(socket, ZMQ.Constants.SNDMORE);
             int command = -1;
             xde_int.recv(socket, ref command);
             welcomeMessage.Dispose();
@@ -323,10 +329,13 @@ namespace XdeNetwork
         /// </summary>
         private void AnswerHELLOREQ(Socket socket)
         {
-            // A replica sends the topic first and its id second, so "clientID" actually holds the
-            // request and "nreq" holds the id.
+            // The ROUTER's identity frame comes first and is sent back ahead of the reply, which
+            // routes the reply to that replica. A replica sends the topic next and its id last, so
+            // "clientID" actually holds the request and "nreq" holds the id.
             Message clientID = Message.Init();
             Message nreq = Message.Init();
+            clientID.Recv(socket);
+            clientID.Send(socket, Socket.SNDMORE);
             clientID.Recv(socket);
             // A single-frame request gets an empty reply so that the sender's receive still
             // completes.

@@ -26,7 +26,7 @@ namespace XdeNetwork
             string addr = "inproc://unityLVC";
             m_lvc = new xde.client.LVC();
             m_lvc.Init(m_context.ctx, "unityLVC", null, addr);
-            m_output = new ZMQ.Socket(m_context.ctx, ZMQ.Binding.SocketType.DEALER);
+            m_output = new ZMQ.Socket(m_context.ctx, ZMQ.Binding.SocketType.REQ);
             m_output.Connect(addr);
 
         }
@@ -67,7 +67,7 @@ namespace XdeNetwork
                 }
                 else
                 {
-                    // Stale data frames are drained here so the next request on this DEALER does
+                    // Stale data frames are drained here so the next request on this REQ does
                     // not receive them.
                     bool continue_flush = true;
                     while (continue_flush)

@@ -50,6 +50,8 @@ namespace XdeNetwork
 
         public void Initialize()
         {
+            // With no context there is no networking, so the publisher stays unusable.
+            if (m_context.ctx != null) BindPublisher();
         }
 
         public void Dispose()

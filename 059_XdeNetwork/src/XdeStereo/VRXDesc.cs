@@ -81,7 +81,7 @@ namespace XdeStereo
 		/// </summary>
 		public string[] viewports;
 		public bool server = false;
-		public string appname;
+		public string appname = "";
 	}
 
 	/// <summary>

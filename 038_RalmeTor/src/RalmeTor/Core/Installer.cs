@@ -51,12 +51,14 @@ namespace RalmeTor.Core
             Container.Bind<XsmClient>().AsSingle();
             Container.Bind<IInitializable>().To<XsmClient>().AsSingle();
             Container.Bind<IDisposable>().To<XsmClient>().AsSingle();
+            // Ticked so that the property requests it queues are asked again until answered.
+            Container.Bind<ITickable>().To<XsmClient>().AsSingle();
 
             // Scene management
             Container.Bind<XsmSceneManager>().AsSingle();
             Container.Bind<IInitializable>().To<XsmSceneManager>().AsSingle();
             Container.Bind<IDisposable>().To<XsmSceneManager>().AsSingle();
-            // The scene manager is the only service here bound to all three lifetime interfaces.
+            // Like the client, the scene manager is bound to all three lifetime interfaces.
             Container.Bind<ITickable>().To<XsmSceneManager>().AsSingle();
 
             // Not bound to any lifetime interface, so it is only created when something injects
