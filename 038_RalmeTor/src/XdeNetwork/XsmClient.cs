@@ -199,7 +199,7 @@ namespace XdeNetwork
         /// </summary>
         public void Tick()
         {
-            foreach (PropertyRequest req in repeated_requests)
+            foreach (PropertyRequest req in repeated_requests.ToList())
             {
                 req.current_interval += Time.deltaTime;
                 if (server_ok && req.current_interval >= req.retry_interval)
