@@ -232,6 +232,9 @@ namespace XRTwinPlayer
             var library = Scene.Add<XRTwin.AppLogic.Scene.LibrarySerializationController>(app);
             // the simulation's record (startrecording, stoprecording): its recorder records the scene's objects
             RecordController record = Scene.Add<RecordController>(app);
+            // the reporting mode's risk report and its session's keys
+            Report();
+            // the group session: the NetworkManager, the network objects, the users' colours (Session.cs)
             NetworkObjects(body);
 
             Scene.Wire();
@@ -286,7 +289,7 @@ namespace XRTwinPlayer
                 Window("progress", "D", Content<GARTATRO.RuntimeEditor.ProgressDialog>("progress")),
                 Window("warning", "D", Content<GARTATRO.RuntimeEditor.WarningDialog>("warning")),
                 Window("destructive-big", "D", Content<GARTATRO.RuntimeEditor.WarningDialog>("destructive-big")),
-                Window("settings", "D", Content<XRTwin.Settings.ProjectSettingsDialog>("settings")),
+                Window("settings", "D", SettingsContent()),
                 // the import settings of a model (importfile's loadcad)
                 Window("loadcad", "D", Content<XRTwin.UI.ModelImportDialog>("loadcad")),
                 Window("closeapplication", "D", CloseContent()),
@@ -296,6 +299,8 @@ namespace XRTwinPlayer
                 Window("lobby-layout", "D", LobbyContent()),
                 Window("confirmation-destructive", "D", Content<GARTATRO.RuntimeEditor.WarningDialog>("confirmation-destructive")),
                 Window("session-stopped", "D", Content<GARTATRO.RuntimeEditor.WarningDialog>("session-stopped")),
+                // the reporting window, under the 3D view in the reporting mode's layout
+                Window("timeline", "T", Reporting()),
             });
             Scene.Set(library, "m_layouts", new[] { new LibraryItem<WindowLayout> { Name = "default", Item = layout } });
             return library;
