@@ -232,6 +232,8 @@ namespace XRTwinPlayer
             var library = Scene.Add<XRTwin.AppLogic.Scene.LibrarySerializationController>(app);
             // the simulation's record (startrecording, stoprecording): its recorder records the scene's objects
             RecordController record = Scene.Add<RecordController>(app);
+            // the tools and counters (Tools.cs); the statistics panel reads the application's mode when it wakes
+            GameObject statistics = ToolControllers();
 
             Scene.Wire();
             ((RalmeTor.Studio.LibraryLoader)Scene.Get(library, "m_libraryLoader")).sceneObjects =
@@ -249,7 +251,7 @@ namespace XRTwinPlayer
             // the scene objects' controller follows the selection, which the application's first launcher entry (in its Awake)
             // clears: it wakes after the application (as the application's services come first in the script order)
             GameObject sceneObjects = ((ControllerCache)Scene.Get(app.GetComponent<ApplicationController>(), "m_controllerCache")).sceneController.gameObject;
-            Scene.Enable(new[] { world, context, events, licence, physics, window, windowController }, app, sceneObjects);
+            Scene.Enable(new[] { world, context, events, licence, physics, window, windowController }, app, sceneObjects, statistics);
         }
 
         /// <summary>The art of the Resources folders that the tree lacks: blank placeholders, with the parts the code reads.</summary>
@@ -289,6 +291,12 @@ namespace XRTwinPlayer
                 // the import settings of a model (importfile's loadcad)
                 Window("loadcad", "D", Content<XRTwin.UI.ModelImportDialog>("loadcad")),
                 Window("closeapplication", "D", CloseContent()),
+                // the tools' dialogs (Tools.cs): the optimize dialog, the webservice's settings, subscribers, publishers and misc
+                Window("optimize", "D", Content<OptimizeDialog>("optimize")),
+                Window("webservice-settings", "D", WebserviceSettings()),
+                Window("webservice-suscriber", "D", WebserviceSubscribers()),
+                Window("webservice-publisher", "D", WebservicePublishers()),
+                Window("webservice-misc", "D", WebserviceMisc()),
             });
             Scene.Set(library, "m_layouts", new[] { new LibraryItem<WindowLayout> { Name = "default", Item = layout } });
             return library;

@@ -21,9 +21,7 @@ namespace XRTwin
 
         private bool IsNotExcluded(Entity p_entity)
         {
-            // HasFlag is true when all excluded flags are set; if m_excludedEntities is zero every
-            // entity counts as excluded.
-            return !p_entity.EntityType.HasFlag(m_excludedEntities);
+            return (p_entity.EntityType & m_excludedEntities) == 0;
         }
     }
 }

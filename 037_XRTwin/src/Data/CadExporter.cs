@@ -68,7 +68,7 @@ namespace XRTwin.Data
             ExportFailed?.Invoke(new ResourceError
             {
                 title = "Export failed",
-                message = m_exporter.ExceptionHolder?.ToString() ?? "The 3D model could not be exported.",
+                message = m_exporter.ExceptionHolder?.Message ?? "The 3D model could not be exported.",
                 contents = m_exporter.ExportPath
             });
         }

@@ -216,11 +216,22 @@ namespace XRTwin.Data
         }
 
         /// <summary>
-        /// The command name is ignored; every command, including export, opens the file browser.
+        /// The import opens the file browser; the export exports each selected entity.
         /// </summary>
         public async void Execute(string p_cmd)
         {
-            BrowseFile();
+            switch (p_cmd)
+            {
+                case IMPORT_CMD:
+                    BrowseFile();
+                    break;
+                case CAD_EXPORT_CMD:
+                    foreach (SceneEntity l_entity in m_application.DataModel.Selection.Entities)
+                    {
+                        Export(l_entity);
+                    }
+                    break;
+            }
         }
 
         #endregion
