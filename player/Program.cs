@@ -234,6 +234,8 @@ namespace XRTwinPlayer
             RecordController record = Scene.Add<RecordController>(app);
             // the tools and counters (Tools.cs); the statistics panel reads the application's mode when it wakes
             GameObject statistics = ToolControllers();
+            // the reporting mode's risk report and its session's keys
+            Report();
 
             Scene.Wire();
             ((RalmeTor.Studio.LibraryLoader)Scene.Get(library, "m_libraryLoader")).sceneObjects =
@@ -287,7 +289,7 @@ namespace XRTwinPlayer
                 Window("progress", "D", Content<GARTATRO.RuntimeEditor.ProgressDialog>("progress")),
                 Window("warning", "D", Content<GARTATRO.RuntimeEditor.WarningDialog>("warning")),
                 Window("destructive-big", "D", Content<GARTATRO.RuntimeEditor.WarningDialog>("destructive-big")),
-                Window("settings", "D", Content<XRTwin.Settings.ProjectSettingsDialog>("settings")),
+                Window("settings", "D", SettingsContent()),
                 // the import settings of a model (importfile's loadcad)
                 Window("loadcad", "D", Content<XRTwin.UI.ModelImportDialog>("loadcad")),
                 Window("closeapplication", "D", CloseContent()),
@@ -297,6 +299,8 @@ namespace XRTwinPlayer
                 Window("webservice-suscriber", "D", WebserviceSubscribers()),
                 Window("webservice-publisher", "D", WebservicePublishers()),
                 Window("webservice-misc", "D", WebserviceMisc()),
+                // the reporting window, under the 3D view in the reporting mode's layout
+                Window("timeline", "T", Reporting()),
             });
             Scene.Set(library, "m_layouts", new[] { new LibraryItem<WindowLayout> { Name = "default", Item = layout } });
             return library;
