@@ -232,6 +232,8 @@ namespace XRTwinPlayer
             var library = Scene.Add<XRTwin.AppLogic.Scene.LibrarySerializationController>(app);
             // the simulation's record (startrecording, stoprecording): its recorder records the scene's objects
             RecordController record = Scene.Add<RecordController>(app);
+            // the tools and counters (Tools.cs); the statistics panel reads the application's mode when it wakes
+            GameObject statistics = ToolControllers();
             // the reporting mode's risk report and its session's keys
             Report();
             // the group session: the NetworkManager, the network objects, the users' colours (Session.cs)
@@ -253,7 +255,7 @@ namespace XRTwinPlayer
             // the scene objects' controller follows the selection, which the application's first launcher entry (in its Awake)
             // clears: it wakes after the application (as the application's services come first in the script order)
             GameObject sceneObjects = ((ControllerCache)Scene.Get(app.GetComponent<ApplicationController>(), "m_controllerCache")).sceneController.gameObject;
-            Scene.Enable(new[] { world, context, events, licence, physics, window, windowController }, app, sceneObjects);
+            Scene.Enable(new[] { world, context, events, licence, physics, window, windowController }, app, sceneObjects, statistics);
         }
 
         /// <summary>The art of the Resources folders that the tree lacks: blank placeholders, with the parts the code reads.</summary>
@@ -299,6 +301,12 @@ namespace XRTwinPlayer
                 Window("lobby-layout", "D", LobbyContent()),
                 Window("confirmation-destructive", "D", Content<GARTATRO.RuntimeEditor.WarningDialog>("confirmation-destructive")),
                 Window("session-stopped", "D", Content<GARTATRO.RuntimeEditor.WarningDialog>("session-stopped")),
+                // the tools' dialogs (Tools.cs): the optimize dialog, the webservice's settings, subscribers, publishers and misc
+                Window("optimize", "D", Content<OptimizeDialog>("optimize")),
+                Window("webservice-settings", "D", WebserviceSettings()),
+                Window("webservice-suscriber", "D", WebserviceSubscribers()),
+                Window("webservice-publisher", "D", WebservicePublishers()),
+                Window("webservice-misc", "D", WebserviceMisc()),
                 // the reporting window, under the 3D view in the reporting mode's layout
                 Window("timeline", "T", Reporting()),
             });
