@@ -2,8 +2,8 @@
 // built in (by the window's and its mode controller's menu creators) and the one the window's layouts show or hide (the
 // launcher's full-screen layout hides it with the top bar, the default layout shows them); the dock panel's modal layer, where
 // the dialogs go, stands apart from both. A line typed is handed on as a menu command only where the application shows its
-// menu; where the launcher shows, its page's own commands (its project buttons) are handed on, and always the window's own
-// (its close, reduce and maximize buttons).
+// menu; where the launcher shows, its own commands (its projects page's, its sessions') are handed on, and always the window's
+// own (its close, reduce and maximize buttons).
 using System.Linq;
 using Battlehub.UIControls.DockPanels;
 using GARTATRO.RuntimeEditor;
@@ -30,10 +30,14 @@ namespace XRTwinPlayer
             Scene.Set(dockPanel, "m_modal", Scene.Add<RectTransform>(Scene.Child(dockPanel.gameObject, "Modal")));
         }
 
-        /// <summary>Whether the application shows what the typed command stands for: its menu, else the launcher's or the window's own buttons.</summary>
-        static bool Shown(string p_command)
+        /// <summary>
+        /// Whether the application shows what the typed command stands for: its menu, else where the launcher shows the commands of
+        /// its projects page and of its sessions (its create and join buttons, the lobby's), and always the window's own buttons.
+        /// </summary>
+        static bool MenuShown(string p_command)
         {
-            ICommandHandler[] own = { Object.FindObjectOfType<XRLauncherController>(), Object.FindObjectOfType<XRNativeWindowController>() };
+            XRLauncherController launcher = Object.FindObjectOfType<XRLauncherController>();
+            ICommandHandler[] own = { launcher, launcher != null ? Object.FindObjectOfType<XRTwin.Network.NetworkLobbyController>() : null, Object.FindObjectOfType<XRNativeWindowController>() };
             return s_menuBar.activeInHierarchy || own.Any(p_handler => p_handler != null && p_handler.Commands.Contains(p_command));
         }
     }

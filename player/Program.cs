@@ -89,8 +89,8 @@ namespace XRTwinPlayer
                 case "press": Press(words.Length > 1 ? words[1] : ""); return;
             }
             var args = new MenuItemValidationArgs(p_line, false);
-            if (Shown(p_line)) s_application.OnValidateCommand(args);
-            if (!args.IsValid)
+            s_application.OnValidateCommand(args);
+            if (!args.IsValid || !Shown(p_line) || !MenuShown(p_line))
             {
                 Debug.Log("[player] " + p_line + ": not available now");
                 return;
@@ -233,6 +233,12 @@ namespace XRTwinPlayer
             var library = Scene.Add<XRTwin.AppLogic.Scene.LibrarySerializationController>(app);
             // the simulation's record (startrecording, stoprecording): its recorder records the scene's objects
             RecordController record = Scene.Add<RecordController>(app);
+            // the tools and counters (Tools.cs); the statistics panel reads the application's mode when it wakes
+            GameObject statistics = ToolControllers();
+            // the reporting mode's risk report and its session's keys
+            Report();
+            // the group session: the NetworkManager, the network objects, the users' colours (Session.cs)
+            NetworkObjects(body);
 
             Scene.Wire();
             ((RalmeTor.Studio.LibraryLoader)Scene.Get(library, "m_libraryLoader")).sceneObjects =
@@ -251,7 +257,7 @@ namespace XRTwinPlayer
             // clears: it wakes after the application (as the application's services come first in the script order); so does the
             // main window's mode controller, whose launcher entry clears the scene view that its Start makes
             GameObject sceneObjects = ((ControllerCache)Scene.Get(app.GetComponent<ApplicationController>(), "m_controllerCache")).sceneController.gameObject;
-            Scene.Enable(new[] { world, context, events, licence, physics, window }, app, sceneObjects, windowController);
+            Scene.Enable(new[] { world, context, events, licence, physics, window }, app, sceneObjects, statistics, windowController);
         }
 
         /// <summary>The art of the Resources folders that the tree lacks: blank placeholders, with the parts the code reads.</summary>
@@ -287,10 +293,24 @@ namespace XRTwinPlayer
                 Window("progress", "D", Content<GARTATRO.RuntimeEditor.ProgressDialog>("progress")),
                 Window("warning", "D", Content<GARTATRO.RuntimeEditor.WarningDialog>("warning")),
                 Window("destructive-big", "D", Content<GARTATRO.RuntimeEditor.WarningDialog>("destructive-big")),
-                Window("settings", "D", Content<XRTwin.Settings.ProjectSettingsDialog>("settings")),
+                Window("settings", "D", SettingsContent()),
                 // the import settings of a model (importfile's loadcad)
                 Window("loadcad", "D", Content<XRTwin.UI.ModelImportDialog>("loadcad")),
                 Window("closeapplication", "D", CloseContent()),
+                // the group session's dialogs (Session.cs)
+                Window("createsession", "D", CreateSessionContent()),
+                Window("joinsession", "D", JoinSessionContent()),
+                Window("lobby-layout", "D", LobbyContent()),
+                Window("confirmation-destructive", "D", Content<GARTATRO.RuntimeEditor.WarningDialog>("confirmation-destructive")),
+                Window("session-stopped", "D", Content<GARTATRO.RuntimeEditor.WarningDialog>("session-stopped")),
+                // the tools' dialogs (Tools.cs): the optimize dialog, the webservice's settings, subscribers, publishers and misc
+                Window("optimize", "D", Content<OptimizeDialog>("optimize")),
+                Window("webservice-settings", "D", WebserviceSettings()),
+                Window("webservice-suscriber", "D", WebserviceSubscribers()),
+                Window("webservice-publisher", "D", WebservicePublishers()),
+                Window("webservice-misc", "D", WebserviceMisc()),
+                // the reporting window, under the 3D view in the reporting mode's layout
+                Window("timeline", "T", Reporting()),
             });
             Scene.Set(library, "m_layouts", new[] { new LibraryItem<WindowLayout> { Name = "default", Item = layout } });
             return library;
