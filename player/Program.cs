@@ -197,6 +197,7 @@ namespace XRTwinPlayer
             Scene.Add<GARTATRO.RuntimeEditor.ContextMenu>(window);
             Scene.Add<ApplicationDeps>(window);
             Scene.Set(s_application, "m_windowDatas", WindowLibrary(validator));
+            Physics();
             // the environment that a project without a data model is given (the default identifier, 0): its scene is a
             // blank placeholder, one root and its light
             if (!s_environmentAdded) PlayerLoop.AddScene("Environment", () => new GameObject("Light", typeof(Light)).transform.SetParent(new GameObject("Environment").transform));
@@ -242,6 +243,7 @@ namespace XRTwinPlayer
             Scene.Wire();
             ((RalmeTor.Studio.LibraryLoader)Scene.Get(library, "m_libraryLoader")).sceneObjects =
                 ((ControllerCache)Scene.Get(app.GetComponent<ApplicationController>(), "m_controllerCache")).sceneController.SceneObject;
+            SceneObjects(((ControllerCache)Scene.Get(app.GetComponent<ApplicationController>(), "m_controllerCache")).sceneController.SceneObject);
             var recorder = (RalmeTor.Studio.SceneRecorder)Scene.Get(record, "m_sceneRecorder");
             recorder.sceneObjects = ((ControllerCache)Scene.Get(app.GetComponent<ApplicationController>(), "m_controllerCache")).sceneController.SceneObject;
             recorder.pluginSerializers = new List<RalmeTor.Studio.PluginSerializer> { new RalmeTor.Studio.XdeCoreSerializer(), new XRTwinCustomSerializer() };

@@ -291,6 +291,7 @@ namespace XRTwin.Physics.UI
             // Only rigid bodies are collected; models only have their mesh collider destroyed and
             // keep their type.
             m_application.DataModel.Managers.RigidBodies.RemoveFeature(0, removedEntities, Feature.PHYSICS);
+            m_application.DataModel.Managers.RigidBodies.RemoveFeature(0, removedEntities, Feature.ACTUATOR);
             m_application.DataModel.RestoreEntityType(removedEntities);
         }
 

@@ -657,6 +657,11 @@ namespace XRTwin.Physics.UI
             StepService.SetRobotKeypoint(p_robotMoveStep, _targetOnCouplingObj.transform);
             var _targetEntity = m_targetEntityManager.CreateTargetEntity(_targetOnCouplingObj.transform);
             _targetEntity.TargetPointHandler.PartToPlace = p_robotCoupling;
+            // The moved part is linked to its new target, as a bound target is.
+            if (m_application.DataModel.SceneParts.TryGetValue(p_robotCoupling.gameObject.GetInstanceID(), out var _partEntity))
+            {
+                m_targetBasedActions[_targetEntity] = new HashSet<SceneEntity> { _partEntity };
+            }
             _targetEntity.SetVisibility(true);
             return _targetEntity;
         }

@@ -711,7 +711,8 @@ namespace RalmeTor.Core
                 {
                     for (int i = 0; i < m_components.Count; i++)
                     {
-                        if (m_components[i].ICComponent.Published)
+                        // A component registered after the scene was sent has no client component, so no state.
+                        if (m_components[i].ICComponent != null && m_components[i].ICComponent.Published)
                             m_components[i].Read();
                     }
                     m_interpolation.UpdatePhyTimes();
