@@ -234,7 +234,7 @@ namespace XRTwinPlayer
             // the simulation's record (startrecording, stoprecording): its recorder records the scene's objects
             RecordController record = Scene.Add<RecordController>(app);
             // the tools and counters (Tools.cs); the statistics panel reads the application's mode when it wakes
-            GameObject statistics = ToolControllers();
+            ToolControllers();
             // the reporting mode's risk report and its session's keys
             Report();
             // the group session: the NetworkManager, the network objects, the users' colours (Session.cs)
@@ -257,7 +257,7 @@ namespace XRTwinPlayer
             // the scene objects' controller follows the selection, which the application's first launcher entry (in its Awake)
             // clears: it wakes after the application (as the application's services come first in the script order)
             GameObject sceneObjects = ((ControllerCache)Scene.Get(app.GetComponent<ApplicationController>(), "m_controllerCache")).sceneController.gameObject;
-            Scene.Enable(new[] { world, context, events, licence, physics, window, windowController }, app, sceneObjects, statistics);
+            Scene.Enable(new[] { world, context, events, licence, physics, window, windowController }, app, sceneObjects);
         }
 
         /// <summary>The art of the Resources folders that the tree lacks: blank placeholders, with the parts the code reads.</summary>
@@ -321,6 +321,7 @@ namespace XRTwinPlayer
         {
             GameObject viewer = Scene.Prefab("3dviewer");
             Scene.Add<XRTwin.UI.Scene.XRSceneView>(viewer);
+            StatisticsPanel(viewer);
             return viewer;
         }
 

@@ -17,9 +17,9 @@ namespace XRTwinPlayer
     {
         /// <summary>
         /// The controllers of the tools and counters, made before Scene.Wire, the tools controller first (the tools resolve it
-        /// when they wake); returns the statistics panel, which wakes after the application (it reads the application's mode).
+        /// when they wake).
         /// </summary>
-        static GameObject ToolControllers()
+        static void ToolControllers()
         {
             GameObject tools = Scene.Root("ToolsController");
             ToolsController toolsController = Scene.Add<ToolsController>(tools);
@@ -51,23 +51,6 @@ namespace XRTwinPlayer
             Scene.Add<CommandController>(Scene.Root("CommandController"));
             Scene.Add<ScreenshotController>(Scene.Root("ScreenshotController"));
 
-            // the statistics panel: its main panel slides in and out, its optimize section opens when the frame rate stays low
-            GameObject statistics = Scene.Root("Statistics");
-            StatisticsController statisticsController = Scene.Add<StatisticsController>(statistics);
-            GameObject panel = Scene.Child(statistics, "mainPanel");
-            StatisticsAnimation animation = Scene.Add<StatisticsAnimation>(statistics);
-            Scene.Set(animation, "m_mainPanel", Scene.Add<RectTransform>(panel));
-            Scene.Set(animation, "m_optimizeSection", Scene.Add<RectTransform>(Scene.Child(panel, "optimizeSection")));
-            StatisticsView view = Scene.Add<StatisticsView>(panel);
-            foreach (string section in new[] { "design", "selectionBody", "simulation" }) Scene.Set(view, "m_" + section, Scene.Child(panel, section));
-            Scene.Set(statisticsController, "m_statisticsView", view);
-            Scene.Set(statisticsController, "m_refreshRate", 0.5f);
-            Scene.Set(statisticsController, "m_movingWindow", 5f);
-            System.Type range = typeof(StatisticsController).GetNestedType("Range", System.Reflection.BindingFlags.NonPublic);
-            Scene.Set(statisticsController, "m_criticFps", Struct(range, ("m_min", 0), ("m_max", 20)));
-            Scene.Set(statisticsController, "m_unstableFps", Struct(range, ("m_min", 20), ("m_max", 40)));
-            Scene.Set(statisticsController, "m_showOptimize", Struct(range, ("m_min", 20), ("m_max", 40)));
-
             // the additional cameras: the camera prefab (its render texture shows on a screen made from the screen prefab)
             AdditionalCameraController cameras = Scene.Add<AdditionalCameraController>(Scene.Root("AdditionalCameraController"));
             GameObject camera = Scene.Prefab("AdditionalCamera");
@@ -90,7 +73,30 @@ namespace XRTwinPlayer
             Scene.Add<XdeWebServicePost>(webservice);
             Scene.Add<RalmeTor.Studio.WebserviceManager>(webservice);
             Scene.Add<WebserviceController>(Scene.Root("WebserviceController"));
-            return statistics;
+        }
+
+        /// <summary>
+        /// The statistics panel of the 3D view: it wakes with the view, once a project is open (it reads the application's mode,
+        /// and the physics' performance monitor that the scene objects' controller registers when it starts).
+        /// </summary>
+        static void StatisticsPanel(GameObject p_viewer)
+        {
+            // the statistics panel: its main panel slides in and out, its optimize section opens when the frame rate stays low
+            GameObject statistics = Scene.Child(p_viewer, "Statistics");
+            StatisticsController statisticsController = Scene.Add<StatisticsController>(statistics);
+            GameObject panel = Scene.Child(statistics, "mainPanel");
+            StatisticsAnimation animation = Scene.Add<StatisticsAnimation>(statistics);
+            Scene.Set(animation, "m_mainPanel", Scene.Add<RectTransform>(panel));
+            Scene.Set(animation, "m_optimizeSection", Scene.Add<RectTransform>(Scene.Child(panel, "optimizeSection")));
+            StatisticsView view = Scene.Add<StatisticsView>(panel);
+            foreach (string section in new[] { "design", "selectionBody", "simulation" }) Scene.Set(view, "m_" + section, Scene.Child(panel, section));
+            Scene.Set(statisticsController, "m_statisticsView", view);
+            Scene.Set(statisticsController, "m_refreshRate", 0.5f);
+            Scene.Set(statisticsController, "m_movingWindow", 5f);
+            System.Type range = typeof(StatisticsController).GetNestedType("Range", System.Reflection.BindingFlags.NonPublic);
+            Scene.Set(statisticsController, "m_criticFps", Struct(range, ("m_min", 0), ("m_max", 20)));
+            Scene.Set(statisticsController, "m_unstableFps", Struct(range, ("m_min", 20), ("m_max", 40)));
+            Scene.Set(statisticsController, "m_showOptimize", Struct(range, ("m_min", 20), ("m_max", 40)));
         }
 
         static XRToggle ToolToggle(GameObject p_tool, string p_name) => Scene.Add<XRToggle>(Scene.Child(p_tool, p_name));

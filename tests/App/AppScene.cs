@@ -165,12 +165,25 @@ namespace Tests.App
         {
             Forms.Control personal = p_controls.First(c => c.GetType().Name == "PopupButton" && c.Text == "Personal");
             personal.GetType().GetMethod("PerformClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(personal, null);
+            Listed();
             Forms.ComboBox name = p_controls.OfType<Forms.ComboBox>().First(c => c.DropDownStyle == Forms.ComboBoxStyle.DropDown);
             Forms.Button open = p_controls.OfType<Forms.Button>().First(b => b.Text.Replace("&", "") == "Open" || b.Text.Replace("&", "") == "Save");
             foreach (string text in new[] { Path.GetDirectoryName(p_file), p_file })
             {
                 name.Text = text;
                 open.PerformClick();
+                if (text != p_file) Listed();
+            }
+        }
+
+        // the dialog lists a folder on a thread of its own, which hands the list to the dialog: the dialog closed before that
+        // (a user is slower) throws on that thread and ends the test run, so the list is let in first
+        static void Listed()
+        {
+            for (int i = 0; i < 10; i++)
+            {
+                Forms.Application.DoEvents();
+                System.Threading.Thread.Sleep(50);
             }
         }
 
