@@ -197,6 +197,7 @@ namespace XRTwinPlayer
             Scene.Add<GARTATRO.RuntimeEditor.ContextMenu>(window);
             Scene.Add<ApplicationDeps>(window);
             Scene.Set(s_application, "m_windowDatas", WindowLibrary(validator));
+            Physics();
             // the environment that a project without a data model is given (the default identifier, 0): its scene is a
             // blank placeholder, one root and its light
             if (!s_environmentAdded) PlayerLoop.AddScene("Environment", () => new GameObject("Light", typeof(Light)).transform.SetParent(new GameObject("Environment").transform));
@@ -234,7 +235,7 @@ namespace XRTwinPlayer
             // the simulation's record (startrecording, stoprecording): its recorder records the scene's objects
             RecordController record = Scene.Add<RecordController>(app);
             // the tools and counters (Tools.cs); the statistics panel reads the application's mode when it wakes
-            GameObject statistics = ToolControllers();
+            ToolControllers();
             // the reporting mode's risk report and its session's keys
             Report();
             // the group session: the NetworkManager, the network objects, the users' colours (Session.cs)
@@ -243,6 +244,7 @@ namespace XRTwinPlayer
             Scene.Wire();
             ((RalmeTor.Studio.LibraryLoader)Scene.Get(library, "m_libraryLoader")).sceneObjects =
                 ((ControllerCache)Scene.Get(app.GetComponent<ApplicationController>(), "m_controllerCache")).sceneController.SceneObject;
+            SceneObjects(((ControllerCache)Scene.Get(app.GetComponent<ApplicationController>(), "m_controllerCache")).sceneController.SceneObject);
             var recorder = (RalmeTor.Studio.SceneRecorder)Scene.Get(record, "m_sceneRecorder");
             recorder.sceneObjects = ((ControllerCache)Scene.Get(app.GetComponent<ApplicationController>(), "m_controllerCache")).sceneController.SceneObject;
             recorder.pluginSerializers = new List<RalmeTor.Studio.PluginSerializer> { new RalmeTor.Studio.XdeCoreSerializer(), new XRTwinCustomSerializer() };
@@ -257,7 +259,7 @@ namespace XRTwinPlayer
             // clears: it wakes after the application (as the application's services come first in the script order); so does the
             // main window's mode controller, whose launcher entry clears the scene view that its Start makes
             GameObject sceneObjects = ((ControllerCache)Scene.Get(app.GetComponent<ApplicationController>(), "m_controllerCache")).sceneController.gameObject;
-            Scene.Enable(new[] { world, context, events, licence, physics, window }, app, sceneObjects, statistics, windowController);
+            Scene.Enable(new[] { world, context, events, licence, physics, window }, app, sceneObjects, windowController);
         }
 
         /// <summary>The art of the Resources folders that the tree lacks: blank placeholders, with the parts the code reads.</summary>
@@ -321,6 +323,7 @@ namespace XRTwinPlayer
         {
             GameObject viewer = Scene.Prefab("3dviewer");
             Scene.Add<XRTwin.UI.Scene.XRSceneView>(viewer);
+            StatisticsPanel(viewer);
             return viewer;
         }
 
