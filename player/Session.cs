@@ -100,11 +100,15 @@ namespace XRTwinPlayer
             return content;
         }
 
-        /// <summary>The lobby: the users (host and viewers, the local user's menu) and the chat.</summary>
+        /// <summary>The lobby: the session (its code, password and project), the users (host and viewers, the local user's menu) and the chat.</summary>
         static GameObject LobbyContent()
         {
             GameObject content = Scene.Prefab("lobby-layout");
             Scene.Add<RectTransform>(content);
+            // the session's code, password and project (texts and images filled when the lobby wakes), its copy and mail buttons
+            LobbySessionDialogContent session = Scene.Add<LobbySessionDialogContent>(Scene.Child(content, "session"));
+            Scene.Set(session, "m_copyButton", Labelled<Button>(session.gameObject, "copyButton", "Copy"));
+            Scene.Set(session, "m_mailButton", Labelled<Button>(session.gameObject, "mailButton", "Send by mail"));
             LobbyPlayersDialogContent players = Scene.Add<LobbyPlayersDialogContent>(Scene.Child(content, "players"));
             Scene.Set(players, "m_startSessionButton", Labelled<Button>(players.gameObject, "startSession", "Start session"));
             Scene.Set(players, "m_closeSessionButton", Labelled<Button>(players.gameObject, "closeSession", "Close session"));

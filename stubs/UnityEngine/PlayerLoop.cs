@@ -7,8 +7,9 @@
 // Each frame: Time advances by DeltaTime (a fixed step, so runs repeat), FixedUpdate at FixedStep, Start before
 // a behaviour's first Update, Update, Invoke timers, coroutines, the continuations posted to the main thread's
 // synchronization context (an await resumes there, as in Unity), scene loads, LateUpdate, WaitForEndOfFrame
-// coroutines, then the Destroy calls due. Awake/OnEnable/OnDisable/OnDestroy are sent as Unity sends them, by
-// GameObject, MonoBehaviour and Object. Exceptions in a message are logged and the loop goes on.
+// coroutines, the Destroy calls due, then the systems a package adds at the frame's end (Netcode's network loop).
+// Awake/OnEnable/OnDisable/OnDestroy are sent as Unity sends them, by GameObject, MonoBehaviour and Object. Exceptions
+// in a message are logged and the loop goes on.
 // Paced = true makes each frame last at least DeltaTime of wall time (for the interactive program).
 using System;
 using System.Collections;
@@ -27,6 +28,8 @@ namespace UnityEngine
         public static float FixedStep = 0.02f;
         public static bool Paced;
         public static bool HasQuit { get; private set; }
+        /// <summary>The systems a package adds at the end of the frame, after its Destroy calls (Netcode's post-late update).</summary>
+        internal static event Action PostLateUpdate;
 
         internal static readonly List<KeyValuePair<string, Action>> s_BuildScenes = new List<KeyValuePair<string, Action>>();
         internal static readonly List<AsyncOperation> s_Operations = new List<AsyncOperation>();
@@ -94,6 +97,8 @@ namespace UnityEngine
             Broadcast("LateUpdate", false);
             RunCoroutines(Phase.EndOfFrame);
             Object.ProcessPendingDestroys(Time.s_Time);
+            try { PostLateUpdate?.Invoke(); }
+            catch (Exception e) { Debug.LogException(e); }
             Input.s_Down.Clear();
             Input.s_Up.Clear();
             if (s_QuitRequested) Quit();

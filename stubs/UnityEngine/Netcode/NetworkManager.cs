@@ -1,7 +1,8 @@
 // Stand-in for the Unity package Unity.Netcode (Netcode for GameObjects): NetworkManager. There are no sessions across
 // machines: StartHost runs a host in this process (server and local client 0) and spawns the scene's NetworkObjects;
-// StartClient finds no host to reach and fails. Named messages sent to the local client are delivered to it, others
-// have no connection and are dropped. The tick system ticks TickRate times per second of game time.
+// StartClient finds no host to reach and fails; Shutdown is done once the frame is over. Named messages sent to the
+// local client are delivered to it, others have no connection and are dropped. The tick system ticks TickRate times per
+// second of game time.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -62,9 +63,15 @@ namespace Unity.Netcode
             return false;
         }
 
+        /// <summary>As Netcode: the shutdown is asked for here and done in the network loop's update at the end of the frame (after its Destroy calls), where the objects are despawned.</summary>
         public void Shutdown(bool discardMessageQueue = false)
         {
-            if (!IsListening) return;
+            if (IsListening) PlayerLoop.PostLateUpdate += ShutdownInternal;
+        }
+
+        void ShutdownInternal()
+        {
+            PlayerLoop.PostLateUpdate -= ShutdownInternal;
             foreach (NetworkObject l_object in FindObjectsOfType<NetworkObject>())
                 if (l_object.IsSpawned) l_object.Despawn(false);
             bool l_wasClient = IsClient;
