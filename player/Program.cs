@@ -148,7 +148,9 @@ namespace XRTwinPlayer
             Scene.Set(s_application, "m_debugModeKeyCode", new List<KeyCode> { KeyCode.LeftControl, KeyCode.LeftShift, KeyCode.R });
 
             // the dialogs' icons that the launcher's dialogs and the warnings fetch: blank, as missing art
-            Scene.Set(Scene.Asset<XRTwin.UI.IconLibrary>(), "m_dialog", new[] { "import", "warning", "error_delete" }.Select(p_name => new XRTwin.UI.DialogSprite { name = p_name }).ToList());
+            var icons = Scene.Asset<XRTwin.UI.IconLibrary>();
+            Scene.Set(icons, "m_dialog", new[] { "import", "warning", "error_delete" }.Select(p_name => new XRTwin.UI.DialogSprite { name = p_name }).ToList());
+            EntityIcons(icons);
 
             var project = Scene.Asset<XRTwinProjectManager>();
             Scene.Set(project, "m_archiveExtension", "xrtwin");
@@ -197,19 +199,13 @@ namespace XRTwinPlayer
             Scene.Add<GARTATRO.RuntimeEditor.ContextMenu>(window);
             Scene.Add<ApplicationDeps>(window);
             Scene.Set(s_application, "m_windowDatas", WindowLibrary(validator));
-            // the environment that a project without a data model is given (the default identifier, 0): its scene is a
-            // blank placeholder, one root and its light
-            if (!s_environmentAdded) PlayerLoop.AddScene("Environment", () => new GameObject("Light", typeof(Light)).transform.SetParent(new GameObject("Environment").transform));
-            s_environmentAdded = true;
-            Scene.Set(Scene.Asset<XRTwin.UI.EnvironmentLibrary>(), "m_environments",
-                new List<XRTwin.UI.EnvironmentLibrary.Environment> { new XRTwin.UI.EnvironmentLibrary.Environment { identifier = 0, Scene = "Environment", Size = new Vector3(20, 10, 20) } });
             // the desktop player (display on the desktop, mouse and keyboard, no body tracking): a blank placeholder
             var desktopPlayer = new PlayerLibrary.PlayerTemplate();
             Scene.Set(desktopPlayer, "m_playerRule", new PlayerRule());
             GameObject body = Scene.Prefab("DesktopPlayer");
             Scene.Add<Camera>(Scene.Child(body, "Camera")).tag = "MainCamera";
             Scene.Set(desktopPlayer, "m_player", body);
-            Scene.Set(Scene.Asset<PlayerLibrary>(), "m_playerTemplates", new List<PlayerLibrary.PlayerTemplate> { desktopPlayer });
+            Players(desktopPlayer);
             // the collision rules of the scene: one rule, as the editor makes it when the rule set is added (Reset)
             var rules = Scene.Add<RalmeTor.Core.Collision.XdeCollisionRuleSet>(Scene.Root("Collisions"));
             typeof(RalmeTor.Core.Collision.XdeCollisionRuleSet).GetMethod("Reset", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(rules, null);
@@ -232,6 +228,8 @@ namespace XRTwinPlayer
             var library = Scene.Add<XRTwin.AppLogic.Scene.LibrarySerializationController>(app);
             // the simulation's record (startrecording, stoprecording): its recorder records the scene's objects
             RecordController record = Scene.Add<RecordController>(app);
+            RalmeTor.Studio.ObjectManager objects = Controllers();
+            Battlehub.UIControls.DockPanels.DockPanel dockPanel = DockPanel(mainWindow);
 
             Scene.Wire();
             ((RalmeTor.Studio.LibraryLoader)Scene.Get(library, "m_libraryLoader")).sceneObjects =
@@ -239,6 +237,7 @@ namespace XRTwinPlayer
             var recorder = (RalmeTor.Studio.SceneRecorder)Scene.Get(record, "m_sceneRecorder");
             recorder.sceneObjects = ((ControllerCache)Scene.Get(app.GetComponent<ApplicationController>(), "m_controllerCache")).sceneController.SceneObject;
             recorder.pluginSerializers = new List<RalmeTor.Studio.PluginSerializer> { new RalmeTor.Studio.XdeCoreSerializer(), new XRTwinCustomSerializer() };
+            Joined(dockPanel, objects, ((ControllerCache)Scene.Get(app.GetComponent<ApplicationController>(), "m_controllerCache")).sceneController.SceneObject);
             // the model shaders the importer gives the imported meshes' materials: blank placeholders
             XRTwin.Data.ResourceController resources = ((ControllerCache)Scene.Get(app.GetComponent<ApplicationController>(), "m_controllerCache")).resourceController;
             Scene.Set(resources, "m_standardShader", Shader.Find("Standard"));
@@ -269,14 +268,19 @@ namespace XRTwinPlayer
         }
 
         /// <summary>
-        /// The window library: the launcher in the zone "L" (LoadLauncher's full-screen layout), the 3D view in the
-        /// default layout.
+        /// The window library: the launcher in the zone "L" (LoadLauncher's full-screen layout), the 3D view and the
+        /// inspector in the default layout.
         /// </summary>
         static WindowLibrary WindowLibrary(LicenseValidator p_validator)
         {
             var library = Scene.Asset<WindowLibrary>();
             var layout = Scene.Asset<WindowLayout>();
-            Scene.Set(layout, "m_root", new PersistentLayoutInfo { WindowType = "V", Ratio = 1f, IsOn = true });
+            // the 3D view, the inspector on its right
+            Scene.Set(layout, "m_root", new PersistentLayoutInfo { IsOn = true, TabGroup = new[]
+            {
+                new PersistentLayoutInfo { WindowType = "V", Ratio = 0.75f, IsOn = true },
+                new PersistentLayoutInfo { WindowType = "I", Ratio = 0.25f, IsOn = true },
+            } });
             Scene.Set(library, "m_subwindows", new[]
             {
                 Window("launcher", "L", Launcher(p_validator)),
@@ -289,6 +293,14 @@ namespace XRTwinPlayer
                 // the import settings of a model (importfile's loadcad)
                 Window("loadcad", "D", Content<XRTwin.UI.ModelImportDialog>("loadcad")),
                 Window("closeapplication", "D", CloseContent()),
+                // the dialogs of the menu commands (Dialogs.cs), the environment dialog with the environment library
+                Window("about", "D", About()),
+                Window("player", "D", PlayerContent()),
+                Window("tracker", "D", Tracker()),
+                Window("environment", "D", EnvironmentContent()),
+                Window("device", "D", AddDevice()),
+                Window("gradientcolor", "D", GradientContent()),
+                Window("inspector", "I", Inspector()),
             });
             Scene.Set(library, "m_layouts", new[] { new LibraryItem<WindowLayout> { Name = "default", Item = layout } });
             return library;
@@ -298,7 +310,10 @@ namespace XRTwinPlayer
         static GameObject Viewer()
         {
             GameObject viewer = Scene.Prefab("3dviewer");
-            Scene.Add<XRTwin.UI.Scene.XRSceneView>(viewer);
+            XRTwin.UI.Scene.XRSceneView view = Scene.Add<XRTwin.UI.Scene.XRSceneView>(viewer);
+            // its own camera, which the design mode displays and navigates (the copy camera beside it renders only to copy
+            // its image for a tablet)
+            Scene.Set(view, "m_camera", Scene.Add<Camera>(Scene.Child(viewer, "Camera")));
             return viewer;
         }
 

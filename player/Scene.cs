@@ -76,9 +76,11 @@ namespace XRTwinPlayer
             return go;
         }
 
+        /// <summary>A child object; in the UI (a parent with a RectTransform), a UI object with its own RectTransform.</summary>
         public static GameObject Child(GameObject p_parent, string p_name)
         {
             var go = new GameObject(p_name);
+            if (p_parent.transform is RectTransform) go.AddComponent<RectTransform>();
             go.transform.SetParent(p_parent.transform, false);
             return go;
         }

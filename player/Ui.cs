@@ -1,8 +1,8 @@
 // The user's eyes, keyboard and mouse on what the application shows, where Unity would draw it: "dialog" tells what
 // the dialog on top shows (its header, texts, inputs with their values, toggles, choices and buttons), "type <name>
 // <text>" types into one of its inputs (or picks a choice, sets a toggle on or off, moves a slider), "press <name>"
-// clicks one of its buttons; with no dialog shown, "press" clicks a button of the windows shown (the launcher's
-// actions...). A control is named by its label or its object's name; a control that is off says so.
+// clicks one of its buttons; with no dialog shown, "type" and "press" work on the windows shown (the launcher's
+// actions, the inspector's fields...). A control is named by its label or its object's name; a control that is off says so.
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
@@ -71,14 +71,15 @@ namespace XRTwinPlayer
         {
             string[] words = p_line.Split(new[] { ' ' }, 2);
             string value = words.Length > 1 ? words[1] : "";
-            Selectable control = TopDialog == null ? null : Find<Selectable>(words[0]);
+            Selectable control = Find<Selectable>(words[0]);
             if (control == null) { Debug.Log("[player] no input " + words[0]); return; }
             if (!control.IsInteractable()) { Debug.Log("[player] " + words[0] + " is off"); return; }
             switch (control)
             {
-                // a user's typing: the field takes the focus, its text changes, it loses the focus (its end of edit)
-                case TMPro.TMP_InputField tmpInput: tmpInput.ActivateInputField(); tmpInput.text = value; tmpInput.DeactivateInputField(); break;
-                case InputField input: input.ActivateInputField(); input.text = value; input.DeactivateInputField(); break;
+                // a user's typing: the click selects the field and gives it the focus, its text changes, it loses the focus (its
+                // end of edit) and stays the one selected
+                case TMPro.TMP_InputField tmpInput: tmpInput.Select(); tmpInput.ActivateInputField(); tmpInput.text = value; tmpInput.DeactivateInputField(); break;
+                case InputField input: input.Select(); input.ActivateInputField(); input.text = value; input.DeactivateInputField(); break;
                 case Toggle toggle: toggle.isOn = value == "on"; break;
                 case Slider slider: slider.value = float.Parse(value, System.Globalization.CultureInfo.InvariantCulture); break;
                 case Dropdown _:

@@ -105,7 +105,9 @@ namespace XRTwin
             m_application.ApplicationModeMachine[XRApplicationMode.SIMULATION].Entered += OnSimulationEntered;
             m_application.ApplicationModeMachine[XRApplicationMode.REPORTING].Entered += OnReportingEntered;
             m_application.ApplicationModeMachine[XRApplicationMode.REPORTING].Exited += OnReportingExited;
-            // The machine entered the launcher in Awake (Init), before the subscription above.
+            // The machine entered the launcher in Awake (Init), before the subscription above, and before the main
+            // window laid its default layout, whose scene view registered its camera: the launcher drops it again.
+            m_application.SceneCameraManager.OnLauncherEnter();
             OnLauncherEntered();
 
             // CREATE task: makes the project folder and its subfolders (kept if they exist).

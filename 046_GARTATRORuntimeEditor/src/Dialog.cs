@@ -19,6 +19,7 @@ namespace GARTATRO.RuntimeEditor
         [SerializeField] private Transform m_contentParent;
         [SerializeField] private Transform[] m_dragZones = new Transform[0];
         [SerializeField] private Graphic m_raycastableBackground;
+        [SerializeField] private Button m_closeButton;
 
         private Transform m_content;
         private bool m_isClosing;
@@ -72,6 +73,15 @@ namespace GARTATRO.RuntimeEditor
         }
 
         private IEnumerable<DialogContent> Contents => m_content != null ? m_content.GetComponentsInChildren<DialogContent>(true) : new DialogContent[0];
+
+        /// <summary>The dialog's close button closes it with no result, while it is interactable.</summary>
+        private void Awake()
+        {
+            if (m_closeButton != null)
+            {
+                m_closeButton.onClick.AddListener(() => { if (IsCloseButtonInteractable) Close(); });
+            }
+        }
 
         public IEnumerable<T> GetDialogContent<T>()
         {

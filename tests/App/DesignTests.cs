@@ -16,7 +16,7 @@ namespace Tests.App
     /// Design mode of an open project, behind the licence: each test enters the state a valid licence opens by its
     /// own call, makes a project in its temp folder, opens it in design mode, and works through the menu commands.
     /// </summary>
-    public class DesignTests : AppScene
+    public partial class DesignTests : AppScene
     {
         static readonly string data = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "App", "Data");
 

@@ -10,9 +10,11 @@ namespace UnityEngine.EventSystems
         private static readonly List<EventSystem> s_Systems = new List<EventSystem>();
         private GameObject m_CurrentSelected;
 
+        /// <summary>The system enabled first; the stand-in's own behaviours get no messages (PlayerLoop.FindMethod), so one
+        /// that none enabled is the scene's active one.</summary>
         public static EventSystem current
         {
-            get { return s_Systems.Count > 0 ? s_Systems[0] : null; }
+            get { return s_Systems.Count > 0 ? s_Systems[0] : FindObjectOfType<EventSystem>(); }
             set { s_Systems.Remove(value); s_Systems.Insert(0, value); }
         }
 

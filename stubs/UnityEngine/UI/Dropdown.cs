@@ -29,7 +29,7 @@ namespace UnityEngine.UI
         public class DropdownEvent : UnityEvent<int> { }
 
         [SerializeField] private int m_Value;
-        private readonly OptionDataList m_Options = new OptionDataList();
+        [SerializeField] private OptionDataList m_Options = new OptionDataList();
         public Text captionText;
         public Image captionImage;
         public DropdownEvent onValueChanged { get; set; } = new DropdownEvent();
