@@ -209,7 +209,8 @@ namespace XRTwinPlayer
 
         /// <summary>
         /// The inspector: the selection's header (its visibility, its name, its icon) and its features' editors as the
-        /// feature editor map lists them (the transform of the entities, the appearance of a point cloud), in a scroll view.
+        /// feature editor map lists them (the transform of the entities, the appearance of a point cloud, the scenario's
+        /// panel), in a scroll view.
         /// </summary>
         static GameObject Inspector()
         {
@@ -229,6 +230,8 @@ namespace XRTwinPlayer
             {
                 new FeatureEditorMap.FeatureEditor { m_feature = Feature.TRANSFORM, m_entityType = EntityType.ALL, m_allowMultiple = true, m_editor = TransformEditorPrefab(), m_requiredFeatures = new FeatureRegistry.Feature[0] },
                 new FeatureEditorMap.FeatureEditor { m_feature = Feature.APPEARANCE, m_entityType = EntityType.POINTCLOUD, m_allowMultiple = true, m_editor = PointCloudAppearancePrefab(), m_requiredFeatures = new FeatureRegistry.Feature[0] },
+                // the scenario's panel (Physics.cs)
+                new FeatureEditorMap.FeatureEditor { m_feature = Feature.SCENARIO, m_entityType = EntityType.SCENARIO, m_editor = ScenarioPanel() },
             });
             // the rules that tell the features a selection may be given, as the asset's factory makes them
             Scene.Set(map, "m_featuresRules", new FeatureRuleFactory().CreateRules());
@@ -244,12 +247,12 @@ namespace XRTwinPlayer
         }
 
         /// <summary>
-        /// The icons of the entities (their managers' icon names) in the hierarchy and the inspector, of the inspector's
-        /// add-component buttons (their commands) and of its scale lock: blank, as missing art.
+        /// The icons of the entities (their managers' icon names, a physicalized model's) in the hierarchy and the
+        /// inspector, of the inspector's add-component buttons (their commands) and of its scale lock: blank, as missing art.
         /// </summary>
         static void EntityIcons(IconLibrary p_icons)
         {
-            string[] entities = { "Node", "Image", "Target", "Model3D", "User", "PointCloud", "Physics", "Robot", "Audio", "Video", "Camera", "Environment", "Scenario", "CombineMesh", "Drawing" };
+            string[] entities = { "Node", "Image", "Target", "Model3D", "PhysicalizedModel", "User", "PointCloud", "Physics", "Robot", "Audio", "Video", "Camera", "Environment", "Scenario", "CombineMesh", "Drawing" };
             Scene.Set(p_icons, "m_hierarchy", entities.Concat(new[] { "Actuator", "Device" }).Distinct().Select(p_name => new HierarchySprite { name = p_name }).ToList());
             Scene.Set(p_icons, "m_inspector", entities.Concat(new[] { "lock" }).Select(p_name => new InspectorSprite { name = p_name }).ToList());
         }

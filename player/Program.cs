@@ -90,7 +90,7 @@ namespace XRTwinPlayer
             }
             var args = new MenuItemValidationArgs(p_line, false);
             s_application.OnValidateCommand(args);
-            if (!args.IsValid)
+            if (!args.IsValid || !Shown(p_line))
             {
                 Debug.Log("[player] " + p_line + ": not available now");
                 return;
@@ -199,6 +199,7 @@ namespace XRTwinPlayer
             Scene.Add<GARTATRO.RuntimeEditor.ContextMenu>(window);
             Scene.Add<ApplicationDeps>(window);
             Scene.Set(s_application, "m_windowDatas", WindowLibrary(validator));
+            Physics();
             // the desktop player (display on the desktop, mouse and keyboard, no body tracking): a blank placeholder
             var desktopPlayer = new PlayerLibrary.PlayerTemplate();
             Scene.Set(desktopPlayer, "m_playerRule", new PlayerRule());
@@ -228,12 +229,19 @@ namespace XRTwinPlayer
             var library = Scene.Add<XRTwin.AppLogic.Scene.LibrarySerializationController>(app);
             // the simulation's record (startrecording, stoprecording): its recorder records the scene's objects
             RecordController record = Scene.Add<RecordController>(app);
+            // the tools and counters (Tools.cs); the statistics panel reads the application's mode when it wakes
+            ToolControllers();
+            // the reporting mode's risk report and its session's keys
+            Report();
+            // the group session: the NetworkManager, the network objects, the users' colours (Session.cs)
+            NetworkObjects(body);
             RalmeTor.Studio.ObjectManager objects = Controllers();
             Battlehub.UIControls.DockPanels.DockPanel dockPanel = DockPanel(mainWindow);
 
             Scene.Wire();
             ((RalmeTor.Studio.LibraryLoader)Scene.Get(library, "m_libraryLoader")).sceneObjects =
                 ((ControllerCache)Scene.Get(app.GetComponent<ApplicationController>(), "m_controllerCache")).sceneController.SceneObject;
+            SceneObjects(((ControllerCache)Scene.Get(app.GetComponent<ApplicationController>(), "m_controllerCache")).sceneController.SceneObject);
             var recorder = (RalmeTor.Studio.SceneRecorder)Scene.Get(record, "m_sceneRecorder");
             recorder.sceneObjects = ((ControllerCache)Scene.Get(app.GetComponent<ApplicationController>(), "m_controllerCache")).sceneController.SceneObject;
             recorder.pluginSerializers = new List<RalmeTor.Studio.PluginSerializer> { new RalmeTor.Studio.XdeCoreSerializer(), new XRTwinCustomSerializer() };
@@ -289,10 +297,24 @@ namespace XRTwinPlayer
                 Window("progress", "D", Content<GARTATRO.RuntimeEditor.ProgressDialog>("progress")),
                 Window("warning", "D", Content<GARTATRO.RuntimeEditor.WarningDialog>("warning")),
                 Window("destructive-big", "D", Content<GARTATRO.RuntimeEditor.WarningDialog>("destructive-big")),
-                Window("settings", "D", Content<XRTwin.Settings.ProjectSettingsDialog>("settings")),
+                Window("settings", "D", SettingsContent()),
                 // the import settings of a model (importfile's loadcad)
                 Window("loadcad", "D", Content<XRTwin.UI.ModelImportDialog>("loadcad")),
                 Window("closeapplication", "D", CloseContent()),
+                // the group session's dialogs (Session.cs)
+                Window("createsession", "D", CreateSessionContent()),
+                Window("joinsession", "D", JoinSessionContent()),
+                Window("lobby-layout", "D", LobbyContent()),
+                Window("confirmation-destructive", "D", Content<GARTATRO.RuntimeEditor.WarningDialog>("confirmation-destructive")),
+                Window("session-stopped", "D", Content<GARTATRO.RuntimeEditor.WarningDialog>("session-stopped")),
+                // the tools' dialogs (Tools.cs): the optimize dialog, the webservice's settings, subscribers, publishers and misc
+                Window("optimize", "D", Content<OptimizeDialog>("optimize")),
+                Window("webservice-settings", "D", WebserviceSettings()),
+                Window("webservice-suscriber", "D", WebserviceSubscribers()),
+                Window("webservice-publisher", "D", WebservicePublishers()),
+                Window("webservice-misc", "D", WebserviceMisc()),
+                // the reporting window, under the 3D view in the reporting mode's layout
+                Window("timeline", "T", Reporting()),
                 // the dialogs of the menu commands (Dialogs.cs), the environment dialog with the environment library
                 Window("about", "D", About()),
                 Window("player", "D", PlayerContent()),
@@ -314,6 +336,7 @@ namespace XRTwinPlayer
             // its own camera, which the design mode displays and navigates (the copy camera beside it renders only to copy
             // its image for a tablet)
             Scene.Set(view, "m_camera", Scene.Add<Camera>(Scene.Child(viewer, "Camera")));
+            StatisticsPanel(viewer);
             return viewer;
         }
 

@@ -162,12 +162,12 @@ namespace Tests.App
 
     /// <summary>
     /// The simulation's record and its replay, through the application's own commands in the main scene: the top bar's
-    /// startrecording/stoprecording (behind the licence's SAVE_RECORD) and the replay list's loadreplay.
+    /// startrecording/stoprecording (behind the licence's SAVE_RECORD), the replay list's loadreplay and the reporting window's buttons.
     /// </summary>
     public class RecordTests : AppScene
     {
         [Fact]
-        public void RecordIsLicensedAndItsReplayLoads()
+        public void RecordIsLicensedAndItsReplayLoadsIntoTheReportingWindow()
         {
             Serve();
             var server = Object.FindObjectOfType<global::Interact.Server.XdeServer>();
@@ -206,6 +206,14 @@ namespace Tests.App
             Assert.InRange(recorder.FrameCount, 30, 70);
             // the replay loaded from the launcher opens its project in reporting
             Assert.True(Frames(() => Application.ApplicationModeMachine.CurrentState.Mode == XRApplicationMode.REPORTING));
+
+            // the reporting window's buttons, from the start's lines: an activity at the current sample, the report exported
+            for (int i = 0; i < 5; i++) Command("press nextFrameButton");
+            Command("press Add activity");
+            Assert.Equal(2, Object.FindObjectOfType<XRTimelineController>().GetReplayMetas().recordActivityNotes.m_Activities.Count);
+            // the report's keys hold no activity (the timeline's activities are the replay's): the report's own answer
+            Command("press Export report");
+            Assert.Equal("Can not export file, it requires at least one activity.", Object.FindObjectsOfType<LSPopup>().Single().m_popupMessage.text);
         }
     }
 }
@@ -261,6 +269,37 @@ namespace Tests.App
 
             Command("stopsimulation");
             Assert.True(Frames(() => Mode == XRApplicationMode.DESIGN && !server.IsPhysicsStarted));
+        }
+
+        /// <summary>A solo project opened from the launcher opens in simulation; its design imports, then the launcher is back.</summary>
+        [Fact]
+        public void The_design_entered_from_a_simulation_opened_from_the_launcher_imports_and_goes_back_to_the_launcher()
+        {
+            Serve();
+            var server = Object.FindObjectOfType<global::Interact.Server.XdeServer>();
+            Assert.True(Frames(() => server.IsClientConnected));
+            // the state a valid licence opens, set by the test itself
+            LicenseManager.LicenseValidator validator = Application.License;
+            typeof(LicenseManager.LicenseValidator).GetProperty("Status").SetValue(validator, new LicenseManager.LicenseStatus { state = LicenseManager.LicenseState.VALID, reason = LicenseManager.LicenseReason.NONE });
+            typeof(LicenseManager.LicenseValidator).GetMethod("OnStateChanged", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(validator, new object[] { validator.Status });
+            var project = Resources.FindObjectsOfTypeAll<XRTwinProjectManager>().Single();
+            typeof(DesktopProjectManager).GetField("m_rootDirectory", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(project, dir);
+            PlayerLoop.Step();
+            project.CreateProject("Cell");
+            Assert.True(Frames(() => Object.FindObjectOfType<GARTATRO.XRSuite.Launcher.LauncherGridController>().Model.Data.Count() == 1 && !Object.FindObjectsOfType<Dialog>().Any()));
+
+            Command("select Cell");
+            Command("openproject");
+            Assert.True(Frames(() => Mode == XRApplicationMode.SIMULATION));
+            Command("stopsimulation");
+            Assert.True(Frames(() => Mode == XRApplicationMode.DESIGN));
+            Answered(() => Command("importfile"), (form, controls) => ChooseFile(controls, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "App", "Data", "bracket.fbx")));
+            Assert.True(Frames(() => Object.FindObjectsOfType<Dialog>().Any(d => d.HeaderText == "Import settings")));
+            Command("press Add to scene");
+            Assert.True(Frames(() => Application.DataModel.Entities.Any(e => e.Name == "bracket")));
+            Command("gotolauncher");
+            Command("press Leave project");
+            Assert.True(Frames(() => Mode == XRApplicationMode.LAUNCHER));
         }
 
         [Fact]

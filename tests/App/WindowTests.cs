@@ -15,8 +15,6 @@ namespace Tests.App
     /// <summary>The windows that the menu commands open in design mode, answered with the start's dialog lines.</summary>
     public partial class DesignTests
     {
-        static string Text(string p_name) => Object.FindObjectsOfType<Dialog>().Last().GetComponentsInChildren<Component>().First(c => c.name == p_name).GetComponent<TMPro.TMP_Text>()?.text;
-
         [Fact]
         public void The_about_box_shows_the_version_and_the_tracker_settings_make_a_tracker_with_its_player()
         {
@@ -96,12 +94,7 @@ namespace Tests.App
         [Fact]
         public void The_view_focuses_the_selected_entity()
         {
-            CommandWithFile("importfile", Path.Combine(data, "bracket.fbx"));
-            Assert.True(Frames(() => OpenDialog("Import settings") != null));
-            Command("press Add to scene");
-            Assert.True(Frames(() => Entity("bracket") != null));
-            Entity("bracket").ScenePart.transform.position = new Vector3(4, 0, 2);
-            Application.DataModel.Selection.Entities = new[] { Entity("bracket") };
+            ImportBracket().ScenePart.transform.position = new Vector3(4, 0, 2);
 
             Command("focus");
             Vector3 center = global::Interact.Immersion.DesktopNavigation.Focus.CalculateBounds(new[] { Entity("bracket").ScenePart.transform }).center;
