@@ -166,6 +166,13 @@ namespace Tests.App
     /// </summary>
     public class RecordTests : AppScene
     {
+        /// <summary>A command run by the button that stands for it, then frames for its work.</summary>
+        void Run(string p_command)
+        {
+            Application.OnExecuteCommand(p_command);
+            PlayerLoop.Run(30);
+        }
+
         [Fact]
         public void RecordIsLicensedAndItsReplayLoadsIntoTheReportingWindow()
         {
@@ -183,17 +190,17 @@ namespace Tests.App
             var recorder = Object.FindObjectOfType<SceneRecorder>();
             new GameObject("Part").transform.SetParent(recorder.sceneObjects.transform, false);
 
-            // the licence refuses: no record
-            Command("startrecording");
+            // the licence refuses: no record (the top bar's toggle runs the command, the launcher shows no menu to type it in)
+            Run("startrecording");
             Assert.False(recorder.IsRecording);
 
             // the state the licence would open, set by the test itself
             var features = (HashSet<FeatureRegistry.Feature>)typeof(FeatureRegistry).GetField("m_availableFeatures", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Application.FeatureRegistry);
             features.Add(FeatureRegistry.Feature.SAVE_RECORD);
-            Command("startrecording");
+            Run("startrecording");
             Assert.True(recorder.IsRecording);
-            Command("startrecording");
-            Command("stoprecording");
+            Run("startrecording");
+            Run("stoprecording");
             Assert.False(recorder.IsRecording);
             string record = Directory.GetFiles(project.CurrentProject.ReplaysPath, "*." + project.ReplayExtension).Single();
             Assert.Equal(record, recorder.recordPath);
@@ -201,7 +208,8 @@ namespace Tests.App
             int loaded = 0;
             recorder.ReplayLoaded += () => loaded++;
             project.SelectedReplay = record;
-            Command("loadreplay");
+            // the replay list's item runs it
+            Run("loadreplay");
             Assert.Equal(1, loaded);
             Assert.InRange(recorder.FrameCount, 30, 70);
             // the replay loaded from the launcher opens its project in reporting
