@@ -352,23 +352,19 @@ namespace XRTwinPlayer
         }
 
         /// <summary>
-        /// The main window's dock panel: its regions, made from its region prefab (the root one too), lay out their parts
-        /// (header, content, children) as they are asked for, and have the layout element that the side panels' opening
-        /// (the inspector's) animates; the root region tells when it is resized; its modal layer (the dialogs') is its own.
+        /// The dock panel's regions, made from its region prefab (the root one too): they lay out their parts (header,
+        /// content, children) as they are asked for, and have the layout element that the side panels' opening (the
+        /// inspector's) animates; the root region tells when it is resized (Joined).
         /// </summary>
-        static Battlehub.UIControls.DockPanels.DockPanel DockPanel(MainWindow p_window)
+        static void Regions(Battlehub.UIControls.DockPanels.DockPanel p_dockPanel)
         {
-            var dockPanel = Scene.Add<Battlehub.UIControls.DockPanels.DockPanel>(Scene.Root("dockPanel"));
-            Scene.Set(p_window, "m_dockPanel", dockPanel);
             GameObject regionPrefab = Scene.Prefab("Region");
             Scene.Add<RectTransform>(regionPrefab);
             Scene.Add<LayoutElement>(regionPrefab);
             var region = Scene.Add<Battlehub.UIControls.DockPanels.Region>(regionPrefab);
             foreach (string part in new[] { "m_headerImage", "m_content", "m_contentPanel", "m_childrenPanel" }) Scene.Empty(region, part);
-            Scene.Set(dockPanel, "m_regionPrefab", region);
-            Scene.Empty(dockPanel, "m_rootRegion");
-            Scene.Empty(dockPanel, "m_modal");
-            return dockPanel;
+            Scene.Set(p_dockPanel, "m_regionPrefab", region);
+            Scene.Empty(p_dockPanel, "m_rootRegion");
         }
 
         /// <summary>What joins them once the scene is read: Studio's objects are the scene's objects; the dock panel's root region.</summary>

@@ -17,7 +17,7 @@ namespace XRTwinPlayer
         static GameObject s_menuBar;
 
         /// <summary>The menu bar, the top bar's own rectangle and the dock panel with its modal layer.</summary>
-        static void Bars(MainWindow p_window, MainWindowController p_controller, XRTopBar p_topBar)
+        static DockPanel Bars(MainWindow p_window, MainWindowController p_controller, XRTopBar p_topBar)
         {
             s_menuBar = Scene.Root("MenuBar");
             Scene.Set(p_window.LayoutController, "m_menuBar", Scene.Add<RectTransform>(s_menuBar));
@@ -28,6 +28,7 @@ namespace XRTwinPlayer
             Scene.Set(p_controller, "m_menuCreator", menuCreator);
             DockPanel dockPanel = Scene.Add<DockPanel>(Scene.Root("DockPanel"));
             Scene.Set(dockPanel, "m_modal", Scene.Add<RectTransform>(Scene.Child(dockPanel.gameObject, "Modal")));
+            return dockPanel;
         }
 
         /// <summary>

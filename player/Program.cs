@@ -220,7 +220,8 @@ namespace XRTwinPlayer
             Scene.Add<UIControl>(recordButton);
             Scene.Add<Tooltip>(recordButton);
             Scene.Set(topBar, "m_recordButton", Scene.Add<XRToggle>(recordButton));
-            Bars(mainWindow, windowController.GetComponent<MainWindowController>(), topBar);
+            Battlehub.UIControls.DockPanels.DockPanel dockPanel = Bars(mainWindow, windowController.GetComponent<MainWindowController>(), topBar);
+            Regions(dockPanel);
 
             // --- the application's controllers
             GameObject app = Scene.Root("Application");
@@ -237,7 +238,6 @@ namespace XRTwinPlayer
             // the group session: the NetworkManager, the network objects, the users' colours (Session.cs)
             NetworkObjects(body);
             RalmeTor.Studio.ObjectManager objects = Controllers();
-            Battlehub.UIControls.DockPanels.DockPanel dockPanel = DockPanel(mainWindow);
 
             Scene.Wire();
             ((RalmeTor.Studio.LibraryLoader)Scene.Get(library, "m_libraryLoader")).sceneObjects =
