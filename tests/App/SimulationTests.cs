@@ -262,6 +262,8 @@ namespace Tests.App
 
             Command("gotosimulation");
             Assert.True(Frames(() => Mode == XRApplicationMode.SIMULATION && server.IsPhysicsStarted));
+            // the simulation shows the desktop user's camera (the rules' DESKTOP, the view from outside the user)
+            Assert.True(Application.SceneCameraManager.CameraSelector.DisplayedCamera.IsValid());
             // the top bar's record toggle, with the feature a licence would grant set by the test itself
             var features = (HashSet<FeatureRegistry.Feature>)typeof(FeatureRegistry).GetField("m_availableFeatures", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Application.FeatureRegistry);
             features.Add(FeatureRegistry.Feature.SAVE_RECORD);

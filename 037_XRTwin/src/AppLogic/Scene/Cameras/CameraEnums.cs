@@ -4,7 +4,9 @@ namespace XRTwin.AppLogic.Scene.Cameras
 {
     /// <summary>
     /// What a camera shows from: a desktop view, a headset, a tablet, a stereo display, or a view
-    /// from outside, within, first or third person.
+    /// from first or third person. A user's camera is named by where it looks from: from outside
+    /// the user's body is the desktop's view, from within it the headset's (the rules filter
+    /// DESKTOP and VR).
     /// </summary>
     public enum ViewType
     {
@@ -12,10 +14,10 @@ namespace XRTwin.AppLogic.Scene.Cameras
         VR,
         TABLET,
         STEREO,
-        EXTERNAL,
         FIRST_PERSON,
         THIRD_PERSON,
-        WITHIN
+        EXTERNAL = DESKTOP,
+        WITHIN = VR
     }
 
     /// <summary>
