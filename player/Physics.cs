@@ -25,10 +25,6 @@ namespace XRTwinPlayer
             Scene.Add<PhysicsController>(Scene.Root("PhysicsController"));
             var windows = (WindowLibrary)Scene.Get(s_application, "m_windowDatas");
             Scene.Set(windows, "m_subwindows", ((SubWindow[])Scene.Get(windows, "m_subwindows")).Concat(PhysicsWindows()).ToArray());
-            Scene.Set(Scene.Asset<XRTwin.UI.Inspector.FeatureEditorMap>(), "m_map", new List<XRTwin.UI.Inspector.FeatureEditorMap.FeatureEditor>
-            {
-                new XRTwin.UI.Inspector.FeatureEditorMap.FeatureEditor { m_feature = XRTwin.Data.Feature.SCENARIO, m_entityType = XRTwin.Data.EntityType.SCENARIO, m_editor = ScenarioPanel() },
-            });
             var serialization = Scene.Add<XRTwin.AppLogic.Scene.SceneSerializationController>(Scene.Root("SceneSerializationController"));
             var others = new List<RalmeTor.Studio.PluginSerializer> { new XRTwin.CustomSerializer(), new XRTwin.XRTwinCustomSerializer(), new RalmeTor.Studio.OctopclSerializer() };
             Scene.Set(serialization, "m_plugins", new List<RalmeTor.Studio.PluginSerializer> { new RalmeTor.Studio.XdeCoreSerializer(), new RalmeTor.Studio.XdeControlSerializer(),
