@@ -18,55 +18,61 @@ namespace XRTwinPlayer
         static ReportManager s_report;
         static KeysComponent s_keys;
 
+        /// <summary>The template's cells in the Excel template's sheets (column x, row y) and its priority list's columns.</summary>
+        internal static void ReportCells(ReportTemplate p_template)
+        {
+            p_template.m_sessionSheet = 0;
+            p_template.m_hazardTableSheet = 1;
+            p_template.m_priorityListSheet = 2;
+            // the session sheet's values, beside their labels (column x, row y)
+            p_template.m_sessionName = new Vector2Int(1, 0);
+            p_template.m_date = new Vector2Int(1, 1);
+            p_template.m_autor = new Vector2Int(1, 2);
+            p_template.m_site = new Vector2Int(1, 3);
+            p_template.m_workstation = new Vector2Int(1, 4);
+            p_template.m_description = new Vector2Int(1, 5);
+            // the hazard table: the activity's fields, then before (column 1) and after (column 2) the measures, then its picture
+            p_template.m_keyIDHazardTableSheet = new Vector2Int(1, 0);
+            p_template.m_title = new Vector2Int(1, 1);
+            p_template.m_location = new Vector2Int(1, 2);
+            p_template.m_impactofHazard = new Vector2Int(1, 3);
+            p_template.m_activityName = new Vector2Int(1, 4);
+            p_template.m_TypeOfHazard = new Vector2Int(1, 5);
+            p_template.m_descriptionPreMeasures = new Vector2Int(1, 7);
+            p_template.m_likelihoodOccurrencePreMeasures = new Vector2Int(1, 8);
+            p_template.m_frequencyExposurePreMeasures = new Vector2Int(1, 9);
+            p_template.m_degreeOfPossibleHarmPreMeasures = new Vector2Int(1, 10);
+            p_template.m_numberPersonsRiskPreMeasures = new Vector2Int(1, 11);
+            p_template.m_hazardRatingNumberHazardPreMeasures = new Vector2Int(1, 12);
+            p_template.m_riskLevelHazardPreMeasures = new Vector2Int(1, 13);
+            p_template.m_descriptionPostMeasures = new Vector2Int(2, 7);
+            p_template.m_likelihoodOccurrencePostMeasures = new Vector2Int(2, 8);
+            p_template.m_frequencyExposurePostMeasures = new Vector2Int(2, 9);
+            p_template.m_degreeOfPossibleHarmPostMeasures = new Vector2Int(2, 10);
+            p_template.m_numberPersonsRiskPostMeasures = new Vector2Int(2, 11);
+            p_template.m_hazardRatingNumberHazardPostMeasures = new Vector2Int(2, 12);
+            p_template.m_riskLevelHazardPostMeasures = new Vector2Int(2, 13);
+            p_template.m_positionStart = new Vector2Int(1, 14);
+            p_template.m_positionFinish = new Vector2Int(3, 30);
+            // the priority list's columns, under its header row
+            p_template.m_colPriority = 0;
+            p_template.m_keydIDPriorityListSheet = 1;
+            p_template.m_descriptionPriorityListSheet = 2;
+            p_template.m_hazardRatingPriorityListSheet = 3;
+            p_template.m_riskLevelPriorityListSheet = 4;
+            p_template.m_widthPriority = 2560;
+            p_template.m_widthId = 5120;
+            p_template.m_widthDescription = 15360;
+            p_template.m_widthHrn = 2560;
+            p_template.m_widthRiskLevel = 5120;
+            p_template.m_height = 600;
+        }
+
         /// <summary>The report, its popup and the session's keys; the replay controller with the replay layout.</summary>
         static void Report()
         {
             ReportTemplate template = Scene.Asset<ReportTemplate>();
-            template.m_sessionSheet = 0;
-            template.m_hazardTableSheet = 1;
-            template.m_priorityListSheet = 2;
-            // the session sheet's values, beside their labels (column x, row y)
-            template.m_sessionName = new Vector2Int(1, 0);
-            template.m_date = new Vector2Int(1, 1);
-            template.m_autor = new Vector2Int(1, 2);
-            template.m_site = new Vector2Int(1, 3);
-            template.m_workstation = new Vector2Int(1, 4);
-            template.m_description = new Vector2Int(1, 5);
-            // the hazard table: the activity's fields, then before (column 1) and after (column 2) the measures, then its picture
-            template.m_keyIDHazardTableSheet = new Vector2Int(1, 0);
-            template.m_title = new Vector2Int(1, 1);
-            template.m_location = new Vector2Int(1, 2);
-            template.m_impactofHazard = new Vector2Int(1, 3);
-            template.m_activityName = new Vector2Int(1, 4);
-            template.m_TypeOfHazard = new Vector2Int(1, 5);
-            template.m_descriptionPreMeasures = new Vector2Int(1, 7);
-            template.m_likelihoodOccurrencePreMeasures = new Vector2Int(1, 8);
-            template.m_frequencyExposurePreMeasures = new Vector2Int(1, 9);
-            template.m_degreeOfPossibleHarmPreMeasures = new Vector2Int(1, 10);
-            template.m_numberPersonsRiskPreMeasures = new Vector2Int(1, 11);
-            template.m_hazardRatingNumberHazardPreMeasures = new Vector2Int(1, 12);
-            template.m_riskLevelHazardPreMeasures = new Vector2Int(1, 13);
-            template.m_descriptionPostMeasures = new Vector2Int(2, 7);
-            template.m_likelihoodOccurrencePostMeasures = new Vector2Int(2, 8);
-            template.m_frequencyExposurePostMeasures = new Vector2Int(2, 9);
-            template.m_degreeOfPossibleHarmPostMeasures = new Vector2Int(2, 10);
-            template.m_numberPersonsRiskPostMeasures = new Vector2Int(2, 11);
-            template.m_hazardRatingNumberHazardPostMeasures = new Vector2Int(2, 12);
-            template.m_riskLevelHazardPostMeasures = new Vector2Int(2, 13);
-            template.m_positionStart = new Vector2Int(1, 14);
-            template.m_positionFinish = new Vector2Int(3, 30);
-            // the priority list's columns, under its header row
-            template.m_colPriority = 0;
-            template.m_keydIDPriorityListSheet = 1;
-            template.m_descriptionPriorityListSheet = 2;
-            template.m_hazardRatingPriorityListSheet = 3;
-            template.m_riskLevelPriorityListSheet = 4;
-            template.m_widthPriority = 2560;
-            template.m_widthId = 5120;
-            template.m_widthDescription = 15360;
-            template.m_widthHrn = 2560;
-            template.m_widthRiskLevel = 5120;
-            template.m_height = 600;
+            ReportCells(template);
 
             // the popup (its parts laid by Wire), put under the canvas tagged GUI when it shows
             Scene.Root("GUI").tag = "GUI";

@@ -79,36 +79,9 @@ namespace Tests.App
         [Fact]
         public void ReportWritesTheSessionTheHazardSheetsAndThePriorityList()
         {
-            // the template's cells, as the scene's ReportTemplate asset points at them (column x, row y)
+            // the template's cells, as the scene's ReportTemplate asset points at them
             var template = ScriptableObject.CreateInstance<ReportTemplate>();
-            template.m_hazardTableSheet = 1;
-            template.m_priorityListSheet = 2;
-            template.m_sessionName = new Vector2Int(1, 0);
-            template.m_date = new Vector2Int(1, 1);
-            template.m_autor = new Vector2Int(1, 2);
-            template.m_site = new Vector2Int(1, 3);
-            template.m_workstation = new Vector2Int(1, 4);
-            template.m_description = new Vector2Int(1, 5);
-            template.m_keyIDHazardTableSheet = new Vector2Int(1, 0);
-            template.m_title = new Vector2Int(1, 1);
-            template.m_location = new Vector2Int(1, 2);
-            template.m_impactofHazard = new Vector2Int(1, 3);
-            template.m_activityName = new Vector2Int(1, 4);
-            template.m_TypeOfHazard = new Vector2Int(1, 5);
-            template.m_descriptionPreMeasures = new Vector2Int(1, 7);
-            template.m_descriptionPostMeasures = new Vector2Int(2, 7);
-            template.m_hazardRatingNumberHazardPreMeasures = new Vector2Int(1, 12);
-            template.m_hazardRatingNumberHazardPostMeasures = new Vector2Int(2, 12);
-            template.m_riskLevelHazardPreMeasures = new Vector2Int(1, 13);
-            template.m_riskLevelHazardPostMeasures = new Vector2Int(2, 13);
-            template.m_likelihoodOccurrencePreMeasures = template.m_frequencyExposurePreMeasures = template.m_degreeOfPossibleHarmPreMeasures = template.m_numberPersonsRiskPreMeasures = new Vector2Int(1, 8);
-            template.m_likelihoodOccurrencePostMeasures = template.m_frequencyExposurePostMeasures = template.m_degreeOfPossibleHarmPostMeasures = template.m_numberPersonsRiskPostMeasures = new Vector2Int(2, 8);
-            template.m_positionStart = new Vector2Int(1, 14);
-            template.m_positionFinish = new Vector2Int(3, 20);
-            template.m_keydIDPriorityListSheet = 1;
-            template.m_descriptionPriorityListSheet = 2;
-            template.m_hazardRatingPriorityListSheet = 3;
-            template.m_riskLevelPriorityListSheet = 4;
+            XRTwinPlayer.Program.ReportCells(template);
 
             LSPopup popup = Popup();
             SceneRecorder recorder = new GameObject("Recorder").AddComponent<SceneRecorder>();
