@@ -3,7 +3,8 @@
 // standard input to the application as the menu command it names, through the application's own routing
 // (OnValidateCommand, then OnExecuteCommand, as a menu item does). Two lines play the user's mouse where the
 // launcher has no command: "select <n|name>" clicks a project of the launcher's grid, "projects" lists them;
-// three play it on the dialogs and windows shown (Ui.cs): "dialog", "type <name> <text>", "press <name>".
+// three play it on the dialogs and windows shown (Ui.cs): "dialog", "type <name> <text>", "press <name>"; four on the
+// hierarchy and the 3D view (Hierarchy.cs): "click <name>", "ctrlclick <name>", "rightclick <name>", "viewclick <name>".
 // The application's log (Debug) goes to the console.
 using System;
 using System.Collections.Concurrent;
@@ -87,6 +88,8 @@ namespace XRTwinPlayer
                 case "dialog": ShowDialog(); return;
                 case "type": TypeInto(words.Length > 1 ? words[1] : ""); return;
                 case "press": Press(words.Length > 1 ? words[1] : ""); return;
+                case "click": case "ctrlclick": case "rightclick": HierarchyClick(words[0], words.Length > 1 ? words[1] : ""); return;
+                case "viewclick": ViewClick(words.Length > 1 ? words[1] : ""); return;
             }
             var args = new MenuItemValidationArgs(p_line, false);
             s_application.OnValidateCommand(args);
@@ -151,6 +154,7 @@ namespace XRTwinPlayer
             var icons = Scene.Asset<XRTwin.UI.IconLibrary>();
             Scene.Set(icons, "m_dialog", new[] { "import", "warning", "error_delete" }.Select(p_name => new XRTwin.UI.DialogSprite { name = p_name }).ToList());
             EntityIcons(icons);
+            FilterIcons(icons);
 
             var project = Scene.Asset<XRTwinProjectManager>();
             Scene.Set(project, "m_archiveExtension", "xrtwin");
@@ -198,6 +202,7 @@ namespace XRTwinPlayer
             Scene.Add<RTEBase>(window);
             Scene.Add<GARTATRO.RuntimeEditor.ContextMenu>(window);
             Scene.Add<ApplicationDeps>(window);
+            EditorRaycaster();
             Scene.Set(s_application, "m_windowDatas", WindowLibrary(validator));
             Physics();
             // the desktop player (display on the desktop, mouse and keyboard, no body tracking): a blank placeholder
@@ -278,23 +283,25 @@ namespace XRTwinPlayer
         }
 
         /// <summary>
-        /// The window library: the launcher in the zone "L" (LoadLauncher's full-screen layout), the 3D view and the
-        /// inspector in the default layout.
+        /// The window library: the launcher in the zone "L" (LoadLauncher's full-screen layout), the hierarchy, the 3D view
+        /// and the inspector in the default layout.
         /// </summary>
         static WindowLibrary WindowLibrary(LicenseValidator p_validator)
         {
             var library = Scene.Asset<WindowLibrary>();
             var layout = Scene.Asset<WindowLayout>();
-            // the 3D view, the inspector on its right
+            // the hierarchy, the 3D view on its right, the inspector on the right of both
             Scene.Set(layout, "m_root", new PersistentLayoutInfo { IsOn = true, TabGroup = new[]
             {
-                new PersistentLayoutInfo { WindowType = "V", Ratio = 0.75f, IsOn = true },
-                new PersistentLayoutInfo { WindowType = "I", Ratio = 0.25f, IsOn = true },
+                new PersistentLayoutInfo { WindowType = "H", Ratio = 0.2f, IsOn = true },
+                new PersistentLayoutInfo { WindowType = "V", Ratio = 0.6f, IsOn = true },
+                new PersistentLayoutInfo { WindowType = "I", Ratio = 0.2f, IsOn = true },
             } });
             Scene.Set(library, "m_subwindows", new[]
             {
                 Window("launcher", "L", Launcher(p_validator)),
                 Window("3dviewer", "V", Viewer()),
+                Window("Hierarchy", "H", Hierarchy()),
                 // the dialogs of the project jobs: a view holding its dialog content
                 Window("progress", "D", Content<GARTATRO.RuntimeEditor.ProgressDialog>("progress")),
                 Window("warning", "D", Content<GARTATRO.RuntimeEditor.WarningDialog>("warning")),
@@ -338,6 +345,7 @@ namespace XRTwinPlayer
             // its own camera, which the design mode displays and navigates (the copy camera beside it renders only to copy
             // its image for a tablet)
             Scene.Set(view, "m_camera", Scene.Add<Camera>(Scene.Child(viewer, "Camera")));
+            ViewSelection(viewer, view);
             StatisticsPanel(viewer);
             return viewer;
         }

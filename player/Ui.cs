@@ -2,7 +2,8 @@
 // the dialog on top shows (its header, texts, inputs with their values, toggles, choices and buttons), "type <name>
 // <text>" types into one of its inputs (or picks a choice, sets a toggle on or off, moves a slider), "press <name>"
 // clicks one of its buttons; with no dialog shown, "type" and "press" work on the windows shown (the launcher's
-// actions, the inspector's fields...). A control is named by its label or its object's name; a control that is off says so.
+// actions, the inspector's fields...), and "press" on the context menu open (its items). A control is named by its label
+// or its object's name; a control that is off says so.
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
@@ -105,6 +106,8 @@ namespace XRTwinPlayer
                 return;
             }
             if (dialog != null && dialog.IsCancelVisible && string.Equals(p_name, dialog.CancelText, System.StringComparison.OrdinalIgnoreCase)) { dialog.Close(false); return; }
+            // the item of the context menu open (Hierarchy.cs)
+            if (Battlehub.RTCommon.IOC.Resolve<IContextMenu>() is GARTATRO.RuntimeEditor.ContextMenu menu && menu.IsOpened && menu.Select(p_name)) return;
             Selectable control = (Selectable)Find<Button>(p_name) ?? Find<Toggle>(p_name);
             if (control == null) { Debug.Log("[player] no button " + p_name); return; }
             if (!control.IsInteractable()) { Debug.Log("[player] " + p_name + " is off"); return; }

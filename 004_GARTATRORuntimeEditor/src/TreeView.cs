@@ -11,9 +11,11 @@ namespace GARTATRO.RuntimeEditor
     /// <summary>
     /// A tree of items: the visible items in order (a parent, then its expanded children), their
     /// expansion and selection, one row per visible item when a row prefab is set. Handlers give the
-    /// children of an expanded item (ItemExpanding) and bind each row (ItemDataBinding).
+    /// children of an expanded item (ItemExpanding) and bind each row (ItemDataBinding). A click on a
+    /// row selects its item (the input beside the tree tells the multi-select and range-select keys);
+    /// a click on the empty space unselects all.
     /// </summary>
-    public class TreeView : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler
+    public class TreeView : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler, IPointerClickHandler
     {
         [SerializeField] private AbstractTreeViewItem m_itemPrefab;
         [SerializeField] private Transform m_itemsRoot;
@@ -69,7 +71,7 @@ namespace GARTATRO.RuntimeEditor
             }
         }
 
-        /// <summary>The root items; setting them collapses the whole tree.</summary>
+        /// <summary>The root items; setting them collapses the whole tree (the items selected stay so).</summary>
         public IEnumerable Items
         {
             get => m_data.Where(p_data => p_data.Parent == null).Select(p_data => p_data.Item);
@@ -80,7 +82,6 @@ namespace GARTATRO.RuntimeEditor
                     RemoveRow(item);
                 }
                 m_data.Clear();
-                m_selectedItems.Clear();
                 if (value != null)
                 {
                     foreach (object item in value)
@@ -97,18 +98,23 @@ namespace GARTATRO.RuntimeEditor
             set => SelectedItems = value == null ? null : new[] { value };
         }
 
+        /// <summary>The items selected, shown or not (a child of a collapsed item stays selected); a change (other
+        /// items, or another order) tells the items no longer selected and all the items selected.</summary>
         public IEnumerable SelectedItems
         {
             get => m_selectedItems;
             set
             {
                 object[] old = m_selectedItems.ToArray();
-                m_selectedItems = value == null ? new List<object>() : value.Cast<object>().Where(p_item => GetTreeViewData(p_item) != null).ToList();
+                m_selectedItems = value == null ? new List<object>() : value.Cast<object>().ToList();
                 foreach (TreeViewData data in m_data)
                 {
                     data.IsSelected = m_selectedItems.Contains(data.Item);
                 }
-                SelectionChanged?.Invoke(this, new SelectionChangedArgs(old.Except(m_selectedItems).ToArray(), m_selectedItems.Except(old).ToArray()));
+                if (!old.SequenceEqual(m_selectedItems))
+                {
+                    SelectionChanged?.Invoke(this, new SelectionChangedArgs(old.Except(m_selectedItems).ToArray(), m_selectedItems.ToArray()));
+                }
             }
         }
 
@@ -250,6 +256,48 @@ namespace GARTATRO.RuntimeEditor
                 SelectFirstChild();
         }
 
+        /// <summary>
+        /// A click on a row: its item selected (with the multi-select key, added to or taken from the
+        /// selection; with the range-select key, the shown items from the one selected to it; a right click
+        /// keeps a selection that holds it), then the click told, and a second click as a double click.
+        /// </summary>
+        public void OnItemClick(VirtualizingItemContainer p_row, PointerEventData p_eventData)
+        {
+            if (!interactable)
+            {
+                return;
+            }
+            VirtualizingItemsControlInputProvider input = GetComponent<VirtualizingItemsControlInputProvider>();
+            bool left = p_eventData.button == PointerEventData.InputButton.Left;
+            if (p_row.CanSelect && left && input != null && input.IsFunctionalButtonPressed)
+            {
+                SelectedItems = IsItemSelected(p_row.Item) ? m_selectedItems.Where(p_item => p_item != p_row.Item).ToArray() : m_selectedItems.Append(p_row.Item).ToArray();
+            }
+            else if (p_row.CanSelect && left && input != null && input.IsFunctional2ButtonPressed && Visible(SelectedItem) >= 0)
+            {
+                int from = Visible(SelectedItem), to = Visible(p_row.Item);
+                SelectedItems = m_data.Skip(Math.Min(from, to)).Take(Math.Abs(to - from) + 1).Select(p_data => p_data.Item).ToArray();
+            }
+            else if (p_row.CanSelect && (left || !IsItemSelected(p_row.Item)))
+            {
+                SelectedItem = p_row.Item;
+            }
+            ItemClick?.Invoke(this, new ItemArgs(new[] { p_row.Item }, p_eventData));
+            if (left && p_eventData.clickCount == 2)
+            {
+                ItemDoubleClick?.Invoke(this, new ItemArgs(new[] { p_row.Item }, p_eventData));
+            }
+        }
+
+        /// <summary>A click on the tree's empty space (below its rows) unselects all.</summary>
+        public void OnPointerClick(PointerEventData p_eventData)
+        {
+            if (interactable && p_eventData.button == PointerEventData.InputButton.Left)
+            {
+                SelectedItems = null;
+            }
+        }
+
         public void OnPointerEnter(PointerEventData p_eventData)
         {
             IsFocused = true;
@@ -290,7 +338,7 @@ namespace GARTATRO.RuntimeEditor
         /// <summary>Adds the item's data and row, bound by the handlers that say whether it has children.</summary>
         private void Insert(int p_index, object p_item, TreeViewData p_parent)
         {
-            TreeViewData data = new TreeViewData { Item = p_item, Parent = p_parent };
+            TreeViewData data = new TreeViewData { Item = p_item, Parent = p_parent, IsSelected = m_selectedItems.Contains(p_item) };
             m_data.Insert(p_index, data);
 
             AbstractTreeViewItem row = null;

@@ -1,11 +1,13 @@
 using UnityEngine;
+using UnityEngine.EventSystems;
 
 namespace GARTATRO.RuntimeEditor
 {
     /// <summary>
-    /// A row of an items control: the item it shows, its selection and what the user may do with it.
+    /// A row of an items control: the item it shows, its selection and what the user may do with it;
+    /// a click on it goes to its items control.
     /// </summary>
-    public class VirtualizingItemContainer : MonoBehaviour
+    public class VirtualizingItemContainer : MonoBehaviour, IPointerClickHandler
     {
         protected bool m_isSelected;
         private object m_item;
@@ -31,6 +33,14 @@ namespace GARTATRO.RuntimeEditor
         private void Start()
         {
             StartOverride();
+        }
+
+        public void OnPointerClick(PointerEventData p_eventData)
+        {
+            if (ItemsControl != null)
+            {
+                ItemsControl.OnItemClick(this, p_eventData);
+            }
         }
 
         protected virtual void AwakeOverride()

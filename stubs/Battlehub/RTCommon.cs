@@ -1,5 +1,5 @@
 // Stand-in for Battlehub's runtime editor, namespace Battlehub.RTCommon: the service locator (IOC, for real),
-// the editor root (RTEBase) with its input, selection and drag-and-drop state, runtime windows and cameras.
+// the editor root (RTEBase) with its input, selection and drag-and-drop state, runtime windows and cameras, the UI raycaster.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -93,7 +93,7 @@ namespace Battlehub.RTCommon
         void Select(UnityEngine.Object activeObject, UnityEngine.Object[] selection);
     }
 
-    /// <summary>The selected objects; a change raises SelectionChanged with the objects no longer selected.</summary>
+    /// <summary>The selected objects; a change (other objects, or another order) raises SelectionChanged with the objects no longer selected.</summary>
     public class RuntimeSelection : IRuntimeSelection
     {
         public event RuntimeSelectionChanged SelectionChanged;
@@ -109,7 +109,7 @@ namespace Battlehub.RTCommon
             UnityEngine.Object[] old = m_objects;
             m_objects = selection ?? new UnityEngine.Object[0];
             m_active = active;
-            SelectionChanged?.Invoke(old.Except(m_objects).ToArray());
+            if (!old.SequenceEqual(m_objects)) SelectionChanged?.Invoke(old.Except(m_objects).ToArray());
         }
     }
 
@@ -178,6 +178,17 @@ namespace Battlehub.RTCommon
     public interface IUIRaycaster
     {
         void Raycast(List<RaycastResult> results);
+    }
+
+    /// <summary>The UI under the pointer: what the raycasters of the current event system find at its position.</summary>
+    public class UIRaycaster : MonoBehaviour, IUIRaycaster
+    {
+        public void Raycast(List<RaycastResult> results)
+        {
+            results.Clear();
+            EventSystem eventSystem = EventSystem.current;
+            if (eventSystem != null) eventSystem.RaycastAll(new PointerEventData(eventSystem) { position = Input.mousePosition }, results);
+        }
     }
 
     public enum RuntimeTool { None, Move, Rotate, Scale, View, Rect, Custom }

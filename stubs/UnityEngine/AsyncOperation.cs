@@ -8,6 +8,7 @@ namespace UnityEngine
     {
         Action m_Work;
         Action<AsyncOperation> m_Completed;
+        readonly int m_Frame = Time.frameCount;
 
         internal AsyncOperation(Action work) { m_Work = work; PlayerLoop.s_Operations.Add(this); }
 
@@ -20,9 +21,10 @@ namespace UnityEngine
             remove { m_Completed -= value; }
         }
 
-        // Returns true once done.
+        // Returns true once done; not in the frame that made it.
         internal bool Advance()
         {
+            if (Time.frameCount == m_Frame) return false;
             if (!allowSceneActivation) { progress = 0.9f; return false; }
             try { m_Work(); }
             catch (Exception e) { Debug.LogException(e); }
