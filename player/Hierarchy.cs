@@ -72,7 +72,10 @@ namespace XRTwinPlayer
             GameObject cloud = Scene.Prefab("filterCloud");
             Scene.Add<RectTransform>(cloud);
             Scene.Add<FilterCloud>(cloud);
-            Scene.Set(Part<CloudPanel>(filters, "m_cloudPanel", content), "m_template", cloud);
+            CloudPanel cloudPanel = Part<CloudPanel>(filters, "m_cloudPanel", content);
+            Scene.Set(cloudPanel, "m_template", cloud);
+            // the count of the filters on that the cloud hides, beside it (the cloud holds its filters only)
+            Scene.Set(cloudPanel, "m_cloudCount", Scene.Add<TMPro.TextMeshProUGUI>(Scene.Child(content, "cloudCount")));
             return window;
         }
 
@@ -156,9 +159,9 @@ namespace XRTwinPlayer
 
         /// <summary>
         /// A click with the current tool on the entity in the 3D view: the pointer over it (the middle of the first triangle of
-        /// its meshes that the view shows in front of the others) enters the view, moves, is pressed and released; the tool gets,
-        /// with each, what the pointer's ray meets first among the scene's meshes (the engine's physics casts no ray), as the
-        /// view's cursor hands it.
+        /// its meshes that the view shows in front of the others) enters the view, moves and rests there half a second (the tool
+        /// works out what it hovers), is pressed and released; the tool gets, with each, what the pointer's ray meets first among
+        /// the scene's meshes (the engine's physics casts no ray), as the view's cursor hands it.
         /// </summary>
         static void ViewClick(string p_name)
         {
@@ -190,6 +193,7 @@ namespace XRTwinPlayer
                 action.OnAction();
                 if (action.CanDoActionOnClosestHit()) action.OnActionOnClosestHit(hit);
                 if (action.CanDoActionOnAllHits()) action.OnActionOnAllHits(new[] { hit });
+                if (pressed == null) PlayerLoop.Run(30);
             }
         }
 
