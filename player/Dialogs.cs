@@ -229,7 +229,7 @@ namespace XRTwinPlayer
             Scene.Set(map, "m_map", new List<FeatureEditorMap.FeatureEditor>
             {
                 new FeatureEditorMap.FeatureEditor { m_feature = Feature.TRANSFORM, m_entityType = EntityType.ALL, m_allowMultiple = true, m_editor = TransformEditorPrefab(), m_requiredFeatures = new FeatureRegistry.Feature[0] },
-                new FeatureEditorMap.FeatureEditor { m_feature = Feature.APPEARANCE, m_entityType = EntityType.POINTCLOUD, m_allowMultiple = true, m_editor = PointCloudAppearancePrefab(), m_requiredFeatures = new FeatureRegistry.Feature[0] },
+                new FeatureEditorMap.FeatureEditor { m_feature = Feature.APPEARANCE, m_entityType = EntityType.POINTCLOUD, m_editor = PointCloudAppearancePrefab(), m_requiredFeatures = new FeatureRegistry.Feature[0] },
                 // the scenario's panel (Physics.cs)
                 new FeatureEditorMap.FeatureEditor { m_feature = Feature.SCENARIO, m_entityType = EntityType.SCENARIO, m_editor = ScenarioPanel() },
             });

@@ -8,14 +8,16 @@ using almedor.serialization.msgpack;
 using xde_types;
 using RalmeTor.Assembly;
 using RalmeTor.Core;
+using xde.unity.math;
 using RalmeTor.Studio.SerializerV8;
 
 namespace RalmeTor.Studio
 {
     /// <summary>
     /// Registers the RalmeTor core components that the modules' records refer to: the rigid body, the
-    /// joints and the unit joint's PD controller that the kinematics make, and the scenario, its steps,
-    /// their keypoints and the cartesian coupling of a robot move, that the scenario edition makes.
+    /// joints and the unit joint's PD controller that the kinematics make, the scenario, its steps,
+    /// their keypoints and the cartesian coupling of a robot move, that the scenario edition makes, and
+    /// the trackers (an OpenVR device and its position based manipulators) that the tracker settings make.
     /// </summary>
     public class XdeCoreSerializer : PluginSerializer
     {
@@ -38,6 +40,8 @@ namespace RalmeTor.Studio
             { typeof(XdeAsbRobotMove), new XdeFieldsSerializer<XdeAsbRobotMove>() },
             { typeof(XdeAsbKeypoint), new XdeFieldsSerializer<XdeAsbKeypoint>() },
             { typeof(XdeAsbRobotKeypoint), new XdeFieldsSerializer<XdeAsbRobotKeypoint>() },
+            { typeof(XdeOpenVRDevice), new XdeFieldsSerializer<XdeOpenVRDevice>() },
+            { typeof(XdePositionBasedManipulator), new XdeFieldsSerializer<XdePositionBasedManipulator>() },
         };
 
         public override Dictionary<Type, IComponentSerializer> GlobalRecorders => new Dictionary<Type, IComponentSerializer>();
@@ -109,9 +113,9 @@ namespace RalmeTor.Studio.SerializerV8
     /// <summary>
     /// A component's serialized fields (public or [SerializeField], as Unity keeps them, from its class
     /// up to the engine's), as an array of the version and their values: flags, numbers, enums (their
-    /// integer), strings, vectors, rotations, and references to components or lists of them (the ids of
-    /// their objects, -1 for none, read back through SceneSerializer.oldUidToNewGO). Fields of other
-    /// types (events, assets) are not written.
+    /// integer), strings, vectors, rotations, displacements, and references to components or lists of
+    /// them (the ids of their objects, -1 for none, read back through SceneSerializer.oldUidToNewGO).
+    /// Fields of other types (events, assets) are not written.
     /// </summary>
     public class XdeFieldsSerializer<T> : ComponentSerializer<T> where T : Component
     {
@@ -128,7 +132,7 @@ namespace RalmeTor.Studio.SerializerV8
 
         static bool IsWritten(Type type)
         {
-            return type.IsEnum || new[] { typeof(bool), typeof(int), typeof(float), typeof(double), typeof(string), typeof(Vector3), typeof(Quaternion) }.Contains(type)
+            return type.IsEnum || new[] { typeof(bool), typeof(int), typeof(float), typeof(double), typeof(string), typeof(Vector3), typeof(Quaternion), typeof(Displacement) }.Contains(type)
                 || typeof(Component).IsAssignableFrom(ElementOf(type));
         }
 
@@ -176,6 +180,7 @@ namespace RalmeTor.Studio.SerializerV8
                 case double d: return dest == null ? xde_double.size(ref d) : xde_double.serialize(dest, d, offset);
                 case Vector3 v: return dest == null ? xde_vector3f.size(ref v) : xde_vector3f.serialize(dest, v, offset);
                 case Quaternion q: return dest == null ? xde_quaternionf.size(ref q) : xde_quaternionf.serialize(dest, q, offset);
+                case Displacement p: return dest == null ? xde_displacementf.size(ref p) : xde_displacementf.serialize(dest, p, offset);
                 default: string s = (string)value; return dest == null ? xde_string.size(ref s) : xde_string.serialize(dest, s, offset);
             }
         }
@@ -217,6 +222,7 @@ namespace RalmeTor.Studio.SerializerV8
             if (type == typeof(string)) { string s = ""; offset += xde_string.deserialize(src, ref s, offset); return s; }
             if (type == typeof(Vector3)) { Vector3 v = Vector3.zero; offset += xde_vector3f.deserialize(src, ref v, offset); return v; }
             if (type == typeof(Quaternion)) { Quaternion q = Quaternion.identity; offset += xde_quaternionf.deserialize(src, ref q, offset); return q; }
+            if (type == typeof(Displacement)) { Displacement p = Displacement.identity; offset += xde_displacementf.deserialize(src, ref p, offset); return p; }
             int i = 0;
             offset += xde_int.deserialize(src, ref i, offset);
             if (type.IsEnum) return Enum.ToObject(type, i);
