@@ -209,8 +209,8 @@ namespace XRTwinPlayer
 
         /// <summary>
         /// The inspector: the selection's header (its visibility, its name, its icon) and its features' editors as the
-        /// feature editor map lists them (the transform of the entities, the appearance of a point cloud, the scenario's
-        /// panel), in a scroll view.
+        /// feature editor map lists them (the transform of the entities, the appearance of a point cloud, the physics of a
+        /// part, the colours of a model, the additional camera, a device of the user, the scenario's panel), in a scroll view.
         /// </summary>
         static GameObject Inspector()
         {
@@ -230,6 +230,13 @@ namespace XRTwinPlayer
             {
                 new FeatureEditorMap.FeatureEditor { m_feature = Feature.TRANSFORM, m_entityType = EntityType.ALL, m_allowMultiple = true, m_editor = TransformEditorPrefab(), m_requiredFeatures = new FeatureRegistry.Feature[0] },
                 new FeatureEditorMap.FeatureEditor { m_feature = Feature.APPEARANCE, m_entityType = EntityType.POINTCLOUD, m_editor = PointCloudAppearancePrefab(), m_requiredFeatures = new FeatureRegistry.Feature[0] },
+                // one entity each, as their code takes every entity it is given as its own kind (Inspector.cs): the physics of a part
+                // (behind the licence's editing of bodies), the colours of a model, the additional camera, a device of the user (the
+                // inspector checks the licence's editing of its type)
+                new FeatureEditorMap.FeatureEditor { m_feature = Feature.PHYSICS, m_entityType = EntityType.RIGIDBODY, m_editor = PhysicsEditorPrefab(), m_requiredFeatures = new[] { FeatureRegistry.Feature.EDIT_RIGIDBODY } },
+                new FeatureEditorMap.FeatureEditor { m_feature = Feature.APPEARANCE, m_entityType = EntityType.MODEL | EntityType.RIGIDBODY | EntityType.DRAWING, m_editor = ColorEditorPrefab(), m_requiredFeatures = new FeatureRegistry.Feature[0] },
+                new FeatureEditorMap.FeatureEditor { m_feature = Feature.CAMERA, m_entityType = EntityType.VIRTUAL_CAMERA, m_editor = CameraEditorPrefab(), m_requiredFeatures = new FeatureRegistry.Feature[0] },
+                new FeatureEditorMap.FeatureEditor { m_feature = Feature.DEVICE, m_entityType = EntityType.PLAYER, m_editor = DeviceEditorPrefab(), m_requiredFeatures = new FeatureRegistry.Feature[0] },
                 // the scenario's panel (Physics.cs)
                 new FeatureEditorMap.FeatureEditor { m_feature = Feature.SCENARIO, m_entityType = EntityType.SCENARIO, m_editor = ScenarioPanel() },
             });

@@ -259,6 +259,10 @@ namespace XRTwinPlayer
             // main window's mode controller, whose launcher entry clears the scene view that its Start makes
             GameObject sceneObjects = ((ControllerCache)Scene.Get(app.GetComponent<ApplicationController>(), "m_controllerCache")).sceneController.gameObject;
             Scene.Enable(new[] { world, context, events, licence, physics, window }, app, sceneObjects, windowController);
+            // the triplanar materials that a model is given when its colour is changed (the transparent one for a colour with
+            // alpha), handed to the data model's models once it is made: blank placeholders
+            s_application.DataModel.Managers.Models.StandardTriplanar = new Material(Shader.Find("Standard")) { name = "StandardTriplanar" };
+            s_application.DataModel.Managers.Models.TransparentTriplanar = new Material(Shader.Find("Transparent")) { name = "TransparentTriplanar" };
         }
 
         /// <summary>The art of the Resources folders that the tree lacks: blank placeholders, with the parts the code reads.</summary>
@@ -324,6 +328,10 @@ namespace XRTwinPlayer
                 Window("environment", "D", EnvironmentContent()),
                 Window("device", "D", AddDevice()),
                 Window("gradientcolor", "D", GradientContent()),
+                // the windows of the inspector's editors (Inspector.cs): the colour dialog, a device's observer frame and advanced settings
+                Window("selectcolor", "D", SelectColor()),
+                Window("cameraobserver", "D", ObserverFrame()),
+                Window("settingconrtoller", "D", DeviceSettingsContent()),
                 Window("inspector", "I", Inspector()),
             });
             Scene.Set(library, "m_layouts", new[] { new LibraryItem<WindowLayout> { Name = "default", Item = layout } });

@@ -97,8 +97,9 @@ public class DeviceController : MonoBehaviour, ICommandHandler
             return;
 
         l_user.devices.Add(p_device);
-        m_manager.AddFeature(new List<SceneEntity> { p_player }, Feature.DEVICE);
+        // the handler first: the new DEVICE feature shows its editor, which reads the handler of its slot
         CreateDeviceHandler(p_player, l_user.devices.Count - 1);
+        m_manager.AddFeature(new List<SceneEntity> { p_player }, Feature.DEVICE);
         m_application.DataModel.Selection.RefreshSelection(new[] { p_player });
     }
 

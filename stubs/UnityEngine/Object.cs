@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine: Object, the base of every engine object. Keeps the live objects for the
-// Find calls, treats destroyed objects as null, and clones objects and GameObject hierarchies for Instantiate.
+// Find calls, treats destroyed objects as null, and clones objects and GameObject hierarchies for Instantiate (the
+// references held in the scripts' serializable classes and structs going to the clone's objects).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -231,11 +232,14 @@ namespace UnityEngine
                 foreach (var item in (IList)v) list.Add(CloneValue(item, map, depth + 1));
                 return list;
             }
-            if (type.IsValueType || !type.IsSerializable) return v;
-            object obj = System.Runtime.Serialization.FormatterServices.GetUninitializedObject(type);
+            if (!type.IsSerializable || type.IsValueType && (type.Assembly == typeof(object).Assembly || type.Assembly == typeof(Object).Assembly)) return v;
+            // a struct of the scripts (v is its own boxed copy) or a class: its fields copied, the references among them to
+            // the clone's objects; a class that receives serialization callbacks is told it was deserialized, as Unity does
+            object obj = type.IsValueType ? v : System.Runtime.Serialization.FormatterServices.GetUninitializedObject(type);
             for (Type t = type; t != null && t != typeof(object); t = t.BaseType)
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     f.SetValue(obj, f.IsNotSerialized ? null : CloneValue(f.GetValue(v), map, depth + 1));
+            if (!type.IsValueType) (obj as ISerializationCallbackReceiver)?.OnAfterDeserialize();
             return obj;
         }
     }
