@@ -175,7 +175,8 @@ namespace XRTwinPlayer
 
         /// <summary>
         /// The gradient picker: the gradient's image, its colour keys and alpha keys (a slider each, made from the key's
-        /// template: its handle, the handle's frame and its swatch), the selected key's position, its colour or its alpha.
+        /// template: its handle, the handle's frame and its swatch), the selected key's position, its colour (and its eye
+        /// dropper) or its alpha.
         /// </summary>
         static GameObject GradientContent()
         {
@@ -186,7 +187,9 @@ namespace XRTwinPlayer
             Scene.Set(picker, "m_alphaKey", KeyTemplate(content, "alphaKey"));
             Part(picker, "m_addAlphaKey", content);
             UnityEventTools.AddPersistentListener<string>(Part<TMPro.TMP_InputField>(picker, "m_positionComponent", content).onEndEdit, picker.SetTime);
-            Part<ColorEditor>(picker, "m_colorEditor", Part(picker, "m_colorComponent", content));
+            // the selected key's colour editor, with the eye dropper it picks with on its own object
+            ColorEditor colorEditor = Part<ColorEditor>(picker, "m_colorEditor", Part(picker, "m_colorComponent", content));
+            Scene.Add<XRTwin.UI.XRTwinEyeDropper>(colorEditor.gameObject);
             GameObject alpha = Part(picker, "m_alphaComponent", content);
             alpha.SetActive(false);
             UnityEventTools.AddPersistentListener<float>(Part<Slider>(picker, "m_slider", alpha).onValueChanged, picker.SetAlpha);

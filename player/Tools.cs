@@ -1,5 +1,5 @@
 // The main scene's tools and counters, as the scene file holds them: the tools controller with its external tools
-// (measure, object snapping, move origin, colour picker and its eye dropper), the cancel command, the statistics
+// (measure, object snapping, move origin, colour picker), the cancel command, the statistics
 // panel, the additional cameras, the combined meshes and their optimize dialog, the screenshot, and the webservice
 // with its getter, its poster, its manager and its four dialogs.
 using System.Collections.Generic;
@@ -28,6 +28,7 @@ namespace XRTwinPlayer
             MeasureController measureController = Scene.Add<MeasureController>(measure);
             XRToggle measureToggle = ToolToggle(measure, "measureToogle");
             Scene.Set(measureController, "m_measureToogle", measureToggle);
+            Scene.Set(measureController, "m_measurePrefab", MeasurePrefab());
             GameObject snapping = Scene.Root("ObjectSnappingController");
             ObjectSnappingController snappingController = Scene.Add<ObjectSnappingController>(snapping);
             XRToggle snappingToggle = ToolToggle(snapping, "objectSnappingToogle");
@@ -37,10 +38,8 @@ namespace XRTwinPlayer
             GameObject origin = Scene.Root("MoveOriginController");
             MoveOriginController originController = Scene.Add<MoveOriginController>(origin);
             Scene.Set(originController, "m_destinationShapeMesh", ShapeMesh(origin, "destinationShapeMesh"));
-            // the colour picker, and the eye dropper of the colour editors that picks with it
-            GameObject picker = Scene.Root("ColorPickerController");
-            var pickerController = Scene.Add<XRTwin.Tools.ColorPickerController>(picker);
-            Scene.Add<XRTwin.UI.XRTwinEyeDropper>(picker);
+            // the colour picker, which the colour editors' eye droppers pick with
+            var pickerController = Scene.Add<XRTwin.Tools.ColorPickerController>(Scene.Root("ColorPickerController"));
             Scene.Set(toolsController, "m_externalTools", new List<ExternalTool>
             {
                 new ExternalTool { script = measureController, selectable = measureToggle, modes = XRApplicationMode.DESIGN | XRApplicationMode.SIMULATION },
@@ -97,6 +96,34 @@ namespace XRTwinPlayer
             Scene.Set(statisticsController, "m_criticFps", Struct(range, ("m_min", 0), ("m_max", 20)));
             Scene.Set(statisticsController, "m_unstableFps", Struct(range, ("m_min", 20), ("m_max", 40)));
             Scene.Set(statisticsController, "m_showOptimize", Struct(range, ("m_min", 20), ("m_max", 40)));
+        }
+
+        /// <summary>
+        /// A measure: the line with its start and end anchors and its delete button (each with its collider, pointing back to
+        /// the line); its label and its detail are laid as Scene.Wire lays the parts a field names.
+        /// </summary>
+        static GameObject MeasurePrefab()
+        {
+            GameObject prefab = Scene.Prefab("MeasureLine");
+            MeasureLine line = Scene.Add<MeasureLine>(prefab);
+            foreach (string point in new[] { "pointStart", "pointEnd" })
+            {
+                MeasureAnchor anchor = MeasurePart<MeasureAnchor>(line, point);
+                // its cone (a blank placeholder) kept as high on the screen as the line's cones
+                Scene.Set(anchor, "m_anchorSize", MeasureUtility.ConeHeight);
+                Scene.Set(line, "m_" + point, anchor);
+            }
+            Scene.Set(line, "m_measureDeleter", MeasurePart<MeasureDeleter>(line, "measureDeleter"));
+            return prefab;
+        }
+
+        static T MeasurePart<T>(MeasureLine p_line, string p_name) where T : Component
+        {
+            GameObject part = Scene.Child(p_line.gameObject, p_name);
+            T component = Scene.Add<T>(part);
+            Scene.Set(component, "m_collider", Scene.Add<SphereCollider>(part));
+            Scene.Set(component, "m_measureLine", p_line);
+            return component;
         }
 
         static XRToggle ToolToggle(GameObject p_tool, string p_name) => Scene.Add<XRToggle>(Scene.Child(p_tool, p_name));

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using GARTATRO.RuntimeEditor;
 using UnityEngine;
 using XRTwin;
 using XRTwin.AppLogic;
@@ -31,7 +32,7 @@ namespace Tests.App
         static string Text(string p_name) => Object.FindObjectsOfType<TMPro.TMP_Text>().Single(t => t.name == p_name).text;
 
         [Fact]
-        public void The_tools_prompt_their_first_step_the_eye_dropper_picks_with_the_colour_picker_and_cancel_goes_back_to_selection_then_unselects()
+        public void The_tools_prompt_their_first_step_and_cancel_goes_back_to_selection_then_unselects()
         {
             ImportBracket();
             var tools = Object.FindObjectOfType<ToolsController>();
@@ -44,16 +45,22 @@ namespace Tests.App
                 Command("cancel");
                 Assert.Equal(InteractiveTool.SELECTION, tools.CurrentTool);
             }
-            // the colour editor's eye dropper picks with the colour picker, until the tool changes
-            var dropper = Object.FindObjectOfType<XRTwin.UI.XRTwinEyeDropper>();
-            bool canceled = false;
-            dropper.PickCanceled += () => canceled = true;
-            dropper.StartPicking();
-            Assert.Equal(InteractiveTool.PICKCOLOR, tools.CurrentTool);
-            Command("cancel");
-            Assert.True(canceled);
             Command("cancel");
             Assert.Empty(Application.DataModel.Selection.Entities);
+        }
+
+        [Fact]
+        public void The_measure_tool_measures_between_its_two_clicks()
+        {
+            ImportBracket();
+            Command("measure");
+            // the tool's own hits (the engine's physics casts no ray): two points of the plate 1 m apart
+            Transform plate = Entity("bracket").ScenePart.GetComponentInChildren<MeshFilter>().transform;
+            InteractionAction click = Object.FindObjectOfType<ToolsController>().GetMouseInteractions(InteractiveTool.MEASURE).Click;
+            foreach (Vector3 point in new[] { new Vector3(0.5f, 0, 0.5f), new Vector3(1.5f, 0, 0.5f) })
+                click.OnActionOnClosestHit(new UniversalRaycastHit { transform = plate, point = plate.TransformPoint(point), normal = Vector3.up });
+            Assert.Equal("1.000 m", Object.FindObjectOfType<MeasureLine>().GetComponentInChildren<TMPro.TMP_Text>().text);
+            Assert.Equal("1. Select first point", Application.CursorSkinController.ToolTipText);
         }
 
         [Fact]
@@ -106,10 +113,15 @@ namespace Tests.App
         public void The_selection_exported_as_a_cad_file_stops_at_the_cad_exchanger_licence()
         {
             ImportBracket();
-            // beside the binaries: the file dialogs start in the folder last used
-            Answered(() => Command("exportcad"), (form, controls) => ChooseFile(controls, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Path.GetFileName(dir) + ".stl")));
-            Assert.True(Frames(() => OpenDialog("Export failed") != null));
-            Assert.Equal("Failed to activate CAD Exchanger license.", Text("mainText"));
+            // twice, each failure with its own file (beside the binaries: the file dialogs start in the folder last used)
+            foreach (string name in new[] { "first", "second" })
+            {
+                string file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Path.GetFileName(dir) + name + ".stl");
+                Answered(() => Command("exportcad"), (form, controls) => ChooseFile(controls, file));
+                Assert.True(Frames(() => OpenDialog("Export failed") != null));
+                Assert.Equal(new[] { "Failed to activate CAD Exchanger license.", file }, new[] { "mainText", "secondText" }.Select(Text));
+                Command("press OK");
+            }
         }
 
         [Fact]

@@ -72,7 +72,7 @@ namespace Tests.App
         }
 
         [Fact]
-        public void The_inspector_renames_navigates_and_gives_a_point_cloud_a_gradient()
+        public void The_inspector_renames_navigates_and_gives_a_point_cloud_a_gradient_its_key_picked_with_the_eye_dropper()
         {
             CommandWithFile("importfile", Path.Combine(data, "scan.pts"));
             Assert.True(Frames(() => Entity("scan") != null));
@@ -86,9 +86,20 @@ namespace Tests.App
             Command("type colors GRADIENT");
             Command("press activateGradient");
             Command("type positionComponent 30");
+            // its colour picked with the eye dropper, with the colour picker: the colour under the cursor (the view renders
+            // black), taken by a click
+            var tools = Object.FindObjectOfType<ToolsController>();
+            Command("press pickerToggle");
+            Assert.Equal(InteractiveTool.PICKCOLOR, tools.CurrentTool);
+            PlayerLoop.SetMouseButton(0, true);
+            PlayerLoop.Run(2);
+            PlayerLoop.SetMouseButton(0, false);
+            Assert.Equal(InteractiveTool.SELECTION, tools.CurrentTool);
             Command("press closeButton");
-            // the default gradient's last key (blue, green, red) moved to 30 %
-            Assert.Equal(new[] { 0, 30, 50 }, ((PointCloudEntity)Entity("Cloud")).PCAppearanceHandler.Gradient.colorKeys.Select(k => Mathf.RoundToInt(k.time * 100)).ToArray());
+            // the default gradient's last key (blue, green, red) moved to 30 %, black
+            GradientColorKey[] keys = ((PointCloudEntity)Entity("Cloud")).PCAppearanceHandler.Gradient.colorKeys;
+            Assert.Equal(new[] { 0, 30, 50 }, keys.Select(k => Mathf.RoundToInt(k.time * 100)).ToArray());
+            Assert.Equal(new[] { Color.blue, Color.black, Color.green }, keys.Select(k => k.color).ToArray());
         }
 
         [Fact]

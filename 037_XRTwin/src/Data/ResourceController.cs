@@ -486,6 +486,7 @@ namespace XRTwin.Data
 
         private void Export(SceneEntity p_entity)
         {
+            m_importErrors.Clear();
             m_cadExporter.Export(p_entity);
         }
 
