@@ -1,5 +1,5 @@
 // The windows the menu commands open that the scene's window library holds besides the project jobs' ones (about,
-// player, tracker, environment, device, gradientcolor, the inspector), with the libraries their dialogs read, and the controllers
+// player, tracker, environment, device, gradientcolor, selectcolor, the inspector), with the libraries their dialogs read, and the controllers
 // behind them (the devices of the user, Studio's object and tracker managers): laid as the prefabs and the scene file
 // hold them, the parts each dialog reads, the buttons with the calls the prefab gives them (its persistent listeners),
 // designer values where the code needs them and blank placeholders for the art.
@@ -196,6 +196,16 @@ namespace XRTwinPlayer
             return content;
         }
 
+        /// <summary>The colour picker: its picker, its alpha's part.</summary>
+        static GameObject SelectColor()
+        {
+            GameObject content = Content<SelectColorDialog>("selectcolor");
+            SelectColorDialog dialog = content.GetComponent<SelectColorDialog>();
+            Part<ColorPicker>(dialog, "m_colorPicker", content);
+            Part(dialog, "m_alpha", content);
+            return content;
+        }
+
         static GameObject KeyTemplate(GameObject p_parent, string p_name)
         {
             GameObject key = Scene.Child(p_parent, p_name);
@@ -210,7 +220,7 @@ namespace XRTwinPlayer
         /// <summary>
         /// The inspector: the selection's header (its visibility, its name, its icon) and its features' editors as the
         /// feature editor map lists them (the transform of the entities, the appearance of a point cloud, the scenario's
-        /// panel), in a scroll view.
+        /// panel, the webservice's components, the part source, a scenario's target), in a scroll view.
         /// </summary>
         static GameObject Inspector()
         {
@@ -232,12 +242,28 @@ namespace XRTwinPlayer
                 new FeatureEditorMap.FeatureEditor { m_feature = Feature.APPEARANCE, m_entityType = EntityType.POINTCLOUD, m_allowMultiple = true, m_editor = PointCloudAppearancePrefab(), m_requiredFeatures = new FeatureRegistry.Feature[0] },
                 // the scenario's panel (Physics.cs)
                 new FeatureEditorMap.FeatureEditor { m_feature = Feature.SCENARIO, m_entityType = EntityType.SCENARIO, m_editor = ScenarioPanel() },
+                // the webservice's components and the part source, which the licence's IOT feature opens, and a scenario's
+                // target (Editors.cs); several entities at once where the editor reads an entity without the component as
+                // blank (those of a component with a behaviour read it from each entity, the target's casts each to a target)
+                new FeatureEditorMap.FeatureEditor { m_feature = Feature.WS_CONTROLLER, m_entityType = EntityType.RIGIDBODY, m_editor = WSControllerPrefab(), m_requiredFeatures = Iot },
+                new FeatureEditorMap.FeatureEditor { m_feature = Feature.WS_GRIPPER, m_entityType = EntityType.RIGIDBODY, m_editor = WSGripperPrefab(), m_requiredFeatures = Iot },
+                new FeatureEditorMap.FeatureEditor { m_feature = Feature.WS_CONVEYOR, m_entityType = EntityType.RIGIDBODY, m_allowMultiple = true, m_editor = WSConveyorPrefab(), m_requiredFeatures = Iot },
+                new FeatureEditorMap.FeatureEditor { m_feature = Feature.WS_SETPOSITION, m_entityType = EntityType.RIGIDBODY, m_allowMultiple = true, m_editor = WSSetPositionPrefab(), m_requiredFeatures = Iot },
+                new FeatureEditorMap.FeatureEditor { m_feature = Feature.WS_ASSEMBLY, m_entityType = EntityType.RIGIDBODY, m_allowMultiple = true, m_editor = WSAssemblyPrefab(), m_requiredFeatures = Iot },
+                new FeatureEditorMap.FeatureEditor { m_feature = Feature.WS_SETCOLOR, m_entityType = EntityType.MODEL | EntityType.RIGIDBODY, m_editor = WSSetColorPrefab(), m_requiredFeatures = Iot },
+                new FeatureEditorMap.FeatureEditor { m_feature = Feature.WS_SENSOR, m_entityType = EntityType.NODE | EntityType.RIGIDBODY, m_editor = WSSensorPrefab(), m_requiredFeatures = Iot },
+                new FeatureEditorMap.FeatureEditor { m_feature = Feature.WS_TRIGGER, m_entityType = EntityType.RIGIDBODY, m_editor = WSTriggerPrefab(), m_requiredFeatures = Iot },
+                new FeatureEditorMap.FeatureEditor { m_feature = Feature.WS_COLLIDER, m_entityType = EntityType.RIGIDBODY, m_allowMultiple = true, m_editor = WSColliderPrefab(), m_requiredFeatures = Iot },
+                new FeatureEditorMap.FeatureEditor { m_feature = Feature.PART_SOURCE, m_entityType = EntityType.RIGIDBODY, m_allowMultiple = true, m_editor = PartSourcePrefab(), m_requiredFeatures = Iot },
+                new FeatureEditorMap.FeatureEditor { m_feature = Feature.TARGET, m_entityType = EntityType.KEYPOINT, m_editor = TargetPrefab(), m_requiredFeatures = new FeatureRegistry.Feature[0] },
             });
             // the rules that tell the features a selection may be given, as the asset's factory makes them
             Scene.Set(map, "m_featuresRules", new FeatureRuleFactory().CreateRules());
             Scene.Set(view, "m_featureEditorMap", map);
             return window;
         }
+
+        static readonly FeatureRegistry.Feature[] Iot = { FeatureRegistry.Feature.IOT };
 
         static T Editor<T>(string p_name) where T : Component
         {

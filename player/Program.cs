@@ -324,6 +324,7 @@ namespace XRTwinPlayer
                 Window("environment", "D", EnvironmentContent()),
                 Window("device", "D", AddDevice()),
                 Window("gradientcolor", "D", GradientContent()),
+                Window("selectcolor", "D", SelectColor()),
                 Window("inspector", "I", Inspector()),
             });
             Scene.Set(library, "m_layouts", new[] { new LibraryItem<WindowLayout> { Name = "default", Item = layout } });

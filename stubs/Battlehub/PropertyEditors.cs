@@ -170,7 +170,20 @@ namespace Battlehub.RTEditor
     {
         [SerializeField] protected TMP_Dropdown m_input;
         [SerializeField] protected TMP_Text m_mixedValuesIndicator;
-        public RangeOptions.Option[] Options { get; set; } = new RangeOptions.Option[0];
+        RangeOptions.Option[] m_options = new RangeOptions.Option[0];
+
+        /// <summary>The choices, which the drop-down lists once they are given.</summary>
+        public RangeOptions.Option[] Options
+        {
+            get { return m_options; }
+            set
+            {
+                m_options = value;
+                if (m_input == null) return;
+                m_input.ClearOptions();
+                m_input.AddOptions(m_options.Select(o => o.Text).ToList());
+            }
+        }
 
         protected virtual void Awake() { if (m_input != null) m_input.onValueChanged.AddListener(OnValueChanged); }
 
@@ -192,7 +205,7 @@ namespace Battlehub.RTEditor
         }
     }
 
-    /// <summary>Picks an enum member.</summary>
+    /// <summary>Picks an enum member; a pick is told to the selection's callback.</summary>
     public class EnumEditor : PropertyEditor<Enum>
     {
         [SerializeField] protected TMP_Dropdown m_input;
@@ -209,15 +222,25 @@ namespace Battlehub.RTEditor
             if (m_input != null) m_input.onValueChanged.AddListener(i =>
             {
                 SetValue((Enum)Enum.Parse(MemberInfoType, m_input.options[i].text));
+                m_selectionChanged?.Invoke();
                 EndEdit(true);
             });
         }
     }
 
-    /// <summary>Edits an integer.</summary>
+    /// <summary>Edits an integer; a typed number is written on end edit.</summary>
     public class IntEditor : PropertyEditor<int>
     {
         [SerializeField] protected TMP_InputField m_input;
+        protected virtual void Awake()
+        {
+            if (m_input != null) m_input.onEndEdit.AddListener(text =>
+            {
+                if (!int.TryParse(text, out int value)) { Reload(); return; }
+                SetValue(value);
+                EndEdit(true);
+            });
+        }
         protected override void SetInputField(int value) { if (m_input != null) m_input.SetTextWithoutNotify(value.ToString()); }
     }
 }
