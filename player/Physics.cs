@@ -1,6 +1,7 @@
 // The physics and scenario parts of the main scene: the controller of the physics commands, the windows of the
-// physics dialog (kinematic joints), keypoints, robots, the scenario builder and its step dialogs, the scenario's
-// inspector panel, and the serializers that the scene file's objects are saved and loaded with.
+// physics dialog (kinematic joints), keypoints, robots, the scenario builder and its step dialogs, the readers of the
+// media that its media steps play, the scenario's inspector panel, and the serializers that the scene file's objects
+// are saved and loaded with.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -64,6 +65,34 @@ namespace XRTwinPlayer
             Window("mediaaction", "D", Content<MediaDialog>("mediaaction")),
             Window("robotmoveaction", "D", StepDialog<RobotMoveDialog>("robotmoveaction", p_dialog => p_dialog.OnDeleteStep())),
         };
+
+        /// <summary>
+        /// The resource controller's readers, which an imported video or image is shown on (a copy of one): the video
+        /// reader with its video player and its media player; the image reader, a quad (its renderer and material, its
+        /// collider, which the image step tests against the camera's view) with its frame (the first child's renderer)
+        /// and its media player. A media player's progress bar is a child of the reader.
+        /// </summary>
+        static void MediaReaders(XRTwin.Data.ResourceController p_resources)
+        {
+            GameObject video = Scene.Prefab("VideoReader");
+            Scene.Add<UnityEngine.Video.VideoPlayer>(video);
+            MediaPlayer(video);
+            Scene.Set(p_resources, "m_videoReaderPrefab", video);
+            GameObject image = Scene.Prefab("ImageReader");
+            Mesh quad = new Mesh();
+            Scene.Add<MeshFilter>(image).sharedMesh = quad;
+            Scene.Add<MeshRenderer>(image).sharedMaterial = new Material(Shader.Find("Standard"));
+            Scene.Add<MeshCollider>(image).sharedMesh = quad;
+            Scene.Add<MeshRenderer>(Scene.Child(image, "frame")).sharedMaterial = new Material(Shader.Find("Standard"));
+            MediaPlayer(image);
+            Scene.Set(p_resources, "m_imageReaderPrefab", image);
+        }
+
+        static void MediaPlayer(GameObject p_reader)
+        {
+            Image progress = Scene.Add<Image>(Scene.Child(Scene.Child(p_reader, "progressBar"), "progress"));
+            Scene.Set(Scene.Add<XRTwin.MediaPlayer>(p_reader), "m_progressImage", progress);
+        }
 
         /// <summary>
         /// The kinematic joints dialog: the library dialog of the part types, a toggle per type named by its label; its

@@ -251,6 +251,7 @@ namespace XRTwinPlayer
             XRTwin.Data.ResourceController resources = ((ControllerCache)Scene.Get(app.GetComponent<ApplicationController>(), "m_controllerCache")).resourceController;
             Scene.Set(resources, "m_standardShader", Shader.Find("Standard"));
             Scene.Set(resources, "m_transparentShader", Shader.Find("Transparent"));
+            MediaReaders(resources);
             Placeholders();
             // the physics scene is active when the SceneContext injects it (as in the scene file), so its manager takes
             // its autoConnect (off: the application's XdeServer connects it) before the manager initializes

@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine: UnityEngine.Video. A VideoPlayer holds its clip or URL and its playing state; there is
-// no decoder, so a clip has no frames: Prepare completes on the next frame and a played clip reaches its end on the
-// next frame (loopPointReached), then stops unless it loops. It is a MonoBehaviour here so it can run that coroutine.
+// no decoder, so a clip has no frames: Prepare (or Play or Pause of a player not prepared) completes on the next frame
+// and a played clip reaches its end on the next frame (loopPointReached), then stops unless it loops. It is a
+// MonoBehaviour here so it can run that coroutine.
 namespace UnityEngine.Video
 {
     public class VideoClip : Object
@@ -35,7 +36,7 @@ namespace UnityEngine.Video
 
         public void Prepare() { if (!isPrepared) m_Preparing = true; Run(); }
         public void Play() { isPlaying = true; isPaused = false; if (!isPrepared) m_Preparing = true; Run(); }
-        public void Pause() { isPlaying = false; isPaused = true; }
+        public void Pause() { isPlaying = false; isPaused = true; if (!isPrepared) m_Preparing = true; Run(); }
         public void Stop() { isPlaying = false; isPaused = false; isPrepared = false; frame = -1; }
 
         void Run() { if (m_Run == null) m_Run = StartCoroutine(Advance()); }
