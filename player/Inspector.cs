@@ -1,6 +1,6 @@
 // The inspector's feature editors besides the transform, the point cloud's appearance and the scenario's panel: the
 // physics of a part (its body, the panel of its joint as its part type shows it), the colours of a model, the
-// additional camera, a device of the user; and the windows they open (selectcolor, cameraobserver, settingconrtoller).
+// additional camera, a device of the user; and the windows of the device's (cameraobserver, settingconrtoller).
 // Laid as their prefabs hold them: the parts each editor's code reads, a child named after its field (a property
 // editor's input named as the editor), designer values where the code needs them, blank placeholders for the art.
 using System;
@@ -105,20 +105,6 @@ namespace XRTwinPlayer
             Scene.Set(color, "m_useAlpha", true);
             Scene.Set(editor, "m_prefabColorEditor", color);
             return root;
-        }
-
-        /// <summary>The colour dialog: the picker (its hex field, its alpha row), Apply and Cancel (which gives the colour back).</summary>
-        static GameObject SelectColor()
-        {
-            GameObject content = Content<SelectColorDialog>("selectcolor");
-            SelectColorDialog dialog = content.GetComponent<SelectColorDialog>();
-            ColorPicker picker = Part<ColorPicker>(dialog, "m_colorPicker", content);
-            GameObject hex = Scene.Child(picker.gameObject, "hex");
-            Scene.Add<InputField>(hex);
-            Scene.Add<HexColorField>(hex).hsvpicker = picker;
-            Part(dialog, "m_alpha", picker.gameObject);
-            Scene.Set(dialog, "m_useValidation", true);
-            return content;
         }
 
         /// <summary>

@@ -251,6 +251,7 @@ namespace XRTwinPlayer
             XRTwin.Data.ResourceController resources = ((ControllerCache)Scene.Get(app.GetComponent<ApplicationController>(), "m_controllerCache")).resourceController;
             Scene.Set(resources, "m_standardShader", Shader.Find("Standard"));
             Scene.Set(resources, "m_transparentShader", Shader.Find("Transparent"));
+            MediaReaders(resources);
             Placeholders();
             // the physics scene is active when the SceneContext injects it (as in the scene file), so its manager takes
             // its autoConnect (off: the application's XdeServer connects it) before the manager initializes
@@ -328,8 +329,8 @@ namespace XRTwinPlayer
                 Window("environment", "D", EnvironmentContent()),
                 Window("device", "D", AddDevice()),
                 Window("gradientcolor", "D", GradientContent()),
-                // the windows of the inspector's editors (Inspector.cs): the colour dialog, a device's observer frame and advanced settings
                 Window("selectcolor", "D", SelectColor()),
+                // the windows of the device editor (Inspector.cs): a device's observer frame and advanced settings
                 Window("cameraobserver", "D", ObserverFrame()),
                 Window("settingconrtoller", "D", DeviceSettingsContent()),
                 Window("inspector", "I", Inspector()),
