@@ -317,6 +317,8 @@ namespace XRTwinPlayer
                 Window("webservice-misc", "D", WebserviceMisc()),
                 // the reporting window, under the 3D view in the reporting mode's layout
                 Window("timeline", "T", Reporting()),
+                // the launcher's replay list of the project selected (Report.cs)
+                Window("replay", "D", ReplayContent()),
                 // the dialogs of the menu commands (Dialogs.cs), the environment dialog with the environment library
                 Window("about", "D", About()),
                 Window("player", "D", PlayerContent()),

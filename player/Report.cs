@@ -4,7 +4,9 @@
 // data) that the report is written from; the reporting window ("timeline", laid under the 3D view by the replay layout
 // that the reporting mode applies) with its timeline (XRTimelineController), its play controls and its two buttons, whose
 // persistent calls are "Add activity" (the timeline's CreateActivity, at the current sample) and "Export report"
-// (ReportManager.CreateReport, handed the scene's KeysComponent). The timeline's art (meshes, materials) is blank.
+// (ReportManager.CreateReport, handed the scene's KeysComponent). The timeline's art (meshes, materials) is blank. The
+// launcher's replay list ("replay"): the ReplayDialog with its grid and the ReplayItem prefab, whose watch button runs
+// "loadreplay" for its replay.
 using System.Linq;
 using GARTATRO.RuntimeEditor;
 using UnityEngine;
@@ -74,12 +76,21 @@ namespace XRTwinPlayer
             ReportTemplate template = Scene.Asset<ReportTemplate>();
             ReportCells(template);
 
-            // the popup (its parts laid by Wire), put under the canvas tagged GUI when it shows
+            // the popup (its title and message laid by Wire), put under the canvas tagged GUI when it shows
             Scene.Root("GUI").tag = "GUI";
             LSPopup popup = Scene.Add<LSPopup>(Scene.Prefab("LSPopup"));
             // its progress slider shows only while a report is exported
             popup.m_slider = Scene.Add<Slider>(Scene.Child(popup.gameObject, "slider"));
             popup.m_slider.gameObject.SetActive(false);
+            // its buttons, labelled by the apply and cancel texts: apply runs the popup's event, cancel and close dismiss it
+            popup.m_applyButton = Scene.Add<Button>(Scene.Child(popup.gameObject, "applyButton"));
+            popup.m_applyText = Scene.Add<Text>(Scene.Child(popup.m_applyButton.gameObject, "applyText"));
+            Call(popup.m_applyButton.onClick, popup.InvokeEvent);
+            popup.m_cancelButton = Scene.Add<Button>(Scene.Child(popup.gameObject, "cancelButton"));
+            popup.m_cancelText = Scene.Add<Text>(Scene.Child(popup.m_cancelButton.gameObject, "cancelText"));
+            Call(popup.m_cancelButton.onClick, popup.Destroy);
+            popup.m_close = Scene.Add<Button>(Scene.Child(popup.gameObject, "close"));
+            Call(popup.m_close.onClick, popup.Destroy);
             s_report = Scene.Add<ReportManager>(Scene.Root("Report"));
             Scene.Set(s_report, "m_reportTemplate", template);
             Scene.Set(s_report, "m_lsPopup", popup);
@@ -132,6 +143,28 @@ namespace XRTwinPlayer
             // the buttons' persistent calls, on the timeline shown and on the scene's report and keys
             ReportButton("addActivity", "Add activity", content).onClick.AddListener(() => Object.FindObjectOfType<XRTimelineController>().CreateActivity());
             ReportButton("exportReport", "Export report", content).onClick.AddListener(() => s_report.CreateReport(s_keys));
+            return content;
+        }
+
+        /// <summary>
+        /// The replay list: its grid, a tile per replay of the project (its date, duration and description, its delete and
+        /// watch buttons; the watch button with a warning shows instead for a replay of another scene).
+        /// </summary>
+        static GameObject ReplayContent()
+        {
+            GameObject content = Content<ReplayDialog>("replay");
+            GameObject tile = Scene.Prefab("replayItem");
+            ReplayItem item = Scene.Add<ReplayItem>(tile);
+            Scene.Set(item, "m_backGround", Scene.Add<RectTransform>(tile));
+            Part<TMPro.TextMeshProUGUI>(item, "m_date", tile);
+            Part<TMPro.TextMeshProUGUI>(item, "m_duration", tile);
+            Part<TMPro.TMP_InputField>(item, "m_description", tile);
+            Button delete = TextButton(tile, "delete", "Delete");
+            Call(delete.onClick, item.DeleteReplay);
+            Scene.Set(item, "m_delete", delete);
+            Scene.Set(item, "m_watchButton", Labelled<GARTATRO.XRSuite.UI.XRButton>(tile, "watchButton", "Watch"));
+            Scene.Set(item, "m_warningWatchButton", Labelled<GARTATRO.XRSuite.UI.XRButton>(tile, "warningWatchButton", "Watch"));
+            Scene.Set(Scene.Add<ReplayGridController>(Scene.Child(content, "grid")), "m_itemPrefab", tile);
             return content;
         }
 

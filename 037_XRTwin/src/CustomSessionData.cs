@@ -65,15 +65,16 @@ namespace XRTwin
                 m_sceneLoader.StopCurrentOperation();
             };
             m_sceneLoader.LoadingEnded += m_loadingEndedHandler;
-            // Replay setup runs only in REPORTING mode. The environment is switched, the scene is
-            // reloaded, report and image paths are derived from the record path, and only then is
-            // the timeline initialised.
+            // Report and image paths are derived from the record path as any replay loads (the
+            // application loads it from the launcher, before it enters the REPORTING mode). The
+            // rest of the replay setup runs only in REPORTING mode: the environment is switched,
+            // the scene is reloaded, and only then is the timeline initialised.
             m_replayLoadedHandler = delegate {
+                GetDirectories();
                 if(ApplicationManager.CurrentMode == ApplicationManager.ApplicationMode.REPORTING)
                 {
                     m_environmentManager.SwitchEnvironmentType(0);
                     LoadScene();
-                    GetDirectories();
                     InitTimeLine();
                     // The SIMULATION check is always true here, because this branch only runs in
                     // REPORTING mode. An empty m_scenePath means no scene was recorded, so nothing

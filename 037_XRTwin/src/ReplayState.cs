@@ -36,6 +36,7 @@ namespace XRTwin
             m_replayController.ApplyReplayLayout();
             m_playerController.PreparePlayerForReporting();
             m_sceneCameraManager.OnReportingEnter();
+            ApplicationManager.CurrentMode = ApplicationManager.ApplicationMode.REPORTING;
 
             base.OnEnterAsync();
         }
@@ -45,6 +46,7 @@ namespace XRTwin
             WebserviceManager.DeleteAllWsDuplicates();
             m_replayController.StopReplay();
             m_sceneCameraManager.OnStateExit();
+            ApplicationManager.CurrentMode = ApplicationManager.ApplicationMode.PREPARATION;
 
             base.OnExitAsync();
         }

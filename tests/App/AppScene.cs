@@ -78,8 +78,9 @@ namespace Tests.App
                 foreach (var asset in Object.FindObjectsOfType<ScriptableObject>(true).Except(before))
                     Object.DestroyImmediate(asset);
                 PlayerLoop.AddResource(ClientSettings.fname, null);
-                // the program's end: its licence services go with it
+                // the program's end: its licence services go with it, and the Studio's mode it was left in
                 LicenseManager.LicenseServiceManager.Instance.Services.Clear();
+                RalmeTor.Studio.ApplicationManager.CurrentMode = RalmeTor.Studio.ApplicationManager.ApplicationMode.PREPARATION;
             }
             finally
             {

@@ -7,194 +7,136 @@ using GARTATRO.RuntimeEditor;
 using NPOI.XSSF.UserModel;
 using RalmeTor.Studio;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 using XRTwin.AppLogic.Scene;
 using XRTwin;
 using XRTwin.AppLogic;
-using ReportManager = XRTwin.ReportManager;
 using Object = UnityEngine.Object;
 
 namespace Tests.App
 {
     /// <summary>
-    /// The simulation and reporting jobs: record and replay of a simulation, and the risk report written from the
-    /// replay's activities into the Excel template beside the program.
+    /// The simulation's record and its replay, through the application's own commands in the main scene: the record of a
+    /// simulation (startrecording/stoprecording, behind the licence's SAVE_RECORD), the launcher's replay list
+    /// (displayreplay) whose watch button opens the replay in reporting, the reporting window's buttons and the risk
+    /// report written from the replay's activities into the Excel template beside the program.
     /// </summary>
-    public class SimulationTests : IDisposable
+    public class RecordTests : AppScene
     {
-        readonly string dir = Path.Combine(Path.GetTempPath(), "sim-tests-" + Guid.NewGuid().ToString("N"));
+        XRApplicationMode Mode => Application.ApplicationModeMachine.CurrentState.Mode;
 
-        public SimulationTests() { Directory.CreateDirectory(dir); }
-
-        public void Dispose()
+        /// <summary>
+        /// A project opened from the launcher (in simulation) with the licence's state set by the test itself, recorded
+        /// while p_recording runs, left for the launcher; then its replay listed by the replay list and opened by its
+        /// watch button, in reporting.
+        /// </summary>
+        SceneRecorder RecordAndWatch(Action p_recording)
         {
-            foreach (var go in Object.FindObjectsOfType<GameObject>(true).Where(g => g.transform.parent == null))
-                Object.DestroyImmediate(go);
-            Directory.Delete(dir, true);
-        }
+            Serve();
+            var server = Object.FindObjectOfType<global::Interact.Server.XdeServer>();
+            Assert.True(Frames(() => server.IsClientConnected));
+            LicenseManager.LicenseValidator validator = Application.License;
+            typeof(LicenseManager.LicenseValidator).GetProperty("Status").SetValue(validator, new LicenseManager.LicenseStatus { state = LicenseManager.LicenseState.VALID, reason = LicenseManager.LicenseReason.NONE });
+            typeof(LicenseManager.LicenseValidator).GetMethod("OnStateChanged", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(validator, new object[] { validator.Status });
+            var project = Resources.FindObjectsOfTypeAll<XRTwinProjectManager>().Single();
+            typeof(DesktopProjectManager).GetField("m_rootDirectory", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(project, dir);
+            PlayerLoop.Step();
+            project.CreateProject("Cell");
+            Assert.True(Frames(() => Object.FindObjectOfType<GARTATRO.XRSuite.Launcher.LauncherGridController>().Model.Data.Count() == 1 && !Object.FindObjectsOfType<Dialog>().Any()));
+            Command("select Cell");
+            Command("openproject");
+            Assert.True(Frames(() => Mode == XRApplicationMode.SIMULATION));
 
-        /// <summary>Runs frames, a few milliseconds apart, until the condition holds (at most about 20 s).</summary>
-        static bool Frames(Func<bool> condition, int frames = 2000)
-        {
-            for (int i = 0; i < frames && !condition(); i++)
-            {
-                PlayerLoop.Step();
-                System.Threading.Thread.Sleep(10);
-            }
-            return condition();
-        }
+            var recorder = Object.FindObjectOfType<SceneRecorder>();
+            // the licence grants no SAVE_RECORD: no record; the feature a licence would grant, set by the test itself
+            Command("startrecording");
+            Assert.False(recorder.IsRecording);
+            var features = (HashSet<FeatureRegistry.Feature>)typeof(FeatureRegistry).GetField("m_availableFeatures", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Application.FeatureRegistry);
+            features.Add(FeatureRegistry.Feature.SAVE_RECORD);
+            p_recording();
+            Command("startrecording");
+            Assert.True(recorder.IsRecording);
+            Command("stoprecording");
+            Assert.False(recorder.IsRecording);
+            // the keys as a new start of the program holds them: none (a replay brings its own)
+            KeysComponent.ClearAll();
+            Command("stopsimulation");
+            Assert.True(Frames(() => Mode == XRApplicationMode.DESIGN));
+            Command("gotolauncher");
+            Command("press Leave project");
+            Assert.True(Frames(() => Mode == XRApplicationMode.LAUNCHER));
 
-        static T Child<T>(GameObject parent, string name) where T : Component
-        {
-            var go = new GameObject(name);
-            go.transform.SetParent(parent.transform, false);
-            return go.AddComponent<T>();
-        }
-
-        /// <summary>The popup prefab the report shows its progress and result in, under the GUI canvas.</summary>
-        static LSPopup Popup()
-        {
-            new GameObject("GUI") { tag = "GUI" };
-            var holder = new GameObject("prefabs");
-            holder.SetActive(false);
-            LSPopup popup = Child<LSPopup>(holder, "LSPopup");
-            popup.m_popupTitle = Child<Text>(popup.gameObject, "Title");
-            popup.m_popupMessage = Child<Text>(popup.gameObject, "Message");
-            popup.m_applyButton = Child<Button>(popup.gameObject, "Apply");
-            popup.m_cancelButton = Child<Button>(popup.gameObject, "Cancel");
-            popup.m_close = Child<Button>(popup.gameObject, "Close");
-            popup.m_applyText = Child<Text>(popup.gameObject, "ApplyText");
-            popup.m_cancelText = Child<Text>(popup.gameObject, "CancelText");
-            popup.m_slider = Child<Slider>(popup.gameObject, "Slider");
-            popup.m_popupEvent = new UnityEngine.Events.UnityEvent();
-            return popup;
-        }
-
-        static void Set(object target, string field, object value)
-        {
-            target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).SetValue(target, value);
+            // the replay list of the project selected: a tile per replay of the project's replays folder
+            Command("select Cell");
+            Command("displayreplay");
+            Assert.Equal("Replay", Object.FindObjectOfType<Dialog>().HeaderText);
+            Assert.Equal(recorder.recordPath, Directory.GetFiles(project.CurrentProject.ReplaysPath, "*." + project.ReplayExtension).Single());
+            Assert.Single(Object.FindObjectsOfType<ReplayItem>());
+            Command("press Watch");
+            Assert.True(Frames(() => Mode == XRApplicationMode.REPORTING));
+            Assert.Empty(Object.FindObjectsOfType<ReplayItem>());
+            return recorder;
         }
 
         [Fact]
-        public void ReportWritesTheSessionTheHazardSheetsAndThePriorityList()
+        public void A_recording_made_in_simulation_is_listed_and_its_watch_button_opens_it_in_reporting()
         {
-            // the template's cells, as the scene's ReportTemplate asset points at them
-            var template = ScriptableObject.CreateInstance<ReportTemplate>();
-            XRTwinPlayer.Program.ReportCells(template);
+            SceneRecorder recorder = RecordAndWatch(() => { });
+            Assert.InRange(recorder.FrameCount, 20, 80);
 
-            LSPopup popup = Popup();
-            SceneRecorder recorder = new GameObject("Recorder").AddComponent<SceneRecorder>();
-            var session = new GameObject("Session");
-            CustomSessionData data = session.AddComponent<CustomSessionData>();
-            data.enabled = false;
-            // the scene's parts that the session data holds (it leaves them when it is destroyed)
-            data.m_sceneRecorder = recorder;
-            Set(data, "m_sceneLoader", recorder.gameObject.AddComponent<SceneLoader>());
-            Set(data, "m_objectManager", session.AddComponent<ObjectManager>());
-            KeysComponent keys = session.AddComponent<KeysComponent>();
-            ReportManager report = new GameObject("Report").AddComponent<ReportManager>();
-            Set(report, "m_reportTemplate", template);
-            Set(report, "m_lsPopup", popup);
-            PlayerLoop.Step();
+            // the reporting window's buttons, from the start's lines: the replay's samples, an activity at the current sample
+            for (int i = 0; i < 5; i++) Command("press nextFrameButton");
+            Assert.Equal(5, recorder.CurrentFrame);
+            Command("press Add activity");
+            Assert.Equal(2, Object.FindObjectOfType<XRTimelineController>().GetReplayMetas().recordActivityNotes.m_Activities.Count);
+            // the report's keys hold no activity (the timeline's activities are the replay's): the report's own answer
+            Command("press Export report");
+            Assert.Equal("Can not export file, it requires at least one activity.", Object.FindObjectsOfType<LSPopup>().Single().m_popupMessage.text);
+        }
 
-            data.m_sessionName = "Line 3";
-            data.m_author = "QA";
-            data.m_imagesPath = dir;
-            data.m_reportPath = Path.Combine(dir, "Line 3.xlsx");
-            data.m_recordName = "Line 3.xrreplay";
-            foreach (var (title, frame, hrn) in new[] { ("Lifting", 10u, 8f), ("Cutting", 20u, 120f) })
+        /// <summary>
+        /// The risk report of a recording whose keys hold risk activities in a task (nothing in the program adds one: the
+        /// test adds them while it records, then forgets them, as a new start of the program would): the replay's load
+        /// brings them back, the report copies the template's sheets (an activity without picture takes the hazard
+        /// table's placeholder) and the program goes on.
+        /// </summary>
+        [Fact]
+        public void The_risk_report_of_a_recording_with_activities_writes_the_session_the_hazard_sheets_and_the_priority_list()
+        {
+            KeysComponent keys = Object.FindObjectOfType<KeysComponent>();
+            SceneRecorder recorder = RecordAndWatch(() =>
             {
-                var activity = new XrTwinActivity { m_title = title, m_frameId = frame, m_hrnPreMeasures = hrn, m_preMeasuresDescription = title + " before", m_riskPreMeasures = keys.RateRisk(hrn) };
-                keys.AddActivity(activity);
-                keys.SaveImage(new Texture2D(4, 4), activity.m_guid);
-            }
+                foreach (var (title, frame, hrn) in new[] { ("Lifting", 10u, 8f), ("Cutting", 20u, 120f) })
+                    keys.AddActivity(new XrTwinActivity { m_title = title, m_frameId = frame, m_hrnPreMeasures = hrn, m_preMeasuresDescription = title + " before", m_riskPreMeasures = keys.RateRisk(hrn) });
+                keys.AddTask(new XrTwinTask { m_frameId = 0, m_endFrameId = 100 });
+                keys.m_customSessionData.m_recordName = "Line 3.xrreplay";
+                keys.m_customSessionData.m_author = "QA";
+            });
+            Assert.Equal(new[] { "Cutting", "Lifting" }, keys.Activities.Select(p_activity => p_activity.m_title).OrderBy(p_title => p_title));
 
-            keys.AddTask(new XrTwinTask { m_frameId = 0, m_endFrameId = 100 });
-
-            report.CreateReport(keys);
+            Command("press Export report");
             Assert.True(Frames(() => Object.FindObjectsOfType<LSPopup>().Any(p => p.m_popupMessage.text.Contains("successfully exported"))));
-
-            using (var stream = File.OpenRead(data.m_reportPath))
+            // beside the record, named after the session's record
+            using (var stream = File.OpenRead(Path.Combine(Path.GetDirectoryName(recorder.recordPath), "Line 3.xlsx")))
             {
                 var book = new XSSFWorkbook(stream);
                 Assert.Equal(new[] { "Session", "Risk 1.1", "Risk 1.2", "Priority list" }, Enumerable.Range(0, book.NumberOfSheets).Select(i => book.GetSheetName(i)));
-                Assert.Equal("Line 3", book.GetSheetAt(0).GetRow(0).GetCell(1).StringCellValue);
                 Assert.Equal("QA", book.GetSheetAt(0).GetRow(2).GetCell(1).StringCellValue);
                 Assert.Equal("Cutting", book.GetSheetAt(2).GetRow(1).GetCell(1).StringCellValue);
                 Assert.Equal(120, book.GetSheetAt(2).GetRow(12).GetCell(1).NumericCellValue);
-                Assert.Single(((XSSFDrawing)book.GetSheetAt(2).CreateDrawingPatriarch()).GetShapes());
+                // the template's placeholder, and the activity's picture (none taken: the placeholder's)
+                Assert.Equal(2, ((XSSFDrawing)book.GetSheetAt(2).CreateDrawingPatriarch()).GetShapes().Count);
                 // highest hazard rating first
                 var priority = book.GetSheetAt(3);
                 Assert.Equal("Cutting before", priority.GetRow(3).GetCell(2).StringCellValue);
                 Assert.Equal("VERY HIGH RISK", priority.GetRow(3).GetCell(4).StringCellValue);
                 Assert.Equal("Lifting before", priority.GetRow(4).GetCell(2).StringCellValue);
             }
-        }
-    }
-
-    /// <summary>
-    /// The simulation's record and its replay, through the application's own commands in the main scene: the top bar's
-    /// startrecording/stoprecording (behind the licence's SAVE_RECORD), the replay list's loadreplay and the reporting window's buttons.
-    /// </summary>
-    public class RecordTests : AppScene
-    {
-        /// <summary>A command run by the button that stands for it, then frames for its work.</summary>
-        void Run(string p_command)
-        {
-            Application.OnExecuteCommand(p_command);
-            PlayerLoop.Run(30);
-        }
-
-        [Fact]
-        public void RecordIsLicensedAndItsReplayLoadsIntoTheReportingWindow()
-        {
-            Serve();
-            var server = Object.FindObjectOfType<global::Interact.Server.XdeServer>();
-            Assert.True(Frames(() => server.IsClientConnected));
-            var project = Resources.FindObjectsOfTypeAll<XRTwinProjectManager>().Single();
-            typeof(DesktopProjectManager).GetField("m_rootDirectory", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(project, dir);
-            project.CreateProject("Cell");
-            Assert.True(Frames(() => project.CurrentProject != null && File.Exists(project.CurrentProject.DataPath)));
-            // the project saved and listed, it is the one opened
-            string guid = project.CurrentProject.Guid;
-            PlayerLoop.Run(30);
-            project.CurrentProjectID = guid;
-            var recorder = Object.FindObjectOfType<SceneRecorder>();
-            new GameObject("Part").transform.SetParent(recorder.sceneObjects.transform, false);
-
-            // the licence refuses: no record (the top bar's toggle runs the command, the launcher shows no menu to type it in)
-            Run("startrecording");
-            Assert.False(recorder.IsRecording);
-
-            // the state the licence would open, set by the test itself
-            var features = (HashSet<FeatureRegistry.Feature>)typeof(FeatureRegistry).GetField("m_availableFeatures", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Application.FeatureRegistry);
-            features.Add(FeatureRegistry.Feature.SAVE_RECORD);
-            Run("startrecording");
-            Assert.True(recorder.IsRecording);
-            Run("startrecording");
-            Run("stoprecording");
-            Assert.False(recorder.IsRecording);
-            string record = Directory.GetFiles(project.CurrentProject.ReplaysPath, "*." + project.ReplayExtension).Single();
-            Assert.Equal(record, recorder.recordPath);
-
-            int loaded = 0;
-            recorder.ReplayLoaded += () => loaded++;
-            project.SelectedReplay = record;
-            // the replay list's item runs it
-            Run("loadreplay");
-            Assert.Equal(1, loaded);
-            Assert.InRange(recorder.FrameCount, 30, 70);
-            // the replay loaded from the launcher opens its project in reporting
-            Assert.True(Frames(() => Application.ApplicationModeMachine.CurrentState.Mode == XRApplicationMode.REPORTING));
-
-            // the reporting window's buttons, from the start's lines: an activity at the current sample, the report exported
-            for (int i = 0; i < 5; i++) Command("press nextFrameButton");
-            Command("press Add activity");
-            Assert.Equal(2, Object.FindObjectOfType<XRTimelineController>().GetReplayMetas().recordActivityNotes.m_Activities.Count);
-            // the report's keys hold no activity (the timeline's activities are the replay's): the report's own answer
-            Command("press Export report");
-            Assert.Equal("Can not export file, it requires at least one activity.", Object.FindObjectsOfType<LSPopup>().Single().m_popupMessage.text);
+            // the program goes on: the popup's Continue, then the replay's samples
+            Command("press Continue");
+            Assert.Empty(Object.FindObjectsOfType<LSPopup>());
+            Command("press nextFrameButton");
+            Assert.Equal(1, recorder.CurrentFrame);
         }
     }
 }
