@@ -60,7 +60,9 @@ namespace XRTwinPlayer
                 if (idleFrames <= 0 && lines.TryTake(out string line))
                 {
                     s_inCommand = true;
-                    Command(line.Trim());
+                    // a line whose command throws is logged, as the engine logs a script's exception, and the frames go on
+                    try { Command(line.Trim()); }
+                    catch (Exception e) { Debug.LogException(e); }
                     s_inCommand = false;
                     idleFrames = 30;
                 }
@@ -389,7 +391,18 @@ namespace XRTwinPlayer
             LauncherController controller = Scene.Add<LauncherController>(launcher);
 
             GameObject projects = Scene.Prefab("projects");
-            Scene.Add<XRLauncherController>(projects);
+            XRLauncherController page = Scene.Add<XRLauncherController>(projects);
+            // the selected project's panel: its open and create-session buttons in their holder, each a themed button with its own control and its command
+            XRTwinLauncherItemInfo info = Scene.Add<XRTwinLauncherItemInfo>(Scene.Child(projects, "info"));
+            GameObject panelButtons = Scene.Child(info.gameObject, "buttons");
+            foreach ((string field, string label, string command) in new[] { ("m_openProjectButton", "Open project", "openproject"), ("m_createSessionButton", "Create session", "createsession") })
+            {
+                XRButton panelButton = Labelled<XRButton>(panelButtons, field.Substring(2), label);
+                Scene.Set(panelButton, "m_control", Scene.Add<UIControl>(panelButton.gameObject));
+                UnityEditor.Events.UnityEventTools.AddStringPersistentListener(panelButton.onClick, s_application.OnExecuteCommand, command);
+                Scene.Set(info, field, panelButton);
+            }
+            Scene.Set(page, "m_launcherItemInfo", info);
             // the projects' grid: a tile per project (its name, a toggle of the grid's group)
             GameObject tile = Scene.Prefab("launcherItem");
             Scene.Add<LauncherItem>(tile);

@@ -51,7 +51,8 @@ namespace GARTATRO.RuntimeEditor
 
         /// <summary>
         /// The content is placed in the dialog; the dialog is validated when the last of its contents
-        /// is.
+        /// is. A content with its own confirm, cancel or close button closes the dialog with its
+        /// result: confirm as OK, cancel and close as Cancel.
         /// </summary>
         public Transform Content
         {
@@ -68,6 +69,9 @@ namespace GARTATRO.RuntimeEditor
                 {
                     content.SetDialog(this);
                     content.ContentValidated += OnContentValidated;
+                    (content as IDialogConfirmable)?.AttachConfirmationAction(() => Close(true));
+                    (content as IDialogCancelable)?.AttachCancelAction(() => Close(false));
+                    (content as IDialogCloseable)?.AttachCloseAction(() => Close(false));
                 }
             }
         }

@@ -190,11 +190,12 @@ namespace UnityEngine
             return copy;
         }
 
-        // Scripts get a fresh instance with their serialized fields copied (as Unity does); engine objects copy every field.
+        // Scripts get a fresh instance with their serialized fields copied (as Unity does), those of the engine class they
+        // derive from too (a button's click); engine objects copy every field.
         static void CopyFields(Object src, Object dst, Dictionary<Object, Object> map)
         {
             if (src.GetType().Assembly == typeof(Object).Assembly) { CopyAllFields(src, dst, map); return; }
-            for (Type t = src.GetType(); t != null && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
+            for (Type t = src.GetType(); t != null && t != typeof(Object); t = t.BaseType)
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     if (IsSerialized(f)) f.SetValue(dst, CloneValue(f.GetValue(src), map, 0));
         }

@@ -12,7 +12,7 @@ namespace UnityEngine.Events
 
     /// <summary>
     /// A listener the scene holds: its target, its method and the argument the method is given: none, the int of the
-    /// int mode, or the event's own (the dynamic mode).
+    /// int mode, the string of the string mode, or the event's own (the dynamic mode).
     /// </summary>
     [Serializable]
     internal class PersistentCall
@@ -21,6 +21,8 @@ namespace UnityEngine.Events
         public string m_MethodName;
         public bool m_IntMode;
         public int m_IntArgument;
+        public bool m_StringMode;
+        public string m_StringArgument;
         public bool m_Dynamic;
     }
 
@@ -43,7 +45,8 @@ namespace UnityEngine.Events
             foreach (PersistentCall call in m_PersistentCalls.ToArray())
             {
                 if (call.m_Target == null) continue;
-                object[] arguments = call.m_Dynamic ? p_arguments : call.m_IntMode ? new object[] { call.m_IntArgument } : new object[0];
+                object[] arguments = call.m_Dynamic ? p_arguments : call.m_IntMode ? new object[] { call.m_IntArgument }
+                    : call.m_StringMode ? new object[] { call.m_StringArgument } : new object[0];
                 MethodInfo method = call.m_Target.GetType().GetMethod(call.m_MethodName, BindingFlags.Instance | BindingFlags.Public, null,
                     Array.ConvertAll(arguments, p_argument => p_argument.GetType()), null);
                 method.Invoke(call.m_Target, arguments);
@@ -90,6 +93,11 @@ namespace UnityEditor.Events
         public static void AddIntPersistentListener(UnityEventBase unityEvent, UnityAction<int> call, int argument)
         {
             unityEvent.m_PersistentCalls.Add(new PersistentCall { m_Target = (UnityEngine.Object)call.Target, m_MethodName = call.Method.Name, m_IntMode = true, m_IntArgument = argument });
+        }
+
+        public static void AddStringPersistentListener(UnityEventBase unityEvent, UnityAction<string> call, string argument)
+        {
+            unityEvent.m_PersistentCalls.Add(new PersistentCall { m_Target = (UnityEngine.Object)call.Target, m_MethodName = call.Method.Name, m_StringMode = true, m_StringArgument = argument });
         }
     }
 }
