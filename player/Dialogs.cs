@@ -1,5 +1,5 @@
 // The windows the menu commands open that the scene's window library holds besides the project jobs' ones (about,
-// player, tracker, environment, device, gradientcolor, the inspector), with the libraries their dialogs read, and the controllers
+// player, tracker, environment, device, gradientcolor, selectcolor, the inspector), with the libraries their dialogs read, and the controllers
 // behind them (the devices of the user, Studio's object and tracker managers): laid as the prefabs and the scene file
 // hold them, the parts each dialog reads, the buttons with the calls the prefab gives them (its persistent listeners),
 // designer values where the code needs them and blank placeholders for the art.
@@ -175,7 +175,8 @@ namespace XRTwinPlayer
 
         /// <summary>
         /// The gradient picker: the gradient's image, its colour keys and alpha keys (a slider each, made from the key's
-        /// template: its handle, the handle's frame and its swatch), the selected key's position, its colour or its alpha.
+        /// template: its handle, the handle's frame and its swatch), the selected key's position, its colour (and its eye
+        /// dropper) or its alpha.
         /// </summary>
         static GameObject GradientContent()
         {
@@ -186,13 +187,29 @@ namespace XRTwinPlayer
             Scene.Set(picker, "m_alphaKey", KeyTemplate(content, "alphaKey"));
             Part(picker, "m_addAlphaKey", content);
             UnityEventTools.AddPersistentListener<string>(Part<TMPro.TMP_InputField>(picker, "m_positionComponent", content).onEndEdit, picker.SetTime);
-            Part<ColorEditor>(picker, "m_colorEditor", Part(picker, "m_colorComponent", content));
+            // the selected key's colour editor, with the eye dropper it picks with on its own object
+            ColorEditor colorEditor = Part<ColorEditor>(picker, "m_colorEditor", Part(picker, "m_colorComponent", content));
+            Scene.Add<XRTwin.UI.XRTwinEyeDropper>(colorEditor.gameObject);
             GameObject alpha = Part(picker, "m_alphaComponent", content);
             alpha.SetActive(false);
             UnityEventTools.AddPersistentListener<float>(Part<Slider>(picker, "m_slider", alpha).onValueChanged, picker.SetAlpha);
             UnityEventTools.AddPersistentListener<string>(Part<TMPro.TMP_InputField>(picker, "m_alphaValue", alpha).onEndEdit, picker.SetAlpha);
             Scene.Set(picker, "m_selectedKeyColor", Color.white);
             Scene.Set(picker, "m_unselectedKeyColor", Color.gray);
+            return content;
+        }
+
+        /// <summary>The colour picker: its picker (its hex field), its alpha's part, Apply and Cancel (which gives the colour back).</summary>
+        static GameObject SelectColor()
+        {
+            GameObject content = Content<SelectColorDialog>("selectcolor");
+            SelectColorDialog dialog = content.GetComponent<SelectColorDialog>();
+            ColorPicker picker = Part<ColorPicker>(dialog, "m_colorPicker", content);
+            GameObject hex = Scene.Child(picker.gameObject, "hex");
+            Scene.Add<InputField>(hex);
+            Scene.Add<HexColorField>(hex).hsvpicker = picker;
+            Part(dialog, "m_alpha", content);
+            Scene.Set(dialog, "m_useValidation", true);
             return content;
         }
 
@@ -209,8 +226,9 @@ namespace XRTwinPlayer
 
         /// <summary>
         /// The inspector: the selection's header (its visibility, its name, its icon) and its features' editors as the
-        /// feature editor map lists them (the transform of the entities, the appearance of a point cloud, the scenario's
-        /// panel), in a scroll view.
+        /// feature editor map lists them (the transform of the entities, the appearance of a point cloud, the physics of a
+        /// part, the colours of a model, the additional camera, a device of the user, the scenario's panel, the webservice's
+        /// components, the part source, a scenario's target), in a scroll view.
         /// </summary>
         static GameObject Inspector()
         {
@@ -229,15 +247,38 @@ namespace XRTwinPlayer
             Scene.Set(map, "m_map", new List<FeatureEditorMap.FeatureEditor>
             {
                 new FeatureEditorMap.FeatureEditor { m_feature = Feature.TRANSFORM, m_entityType = EntityType.ALL, m_allowMultiple = true, m_editor = TransformEditorPrefab(), m_requiredFeatures = new FeatureRegistry.Feature[0] },
-                new FeatureEditorMap.FeatureEditor { m_feature = Feature.APPEARANCE, m_entityType = EntityType.POINTCLOUD, m_allowMultiple = true, m_editor = PointCloudAppearancePrefab(), m_requiredFeatures = new FeatureRegistry.Feature[0] },
+                new FeatureEditorMap.FeatureEditor { m_feature = Feature.APPEARANCE, m_entityType = EntityType.POINTCLOUD, m_editor = PointCloudAppearancePrefab(), m_requiredFeatures = new FeatureRegistry.Feature[0] },
+                // one entity each, as their code takes every entity it is given as its own kind (Inspector.cs): the physics of a part
+                // (behind the licence's editing of bodies), the colours of a model, the additional camera, a device of the user (the
+                // inspector checks the licence's editing of its type)
+                new FeatureEditorMap.FeatureEditor { m_feature = Feature.PHYSICS, m_entityType = EntityType.RIGIDBODY, m_editor = PhysicsEditorPrefab(), m_requiredFeatures = new[] { FeatureRegistry.Feature.EDIT_RIGIDBODY } },
+                new FeatureEditorMap.FeatureEditor { m_feature = Feature.APPEARANCE, m_entityType = EntityType.MODEL | EntityType.RIGIDBODY | EntityType.DRAWING, m_editor = ColorEditorPrefab(), m_requiredFeatures = new FeatureRegistry.Feature[0] },
+                new FeatureEditorMap.FeatureEditor { m_feature = Feature.CAMERA, m_entityType = EntityType.VIRTUAL_CAMERA, m_editor = CameraEditorPrefab(), m_requiredFeatures = new FeatureRegistry.Feature[0] },
+                new FeatureEditorMap.FeatureEditor { m_feature = Feature.DEVICE, m_entityType = EntityType.PLAYER, m_editor = DeviceEditorPrefab(), m_requiredFeatures = new FeatureRegistry.Feature[0] },
                 // the scenario's panel (Physics.cs)
                 new FeatureEditorMap.FeatureEditor { m_feature = Feature.SCENARIO, m_entityType = EntityType.SCENARIO, m_editor = ScenarioPanel() },
+                // the webservice's components and the part source, which the licence's IOT feature opens, and a scenario's
+                // target (Editors.cs); several entities at once where the editor reads an entity without the component as
+                // blank (those of a component with a behaviour read it from each entity, the target's casts each to a target)
+                new FeatureEditorMap.FeatureEditor { m_feature = Feature.WS_CONTROLLER, m_entityType = EntityType.RIGIDBODY, m_editor = WSControllerPrefab(), m_requiredFeatures = Iot },
+                new FeatureEditorMap.FeatureEditor { m_feature = Feature.WS_GRIPPER, m_entityType = EntityType.RIGIDBODY, m_editor = WSGripperPrefab(), m_requiredFeatures = Iot },
+                new FeatureEditorMap.FeatureEditor { m_feature = Feature.WS_CONVEYOR, m_entityType = EntityType.RIGIDBODY, m_allowMultiple = true, m_editor = WSConveyorPrefab(), m_requiredFeatures = Iot },
+                new FeatureEditorMap.FeatureEditor { m_feature = Feature.WS_SETPOSITION, m_entityType = EntityType.RIGIDBODY, m_allowMultiple = true, m_editor = WSSetPositionPrefab(), m_requiredFeatures = Iot },
+                new FeatureEditorMap.FeatureEditor { m_feature = Feature.WS_ASSEMBLY, m_entityType = EntityType.RIGIDBODY, m_allowMultiple = true, m_editor = WSAssemblyPrefab(), m_requiredFeatures = Iot },
+                new FeatureEditorMap.FeatureEditor { m_feature = Feature.WS_SETCOLOR, m_entityType = EntityType.MODEL | EntityType.RIGIDBODY, m_editor = WSSetColorPrefab(), m_requiredFeatures = Iot },
+                new FeatureEditorMap.FeatureEditor { m_feature = Feature.WS_SENSOR, m_entityType = EntityType.NODE | EntityType.RIGIDBODY, m_editor = WSSensorPrefab(), m_requiredFeatures = Iot },
+                new FeatureEditorMap.FeatureEditor { m_feature = Feature.WS_TRIGGER, m_entityType = EntityType.RIGIDBODY, m_editor = WSTriggerPrefab(), m_requiredFeatures = Iot },
+                new FeatureEditorMap.FeatureEditor { m_feature = Feature.WS_COLLIDER, m_entityType = EntityType.RIGIDBODY, m_allowMultiple = true, m_editor = WSColliderPrefab(), m_requiredFeatures = Iot },
+                new FeatureEditorMap.FeatureEditor { m_feature = Feature.PART_SOURCE, m_entityType = EntityType.RIGIDBODY, m_allowMultiple = true, m_editor = PartSourcePrefab(), m_requiredFeatures = Iot },
+                new FeatureEditorMap.FeatureEditor { m_feature = Feature.TARGET, m_entityType = EntityType.KEYPOINT, m_editor = TargetPrefab(), m_requiredFeatures = new FeatureRegistry.Feature[0] },
             });
             // the rules that tell the features a selection may be given, as the asset's factory makes them
             Scene.Set(map, "m_featuresRules", new FeatureRuleFactory().CreateRules());
             Scene.Set(view, "m_featureEditorMap", map);
             return window;
         }
+
+        static readonly FeatureRegistry.Feature[] Iot = { FeatureRegistry.Feature.IOT };
 
         static T Editor<T>(string p_name) where T : Component
         {

@@ -61,7 +61,9 @@ namespace XRTwinPlayer
                 if (idleFrames <= 0 && lines.TryTake(out string line))
                 {
                     s_inCommand = true;
-                    Command(line.Trim());
+                    // a line whose command throws is logged, as the engine logs a script's exception, and the frames go on
+                    try { Command(line.Trim()); }
+                    catch (Exception e) { Debug.LogException(e); }
                     s_inCommand = false;
                     idleFrames = 30;
                 }
@@ -256,6 +258,7 @@ namespace XRTwinPlayer
             XRTwin.Data.ResourceController resources = ((ControllerCache)Scene.Get(app.GetComponent<ApplicationController>(), "m_controllerCache")).resourceController;
             Scene.Set(resources, "m_standardShader", Shader.Find("Standard"));
             Scene.Set(resources, "m_transparentShader", Shader.Find("Transparent"));
+            MediaReaders(resources);
             Placeholders();
             // the physics scene is active when the SceneContext injects it (as in the scene file), so its manager takes
             // its autoConnect (off: the application's XdeServer connects it) before the manager initializes
@@ -264,6 +267,10 @@ namespace XRTwinPlayer
             // main window's mode controller, whose launcher entry clears the scene view that its Start makes
             GameObject sceneObjects = ((ControllerCache)Scene.Get(app.GetComponent<ApplicationController>(), "m_controllerCache")).sceneController.gameObject;
             Scene.Enable(new[] { world, context, events, licence, physics, window }, app, sceneObjects, windowController);
+            // the triplanar materials that a model is given when its colour is changed (the transparent one for a colour with
+            // alpha), handed to the data model's models once it is made: blank placeholders
+            s_application.DataModel.Managers.Models.StandardTriplanar = new Material(Shader.Find("Standard")) { name = "StandardTriplanar" };
+            s_application.DataModel.Managers.Models.TransparentTriplanar = new Material(Shader.Find("Transparent")) { name = "TransparentTriplanar" };
         }
 
         /// <summary>The art of the Resources folders that the tree lacks: blank placeholders, with the parts the code reads.</summary>
@@ -324,6 +331,8 @@ namespace XRTwinPlayer
                 Window("webservice-misc", "D", WebserviceMisc()),
                 // the reporting window, under the 3D view in the reporting mode's layout
                 Window("timeline", "T", Reporting()),
+                // the launcher's replay list of the project selected (Report.cs)
+                Window("replay", "D", ReplayContent()),
                 // the dialogs of the menu commands (Dialogs.cs), the environment dialog with the environment library
                 Window("about", "D", About()),
                 Window("player", "D", PlayerContent()),
@@ -331,6 +340,10 @@ namespace XRTwinPlayer
                 Window("environment", "D", EnvironmentContent()),
                 Window("device", "D", AddDevice()),
                 Window("gradientcolor", "D", GradientContent()),
+                Window("selectcolor", "D", SelectColor()),
+                // the windows of the device editor (Inspector.cs): a device's observer frame and advanced settings
+                Window("cameraobserver", "D", ObserverFrame()),
+                Window("settingconrtoller", "D", DeviceSettingsContent()),
                 Window("inspector", "I", Inspector()),
             });
             Scene.Set(library, "m_layouts", new[] { new LibraryItem<WindowLayout> { Name = "default", Item = layout } });
@@ -397,7 +410,18 @@ namespace XRTwinPlayer
             LauncherController controller = Scene.Add<LauncherController>(launcher);
 
             GameObject projects = Scene.Prefab("projects");
-            Scene.Add<XRLauncherController>(projects);
+            XRLauncherController page = Scene.Add<XRLauncherController>(projects);
+            // the selected project's panel: its open and create-session buttons in their holder, each a themed button with its own control and its command
+            XRTwinLauncherItemInfo info = Scene.Add<XRTwinLauncherItemInfo>(Scene.Child(projects, "info"));
+            GameObject panelButtons = Scene.Child(info.gameObject, "buttons");
+            foreach ((string field, string label, string command) in new[] { ("m_openProjectButton", "Open project", "openproject"), ("m_createSessionButton", "Create session", "createsession") })
+            {
+                XRButton panelButton = Labelled<XRButton>(panelButtons, field.Substring(2), label);
+                Scene.Set(panelButton, "m_control", Scene.Add<UIControl>(panelButton.gameObject));
+                UnityEditor.Events.UnityEventTools.AddStringPersistentListener(panelButton.onClick, s_application.OnExecuteCommand, command);
+                Scene.Set(info, field, panelButton);
+            }
+            Scene.Set(page, "m_launcherItemInfo", info);
             // the projects' grid: a tile per project (its name, a toggle of the grid's group)
             GameObject tile = Scene.Prefab("launcherItem");
             Scene.Add<LauncherItem>(tile);
