@@ -39,7 +39,8 @@ namespace UnityEngine.Video
         public void Pause() { isPlaying = false; isPaused = true; if (!isPrepared) m_Preparing = true; Run(); }
         public void Stop() { isPlaying = false; isPaused = false; isPrepared = false; frame = -1; }
 
-        void Run() { if (m_Run == null) m_Run = StartCoroutine(Advance()); }
+        // each call runs it anew: the run of a player whose object was deactivated meanwhile was stopped with it
+        void Run() { if (m_Run != null) StopCoroutine(m_Run); m_Run = StartCoroutine(Advance()); }
 
         System.Collections.IEnumerator Advance()
         {
