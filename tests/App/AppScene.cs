@@ -9,6 +9,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using XdeNetwork;
 using XRTwin;
+using XRTwin.AppLogic;
 using Xunit;
 using Forms = System.Windows.Forms;
 using Object = UnityEngine.Object;
@@ -105,6 +106,18 @@ namespace Tests.App
                 catch (SocketException) { if (watch.Elapsed.TotalSeconds > 20) throw; System.Threading.Thread.Sleep(50); }
             }
         }
+
+        /// <summary>The state a valid licence opens, set by the test itself.</summary>
+        protected void ValidLicence()
+        {
+            LicenseManager.LicenseValidator validator = Application.License;
+            typeof(LicenseManager.LicenseValidator).GetProperty("Status").SetValue(validator, new LicenseManager.LicenseStatus { state = LicenseManager.LicenseState.VALID, reason = LicenseManager.LicenseReason.NONE });
+            typeof(LicenseManager.LicenseValidator).GetMethod("OnStateChanged", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(validator, new object[] { validator.Status });
+        }
+
+        /// <summary>The features a licence would grant, given by the test itself.</summary>
+        protected void Grant(params FeatureRegistry.Feature[] p_features) =>
+            ((System.Collections.Generic.HashSet<FeatureRegistry.Feature>)typeof(FeatureRegistry).GetField("m_availableFeatures", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Application.FeatureRegistry)).UnionWith(p_features);
 
         /// <summary>A line typed into the program (a menu command, "projects", "select n"), then frames for its work.</summary>
         protected static void Command(string line, int frames = 30)

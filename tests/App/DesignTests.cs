@@ -23,9 +23,7 @@ namespace Tests.App
         public DesignTests()
         {
             Frames(() => false, 2);
-            LicenseValidator validator = Application.License;
-            typeof(LicenseValidator).GetProperty("Status").SetValue(validator, new LicenseStatus { state = LicenseState.VALID, reason = LicenseReason.NONE });
-            typeof(LicenseValidator).GetMethod("OnStateChanged", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(validator, new object[] { validator.Status });
+            ValidLicence();
             var projects = Resources.FindObjectsOfTypeAll<XRTwinProjectManager>().Single();
             typeof(DesktopProjectManager).GetField("m_rootDirectory", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(projects, dir);
             var serialization = UnityEngine.Object.FindObjectOfType<SceneSerializationController>();

@@ -30,11 +30,8 @@ namespace Tests.App
         {
             Serve();
             Frames(() => false, 2);
-            LicenseValidator validator = Application.License;
-            typeof(LicenseValidator).GetProperty("Status").SetValue(validator, new LicenseStatus { state = LicenseState.VALID, reason = LicenseReason.NONE });
-            typeof(LicenseValidator).GetMethod("OnStateChanged", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(validator, new object[] { validator.Status });
-            var features = (HashSet<FeatureRegistry.Feature>)typeof(FeatureRegistry).GetField("m_availableFeatures", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Application.FeatureRegistry);
-            features.UnionWith(new[] { FeatureRegistry.Feature.CONFIGURE_PHYSIC, FeatureRegistry.Feature.ADD_RIGIDBODY, FeatureRegistry.Feature.EDIT_RIGIDBODY, FeatureRegistry.Feature.ADD_VIRTUOSE, FeatureRegistry.Feature.EDIT_VIRTUOSE });
+            ValidLicence();
+            Grant(FeatureRegistry.Feature.CONFIGURE_PHYSIC, FeatureRegistry.Feature.ADD_RIGIDBODY, FeatureRegistry.Feature.EDIT_RIGIDBODY, FeatureRegistry.Feature.ADD_VIRTUOSE, FeatureRegistry.Feature.EDIT_VIRTUOSE);
             var server = Object.FindObjectOfType<global::Interact.Server.XdeServer>();
             Assert.True(Frames(() => server.IsClientConnected));
             var projects = Resources.FindObjectsOfTypeAll<XRTwinProjectManager>().Single();

@@ -25,9 +25,7 @@ namespace Tests.App
         public ProjectTests()
         {
             Frames(() => false, 2);
-            LicenseValidator validator = Application.License;
-            typeof(LicenseValidator).GetProperty("Status").SetValue(validator, new LicenseStatus { state = LicenseState.VALID, reason = LicenseReason.NONE });
-            typeof(LicenseValidator).GetMethod("OnStateChanged", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(validator, new object[] { validator.Status });
+            ValidLicence();
             projects = Resources.FindObjectsOfTypeAll<XRTwinProjectManager>().Single();
             typeof(DesktopProjectManager).GetField("m_rootDirectory", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(projects, dir);
             serialization = Object.FindObjectOfType<SceneSerializationController>();

@@ -35,9 +35,7 @@ namespace Tests.App
             Serve();
             var server = Object.FindObjectOfType<global::Interact.Server.XdeServer>();
             Assert.True(Frames(() => server.IsClientConnected));
-            LicenseManager.LicenseValidator validator = Application.License;
-            typeof(LicenseManager.LicenseValidator).GetProperty("Status").SetValue(validator, new LicenseManager.LicenseStatus { state = LicenseManager.LicenseState.VALID, reason = LicenseManager.LicenseReason.NONE });
-            typeof(LicenseManager.LicenseValidator).GetMethod("OnStateChanged", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(validator, new object[] { validator.Status });
+            ValidLicence();
             var project = Resources.FindObjectsOfTypeAll<XRTwinProjectManager>().Single();
             typeof(DesktopProjectManager).GetField("m_rootDirectory", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(project, dir);
             PlayerLoop.Step();
@@ -51,8 +49,7 @@ namespace Tests.App
             // the licence grants no SAVE_RECORD: no record; the feature a licence would grant, set by the test itself
             Command("startrecording");
             Assert.False(recorder.IsRecording);
-            var features = (HashSet<FeatureRegistry.Feature>)typeof(FeatureRegistry).GetField("m_availableFeatures", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Application.FeatureRegistry);
-            features.Add(FeatureRegistry.Feature.SAVE_RECORD);
+            Grant(FeatureRegistry.Feature.SAVE_RECORD);
             p_recording();
             Command("startrecording");
             Assert.True(recorder.IsRecording);
@@ -180,8 +177,7 @@ namespace Tests.App
             // the simulation shows the desktop user's camera (the rules' DESKTOP, the view from outside the user)
             Assert.True(Application.SceneCameraManager.CameraSelector.DisplayedCamera.IsValid());
             // the top bar's record toggle, with the feature a licence would grant set by the test itself
-            var features = (HashSet<FeatureRegistry.Feature>)typeof(FeatureRegistry).GetField("m_availableFeatures", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Application.FeatureRegistry);
-            features.Add(FeatureRegistry.Feature.SAVE_RECORD);
+            Grant(FeatureRegistry.Feature.SAVE_RECORD);
             var recordButton = Object.FindObjectOfType<XRTopBar>().RecordButton;
             var recorder = Object.FindObjectOfType<SceneRecorder>();
             recordButton.isOn = true;
@@ -203,10 +199,7 @@ namespace Tests.App
             Serve();
             var server = Object.FindObjectOfType<global::Interact.Server.XdeServer>();
             Assert.True(Frames(() => server.IsClientConnected));
-            // the state a valid licence opens, set by the test itself
-            LicenseManager.LicenseValidator validator = Application.License;
-            typeof(LicenseManager.LicenseValidator).GetProperty("Status").SetValue(validator, new LicenseManager.LicenseStatus { state = LicenseManager.LicenseState.VALID, reason = LicenseManager.LicenseReason.NONE });
-            typeof(LicenseManager.LicenseValidator).GetMethod("OnStateChanged", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(validator, new object[] { validator.Status });
+            ValidLicence();
             var project = Resources.FindObjectsOfTypeAll<XRTwinProjectManager>().Single();
             typeof(DesktopProjectManager).GetField("m_rootDirectory", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(project, dir);
             PlayerLoop.Step();

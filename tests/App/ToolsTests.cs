@@ -128,8 +128,7 @@ namespace Tests.App
         public void The_webservice_settings_send_a_command_to_the_service_and_the_link_dialogs_open()
         {
             // the state a licence with the IOT feature opens
-            var features = (HashSet<FeatureRegistry.Feature>)typeof(FeatureRegistry).GetField("m_availableFeatures", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Application.FeatureRegistry);
-            features.Add(FeatureRegistry.Feature.IOT);
+            Grant(FeatureRegistry.Feature.IOT);
             var free = new TcpListener(IPAddress.Loopback, 0);
             free.Start();
             int servicePort = ((IPEndPoint)free.LocalEndpoint).Port;

@@ -12,13 +12,10 @@ namespace Tests.App
     /// <summary>The inspector's editors of the components that the webservice's dialogs add to a part, and of a scenario's target.</summary>
     public partial class PhysicsTests
     {
-        /// <summary>The state a licence with the IOT feature opens.</summary>
-        void Iot() => ((HashSet<FeatureRegistry.Feature>)typeof(FeatureRegistry).GetField("m_availableFeatures", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Application.FeatureRegistry)).Add(FeatureRegistry.Feature.IOT);
-
         [Fact]
         public void The_gripper_and_the_conveyor_that_the_subscribers_dialog_adds_are_set_in_the_inspector()
         {
-            Iot();
+            Grant(FeatureRegistry.Feature.IOT);
             Joint("Ram", "Mobile");
             foreach (string line in new[] { "webservicesubscriber", "dialog", "press Gripper", "press OK", "type gripperPointer /gripper", "type gripperTolerance 0.02" })
                 Command(line);
@@ -36,7 +33,7 @@ namespace Tests.App
         [Fact]
         public void The_part_source_of_the_misc_dialog_and_a_placing_target_are_set_in_the_inspector()
         {
-            Iot();
+            Grant(FeatureRegistry.Feature.IOT);
             Joint("Ram", "Weldable");
             foreach (string line in new[] { "webservicemisc", "press OK", "type duplicateNumCopies 3" })
                 Command(line);
