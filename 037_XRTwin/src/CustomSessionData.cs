@@ -65,11 +65,12 @@ namespace XRTwin
                 m_sceneLoader.StopCurrentOperation();
             };
             m_sceneLoader.LoadingEnded += m_loadingEndedHandler;
-            // Report and image paths are derived from the record path as any replay loads (the
+            // Record name, report and image paths derive from the record path as any replay loads (the
             // application loads it from the launcher, before it enters the REPORTING mode). The
             // rest of the replay setup runs only in REPORTING mode: the environment is switched,
             // the scene is reloaded, and only then is the timeline initialised.
             m_replayLoadedHandler = delegate {
+                m_recordName = Path.GetFileName(m_sceneRecorder.recordPath);
                 GetDirectories();
                 if(ApplicationManager.CurrentMode == ApplicationManager.ApplicationMode.REPORTING)
                 {

@@ -230,8 +230,14 @@ namespace XRTwin
             m_sceneRecorder.StopCurrentOperation();
         }
 
-        private void OnReplayLoaded()
+        /// <summary>
+        /// Opens the project in reporting at the next frame: its load ends within the call and enters
+        /// REPORTING, which the replay's other listeners (subscribed after the launcher was entered
+        /// at the program's start) would take for a replay loaded in reporting.
+        /// </summary>
+        private async void OnReplayLoaded()
         {
+            await System.Threading.Tasks.Task.Yield();
             m_sceneSerializationController.OpenCurrentProject( XRApplicationMode.REPORTING );
         }
 

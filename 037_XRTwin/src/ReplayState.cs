@@ -47,6 +47,8 @@ namespace XRTwin
             m_replayController.StopReplay();
             m_sceneCameraManager.OnStateExit();
             ApplicationManager.CurrentMode = ApplicationManager.ApplicationMode.PREPARATION;
+            // the replay's keys go with it (a replay's load adds its keys to those held)
+            KeysComponent.ClearAll();
 
             base.OnExitAsync();
         }

@@ -95,7 +95,8 @@ namespace Tests.App
         /// The risk report of a recording whose keys hold risk activities in a task (nothing in the program adds one: the
         /// test adds them while it records, then forgets them, as a new start of the program would): the replay's load
         /// brings them back, the report copies the template's sheets (an activity without picture takes the hazard
-        /// table's placeholder) and the program goes on.
+        /// table's placeholder) and the program goes on; watched again from the list, its own keys once and its report
+        /// written again, each named after the recording.
         /// </summary>
         [Fact]
         public void The_risk_report_of_a_recording_with_activities_writes_the_session_the_hazard_sheets_and_the_priority_list()
@@ -106,15 +107,15 @@ namespace Tests.App
                 foreach (var (title, frame, hrn) in new[] { ("Lifting", 10u, 8f), ("Cutting", 20u, 120f) })
                     keys.AddActivity(new XrTwinActivity { m_title = title, m_frameId = frame, m_hrnPreMeasures = hrn, m_preMeasuresDescription = title + " before", m_riskPreMeasures = keys.RateRisk(hrn) });
                 keys.AddTask(new XrTwinTask { m_frameId = 0, m_endFrameId = 100 });
-                keys.m_customSessionData.m_recordName = "Line 3.xrreplay";
                 keys.m_customSessionData.m_author = "QA";
             });
             Assert.Equal(new[] { "Cutting", "Lifting" }, keys.Activities.Select(p_activity => p_activity.m_title).OrderBy(p_title => p_title));
 
             Command("press Export report");
             Assert.True(Frames(() => Object.FindObjectsOfType<LSPopup>().Any(p => p.m_popupMessage.text.Contains("successfully exported"))));
-            // beside the record, named after the session's record
-            using (var stream = File.OpenRead(Path.Combine(Path.GetDirectoryName(recorder.recordPath), "Line 3.xlsx")))
+            // beside the record, named after it
+            string report = Path.ChangeExtension(recorder.recordPath, ".xlsx");
+            using (var stream = File.OpenRead(report))
             {
                 var book = new XSSFWorkbook(stream);
                 Assert.Equal(new[] { "Session", "Risk 1.1", "Risk 1.2", "Priority list" }, Enumerable.Range(0, book.NumberOfSheets).Select(i => book.GetSheetName(i)));
@@ -134,6 +135,26 @@ namespace Tests.App
             Assert.Empty(Object.FindObjectsOfType<LSPopup>());
             Command("press nextFrameButton");
             Assert.Equal(1, recorder.CurrentFrame);
+            // watched again from the list: its own keys once (those of the first watch gone with the reporting), its report
+            // written again
+            File.Delete(report);
+            Command("gotolauncher");
+            Command("press Leave");
+            Assert.True(Frames(() => Mode == XRApplicationMode.LAUNCHER));
+            Command("select Cell");
+            Command("displayreplay");
+            Command("press Watch");
+            Assert.True(Frames(() => Mode == XRApplicationMode.REPORTING));
+            Assert.Equal((2, 1), (keys.Activities.Count, keys.Tasks.Count));
+            Command("press Export report");
+            Assert.True(Frames(() => Object.FindObjectsOfType<LSPopup>().Any(p => p.m_popupMessage.text.StartsWith("Report " + Path.GetFileNameWithoutExtension(report) + " successfully exported."))));
+            using (var stream = File.OpenRead(report))
+            {
+                var book = new XSSFWorkbook(stream);
+                Assert.Equal(new[] { "Session", "Risk 1.1", "Risk 1.2", "Priority list" }, Enumerable.Range(0, book.NumberOfSheets).Select(i => book.GetSheetName(i)));
+            }
+            Command("press Continue");
+            Assert.Empty(Object.FindObjectsOfType<LSPopup>());
         }
     }
 }
