@@ -1,7 +1,7 @@
 // The user's eyes, keyboard and mouse on what the application shows, where Unity would draw it: "dialog" tells what
 // the dialog on top shows (its header, texts, inputs with their values, toggles, choices and buttons), "type <name>
 // <text>" types into one of its inputs (or picks a choice, sets a toggle on or off, moves a slider), "press <name>"
-// clicks one of its buttons; with no dialog shown, "type" and "press" work on the windows shown (the launcher's
+// clicks one of its buttons ("press <name> <n>" the n-th of that name); with no dialog shown, "type" and "press" work on the windows shown (the launcher's
 // actions, the inspector's fields...), and "press" on the context menu open (its items). A control is named by its label
 // or its object's name; a control that is off says so.
 using System.Collections;
@@ -62,13 +62,13 @@ namespace XRTwinPlayer
         static List<string> Options(Component p_choice) =>
             ((IList)p_choice.GetType().GetProperty("options").GetValue(p_choice)).Cast<object>().Select(o => (string)o.GetType().GetProperty("text").GetValue(o)).ToList();
 
-        /// <summary>The dialog's control of that name, or the windows' ones where no dialog shows.</summary>
-        static T Find<T>(string p_name) where T : Component
+        /// <summary>The dialog's control of that name (the p_index-th of them), or the windows' ones where no dialog shows.</summary>
+        static T Find<T>(string p_name, int p_index = 0) where T : Component
         {
             Dialog dialog = TopDialog;
             IEnumerable<T> controls = dialog != null ? dialog.GetComponentsInChildren<T>() : Object.FindObjectsOfType<T>();
-            return controls.FirstOrDefault(c => string.Equals(Label(c), p_name, System.StringComparison.OrdinalIgnoreCase))
-                ?? controls.FirstOrDefault(c => string.Equals(c.name, p_name, System.StringComparison.OrdinalIgnoreCase));
+            return controls.Where(c => string.Equals(Label(c), p_name, System.StringComparison.OrdinalIgnoreCase)).ElementAtOrDefault(p_index)
+                ?? controls.Where(c => string.Equals(c.name, p_name, System.StringComparison.OrdinalIgnoreCase)).ElementAtOrDefault(p_index);
         }
 
         static void TypeInto(string p_line)
@@ -109,6 +109,9 @@ namespace XRTwinPlayer
             // the item of the context menu open (Hierarchy.cs)
             if (Battlehub.RTCommon.IOC.Resolve<IContextMenu>() is GARTATRO.RuntimeEditor.ContextMenu menu && menu.IsOpened && menu.Select(p_name)) return;
             Selectable control = (Selectable)Find<Button>(p_name) ?? Find<Toggle>(p_name);
+            // else "press <name> <n>": the n-th button of that name, in the order "dialog" prints them (a replay list's tiles)
+            int space = p_name.LastIndexOf(' ');
+            if (control == null && space > 0 && int.TryParse(p_name.Substring(space + 1), out int n)) control = Find<Button>(p_name.Substring(0, space), n - 1);
             if (control == null) { Debug.Log("[player] no button " + p_name); return; }
             if (!control.IsInteractable()) { Debug.Log("[player] " + p_name + " is off"); return; }
             ((IPointerClickHandler)control).OnPointerClick(new PointerEventData(EventSystem.current));

@@ -598,10 +598,14 @@ namespace XRTwin
             meta.AddMetadata(p_data.duration, "XRTwin_Duration");
             meta.AddMetadata(p_data.lastModifiedTime, "XRTwin_LastModifiedTime");
             meta.AddMetadata(p_data.description, "XRTwin_Description");
-            // The buffer is sized exactly by Size so Serialize fills it from offset 0.
-            var b = new byte[ActivityNotesSerializer.Size(p_data.recordActivityNotes)];
-            ActivityNotesSerializer.Serialize(b, p_data.recordActivityNotes, 0);
-            meta.AddMetadata(b, "XRTwin_Activities_Notes");
+            // The buffer is sized exactly by Size so Serialize fills it from offset 0. A record just ended has no
+            // notes yet: its timeline lays its default activity when it is watched.
+            if (p_data.recordActivityNotes != null)
+            {
+                var b = new byte[ActivityNotesSerializer.Size(p_data.recordActivityNotes)];
+                ActivityNotesSerializer.Serialize(b, p_data.recordActivityNotes, 0);
+                meta.AddMetadata(b, "XRTwin_Activities_Notes");
+            }
             
             Debug.Log($"Writing Element Record Meta");
             

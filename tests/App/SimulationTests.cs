@@ -28,9 +28,9 @@ namespace Tests.App
         /// <summary>
         /// A project opened from the launcher (in simulation) with the licence's state set by the test itself, recorded
         /// while p_recording runs, left for the launcher; then its replay listed by the replay list and opened by its
-        /// watch button, in reporting.
+        /// watch button (p_watch's line, from the list shown; else the first tile's), in reporting.
         /// </summary>
-        SceneRecorder RecordAndWatch(Action p_recording)
+        SceneRecorder RecordAndWatch(Action p_recording, Func<string> p_watch = null)
         {
             Serve();
             var server = Object.FindObjectOfType<global::Interact.Server.XdeServer>();
@@ -67,9 +67,10 @@ namespace Tests.App
             Command("select Cell");
             Command("displayreplay");
             Assert.Equal("Replay", Object.FindObjectOfType<Dialog>().HeaderText);
-            Assert.Equal(recorder.recordPath, Directory.GetFiles(project.CurrentProject.ReplaysPath, "*." + project.ReplayExtension).Single());
-            Assert.Single(Object.FindObjectsOfType<ReplayItem>());
-            Command("press Watch");
+            string[] replays = Directory.GetFiles(project.CurrentProject.ReplaysPath, "*." + project.ReplayExtension);
+            Assert.Contains(recorder.recordPath, replays);
+            Assert.Equal(replays.Length, Object.FindObjectsOfType<ReplayItem>().Length);
+            Command(p_watch?.Invoke() ?? "press Watch");
             Assert.True(Frames(() => Mode == XRApplicationMode.REPORTING));
             Assert.Empty(Object.FindObjectsOfType<ReplayItem>());
             return recorder;
@@ -89,6 +90,45 @@ namespace Tests.App
             // the report's keys hold no activity (the timeline's activities are the replay's): the report's own answer
             Command("press Export report");
             Assert.Equal("Can not export file, it requires at least one activity.", Object.FindObjectsOfType<LSPopup>().Single().m_popupMessage.text);
+        }
+
+        /// <summary>
+        /// Three recordings: the replay list shows each one's date and duration, written as it ended; a tile named by its
+        /// number in the list (as "dialog" prints them) is deleted, after the user's answer, then another one watched.
+        /// </summary>
+        [Fact]
+        public void The_replay_list_shows_each_recordings_date_and_duration_and_deletes_or_watches_the_one_named_by_its_number()
+        {
+            var recorded = new List<string>();
+            SceneRecorder recorder = RecordAndWatch(() =>
+            {
+                // two recordings before the helper's own, each named by the second it starts
+                for (int i = 0; i < 2; i++, System.Threading.Thread.Sleep(1000))
+                {
+                    Command("startrecording");
+                    Command("stoprecording");
+                    recorded.Add(Object.FindObjectOfType<SceneRecorder>().recordPath);
+                }
+            }, () =>
+            {
+                // a recording's number in the list: its tile's, found by its date
+                Func<string, int> number = p_replay =>
+                {
+                    Command("dialog");
+                    string[][] tiles = Object.FindObjectOfType<Dialog>().GetComponentsInChildren<ReplayItem>()
+                        .Select(p_tile => new[] { "date", "duration" }.Select(p_text => p_tile.transform.Find(p_text).GetComponent<TMPro.TextMeshProUGUI>().text).ToArray()).ToArray();
+                    Assert.All(tiles, p_tile => Assert.Matches(@"^\d{4}/\d\d/\d\d \d\d:\d\d:\d\d \d\d:\d\d:\d\d$", string.Join(" ", p_tile)));
+                    Assert.True(Resources.FindObjectsOfTypeAll<XRTwinProjectManager>().Single().ReadReplayMeta(p_replay, out var meta));
+                    return Array.FindIndex(tiles, p_tile => p_tile[0] == meta.lastModifiedTime) + 1;
+                };
+                Command("press Delete " + number(recorded[1]));
+                Assert.Equal("Delete replay", Object.FindObjectsOfType<Dialog>().Last().HeaderText);
+                Command("press Delete");
+                Assert.False(File.Exists(recorded[1]));
+                Assert.Equal(2, Object.FindObjectsOfType<ReplayItem>().Length);
+                return "press Watch " + number(recorded[0]);
+            });
+            Assert.Equal(recorded[0], recorder.recordPath);
         }
 
         /// <summary>
