@@ -568,12 +568,13 @@ namespace XRTwin
                 p_data.duration = (infos.metadata.GetMetadata("XRTwin_Duration") ?? "").ToString();
                 p_data.lastModifiedTime = (infos.metadata.GetMetadata("XRTwin_LastModifiedTime") ?? "").ToString();
                 p_data.description = (infos.metadata.GetMetadata("XRTwin_Description") ?? "").ToString();
-                p_data.recordActivityNotes = new RecordActivityNotes();
+                p_data.recordActivityNotes = null;
                 var im = infos.metadata.GetMetadata("XRTwin_Activities_Notes");
                 if (im != null)
                 {
-                    // Notes stay empty when the key is absent; a non-byte-array value is passed on
-                    // as null.
+                    // Notes stay null when the key is absent, so a write of what was read leaves them absent (the
+                    // timeline then lays its default activity); a non-byte-array value is passed on as null.
+                    p_data.recordActivityNotes = new RecordActivityNotes();
                     ActivityNotesSerializer.Deserialize(im as byte[], p_data.recordActivityNotes, 0);  
                 }
                 

@@ -126,9 +126,17 @@ namespace Tests.App
                 Command("press Delete");
                 Assert.False(File.Exists(recorded[1]));
                 Assert.Equal(2, Object.FindObjectsOfType<ReplayItem>().Length);
-                return "press Watch " + number(recorded[0]);
+                // its description typed on its tile, kept in its metadata
+                int watched = number(recorded[0]);
+                var description = Object.FindObjectOfType<Dialog>().GetComponentsInChildren<TMPro.TMP_InputField>()[watched - 1];
+                description.text = "Line 3";
+                description.onEndEdit.Invoke("Line 3");
+                return "press Watch " + watched;
             });
             Assert.Equal(recorded[0], recorder.recordPath);
+            // the timeline's own activity, as a recording without activities holds it
+            var metas = Object.FindObjectOfType<XRTimelineController>().GetReplayMetas();
+            Assert.Equal(("Line 3", 1), (metas.description, metas.recordActivityNotes.m_Activities.Count));
         }
 
         /// <summary>
