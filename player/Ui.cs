@@ -1,9 +1,9 @@
 // The user's eyes, keyboard and mouse on what the application shows, where Unity would draw it: "dialog" tells what
 // the dialog on top shows (its header, texts, inputs with their values, toggles, choices and buttons), "type <name>
 // <text>" types into one of its inputs (or picks a choice, sets a toggle on or off, moves a slider), "press <name>"
-// clicks one of its buttons ("press <name> <n>" the n-th of that name); with no dialog shown, "type" and "press" work on the windows shown (the launcher's
-// actions, the inspector's fields...), and "press" on the context menu open (its items). A control is named by its label
-// or its object's name; a control that is off says so.
+// clicks one of its buttons ("press <name> <n>" the n-th of that name); with no dialog shown, "type" and "press" work on
+// the windows shown (the launcher's actions, the inspector's fields...), and "press" on the context menu open (its
+// items). A control is named by its label or its object's name; a control that is off says so.
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;

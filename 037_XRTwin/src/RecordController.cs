@@ -71,8 +71,7 @@ public class RecordController : MonoBehaviour, ICommandHandler
         {
             // the record's date and duration go into its metadata as it ends, as the record panels show them (the record
             // time as mm:ss:cc, the date as yyyy/MM/dd HH:mm:ss): the replay list shows them
-            float l_time = m_sceneRecorder.RecordTime;
-            MetaDataRecord l_meta = new MetaDataRecord { duration = string.Format("{0:00}:{1:00}:{2:00}", (int)l_time / 60, (int)l_time % 60, (int)(l_time * 100) % 100), lastModifiedTime = DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss") };
+            MetaDataRecord l_meta = new MetaDataRecord { duration = RecordPanel.TimeString(m_sceneRecorder.RecordTime), lastModifiedTime = DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss") };
             m_sceneRecorder.StopCurrentOperation();
             m_project.WriteElementRecordMeta(m_sceneRecorder.recordPath, l_meta);
         }

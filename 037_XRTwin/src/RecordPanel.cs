@@ -101,7 +101,7 @@ namespace XRTwin
             m_timeText.text = TimeString( p_t );
         }
 
-        private string TimeString( float p_t )
+        public static string TimeString( float p_t )
         {
             // Builds mm:ss:cc with hundredths; minutes are not capped at 60. Example: 75.37 s
             // gives "01:15:37".
