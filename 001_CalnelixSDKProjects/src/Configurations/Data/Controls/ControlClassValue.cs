@@ -36,7 +36,7 @@ namespace Calnelix.SDK.Projects.Configurations.Data.Controls
         {
             get
             {
-                return HexToColor(HexaColor);
+                return HexaColor == null ? _color : HexToColor(HexaColor);
             }
             set
             {             
