@@ -74,14 +74,17 @@ namespace Calnelix.SDK.Projects.Importers
                 LearningPaths = new List<string>()
             };
 
-            // The object is added before processing. On failure it stays in the in-memory list,
-            // but nothing is saved.
+            // The object is added before processing. If edgelet generation fails it is removed
+            // from the in-memory list, and nothing is saved.
             _trackingConfigFile.Tracking.Objects.Add(trackingObject);
 
             _importer.LoadTrackingModel(absolutePath, cancel);
             _importer.SimplifyTrackingObject(triangleCount, trackingObject, activateDecimation, cancel);
             if (!_importer.GenerateEdgelets(trackingObject, cancel))
+            {
+                _trackingConfigFile.Tracking.Objects.Remove(trackingObject);
                 return false;
+            }
 
             Save();
             return true;
