@@ -2,6 +2,7 @@ using Calnelix.SDK.Maths;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Globalization;
 using Calnelix.SDK.Projects.Configurations; 
 using Calnelix.SDK.Projects.Configurations.Data;
 using Calnelix.SDK.Projects.Configurations.Data.Tracking;
@@ -229,15 +230,15 @@ namespace Calnelix.SDK.Projects.Markers
                 scaled = scaled.Scale(marker.Scale);
                 Vector3D point = (marker.Rotation * scaled) + marker.Position;
                 var newPoint = new Vector3D(-point.X, point.Y, point.Z);
-                // The format strings use the current culture, so the decimal separator can be a
-                // comma in some locales.
-                list.Add(newPoint.X.ToString("0.00000"));
-                list.Add(newPoint.Y.ToString("0.00000"));
-                list.Add(newPoint.Z.ToString("0.00000"));
+                // The format strings use the invariant culture, so the decimal separator is always
+                // a dot.
+                list.Add(newPoint.X.ToString("0.00000", CultureInfo.InvariantCulture));
+                list.Add(newPoint.Y.ToString("0.00000", CultureInfo.InvariantCulture));
+                list.Add(newPoint.Z.ToString("0.00000", CultureInfo.InvariantCulture));
             }
 
             _writer.WriteLine(string.Format("corners_{0} : [{1}]", marker.ID, string.Join(", ", list.ToArray())));
-            _writer.WriteLine(string.Format("scale_{0} : [{1}, {2}, {3}]", marker.ID, marker.Scale.X, marker.Scale.Y, marker.Scale.Z));
+            _writer.WriteLine(string.Format(CultureInfo.InvariantCulture, "scale_{0} : [{1}, {2}, {3}]", marker.ID, marker.Scale.X, marker.Scale.Y, marker.Scale.Z));
         }
 
         void WritePointMarker(Vector3D point, int countPoint, int markerID)
@@ -250,9 +251,9 @@ namespace Calnelix.SDK.Projects.Markers
 
             _writer.WriteLine("real 3D parameters :            Row(3)");
 
-            _writer.WriteLine("{0} {1} {2}", point.X.ToString("0.00"), point.Y.ToString("0.00"), point.Z.ToString("0.00"));
+            _writer.WriteLine("{0} {1} {2}", point.X.ToString("0.00", CultureInfo.InvariantCulture), point.Y.ToString("0.00", CultureInfo.InvariantCulture), point.Z.ToString("0.00", CultureInfo.InvariantCulture));
             _writer.WriteLine("3D parameters :");
-            _writer.WriteLine("{0} {1} {2}", point.X.ToString("0.00"), point.Y.ToString("0.00"), point.Z.ToString("0.00"));
+            _writer.WriteLine("{0} {1} {2}", point.X.ToString("0.00", CultureInfo.InvariantCulture), point.Y.ToString("0.00", CultureInfo.InvariantCulture), point.Z.ToString("0.00", CultureInfo.InvariantCulture));
             _writer.WriteLine("3D covariance :            Row(3) x Col(3)");
 
             _writer.WriteLine("0.00000000  0.00000000  0.00000000");
