@@ -220,14 +220,14 @@ namespace Calnelix.SDK.Projects
         }
 
         /// <summary>
-        /// Module data is taken from Current, not from this instance.
+        /// Module data is taken from this instance.
         /// </summary>
         public void Erase()
         {
             //Erase jobcards
-            var moduleJobCards = Current.GetConfigFor<ModuleJobCardsConfigFile>();
+            var moduleJobCards = GetConfigFor<ModuleJobCardsConfigFile>();
             //Erase snapshots
-            var moduleSnapshots = Current.GetConfigFor<ModuleSnapshotsConfigFile>();
+            var moduleSnapshots = GetConfigFor<ModuleSnapshotsConfigFile>();
 
             moduleJobCards?.EraseData();
             moduleSnapshots?.Erase();
