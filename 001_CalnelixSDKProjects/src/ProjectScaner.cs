@@ -28,6 +28,8 @@ namespace Calnelix.SDK.Projects
 
         public void AddSource(string path, SourceType type = SourceType.All)
         {
+            if (_sources.Any(s => s.Path.Equals(path)))
+                return;
             _sources.Add(new FolderSource(path, type));
         }
 
@@ -96,8 +98,9 @@ namespace Calnelix.SDK.Projects
                             (result as ScanProject).AddInstence(nifo);
                         }
 
-                        // Add throws if a job ID is already there or matches a project ID.
-                        _scanResults.Add(nifo.Id, nifo);
+                        // A job ID already there or matching a project ID is not added again.
+                        if (!_scanResults.ContainsKey(nifo.Id))
+                            _scanResults.Add(nifo.Id, nifo);
                     }
 
                     break;
