@@ -102,9 +102,10 @@ namespace Calnelix.SDK.Projects
 				if (configItem.item == null) {
 					var config = LoadOrCreateConfig<T>(configItem.Path, createIfInvalid);
 					if (config == null) {
-						// This removal runs outside _lock, while other methods read the dictionary
-						// under it.
-						_repository.Remove(type);
+						// The removal runs under _lock, like every other access to the dictionary.
+						lock (_lock) {
+							_repository.Remove(type);
+						}
 						return null;
 					}
 					configItem.item = config;
@@ -240,7 +241,9 @@ namespace Calnelix.SDK.Projects
 
 		private void SaveConfigItem(ConfigItem configItem)
 		{
-			XmlSerialize(configItem.item, configItem.Path);
+			if (configItem.item != null) {
+				XmlSerialize(configItem.item, configItem.Path);
+			}
 		}
 
 		/// <summary>
