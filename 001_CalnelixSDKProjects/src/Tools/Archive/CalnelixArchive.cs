@@ -103,7 +103,18 @@ namespace Calnelix.SDK.Projects.Tools.Archive
             var path = GetCurrentArchiveDataPath();
             // The path is resolved on the calling thread, so the folder exists before the worker
             // starts.
-            Thread thread = new Thread(() => Load(iSourceFilePath, path));
+            Thread thread = new Thread(() =>
+            {
+                try
+                {
+                    Load(iSourceFilePath, path);
+                }
+                catch (Exception)
+                {
+                    // A failed load does not fire the callback, so the pending callback is cleared.
+                    m_onThreadFinished = null;
+                }
+            });
             thread.Start();
         }
 
