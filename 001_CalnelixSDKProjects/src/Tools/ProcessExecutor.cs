@@ -161,7 +161,7 @@ namespace Calnelix.SDK.Projects.Tools
         {
             lock (_lock)
             {
-                if (_process != null && !_process.HasExited)
+                if (_process != null && IsRunning && !_process.HasExited)
                     _process.Kill();
             }
         }
