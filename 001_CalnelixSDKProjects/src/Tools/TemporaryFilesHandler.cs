@@ -32,7 +32,11 @@ namespace Calnelix.SDK.Projects.Tools.io
 
         public void Dispose()
         {
-            System.IO.Directory.Delete(Directory, true);
+            if (_isDisposed)
+                return;
+
+            if (System.IO.Directory.Exists(Directory))
+                System.IO.Directory.Delete(Directory, true);
             _isDisposed = true;
         }
 
