@@ -12,7 +12,7 @@ namespace Calnelix.SDK.Projects.Tools.io
             Directory.CreateDirectory(iDestinationPath + Directory.GetParent(iSourcePath).Name);
 
             foreach (string dirPath in Directory.GetDirectories(iSourcePath, "*", SearchOption.AllDirectories))
-                Directory.CreateDirectory(dirPath.Replace(iSourcePath, iDestinationPath));
+                Directory.CreateDirectory(dirPath.Replace(iSourcePath, iDestinationPath + Directory.GetParent(iSourcePath).Name + @"\"));
             foreach (string newPath in Directory.GetFiles(iSourcePath, "*.*", SearchOption.AllDirectories))
                 File.Copy(newPath, newPath.Replace(iSourcePath, iDestinationPath + Directory.GetParent(iSourcePath).Name + @"\"), true);
 
