@@ -40,7 +40,7 @@ namespace Calnelix.SDK.Projects.Tools.io
                 foreach (FileInfo fi in fileInfos)
                 {
                     int curInd;
-                    if (Int32.TryParse(Path.GetExtension(fi.Name).Remove(0, 1), out curInd) && curInd > extMax)
+                    if (Int32.TryParse(Path.GetExtension(fi.Name).TrimStart('.'), out curInd) && curInd > extMax)
                         extMax = curInd;
                 }
                 File.Move(path, Path.Combine(dir, string.Format("{0}.{1:000}", file, (++extMax))));
