@@ -43,7 +43,7 @@ namespace Calnelix.SDK.Projects.Upgrade
 		{
 			if (_upgraders == null) {
 
-			  var u=  TypesHelper.ImplementsConcrete<IProjetUpgradeRule>().Select(x => Activator.CreateInstance(x) as IProjetUpgradeRule)
+			  var u=  TypesHelper.ImplementsConcrete<IProjetUpgradeRule>().Where(t => !_ignoreRules.Contains(t)).Select(x => Activator.CreateInstance(x) as IProjetUpgradeRule)
 				  .ToList();
 				  
 				  u.ForEach(x => x.SetProject(Project));
