@@ -64,9 +64,8 @@ namespace Calnelix.SDK.Projects.Upgrade.UpgradeRules
         /// </summary>
         public override void Upgrade()
         {
-            // The version is stamped first, so a failure in a later step still leaves the project
-            // marked as 2.3.2.0.
-            UpdateProjectInfos();
+            // The version is stamped last, so a failure in an earlier step leaves the project
+            // unmarked and the rule can run again.
             UpdateAddons();
             UpdateDisplayMode();
             UpdateTracking();
@@ -75,6 +74,7 @@ namespace Calnelix.SDK.Projects.Upgrade.UpgradeRules
             UpdateJobCardsTypes();
             UpdateConformityTypes();
             UpdateConformityCheck();
+            UpdateProjectInfos();
         }
         #endregion
 
@@ -317,11 +317,11 @@ namespace Calnelix.SDK.Projects.Upgrade.UpgradeRules
                 {
                     foreach (var actionElem in actionStepsElems)
                     {
-                        var catiaPathElem = actionElem.Elements("assetBundlePath");
+                        var catiaPathElem = actionElem.Elements("assetBundlePath").ToList();
                         if (!catiaPathElem.IsNullOrEmpty())
-                            catiaPathElem.ToList().AddRange(actionElem.Elements("catiaViewPath"));
+                            catiaPathElem.AddRange(actionElem.Elements("catiaViewPath"));
 
-                        // Only assetBundlePath elements are renamed to cadPath.
+                        // The assetBundlePath elements, and with them any catiaViewPath elements, are renamed to cadPath.
                         if (!catiaPathElem.IsNullOrEmpty())
                             foreach (var item in catiaPathElem)
                                 item.Name = "cadPath";
