@@ -26,7 +26,7 @@ namespace Calnelix.SDK.Projects
                 //Create Id from givent file
                 Guid markerId = new Guid(importedMarkerFromPath.Substring(importedMarkerFromPath.IndexOf("_") + 1, importedMarkerFromPath.LastIndexOf(".") - importedMarkerFromPath.IndexOf("_") - 1));
                 //Copy from that file in project folder
-                System.IO.File.Copy(filePath, Path.Combine(markerFolder, "Resources\\" + importedMarkerFromPath));
+                System.IO.File.Copy(filePath, Path.Combine(markerFolder, "Resources\\" + importedMarkerFromPath), true);
                 if (trackingConfigurations.Markers == null)
                 {
                     trackingConfigurations.Markers = new MarkersConfiguration();
