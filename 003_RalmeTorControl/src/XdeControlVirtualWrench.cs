@@ -37,6 +37,7 @@ namespace RalmeTor.Control
             var difference = target.inverse*desired;
             var dp = difference.position;
             var q  = difference.rotation.eulerAngles;
+            q = new Vector3(Mathf.DeltaAngle(0f, q.x), Mathf.DeltaAngle(0f, q.y), Mathf.DeltaAngle(0f, q.z))*Mathf.Deg2Rad;
             // Rotation term is sin(|q|)·q/|q| on the Euler angles; zero rotation is special-cased
             // to avoid dividing by zero.
             var f = q.Equals(Vector3.zero) ? Vector3.zero : Mathf.Sin(q.magnitude)*q/q.magnitude;
