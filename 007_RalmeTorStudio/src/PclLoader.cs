@@ -35,6 +35,7 @@ namespace RalmeTor.Studio
         public event ImportPclCanceledHandler ImportPclCanceled;
 
         private Thread importingThread;
+        private Process encoderProcess;
         private string pclDbPath;
         private Camera viewCamera;
 
@@ -106,7 +107,7 @@ namespace RalmeTor.Studio
         }
 
         /// <summary>
-        /// Runs on the worker thread and returns when the encoder closes its output, which Update
+        /// Runs on the worker thread and returns when the encoder has closed its output and exited, which Update
         /// reads as the end of database creation.
         /// </summary>
         private void ThreadProc(Process pclToDBProcess, string importedDB)
@@ -148,6 +149,7 @@ namespace RalmeTor.Studio
                 }
             }
 
+            pclToDBProcess.WaitForExit();
             ProgressInfo = "";
         }
 
@@ -213,6 +215,7 @@ namespace RalmeTor.Studio
                 pclToDBProcess.StartInfo.RedirectStandardOutput = true;
                 pclToDBProcess.StartInfo.Arguments = argumentsBuilder.ToString();
                 pclToDBProcess.Start();
+                encoderProcess = pclToDBProcess;
 
                 // Reading stdout on its own thread keeps the encoder from blocking on a full pipe
                 // and keeps the frame loop running.
@@ -283,15 +286,20 @@ namespace RalmeTor.Studio
         }
 
         /// <summary>
-        /// The worker is aborted and the partial database deleted only while the state is
-        /// CREATING_DATABASE; in the other states only the state is reset.
+        /// While the encoder runs it is stopped, the worker aborted and the partial database
+        /// deleted; in the other states only the state is reset.
         /// </summary>
         public void CancelImport()
         {
-            if (state == STATE.CREATING_DATABASE)
+            if (state == STATE.PREPARING_CREATION || state == STATE.PROCESSING_FILE || state == STATE.CREATING_DATABASE)
             {
                 if (importingThread != null)
                 {
+                    if (encoderProcess != null && !encoderProcess.HasExited)
+                    {
+                        encoderProcess.Kill();
+                        encoderProcess.WaitForExit();
+                    }
                     importingThread.Abort();
 
                     if (File.Exists(pclDbPath))
@@ -309,11 +317,19 @@ namespace RalmeTor.Studio
         {
             // Completion is polled each frame so the database loads on the main thread once the
             // worker thread has ended.
-            if (state == STATE.CREATING_DATABASE)
+            if (state == STATE.PREPARING_CREATION || state == STATE.PROCESSING_FILE || state == STATE.CREATING_DATABASE)
             {
                 if (importingThread == null || !importingThread.IsAlive)
                 {
                     importingThread.Join();
+
+                    if (encoderProcess.ExitCode != 0 || !File.Exists(pclDbPath))
+                    {
+                        state = STATE.IDLE;
+                        pclDbPath = "";
+                        ImportPclCanceled?.Invoke("Point Cloud database could not be created");
+                        return;
+                    }
 
                     ImportPclDatabase(pclDbPath);
                     // The path is cleared after loading so a later cancel cannot delete the
