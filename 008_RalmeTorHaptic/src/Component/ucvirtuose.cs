@@ -238,7 +238,7 @@ public class UCVirtuose :
             if (buttons.data.Capacity > 0) {
                 previousButtons.data = new XSMList<int> (buttons.data.Capacity);
                 for (int i = 0; i < buttons.data.Count; ++i) {
-                    previousButtons.data[i] = buttons.data[i];
+                    previousButtons.data.Add (buttons.data[i]);
                 }
             }
             return;
