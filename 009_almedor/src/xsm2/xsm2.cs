@@ -236,7 +236,7 @@ namespace xsm2
 
 		void onPeerLeave(long id)
 		{
-			logger.LogWarning("peer "+id.ToString()+" left simulation");
+			if(logger!=null) logger.LogWarning("peer "+id.ToString()+" left simulation");
 
 			peers.Remove(id);
 
@@ -244,6 +244,12 @@ namespace xsm2
 			// a server that has left.
 			if(id == serverId)
 			{
+				if(connectedToServer)
+				{
+					connectedToServer = false;
+					if(onServerDisconnection!=null)
+						onServerDisconnection.Invoke();
+				}
 				serverId = -1;
 			}
 
