@@ -91,7 +91,8 @@ namespace RalmeTor.Hand.Device
 
                     // init scanning vectors
                     for (int i = 0; i < leap_ids.Count; ++i)
-                        leapScan.Add(leap_ids[i], false);
+                        if (!leapScan.ContainsKey(leap_ids[i]))
+                            leapScan.Add(leap_ids[i], false);
                 }
 
                 // if not started returns
