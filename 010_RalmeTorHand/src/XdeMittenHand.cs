@@ -95,7 +95,8 @@ namespace RalmeTor.Hand
 
 				// Parameters are pushed before the morphology update so the rebuilt morphology
 				// uses them; colliders are fetched last because they depend on the new geometry.
-				await this.parameters.Component.UpdateParamsAsync ();
+				if (this.parameters != null && this.parameters.Component != null)
+					await this.parameters.Component.UpdateParamsAsync ();
                 // download in Xsm all the morphology, there is also a mesh filter behind this function
 				await m_component.ClientComponent.call_updateMorphologyAsync ();
 				await this.FetchCollidersNetworkAsync ();
