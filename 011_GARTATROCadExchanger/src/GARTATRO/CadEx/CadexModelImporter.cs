@@ -120,21 +120,21 @@ namespace GARTATRO.CadEx
 				m_quality = value;
 				// The lower levels use absolute chordal deflection (relative mode is off) and an
 				// angular limit so large that it never applies. HIGH reapplies the last values
-				// stored by the deflection setters, and the lower levels overwrite those values.
+				// stored by the deflection setters, and the lower levels leave those values untouched.
 				switch (m_quality)
 				{
 					case MeshQuality.VERY_LOW:
-						// This is in degrees; the setter stores it as about 1745329 radians.
-						AngularDeflection = 100000000;
-						ChordalDeflection = 2.0;
+						// This is in degrees, converted to about 1745329 radians.
+						m_mesher.SetAngularDeflection(Math.PI * 100000000 / 180.0);
+						m_mesher.SetChordalDeflection(2.0);
 						break;
 					case MeshQuality.LOW:
-						AngularDeflection = 100000000;
-						ChordalDeflection = 0.5;
+						m_mesher.SetAngularDeflection(Math.PI * 100000000 / 180.0);
+						m_mesher.SetChordalDeflection(0.5);
 						break;
 					case MeshQuality.MEDIUM:
-						AngularDeflection = 100000000;
-						ChordalDeflection = 0.1;
+						m_mesher.SetAngularDeflection(Math.PI * 100000000 / 180.0);
+						m_mesher.SetChordalDeflection(0.1);
 						break;
 					case MeshQuality.HIGH:
 						m_mesher.SetAngularDeflection(m_angular);
