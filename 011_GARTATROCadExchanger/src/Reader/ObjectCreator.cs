@@ -177,10 +177,11 @@ namespace GARTATRO.CadExchanger.Reader
         }
 
         /// <summary>
-        /// Raises no event. Only the state is reset.
+        /// Raises CreationCanceled, then resets the state.
         /// </summary>
         protected void OnCreationCanceled()
         {
+            CreationCanceled?.Invoke();
             Cleanup();
         }
 
