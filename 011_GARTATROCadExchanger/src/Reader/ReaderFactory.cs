@@ -106,19 +106,17 @@ namespace GARTATRO.CadExchanger.Reader
             var l_modelExpansion = SysPath.GetExtension(p_cadFileName).ToLower();
             p_response = new ExceptionResponse(string.Empty);
             // Matches names ending in .asm or .prt with an optional numeric suffix, e.g. "a.prt"
-            // or "a.prt.12"; such files never reach the table lookup, so the ".asm"/".prt" entries
-            // there do not apply to them.
-            if (Regex.Match(SysPath.GetFileName(p_cadFileName), @"^.*\.((asm)|(prt))(\.[0-9]+)?$").Success)
-            {
+            // or "a.prt.12"; such files reach the table lookup only when a plain .prt/.asm header
+            // does not mention Creo.
+            if (Regex.Match(SysPath.GetFileName(p_cadFileName), @"^.*\.((asm)|(prt))(\.[0-9]+)?$").Success
                 //Creio doens't store header in file extention
                 //So we must parse file to check this
-                if ((l_modelExpansion != ".prt" && l_modelExpansion != ".asm") || TryParseCreoHeader(p_cadFileName, out p_response))
-                {
-                    // Reached for a numeric suffix without reading the file, or for a plain
-                    // .prt/.asm whose header mentions Creo.
-                    p_reader = CreateCreoReader(p_importPmi);
-                    return ReaderFlag.READER_READY;
-                }
+                && ((l_modelExpansion != ".prt" && l_modelExpansion != ".asm") || TryParseCreoHeader(p_cadFileName, out p_response)))
+            {
+                // Reached for a numeric suffix without reading the file, or for a plain
+                // .prt/.asm whose header mentions Creo.
+                p_reader = CreateCreoReader(p_importPmi);
+                return ReaderFlag.READER_READY;
             }
             else
             {
@@ -139,8 +137,8 @@ namespace GARTATRO.CadExchanger.Reader
                     }
                 }
             }
-            // Also returned when no reader was made, including a plain .prt/.asm whose Creo header
-            // check failed; p_reader is then null and p_response may hold the parse error.
+            // Also returned when no reader was made; p_reader is then null. p_response may hold a
+            // Creo header parse error.
             return ReaderFlag.READER_READY;
         }
 
