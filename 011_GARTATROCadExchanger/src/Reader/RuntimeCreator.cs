@@ -102,6 +102,12 @@ namespace GARTATRO.CadExchanger.Reader
                     OnCreationCanceled();
                     return;
                 }
+                if (p_args.Error != null)
+                {
+                    Log("Exception : [" + p_args.Error.Message + "] caught during model filtering, CreationFailed raise", LogType.Error);
+                    OnModelCreationFailed(new GARTATRO.CadEx.Exception.ExceptionResponse(p_args.Error.Message));
+                    return;
+                }
                 // Assigned to the field so CancelInternal can reach the running factory.
                 m_factory = new Unity_ObjectFactory();
                 m_factory.SetParameters(p_parameters);
