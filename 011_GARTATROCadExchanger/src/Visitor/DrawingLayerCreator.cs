@@ -164,6 +164,11 @@ namespace GARTATRO.CadExchanger.Visitor
 					{
 						p_mesh.Vertices.Add(vertices[zeroPairs[localPairIndex].Item1]);
 						p_mesh.Vertices.Add(vertices[zeroPairs[localPairIndex].Item2]);
+						if (i > 0)
+						{
+							p_mesh.Indices.Add(verticesStartIndex + indexToAdd - 1);
+							p_mesh.Indices.Add(verticesStartIndex + indexToAdd);
+						}
 						p_mesh.Indices.Add(verticesStartIndex + indexToAdd);
 						p_mesh.Indices.Add(verticesStartIndex + indexToAdd + 1);
 						indexToAdd += 2;
