@@ -36,7 +36,10 @@ namespace Calnelix.Serialization.Core
       using (FileStream fs = File.Open(fileName, FileMode.Open, FileAccess.Read))
       {
         // The en-US culture makes float.Parse accept '.' decimals on any machine.
+        var previousCulture = Thread.CurrentThread.CurrentCulture;
         Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
+        try
+        {
         // Now load the mesh from obj file
         Console.WriteLine("Loading mesh file " + fileName);
         using (StreamReader sr = new StreamReader(fs))
@@ -95,6 +98,11 @@ namespace Calnelix.Serialization.Core
             }
           }
           sr.Close();
+        }
+        }
+        finally
+        {
+          Thread.CurrentThread.CurrentCulture = previousCulture;
         }
         fs.Close();
       }
