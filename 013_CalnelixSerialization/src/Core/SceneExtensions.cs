@@ -152,9 +152,9 @@ namespace Calnelix.Serialization.Core
                 // Get mesh
                 if (scene.MeshesRepository.TryGetValue(id, out model) == false)
                     throw new Exception("Cannot find object model in object models repository.\n");
-                // The offset restarts at 0 for each object, while the output lists keep growing
-                // across objects.
-                int verticesOffset = 0;
+                // The offset starts at the number of vertices already output for earlier
+                // objects.
+                int verticesOffset = outputMesh.Vertices.Count;
 
                 foreach (var mesh in model.Meshes)
                 {
