@@ -45,9 +45,9 @@ namespace Calnelix.Serialization.Core
             // Inverse trf1
             var rotation1Inv = rotation1.Inverse();
 
-            // The inverse of trf1 is applied to trf2, with the translation difference rotated but
-            // not divided by trf1's scale, and trf2's scale left out of it.
-            result.Position = (rotation1Inv * (translation2 - translation1)).ToPosition();
+            // The inverse of trf1 is applied to trf2, with the translation difference rotated and
+            // divided by trf1's scale, and trf2's scale left out of it.
+            result.Position = Vector3D.Inverse(scale1).Scale(rotation1Inv * (translation2 - translation1)).ToPosition();
             result.Quaternion = (rotation1Inv * rotation2).ToQuaternion();
             result.Scale = Vector3D.Inverse(scale1).Scale(scale2).ToPosition();
 
