@@ -101,8 +101,10 @@ namespace cysario.unity
 
             OctopclAppearance appearance = GetComponent<OctopclAppearance>();
             OctopclAppearance appearance_new = NewObject.GetComponent<OctopclAppearance>();
-            // Requires an OctopclAppearance on both objects. The settings are copied after the
+            // Copied only when both objects have an OctopclAppearance. The settings are copied after the
             // crop, so the copy looks like the source.
+            if (appearance != null && appearance_new != null)
+            {
             appearance_new._splat_size = appearance._splat_size;
             appearance_new._gradientTx = appearance._gradientTx;
             appearance_new._gradientSize = appearance._gradientSize;
@@ -111,6 +113,7 @@ namespace cysario.unity
             appearance_new.appearance = appearance.appearance;
             appearance_new.colors = appearance.colors;
             appearance_new.postProcess = appearance.postProcess;
+            }
 
             return NewObject;
         }
