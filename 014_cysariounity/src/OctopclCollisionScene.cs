@@ -154,6 +154,15 @@ namespace cysario.unity
         {
             UpdateParams();
         }
+
+        void OnDestroy()
+        {
+            if (_manager != IntPtr.Zero)
+            {
+                InterferenceScene.delete_scene_manager(_manager);
+                _manager = IntPtr.Zero;
+            }
+        }
         // Update is called once per frame
         void Update()
         {
