@@ -246,6 +246,9 @@ namespace cysario.unity {
 		public void GetColors(Field f)
 		{
 			ExportPointCloud();
+			if (pc_go == null) {
+				return;
+			}
 
 			var mesh = pc_go.GetComponent<MeshFilter>().sharedMesh;
 			Color32[] colors = new Color32[PointCloud.get_size(Manager)];
