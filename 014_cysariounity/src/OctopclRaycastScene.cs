@@ -330,7 +330,7 @@ namespace cysario.unity {
             _colliders = new Dictionary<int, OctopclTreeCollider>();
             OctopclTreeCollider[] colliders = FindObjectsOfType<OctopclTreeCollider>();
             foreach(OctopclTreeCollider it in colliders) {
-                if (it.Valid()) {
+                if (it.Valid() && !_colliders.ContainsKey(it.PointCloudUID())) {
                     _colliders.Add(it.PointCloudUID(), it);
                 }
             }
