@@ -45,6 +45,7 @@ namespace cysario.unity
             if (validManager())
                 Octree.delete_manager(Manager);
             manager = IntPtr.Zero;
+            export_done = false;
         }
 
         bool validManager()
@@ -211,9 +212,8 @@ namespace cysario.unity
                     GCHandle node_scalar_pinned = GCHandle.Alloc(nodeData.scalar, GCHandleType.Pinned);
                     Octree.node_get_pc_scalar(Manager, key, node_scalar_pinned.AddrOfPinnedObject());
                     node_scalar_pinned.Free();
-                    // nodes_data follows the order of the native keys. ExportNodes reads
-                    // nodes_data by a running index over key_to_pc_go instead, so the two orders
-                    // must agree.
+                    // nodes_data follows the order of the native keys. ExportNodes looks up
+                    // nodes_data by key, so the two orders need not agree.
                     nodes_data[_nb_node] = nodeData; _nb_node++;
 
                     // Native point data for the node is released once its meshes and scalars have
@@ -505,7 +505,6 @@ namespace cysario.unity
         {
             if (pc_gos == null)
                 return;
-            int index = 0;
             foreach (KeyValuePair<UInt64, List<GameObject>> gos in key_to_pc_go)
             {
                 UInt32 node_size = 0;
@@ -519,8 +518,7 @@ namespace cysario.unity
                     if (with_normals)
                         with_normals &= mesh.normals.Length > 0;
                 }
-                // Nodes with no points are skipped without advancing index, so nodes_data
-                // positions line up only with the non-empty nodes.
+                // Nodes with no points are skipped. nodes_data entries are found by key.
                 if(node_size != 0)
                 {
                     //assamble all pcs from the node in one array
@@ -547,7 +545,7 @@ namespace cysario.unity
                         }
                         GCHandle pinnedpoints = GCHandle.Alloc(points, GCHandleType.Pinned);
                         GCHandle pinnedcolors = GCHandle.Alloc(colors, GCHandleType.Pinned);
-                        GCHandle pinnedscalars = GCHandle.Alloc(nodes_data[index].scalar, GCHandleType.Pinned);
+                        GCHandle pinnedscalars = GCHandle.Alloc(Array.Find(nodes_data, n => n.key == gos.Key).scalar, GCHandleType.Pinned);
                         Octree.import_node(Manager, gos.Key, Convert.ToUInt32(node_size), pinnedpoints.AddrOfPinnedObject(), pinnedcolors.AddrOfPinnedObject(), pinnedscalars.AddrOfPinnedObject());
                         pinnedpoints.Free(); pinnedcolors.Free(); pinnedscalars.Free();
 
@@ -570,8 +568,6 @@ namespace cysario.unity
                             pinnedNormals.Free();
                         }
                     }
-                    
-                    index++;
                 }
             }
         }
