@@ -60,7 +60,14 @@ namespace almedor.wamp
 				else if(m.Type == MessageType.Result)
 				{
 						// Only the first argument is returned, converted to R.
-						res.SetResult(m.GetArg<R>(0));
+						try
+						{
+							res.SetResult(m.GetArg<R>(0));
+						}
+						catch(Exception e)
+						{
+							res.SetException(e);
+						}
 				}
 			};
 			// Send call
