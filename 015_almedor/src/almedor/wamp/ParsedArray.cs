@@ -53,7 +53,7 @@ namespace almedor.wamp
                 idx = new uint[size + 1];
                 idx[0] = size0;
             }
-            if (size > 1)
+            if (size > 0)
             {
                 for (uint i = 1; i <= size; ++i)
                 {
