@@ -74,8 +74,8 @@ namespace network
 			}
 		}
 		/// <summary>
-		/// Only usable with a non-null proxy: proxy fields are read without a check. waitForServer
-		/// is ignored, and the wait below has no timeout.
+		/// Only usable with a non-null proxy: proxy fields are read without a check. With
+		/// waitForServer a refused connection is retried; without it, the no-wait timeout applies.
 		/// </summary>
 		public async Task Connect(Uri uri, bool waitForServer, ProxyData proxy)
 		{
@@ -85,11 +85,13 @@ namespace network
 			logger.Log("connecting through proxy '"+proxy.Url+"' with user '"+proxy.user+"'");
 
 			connected = false;
+			var opened = new TaskCompletionSource<bool>();
 			ws.OnOpen+= (sender, e) =>
 			{
 				// The flag is set from websocket-sharp's event thread and polled below without
 				// synchronization.
 				connected = true;
+				opened.TrySetResult(true);
 			};
 			ws.OnError += (sender,e) =>
 			{
@@ -100,6 +102,7 @@ namespace network
 			{
 				logger.Log("closing websocket connection, reason :'"+e.Reason+"'");
 				connected = false;
+				opened.TrySetResult(false);
 			};
 
 			ws.OnMessage += (sender, e) =>
@@ -119,9 +122,16 @@ namespace network
 
 			ws.ConnectAsync();
 
-			// Spins until OnOpen fires; if the connection never opens this never completes.
-			while(!connected)
-				await Task.Yield();
+			// Waits until the connection opens. With waitForServer a closed attempt is retried every second;
+			// without it, a close or the no-wait timeout is thrown.
+			while(waitForServer && !await opened.Task)
+			{
+				await Task.Delay(1000);
+				opened = new TaskCompletionSource<bool>();
+				ws.ConnectAsync();
+			}
+			if(!waitForServer && (await Task.WhenAny(opened.Task, Task.Delay(TimeSpan.FromSeconds(connectTimeoutNoWait_s))) != opened.Task || !opened.Task.Result))
+				throw new Exception("connection to '"+uri+"' failed");
 		}
 
 		public async Task ConnectAndStart(Uri uri,ProxyData proxy)
