@@ -29,7 +29,10 @@ namespace almedor.serialization.msgpack
         {
             MemoryStream temp = MemoryPool.getObject();
             Registry.Write(temp, value);
-            content.Add(key, temp);
+            MemoryStream old;
+            if (content.TryGetValue(key, out old))
+                MemoryPool.releaseObject(old);
+            content[key] = temp;
         }
 
         public T GetItem<T>(string key)
