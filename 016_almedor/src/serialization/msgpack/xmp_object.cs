@@ -127,6 +127,30 @@ namespace almedor.serialization.msgpack
                     int N = parseIntSize(result, src);
                     addSubObjects(result, src, 2 * N);
                 }
+                else if (b >= 212 && b <= 216) // Terminal cases : fixext1..fixext16
+                {
+                    addBytes(result, src, 1);
+                    addBytes(result, src, 1 << (b - 212));
+                }
+                else if (b == 199) // Terminal case : ext8
+                {
+                    int bytes = readByte(src);
+                    result.WriteByte((byte)bytes);
+                    addBytes(result, src, 1);
+                    addBytes(result, src, bytes);
+                }
+                else if (b == 200) // Terminal case : ext16
+                {
+                    int bytes = parseShortSize(result, src);
+                    addBytes(result, src, 1);
+                    addBytes(result, src, bytes);
+                }
+                else if (b == 201) // Terminal case : ext32
+                {
+                    int bytes = parseIntSize(result, src);
+                    addBytes(result, src, 1);
+                    addBytes(result, src, bytes);
+                }
             }
             return result;
         }
