@@ -116,7 +116,14 @@ namespace msgpack {
                 value = new byte[len];
             if(value.Length < len)
                 System.Array.Resize(ref value, len);
-            src.Read(value, 0, len);
+            int got = 0;
+            while(got < len)
+            {
+                int n = src.Read(value, got, len - got);
+                if(n <= 0)
+                    throw new System.Exception("xsm : bin length exceeds stream");
+                got += n;
+            }
         }
 
         public byte[] DefaultValue() { return new byte[0]; }
