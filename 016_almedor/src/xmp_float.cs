@@ -64,19 +64,33 @@ namespace msgpack {
         }
 
         /// <summary>
-        /// Static, so one buffer is shared by every caller of Read on every instance.
+        /// Thread-static, so each thread has its own buffer shared by every instance.
         /// </summary>
-        private static byte[] read_buffer = new byte[9];
+        [System.ThreadStatic]
+        private static byte[] read_buffer;
+
+        private static void ReadFully(Stream src, byte[] buf, int count)
+        {
+            int got = 0;
+            while(got < count)
+            {
+                int n = src.Read(buf, got, count - got);
+                if(n <= 0) throw new EndOfStreamException();
+                got += n;
+            }
+        }
+
         public void Read(Stream src, ref float value)
         {
+            if(read_buffer == null) read_buffer = new byte[9];
             xmp h = (xmp)src.ReadByte();
             if(h == xmp.float32) // 32 bit float
             {
-                src.Read(read_buffer, 0, 4);
+                ReadFully(src, read_buffer, 4);
                 var p = new Float32Bits(read_buffer, 0);
                 value = p.Value;
             } else {
-                src.Read(read_buffer, 0, 8);
+                ReadFully(src, read_buffer, 8);
                 var p = new Float64Bits(read_buffer, 0);
                 value = (float)p.Value;
             }
