@@ -347,14 +347,15 @@ namespace xde.client.core
     
                               
     /// <summary>
-    /// Resolves ids only after all components are loaded. ws_components is appended to and never
-    /// cleared, so calling this twice duplicates the entries. A -1 id resolves to whatever
+    /// Resolves ids only after all components are loaded. ws_components is cleared before it is
+    /// filled, so calling this twice does not duplicate the entries. A -1 id resolves to whatever
     /// getComponent returns for it.
     /// </summary>
     public virtual void setup_references()
     {
       
       httpGetter = (HttpGetter)m_client.getComponent(m_httpGetter_id);
+      ws_components.Clear();
       for (int i = 0; i < m_ws_components_id.Count; ++i)
       {
         ws_components.Add((WsComponent)m_client.getComponent(m_ws_components_id[i]));
