@@ -261,7 +261,7 @@ namespace xde.client.core
             return d_offset - offset;
         }
         /// <summary>
-        /// Appends to both lists without clearing them, so this should run only once per load.
+        /// Clears and refills both lists from the stored ids each time it runs.
         /// Casts are checked against RigidBody and Joint respectively.
         /// </summary>
         public override void setup_references()
@@ -270,11 +270,13 @@ namespace xde.client.core
             httpGetter = (HttpGetter) m_client.getComponent(m_httpGetter_id);
             gripper = (RigidBody) m_client.getComponent(m_gripper_id);
             int len_gripperParts = this.m_gripperParts_id.Count;
+            gripperParts.Clear();
             for (int __i = 0; __i < len_gripperParts; __i++)
             {
                 gripperParts.Add((RigidBody) m_client.getComponent(m_gripperParts_id[__i]));
             }
             int len_gripperPartsJoints = this.m_gripperPartsJoints_id.Count;
+            gripperPartsJoints.Clear();
             for (int __i = 0; __i < len_gripperPartsJoints; __i++)
             {
                 gripperPartsJoints.Add((Joint) m_client.getComponent(m_gripperPartsJoints_id[__i]));
