@@ -227,8 +227,8 @@ namespace xde.client.core
             return d_offset - offset;
         }
         /// <summary>
-        /// Adds to assemblyParts without clearing it first. Calling this twice, or after objects
-        /// were added by hand, leaves entries from both times in the list. A -1 id is passed to
+        /// Clears assemblyParts, then fills it from the stored ids. Calling this twice leaves only
+        /// the entries from the last call. A -1 id is passed to
         /// getComponent as it is.
         /// </summary>
         public override void setup_references()
@@ -237,6 +237,7 @@ namespace xde.client.core
             httpGetter = (HttpGetter) m_client.getComponent(m_httpGetter_id);
             part = (WeldableJoint) m_client.getComponent(m_part_id);
             int len_assemblyParts = this.m_assemblyParts_id.Count;
+            assemblyParts.Clear();
             for (int __i = 0; __i < len_assemblyParts; __i++)
             {
                 assemblyParts.Add((RigidBody) m_client.getComponent(m_assemblyParts_id[__i]));
