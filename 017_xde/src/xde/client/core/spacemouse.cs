@@ -170,6 +170,7 @@ namespace xde.client.core
           int cs_t_1 = 0;
           cs_t_0 += xsm_headers.deserializeArrayHeader(buffer, offset + cs_t_0, ref cs_t_1);//array
           cs_t_0 += xde_types.core.xde_spacemouse_state.deserialize(buffer, ref m_published_buttons, offset + cs_t_0);
+          new_published = true;
           return cs_t_0;
         }
         
