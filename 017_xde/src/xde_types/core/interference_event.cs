@@ -29,9 +29,11 @@ namespace xde_types.core
             Int32 hash = 0;
             hash = hash ^ body1.GetHashCode();
             hash = hash ^ body2.GetHashCode();
-            // The hash uses the meshes list reference, so events that are Equals can still hash
-            // differently.
-            hash = hash ^ meshes.GetHashCode();
+            // The hash uses the meshes contents in order, so events that are Equals hash the same.
+            foreach (Int64 m in meshes)
+            {
+                hash = unchecked(hash * 31 + m.GetHashCode());
+            }
             return hash;
         }
 
