@@ -25,8 +25,11 @@ namespace xde_types.core
         public override Int32 GetHashCode()
         {
             Int32 hash = 0;
-            // Hashes the list reference, so instances that are Equals can still hash differently.
-            hash = hash ^ events.GetHashCode();
+            // Hashes the events element by element, so instances that are Equals hash alike.
+            foreach (interference_event e in events)
+            {
+                hash = unchecked(hash * 31 + ((Object)e == null ? 0 : e.GetHashCode()));
+            }
             return hash;
         }
 
