@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Collections.Generic;
 using almedor.serialization;
 using almedor.serialization.msgpack;
 using uint64_t = System.UInt64;
@@ -25,13 +26,15 @@ namespace xde_types.core
         }
 
         /// <summary>
-        /// Hashes the list reference, not its contents, so two instances that are Equals can still
-        /// hash differently.
+        /// Hashes the list contents element by element, consistent with Equals.
         /// </summary>
         public override Int32 GetHashCode()
         {
             Int32 hash = 0;
-            hash = hash ^ BB.GetHashCode();
+            foreach (leak_B e in BB)
+            {
+                hash = unchecked(hash * 31 + EqualityComparer<leak_B>.Default.GetHashCode(e));
+            }
             return hash;
         }
 
