@@ -22,12 +22,11 @@ namespace xde_types.core
             d as monitored_elements != null && trackedGroups.SequenceEqual(((monitored_elements)d).trackedGroups) && trackedBodies.SequenceEqual(((monitored_elements)d).trackedBodies) && trackedGroupPairs.SequenceEqual(((monitored_elements)d).trackedGroupPairs) && trackedBodyPairs.SequenceEqual(((monitored_elements)d).trackedBodyPairs);
         }
         /// <summary>
-        /// Hashes the list objects themselves, not their contents. Equal-by-content instances can
-        /// therefore hash differently.
+        /// Hashes the list contents, so equal-by-content instances hash alike, matching Equals.
         /// </summary>
         public override int GetHashCode()
         {
-            return 0 ^ trackedGroups.GetHashCode() ^ trackedBodies.GetHashCode() ^ trackedGroupPairs.GetHashCode() ^ trackedBodyPairs.GetHashCode();
+            return 0 ^ trackedGroups.Aggregate(17, (h, x) => unchecked(h * 31 + x)) ^ trackedBodies.Aggregate(19, (h, x) => unchecked(h * 31 + x)) ^ trackedGroupPairs.Aggregate(23, (h, x) => unchecked(h * 31 + x)) ^ trackedBodyPairs.Aggregate(29, (h, x) => unchecked(h * 31 + x));
         }
         public static bool operator ==(monitored_elements l, monitored_elements r)
         {
