@@ -117,6 +117,7 @@ namespace RalmeTor.Ergo
                 for (int k = 0; k < collisionMonitor.bodies.Count; k++)
                 {
                     var rigidbody = collisionMonitor.bodies[k];
+                    if (rigidbody == null) continue;
                     if (collisionImageIds[i].Contains(rigidbody.name))
                     {
                         // Hand colliders are only in the palm
