@@ -315,10 +315,10 @@ namespace RalmeTor.Ergo
             //initialize count variables and data
             centralVisionNbPixels = new int[nbMeshes];
             peripheralVisionNbPixels = new int[nbMeshes];
-            // A count of zero (no parts, or parts without MeshRenderer) gives a zero-length
-            // ComputeBuffer, which Unity rejects.
-            centralVisionBuffer = new ComputeBuffer(nbMeshes, sizeof(int));
-            peripheralVisionBuffer = new ComputeBuffer(nbMeshes, sizeof(int));
+            // A count of zero (no parts, or parts without MeshRenderer) would give a zero-length
+            // ComputeBuffer, which Unity rejects, so buffers hold at least one element.
+            centralVisionBuffer = new ComputeBuffer(Mathf.Max(1, nbMeshes), sizeof(int));
+            peripheralVisionBuffer = new ComputeBuffer(Mathf.Max(1, nbMeshes), sizeof(int));
             centralVisionBuffer.SetData(centralVisionNbPixels);
             peripheralVisionBuffer.SetData(peripheralVisionNbPixels);
         }
