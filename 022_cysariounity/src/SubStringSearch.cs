@@ -32,11 +32,21 @@ namespace cysario.unity
 
 		public void Dispose()
 		{
+			if (_search == IntPtr.Zero)
+				return;
 			delete(_search);
+			_search = IntPtr.Zero;
+		}
+
+		private void ThrowIfDisposed()
+		{
+			if (_search == IntPtr.Zero)
+				throw new ObjectDisposedException(GetType().FullName);
 		}
 
 		public void Add(string str, uint label)
 		{
+			ThrowIfDisposed();
 			add(_search, str, label);
 		}
 
@@ -44,6 +54,7 @@ namespace cysario.unity
 		{
 			// The native search stores its results in the engine, and count and labels are then
 			// read back from it, so calls on one instance must not interleave.
+			ThrowIfDisposed();
 			find(_search, str);
 			uint[] labels = new uint[occurrence_count(_search)];
 			// The array is pinned so the GC cannot move it while native code writes into it; it is
@@ -56,6 +67,7 @@ namespace cysario.unity
 
 		public uint[] FindOrdered(string str, float lengthWeight, float firstPosWeight, float labelWeight)
 		{
+			ThrowIfDisposed();
 			find_ordered(_search, str, lengthWeight, firstPosWeight, labelWeight);
 			uint[] labels = new uint[occurrence_count(_search)];
 			GCHandle pinnedLabelsArray = GCHandle.Alloc(labels, GCHandleType.Pinned);
