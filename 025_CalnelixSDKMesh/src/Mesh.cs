@@ -205,6 +205,7 @@ namespace Calnelix.SDK.Mesh
 			connexComponents = null;
 			sharpEdges = null;
 			connexComponentsBoundingBoxes = null;
+			boundingBox = null;
 
 			if (flagTri != null)
 			{
@@ -283,7 +284,7 @@ namespace Calnelix.SDK.Mesh
 				{
 					subMesh.vertices = m_p.ToArray();
 					subMesh.triangles = m_t.ToArray();
-					subMesh.normalsAtTriangles = m_nAtVertices.ToArray();
+					subMesh.normalsAtVertices = this.normalsAtVertices != null ? m_nAtVertices.ToArray() : null;
 					result.Add(subMesh);
 					newTriIndexToOldTriIndex.Add(tmpCorrespondance);
 					// "everything is new !"
@@ -305,12 +306,14 @@ namespace Calnelix.SDK.Mesh
 				{
 					int ind = this.triangles[i].Idx[j];
 					// The first time a vertex appears in this submesh it gets the next local
-					// index. This requires normalsAtVertices to be set, because it is indexed here
-					// without a check.
+					// index. Its normal is copied only when normalsAtVertices is set.
 					if (tabVer[ind] == -1) // This vertex was never set
 					{
 						m_p.Add(this.vertices[ind]);
-						m_nAtVertices.Add(this.normalsAtVertices[ind]);
+						if (this.normalsAtVertices != null)
+						{
+							m_nAtVertices.Add(this.normalsAtVertices[ind]);
+						}
 						tabVer[ind] = count;
 						++count;
 					}
@@ -324,7 +327,7 @@ namespace Calnelix.SDK.Mesh
 			// deal with remaining ones (notably the last one)
 			subMesh.vertices = m_p.ToArray();
 			subMesh.triangles = m_t.ToArray();
-			subMesh.normalsAtTriangles = m_nAtVertices.ToArray();
+			subMesh.normalsAtVertices = this.normalsAtVertices != null ? m_nAtVertices.ToArray() : null;
 			result.Add(subMesh);
 			newTriIndexToOldTriIndex.Add(tmpCorrespondance);
 
@@ -547,7 +550,7 @@ namespace Calnelix.SDK.Mesh
 							{
 								var line = reader.ReadLine();
 								var sub = line.Split(' ');
-								writer.WriteLine("v " + sub[0] + " " + sub[1] + " " + sub[2] +" "+ sub[0] + sub[3] + " " + sub[1] + sub[4] + " " + sub[2] + sub[5]) ;
+								writer.WriteLine("v " + sub[0] + " " + sub[1] + " " + sub[2] +" "+ (float.Parse(sub[0]) + float.Parse(sub[3])) + " " + (float.Parse(sub[1]) + float.Parse(sub[4])) + " " + (float.Parse(sub[2]) + float.Parse(sub[5]))) ;
 							}
 						reader.Close();
 						}
@@ -1168,10 +1171,10 @@ namespace Calnelix.SDK.Mesh
 
 
 
-            if (this.boundingBox == null)
+            if (this.boundingBox == null || force)
 			{
-				// This inverted box is built only when none exists yet. When force is set, an
-				// existing box is only widened by the vertices, never shrunk.
+				// This inverted box is built when none exists yet or when force is set, so the
+				// box is recomputed from the vertices alone.
 				this.boundingBox = new Float3[] { new Float3(float.MaxValue, float.MaxValue, float.MaxValue), new Float3(float.MinValue, float.MinValue, float.MinValue) };
 			}
 
@@ -1392,10 +1395,10 @@ namespace Calnelix.SDK.Mesh
 									{
 										vertex2Edges[localEdge.Idx[k]] = new List<int>();
 									}
-									// Boundary edges are stored as the negated position in
-									// boundaryEdges, and sharp edges as the plain position in
+									// Boundary edges are stored as minus one minus their position
+									// in boundaryEdges, and sharp edges as the plain position in
 									// sharpEdges.
-									vertex2Edges[localEdge.Idx[k]].Add(-(boundaryEdges.Count - 1));
+									vertex2Edges[localEdge.Idx[k]].Add(-boundaryEdges.Count);
 								}
 							}
 						}
@@ -1730,8 +1733,9 @@ namespace Calnelix.SDK.Mesh
 
 					// Write boundary edges
 					writer.WriteLine("#Boundary  edges");
-					// This requires boundaryEdges to have been built. It is left null when edges
-					// were computed without boundary extraction.
+					// boundaryEdges is left null when edges were computed without boundary
+					// extraction, and then no boundary edge is written.
+					if (this.boundaryEdges != null)
 					foreach (Int2 edge in this.boundaryEdges)
 					{
 						writer.WriteLine(string.Format("l {0} {1}", edge.Idx[0] + 1, edge.Idx[1] + 1));
