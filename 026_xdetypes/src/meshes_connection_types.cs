@@ -1401,10 +1401,20 @@ namespace xde_types {
 
         public override int GetHashCode() {
             return 0
-                ^ this.vertices.GetHashCode()
-                ^ this.edges.GetHashCode()
-                ^ this.triangles.GetHashCode()
+                ^ SequenceHash(this.vertices)
+                ^ SequenceHash(this.edges)
+                ^ SequenceHash(this.triangles)
                 ;
+        }
+
+        private static int SequenceHash<T>(System.Collections.Generic.IEnumerable<T> items) {
+            unchecked {
+                int h=17;
+                foreach (T item in items) {
+                    h=h*31+System.Collections.Generic.EqualityComparer<T>.Default.GetHashCode(item);
+                }
+                return h;
+            }
         }
 
         public static bool operator ==(mesh_batch left, mesh_batch right) {
