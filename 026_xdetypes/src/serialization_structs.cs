@@ -199,7 +199,7 @@ public class vector_string
       {
          return false;
       }
-      return   ((object)l .data== (object)r .data) &&true;
+      return   ((object)l .data== (object)r .data || (l .data != null && r .data != null && l .data.SequenceEqual(r .data))) &&true;
    }
 
    public static bool operator !=(vector_string l, vector_string r)
