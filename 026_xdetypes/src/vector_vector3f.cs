@@ -22,7 +22,7 @@ namespace xde_types
     public override int GetHashCode()
     {
         return 0 
-            ^ positions.GetHashCode();
+            ^ positions.Aggregate(17, (h, p) => h * 31 + p.GetHashCode());
     }
     public static bool operator==(vector_vector3f l, vector_vector3f r)
     {  
