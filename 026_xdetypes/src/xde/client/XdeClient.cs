@@ -409,6 +409,7 @@ namespace xde.client
 				if (create)
 				{
 					IClientComponent c = CreateComponent(type, id, cid);
+					if (id > m_next_id) m_next_id = id;
 					offset += c.deserialize(src, offset);
 				}
 				else
