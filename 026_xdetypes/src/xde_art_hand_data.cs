@@ -24,7 +24,7 @@ namespace xde_types
         }
         public override int GetHashCode()
         {
-            return 0 ^ hand_id.GetHashCode() ^ position.GetHashCode() ^ quality.GetHashCode() ^ is_left.GetHashCode() ^ num_finger.GetHashCode() ^ fingers.GetHashCode();
+            return 0 ^ hand_id.GetHashCode() ^ position.GetHashCode() ^ quality.GetHashCode() ^ is_left.GetHashCode() ^ num_finger.GetHashCode() ^ fingers.Count.GetHashCode();
         }
         public static bool operator==(art_hand_data l, art_hand_data r)
         {
@@ -32,7 +32,7 @@ namespace xde_types
                 return r as object == null;
             if (r as object == null)
                 return false;
-            return true && l.hand_id == r.hand_id && l.position == r.position && l.quality == r.quality && l.is_left == r.is_left && l.num_finger == r.num_finger && l.fingers == r.fingers;
+            return true && l.hand_id == r.hand_id && l.position == r.position && l.quality == r.quality && l.is_left == r.is_left && l.num_finger == r.num_finger && l.fingers.SequenceEqual(r.fingers);
         }
         public static bool operator!=(art_hand_data l, art_hand_data r)
         {
