@@ -12,13 +12,13 @@ public class xde_mesh_batch :  almedor.serialization.msgpack.ISerializer<mesh_ba
 
         /// <summary>
         /// Returns the byte count the byte-array path will produce, so a caller can size the buffer
-        /// before calling serialize. A null list adds nothing to the total.
+        /// before calling serialize. A null list counts as an empty one.
         /// </summary>
         public static int size(ref mesh_batch _value){  int size = 0;
     size += almedor.serialization.msgpack.xsm_headers.headerSize3(3);
+    size += almedor.serialization.msgpack.xsm_headers.headerSize3(_value.vertices != null ? _value.vertices.Count : 0);
     if(_value.vertices != null)
     {
-    size += almedor.serialization.msgpack.xsm_headers.headerSize3(_value.vertices.Count);
     if(_value.vertices.Count>0) 
     {
     // When the element encoding has a fixed width, the first element's size times the count gives
@@ -40,9 +40,9 @@ public class xde_mesh_batch :  almedor.serialization.msgpack.ISerializer<mesh_ba
     }
     }
   }
+    size += almedor.serialization.msgpack.xsm_headers.headerSize3(_value.edges != null ? _value.edges.Count : 0);
     if(_value.edges != null)
     {
-    size += almedor.serialization.msgpack.xsm_headers.headerSize3(_value.edges.Count);
     if(_value.edges.Count>0) 
     {
     if(xde_fixed_vector2i.fixedSize)
@@ -60,9 +60,9 @@ public class xde_mesh_batch :  almedor.serialization.msgpack.ISerializer<mesh_ba
     }
     }
   }
+    size += almedor.serialization.msgpack.xsm_headers.headerSize3(_value.triangles != null ? _value.triangles.Count : 0);
     if(_value.triangles != null)
     {
-    size += almedor.serialization.msgpack.xsm_headers.headerSize3(_value.triangles.Count);
     if(_value.triangles.Count>0) 
     {
     if(xde_fixed_vector3i.fixedSize)
@@ -91,18 +91,18 @@ public class xde_mesh_batch :  almedor.serialization.msgpack.ISerializer<mesh_ba
         {
             int size = 0;
     size += almedor.serialization.msgpack.xsm_headers.serializeArrayHeader(dest,3,offset+size);
-    size += almedor.serialization.msgpack.xsm_headers.serializeArrayHeader(dest,value.vertices.Count,offset+size);
-    for(int i=0;i<value.vertices.Count;i++)
+    size += almedor.serialization.msgpack.xsm_headers.serializeArrayHeader(dest,value.vertices != null ? value.vertices.Count : 0,offset+size);
+    for(int i=0;value.vertices != null && i<value.vertices.Count;i++)
     {
     size += xde_vector3d.serialize(dest,value.vertices[i],offset+size);
     }
-    size += almedor.serialization.msgpack.xsm_headers.serializeArrayHeader(dest,value.edges.Count,offset+size);
-    for(int i=0;i<value.edges.Count;i++)
+    size += almedor.serialization.msgpack.xsm_headers.serializeArrayHeader(dest,value.edges != null ? value.edges.Count : 0,offset+size);
+    for(int i=0;value.edges != null && i<value.edges.Count;i++)
     {
     size += xde_fixed_vector2i.serialize(dest,value.edges[i],offset+size);
     }
-    size += almedor.serialization.msgpack.xsm_headers.serializeArrayHeader(dest,value.triangles.Count,offset+size);
-    for(int i=0;i<value.triangles.Count;i++)
+    size += almedor.serialization.msgpack.xsm_headers.serializeArrayHeader(dest,value.triangles != null ? value.triangles.Count : 0,offset+size);
+    for(int i=0;value.triangles != null && i<value.triangles.Count;i++)
     {
     size += xde_fixed_vector3i.serialize(dest,value.triangles[i],offset+size);
     }
