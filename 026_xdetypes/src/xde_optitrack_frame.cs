@@ -29,7 +29,7 @@ namespace xde_types
                 return r as object == null;
             if (r as object == null)
                 return false;
-            return true && l.frame_id == r.frame_id && l.timestamp == r.timestamp && l.bodies == r.bodies;
+            return true && l.frame_id == r.frame_id && l.timestamp == r.timestamp && (l.bodies == r.bodies || (l.bodies != null && r.bodies != null && l.bodies.SequenceEqual(r.bodies)));
         }
         public static bool operator!=(optitrack_frame l, optitrack_frame r)
         {
