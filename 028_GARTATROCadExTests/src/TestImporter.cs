@@ -76,16 +76,16 @@ public class TestImporter<T> where T : IObjectCreator, new()
         case MeshQuality.Low:
           // The angular limit is set so large that, in practice, only the chordal value controls
           // tessellation in the presets.
-          AngularDeflection = 100000000;
-          ChordalDeflection = 2;
+          m_mesher.SetAngularDeflection(Math.PI * 100000000 / 180);
+          m_mesher.SetChordalDeflection(2);
           break;
         case MeshQuality.Medium:
-          AngularDeflection = 100000000;
-          ChordalDeflection = 0.5;
+          m_mesher.SetAngularDeflection(Math.PI * 100000000 / 180);
+          m_mesher.SetChordalDeflection(0.5);
           break;
         case MeshQuality.High:
-          AngularDeflection = 100000000;
-          ChordalDeflection = 0.1;
+          m_mesher.SetAngularDeflection(Math.PI * 100000000 / 180);
+          m_mesher.SetChordalDeflection(0.1);
           break;
         case MeshQuality.Custom:
           // Custom reapplies the last values set through AngularDeflection and ChordalDeflection,
