@@ -174,10 +174,10 @@ namespace GARTATRO.RuntimeEditor
             // A new key goes on the timeline's track of its row.
             p_key.Track = p_key.Track ?? m_timelineControl.m_timeline.GetVisibleTrack(p_key.Row);
             RuntimeAnimationProperty[] m_props = m_propertiesView.SelectedProps;
-            if (m_props.Length == 0)
+            if (m_props.Length <= p_key.Row)
             {
-                // With no selection, falls back to the leaf properties that have a component, so
-                // p_key.Row indexes that filtered list.
+                // When the selection does not reach the key's row, falls back to the leaf properties
+                // that have a component, so p_key.Row indexes that filtered list.
                 m_props = m_propertiesView.Props.Where(p_p => p_p.ComponentType != null && (p_p.Children == null || p_p.Children.Count == 0)).ToArray();
             }
             RecordProperty(m_props[p_key.Row], p_key);
@@ -341,11 +341,14 @@ namespace GARTATRO.RuntimeEditor
                                 }
                                 else
                                 {
-                                    // Assumes an interval spans exactly the two neighbouring keys;
-                                    // without one, Find returns null and the assignment throws.
+                                    // An interval spanning exactly the two neighbouring keys, if any,
+                                    // is shortened to end at the new key.
                                     LSInterval m_interval = m_timelineControl.m_intervalManager.Intervals.Find(p_interval => p_interval.KeyStart.Frame == m_firstKey.Frame && p_interval.KeyEnd.Frame == m_lastKey.Frame);
-                                    m_interval.KeyEnd = p_key;
-                                    m_timelineControl.m_intervalManager.m_intervalMoveEvent.Invoke(m_interval);
+                                    if (m_interval != null)
+                                    {
+                                        m_interval.KeyEnd = p_key;
+                                        m_timelineControl.m_intervalManager.m_intervalMoveEvent.Invoke(m_interval);
+                                    }
                                     OnKeyPairCreated?.Invoke(new LSIntervalManager.KeyPair() { FirstKey = p_key, LastKey = m_lastKey });
                                 }
                             }
