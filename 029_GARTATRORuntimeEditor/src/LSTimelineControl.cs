@@ -95,6 +95,10 @@ namespace GARTATRO.RuntimeEditor
                 {
                     m_lsDopesheet.Clip.Modified += OnClipModified;
                 }
+                if (m_lsDopesheet.Clip == null)
+                {
+                    return;
+                }
                 // This gives interval.x = log base VertLinesSecondary of (cols - 1) / VertLines.
                 // For example, 61 columns with 12 lines and 5 subdivisions gives log5(60 / 12) =
                 // 1. ChangeInterval then clamps the result and redraws.
@@ -331,7 +335,7 @@ namespace GARTATRO.RuntimeEditor
                 RenderGraphics();
                 m_drawEnable = false;
             }
-            if (m_lsDopesheet.Clip.SelectedKeyframes.Any())
+            if (m_lsDopesheet.Clip != null && m_lsDopesheet.Clip.SelectedKeyframes.Any())
             {
                 if (Input.GetKey(KeyCode.RightShift) || Input.GetKey(KeyCode.LeftShift))
                 {
