@@ -38,12 +38,13 @@ namespace GARTATRO.RuntimeEditor
         #endregion Public properties
 
         /// <summary>
-        /// Each enable replaces the dictionary, which drops references to existing labels without
-        /// destroying them.
+        /// The dictionary is created on the first enable and kept across later enables, so existing
+        /// labels stay tracked.
         /// </summary>
         private void OnEnable()
         {
-            m_labelDictionary = new Dictionary<Guid, Tuple<TimelineText, GameObject>>();
+            if (m_labelDictionary == null)
+                m_labelDictionary = new Dictionary<Guid, Tuple<TimelineText, GameObject>>();
 
             m_ypositionText = 885.4871f;
             m_xpositionText = 112.00336f;
