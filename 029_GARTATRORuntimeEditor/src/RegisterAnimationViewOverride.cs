@@ -63,9 +63,11 @@ namespace GARTATRO.RuntimeEditor
             RuntimeWindow animation = p_wndTransform.GetComponentInChildren<AnimationView>();
             if (animation != null)
             {
-                // Nothing checks for an existing override, so a window seen by both handlers can
-                // get the component twice.
-                animation.gameObject.AddComponent<AnimationViewOverride>();
+                // A window seen by both handlers keeps the override it already has.
+                if (animation.gameObject.GetComponent<AnimationViewOverride>() == null)
+                {
+                    animation.gameObject.AddComponent<AnimationViewOverride>();
+                }
             }
         }
     }
