@@ -33,6 +33,7 @@ namespace GARTATRO.RuntimeEditor
 
         protected TimelineGridParameters gridParameters;
         protected Vector2 interval;
+        private float m_intervalBase;
 
         bool m_eventAreReady;
 
@@ -151,7 +152,8 @@ namespace GARTATRO.RuntimeEditor
             }
             // This must run after CreateDefaultGridParameters, because it reads VertLinesSecondary
             // as the log base. Start calls that first for this reason.
-            interval = new Vector2(Mathf.Log(ResizeClip((float)Timeline.FramesCount), gridParameters.VertLinesSecondary), 1);
+            m_intervalBase = gridParameters.VertLinesSecondary;
+            interval = new Vector2(Mathf.Log(ResizeClip((float)Timeline.FramesCount), m_intervalBase), 1);
             ApplyGridParameters();
             SetSample(0);
         }
@@ -199,7 +201,7 @@ namespace GARTATRO.RuntimeEditor
         }
         /// <summary>
         /// Example: 60 frames gives (60 + 2) / 12 ≈ 5.17. SubScribeEvents takes the log of this in
-        /// base VertLinesSecondary, and RenderGraphics raises VertLinesSecondary back to that
+        /// base VertLinesSecondary, and RenderGraphics raises that same base back to that
         /// power.
         /// </summary>
         protected float ResizeClip(float p_samples)
@@ -301,9 +303,9 @@ namespace GARTATRO.RuntimeEditor
             m_currentScale = m_scales[ComputeScale()];
             var index = Array.IndexOf(m_scales, m_currentScale);
             // Keeps the scales from the one picked by duration onward, reversed, so the finest of
-            // them comes first and gets the lowest zoom range. Take(Length - 1) caps the count but
+            // them comes first and gets the lowest zoom range. Take(Length) caps the count but
             // does not drop the last scale.
-            var clampedScale = m_scales.Skip(index).Take(m_scales.Length - 1).Reverse();
+            var clampedScale = m_scales.Skip(index).Take(m_scales.Length).Reverse();
             // Splits the zoom percentage evenly across the kept scales. Example: with m_zoomFactor
             // 1 and 4 scales, factor is 25, so the keys are 0..25, 25..50, 50..75 and 75..100. A
             // zoom factor of zero gives factor 0 and single-value ranges.
@@ -407,10 +409,9 @@ namespace GARTATRO.RuntimeEditor
             gridParameters.VertLinesSecondary = 2;
             ApplyGridParameters();
             var currentInterval = interval;
-            // Converts the stored exponents back into line spacing. Because ResizeView and
-            // RenderGraphics set VertLinesSecondary to 2, the base used here can differ from the
-            // base of 5 used when interval was computed.
-            currentInterval.x = Mathf.Pow(gridParameters.VertLinesSecondary, currentInterval.x);
+            // Converts the stored exponents back into line spacing. ResizeView and RenderGraphics
+            // set VertLinesSecondary to 2, so the base stored when interval was computed is used.
+            currentInterval.x = Mathf.Pow(m_intervalBase, currentInterval.x);
             currentInterval.y = Mathf.Pow(gridParameters.HorLinesSecondary, currentInterval.y);
             m_ruler.UpdateGraphics(viewPortSize.x, contentSize.x, viewPos.x, viewSize.x, currentInterval.x, Timeline.FrameRate);
             m_pointer.UpdateGraphics(viewPortSize, contentSize, viewPos, viewSize, currentInterval);
@@ -470,10 +471,10 @@ namespace GARTATRO.RuntimeEditor
         {
             var l_frame = Convert.ToUInt32(p_sample);
             // Prefers a selected item at this frame over any item. FirstOrDefault takes the first
-            // track's result even if that is null, so the ?? fallback only applies when the first
-            // track has no selected item there.
-            var item = Timeline.Tracks.Select(p_track => p_track.GetSelectedItem(l_frame)).FirstOrDefault() ??
-                       Timeline.Tracks.Select(p_track => p_track.GetItem(l_frame)).FirstOrDefault();
+            // non-null track result, so the ?? fallback only applies when no track has a selected
+            // item there.
+            var item = Timeline.Tracks.Select(p_track => p_track.GetSelectedItem(l_frame)).FirstOrDefault(p_item => p_item != null) ??
+                       Timeline.Tracks.Select(p_track => p_track.GetItem(l_frame)).FirstOrDefault(p_item => p_item != null);
             if (HasAutoSelection)
             {
                 Timeline.ClearSelectedItems();
