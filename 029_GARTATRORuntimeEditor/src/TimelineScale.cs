@@ -131,6 +131,10 @@ namespace GARTATRO.RuntimeEditor
             {
                 p_size = 0;
             }
+            if (m_secondaryStep == 0)
+            {
+                return 0;
+            }
             return Convert.ToUInt32(Mathf.FloorToInt(p_size / m_secondaryStep));
         }
 
@@ -199,7 +203,7 @@ namespace GARTATRO.RuntimeEditor
         public string ThickText(uint p_thick, bool p_forceWriteMinute)
         {
             float duration = p_thick * m_value;
-            TimeSpan time = TimeSpan.FromSeconds(duration);
+            TimeSpan time = TimeSpan.FromSeconds(m_unit == Unit.FRAME ? duration : p_thick * Duration);
             // Frame labels are only the scaled number with an "f" suffix, so tick 3 with value 1
             // reads "3f". Every other unit goes through a TimeSpan format.
             return m_unit == Unit.FRAME ? $"{duration}f" : time.ToString(FormatString(duration, p_forceWriteMinute));
@@ -232,7 +236,7 @@ namespace GARTATRO.RuntimeEditor
                     // the total, so the larger units are added as the value grows.
                     if (p_value > 3599)
                     {
-                        output = "hh\\:mm\\:" + output;
+                        output = "hh\\:" + output;
                     }
 
                     break;
