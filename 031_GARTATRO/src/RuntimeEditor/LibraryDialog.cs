@@ -87,7 +87,7 @@ namespace GARTATRO.RuntimeEditor
 		private int m_selectedItemIndex;
 
 		/// <summary>
-		/// Index of the first hidden entry, used as the "nothing selected" value; it is 0 when
+		/// Index of the first hidden entry, used as the "nothing selected" value; it is -1 when
 		/// every entry is shown.
 		/// </summary>
 		private int m_hiddenItemIndex;
@@ -178,9 +178,9 @@ namespace GARTATRO.RuntimeEditor
 			m_gridLayoutGroup.cellSize = m_cellSize;
 			m_gridLayoutGroup.spacing = m_spacing;
 
-			// FirstOrDefault on an empty match gives a default tuple, so p_index is 0.
+			// With no hidden entry, -1 stands for "nothing selected".
 			m_hiddenItemIndex = m_library.LibraryItem.Select((p_library, p_index) => (p_library.m_showInDialog, p_index)).
-				Where((p_library) => !p_library.m_showInDialog).FirstOrDefault().p_index;
+				Where((p_library) => !p_library.m_showInDialog).Select((p_library) => p_library.p_index).DefaultIfEmpty(-1).First();
 
 			// The first shown entry becomes the default selection, e.g. flags [false, true, true]
 			// give hidden 0 and selected 1.
@@ -239,8 +239,8 @@ namespace GARTATRO.RuntimeEditor
 
 			f_libraryToggle.onValueChanged.AddListener((p_value) => {
 				// Turning a toggle off reports the hidden index, so listeners receive "none" as a
-				// distinct id.
-				p_libraryDialog.SetSelectedItem(p_value ? p_index : m_hiddenItemIndex);
+				// distinct id; with every entry shown there is no such id and nothing is reported.
+				if (p_value || m_hiddenItemIndex >= 0) p_libraryDialog.SetSelectedItem(p_value ? p_index : m_hiddenItemIndex);
 			});
 
 			p_libraryItem.DoubleClicked += OnDoubleClicked;
