@@ -57,6 +57,11 @@ namespace GARTATRO.XRSuite.UI {
                 m_windowManager.AfterLayout += OnAfterLayout;
             }
         }
+        private void OnDisable() {
+            if (m_windowManager != null) {
+                m_windowManager.AfterLayout -= OnAfterLayout;
+            }
+        }
         private void OnDestroy() {
             if (m_windowManager != null) {
                 m_windowManager.AfterLayout -= OnAfterLayout;
