@@ -23,7 +23,8 @@ namespace GARTATRO.Tools
 				if(compo.GetType() == typeof(Transform))continue;
 				var newCompo = clone.AddComponent(compo.GetType());
 				// Copy the values
-				foreach (var field in compo.GetType().GetFields(System.Reflection.BindingFlags.Public |  System.Reflection.BindingFlags.NonPublic |  System.Reflection.BindingFlags.Instance))
+				for (var type = compo.GetType(); type != null && type != typeof(UnityEngine.Object); type = type.BaseType)
+				foreach (var field in type.GetFields(System.Reflection.BindingFlags.Public |  System.Reflection.BindingFlags.NonPublic |  System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly))
 				{
 					// Only const fields are skipped; readonly fields are still written by
 					// reflection.
@@ -47,7 +48,7 @@ namespace GARTATRO.Tools
 				var mesh = grouping.Key;
 
 				// Meshes with fewer than two submeshes have nothing to merge.
-				if (mesh.subMeshCount < 2)
+				if (mesh == null || mesh.subMeshCount < 2)
 				{
 					continue;
 				}
