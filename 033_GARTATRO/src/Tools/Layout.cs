@@ -62,6 +62,7 @@ namespace GARTATRO.Tools
 			// the field shows the new value.
 			if (int.TryParse(CONTROL_VALUES[id], out result)) if (result != p_value) CONTROL_VALUES[id] = p_value.ToString();
 			string str = UnityEngine.GUI.TextField(rect, CONTROL_VALUES[id], p_style);
+			CONTROL_VALUES[id] = str;
 			if (int.TryParse(str, out result))
 			{
 				CONTROL_VALUES[id] = str;
@@ -89,6 +90,7 @@ namespace GARTATRO.Tools
 			// different float.
 			if (float.TryParse(CONTROL_VALUES[id], NumberStyles.Float, CultureInfo.InvariantCulture, out result)) if (!Mathf.Approximately(result, p_value)) CONTROL_VALUES[id] = strValue;
 			string str = UnityEngine.GUI.TextField(rect, CONTROL_VALUES[id], p_style);
+			CONTROL_VALUES[id] = str;
 			if (float.TryParse(str, NumberStyles.Float, CultureInfo.InvariantCulture, out result))
 			{
 				CONTROL_VALUES[id] = str;
@@ -231,8 +233,8 @@ namespace GARTATRO.Tools
 				if (s_currentlyOpenedDropDown != id)
 				{
 					s_currentlyOpenedDropDown = id;
-					// The button rect is stored only when the press arrives during a layout event.
-					if (Event.current.type == EventType.Layout) s_currentlyOpenedDropDownRect = GUILayoutUtility.GetLastRect();
+					// The button rect is stored when the press arrives, outside the layout event.
+					if (Event.current.type != EventType.Layout) s_currentlyOpenedDropDownRect = GUILayoutUtility.GetLastRect();
 				}
 				else
 				{
