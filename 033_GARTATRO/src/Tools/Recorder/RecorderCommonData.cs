@@ -173,25 +173,24 @@ namespace GARTATRO.Tools.Recorder
                     switch (label[0])
                     {
                         case KEY_POS:
-                            // An ignored key stops parsing of the whole line, so tokens after it
-                            // are not read.
+                            // An ignored key is skipped, and tokens after it are still read.
                             if (m_data.IgnorePosition)
-                                return;
+                                break;
                             m_positionStr = label[1];
                             break;
                         case KEY_ROT:
                             if (m_data.IgnoreRotation)
-                                return;
+                                break;
                             m_rotationStr = label[1];
                             break;
                         case KEY_SCALE:
                             if (m_data.IgnoreScale)
-                                return;
+                                break;
                             m_scaleStr = label[1];
                             break;
                         case KEY_STATE:
                             if (m_data.IgnoreState)
-                                return;
+                                break;
                             m_stateStr = label[1];
                             break;
                         default:
@@ -291,7 +290,7 @@ namespace GARTATRO.Tools.Recorder
                 // of zero.
                 if (readValue.x != 0)
                     m_scaleCoeffX = readValue.x / currentValue.x;
-                xValue = m_data.gameObject.transform.localScale.x * m_scaleCoeffX;
+                xValue = readValue.x != 0 ? m_data.gameObject.transform.localScale.x * m_scaleCoeffX : 0f;
             }
             else
             {
@@ -304,7 +303,7 @@ namespace GARTATRO.Tools.Recorder
             {
                 if (readValue.y != 0)
                     m_scaleCoeffY = readValue.y / currentValue.y;
-                yValue = m_data.gameObject.transform.localScale.y * m_scaleCoeffY;
+                yValue = readValue.y != 0 ? m_data.gameObject.transform.localScale.y * m_scaleCoeffY : 0f;
             }
             else
             {
@@ -316,7 +315,7 @@ namespace GARTATRO.Tools.Recorder
             {
                 if (readValue.z != 0)
                     m_scaleCoeffZ = readValue.z / currentValue.z;
-                zValue = m_data.gameObject.transform.localScale.z * m_scaleCoeffZ;
+                zValue = readValue.z != 0 ? m_data.gameObject.transform.localScale.z * m_scaleCoeffZ : 0f;
             }
             else
             {
