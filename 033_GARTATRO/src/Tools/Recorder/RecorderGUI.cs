@@ -190,9 +190,9 @@ namespace GARTATRO.Tools.Recorder
         }
         private void ManageButtonClick(ref Texture p_textureButton, Texture p_notClickTecture, Texture p_clickTexture, ref bool p_clickState, float p_clickTime)
         {
-            // Fires only in the frame of the click (Time.time is the same all frame) or within
-            // 0.01 s; after m_clickDelay the normal texture returns.
-            if (Time.time - p_clickTime < 0.01f)
+            // Holds the pressed texture while within m_clickDelay of the click; after
+            // m_clickDelay the normal texture returns.
+            if (Time.time - p_clickTime < m_clickDelay)
             {
                 p_clickState = true;
                 p_textureButton = p_clickTexture;
