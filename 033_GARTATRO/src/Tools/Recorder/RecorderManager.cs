@@ -58,7 +58,7 @@ namespace GARTATRO.Tools.Recorder
         /// Returns -1 when neither a header length nor a loaded record list is known, so callers
         /// must handle a negative count.
         /// </summary>
-        public int Count { get { if (m_recordLenght > 0) return m_recordLenght; else if (m_reader.Records != null) return m_reader.Records.Count; else return -1; } }
+        public int Count { get { if (m_recordLenght > 0) return m_recordLenght; else if (m_reader != null && m_reader.Records != null) return m_reader.Records.Count; else return -1; } }
         public bool IsPlaying { get { return m_play; } }
         public bool IsRecording { get { return m_record; } }
         public bool IsFileLoaded { get { return m_isFileLoaded; } }
@@ -173,6 +173,11 @@ namespace GARTATRO.Tools.Recorder
 
         private void Read()
         {
+            if (m_reader == null)
+            {
+                StopPlay();
+                return;
+            }
             // The header is decoded once per file; switching files sets the flag back so the next
             // file's header is read.
             if (m_initReplayProperties && m_reader.FileProperties != "")
@@ -365,7 +370,8 @@ namespace GARTATRO.Tools.Recorder
                 m_oldRecordFileIdx = m_recordFileIdx;
             }
 
-            m_record = false;
+            if (m_record)
+                StopRecord();
             m_play = true;
             m_pause = false;            
             m_startTime = Time.time;
@@ -384,6 +390,8 @@ namespace GARTATRO.Tools.Recorder
         /// </summary>
         public async void StopPlay()
         {
+            if (m_record)
+                StopRecord();
             m_record = false;
             m_play = false;
             m_pause = false;
