@@ -44,7 +44,7 @@ namespace GARTATRO.Utility
         {
             int index = array.IndexOfFirst(v => v.Equals(oldValue));
             if (index >= 0)
-                return array.SkipWhile(o => o.Equals(oldValue)).Union(new List<T>() { newValue });
+                return array.Select((o, i) => i == index ? newValue : o);
             else
                 return array;
         }
