@@ -102,9 +102,8 @@ namespace GARTATRO.RuntimeEditor
         {
             Duration    =  p_duration;
             FramesCount =  p_framesCount;
-            // This stores seconds per frame, not frames per second. For example, 2 s over 120
-            // frames gives 0.0167.
-            FrameRate   =  p_duration / p_framesCount;
+            // This stores frames per second. For example, 120 frames over 2 s gives 60.
+            FrameRate   =  p_framesCount / p_duration;
             FirstFrame  =  0;
             LastFrame   =  FramesCount;
         }
