@@ -137,8 +137,9 @@ namespace XRTwin
             // plugged or unplugged since Start.
             FetchScreens();
             SetDisplayInfo(p_index);
-            // The off toggle is set without notify, so the running preview is not killed here, and
-            // the handler's IsInPreviewMode is left as it was.
+            // The running preview is stopped here so the toggles match the handler's state and a
+            // later on event opens the preview on the newly chosen monitor.
+            m_additionalCameraHandler.KillPreview();
             m_off.SetIsOnWithoutNotify(true);
         }
 
