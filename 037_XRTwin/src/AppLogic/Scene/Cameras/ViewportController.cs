@@ -79,7 +79,7 @@ namespace XRTwin.AppLogic.Scene.Cameras
                 this.m_application.SceneCameraManager.CameraInventory.AddCameraData(cameraData);
                 ConfigureViewport(this.m_viewport);
             }
-            else if (this.m_viewport != null)
+            else if (this.m_viewport != null && this.m_viewport != p_viewport)
             {
                 m_application.NavigationController.Configuration.RemoveCameraForConfigRestore(new Tuple<Role, Mode, ViewType>(Role.ACTOR, Mode.EDITOR, ViewType.DESKTOP));
                 FireViewportDestroyed();
