@@ -185,6 +185,7 @@ namespace XRTwin.AppLogic.Scene
       // If only one entity is selected, then we can replace it with the loaded one, we ask the user before doing so
       if ( m_application.DataModel.Selection.Entities.Count() == 1 && m_application.DataModel.Selection.Entities.First().HierarchyConfiguration.canDelete )
       {
+        var selectedEntity = m_application.DataModel.Selection.Entities.First();
         var dialog = m_application.WindowManager.CreateDialogWindow( "warning" );
         dialog.HeaderText = "Load library ";
         var warningDialog = dialog.GetDialogContent<WarningDialog>().FirstOrDefault();
@@ -192,12 +193,12 @@ namespace XRTwin.AppLogic.Scene
           m_application.IconLibrary.FetchDialog( "import" ).icon, "Yes", "No",
           $"Do you want to replace the selected object with the library element ? ",
           $"Choose Yes to replace the currently selected object in the scene with the chosen library object. Choose No to import the library object at the root of the scene hierarchy, creating a new instance." );
-        // The selection is read again when the user accepts, so it may differ from the entity
-        // checked when the prompt opened. A root entity with no parent is not replaced.
+        // The entity replaced is the one checked when the prompt opened, even if the selection
+        // changes before the user accepts. A root entity with no parent is not replaced.
         warningDialog.Accepted += ( _ ) =>
         {
           Debug.Log($"[{GetType().Name}] Replace current selection with loaded entity" );
-          var entityToReplace = m_application.DataModel.Selection.Entities.First();
+          var entityToReplace = selectedEntity;
           if (entityToReplace.Parent == null)
           {
             return;
