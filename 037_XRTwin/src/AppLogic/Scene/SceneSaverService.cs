@@ -208,7 +208,7 @@ namespace XRTwin.AppLogic.Scene
 
             // The dialog was created only outside launcher mode. It may also be null here if the
             // user already closed it.
-            if (m_application.CurrentMode != XRApplicationMode.LAUNCHER)
+            if (m_application.CurrentMode != XRApplicationMode.LAUNCHER && m_savingSceneProgress != null)
             {
                 m_savingSceneProgress.CloseDialog();
             }
