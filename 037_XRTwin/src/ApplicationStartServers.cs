@@ -138,12 +138,12 @@ namespace XRTwin
                     if (int.TryParse(arg, out int portResult))
                     {
                         args.port = portResult;
-                        break;
+                        expectPortNumber = false;
                     }
                     else
                     {
                         Debug.LogWarning($"{nameof(ApplicationStartServers)}::{nameof(ParseCommandArgs)}: Found -xdePort command args but {arg} is not a valid port.");
-                        break;
+                        expectPortNumber = false;
                     }
                 }
             }
