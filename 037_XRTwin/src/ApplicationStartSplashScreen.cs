@@ -25,6 +25,8 @@ namespace XRTwin
         [SerializeField]
         private GameObject m_passRGPD;
 
+        private bool m_passed;
+
         void Awake()
         {
             var dataPath = Application.dataPath;
@@ -65,6 +67,9 @@ namespace XRTwin
 
         public void PassRGPD()
         {
+            if (m_passed)
+                return;
+            m_passed = true;
             m_passRGPD.SetActive(false);
             m_text.text = string.Empty;
             m_rawImage.texture = m_rawImages[1];
