@@ -48,8 +48,9 @@ namespace XRTwin
             base.Activate(p_delayed);
             if (!p_delayed && m_audioEntity.ScenePart)
             {
-                // Complete unsubscribes this handler, so each activation adds exactly one
-                // subscription that is removed once the media ends.
+                // Any earlier subscription is removed first and Complete unsubscribes this handler,
+                // so each activation holds exactly one subscription that is removed once the media ends.
+                m_audioEntity.MediaPlayer.MediaEnded -= Complete;
                 m_audioEntity.MediaPlayer.MediaEnded += Complete;
                 m_audioEntity.MediaPlayer.Play();
                 
