@@ -23,8 +23,9 @@ namespace XRTwin
         public XdeAsbStep XdeAsb { get; private set; }
         public void Init(XRApplication p_application, SceneEntity p_sceneEntity)
         {
-            // The camera is only known after the first PriorityCameraChanged event; until then
-            // m_currentCamera is null.
+            // The camera starts as the current priority camera and follows PriorityCameraChanged;
+            // it is null while there is none.
+            m_currentCamera = p_application.SceneCameraManager.CameraSelector.PriorityCamera.Camera;
             p_application.SceneCameraManager.CameraSelector.PriorityCameraChanged += OnCameraChanged;
             SceneEntity = p_sceneEntity;
             ScenePart = p_sceneEntity.ScenePart.GetInstanceID();
@@ -66,7 +67,10 @@ namespace XRTwin
         {
             base.Complete();
             // The image stays visible after completion unless HideWhenCompete is set.
-            m_imageEntity.ScenePart.SetActive(!HideWhenCompete);
+            if (m_imageEntity.ScenePart)
+            {
+                m_imageEntity.ScenePart.SetActive(!HideWhenCompete);
+            }
         }
 
         public override void Reinitialise()
@@ -81,7 +85,7 @@ namespace XRTwin
         {
             // Time accumulates only while the image is in view, so looking away pauses the
             // countdown.
-            if(m_Playing && IsSeen(m_imageEntity.ScenePart, m_currentCamera))
+            if(m_Playing && m_currentCamera && IsSeen(m_imageEntity.ScenePart, m_currentCamera))
             {
                 m_watchedTime += Time.deltaTime;
                 // Progress is the watched fraction, e.g. 1.5 s of a 3 s duration gives 0.5; it can
