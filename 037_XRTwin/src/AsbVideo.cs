@@ -60,10 +60,13 @@ namespace XRTwin
         public override void Complete()
         {
             base.Complete();
-            m_videoEntity.MediaPlayer.Stop();
-            m_videoEntity.MediaPlayer.MediaEnded -= Complete;
-            // The video surface stays visible after completion unless HideWhenCompete is set.
-            m_videoEntity.ScenePart.SetActive(!HideWhenCompete);
+            if (m_videoEntity.ScenePart)
+            {
+                m_videoEntity.MediaPlayer.Stop();
+                m_videoEntity.MediaPlayer.MediaEnded -= Complete;
+                // The video surface stays visible after completion unless HideWhenCompete is set.
+                m_videoEntity.ScenePart.SetActive(!HideWhenCompete);
+            }
         }
 
         public override void Deactivate()
