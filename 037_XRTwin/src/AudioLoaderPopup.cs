@@ -37,11 +37,14 @@ namespace XRTwin
         {
             m_sceneLoader = FindObjectOfType<SceneLoader>();
 
-            // Subscriptions are made in Awake but removed in OnDisable, so after a disable and
-            // re-enable the handlers are gone.
+            // Subscriptions are made in OnEnable and removed in OnDisable.
+            SetStatePopup(false);
+        }
+
+        void OnEnable()
+        {
             m_sceneLoader.LoadingStarted += LoadingStarted;
             m_popups.PopupOpened += PopupOpened;
-            SetStatePopup(false);
         }
 
 
