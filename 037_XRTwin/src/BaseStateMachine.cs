@@ -98,16 +98,22 @@ namespace XRTwin
                 // one transition fires per call.
                 if (l_transition.Evaluate())
                 {   
-                    // If any awaited step throws, m_processing stays true and every later
-                    // evaluation is rejected.
+                    // If any awaited step throws, m_processing is cleared and the exception
+                    // propagates to the caller.
                     this.m_processing = true;
-                    await l_transition.OriginState.OnExitAsync();             
-                    await l_transition.OnProcessAsync();                 
-                    await l_transition.TargetState.OnEnterAsync();
-                    // CurrentState changes only after the target has been entered. During the
-                    // exit, process and enter steps it still reports the origin state.
-                    this.CurrentState = l_transition.TargetState;
-                    this.m_processing = false;
+                    try
+                    {
+                        await l_transition.OriginState.OnExitAsync();             
+                        await l_transition.OnProcessAsync();                 
+                        await l_transition.TargetState.OnEnterAsync();
+                        // CurrentState changes only after the target has been entered. During the
+                        // exit, process and enter steps it still reports the origin state.
+                        this.CurrentState = l_transition.TargetState;
+                    }
+                    finally
+                    {
+                        this.m_processing = false;
+                    }
                     return;
                 }
             }
