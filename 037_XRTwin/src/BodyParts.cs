@@ -27,8 +27,8 @@ public class BodyParts : LSPopup
             // comparison.
             return m_bodyPartsToggles.FindAll(p_toggle => p_toggle.isOn).Select(p_toggle => p_toggle.name).ToHashSet(StringComparer.Ordinal);
         }
-        // Assigning only switches matching toggles on and never switches any off, so earlier
-        // selections stay.
+        // Assigning switches matching toggles on and all other toggles off, so earlier
+        // selections are replaced.
         set
         {
             m_bodyParts = value;
@@ -39,6 +39,14 @@ public class BodyParts : LSPopup
                 // A name with no matching toggle adds null, which throws on the isOn assignment
                 // below.
                 m_bodyPartsToggless.Add(m_bodyPartsToggles.Find(p_toggle => p_toggle.name == l_part));
+            }
+
+            foreach (Toggle l_toggle in m_bodyPartsToggles)
+            {
+                if (!m_bodyPartsToggless.Contains(l_toggle))
+                {
+                    l_toggle.isOn = false;
+                }
             }
 
             foreach (Toggle l_toggle in m_bodyPartsToggless)
