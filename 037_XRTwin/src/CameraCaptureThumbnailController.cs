@@ -24,8 +24,8 @@ namespace XRTwin
         [SerializeField] private Vector2Int m_thumbnailSize;
 
         /// <summary>
-        /// Stays null until the first DisplayedCameraChanged event, and InitSceneCamera reads it
-        /// without a check, so capturing before that event throws.
+        /// Stays null until the first DisplayedCameraChanged event; until then InitSceneCamera keeps
+        /// the temporary camera's default clear settings.
         /// </summary>
         private Camera m_currentCamera;
 
@@ -67,10 +67,13 @@ namespace XRTwin
         private Camera InitSceneCamera()
         {
             Camera l_thumbnailCamera = new GameObject("CameraCaptureThumbnail").AddComponent<Camera>();
-            l_thumbnailCamera.clearFlags = m_currentCamera.clearFlags;
-            // Alpha is forced to 1 so the saved thumbnail background is opaque even when the
-            // displayed camera clears with a transparent colour.
-            l_thumbnailCamera.backgroundColor = new Color(m_currentCamera.backgroundColor.r, m_currentCamera.backgroundColor.g, m_currentCamera.backgroundColor.b, 1);
+            if (m_currentCamera != null)
+            {
+                l_thumbnailCamera.clearFlags = m_currentCamera.clearFlags;
+                // Alpha is forced to 1 so the saved thumbnail background is opaque even when the
+                // displayed camera clears with a transparent colour.
+                l_thumbnailCamera.backgroundColor = new Color(m_currentCamera.backgroundColor.r, m_currentCamera.backgroundColor.g, m_currentCamera.backgroundColor.b, 1);
+            }
             // StereoTargetEye None keeps this camera rendering to a flat target even when XR is
             // active.
             l_thumbnailCamera.stereoTargetEye = StereoTargetEyeMask.None;
