@@ -42,10 +42,12 @@ namespace XRTwin
             
             m_editor = IOC.Resolve<MainWindow>();
             
-            // These lists are only created when null and never cleared here, so each activation
-            // appends the new targets to those from earlier selections.
+            // These lists are created when null and cleared here, so each activation holds only
+            // the new targets.
             m_appearances ??= new List<MeshAppearanceBehaviour>();
             m_meshRenderers ??= new List<(SceneEntity, MeshRenderer)>();
+            m_appearances.Clear();
+            m_meshRenderers.Clear();
             foreach (SceneEntity l_entity in p_entities)
             {
                 if (l_entity.TryGetBehaviour(Feature.APPEARANCE, out MeshAppearanceBehaviour l_appearance))
@@ -77,11 +79,8 @@ namespace XRTwin
                         InstantiateColorEditor(i);
                     }
 
-                    if (m_appearances[0].Colors.Length > m_colorsDefaultNumber)
-                    {
-                        m_toggleColors.onValueChanged.AddListener(OnToggleValueChange);
-                    }
-                    else
+                    m_toggleColors.onValueChanged.AddListener(OnToggleValueChange);
+                    if (m_appearances[0].Colors.Length <= m_colorsDefaultNumber)
                     {
                         m_toggleColors.gameObject.SetActive(false);
                     }
@@ -89,6 +88,21 @@ namespace XRTwin
                 else
                 {
                     m_application.ColorTheme.GetColor(Theme.DEFAULT);
+                    m_toggleColors.gameObject.SetActive(m_appearances[0].Colors.Length > m_colorsDefaultNumber);
+                    int l_count = m_colorEditors.Count > m_colorsDefaultNumber ? m_appearances[0].Colors.Length : Mathf.Min(m_appearances[0].Colors.Length, m_colorsDefaultNumber);
+                    for (int i = m_colorEditors.Count - 1; i >= l_count; i--)
+                    {
+                        Destroy(m_colorEditors[i].gameObject);
+                        m_colorEditors.RemoveAt(i);
+                    }
+                    for (int i = 0; i < m_colorEditors.Count; i++)
+                    {
+                        m_colorEditors[i].SetColorWithoutNotify(m_appearances[0].Colors[i]);
+                    }
+                    for (int i = m_colorEditors.Count; i < l_count; i++)
+                    {
+                        InstantiateColorEditor(i);
+                    }
                     foreach (ColorEditor l_colorEditor in m_colorEditors)
                     {
                         l_colorEditor.SetInteractable(true);
@@ -162,6 +176,7 @@ namespace XRTwin
         {
             foreach ((SceneEntity, MeshRenderer) l_meshRenderer in m_meshRenderers)
             {
+                if (l_meshRenderer.Item1 is DrawingEntity) continue;
                 // sharedMaterials returns a copy of the array, so it must be assigned back for the
                 // swap to take effect.
                 Material[] l_materials = l_meshRenderer.Item2.sharedMaterials;
@@ -260,7 +275,7 @@ namespace XRTwin
                 {
                     // Each colour picker opening switches the slot to the transparent material, so
                     // alpha changes show at once. This runs once for every target that is not a
-                    // drawing, and SetMaterial covers all renderers each time.
+                    // drawing, and SetMaterial covers all renderers that are not drawings each time.
                     SetTransparentMaterial(p_index);
                 }
             }
