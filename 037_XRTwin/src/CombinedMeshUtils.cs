@@ -277,6 +277,10 @@ namespace XRTwin
 				{
 					manager.BeginOperation(EntityOperation.UPDATE_GAME_OBJECT);
 					p_managers.Add(manager);
+				}
+
+				if (!managerToEntityList.ContainsKey(manager))
+				{
 					managerToEntityList.Add(manager, new List<Entity>());
 				}
 
