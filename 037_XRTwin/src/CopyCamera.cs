@@ -96,11 +96,13 @@ namespace XRTwin
             // that is already cleared.
             m_sizeEmitter.DimensionsChanged -= TryResize;
 
+            m_camera.RemoveAllCommandBuffers();
+            ReleaseCopy();
+
             m_image.color = Color.clear;
             m_image.texture = null;
             m_image = null;
 
-            m_camera.RemoveAllCommandBuffers();
             m_isCopying = false;
             m_camera.enabled = m_isCopying;
         }
@@ -113,6 +115,7 @@ namespace XRTwin
         {
             if(p_clean) {
                 m_camera.RemoveAllCommandBuffers();
+                ReleaseCopy();
             }
 
             // The copy matches the current screen size, for example 1920x1080, and the image width
@@ -130,11 +133,34 @@ namespace XRTwin
             m_image.GetComponent<RectTransform>().sizeDelta = new Vector2(m_screenWidth, m_image.rectTransform.sizeDelta.y);
         }
 
+        private void ReleaseCopy()
+        {
+            if(m_cmdBuffer != null) {
+                m_cmdBuffer.Release();
+                m_cmdBuffer = null;
+            }
+            RenderTexture oldTexture = m_image != null ? m_image.texture as RenderTexture : null;
+            if(oldTexture != null) {
+                oldTexture.Release();
+                Destroy(oldTexture);
+            }
+        }
+
+        private void RecheckSize()
+        {
+            TryResize(null);
+        }
+
         public void TryResize(RectTransform p_rt)
         {
-            // Runs only while copying and at most once per POLLING_STEP; the buffer is rebuilt
-            // only if the screen size really differs.
-            if(m_isCopying && Time.time > m_lastPollTime + POLLING_STEP) {
+            // Runs only while copying and at most once per POLLING_STEP; an event inside that
+            // interval schedules a later check. The buffer is rebuilt only if the screen size
+            // really differs.
+            if(m_isCopying && Time.time <= m_lastPollTime + POLLING_STEP) {
+                if(!IsInvoking(nameof(RecheckSize))) {
+                    Invoke(nameof(RecheckSize), POLLING_STEP);
+                }
+            } else if(m_isCopying) {
                 m_lastPollTime = Time.time;
 
                 if(Screen.width != m_screenWidth || Screen.height != m_screenHeight) {

@@ -32,6 +32,7 @@ namespace UnityEngine
         public void StopAllCoroutines() { PlayerLoop.StopCoroutines(c => c.m_Owner == this); }
 
         public void Invoke(string methodName, float time) { PlayerLoop.Invoke(this, methodName, time); }
+        public bool IsInvoking(string methodName) { return PlayerLoop.IsInvoking(this, methodName); }
 
         internal void Activate()
         {

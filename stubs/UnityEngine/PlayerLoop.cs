@@ -193,6 +193,7 @@ namespace UnityEngine
         }
 
         internal static void Invoke(MonoBehaviour owner, string method, float delay) { s_Invokes.Add(Tuple.Create(owner, method, Time.time + delay)); }
+        internal static bool IsInvoking(MonoBehaviour owner, string method) { return s_Invokes.Any(i => i.Item1 == owner && i.Item2 == method); }
         static void RunInvokes()
         {
             foreach (var i in s_Invokes.Where(i => i.Item3 <= Time.time).ToArray())

@@ -19,6 +19,7 @@ namespace UnityEngine.Rendering
         public string name { get; set; } = string.Empty;
 
         public void Clear() { m_Commands.Clear(); }
+        public void Release() { m_Commands.Clear(); }
         public void Blit(Texture source, Texture dest) { m_Commands.Add("Blit"); }
         public void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int submeshIndex) { m_Commands.Add("DrawMesh"); }
     }
