@@ -50,8 +50,9 @@ namespace XRTwin.Data
             if (m_cameraBehaviour.Type == AdditionalCamera.DisplayType.VIRTUAL && m_cameraBehaviour.scenePart != -1 && m_cameraBehaviour.ScreenEntityId == -1)
             {
                 var match = SceneSerializer.oldUidToNewGO[m_cameraBehaviour.scenePart];
-                // scenePart is overwritten with the instance id, but ScreenEntityId stays at -1.
+                // scenePart is overwritten with the instance id, and ScreenEntityId is set from the matching entity.
                 m_cameraBehaviour.scenePart = match.GetInstanceID();
+                ScreenEntity = m_getEntityFromObject(match);
                 m_additionalCamera.Preview = match.transform;
             }
         }
