@@ -291,9 +291,8 @@ namespace XRTwin.Data.Binary
 
         public bool Move(uint p_amount)
         {
-            // Compares the in-window offset, not the absolute file position, against the file
-            // length.
-            if (m_bufferPosition + p_amount > m_fileStream.Length)
+            // Compares the absolute file position against the file length.
+            if ((long) m_bufferFilePosition + m_bufferPosition + p_amount > m_fileStream.Length)
             {
                 return false;
             }
