@@ -172,13 +172,20 @@ namespace XRTwin.Data
                         ChunkHeader subHeader = p_explorer.ReadHeader();
                         FieldSpecialHeader subSpecialHeader = p_explorer.ReadSpecialHeader(subHeader.Type) as FieldSpecialHeader;
                         int id = subSpecialHeader!.Id;
+                        bool supported = false;
                         foreach (Tuple<FieldInfo, BinaryField> field in fieldsList)
                         {
                             if (field.Item2.Id == id)
                             {
                                 field.Item1.SetValue(target, DeserializeField(p_explorer, field.Item1.FieldType, subHeader, subSpecialHeader));
+                                supported = true;
                                 break;
                             }
+                        }
+
+                        if (!supported)
+                        {
+                            p_explorer.Skip(subHeader.Size - (uint)(subHeader.Offset + subSpecialHeader.Offset));
                         }
                     }
                     return target;
@@ -311,7 +318,7 @@ namespace XRTwin.Data
 
                     if (!supported)
                     {
-                        p_explorer.Skip(fieldHeader.Size - (uint)(header.Offset + specialHeader.Offset));
+                        p_explorer.Skip(fieldHeader.Size - (uint)(fieldHeader.Offset + fieldSpecialHeader!.Offset));
                     }
                 }
             }
@@ -354,7 +361,7 @@ namespace XRTwin.Data
 
                 if (!supported)
                 {
-                    p_explorer.Skip(fieldHeader.Size - (uint)p_header.Offset);
+                    p_explorer.Skip(fieldHeader.Size - (uint)(fieldHeader.Offset + fieldSpecialHeader!.Offset));
                 }
             }
 
@@ -610,7 +617,7 @@ namespace XRTwin.Data
             Stack<EntityRecord> stack = new Stack<EntityRecord>(result);
             using (BinaryExplorer explorer = new BinaryExplorer(p_destination))
             {
-                while (explorer.FilePosition != explorer.FileSize)
+                while (explorer.FilePosition != 10u + explorer.DataModelSize)
                 {
                     EntityRecord ent;
                     try
