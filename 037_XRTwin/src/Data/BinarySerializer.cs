@@ -256,9 +256,14 @@ namespace XRTwin.Data
             };
             foreach (var value in p_array)
             {
-                // A null element returns null here, and in both branches that would fail when the
-                // element chunk is used.
+                // A null element returns null here. Its slot is left zeroed for fixed-size
+                // elements, and no nested chunk is added for dynamic ones.
                 DataChunk nestChunk = CreateFieldChunk(value, p_binaryId, true);
+                if (nestChunk == null)
+                {
+                    listValueIndex += typeSize;
+                    continue;
+                }
                 if (typeSize != 0)
                 {
                     // Only the element chunk's content is copied here, and its own field header is
