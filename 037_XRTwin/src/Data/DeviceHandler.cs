@@ -280,7 +280,7 @@ namespace XRTwin.Data
                 // Buttons are set up after the listener exists, so this never runs on a missing
                 // component.
                 m_virtuoseHandler.InitXdeVirtuoseButtonListener(p_virtuoseConfig.attachButton, p_virtuoseConfig.detachButton, p_virtuoseConfig.lockButton);
-                m_virtuoseHandler.SetVirtuoseSpeedControl(1, p_virtuoseConfig.controlRotationActive, p_virtuoseConfig.controlRadius, p_virtuoseConfig.controlRotationActive, p_virtuoseConfig.controlAngle);
+                m_virtuoseHandler.SetVirtuoseSpeedControl(1, p_virtuoseConfig.controlTranslationActive, p_virtuoseConfig.controlRadius, p_virtuoseConfig.controlRotationActive, p_virtuoseConfig.controlAngle);
                 // Applied after SetVirtuoseSpeedControl so the engine takes the new speed values.
                 m_virtuoseHandler.XdeVirtuose.ConfigureSpeedControl();
                 SetManipulatorDescription(p_virtuoseConfig.description);
