@@ -56,12 +56,11 @@ namespace XRTwin.Data
                     return !m_hasType; // if the Entity had no parents, this will return true.
 
                 case Scope.CHILDREN:
-                    // The loop stops at the first child whose match equals m_hasType. With
-                    // m_hasType false, this means "some child lacks the type", not "no child has
-                    // it". With no children the result is !m_hasType.
+                    // The first child whose type is covered by the mask decides the result. With
+                    // no matching child (or no children) the result is !m_hasType.
                     foreach (var part in p_entity.GetDeepChildren())
                     {
-                        if (m_typeFlag.HasFlag(part.EntityType) == m_hasType)
+                        if (m_typeFlag.HasFlag(part.EntityType))
                             return m_hasType;
                     }
                     return !m_hasType;
