@@ -600,8 +600,7 @@ namespace XRTwin.Data
                 }
             }
 
-            EntityRecord parent = new EntityRecord(behaviours);
-            parent.entityType = specialHeader.Type;
+            EntityRecord parent = new EntityRecord(behaviours, specialHeader.Type);
 
             foreach (var child in children)
             {

@@ -44,9 +44,9 @@ namespace XRTwin.Data
             behaviours = new List<BehaviourRecord>(p_entity.Behaviours.Count);
             foreach (var l_behaviour in p_entity.Behaviours)
             {
-                // Dereferences the parent record, so a non-null parent is required whenever the
-                // entity has behaviours.
-                Type l_type = Behaviour.GetType(l_behaviour.Feature, p_parent.entityType);
+                // Resolves the behaviour type from the entity's own type, so root entities
+                // need no parent record.
+                Type l_type = Behaviour.GetType(l_behaviour.Feature, entityType);
                 // Behaviours whose type cannot be resolved are dropped from the record.
                 if (l_type != null)
                 {
@@ -76,13 +76,15 @@ namespace XRTwin.Data
         /// Generates a new Entity record from a list of behaviours
         /// </summary>
         /// <param name="p_behaviours">The list of behaviours</param>
+        /// <param name="p_entityType">The type of the entity</param>
         /// <param name="p_parent">The record of the entity parent</param>
-        public EntityRecord(List<Behaviour> p_behaviours, EntityRecord p_parent = null)
+        public EntityRecord(List<Behaviour> p_behaviours, EntityType p_entityType, EntityRecord p_parent = null)
         {
+            entityType = p_entityType;
             behaviours = new List<BehaviourRecord>(p_behaviours.Count);
             foreach (var l_behaviour in p_behaviours)
             {
-                Type l_type = Behaviour.GetType(l_behaviour.Feature, p_parent.entityType);
+                Type l_type = Behaviour.GetType(l_behaviour.Feature, entityType);
                 if (l_type != null)
                 {
                     behaviours.Add(new BehaviourRecord(l_behaviour, l_type));
