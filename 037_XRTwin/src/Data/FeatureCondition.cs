@@ -57,10 +57,10 @@ namespace XRTwin.Data
                 case Scope.CHILDREN:
                     foreach (var part in p_entity.GetDeepChildren())
                     {
-                        // The loop stops at the first child whose state matches m_hasFeature. With
-                        // m_hasFeature false, one child without the feature is enough to return
+                        // The loop stops at the first child carrying the feature. With
+                        // m_hasFeature false, one child with the feature is enough to return
                         // false.
-                        if (part.HasFeature(m_feature) == m_hasFeature)
+                        if (part.HasFeature(m_feature))
                             return m_hasFeature;
                     }
                     return !m_hasFeature;
