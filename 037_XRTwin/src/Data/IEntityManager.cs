@@ -192,8 +192,8 @@ namespace XRTwin.Data
         public void EndOperation()
         {
             // When a batch is flushed, ClearOperationEvent sets m_creation to null. A CREATION
-            // call made afterwards without a new BeginOperation would then reach
-            // NotifyEntityCreation with no event object.
+            // call made afterwards without a new BeginOperation recreates the event object in
+            // NotifyEntityCreation.
             if (HasOperationEvent())
                 {
                     DoOperation();
@@ -374,9 +374,9 @@ namespace XRTwin.Data
         public SceneEntity CreateDefaultEntity(List<Feature> p_features, GameObject p_scenePart,
                                                Entity p_parent = null, bool p_select = false)
         {
-            // This result is not checked for null. If a non-creation operation is open, the
-            // Selected.Add, AddChildToRoot and feature calls below receive null.
+            // This result is null if a non-creation operation is open.
             var l_entity = CreateEntity(() => CreateEntityFromScenePart(p_scenePart), false, false);
+            if (l_entity is null) return null;
             if (p_select)
                 m_creation.Selected.Add(l_entity);
             
@@ -526,6 +526,7 @@ namespace XRTwin.Data
             var l_clonePart = CloneScenePart(p_entity.ScenePart);
 
             var l_clone = CloneEntity(p_entity, l_clonePart, p_entity.Parent, l_managers);
+            if (l_clone is null) return;
             var l_transformHandler = l_clone.TransformHandler;
             var l_position = l_transformHandler.Position;
             // The bounds are measured on the source entity, not the clone, and only the x size is
@@ -699,8 +700,9 @@ namespace XRTwin.Data
             p_managers.Add(l_manager);
             
             // DuplicateEntity returns null if the manager already holds a different open
-            // operation, and the clone is used without a check.
+            // operation.
             var l_clone = l_manager.DuplicateEntity(p_clonePart, p_parent);
+            if (l_clone is null) return null;
             l_clone.CopyFeature(p_entity.Behaviours, false);
 
             // Child i of the entity is paired with child i of the cloned GameObject. The scene
@@ -855,6 +857,7 @@ namespace XRTwin.Data
             // The entity is registered in the sparse set at once. Only the event waits for
             // EndOperation, so Entities already lists it while the batch is still open.
             AddEntityToSparseSet(p_entity);
+            m_creation ??= new EntityCreationEvent();
             m_creation.Entities.Add(p_entity);
             
             if (p_shouldBeSelected)
