@@ -607,23 +607,25 @@ namespace XRTwin.Data
 
         private void OnWarningDialogClosed()
         {
-            // Entries after the first are reopened only when there are more than two of them.
-            if (m_parentingresultsHolder.Count > 2)
+            // Entries after the first are opened when there is more than one of them.
+            if (m_parentingresultsHolder.Count > 1)
             {
                 for (int i = 1; i < m_parentingresultsHolder.Count; i++)
                 {
                     m_warningManager.OpenWarningDialog(m_application.IconLibrary.FetchDialog("warning").icon, HeaderTitle, m_parentingresultsHolder[i].Error, m_parentingresultsHolder[i].Tips);
                     m_warningManager.WarningDialogClosed += OnWarningDialogClosed;
                 }
+                m_parentingresultsHolder.Clear();
             }
 
-            if (m_importErrors.Count > 2)
+            if (m_importErrors.Count > 1)
             {
                 for (int i = 1; i < m_importErrors.Count; i++)
                 {
                     m_warningManager.OpenWarningDialog(m_application.IconLibrary.FetchDialog("warning").icon, HeaderTitle, m_importErrors[i].title, m_importErrors[i].message);
                     m_warningManager.WarningDialogClosed += OnWarningDialogClosed;
                 }
+                m_importErrors.Clear();
             }
         }
 
