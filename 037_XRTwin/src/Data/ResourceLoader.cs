@@ -155,6 +155,7 @@ namespace XRTwin.Data
         {
             SourceFilePath = p_file;
             DestinationPath = p_destination;
+            m_done = false;
             // ImportStarted is raised before loading begins, so listeners can create their
             // progress UI first.
             OnImportStarted();
