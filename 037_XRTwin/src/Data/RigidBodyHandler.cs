@@ -453,7 +453,8 @@ namespace XRTwin.Data
                     KinematicsManager.PartType l_oldType = KinematicsManager.GetPartType(m_transformHandler.Transform);
                     m_rigidBodyEntityManager.KinematicsManager.PhysicalizeTarget(m_transformHandler.Transform, KinematicsManager.PartType.MIMIC, false);
                     // The old type decides the mapping. A hinge maps as Hinge, and any other type
-                    // maps as Linear.
+                    // maps as Linear. A part that is already mimic keeps its mapping.
+                    if (l_oldType != KinematicsManager.PartType.MIMIC)
                     KinematicsManager.SetTargetMappingType(m_transformHandler.Transform, l_oldType == KinematicsManager.PartType.HINGE ? xde_types.core.mapped_joint_type.HINGE : xde_types.core.mapped_joint_type.PRISMATIC);
                 } else
                 {
@@ -471,6 +472,7 @@ namespace XRTwin.Data
                 KinematicsManager.SetTargetAxis(m_transformHandler.Transform, l_axis);
                 KinematicsManager.SetTargetAxisCenter(m_transformHandler.Transform, l_center);
                 m_behaviour.m_isMimic = value;
+                m_behaviour.m_partType = KinematicsManager.GetPartType(m_transformHandler.Transform);
                 m_behaviour.m_axisMimic = l_axis;
                 m_behaviour.m_centerMimic = l_center;
                 OnEntitiesDataUpdated();
@@ -561,6 +563,7 @@ namespace XRTwin.Data
             // Both use flags are set before the min and max values, so the clamping in those
             // setters sees the restored flags.
             UseAxisMaxValue = m_behaviour.m_useAxisMaxValue;
+            KinematicsManager.SetTargetAxisMaxValue(m_transformHandler.Transform, m_behaviour.m_maxAxisValue);
             MinAxisValue = m_behaviour.m_minAxisValue;
             MaxAxisValue = m_behaviour.m_maxAxisValue;
             UseFriction = m_behaviour.m_useFriction;
@@ -570,11 +573,11 @@ namespace XRTwin.Data
             if (m_behaviour.m_partType == KinematicsManager.PartType.MIMIC)
             {
                 IsMimic = m_behaviour.m_isMimic;
+                CenterMimic = m_behaviour.m_centerMimic;
+                AxisMimic = m_behaviour.m_axisMimic;
             }
             MultiplicationFactor = m_behaviour.m_multiplicationFactor;
             Offset = m_behaviour.m_offset;
-            CenterMimic = m_behaviour.m_centerMimic;
-            AxisMimic = m_behaviour.m_axisMimic;
             // Parent ids that no longer resolve to an entity leave the current parent as it is,
             // while -1 clears it.
             if (m_getParentEntity != null && m_behaviour.m_parentEntityId != -1)
