@@ -411,7 +411,7 @@ namespace XRTwin.Data
 
          if (p_unSelectedObjects != null)
          {
-            foreach (UnityEngine.GameObject l_object in m_editor.Selection.gameObjects)
+            foreach (UnityEngine.GameObject l_object in m_editor.Selection.gameObjects ?? new UnityEngine.GameObject[0])
             {
                if (p_unSelectedObjects.Contains(l_object))
                {
