@@ -192,7 +192,7 @@ namespace XRTwin.Data
                UnityEngine.Object.Destroy(l_oldObject);
                l_gameObject = (p_manager as VirtualCameraEntityManager).CreateVirtualCamera();
                l_gameObject.name = p_entity.Name;
-
+               SceneSerializer.oldUidToNewGO[l_identityBehaviour.scenePart] = l_gameObject;
                p_entity.AttachScenePart(l_gameObject);
                break;
             case EntityType.IMAGE:
