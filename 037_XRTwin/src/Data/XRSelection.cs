@@ -23,13 +23,11 @@ namespace XRTwin.Data
             get => m_entities;
             set
             {
+                SceneEntity[] l_newEntities = value.ToArray();
                 m_entities.Clear();
-                m_entities.AddRange(value);
+                m_entities.AddRange(l_newEntities);
 
-                // Snapshot taken when Entities is assigned. ClearSelection, AddEntities and
-                // RemoveEntities do not refresh GameObjects, so it can fall out of date after
-                // those calls.
-                GameObjects = m_entities.Select(p_o => p_o.ScenePart).ToArray();
+                // OnSelectionChanged takes the GameObjects snapshot after every change.
                 OnSelectionChanged();
             }
         }
@@ -106,14 +104,15 @@ namespace XRTwin.Data
         /// <param name="p_entities">Entities to set as selection.</param>
         public void UpdateSelectionIfNecessary(IEnumerable<SceneEntity> p_entities)
         {
-            // Identity projection. The input is enumerated lazily by the Entities setter after the
-            // current list is cleared, so passing the selection's own Entities would empty it.
+            // Identity projection. The Entities setter copies the input before the current list is
+            // cleared, so passing the selection's own Entities keeps it intact.
             IEnumerable<SceneEntity> l_selectedEntities = p_entities.Select(p_entity => p_entity);
             Entities = l_selectedEntities;
         }
 
         private void OnSelectionChanged()
         {
+            GameObjects = m_entities.Select(p_o => p_o.ScenePart).ToArray();
             SelectionChanged?.Invoke();
         }
 
