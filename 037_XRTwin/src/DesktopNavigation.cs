@@ -171,7 +171,9 @@ namespace XRTwin
 
                 if(m_configurationManager.DoesCameraNeedsReconfig(p_cameraData)) {
                     Tuple<Role, Mode, ViewType> cameraID = new Tuple<Role, Mode, ViewType>(p_cameraData.Role, p_cameraData.Mode, p_cameraData.ViewType);
-                    if(m_configurationManager.TryGetCameraConfiguration(cameraID, out config)) {
+                    ConfigurationManager.NavigationConfig savedConfig;
+                    if(m_configurationManager.TryGetCameraConfiguration(cameraID, out savedConfig)) {
+                        config = savedConfig;
                         Debug.Log("**-- Apply camera config(" + cameraID + ") config : " + config.ToString());
                     }
                 }
