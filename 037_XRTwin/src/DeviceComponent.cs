@@ -153,6 +153,8 @@ namespace XRTwin
         /// </summary>
         private void OnDataUpdated(Entity p_obj)
         {
+            if (m_targets == null || m_targets.Length == 0)
+                return;
             Init();
         }
         void OpenControllerTypeDialog()
