@@ -33,6 +33,7 @@ namespace XRTwin
         [SerializeField] XdeContactMaterial m_xdeContactMaterial;
 
         private bool m_isRegistered = false;
+        private bool m_started = false;
         private Data.EnvironmentEntityManager m_manager;
         private Light m_light;
         private Camera m_camera;
@@ -41,6 +42,7 @@ namespace XRTwin
         private void Start()
         {
             m_application.RegisterHandler(this);
+            m_started = true;
         }
 
         private void OnDestroy()
@@ -53,6 +55,8 @@ namespace XRTwin
             m_manager = m_application.DataModel.Managers.Environments;
             m_manager.ScenePartProvider = ProvideScenePart;
             RegisterEvents();
+            if (m_started)
+                m_application.RegisterHandler(this);
         }
 
         private void OnDisable()
@@ -218,8 +222,12 @@ namespace XRTwin
 
             // The scene is looked up by the identifier of the entity being removed, so it must run
             // before that entity's scene name is lost.
+            string l_sceneName = m_manager.Environments.FirstOrDefault(p_env => p_env.identifier == l_id)?.Scene;
+            // not found => generic, as when the scene was loaded
+            if (string.IsNullOrEmpty(l_sceneName))
+                l_sceneName = m_manager.Environments.FirstOrDefault()?.Scene;
             SceneManager.UnloadSceneAsync(SceneManager.GetSceneByName
-                         (m_manager.Environments.FirstOrDefault(p_env => p_env.identifier == l_id)?.Scene)).completed
+                         (l_sceneName)).completed
                               += (_) =>
                               {
                                   Debug.Log("EnvironmentController::Scene unloaded.");
