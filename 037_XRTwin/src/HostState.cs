@@ -32,7 +32,7 @@ namespace XRTwin
             // handlers run.
             m_entitySynchronizer.ResetSynchronization();
             m_connectionController.Disconnect();
-            base.OnExitAsync();
+            await base.OnExitAsync();
         }
     }
 
