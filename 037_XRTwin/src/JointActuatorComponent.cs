@@ -109,8 +109,8 @@ namespace XRTwin
 
             new ComponentOption(m_application, Data.Feature.ACTUATOR, m_openContextMenu);
 
-            // Runs even when the entity list was empty, which relies on handlers from an earlier
-            // activation still being set.
+            // Runs even when the entity list was empty, using handlers from an earlier
+            // activation when they are set.
             OnActuatorModeChanged();
 
             m_componentBehaviour.SetMode(true);
@@ -153,8 +153,10 @@ namespace XRTwin
 
         private void OnActuatorModeChanged()
         {
-            // Reads the first handler up front, so this throws if activation never populated the
-            // handlers (an empty selection leaves them null).
+            // Does nothing while no activation has populated the handlers (an empty selection
+            // leaves them null).
+            if (m_firstRigidBodyHandler == null)
+                return;
             Data.ActuatorHandler.CouplingMode actuatorMode = m_firstRigidBodyHandler.ActuatorMode;
             
             // With a mixed selection the panels are left exactly as they were, so no single mode's
