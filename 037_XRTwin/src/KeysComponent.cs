@@ -366,7 +366,7 @@ namespace XRTwin
         public List<XrTwinActivity> GetAllActiveActivities()
         {
             return s_activities.FindAll(
-                p_activity => s_tasks.Find(p_task => p_task.m_guid == p_activity.m_taskAttached).m_active && p_activity.m_active
+                p_activity => s_tasks.Find(p_task => p_task.m_guid == p_activity.m_taskAttached)?.m_active == true && p_activity.m_active
             );
         }
 
@@ -407,7 +407,7 @@ namespace XRTwin
         }
         private void RemovePicturesAtStart()
         {
-            if (!String.IsNullOrEmpty(m_customSessionData.m_imagesPath))
+            if (!String.IsNullOrEmpty(m_customSessionData.m_imagesPath) && Directory.Exists(m_customSessionData.m_imagesPath))
             {
                 string[] l_fileNames = Directory.GetFiles(m_customSessionData.m_imagesPath);
                 for (int i = 0; i < l_fileNames.Length; i++)
