@@ -222,14 +222,14 @@ namespace XRTwin
         }
 
         /// <summary>
-        /// Throws if no viewport has spawned yet, so a mode change before the first viewport fails
-        /// here.
+        /// Does nothing if no viewport has spawned yet; a viewport spawned later is refreshed on
+        /// spawn.
         /// </summary>
         private void RefreshWidgets()
         {
             if (m_viewport == null)
             {
-                throw new NullReferenceException("Viewport is null");
+                return;
             }
 
             if (m_isExitingState)
