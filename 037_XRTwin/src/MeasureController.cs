@@ -774,7 +774,10 @@ namespace XRTwin
             // anchors are moved back to their shape's center.
             if (!p_line.MeasureSameShape && m_tmpMeasure != null)
             {
+                UnregisterMeasureLineEvents(m_tmpMeasure);
+                m_tmpMeasure.RemoveAllCamera();
                 Destroy(m_tmpMeasure.gameObject);
+                m_tmpMeasure = null;
                 if (p_line.PointStart.Shape != null)
                 {
                     p_line.PointStart.LocalPosition = p_line.PointStart.Shape.center;
