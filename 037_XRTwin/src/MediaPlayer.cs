@@ -25,6 +25,7 @@ namespace XRTwin
 
         VideoPlayer m_videoPlayer;
         AudioSource m_audioPlayer;
+        Coroutine m_audioWait;
 
         public float Duration;
 
@@ -174,7 +175,11 @@ namespace XRTwin
 			// Start playing the new track
 			m_audioPlayer.Play();
 
-			StartCoroutine(WaitForAudioEnd());
+			if (m_audioWait != null)
+			{
+				StopCoroutine(m_audioWait);
+			}
+			m_audioWait = StartCoroutine(WaitForAudioEnd());
 		}
 
 		IEnumerator WaitForAudioEnd()
@@ -193,6 +198,11 @@ namespace XRTwin
 
 		void StopAudio()
 		{
+			if (m_audioWait != null)
+			{
+				StopCoroutine(m_audioWait);
+				m_audioWait = null;
+			}
 			m_audioPlayer.Stop();
 		}
 
