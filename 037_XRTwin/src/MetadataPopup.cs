@@ -45,7 +45,7 @@ namespace XRTwin
         {
             // Import and extract can change metadata without a target change, so those events also
             // refresh.
-            m_objectManager.TargetChanged += RefreshPanels;
+            m_objectManager.TargetChanged += OnTargetChanged;
             m_metadataManager.ImportEnded += RefreshPanels;
             m_metadataManager.ExtractEnded += RefreshPanels;
             RefreshPanels();
@@ -53,9 +53,15 @@ namespace XRTwin
 
         void OnDisable()
         {
-            m_objectManager.TargetChanged -= RefreshPanels;
+            m_objectManager.TargetChanged -= OnTargetChanged;
             m_metadataManager.ImportEnded -= RefreshPanels;
             m_metadataManager.ExtractEnded -= RefreshPanels;
+        }
+
+        void OnTargetChanged()
+        {
+            m_initItemId = 0;
+            RefreshPanels();
         }
 
         void RefreshPanels()
@@ -153,8 +159,8 @@ namespace XRTwin
             {
                 return;
             }
-            // The scroll offset is not reset here, so rows may stay hidden until scrolling back
-            // up.
+            // The scroll offset is reset so new entries show from the first row.
+            m_initItemId = 0;
             MetadataManager.ClearTargetMetadata(m_objectManager.CurrentTarget.gameObject);
             RefreshPanels();
         }
