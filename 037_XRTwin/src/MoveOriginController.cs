@@ -165,7 +165,7 @@ namespace XRTwin
 
             // The gizmo is redrawn on every hover so a toggled invert shows at once.
             Gizmo gizmo = ShapeUtility.GetGizmoFromShape(shape, p_hit.transform, true, m_isInverted);
-            if (gizmo is not null)
+            if (gizmo is not null && m_gizmoController != null)
             {
                 m_gizmoController.DrawGizmo(gizmo);
             }
@@ -218,6 +218,7 @@ namespace XRTwin
             // visually.
             m_selectedGO.transform.position = placement.transform.position;
             m_selectedGO.transform.rotation = placement.transform.rotation;
+            Destroy(placement);
 
             SceneEntity selectedEntity =
                 m_application.DataModel.SceneParts[m_selectedGO.GetInstanceID()];
