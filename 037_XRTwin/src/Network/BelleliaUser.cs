@@ -292,8 +292,8 @@ namespace XRTwin.Network {
         async System.Threading.Tasks.Task JoinChannel()
         {
             try {
-                // Passes ChatCapability.TextOnly with no channel options.
-                await Unity.Services.Bellelia.BelleliaService.Instance.JoinGroupChannelAsync(m_channel, ChatCapability.TextOnly, null);
+                // Passes ChatCapability.AudioOnly with no channel options.
+                await Unity.Services.Bellelia.BelleliaService.Instance.JoinGroupChannelAsync(m_channel, ChatCapability.AudioOnly, null);
             }
             catch (Exception e){
                 JoinChannelFailed?.Invoke();
