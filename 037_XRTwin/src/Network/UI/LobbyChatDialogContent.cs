@@ -150,6 +150,7 @@ namespace XRTwin.Network.UI
             foreach (var item in p_items)
             {
                 m_dummyMessage.Item = item;
+                LayoutRebuilder.ForceRebuildLayoutImmediate (m_dummyMessage.transform.parent as RectTransform);
                 ItemSize size = new ItemSize
                 {
                     width = dummyRT.rect.width,
