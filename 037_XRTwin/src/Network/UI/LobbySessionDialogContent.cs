@@ -53,8 +53,9 @@ namespace XRTwin.Network.UI
 
         private void Refresh(IReadOnlyNetworkDataModel p_model)
         {
+            var l_project = m_projects.XRTwinProjects.FirstOrDefault(p_project => p_project.Guid == p_model.Project);
             GARTATRO.XRSuite.Launcher.LauncherItemData l_launcherItem =
-                XRLauncherController.CreateLauncherItemData(m_projects.XRTwinProjects.First(p_project => p_project.Guid == p_model.Project));
+                l_project != null ? XRLauncherController.CreateLauncherItemData(l_project) : null;
             if (l_launcherItem != null)
             {
                 m_projectNameText.text = l_launcherItem.Name;
