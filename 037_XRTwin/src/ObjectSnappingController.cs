@@ -283,6 +283,10 @@ namespace XRTwin
             m_startShapeMesh.mesh = m_destinationShapeMesh.mesh;
             m_startShapeMesh.gameObject.SetActive(true);
             
+            if (m_ghost != null)
+            {
+                Destroy(m_ghost);
+            }
             m_ghost = Instantiate(m_ObjectToBeSnapped, m_ObjectToBeSnapped.transform.parent, true);
             
             MeshRenderer[] renderers = m_ghost.GetComponentsInChildren<MeshRenderer>();
