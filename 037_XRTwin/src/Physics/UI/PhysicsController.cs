@@ -127,9 +127,10 @@ namespace XRTwin.Physics.UI
                 case ACTUATOR_CMD:
                     {
                         // Checked again at execution time because commands can bypass Validate.
-                        if (!m_application.FeatureRegistry.IsFeatureAvailable(RegistryFeature.ADD_ACTUATOR)) break;
+                        if (!m_application.FeatureRegistry.IsFeatureAvailable(RegistryFeature.ADD_ACTUATOR) || !m_enableCommands) break;
                         foreach (var entity in m_application.DataModel.Selection.Entities)
-                            AddActuator(entity);
+                            if (entity.EntityType == EntityType.RIGIDBODY && !entity.HasFeature(Feature.ACTUATOR))
+                                AddActuator(entity);
                         break;
                     }
                 case PHYSICS_CMD:
@@ -205,7 +206,9 @@ namespace XRTwin.Physics.UI
                     // Non-rigid-body entities are physicalized and then converted in one batch
                     // after the loop.
                     PhysicalizeObject(p_partType, entity);
-                    partEntities.Add(entity);
+                    if (m_application.FeatureRegistry.IsFeatureAvailable(RegistryFeature.ADD_RIGIDBODY) &&
+                        !RobotManager.IsPartOfRobot(entity.ScenePart.transform))
+                        partEntities.Add(entity);
                 }
             }
             m_application.DataModel.Managers.RigidBodies.ChangeEntityType(partEntities);
@@ -237,8 +240,7 @@ namespace XRTwin.Physics.UI
         {
             if (!m_application.FeatureRegistry.IsFeatureAvailable(RegistryFeature.ADD_RIGIDBODY)) return;
 
-            // Parts of a robot are skipped and only logged, so callers still treat them as
-            // processed.
+            // Parts of a robot are skipped and only logged.
             if (!RobotManager.IsPartOfRobot(p_entity.ScenePart.transform))
             {
                 m_kinematicsManager.PhysicalizeTarget(p_entity.ScenePart.transform, designatedType: p_partType, updateChildren: false);
@@ -345,6 +347,7 @@ namespace XRTwin.Physics.UI
         private void RemoveActuator(SceneEntity p_entity)
         {
             KinematicsManager.RemoveControllerFromTarget(p_entity.ScenePart.transform);
+            m_manager.RemoveFeature(0, new List<SceneEntity>() { p_entity }, Feature.ACTUATOR);
         }
 
         /// <summary>
@@ -356,7 +359,7 @@ namespace XRTwin.Physics.UI
             {
                 foreach (SceneEntity entity in p_entities)
                 {
-                    RemoveActuator(entity);
+                    KinematicsManager.RemoveControllerFromTarget(entity.ScenePart.transform);
                 }
             }
         }
