@@ -54,16 +54,19 @@ namespace XRTwin
 		//-----------------------------------------
 		public void SubScribeEvent(PlayerController p_playerController)
 		{
-			// Handlers are attached only on the first call; later calls just refresh, so the same
+			// Handlers are detached before being attached on every call, so the same
 			// handler is never added twice.
 			if (m_playerController == null)
 			{
 				m_playerController = p_playerController;
-				for(int i=0; i<m_playerController.PlayerCount; i++)
+			}
+			for(int i=0; i<m_playerController.PlayerCount; i++)
+			{
+				var calibTool = GetCalibrationTool(i);
+				if(calibTool!=null)
 				{
-					var calibTool = GetCalibrationTool(i);
-					if(calibTool!=null)
-						calibTool.CalibrationPoint += RefreshCalibrationPointId;
+					calibTool.CalibrationPoint -= RefreshCalibrationPointId;
+					calibTool.CalibrationPoint += RefreshCalibrationPointId;
 				}
 			}
 			RefreshPanels();
