@@ -163,8 +163,8 @@ namespace XRTwin
                         (float)m_pointCloudHandlers.Max(p_p => p_p.PointBudget),
                         (float)HardwareDependentPointBudget.Budget);
 
-                    m_rangeEditor.m_max = float.Parse(
-                        m_pointCloudHandlers.Max(p_p => p_p.PointCount));
+                    m_rangeEditor.m_max =
+                        m_pointCloudHandlers.Max(p_p => float.Parse(p_p.PointCount));
                 }
                 else
                 {
