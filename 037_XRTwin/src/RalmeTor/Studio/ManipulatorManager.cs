@@ -3,6 +3,7 @@ using System.IO;
 using System.Xml;
 using System.Globalization;
 using System.Text;
+using System.Security;
 using System.Threading.Tasks;
 
 using UnityEngine;
@@ -180,7 +181,7 @@ namespace RalmeTor.Studio
         /// <summary>
         /// Manager of Virtuose configurations.
         /// </summary>
-        private Dictionary<string, VirtuoseConfig> virtuosesTemplates;
+        private Dictionary<string, VirtuoseConfig> virtuosesTemplates = new Dictionary<string, VirtuoseConfig>();
 
         void Awake()
         {
@@ -363,7 +364,7 @@ namespace RalmeTor.Studio
             switch (cameraType)
             {
                 case XdeManipulatorComplement.CAMERA_TYPE.MAIN_CAMERA:
-                    return mainCamera.transform;
+                    return mainCamera?.transform;
                 case XdeManipulatorComplement.CAMERA_TYPE.PLAYER_CAMERA:
                     return GetPlayerCamera(cameraIndex, cameraFrame);
                 case XdeManipulatorComplement.CAMERA_TYPE.ADDITIONAL_CAMERA:
@@ -794,7 +795,7 @@ namespace RalmeTor.Studio
             XdeManipulatorComplement manipulatorComplement = null;
             if (IsPartValid<XdeManipulatorComplement>(manipulator, out manipulatorComplement))
             {
-                return manipulatorComplement.robotConfiguration.transform;
+                return manipulatorComplement.robotConfiguration?.transform;
             }
 
             return null;
@@ -1144,7 +1145,7 @@ namespace RalmeTor.Studio
                 return;
             }
 
-            // The dictionary is created only here, once a file that exists has been read. The
+            // The dictionary is created with the manager and recreated here if missing. The
             // template list, remove and save methods all use it.
             if (virtuosesTemplates == null)
             {
@@ -1247,8 +1248,8 @@ namespace RalmeTor.Studio
             foreach (var key in virtuosesTemplates)
             {
                 var description = key.Value;
-                sb.Append("  <Virtuose name=\"").Append(description.description).Append("\">\n");
-                sb.Append("    <Ip address=\"").Append(description.address).Append("\"/>\n");
+                sb.Append("  <Virtuose name=\"").Append(SecurityElement.Escape(description.description)).Append("\">\n");
+                sb.Append("    <Ip address=\"").Append(SecurityElement.Escape(description.address)).Append("\"/>\n");
                 sb.Append("    <SpeedControl")
                     .Append(" translation=\"").Append(description.controlTranslationActive).Append("\"")
                     .Append(" radius=\"").Append(description.controlRadius.ToString(CultureInfo.InvariantCulture.NumberFormat)).Append("\"")
