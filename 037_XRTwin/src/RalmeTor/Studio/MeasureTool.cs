@@ -128,6 +128,7 @@ namespace RalmeTor.Studio
                 Destroy(measures[i]);
             }
             measures.Clear();
+            isMeasuring = false;
         }
         #endregion
     }
