@@ -194,7 +194,7 @@ namespace RalmeTor.Studio
 
             foreach (GameObject g in p_gameobjectSelected)
             {
-                MF.AddRange(g.GetComponentsInChildren<MeshFilter>());
+                MF.AddRange(g.GetComponentsInChildren<MeshFilter>().Where(f => !MF.Contains(f)).ToArray());
                 MRs.AddRange(g.GetComponentsInChildren<MeshRenderer>());
 
                 // MRs grows over the outer loop, so earlier renderers are visited again; the
@@ -239,7 +239,7 @@ namespace RalmeTor.Studio
                             // World-to-parent times mesh local-to-world places each vertex
                             // relative to the merge parent, so the new child sits at the parent's
                             // pose without moving the geometry.
-                            matrix = m_mergeParent.transform.worldToLocalMatrix * meshFilter.transform.localToWorldMatrix;
+                            matrix = (m_mergeParent != null ? m_mergeParent.transform : m_transformModel.transform).worldToLocalMatrix * meshFilter.transform.localToWorldMatrix;
 
                             ci.transform = matrix;
                             combines.Add(ci);
@@ -324,12 +324,13 @@ namespace RalmeTor.Studio
 
             GameObject newGo = new GameObject();
             newGo.name = strName;
-            newGo.transform.position = m_mergeParent.transform.position;
-            newGo.transform.rotation = m_mergeParent.transform.rotation;
+            Transform model = m_mergeParent != null ? m_mergeParent.transform : m_transformModel.transform;
+            newGo.transform.position = model.position;
+            newGo.transform.rotation = model.rotation;
             // lossyScale is given as the local scale before SetParent, which keeps world
             // positions, so the object ends up with the parent's world scale.
-            newGo.transform.localScale = m_mergeParent.transform.lossyScale;
-            newGo.transform.SetParent(m_mergeParent.transform);
+            newGo.transform.localScale = model.lossyScale;
+            newGo.transform.SetParent(m_mergeParent != null ? m_mergeParent.transform : null);
 
             MeshCollider mc = newGo.AddComponent<MeshCollider>();
             MeshFilter mf = newGo.AddComponent<MeshFilter>();
