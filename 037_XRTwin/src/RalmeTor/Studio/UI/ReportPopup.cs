@@ -32,6 +32,7 @@ namespace RalmeTor.Studio.UI
 		List<Text> reportNoteTexts = new List<Text>();
 		List<InputField> reportNoteFields = new List<InputField>();
 		List<Text> reportTimes = new List<Text>();
+		List<Texture2D> reportTextures = new List<Texture2D>();
 		InputField reportFile;
 		Text warningMessage;
 
@@ -48,6 +49,7 @@ namespace RalmeTor.Studio.UI
 				reportNoteTexts.Add (reportNotes[i].transform.Find ("Viewport/Content/Text").GetComponent<Text>());
 				reportNoteFields.Add (reportNotes[i].GetComponentInChildren<InputField>());
 				reportTimes.Add (reportItems[i].transform.Find ("Time").GetComponent<Text>());
+				reportTextures.Add (null);
 			}
 			reportFile = transform.Find ("File").GetComponent<InputField>();
 			warningMessage = transform.Find ("WarningMessage").GetComponent<Text>();
@@ -94,7 +96,9 @@ namespace RalmeTor.Studio.UI
 						var imageBytes = File.ReadAllBytes(items[reportInitItem + i].screenshotPath);
 						// The 2x2 size is a placeholder; LoadImage resizes the texture to fit the
 						// image.
+						ReleaseReportTexture (i);
 						Texture2D texture = new Texture2D (2, 2);
+						reportTextures[i] = texture;
 						texture.LoadImage (imageBytes);
 						if (texture)
 						{
@@ -107,6 +111,7 @@ namespace RalmeTor.Studio.UI
 						// A missing screenshot clears the texture but leaves the image object's
 						// active state as it was.
 						reportImages[i].texture = null;
+						ReleaseReportTexture (i);
 					}
 
 					reportNoteTexts[i].text = items[reportInitItem + i].note;
@@ -126,6 +131,15 @@ namespace RalmeTor.Studio.UI
 				{
 					reportItems[i].SetActive (false);
 				}
+			}
+		}
+
+		void ReleaseReportTexture (int i)
+		{
+			if (reportTextures[i] != null)
+			{
+				Destroy (reportTextures[i]);
+				reportTextures[i] = null;
 			}
 		}
 
