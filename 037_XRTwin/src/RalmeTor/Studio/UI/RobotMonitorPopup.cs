@@ -301,8 +301,11 @@ namespace RalmeTor.Studio.UI
                 // at the value below uses the same scale.
                 speedMax.text = (currentMonitor.maxSpeed * 1000f).ToString(cultureInfo);
                 energyMax.text = currentMonitor.maxEnergy.ToString(cultureInfo);
-                pressureMax.text = currentMonitor.maxPressure.ToString(cultureInfo);
-                pressureArea.text = currentMonitor.contactArea.ToString(cultureInfo);
+                if (pressurePanel != null)
+                {
+                    pressureMax.text = currentMonitor.maxPressure.ToString(cultureInfo);
+                    pressureArea.text = currentMonitor.contactArea.ToString(cultureInfo);
+                }
             }
 
             // Update fields from displayer
@@ -345,13 +348,15 @@ namespace RalmeTor.Studio.UI
             // Kept in thousandths with no division back, to match the speed limit's scale. For
             // example, 0.4567 becomes 456.
             toolVelocityValue.text = Mathf.Floor((float)currentMonitor.toolFrameVelocity.linearVelocity.magnitude * 1000).ToString(cultureInfo);
-            pressureValue.text = (Mathf.Floor((float)currentMonitor.effectivePressure * 1000f) / 1000f).ToString(cultureInfo);
+            if (pressureValue != null)
+                pressureValue.text = (Mathf.Floor((float)currentMonitor.effectivePressure * 1000f) / 1000f).ToString(cultureInfo);
 
             // Update colors
             kineticEnergyValue.color = (currentMonitor.isEnergyDangerous) ? dangerColor : safetyColor;
             effortValue.color = (currentMonitor.isEffortDangerous) ? dangerColor : safetyColor;
             toolVelocityValue.color = (currentMonitor.isSpeedDangerous) ? dangerColor : safetyColor;
-            pressureValue.color = (currentMonitor.isPressureDangerous) ? dangerColor : safetyColor;
+            if (pressureValue != null)
+                pressureValue.color = (currentMonitor.isPressureDangerous) ? dangerColor : safetyColor;
         }
 
         /// <summary>
