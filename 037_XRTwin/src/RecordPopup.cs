@@ -179,6 +179,7 @@ namespace XRTwin
 			// back after the dialog closes.
 			ofd.AutoUpgradeEnabled	= false;
 			ofd.RestoreDirectory	= true;
+			ofd.CheckFileExists		= false;
 			// With no path set yet, the dialog opens in the Unity data folder.
 			ofd.InitialDirectory	= (m_sceneRecorder.recordPath.Length == 0) ? UnityEngine.Application.dataPath : Path.GetDirectoryName(m_sceneRecorder.recordPath);
 			ofd.Filter				= "Record files (*.xrreplay)|*.xrreplay";
