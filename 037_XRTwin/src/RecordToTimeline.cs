@@ -79,8 +79,7 @@ namespace XRTwin
             m_metaDataRecord = new MetaDataRecord();
             RalmeTor.Studio.SceneProcessor.ReplayInfos l_replayInfos = new RalmeTor.Studio.SceneProcessor.ReplayInfos();
 
-            // If the file cannot be read, RecordActivityNotes stays null and the sort below throws
-            // a NullReferenceException.
+            // If the file cannot be read, RecordActivityNotes is left without activities or notes.
             if (RalmeTor.Studio.SceneProcessor.GetReplayInfosFromFile(p_recordPath, l_replayInfos))
             {
                 // A missing key becomes an empty string rather than null.
@@ -109,6 +108,7 @@ namespace XRTwin
             else
             {
                 Debug.LogError("RecordToTimeline: Failed to load replay infos from file");
+                this.RecordActivityNotes = new RecordActivityNotes();
             }
 
             // Sorting here sets up the ordering invariant that InsertActivity, FuseActivity and
@@ -117,7 +117,10 @@ namespace XRTwin
             this.RecordActivityNotes.m_Notes      = this.RecordActivityNotes.m_Notes     ?.OrderBy(p_activity => p_activity.startSample).ToList();
 
             // Max throws when the activity list is empty or null.
-            UpdateHighestColorIndex();
+            if (this.RecordActivityNotes.m_Activities != null && this.RecordActivityNotes.m_Activities.Count > 0)
+            {
+                UpdateHighestColorIndex();
+            }
 
         }
 
@@ -296,15 +299,16 @@ namespace XRTwin
         }
 
         /// <summary>
-        /// Rebuilds the entry with the same start, length and colour and the new label. isActive is
-        /// not passed to the constructor.
+        /// Rebuilds the entry with the same start, length, colour and active flag and the new label.
         /// </summary>
         public void SetActivityLabel(int p_activityIndex, string p_label)
         {
+            var l_isActive = this.RecordActivityNotes.m_Activities[p_activityIndex].isActive;
             this.RecordActivityNotes.m_Activities[p_activityIndex] = new RecordActivity(this.RecordActivityNotes.m_Activities[p_activityIndex].startSample,
                                                                                         this.RecordActivityNotes.m_Activities[p_activityIndex].sampleDuration,
                                                                                         this.RecordActivityNotes.m_Activities[p_activityIndex].activityColorIndex,
                                                                                         p_label);
+            this.RecordActivityNotes.m_Activities[p_activityIndex].isActive = l_isActive;
 
         }
 
