@@ -177,9 +177,9 @@ namespace XRTwin
 
         private void OnSampledChanged( int p_frame )
         {
-            // A frame past the end jumps back to frame 0; a frame equal to FrameCount is still
-            // passed through.
-            m_sceneRecorder.GoToFrame( m_sceneRecorder.FrameCount >= p_frame ? p_frame : 0 );
+            // A frame past the end jumps back to frame 0; a frame equal to FrameCount is also
+            // past the end.
+            m_sceneRecorder.GoToFrame( m_sceneRecorder.FrameCount > p_frame ? p_frame : 0 );
         }
 
         private void OnPlayPauseReplay( bool p_play )
