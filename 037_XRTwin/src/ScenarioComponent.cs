@@ -69,8 +69,16 @@ namespace XRTwin
                 m_stepsCount.text = m_scenarioHandler.StepCount().ToString();
             }
 
-            // With no entities the handler stays unset, and UpdateUI and the listeners below
-            // dereference it.
+            m_editScenario.onClick.RemoveAllListeners();
+            m_nextAction.onClick.RemoveAllListeners();
+            m_resetScenario.onClick.RemoveAllListeners();
+
+            // With no entities there is no handler to bind, so nothing below is set up.
+            if (entities.Length == 0)
+            {
+                return;
+            }
+
             UpdateUI(m_application.CurrentMode);
 
             m_editScenario.onClick.AddListener(OpenScenarioBuilder);
@@ -80,9 +88,11 @@ namespace XRTwin
             m_resetScenario.onClick.AddListener(m_scenarioHandler.ResetScenario);
             m_componentBehaviour.SetMode(true, Theme.GOOD);
 
-            // Subscribing on each activation adds another handler per call; OnDestroy removes only
-            // one of each.
+            // Any earlier subscription is dropped first so each activation keeps only one handler;
+            // OnDestroy removes it.
             m_scenarioController = IOC.Resolve<ScenarioController>();
+            m_scenarioController.ActionAdded -= UpdateStep;
+            m_scenarioController.ActionDeleted -= UpdateStep;
             m_scenarioController.ActionAdded += UpdateStep;
             m_scenarioController.ActionDeleted += UpdateStep;
         }
