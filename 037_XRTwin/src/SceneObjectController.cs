@@ -388,10 +388,15 @@ namespace XRTwin
                 l_lods[0].screenRelativeTransitionHeight = l_projectionPort;
                 l_lods[0].renderers = new Renderer[] { l_child };
 
-                // An existing group in a parent is reused, and its levels are replaced by this
-                // single level.
+                // An existing group in a parent is reused, and this renderer joins the renderers
+                // of its first level in a single level.
                 if (l_lodGroup != null)
                 {
+                    LOD[] l_existingLods = l_lodGroup.GetLODs();
+                    if (l_existingLods.Length > 0)
+                    {
+                        l_lods[0].renderers = l_existingLods[0].renderers.Union(l_lods[0].renderers).ToArray();
+                    }
                     l_lodGroup.SetLODs(l_lods);
                     l_lodGroup.RecalculateBounds();
                     continue;
