@@ -65,7 +65,7 @@ namespace XRTwin {
 
             // The hit triangle must map to a face; with no table or an index past its end, both
             // ids stay -1.
-            if (p_triangleFaceIds == null || p_hit.triangleIndex >= p_triangleFaceIds.Length) {
+            if (p_triangleFaceIds == null || p_hit.triangleIndex < 0 || p_hit.triangleIndex >= p_triangleFaceIds.Length) {
                 return;
             }
             p_faceID = p_triangleFaceIds[p_hit.triangleIndex];
