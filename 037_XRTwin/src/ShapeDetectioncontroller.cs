@@ -311,9 +311,14 @@ namespace XRTwin
                 foreach (Worker l_worker in m_workers.FindAll(p_worker => (p_worker.Task as ComputeShapeTask).EntityID == l_entity.Id))
                 {
                     m_workers.Remove(l_worker);
+                    // The other entities waiting on this mesh get a worker of their own.
+                    Mesh l_mesh = (l_worker.Task as ComputeShapeTask).Mesh;
+                    List<SceneEntity> l_waiting = m_workersEntities[l_mesh];
+                    m_workersEntities.Remove(l_mesh);
                     // Each worker added 1 to the background progress maximum, so a dropped queued
                     // worker counts as done to keep the total reachable.
                     m_application.IncrementBackgroundProgress();
+                    GiveShapesData(l_waiting.Except(p_entities).ToList(), true);
                 }
             }
         }
@@ -446,9 +451,19 @@ namespace XRTwin
             l_worker.TaskCompleted += (object p_sender, TaskCompletedEventArgs p_arg) =>
             {
                 ShapeData l_data = ((p_sender as Worker).Task as ComputeShapeTask).Data;
-                // Dictionary.Add throws on a duplicate mesh ID. A worker is only created when the
-                // mesh is absent from m_behaviours and from m_workersEntities.
-                m_behaviours.Add(p_mesh.GetInstanceID(), l_data);
+                if (p_arg.Status == TaskState.CANCELED)
+                {
+                    // The worker was stopped with its entity; the other entities waiting on this
+                    // mesh get a worker of their own.
+                    List<SceneEntity> l_waiting = m_workersEntities[p_mesh];
+                    m_workersEntities.Remove(p_mesh);
+                    m_application.IncrementBackgroundProgress();
+                    GiveShapesData(l_waiting.Where(p_waiting => p_waiting != p_entity).ToList(), true);
+                    return;
+                }
+                // A worker is only created when the mesh is absent from m_behaviours and from
+                // m_workersEntities. An entry added for this mesh in the meantime is replaced.
+                m_behaviours[p_mesh.GetInstanceID()] = l_data;
 
                 foreach (SceneEntity l_entity in m_workersEntities[p_mesh])
                 {
