@@ -64,8 +64,8 @@ namespace XRTwin
             m_closeOptimizeSection.AddTrack(p_parameters => CreateExpendAnimation(p_parameters, m_optimizeSection, 0));
             m_isOptimizeSectionOpened = false;
 
-            m_openOptimizeSection.TrackStarted -= OnOptimizeSectionAnimationStarted;
-            m_closeOptimizeSection.TrackEnded -= OnClosedOptimizeSection;
+            m_openOptimizeSection.TrackStarted += OnOptimizeSectionAnimationStarted;
+            m_closeOptimizeSection.TrackEnded += OnClosedOptimizeSection;
             m_closeOptimizeSection.Run();
         }
 
@@ -110,7 +110,7 @@ namespace XRTwin
             m_closeMainPanel.TrackEnded -= OnClosedMainPanel;
             StopOptimizeSectionAnimation();
             m_openOptimizeSection.TrackStarted -= OnOptimizeSectionAnimationStarted;
-            m_closeMainPanel.TrackEnded -= OnClosedOptimizeSection;
+            m_closeOptimizeSection.TrackEnded -= OnClosedOptimizeSection;
         }
 
         private void StopMainPanelAnimation()
