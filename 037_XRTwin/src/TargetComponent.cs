@@ -103,8 +103,8 @@ namespace XRTwin
                     InitProperties();
                 }
             }
-            // This runs even when no entities are given, and InitTargetofButtons then reads
-            // m_targets[0], which fails on an empty array.
+            // This runs even when no entities are given, and InitTargetofButtons then only
+            // clears the list.
             m_componentBehaviour.SetMode(true);
             InitTargetofButtons();
         }
@@ -139,7 +139,7 @@ namespace XRTwin
                  Destroy(l_target.gameObject);
             }
             // A target with no actions is simply absent from the map, which leaves the list empty.
-            if (m_scenarioController.TargetBasedActions.ContainsKey(m_targets[0]))
+            if (m_targets.Length > 0 && m_scenarioController.TargetBasedActions.ContainsKey(m_targets[0]))
             {
                 foreach (var l_sceneEntity in m_scenarioController.TargetBasedActions[m_targets[0]])
                 {
