@@ -436,7 +436,8 @@ namespace Calnelix.SDK.Mesh
 						{
 							tabVer[vt_ref] = count;
 							m_p.Add(this.vertices[vt_ref]);
-							m_nAtVertices.Add(this.normalsAtVertices[vt_ref]);
+							if (this.normalsAtVertices != null)
+								m_nAtVertices.Add(this.normalsAtVertices[vt_ref]);
 						
 							tm.Idx[i] = count;
 
@@ -480,7 +481,7 @@ namespace Calnelix.SDK.Mesh
 				}
 				subMesh.vertices = m_p.ToArray();
 				subMesh.triangles = m_t.ToArray();
-				subMesh.normalsAtVertices = m_nAtVertices.ToArray();
+				subMesh.normalsAtVertices = this.normalsAtVertices != null ? m_nAtVertices.ToArray() : null;
 
 				// When the stack has run dry, the next submesh starts again from the
 				// lowest-indexed triangle that has not been visited. The outer loop ends once no
