@@ -125,6 +125,21 @@ namespace Tests.Calnelix
             Assert.Throws<Exception>(() => reloaded.GetConfigFor<Unplaced>());
         }
 
+        [Fact]
+        public void AProjectWithABrokenConfigFileIsStillSaved()
+        {
+            var dir = Path.Combine(Host.NewDir(), "Broken");
+            var project = ProjectsManager.CreateProject("Broken", dir);
+            var reporting = project.GetConfigFileFor<ModuleReportingConfigFile>();
+            Directory.CreateDirectory(Path.GetDirectoryName(reporting));
+            File.WriteAllText(reporting, "<broken");
+            Assert.Throws<CalnelixException>(() => project.GetConfigFor<ModuleReportingConfigFile>());
+
+            project.GetConfigFor<ModuleDisplayModeConfigFile>().EnableRadar = true;
+            project.Save();
+            Assert.True(Project.Load(dir).GetConfigFor<ModuleDisplayModeConfigFile>().EnableRadar);
+        }
+
         public class Unplaced : BaseConfigFile
         {
         }
