@@ -167,6 +167,18 @@ namespace Tests.Calnelix
             }
         }
 
+        [Fact]
+        public void ANodeWithTwoObjectsIsBakedWithEachObjectOnItsOwnVertices()
+        {
+            var second = new ObjectModel { Meshes = new List<MeshBase> { _model.Meshes[0] }, Name = "box2" };
+            _scene.MeshesRepository.Add(second.Id, second);
+            _leaf.ObjectIds.Add(second.Id);
+            List<Guid> ids;
+            var baked = _scene.ApplyTransformation(_leaf, new TransformationQuaternionScale(), out ids);
+            Assert.Equal(16, baked.Vertices.Count);
+            Assert.Equal(Enumerable.Range(8, 8), baked.TriangleIdexes.Skip(36).Distinct().OrderBy(i => i));
+        }
+
         class Tolerance : IEqualityComparer<float>
         {
             public bool Equals(float a, float b) { return Math.Abs(a - b) < 1e-4; }
