@@ -179,6 +179,19 @@ namespace Tests.Calnelix
             Assert.Equal(Enumerable.Range(8, 8), baked.TriangleIdexes.Skip(36).Distinct().OrderBy(i => i));
         }
 
+        [Fact]
+        public void AMeshSetWithoutVertexNormalsIsSplit()
+        {
+            using (var box = new Mesh())
+            {
+                box.Set(Host.BoxVertices().Select(v => new Float3(v[0], v[1], v[2])).ToArray(), Host.BoxFaces.Select(f => new Int3(f[0], f[1], f[2])).ToArray());
+                List<List<int>> origin;
+                var parts = box.SplitFast(out origin, 5);
+                Assert.True(parts.Count > 1);
+                Assert.Equal(Enumerable.Range(0, 12), origin.SelectMany(o => o));
+            }
+        }
+
         class Tolerance : IEqualityComparer<float>
         {
             public bool Equals(float a, float b) { return Math.Abs(a - b) < 1e-4; }
