@@ -337,9 +337,12 @@ namespace Calnelix.Serialization.Core
         public static bool WriteOBJ(this MeshBase meshBase, FileStream stream)
         {
             var mesh = (meshBase as MeshIndexedTriangles);
-            // Sets the thread culture to en-US so numbers are written with '.' decimals; this
-            // stays set for the calling thread afterward.
+            // Sets the thread culture to en-US so numbers are written with '.' decimals; the
+            // caller's culture is restored afterward.
+            var previousCulture = System.Threading.Thread.CurrentThread.CurrentCulture;
             System.Threading.Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
+            try
+            {
 
             // Generate obj file
             using (var writer = new StreamWriter(stream))
@@ -372,6 +375,11 @@ namespace Calnelix.Serialization.Core
             }
             stream.Close();
 
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = previousCulture;
+            }
             return true;
         }
 
@@ -381,7 +389,10 @@ namespace Calnelix.Serialization.Core
         public static bool WritOBJ(this MeshBase meshBase, FileStream stream)
         {
             var mesh = (meshBase as MeshIndexedTriangles);
+            var previousCulture = System.Threading.Thread.CurrentThread.CurrentCulture;
             System.Threading.Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
+            try
+            {
 
             // Generate obj file
             using (StreamWriter writer = new StreamWriter(stream))
@@ -412,13 +423,21 @@ namespace Calnelix.Serialization.Core
             }
             stream.Close();
 
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = previousCulture;
+            }
             return true;
         }
 
         public static bool WriteSTL(this MeshBase meshBase, FileStream stream)
         {
             var mesh = (meshBase as MeshIndexedTriangles);
+            var previousCulture = System.Threading.Thread.CurrentThread.CurrentCulture;
             System.Threading.Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
+            try
+            {
             // Generate stl file
             using (var writer = new StreamWriter(stream))
             {
@@ -450,6 +469,11 @@ namespace Calnelix.Serialization.Core
             }
             stream.Close();
 
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = previousCulture;
+            }
             return true;
         }
 
