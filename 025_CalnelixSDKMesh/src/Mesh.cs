@@ -522,8 +522,11 @@ namespace Calnelix.SDK.Mesh
 
 		public bool WriteEdgeletsAsOBJ(string edgeletsFileName, string outFileName)
 		{
-			// This forces '.' as the decimal separator for the whole calling thread.
+			// This forces '.' as the decimal separator until the call returns.
+			var previousCulture = Thread.CurrentThread.CurrentCulture;
 			Thread.CurrentThread.CurrentCulture = CultureInfo.CreateSpecificCulture("en-US");
+			try
+			{
 
 			// Now write all edgelets as OBJ, so that we can insert em into Blender to check results
 			using (FileStream file = File.Open(outFileName, FileMode.Create))
@@ -565,6 +568,11 @@ namespace Calnelix.SDK.Mesh
 			file.Close();
 			}
 
+			}
+			finally
+			{
+				Thread.CurrentThread.CurrentCulture = previousCulture;
+			}
 			return true;
 
 		}
@@ -1559,11 +1567,14 @@ namespace Calnelix.SDK.Mesh
 		/// <param name="fileName">File name.</param>
 		public bool WriteConnexComponents(string fileName)
 		{
+			var previousCulture = Thread.CurrentThread.CurrentCulture;
 			Thread.CurrentThread.CurrentCulture = CultureInfo.CreateSpecificCulture("en-US");
+			try
+			{
 			string containingDirectory = Path.GetDirectoryName(fileName);
 			string internalName = Path.GetFileNameWithoutExtension(fileName);
 			// Write the colours and the faces next to each other so that the OBJ file can find its
-			// materials. This culture is set for the whole calling thread, so that floats print
+			// materials. This culture is set until the call returns, so that floats print
 			// with a '.' decimal separator.
 			string outFileName = Path.Combine(containingDirectory, internalName);
 
@@ -1626,6 +1637,11 @@ namespace Calnelix.SDK.Mesh
 				file.Close();
 			}
 
+			}
+			finally
+			{
+				Thread.CurrentThread.CurrentCulture = previousCulture;
+			}
 			return true;
 		}
 
@@ -1636,8 +1652,11 @@ namespace Calnelix.SDK.Mesh
 		/// <param name="fileName">File name.</param>
 		public bool WriteEdgeletsFile(string fileName)
 		{
-			// This forces '.' as the decimal separator for the whole calling thread.
+			// This forces '.' as the decimal separator until the call returns.
+			var previousCulture = Thread.CurrentThread.CurrentCulture;
 			Thread.CurrentThread.CurrentCulture = CultureInfo.CreateSpecificCulture("en-US");
+			try
+			{
 			var a = new Float3[2];
 			using (FileStream file = File.Open(fileName, FileMode.Create))
 			{
@@ -1696,6 +1715,11 @@ namespace Calnelix.SDK.Mesh
 
 
 
+			}
+			finally
+			{
+				Thread.CurrentThread.CurrentCulture = previousCulture;
+			}
 			return true;
 
 
@@ -1709,8 +1733,11 @@ namespace Calnelix.SDK.Mesh
 		/// <param name="fileName">File name to write edgelets in.</param>
 		public bool WriteEdgeletsAsOBJ(string fileName)
 		{
-			// This forces '.' as the decimal separator for the whole calling thread.
+			// This forces '.' as the decimal separator until the call returns.
+			var previousCulture = Thread.CurrentThread.CurrentCulture;
 			Thread.CurrentThread.CurrentCulture = CultureInfo.CreateSpecificCulture("en-US");
+			try
+			{
 
 			// Now write all edgelets as OBJ, so that we can insert em into Blender to check results
 			using (FileStream file = File.Open(fileName, FileMode.Create))
@@ -1745,6 +1772,11 @@ namespace Calnelix.SDK.Mesh
 					writer.Close();
 				}
 				file.Close();
+			}
+			}
+			finally
+			{
+				Thread.CurrentThread.CurrentCulture = previousCulture;
 			}
 			return true;
 		}
