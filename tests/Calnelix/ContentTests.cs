@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Calnelix.SDK.CalnelixProject;
 using Calnelix.SDK.Maths;
 using Calnelix.SDK.Projects;
@@ -108,6 +110,28 @@ namespace Tests.Calnelix
             var cancel = new CancelationOperation();
             cancel.Cancel();
             Assert.Throws<CancelationOperationException>(() => generator.AddTrackingObject(stl, "late", true, 100, cancel));
+        }
+
+        [Fact]
+        public void MarkerFilesAreWrittenWithADotUnderAFrenchCulture()
+        {
+            var project = ProjectsManager.CreateProject("Cibles", Path.Combine(_dir, "Cibles"));
+            var config = project.GetConfigFor<ModuleTrackingConfigFile>();
+            Directory.CreateDirectory(config.GetModuleDirectory("Resources"));
+            var markers = new List<MarkerXML> { new MarkerXML(3, new Vector3D(10, 0, 0), new Quaternion3D(), new Vector3D(2, 2, 2)) };
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("fr-FR");
+            try
+            {
+                using (var writer = new WriteMarkersFiles(project))
+                    writer.WriteAllMarkers(markers);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
+            var lines = File.ReadAllLines(config.GetModuleDirectory(config.Markers.MarkerDefinitions.Single().Path));
+            Assert.Equal("-10.78 1.10 -0.78", lines[4]);
         }
 
         [Fact]
