@@ -102,6 +102,7 @@ namespace Calnelix.SDK.Projects.Importers
             string portablePlyPath = System.IO.Path.Combine("Resources", name + ".ply");
 
             TrackingObject trackingObject;
+            bool added = false;
             if (_trackingConfigFile.Tracking.Objects.Exists(tm => tm.Id == id))
             {
                 trackingObject = _trackingConfigFile.Tracking.Objects.Find(tm => tm.Id == id);
@@ -122,6 +123,7 @@ namespace Calnelix.SDK.Projects.Importers
                     LearningPaths = new List<string>()
                 };
                 _trackingConfigFile.Tracking.Objects.Add(trackingObject);
+                added = true;
             }
 
             // An imported model that already has its ".txt" edgelet sidecar is copied as is,
@@ -149,9 +151,13 @@ namespace Calnelix.SDK.Projects.Importers
             }
 
             // Edgelets are regenerated even for imported files, which overwrites the copied
-            // ".txt".
+            // ".txt". If that fails, an entry added by this call is removed from the list.
             if (!_importer.GenerateEdgelets(trackingObject, cancel))
+            {
+                if (added)
+                    _trackingConfigFile.Tracking.Objects.Remove(trackingObject);
                 return false;
+            }
 
 
             Save();
