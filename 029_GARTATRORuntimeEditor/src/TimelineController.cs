@@ -33,7 +33,7 @@ namespace GARTATRO.RuntimeEditor
 
         protected TimelineGridParameters gridParameters;
         protected Vector2 interval;
-        private float m_intervalBase;
+        protected float m_intervalBase;
 
         bool m_eventAreReady;
 

@@ -220,7 +220,7 @@ namespace XRTwin
             ApplyGridParameters();
             
             Vector2 intervalGraphics = interval;
-            intervalGraphics.x = Mathf.Pow( gridParameters.VertLinesSecondary, intervalGraphics.x );
+            intervalGraphics.x = Mathf.Pow( m_intervalBase, intervalGraphics.x );
             intervalGraphics.y = Mathf.Pow( gridParameters.HorLinesSecondary, intervalGraphics.y );
             
             m_ruler.UpdateGraphics( viewportSize.x, contentSize.x, scrollbarsValues.x, scrollbarsSizes.x, intervalGraphics.x, Timeline.FrameRate );
