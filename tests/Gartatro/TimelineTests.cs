@@ -1,3 +1,4 @@
+using System.Reflection;
 using GARTATRO.RuntimeEditor;
 using Xunit;
 
@@ -47,6 +48,22 @@ namespace Tests.Gartatro
             timeline.ClearSelectedItems();
             Assert.Same(key, track.GetItem(13));
             Assert.False(track.HasItem(10));
+        }
+
+        [Fact]
+        public void RulerLabelsReadMinutesAndHoursOfTheirScale()
+        {
+            TimelineScale Scale(TimelineScale.Unit p_unit, float p_value)
+            {
+                var scale = new TimelineScale();
+                typeof(TimelineScale).GetField("m_unit", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(scale, p_unit);
+                typeof(TimelineScale).GetField("m_value", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(scale, p_value);
+                return scale;
+            }
+
+            // tick 2 of a 5 minute scale is at 10 minutes; tick 130 of a 30 s scale at 1 h 5 min
+            Assert.Equal("10", Scale(TimelineScale.Unit.MINUTE, 5f).ThickText(2, true));
+            Assert.Equal("01:05:00", Scale(TimelineScale.Unit.SECOND, 30f).ThickText(130, true));
         }
     }
 }
