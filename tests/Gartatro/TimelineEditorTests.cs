@@ -174,5 +174,16 @@ namespace Tests.Gartatro
             Assert.Same(c, bridge.KeyEnd);
             Assert.DoesNotContain(b, m_keys.Keys);
         }
+
+        [Fact]
+        public void AnActivityKeyIsAddedWhileOnePropertyIsSelected()
+        {
+            AnimationPropertiesView properties = Object.FindObjectOfType<AnimationPropertiesView>();
+            properties.SelectedProps = new[] { properties.Props.First(p_p => p_p.ComponentType != null) };
+
+            LSKey activity = AddAt(20, m_addKey);
+            Assert.Equal(1, activity.Row);
+            Assert.True(m_dopesheet.Clip.HasKeyframe(1, 20));
+        }
     }
 }
