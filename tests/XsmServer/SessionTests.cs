@@ -208,6 +208,23 @@ namespace Tests.XsmServer
         }
 
         [Fact]
+        public void AComponentCreatedAfterTheServerSceneTakesANewId()
+        {
+            using (var first = new Client(standIn.Url, "primary").Connected())
+            {
+                var body = Body(first.Xde, 1, 2, 3, 2.5);
+                Register(first);
+                using (var second = new Client(standIn.Url, "replica").Connected())
+                {
+                    second.Await(second.Xde.get_server_scene());
+                    var added = Body(second.Xde, 4, 5, 6, 1);
+                    Assert.NotEqual(body.getId(), added.getId());
+                    Assert.Equal(2.5, ((RigidBody)second.Xde.getComponent(body.getId())).p_mass);
+                }
+            }
+        }
+
+        [Fact]
         public void AbortInLanModeLeavesTheRealm()
         {
             using (var first = new Client(standIn.Url, "primary").Connected())
