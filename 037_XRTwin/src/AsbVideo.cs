@@ -42,6 +42,7 @@ namespace XRTwin
             // Delayed activation, or a missing scene part, completes immediately without playing.
             if (!p_delayed && m_videoEntity.ScenePart)
             {
+                m_videoEntity.MediaPlayer.MediaEnded -= Complete;
                 m_videoEntity.MediaPlayer.MediaEnded += Complete;
                 m_videoEntity.ScenePart.SetActive(true);
                 m_videoEntity.MediaPlayer.Play();
