@@ -84,5 +84,29 @@ namespace Tests.Gartatro
             Assert.False(recorder.IsPlaying);
             Assert.Equal(new Vector3(10, 20, 0), target.transform.position);
         }
+
+        [Fact]
+        public void AReplayedLineAppliesTheFieldsAfterAnIgnoredOne()
+        {
+            // a line recorded with all fields, replayed onto an object whose position is set to be ignored
+            GameObject recorded = new GameObject("Recorded");
+            recorded.transform.position = new Vector3(1, 2, 3);
+            recorded.transform.rotation = Quaternion.Euler(0, 90, 0);
+            RecorderCommonData source = new GameObject("Source").AddComponent<RecorderCommonData>();
+            source.RecData = new CRecorder { gameObject = recorded };
+            string line = source.GetRecordString(0, false);
+
+            GameObject target = new GameObject("Target");
+            RecorderCommonData data = new GameObject("Replay").AddComponent<RecorderCommonData>();
+            var settings = new CRecorder { gameObject = target };
+            Set(settings, "m_ignorePosition", true);
+            data.RecData = settings;
+            data.ReadStart();
+            data.SaveSceneInfos(line.Substring(line.IndexOf('=') + 1));
+            data.UpdateScene();
+
+            Assert.Equal(Vector3.zero, target.transform.position);
+            Assert.True(Quaternion.Angle(Quaternion.Euler(0, 90, 0), target.transform.rotation) < 0.1f);
+        }
     }
 }
