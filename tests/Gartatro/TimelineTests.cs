@@ -65,5 +65,12 @@ namespace Tests.Gartatro
             Assert.Equal("10", Scale(TimelineScale.Unit.MINUTE, 5f).ThickText(2, true));
             Assert.Equal("01:05:00", Scale(TimelineScale.Unit.SECOND, 30f).ThickText(130, true));
         }
+
+        [Fact]
+        public void ATimelineMadeFromADurationAndAFrameCountHasItsFramesPerSecond()
+        {
+            var timeline = new Timeline(2f, 120u);
+            Assert.Equal(60f, timeline.FrameRate);
+        }
     }
 }
