@@ -171,5 +171,21 @@ namespace Tests.App
             Assert.Equal(ManipulatorComplement.CameraFrame.EYE_2D_FRAME, virtuose.CameraFrame);
             Assert.Equal((10f, 80f), (virtuose.m_closeAngle, virtuose.m_openAngle));
         }
+
+        /// <summary>A Virtuose added to the user takes the speed control of the configuration file chosen for it: translation on, rotation off.</summary>
+        [Fact]
+        public void A_virtuoses_configuration_file_sets_its_translation_and_rotation_speed_control()
+        {
+            PlayerEntity user = Application.DataModel.Managers.Players.CurrentPlayer;
+            Application.DataModel.Selection.Entities = new[] { user };
+            Command("addvirtuose");
+            string config = Path.Combine(dir, "virtuose.xml");
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(config, "<Manipulators>\n  <Virtuose name=\"Arm\">\n    <Ip address=\"127.0.0.1#5000\"/>\n" +
+                "    <SpeedControl translation=\"True\" radius=\"0.1\" rotation=\"False\" angle=\"30\"/>\n    <ClawAngle min=\"0\" max=\"90\"/>\n  </Virtuose>\n</Manipulators>\n");
+            Answered(() => Command("press configFileBtn"), (form, controls) => ChooseFile(controls, config));
+            RalmeTor.Haptic.XdeVirtuose virtuose = Object.FindObjectOfType<RalmeTor.Haptic.XdeVirtuose>();
+            Assert.Equal((true, false), (virtuose.speedControlTranslationActive, virtuose.speedControlRotationActive));
+        }
     }
 }
