@@ -28,7 +28,7 @@ namespace XRTwin
         {
             // The connection is disconnected before the Exited handlers run.
             m_connectionController.Disconnect();
-            base.OnExitAsync();
+            await base.OnExitAsync();
         }
     }
 }
