@@ -68,7 +68,7 @@ namespace XRTwin
 
             foreach (GameObject l_object in (p_unselectedObjects ?? new UnityEngine.Object[0]).OfType<GameObject>())
                 m_highlightService.Unhighlight(l_object);
-            foreach (GameObject l_object in Selection.gameObjects)
+            foreach (GameObject l_object in Selection.gameObjects ?? new GameObject[0])
                 m_highlightService.Highlight(l_object);
         }
     }
