@@ -86,6 +86,13 @@ namespace Tests.App
 
             // a click in the hierarchy selects it; the inspector's name editor writes SceneEntity.Name
             selection.Entities = new[] { bracket };
+            // given its own entities it keeps them, and its objects follow a clearing
+            selection.UpdateSelectionIfNecessary(selection.Entities);
+            Assert.Equal(new[] { bracket }, selection.Entities);
+            Assert.Equal(new[] { bracket.ScenePart }, selection.GameObjects);
+            selection.ClearSelection();
+            Assert.Empty(selection.GameObjects);
+            selection.Entities = new[] { bracket };
             bracket.Name = "Fixture";
             Assert.Equal("Fixture", bracket.ScenePart.name);
 
