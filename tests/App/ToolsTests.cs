@@ -72,6 +72,20 @@ namespace Tests.App
             Assert.Equal(new[] { "1", "2", "1", "2" }, new[] { "objectCount", "polygonCount", "selectionObjectCount", "selectionPolygonCount" }.Select(Text));
         }
 
+        /// <summary>The statistics' optimize section: closed (hidden) at the start, shown when it opens, hidden again when it closes.</summary>
+        [Fact]
+        public void The_optimize_section_of_the_statistics_is_hidden_at_the_start_and_shown_while_open()
+        {
+            ImportBracket();
+            var animation = Object.FindObjectOfType<StatisticsAnimation>();
+            GameObject section = ((RectTransform)typeof(StatisticsAnimation).GetField("m_optimizeSection", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(animation)).gameObject;
+            Assert.True(Frames(() => !section.activeSelf));
+            animation.OpenOptimizeSection();
+            Assert.True(Frames(() => section.activeSelf));
+            animation.CloseOptimizeSection();
+            Assert.True(Frames(() => !section.activeSelf));
+        }
+
         [Fact]
         public void A_camera_is_added_with_its_screen_and_the_view_is_saved_as_a_screenshot()
         {
