@@ -292,7 +292,7 @@ namespace xsm2
 
 			if(left_peers.Contains(id))
 			{
-				logger.LogError("## received peer heartbeat after leave");
+				if(logger!=null) logger.LogError("## received peer heartbeat after leave");
 				return;
 			}
 
