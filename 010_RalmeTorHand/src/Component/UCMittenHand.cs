@@ -38,7 +38,7 @@ namespace RalmeTor.Hand.Component
             m_icc.p_name = GetSuperName();
             // In play mode this uses the injected parameters component; the no-play variant below
             // uses the resolve component instead.
-            m_icc.hand_parameters = m_behaviour.parameters.Component.ClientComponent;
+            m_icc.hand_parameters = m_behaviour.parameters?.Component.ClientComponent;
 
             m_icc.p_weightEnabled = m_behaviour.weightEnabled;
 
@@ -57,7 +57,7 @@ namespace RalmeTor.Hand.Component
         public void ConfigureInNoPlayMode()
         {
             m_icc.p_name = GetSuperName();
-            m_icc.hand_parameters = m_behaviour.parameters.ComponentForResolve.ClientComponent;
+            m_icc.hand_parameters = m_behaviour.parameters?.ComponentForResolve.ClientComponent;
 
             m_icc.p_weightEnabled = m_behaviour.weightEnabled;
 
