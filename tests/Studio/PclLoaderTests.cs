@@ -97,6 +97,31 @@ namespace Tests.Studio
         }
 
         [Fact]
+        public void A_scan_the_encoder_fails_on_cancels_the_import_and_loads_nothing()
+        {
+            Directory.CreateDirectory(plugins);
+            File.Copy(Path.Combine(Application.dataPath, "octopclenc.exe"), Path.Combine(plugins, "octopclenc.exe"), true);
+            try
+            {
+                string scan = Path.Combine(dir, "empty.pts");
+                File.WriteAllLines(scan, new[] { "0" });
+                PclLoader loader = Loader(out var outcome);
+                loader.ImportPointCloud(scan);
+                Assert.True(Wait(() => outcome() != null));
+
+                Assert.Equal("Point Cloud database could not be created", outcome());
+                Assert.False(loader.IsImporting);
+                Assert.Empty(loader.sceneObjects.GetComponentsInChildren<OctopclTreeServer>());
+            }
+            finally
+            {
+                File.Delete(Path.Combine(plugins, "octopclenc.exe"));
+                foreach (string db in Directory.GetFiles(databases, "empty_*.db"))
+                    File.Delete(db);
+            }
+        }
+
+        [Fact]
         public void Without_the_encoder_the_import_is_canceled()
         {
             // the build puts the encoder in Plugins/x86_64: set aside for this test
