@@ -149,6 +149,18 @@ namespace Tests.Gartatro
         }
 
         [Fact]
+        public void ReaderFactoryOpensAPlainPartAndAssemblyWithTheirTableReaders()
+        {
+            string part = Path.Combine(m_dir, "bracket.prt"), assembly = Path.Combine(m_dir, "frame.asm");
+            File.WriteAllText(part, "header\nNX part\n");
+            File.WriteAllText(assembly, "header\nSolid Edge assembly\n");
+            Assert.Equal(ReaderFlag.READER_READY, ReaderFactory.OpenReader(out var reader, out _, part));
+            Assert.IsType<cadex.NX_Reader>(reader);
+            Assert.Equal(ReaderFlag.READER_READY, ReaderFactory.OpenReader(out reader, out _, assembly));
+            Assert.IsType<cadex.SLDE_Reader>(reader);
+        }
+
+        [Fact]
         public void ReaderRefusesWhatItCannotRead()
         {
             string step = Path.Combine(m_dir, "part.step");
