@@ -78,6 +78,19 @@ namespace Tests.Pcl
             Assert.Equal(tree.transform.position, copy.transform.position);
         }
 
+        [Fact]
+        public void Box_crop_copies_the_points_inside_the_box_into_a_new_cloud()
+        {
+            OctopclPointCloud pc = Cloud("scan", Three, RGB);
+            var crop = pc.gameObject.AddComponent<OctopclBoxCrop>();
+            SetBox(crop, new Vector3(1, 0, 0));
+
+            GameObject copy = crop.Export("crop");
+
+            Assert.Equal(new[] { Three[1] }, Shown(copy.GetComponent<OctopclPointCloud>()));
+            Assert.Equal(Three, Shown(pc));
+        }
+
         /// <summary>B's points lie 0.2, 1 and 3 from A's single point.</summary>
         OctopclCloud2CloudDistance Distances(out OctopclPointCloud a, out OctopclPointCloud b)
         {
