@@ -137,5 +137,26 @@ namespace Tests.Modules
             Assert.Same(arm, efforts.extWrench[0].body);
             Assert.Equal(wrench, efforts.extWrench[0].wrench);
         }
+
+        [Fact]
+        public void A_virtual_wrench_turns_its_target_towards_the_desired_orientation_by_the_sine_of_the_angle()
+        {
+            var robot = Robot();
+            var efforts = robot.gameObject.AddComponent<XdeControlEfforts>();
+            efforts.model = robot;
+            efforts.extWrench.Add(new XdeControlEfforts.XdeControlWrench(arm, new xde.unity.math.Wrench(), null));
+            var spring = arm.gameObject.AddComponent<XdeControlVirtualWrench>();
+            spring.efforts = efforts;
+            spring.target = arm.transform;
+            spring.desired = new GameObject("Desired").transform;
+            spring.desired.rotation = Quaternion.Euler(0, -10, 0);
+            spring.offset = xde.unity.math.Displacement.identity;
+            spring.rotationK = 2;
+
+            PlayerLoop.Step();
+
+            Assert.Equal(-2 * Mathf.Sin(10 * Mathf.Deg2Rad), efforts.extWrench[0].wrench.torque.y, 4);
+            Assert.Equal(Vector3.zero, efforts.extWrench[0].wrench.force);
+        }
     }
 }
