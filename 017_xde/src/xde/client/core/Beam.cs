@@ -497,13 +497,14 @@ public class Beam : Body
 
     /// <summary>
     /// Resolves the stored ids into components, in order, after the base has set up its own
-    /// references. attach_points is appended to and never cleared, so calling this twice adds the
-    /// entries a second time. A cast to BeamAttach throws if an id resolves to another component
+    /// references. attach_points is cleared before it is filled, so calling this twice does not
+    /// duplicate the entries. A cast to BeamAttach throws if an id resolves to another component
     /// type.
     /// </summary>
     public override void setup_references()
     {
         base.setup_references();
+        attach_points.Clear();
         for(int i=0; i<m_attach_points_id.Count; i++){
             attach_points.Add((BeamAttach)m_client.getComponent(m_attach_points_id[i]));
         }
