@@ -216,10 +216,10 @@ public class CollisionRuleSet : IClientComponent
     /** Setup the references using ids.  */
     public virtual void setup_references()
     {
+        bodies.Clear();
         for (int i1 = 0; i1 < m_bodies_id.Count; i1++)
         {
-            // Appends without clearing, so calling this more than once adds the bodies again. The
-            // cast throws if a found component is not a Body.
+            // The cast throws if a found component is not a Body.
             bodies.Add((xde.client.core.Body) m_client.getComponent(m_bodies_id[i1]));
         }
     }
