@@ -226,8 +226,8 @@ namespace xde.client.core {
                     // Capacity only grows. Raising it before Clear avoids reallocating while
                     // adding.
                     if(m_attach_points_id.Capacity < attach_points_length) { m_attach_points_id.Capacity = attach_points_length; }
-                    // Ids from an earlier deserialize are dropped. attach_points is not cleared
-                    // here.
+                    // Ids from an earlier deserialize are dropped. attach_points is refilled
+                    // by setup_references.
                     m_attach_points_id.Clear();
                     for(int i = 0; i < attach_points_length; i++)
                     {
@@ -297,13 +297,14 @@ namespace xde.client.core {
         }
 
         /// <summary>
-        /// Appends to attach_points without clearing it first, so calling this twice lists each
-        /// attach point twice. The cast throws if an id resolves to a component that is not a
+        /// Clears attach_points, then fills it, so calling this twice lists each attach point
+        /// once. The cast throws if an id resolves to a component that is not a
         /// BeamAttach.
         /// </summary>
         public override void setup_references()
         {
             base.setup_references();
+            attach_points.Clear();
             for(int i = 0; i< m_attach_points_id.Count; i++)
             {
                 attach_points.Add((BeamAttach)m_client.getComponent(m_attach_points_id[i]));
