@@ -593,15 +593,17 @@ public class GraspManipulator : IClientComponent {
     }
     /// <summary>
     /// Resolves the ids read by deserialize into body objects through the client, so it must run
-    /// after deserialize. The grasp and target lists are appended to and not cleared here. Each
+    /// after deserialize. The grasp and target lists are cleared and refilled here. Each
     /// result is cast to RigidBody, so an id that resolves to another component type throws
     /// InvalidCastException.
     /// </summary>
     public virtual void setup_references() {
+        grasp_bodies.Clear();
         for(int i = 0; i < m_grasp_bodies_id.Count; i++) {
             grasp_bodies.Add((RigidBody)m_client.getComponent(m_grasp_bodies_id[i]));
         }
         main_body = (RigidBody)m_client.getComponent(m_main_body_id);
+        target_bodies.Clear();
         for(int i = 0; i < m_target_bodies_id.Count; i++) {
             target_bodies.Add((RigidBody)m_client.getComponent(m_target_bodies_id[i]));
         }
