@@ -183,10 +183,11 @@ public class PhysicsLogManager : IClientComponent {
         return heap_offset - offset;
     }
     /// <summary>
-    /// Call after deserialize; resolves each id to a component via the client, and appends without
-    /// clearing.
+    /// Call after deserialize; resolves each id to a component via the client, into the cleared
+    /// list.
     /// </summary>
     public virtual void setup_references() {
+        selected_components.Clear();
         for (int i=0; i<m_selected_components_id.Count; i++)
             selected_components.Add(m_client.getComponent(m_selected_components_id[i]));
     }
