@@ -380,6 +380,7 @@ namespace xde.client.core
         /// </summary>
         public virtual void setup_references()
         {
+            bodies.Clear();
             for(int i = 0; i < m_bodies_id.Count; i++)
             {
                 // The cast to Body fails with an exception if the id resolves to a component of
@@ -1162,10 +1163,12 @@ namespace xde.client.core
         /// </summary>
         public virtual void setup_references()
         {
+            bodies1.Clear();
             for(int i = 0; i < m_bodies1_id.Count; i++)
             {
                 bodies1.Add((RigidBody)m_client.getComponent(m_bodies1_id[i]));
             }
+            bodies2.Clear();
             for(int i = 0; i < m_bodies2_id.Count; i++)
             {
                 bodies2.Add((RigidBody)m_client.getComponent(m_bodies2_id[i]));
