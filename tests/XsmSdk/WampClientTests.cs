@@ -76,6 +76,21 @@ namespace Tests.XsmSdk
         }
 
         [Fact]
+        public void AResultOfAnotherTypeFaultsTheCall()
+        {
+            var router = new InProcessRouter();
+            var a = Join(router, "a");
+            var b = Join(router, "b");
+            Action pump = () => { a.Update(); b.Update(); };
+
+            Pump.Await(b.callee.Register<string, string>("demo.echo", x => x), pump);
+            var wrong = a.caller.CallRPC<int, string>("demo.echo", "abc");
+            Pump.Until(() => wrong.IsCompleted, pump);
+            Assert.True(wrong.IsFaulted);
+            Assert.Equal("abc", Pump.Await(a.caller.CallRPC<string, string>("demo.echo", "abc"), pump));
+        }
+
+        [Fact]
         public void SessionRulesOfHelloAndGoodbye()
         {
             var router = new InProcessRouter();
