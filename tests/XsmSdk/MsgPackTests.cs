@@ -119,6 +119,36 @@ namespace Tests.XsmSdk
             Assert.Equal(-1, v);
         }
 
+        /// <summary>A stream that hands out one byte per Read, as a socket stream may.</summary>
+        class Trickle : MemoryStream
+        {
+            public Trickle(byte[] bytes) : base(bytes) { }
+            public override int Read(byte[] buffer, int offset, int count) { return base.Read(buffer, offset, Math.Min(count, 1)); }
+        }
+
+        [Fact]
+        public void ValuesAreReadWholeFromAStreamThatGivesFewBytesAtATime()
+        {
+            var s = new MemoryStream();
+            Registry.Write(s, new byte[] { 1, 2, 3 });
+            Registry.Write(s, -2.5);
+            Registry.Write(s, 1.5f);
+            Registry.Write(s, 7);
+            var t = new Trickle(s.ToArray());
+            byte[] bytes = Registry.DefaultValue<byte[]>();
+            double d = 0;
+            float f = 0;
+            int i = 0;
+            Registry.Read(t, ref bytes);
+            Registry.Read(t, ref d);
+            Registry.Read(t, ref f);
+            Registry.Read(t, ref i);
+            Assert.Equal(new byte[] { 1, 2, 3 }, bytes);
+            Assert.Equal(-2.5, d);
+            Assert.Equal(1.5f, f);
+            Assert.Equal(7, i);
+        }
+
         [Fact]
         public void FloatsAreBigEndianAndAcceptEitherWidth()
         {
