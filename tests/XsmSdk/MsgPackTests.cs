@@ -150,6 +150,18 @@ namespace Tests.XsmSdk
         }
 
         [Fact]
+        public void ExtensionValuesInAMapAreCopiedWhole()
+        {
+            // {"t": a timestamp (fixext 4, type -1), "e": ext 8 of two bytes, "n": 5}
+            var bytes = new byte[] { 0x83, 0xa1, (byte)'t', 0xd6, 0xff, 0, 0, 0, 1, 0xa1, (byte)'e', 0xc7, 0x02, 0x01, 0xaa, 0xbb, 0xa1, (byte)'n', 0x05 };
+            var map = Registry.DefaultValue<HeterogeneousMap>();
+            Registry.Read(new MemoryStream(bytes), ref map);
+            Assert.Equal(6, map.GetSerializedItem("t").Length);
+            Assert.Equal(5, map.GetSerializedItem("e").Length);
+            Assert.Equal(5, map.GetItem<int>("n"));
+        }
+
+        [Fact]
         public void FloatsAreBigEndianAndAcceptEitherWidth()
         {
             var b = new byte[9];
