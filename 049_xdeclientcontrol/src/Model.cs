@@ -271,11 +271,12 @@ namespace xde.client.control {
 
     /// <summary>
     /// Must run after every referenced component is registered with the client. rigid_bodies is
-    /// appended to and never cleared, so a second call duplicates its entries. The cast throws if
+    /// cleared and refilled, so a second call does not duplicate its entries. The cast throws if
     /// an id resolves to a non-RigidBody.
     /// </summary>
     public virtual void setup_references() {
       root_body = (RigidBody)m_client.getComponent(m_root_body_id);
+      rigid_bodies.Clear();
       for(int i = 0; i < m_rigid_bodies_id.Count; ++i) {
         rigid_bodies.Add((RigidBody)m_client.getComponent(m_rigid_bodies_id[i]));
       }
