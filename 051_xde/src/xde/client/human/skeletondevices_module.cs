@@ -222,10 +222,9 @@ namespace xde.client.human
 		public override void setup_references()
 		{
 			base.setup_references();
+			kinect_devices.Clear();
 			for( int kinect_devices_id_index = 0; kinect_devices_id_index < m_kinect_devices_id.Count; kinect_devices_id_index++ )
 			{
-				// kinect_devices is added to and never cleared here, so its contents depend on how
-				// many times this method runs.
 				kinect_devices.Add((KinectSkeletonDevice)(m_client.getComponent( m_kinect_devices_id[kinect_devices_id_index] )));
 			}
 		}
@@ -883,10 +882,12 @@ namespace xde.client.human
 		/// </summary>
 		public virtual void setup_references()
 		{
+			kinect_devices.Clear();
 			for( int kinect_devices_id_index = 0; kinect_devices_id_index < m_kinect_devices_id.Count; kinect_devices_id_index++ )
 			{
 				kinect_devices.Add((KinectSkeletonDevice)(m_client.getComponent( m_kinect_devices_id[kinect_devices_id_index] )));
 			}
+			skeleton_trackers.Clear();
 			for( int skeleton_trackers_id_index = 0; skeleton_trackers_id_index < m_skeleton_trackers_id.Count; skeleton_trackers_id_index++ )
 			{
 				skeleton_trackers.Add((xde.client.core.SkeletonTracker)(m_client.getComponent( m_skeleton_trackers_id[skeleton_trackers_id_index] )));
