@@ -223,12 +223,13 @@ namespace xde.client.robots
 
 		/// <summary>
 		/// Must run after every referenced component has been created on the client, since ids are
-		/// resolved to objects here. The list is appended to, not cleared, so a second call adds
-		/// each robot again.
+		/// resolved to objects here. The list is cleared and refilled, so a second call does not
+		/// add each robot again.
 		/// </summary>
 		public virtual void setup_references()
 		{
 			
+            robots.Clear();
             for(int i = 0; i < m_robots_id.Count; i++)
             {
                 robots.Add((Robot)m_client.getComponent(m_robots_id[i]));
