@@ -300,12 +300,13 @@ namespace xde.client.robots
         }
 
         /// <summary>
-        /// Appends to robots without clearing it, so calling this twice adds each robot twice.
+        /// Clears and refills robots, so calling this twice lists each robot once.
         /// Precondition: deserialize has filled m_robots_id.
         /// </summary>
         public virtual void setup_references()  {            
             {
                 // Setup for robots
+                robots.Clear();
                 for (int i = 0; i < m_robots_id.Count; ++i) {
                     // The cast throws if the id resolves to a component that is not a Robot.
                     robots.Add((Robot)m_client.getComponent(m_robots_id[i]));
