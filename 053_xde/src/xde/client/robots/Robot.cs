@@ -434,24 +434,27 @@ namespace xde.client.robots
 
 		/// <summary>
 		/// Resolves the ids read by deserialize into objects, so it must be called after
-		/// deserialize and after the referenced components exist. The lists are appended to, not
-		/// cleared, so calling it twice duplicates every entry; root is overwritten instead.
+		/// deserialize and after the referenced components exist. The lists are cleared and
+		/// refilled, so calling it twice duplicates no entry; root is overwritten.
 		/// </summary>
 		public virtual void setup_references()
 		{
 			// An id of -1 written for a missing root is passed through to getComponent like any
 			// other id.
 			root = (xde.client.core.RigidBody)m_client.getComponent(m_root_id);
+            robot_joints.Clear();
             for(int i = 0; i < m_robot_joints_id.Count; i++)
             {
                 robot_joints.Add((xde.client.core.Joint)m_client.getComponent(m_robot_joints_id[i]));
             }
 
+            runtime_connections.Clear();
             for(int i = 0; i < m_runtime_connections_id.Count; i++)
             {
                 runtime_connections.Add((Robot)m_client.getComponent(m_runtime_connections_id[i]));
             }
 
+            male_slots_support.Clear();
             for(int i = 0; i < m_male_slots_support_id.Count; i++)
             {
                 male_slots_support.Add((xde.client.core.RigidBody)m_client.getComponent(m_male_slots_support_id[i]));
