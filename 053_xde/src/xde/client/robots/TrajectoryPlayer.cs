@@ -351,11 +351,12 @@ namespace xde.client.robots
 
         /// <summary>
         /// Must run after deserialize and after the referenced components exist on the client. The
-        /// list is appended to, not cleared, so a second call adds duplicate entries.
+        /// list is cleared and refilled, so a second call adds no duplicate entries.
         /// </summary>
         public virtual void setup_references()
         {
         
+            this.controllers.Clear();
             for(int i=0; i<m_controllers_id.Count; ++i) {
                 // The cast throws if the id resolves to a component that is not a
                 // RobotPDController.
