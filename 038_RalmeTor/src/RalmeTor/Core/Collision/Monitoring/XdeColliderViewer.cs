@@ -66,7 +66,7 @@ namespace RalmeTor.Core.Collision.Monitoring
 			{
 				// Original colours are captured per renderer so they can be restored when contact
 				// ends. Indexing follows monitor.bodies.
-				bodyMeshes.Add(monitor.bodies[i].GetComponentsInChildren<MeshRenderer>());
+				bodyMeshes.Add(monitor.bodies[i] != null ? monitor.bodies[i].GetComponentsInChildren<MeshRenderer>() : new MeshRenderer[0]);
 				bodyMeshesColor.Add(new List<Color>());
 				for (int j = 0; j<bodyMeshes[i].Length;j++)
 					bodyMeshesColor[i].Add(bodyMeshes[i][j].material.color);
