@@ -87,28 +87,17 @@ namespace msgpack {
         [System.ThreadStatic]
         private static byte[] read_buffer = new byte[9];
 
-        private static void ReadFully(Stream src, byte[] buf, int count)
-        {
-            int read = 0;
-            while(read < count)
-            {
-                int n = src.Read(buf, read, count - read);
-                if(n <= 0) throw new EndOfStreamException();
-                read += n;
-            }
-        }
-
         public void Read(Stream src, ref double value)
         {
             if(read_buffer == null) read_buffer = new byte[9];
             xmp h = (xmp)src.ReadByte();
             if(h == xmp.float64) // 64 bit double
             {
-                ReadFully(src, read_buffer, 8);
+                xsm_headers.ReadFully(src, read_buffer, 8);
                 var p = new Float64Bits(read_buffer, 0);
                 value = p.Value;
             } else {
-                ReadFully(src, read_buffer, 4);
+                xsm_headers.ReadFully(src, read_buffer, 4);
                 var p = new Float32Bits(read_buffer, 0);
                 value = p.Value;
             }

@@ -69,28 +69,17 @@ namespace msgpack {
         [System.ThreadStatic]
         private static byte[] read_buffer;
 
-        private static void ReadFully(Stream src, byte[] buf, int count)
-        {
-            int got = 0;
-            while(got < count)
-            {
-                int n = src.Read(buf, got, count - got);
-                if(n <= 0) throw new EndOfStreamException();
-                got += n;
-            }
-        }
-
         public void Read(Stream src, ref float value)
         {
             if(read_buffer == null) read_buffer = new byte[9];
             xmp h = (xmp)src.ReadByte();
             if(h == xmp.float32) // 32 bit float
             {
-                ReadFully(src, read_buffer, 4);
+                xsm_headers.ReadFully(src, read_buffer, 4);
                 var p = new Float32Bits(read_buffer, 0);
                 value = p.Value;
             } else {
-                ReadFully(src, read_buffer, 8);
+                xsm_headers.ReadFully(src, read_buffer, 8);
                 var p = new Float64Bits(read_buffer, 0);
                 value = (float)p.Value;
             }

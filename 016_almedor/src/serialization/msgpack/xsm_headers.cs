@@ -13,6 +13,20 @@ namespace almedor.serialization.msgpack
             return b;
         }
 
+        /// <summary>
+        /// Reads count bytes into buf, looping over partial reads; throws at the end of the stream.
+        /// </summary>
+        static public void ReadFully(Stream src, byte[] buf, int count)
+        {
+            int read = 0;
+            while(read < count)
+            {
+                int n = src.Read(buf, read, count - read);
+                if(n <= 0) throw new EndOfStreamException();
+                read += n;
+            }
+        }
+
         static int readSize32(Stream src)
         {
             int N = (readByte(src) << 24) + (readByte(src) << 16) + (readByte(src) << 8) + readByte(src);
