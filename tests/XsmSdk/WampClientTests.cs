@@ -73,16 +73,8 @@ namespace Tests.XsmSdk
             var again = b.callee.Register<int, int>("demo.fail", x => x);
             Pump.Until(() => again.IsCompleted, pump);
             Assert.Equal("wamp.error.procedure_already_exists", again.Exception.InnerException.Message);
-        }
 
-        [Fact]
-        public void AResultOfAnotherTypeFaultsTheCall()
-        {
-            var router = new InProcessRouter();
-            var a = Join(router, "a");
-            var b = Join(router, "b");
-            Action pump = () => { a.Update(); b.Update(); };
-
+            // a result of another type than the caller's faults the call, and the session goes on
             Pump.Await(b.callee.Register<string, string>("demo.echo", x => x), pump);
             var wrong = a.caller.CallRPC<int, string>("demo.echo", "abc");
             Pump.Until(() => wrong.IsCompleted, pump);
