@@ -13,6 +13,7 @@ namespace XRTwin
         public static Texture2D GetCameraTexture(Camera p_camera, int p_width, int p_height, bool p_mipChain = false)
         {
             Rect savedRect = p_camera.rect;
+            RenderTexture savedTarget = p_camera.targetTexture;
             // A full-screen viewport makes the whole render texture get filled even when the
             // camera normally draws a sub-rectangle.
             p_camera.rect = new Rect(0, 0, 1, 1);
@@ -30,7 +31,7 @@ namespace XRTwin
             l_returnTexture.ReadPixels(new Rect(0, 0, l_renderTexture.width, l_renderTexture.height), 0, 0);
 
             p_camera.rect = savedRect;
-            p_camera.targetTexture = null;
+            p_camera.targetTexture = savedTarget;
             RenderTexture.active = prev;
             RenderTexture.ReleaseTemporary(l_renderTexture);
 
@@ -43,7 +44,9 @@ namespace XRTwin
             Texture2D l_image = GetCameraTexture(p_camera, p_captureResolution.x, p_captureResolution.y, true);
             l_image.Apply();
 
-            return ResizeTexture(l_image, p_outputResolution);
+            Texture2D l_resized = ResizeTexture(l_image, p_outputResolution);
+            UnityEngine.Object.Destroy(l_image);
+            return l_resized;
         }
 
         /// <summary>
