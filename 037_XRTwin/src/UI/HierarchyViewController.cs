@@ -35,6 +35,7 @@ namespace XRTwin.UI
         private bool m_lock;
         private Vector2 m_inputDirection;
         private Repeater m_repeater;
+        private readonly Dictionary<EntityItemDelegate, TreeViewData> m_groupData = new Dictionary<EntityItemDelegate, TreeViewData>();
         public bool Interactable
         {
             get
@@ -406,6 +407,7 @@ namespace XRTwin.UI
             l_entityDelegate.IsEnabled = !m_lock && l_entityAvailable;
 
             bool l_selected = m_application.DataModel.Selection.Entities.Contains(p_entity);
+            m_groupData.Remove(l_entityDelegate);
             // Members of a group, and group parents, draw a shared background. Only the group
             // parent stays interactive.
             if (l_entityDelegate.IsGrouped || l_entityDelegate.IsParentGroup)
@@ -417,9 +419,11 @@ namespace XRTwin.UI
                 TreeViewData l_controlData = GetParentGoupData(p_entity);
                 if (l_controlData != null)
                 {
-                    // The background width follows the group root's indent. This handler is added
-                    // on every bind and is never removed.
-                    l_controlData.IndentUpdated += (TreeViewData p_treeViewData) => l_entityDelegate.RefreshGrpBackgroundSize(p_treeViewData.Indent);
+                    // The background width follows the group root's indent. Each row is mapped to
+                    // its current group only, with one handler per group.
+                    m_groupData[l_entityDelegate] = l_controlData;
+                    l_controlData.IndentUpdated -= OnGroupIndentUpdated;
+                    l_controlData.IndentUpdated += OnGroupIndentUpdated;
                     l_entityDelegate.RefreshGrpBackgroundSize(l_controlData.Indent);
                 }
                 
@@ -430,6 +434,17 @@ namespace XRTwin.UI
             else
             {
                 l_entityDelegate.HideGrpBackground();
+            }
+        }
+
+        private void OnGroupIndentUpdated(TreeViewData p_treeViewData)
+        {
+            foreach (KeyValuePair<EntityItemDelegate, TreeViewData> l_pair in m_groupData)
+            {
+                if (l_pair.Value == p_treeViewData)
+                {
+                    l_pair.Key.RefreshGrpBackgroundSize(p_treeViewData.Indent);
+                }
             }
         }
 
