@@ -152,6 +152,18 @@ namespace Tests.App
             Assert.Equal(AdditionalCamera.DisplayMode.STEREO, camera.DisplayMode);
         }
 
+        /// <summary>Two Virtuoses on the user, hidden and shown again: the second one's advanced settings set the second one.</summary>
+        [Fact]
+        public void The_second_devices_settings_set_the_second_device_after_the_user_is_hidden_and_shown()
+        {
+            PlayerEntity user = Application.DataModel.Managers.Players.CurrentPlayer;
+            Application.DataModel.Selection.Entities = new[] { user };
+            foreach (string line in new[] { "addvirtuose", "addvirtuose", "hideshow", "hideshow", "press openSettingDialog 2", "type clawMin 10", "press OK" })
+                Command(line);
+            user.TryGetBehaviour(Feature.USER, out UserBehaviour behaviour);
+            Assert.Equal(new[] { false, true }, behaviour.devices.Select(p_device => p_device.m_closeAngle == 10f));
+        }
+
         /// <summary>A Virtuose added to the user: its observer frame picked in the observer window, its claw's angles typed in its advanced settings.</summary>
         [Fact]
         public void A_devices_observer_frame_and_advanced_settings_are_set_through_their_windows()

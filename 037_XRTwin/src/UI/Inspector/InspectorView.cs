@@ -93,6 +93,11 @@ namespace XRTwin.UI.Inspector
 
             m_iconNoSelection.SetActive(!m_application.DataModel.Selection.Entities.Any());
             m_content.SetActive(!m_iconNoSelection.activeSelf);
+
+            if (m_emitter == null && m_application.DataModel.Selection.Entities.Any())
+            {
+                InitEmitter();
+            }
         }
 
         protected override void OnDisable()
@@ -251,12 +256,12 @@ namespace XRTwin.UI.Inspector
 
                     if (multipleEntities)
                     {
-                        // With several entities, only the first entity's first device decides
+                        // With several entities, only the first player entity's first device decides
                         // whether the device editor appears.
                         if (entry.m_feature == Feature.DEVICE)
                         {
-                            var tempPlayer = entities[0] as PlayerEntity;
-                            if (!CheckCanEditDevice(tempPlayer, 0))
+                            var tempPlayer = entities.OfType<PlayerEntity>().FirstOrDefault();
+                            if (tempPlayer != null && !CheckCanEditDevice(tempPlayer, 0))
                             {
                                 continue;
                             }
@@ -483,17 +488,20 @@ namespace XRTwin.UI.Inspector
 
             if (emitter.IsVisible)
             {
+                var entities = m_application.DataModel.Selection.Entities;
+                bool isLocked = m_application.CurrentMode != XRApplicationMode.DESIGN || m_isLocked ||
+                                entities.Any(p_entity => !p_entity.IsVisible || p_entity.IsCombined);
                 m_editors.ForEach(p_editor =>
                 {
-                    // Reactivates with index 0 for every editor, not with each editor's own index.
-                    p_editor.ActivateEditor(m_application.DataModel.Selection.Entities, 0);
-                    // Becoming visible unlocks editing only in design mode; the combined or panel
-                    // locks are not checked again here.
-                    p_editor.SetRestrictedMode(m_application.CurrentMode != XRApplicationMode.DESIGN);
+                    // Reactivates each editor with its own index.
+                    p_editor.ActivateEditor(entities, p_editor.Index);
+                    // Becoming visible unlocks editing only in design mode, and only when no panel,
+                    // hidden or combined lock holds.
+                    p_editor.SetRestrictedMode(isLocked);
                 });
 
 
-                if (m_application.CurrentMode == XRApplicationMode.DESIGN)
+                if (!isLocked)
                 {
                     foreach (var control in m_controls)
                     {
