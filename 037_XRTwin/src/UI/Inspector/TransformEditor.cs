@@ -92,8 +92,8 @@ namespace XRTwin.UI.Inspector
             m_scale.BeforeChangedYValue += OnBeforeChangedYValue;
             m_scale.BeforeChangedZValue += OnBeforeChangedZValue;
 
-            // Each target listens to every field change; the same targets must be unsubscribed in
-            // OnDestroy, so m_targets should not be replaced between the two.
+            // Each target listens to every field change; OnActivation moves these subscriptions
+            // when it replaces m_targets, so OnDestroy unsubscribes the current targets.
             foreach (SceneEntity l_entity in m_targets)
             {
                 m_position.AfterChanged += l_entity.OnPositionUpdated;
@@ -125,7 +125,27 @@ namespace XRTwin.UI.Inspector
         /// </summary>
         protected override void OnActivation(IEnumerable<SceneEntity> p_entities, int p_index)
         {
+            if (m_editor != null && m_targets != null)
+            {
+                foreach (SceneEntity l_entity in m_targets)
+                {
+                    m_position.AfterChanged -= l_entity.OnPositionUpdated;
+                    m_rotation.AfterChanged -= l_entity.OnRotationUpdated;
+                    m_scale.AfterChanged -= l_entity.OnScaleUpdated;
+                }
+            }
+
             m_targets = p_entities as SceneEntity[] ?? p_entities.ToArray();
+
+            if (m_editor != null)
+            {
+                foreach (SceneEntity l_entity in m_targets)
+                {
+                    m_position.AfterChanged += l_entity.OnPositionUpdated;
+                    m_rotation.AfterChanged += l_entity.OnRotationUpdated;
+                    m_scale.AfterChanged += l_entity.OnScaleUpdated;
+                }
+            }
 
             // With no targets the field editors keep their previous bindings; only the component
             // mode is updated.
@@ -162,6 +182,8 @@ namespace XRTwin.UI.Inspector
             {
                 m_componentBehaviour.SetMode(false, Theme.Grey2);
             }
+
+            m_localLandmark.isOn = true;
 
             foreach (SceneEntity l_entity in m_targets)
             {
