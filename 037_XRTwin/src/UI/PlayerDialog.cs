@@ -599,6 +599,12 @@ namespace XRTwin.UI
             // switching everything off; the body colour follows the toggle either way.
             toggle.onValueChanged.AddListener(delegate (bool p_value)
             {
+                // Toggles of a body panel being left stay in the shared group until destroyed.
+                if (m_currentPanel != 3)
+                {
+                    return;
+                }
+
                 if (p_value)
                 {
                     SetSelectedItem(p_item);
