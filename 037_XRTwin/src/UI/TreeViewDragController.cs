@@ -71,9 +71,8 @@ namespace XRTwin.UI
             }
 
             SceneEntity l_source = p_args.Items[0] as SceneEntity;
-            // && binds tighter than ||, so the source-not-target test applies only to
-            // SetPrevSibling. Any SetLastChild drop validates the target as the new parent.
-            if (TreeView.DropAction == Battlehub.UIControls.ItemDropAction.SetLastChild || TreeView.DropAction == Battlehub.UIControls.ItemDropAction.SetPrevSibling && l_source != l_target)
+            // Any SetLastChild drop validates the target as the new parent.
+            if (TreeView.DropAction == Battlehub.UIControls.ItemDropAction.SetLastChild)
             {
                 m_result = m_model.CanChangeHierarchy(l_source, l_target);
                 SwitchDropAvailabilityMarker(m_result.Result, m_result.Error);
