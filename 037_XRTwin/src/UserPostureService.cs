@@ -81,7 +81,7 @@ namespace XRTwin
 
 			// Overwritten for each entity, so after SavePostures this holds the root pose of the
 			// last entity with a scene part. ResetPostures applies that one pose to every entity.
-			m_preparationPosition = xde.unity.math.Displacement.FromTransformWorld(l_humanObject.transform);
+			m_preparationPosition = xde.unity.math.Displacement.FromTransformLocal(l_humanObject.transform);
 			// Iterate through the reset node names and save postures for each.
 			foreach (var l_nodeName in RESET_NODE_NAMES)
 			{
