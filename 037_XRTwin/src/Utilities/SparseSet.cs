@@ -54,6 +54,7 @@ namespace XRTwin.Utilities
         private readonly int m_initialProxyCapacity;
         private readonly List<Holder> m_holders;
         private readonly Queue<int> m_freeProxies;
+        private int m_baseGeneration;
 
         public int Count
         {
@@ -182,7 +183,7 @@ namespace XRTwin.Utilities
             if (m_freeProxies.IsEmpty())
             {
                 int proxyIndex = m_proxies.Count;
-                m_proxies.Add(new Proxy(-1, 0));
+                m_proxies.Add(new Proxy(-1, m_baseGeneration));
                 return proxyIndex;
             }
             return m_freeProxies.Dequeue();
@@ -190,8 +191,15 @@ namespace XRTwin.Utilities
 
         private void ResetProxies()
         {
-            // Shrinks back to the initial capacity and resets the generations, so handles made
-            // before Clear may pass IsValid again.
+            // Shrinks back to the initial capacity and lifts the generations past any handed out,
+            // so handles made before Clear stay invalid.
+            for (int i = 0; i < m_proxies.Count; i++)
+            {
+                if (m_proxies[i].generation > m_baseGeneration)
+                {
+                    m_baseGeneration = m_proxies[i].generation;
+                }
+            }
             if (m_proxies.Count > m_initialProxyCapacity)
             {
                 m_proxies.RemoveRange(m_initialProxyCapacity, m_proxies.Count - m_initialProxyCapacity);
@@ -202,7 +210,7 @@ namespace XRTwin.Utilities
             {
                 Proxy proxy = m_proxies[i];
                 proxy.holderIndex = -1;
-                proxy.generation = 0;
+                proxy.generation = m_baseGeneration;
                 m_proxies[i] = proxy;
 
                 m_freeProxies.Enqueue(i);
