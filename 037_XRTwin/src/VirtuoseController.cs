@@ -152,10 +152,10 @@ namespace XRTwin
 
             VirtuoseConfig v_v = p_virtuoseConfig;
 
-            // Values are appended without XML escaping.
-            xmlString.Append("  <Virtuose name=\"").Append(v_v.description).Append("\">\n");
+            // Text values are XML-escaped before they are appended.
+            xmlString.Append("  <Virtuose name=\"").Append(System.Security.SecurityElement.Escape(v_v.description)).Append("\">\n");
 
-            xmlString.Append("    <Ip address=\"").Append(v_v.address).Append("\"/>\n");
+            xmlString.Append("    <Ip address=\"").Append(System.Security.SecurityElement.Escape(v_v.address)).Append("\"/>\n");
 
             //speedController
             xmlString.Append("    <SpeedControl")

@@ -199,5 +199,21 @@ namespace Tests.App
             RalmeTor.Haptic.XdeVirtuose virtuose = Object.FindObjectOfType<RalmeTor.Haptic.XdeVirtuose>();
             Assert.Equal((true, false), (virtuose.speedControlTranslationActive, virtuose.speedControlRotationActive));
         }
+
+        /// <summary>A Virtuose's configuration file, its name with an ampersand, overwritten after the settings' OK, reads again.</summary>
+        [Fact]
+        public void A_virtuoses_configuration_saved_over_its_file_reads_again()
+        {
+            Application.DataModel.Selection.Entities = new[] { Application.DataModel.Managers.Players.CurrentPlayer };
+            Command("addvirtuose");
+            string config = Path.Combine(dir, "virtuose.xml");
+            File.WriteAllText(config, "<Manipulators>\n  <Virtuose name=\"R&amp;D arm\">\n    <Ip address=\"127.0.0.1#5000\"/>\n" +
+                "    <SpeedControl translation=\"True\" radius=\"0.1\" rotation=\"False\" angle=\"30\"/>\n    <ClawAngle min=\"0\" max=\"90\"/>\n  </Virtuose>\n</Manipulators>\n");
+            Answered(() => Command("press configFileBtn"), (form, controls) => ChooseFile(controls, config));
+            foreach (string line in new[] { "press openSettingDialog", "type clawMin 10", "press OK", "press saveConfig", "press Save and overwrite" })
+                Command(line);
+            Assert.True(new VirtuoseController().LoadVirtuoseConfigurationFile(config, out VirtuoseController.VirtuoseConfig saved));
+            Assert.Equal(("R&D arm", 10f), (saved.description, saved.clawMin));
+        }
     }
 }
