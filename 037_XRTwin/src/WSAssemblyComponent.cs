@@ -95,7 +95,10 @@ namespace XRTwin
         {
             m_componentBehaviour.SetMode(false, Theme.Primary);
             // Relies on m_subHandler still holding the array subscribed in OnActivation.
-            m_subHandler.First().AssemblyTargetsChanged -= AssemblyTargetsChanged;
+            if (m_subHandler != null)
+            {
+                m_subHandler.First().AssemblyTargetsChanged -= AssemblyTargetsChanged;
+            }
         }
 
         private void Start()
@@ -158,12 +161,21 @@ namespace XRTwin
         /// </summary>
         private void RemoveAssemblyTarget()
         {
+            // The dropdown index comes from the first handler's list; the target it names is
+            // looked up in each handler's own list and removed where present.
+            System.Collections.Generic.List<string> shownTargets = m_subHandler.First().AssemblyTargets;
+            if (m_assemblyTargetDropdown.value >= shownTargets.Count)
+            {
+                return;
+            }
+            string target = shownTargets[m_assemblyTargetDropdown.value];
             foreach (NetworkSubscriberHandler subHandler in m_subHandler)
             {
-                // The dropdown index comes from the first handler's list but is applied to each
-                // handler. For example, value 2 removes the third entry of every handler's list,
-                // whatever that entry is.
-                subHandler.AssemblyRemoveTarget(m_assemblyTargetDropdown.value);
+                int targetIndex = subHandler.AssemblyTargets.IndexOf(target);
+                if (targetIndex >= 0)
+                {
+                    subHandler.AssemblyRemoveTarget(targetIndex);
+                }
             }
         }
 
