@@ -82,7 +82,10 @@ namespace XRTwin
         {
             m_componentBehaviour.SetMode(false, Theme.Primary);
             // Needs m_pubHandler to still be the array subscribed during activation.
-            m_pubHandler.First().ColliderTargets2Changed -= ColliderTargetsChanged;
+            if (m_pubHandler != null)
+            {
+                m_pubHandler.First().ColliderTargets2Changed -= ColliderTargetsChanged;
+            }
         }
 
         private void Start()
