@@ -91,7 +91,10 @@ namespace XRTwin
         {
             m_componentBehaviour.SetMode(false, Theme.Dark);
             // This must unsubscribe the same first handler that OnActivation subscribed.
-            m_subHandler.First().GripperTargetsChanged -= GripperTargetsChanged;
+            if (m_subHandler != null)
+            {
+                m_subHandler.First().GripperTargetsChanged -= GripperTargetsChanged;
+            }
         }
 
         void Start()
@@ -137,11 +140,22 @@ namespace XRTwin
 
         void RemoveGripperTarget()
         {
+            List<string> firstTargets = m_subHandler.First().GripperTargets;
+            int selected = m_gripperTargetDropdown.value;
+            if (selected < 0 || selected >= firstTargets.Count)
+            {
+                return;
+            }
+            string target = firstTargets[selected];
             foreach (NetworkSubscriberHandler subHandler in m_subHandler)
             {
-                // The dropdown index is a position in the first handler's list, and the same index
-                // is removed from every selected handler.
-                subHandler.GripperRemoveTarget(m_gripperTargetDropdown.value);
+                // The dropdown index is a position in the first handler's list; the same target
+                // is looked up and removed from every selected handler.
+                int index = subHandler.GripperTargets.IndexOf(target);
+                if (index >= 0)
+                {
+                    subHandler.GripperRemoveTarget(index);
+                }
             }
         }
 
