@@ -130,10 +130,10 @@ namespace XRTwin
                 // closure per index.
                 m_commands[i].url.onValueChanged.AddListener(m_commands[i].OnWebserviceCommandChanged);
                 m_commands[i].button.onClick.AddListener(m_commands[i].OnWebserviceCommandSent);
-                // This adds the dialog's current handlers, not the event itself; handlers
-                // subscribed to the dialog after Start never receive item events.
-                m_commands[i].WebserviceCommandChanged += WebserviceCommandChanged;
-                m_commands[i].WebserviceCommandSent += WebserviceCommandSent;
+                // Item events are relayed through the dialog's own raisers, so handlers
+                // subscribed to the dialog at any time receive them.
+                m_commands[i].WebserviceCommandChanged += OnWebserviceCommandChanged;
+                m_commands[i].WebserviceCommandSent += OnWebserviceCommandSent;
             }
             // Cleared before the first toggle pass so no leftover text shows when the dialog
             // opens.
