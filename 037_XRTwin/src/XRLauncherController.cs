@@ -662,9 +662,9 @@ namespace XRTwin
                 var sourceImagePath = Path.GetFullPath(l_form.FileName);
                 string l_newThumbnailPath = Path.Combine(m_projectManager.CurrentProject.ScreenshotsPath, l_imageName);
 
-                if (!sourceImagePath.Equals(l_newThumbnailPath))
+                if (!sourceImagePath.Equals(Path.GetFullPath(l_newThumbnailPath), StringComparison.OrdinalIgnoreCase))
                 {
-                    File.Copy(sourceImagePath, l_newThumbnailPath);
+                    File.Copy(sourceImagePath, l_newThumbnailPath, true);
                 }
                 ValidateProjectEdition(
                     () =>
