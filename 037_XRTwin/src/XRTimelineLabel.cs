@@ -35,11 +35,18 @@ namespace XRTwin
             // enumerate a lazy source several times.
             var l_activities = p_activities as TimelineActivity[] ?? p_activities.ToArray();
 
-            // Text, timing and edit listeners are rewritten only when the label count changed, so
+            // Text and edit listeners are rewritten only when the label count changed, so
             // an unchanged count keeps the existing fields.
             if (TrimOrCreateLabels(l_activities))
             {
                 RedistributeFields(l_activities, p_recordToTimeline);
+            }
+
+            // Timing follows the activities on every update, since zooming or scrolling moves them.
+            for (int i = 0; i < l_activities.Length; ++i)
+            {
+                m_textList[i].m_Start = l_activities[i].OriginTime;
+                m_textList[i].m_Duration = l_activities[i].Duration;
             }
 
             // Placement runs on every update because the view height may have changed even when
