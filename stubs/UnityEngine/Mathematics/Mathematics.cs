@@ -94,6 +94,7 @@ namespace Unity.Mathematics
 
         public static float4x4 mul(float4x4 a, float4x4 b) { return new float4x4(mul(a, b.c0), mul(a, b.c1), mul(a, b.c2), mul(a, b.c3)); }
         public static float4x4 inverse(float4x4 m) { return ((Matrix4x4)m).inverse; }
+        public static float4x4 transpose(float4x4 m) { return ((Matrix4x4)m).transpose; }
         public static float3 min(float3 a, float3 b) { return new float3(Math.Min(a.x, b.x), Math.Min(a.y, b.y), Math.Min(a.z, b.z)); }
         public static float3 max(float3 a, float3 b) { return new float3(Math.Max(a.x, b.x), Math.Max(a.y, b.y), Math.Max(a.z, b.z)); }
         public static int min(int a, int b) { return Math.Min(a, b); }

@@ -803,6 +803,7 @@ namespace xde.unity.combinedmesh
 
                 int vertexCount = data.vertexCount;
                 float4x4 matrix = xform[index];
+                float4x4 normalMatrix = math.transpose(math.inverse(matrix));
                 int firstVertex = vertexStart[index];
 
                 if (!tempVertices.IsCreated || tempVertices.Length < vertexCount)
@@ -843,9 +844,9 @@ namespace xde.unity.combinedmesh
                     vertexBuffer[i + firstVertex] = v;
 
                     float3 n = tempNormals[i];
-                    // A w of 0 drops the translation, so normals only pick up rotation and scale.
+                    // Normals use the inverse transpose, and a w of 0 drops the translation.
                     // The result is renormalized because a non-unit scale changes its length.
-                    n = math.normalize(math.mul(matrix, new float4(n, 0)).xyz);
+                    n = math.normalize(math.mul(normalMatrix, new float4(n, 0)).xyz);
                     normalBuffer[i + firstVertex] = n;
 
                     bound.c0 = math.min(bound.c0, v);
@@ -1635,7 +1636,7 @@ namespace xde.unity.combinedmesh
 
                 outNode.id = outNodes.Count;
                 outNode.name = node.name;
-                outNode.subMeshIds = new List<int> { node.subMeshIds[0] };
+                outNode.subMeshIds = node.subMeshIds.Count > 0 ? new List<int> { node.subMeshIds[0] } : new List<int>();
                 outNode.localMatrix = node.localMatrix;
 
                 if (outNode.parentId != -1) outNodes[outNode.parentId].childrenIds.Add(outNode.id);
@@ -1706,6 +1707,7 @@ namespace xde.unity.combinedmesh
                 int c_vertexCount = vertexCount[index];
                 int c_firstVertex = vertexStart[index];
                 float4x4 matrix = xform[index];
+                float4x4 normalMatrix = math.transpose(math.inverse(matrix));
 
                 // The temporary arrays are sized to the full source vertex count because each
                 // piece reads at absolute offsets into it.
@@ -1746,7 +1748,7 @@ namespace xde.unity.combinedmesh
                     vertexBuffer[i - c_firstVertex] = v;
 
                     float3 n = tempNormals[i];
-                    n = math.normalize(math.mul(matrix, new float4(n, 0)).xyz);
+                    n = math.normalize(math.mul(normalMatrix, new float4(n, 0)).xyz);
                     normalBuffer[i - c_firstVertex] = n;
 
                     bound.c0 = math.min(bound.c0, v);
