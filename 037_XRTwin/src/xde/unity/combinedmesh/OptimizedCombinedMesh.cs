@@ -1439,7 +1439,7 @@ namespace xde.unity.combinedmesh
                 yield return progress.Update(coroutine.Current, "Cloning branch ...");
             }
 
-            if (coroutine.Current.Result == null)
+            if (coroutine.Current == null || coroutine.Current.Result == null)
             {
                 yield return progress.Complete(null);
                 yield break;
@@ -2303,7 +2303,7 @@ namespace xde.unity.combinedmesh
                 {
                     _extras[node_id].vertexStart = Math.Min(_extras[node_id].vertexStart, _extras[childId].vertexStart);
                     vertexLast = Math.Max(
-                        _extras[node_id].vertexStart + _extras[node_id].vertexCount - 1,
+                        vertexLast,
                         _extras[childId].vertexStart + _extras[childId].vertexCount - 1);
                 }
                 _extras[node_id].vertexCount = vertexLast - _extras[node_id].vertexStart + 1;
