@@ -17,6 +17,7 @@ public class AnalyticObject: MonoBehaviour
         {
             mf.sharedMesh = new Mesh();
         }
+        mf.sharedMesh.Clear();
         // Commit some new vertices
         mf.sharedMesh.vertices = vertices;
         // Then some new triangles
