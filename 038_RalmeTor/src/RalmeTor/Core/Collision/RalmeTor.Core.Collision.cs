@@ -633,7 +633,7 @@ namespace RalmeTor.Core.Collision {
 
             foreach (XdeCollisionGroup grr in groups) {
                 int groupId;
-                if (groupsRefs.TryGetValue(grr, out groupId)) {
+                if (grr != null && groupsRefs.TryGetValue(grr, out groupId)) {
                     remove[groupId] = true;
                     somethingDone = true;
                 }
