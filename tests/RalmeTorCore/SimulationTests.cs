@@ -29,7 +29,14 @@ namespace Tests.RalmeTorCore
         [Fact]
         public void StartPhysic_registers_the_scene_then_ticks_read_the_published_poses_until_StopPhysic()
         {
-            BuildScene();
+            BuildScene(() =>
+            {
+                // two contact rules sharing a material
+                var material = ScriptableObject.CreateInstance<RalmeTor.Core.Collision.XdeContactMaterial>();
+                var contacts = Add<RalmeTor.Core.Collision.XdeContactRuleSet>("Contacts");
+                for (int i = 0; i < 2; i++) contacts.rules.Add(ScriptableObject.CreateInstance<RalmeTor.Core.Collision.XdeContactRule>());
+                contacts.rules.ForEach(r => r.materials.Add(material));
+            });
             Assert.True(Started());
             var manager = scene.Manager;
             Assert.True(manager.Client.ComponentsRegistered);

@@ -143,7 +143,7 @@ namespace RalmeTor.Core.Collision
 						}
 					}else
 					{
-						dmaterials[mat.name] = mat;
+						dmaterials[id] = mat;
 						materialList.Add(mat);
 					}
 				}
