@@ -295,13 +295,13 @@ namespace RalmeTor.Core.Component
           {
             Debug.LogWarning("connecting to "+serverUri);
             task = m_client.XsmClient.TransportConnect(serverUri, m_config.desc.connection.getProxyData(), m_config.desc.connection.trustAllCertificates, false);
-            // Stops once the transport is up or the task faults. A task that never does either
+            // Stops once the transport is up or the task finishes. A task that never does either
             // leaves this loop spinning.
-            while (!m_client.XsmClient.ConnectedToTransport && !task.IsFaulted)
+            while (!m_client.XsmClient.ConnectedToTransport && !task.IsCompleted)
             {
               await Task.Yield();
             }
-            if (task.IsFaulted == true)
+            if (task.IsFaulted == true || !m_client.XsmClient.ConnectedToTransport)
             {
               Debug.LogError("Connection to server failed. Aborting");
               return false;
