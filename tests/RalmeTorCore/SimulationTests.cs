@@ -31,11 +31,12 @@ namespace Tests.RalmeTorCore
         {
             BuildScene(() =>
             {
-                // two contact rules sharing a material
+                // two contact rules sharing a material, and a coupling with no reference frame, which counts as the identity
                 var material = ScriptableObject.CreateInstance<RalmeTor.Core.Collision.XdeContactMaterial>();
                 var contacts = Add<RalmeTor.Core.Collision.XdeContactRuleSet>("Contacts");
                 for (int i = 0; i < 2; i++) contacts.rules.Add(ScriptableObject.CreateInstance<RalmeTor.Core.Collision.XdeContactRule>());
                 contacts.rules.ForEach(r => r.materials.Add(material));
+                Add<XdeCartesianPDcoupling>("Coupling").H_jc_0_t0 = arm.transform;
             });
             Assert.True(Started());
             var manager = scene.Manager;

@@ -28,10 +28,10 @@ namespace RalmeTor.Core.Component
     		? Displacementd.Inverse(Displacementd.FromTransformWorld(m_behaviour.targetRigidBody.transform))  * Displacementd.FromTransformWorld(m_behaviour.H_ic_0_t0)
     		: Displacementd.identity;
 
-			// Stored relative to H_ref. This line calls FromTransformWorld on H_ref without
-			// checking it, unlike the p_h_ref assignment above.
+			// Stored relative to H_ref. A missing H_ref is treated as identity, like the p_h_ref
+			// assignment above.
 			m_icc.p_h_jc_0_t0 = (m_behaviour.H_jc_0_t0 != null)
-			? Displacementd.Inverse(Displacementd.FromTransformWorld(m_behaviour.H_ref))  * Displacementd.FromTransformWorld(m_behaviour.H_jc_0_t0) 
+			? Displacementd.Inverse(m_behaviour.H_ref != null ? Displacementd.FromTransformWorld(m_behaviour.H_ref) : Displacementd.identity)  * Displacementd.FromTransformWorld(m_behaviour.H_jc_0_t0) 
 			: Displacementd.identity;
 
 			// --- Configure gains and limits ---
@@ -135,7 +135,7 @@ namespace RalmeTor.Core.Component
 			// Expressed relative to the behaviour's current H_ref, the same way as p_h_jc_0_t0 in
 			// Configure.
 			Displacementd h_jc = (t != null)
-			? Displacementd.Inverse(Displacementd.FromTransformWorld(m_behaviour.H_ref)) *Displacementd.FromTransformWorld(t) 
+			? Displacementd.Inverse(m_behaviour.H_ref != null ? Displacementd.FromTransformWorld(m_behaviour.H_ref) : Displacementd.identity) *Displacementd.FromTransformWorld(t) 
 			: Displacementd.identity;
 
 			if (m_icc != null)
