@@ -98,8 +98,8 @@ namespace RalmeTor.Core.Component
         }
 
         /// <summary>
-        /// Reverse of ConfigureInternal: copies server values back into the behaviour, applying the
-        /// same JointScale factor to offset and reference position.
+        /// Reverse of ConfigureInternal: copies server values back into the behaviour, dividing
+        /// offset and reference position by the same JointScale factor.
         /// </summary>
         public override void ConfigureBehaviour(XdeBehaviour behaviour, IClientComponent component, Dictionary<IClientComponent, XdeSuperBehaviour.SubReference> map)
         {
@@ -109,8 +109,8 @@ namespace RalmeTor.Core.Component
 
             (behaviour as XdeMappedJoint).axis = client_component.p_axis;
             (behaviour as XdeMappedJoint).center = client_component.p_center;
-            (behaviour as XdeMappedJoint).offset = JointScale * (float)client_component.p_offset;
-            (behaviour as XdeMappedJoint).referencePosition = JointScale * (float)client_component.p_reference_position;
+            (behaviour as XdeMappedJoint).offset = (float)client_component.p_offset / JointScale;
+            (behaviour as XdeMappedJoint).referencePosition = (float)client_component.p_reference_position / JointScale;
             (behaviour as XdeMappedJoint).scale = (float)client_component.p_scale;
         }
 
