@@ -108,16 +108,21 @@ namespace RalmeTor.Core.Component
             // Physics is locked so the final data pull and the remote frame count describe the
             // same stopped state.
             await m_manager.LockPhysic();
-            if(m_behaviour.state == RecordState.Recording)
+            try
             {
-                m_behaviour.dataHandler.OnRecord(await m_icc.call_getRecordedDataAsync());
+                if(m_behaviour.state == RecordState.Recording)
+                {
+                    m_behaviour.dataHandler.OnRecord(await m_icc.call_getRecordedDataAsync());
+                }
+                int remoteFrameCount = await m_icc.call_stopRecordingAsync();
+                int localFrameCount = m_behaviour.dataHandler.FrameCount();
+                if (localFrameCount != remoteFrameCount)
+                    UnityEngine.Debug.LogWarning("Some frames were lost during recorded: received " + localFrameCount + " / " + remoteFrameCount);
             }
-            int remoteFrameCount = await m_icc.call_stopRecordingAsync();
-            int localFrameCount = m_behaviour.dataHandler.FrameCount();
-            if (localFrameCount != remoteFrameCount)
-                UnityEngine.Debug.LogWarning("Some frames were lost during recorded: received " + localFrameCount + " / " + remoteFrameCount);
-
-            await m_manager.UnlockPhysic();
+            finally
+            {
+                await m_manager.UnlockPhysic();
+            }
             chrono.Reset();
 
         }
@@ -132,18 +137,23 @@ namespace RalmeTor.Core.Component
             bool validDataHandler = true;
             
             await m_manager.LockPhysic();
-
-            await m_icc.call_clearReplayDataAsync();
-            // Pre-loads enough data for one replay period: with a 0.1 s period and a 0.01 s time
-            // step that is 11 pushes; a non-positive period pre-loads up to 1000.
-            int numInitialCalls = (m_behaviour.replayPeriod <= 0) ? 1000 : (int)(m_behaviour.replayPeriod / scene.timeStep) + 1;
-            for (int i = 0; i < numInitialCalls && validDataHandler; ++i)
+            try
             {
-                validDataHandler = await AddReplayData();
-                lastElapsed += (long)(m_behaviour.replayPeriod * 1000);
+                await m_icc.call_clearReplayDataAsync();
+                // Pre-loads enough data for one replay period: with a 0.1 s period and a 0.01 s time
+                // step that is 11 pushes; a non-positive period pre-loads up to 1000.
+                int numInitialCalls = (m_behaviour.replayPeriod <= 0) ? 1000 : (int)(m_behaviour.replayPeriod / scene.timeStep) + 1;
+                for (int i = 0; i < numInitialCalls && validDataHandler; ++i)
+                {
+                    validDataHandler = await AddReplayData();
+                    lastElapsed += (long)(m_behaviour.replayPeriod * 1000);
+                }
+                await m_icc.call_replayAsync(restore_configuration, m_behaviour.dataHandler.FrameCount());
             }
-            await m_icc.call_replayAsync(restore_configuration, m_behaviour.dataHandler.FrameCount());
-            await m_manager.UnlockPhysic();
+            finally
+            {
+                await m_manager.UnlockPhysic();
+            }
         }
 
         public async Task ReplayPositions()
@@ -157,16 +167,21 @@ namespace RalmeTor.Core.Component
             bool validDataHandler = true;
 
             await m_manager.LockPhysic();
-
-            await m_icc.call_clearReplayDataAsync();
-            int numInitialCalls = (m_behaviour.replayPeriod <= 0) ? 1000 : (int)(m_behaviour.replayPeriod / scene.timeStep) + 1;
-            for (int i = 0; i < numInitialCalls && validDataHandler; ++i)
+            try
             {
-                validDataHandler = await AddReplayData();
-                lastElapsed += (long)(m_behaviour.replayPeriod * 1000);
+                await m_icc.call_clearReplayDataAsync();
+                int numInitialCalls = (m_behaviour.replayPeriod <= 0) ? 1000 : (int)(m_behaviour.replayPeriod / scene.timeStep) + 1;
+                for (int i = 0; i < numInitialCalls && validDataHandler; ++i)
+                {
+                    validDataHandler = await AddReplayData();
+                    lastElapsed += (long)(m_behaviour.replayPeriod * 1000);
+                }
+                await m_icc.call_replayPositionAsync(m_behaviour.dataHandler.FrameCount());
             }
-            await m_icc.call_replayPositionAsync(m_behaviour.dataHandler.FrameCount());
-            await m_manager.UnlockPhysic();
+            finally
+            {
+                await m_manager.UnlockPhysic();
+            }
         }
         public async Task StopReplay()
         {
