@@ -90,7 +90,7 @@ namespace RalmeTor.Core.Component
             m_icc.p_vertical_direction_up = Vector3.up;
             m_icc.p_earth_rotation = xde_earth_rot;
             m_icc.p_first_horizontal_direction = Vector3.right;
-            m_icc.p_second_horizontal_direction = Vector3.up;
+            m_icc.p_second_horizontal_direction = Vector3.forward;
             m_icc.p_frames_are_left_handed = true;
             m_icc.p_gravity = m_behaviour.gravity;
             // The largest value in the collision_solver enum; a serialized engine value above it
