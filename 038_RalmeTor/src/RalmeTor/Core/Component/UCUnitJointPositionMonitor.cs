@@ -19,6 +19,7 @@ public class UCUnitJointPositionMonitor : UnityComponent<xde.client.core.UnitJoi
       if (!xdeUnitJoint.IsReduced)
       {
         Debug.LogWarning(string.Format("[{0}] Unit Joint Position Monitor : target joint is not reduced, functionality disabled", m_behaviour.name), m_behaviour);
+        return;
       }
       IUnitJointComponent jointComponent = xdeUnitJoint.JointComponent as IUnitJointComponent;
       this.joint_scale = xdeUnitJoint.Scale;
