@@ -51,6 +51,7 @@ namespace RalmeTor.Core.Device
         /// </summary>
         public List<ArtFlystickButtonState> buttons = new List<ArtFlystickButtonState>();
         public ArtFlystickCallback[] m_callbacks;
+        private readonly List<ArtFlystickButtonState> m_prevButtons = new List<ArtFlystickButtonState>();
 
         [ReadOnly]
         public float joystickX;
@@ -78,10 +79,15 @@ namespace RalmeTor.Core.Device
             // while held, and Down and Up fire once.
             for(int i = 0; i < m_callbacks.Length; ++i)
             {
-                if (m_callbacks[i].buttonCode < buttons.Count &&
-                    m_callbacks[i].eventCode == buttons[m_callbacks[i].buttonCode])
+                int code = m_callbacks[i].buttonCode;
+                bool edge = m_callbacks[i].eventCode == ArtFlystickButtonState.Down || m_callbacks[i].eventCode == ArtFlystickButtonState.Up;
+                if (code < buttons.Count &&
+                    m_callbacks[i].eventCode == buttons[code] &&
+                    !(edge && code < m_prevButtons.Count && m_prevButtons[code] == buttons[code]))
                     m_callbacks[i].cbMatch.Call();
             }
+            m_prevButtons.Clear();
+            m_prevButtons.AddRange(buttons);
         }
     }
 }
