@@ -141,9 +141,8 @@ namespace RalmeTor.Core.Device
 
         public void Tick()
         {
-            // Only transforms are checked here: flystick matchers alone do not trigger a frame
-            // read.
-            if (m_tranforms.Count == 0)
+            // Frames are read only when transforms or flystick matchers are registered.
+            if (m_tranforms.Count == 0 && m_flysticks.Count == 0)
             {
                 return;
             }
