@@ -226,8 +226,8 @@ namespace RalmeTor.Core.Device
 
 		public void Tick()
 		{
-			// Velocity-only registrations do not start polling.
-			if (m_tranforms.Count == 0 && m_buttons.Count == 0) {
+			// Polling starts once any transform, button or velocity is registered.
+			if (m_tranforms.Count == 0 && m_buttons.Count == 0 && m_velocities.Count == 0) {
 				return;
 			}
 
