@@ -91,7 +91,7 @@ namespace RalmeTor.Core.Device
             {
                 angle = -angle;
             }
-            sensor.sensorRef.Rotate(0.0f, angle, 0.0f);
+            sensor.sensorRef.Rotate(0.0f, angle, 0.0f, Space.World);
             (Displacement.FromTransformWorld(sensor.sensorRef) * relative_disp).
                 ToTransformWorld(sensor.sensor);
         }
