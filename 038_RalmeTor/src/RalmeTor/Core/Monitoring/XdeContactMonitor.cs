@@ -313,8 +313,8 @@ namespace RalmeTor.Core.Monitoring
                         idB = layerB;
                         break;
                     case MonitorMode.BodyPair:
-                        // A disabled body leaves its id at its previous value. In BodyPair mode,
-                        // an unset idB makes CheckPair match any contact of bodyA.
+                        // A disabled body leaves its id at its previous value. While idB is still
+                        // unset, matching is off and the ids are looked up again on the next report.
                         if (XdeBehaviour.EnabledInHierarchy(bodyA))
                         {
                             idA = bodyA.UnityComponent.ICComponent.getId();
@@ -323,6 +323,11 @@ namespace RalmeTor.Core.Monitoring
                         if (XdeBehaviour.EnabledInHierarchy(bodyB))
                         {
                             idB = bodyB.UnityComponent.ICComponent.getId();
+                        }
+                        if (idB == -1)
+                        {
+                            idA = -1;
+                            return;
                         }
                         break;
                     case MonitorMode.Body:
@@ -334,8 +339,8 @@ namespace RalmeTor.Core.Monitoring
                         idB = -1;
                         break;
                 }
-                // This is set even if a body was disabled. Ids are not looked up again until
-                // ResetId.
+                // This is set even if a body was disabled, unless idB is still unset in BodyPair
+                // mode. Ids are not looked up again until ResetId.
                 idConfigured = true;
             }
         }
