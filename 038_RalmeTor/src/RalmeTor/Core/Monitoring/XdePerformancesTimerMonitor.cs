@@ -154,11 +154,23 @@ namespace RalmeTor.Core.Monitoring
                     // Lock and pause bracket the echo so the measured round trip excludes
                     // simulation work; resume and release follow in reverse order.
                     await scene.AcquireLock();
-                    await scene.PauseSimulation();
-                    m_manager.Client.XsmClient.StartTiming();
-                    await m_component.Echo();
-                    await scene.ResumeSimulation();
-                    await scene.ReleaseLock();
+                    try
+                    {
+                        await scene.PauseSimulation();
+                        try
+                        {
+                            m_manager.Client.XsmClient.StartTiming();
+                            await m_component.Echo();
+                        }
+                        finally
+                        {
+                            await scene.ResumeSimulation();
+                        }
+                    }
+                    finally
+                    {
+                        await scene.ReleaseLock();
+                    }
                     if (!m_manager.Client.XsmClient.TimingDone())
                         Debug.LogError("timing not done ???");
                     var lat = m_manager.Client.XsmClient.ElapsedMilliseconds();
