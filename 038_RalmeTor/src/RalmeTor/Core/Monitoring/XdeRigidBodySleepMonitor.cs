@@ -98,9 +98,8 @@ namespace RalmeTor.Core.Monitoring
                     }
                 wasShowingColor = false;
             }
-            // The previous state is saved before overwriting, so wasAsleep lags isAsleep by one
-            // call.
-            wasAsleep = this.isAsleep;
+            // The current state is saved so the next call compares against it.
+            wasAsleep = zzz;
             isAsleep = zzz;
         }
         void OnDrawGizmos()
