@@ -53,6 +53,8 @@ namespace RalmeTor.Core
             rawData = new TabulatedRaw();
             currentLevel = null;
             currentLine = null;
+            currentMode = ReadMode.Header;
+            error = false;
 
             if (!File.Exists(input_file))
                 return false;
