@@ -115,7 +115,7 @@ namespace RalmeTor.Core.UI
 					// do voids first
 					if (info.GetParameters().Length == 0)
 					{
-						targetComponent.GetType().GetMethod(targetMethod).Invoke(targetComponent, null);
+						info.Invoke(targetComponent, null);
 					}
 
 					else
