@@ -375,7 +375,7 @@ namespace RalmeTor.Core.Utils
 			// start.
 			gameObject.transform.Translate(0f, 0f, circleClockwise ? (0f - circleRadius) : circleRadius, Space.World);
 			gameObject.transform.Rotate(0f, circleClockwise ? Mathf.Abs(circleAngle) : (0f - Mathf.Abs(circleAngle)), 0f, Space.World);
-			gameObject.transform.Translate(0f, 0f, circleClockwise ? circleRadius : (0f - circleRadius), Space.World);
+			gameObject.transform.Translate(Quaternion.Euler(0f, circleClockwise ? Mathf.Abs(circleAngle) : (0f - Mathf.Abs(circleAngle)), 0f) * new Vector3(0f, 0f, circleClockwise ? circleRadius : (0f - circleRadius)), Space.World);
 			// Standard cubic Bézier arc approximation: handle length = 4/3 * r * tan(angle/4).
 			// Example: r = 1 and 90 degrees give about 0.552.
 			float num = circleRadius * 4f / 3f * Mathf.Tan((float)Math.PI / 180f * circleAngle / 4f);
@@ -386,7 +386,7 @@ namespace RalmeTor.Core.Utils
 			GameObject gameObject3 = new GameObject("GameObjectForConstruction");
 			gameObject3.transform.position = gameObject.transform.position;
 			gameObject3.transform.rotation = gameObject.transform.rotation;
-			gameObject3.transform.Translate(0f - num, 0f, 0f, Space.World);
+			gameObject3.transform.Translate(Quaternion.Euler(0f, circleClockwise ? Mathf.Abs(circleAngle) : (0f - Mathf.Abs(circleAngle)), 0f) * new Vector3(0f - num, 0f, 0f), Space.World);
 			// The arc reuses the cubic path. The temporary transforms are only needed during the
 			// computation and are destroyed right after.
 			ComputeCubicLine(circleP0, gameObject2.transform, gameObject3.transform, gameObject.transform);
