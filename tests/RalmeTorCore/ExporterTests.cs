@@ -46,6 +46,10 @@ namespace Tests.RalmeTorCore
             exporter.StartRecording();
             Assert.False(exporter.CheckExporter(false));
             exporter.StopRecording();
+
+            // a recording stopped before its first step holds its header only: its replay just ends
+            exporter.StartReplaying();
+            Assert.True(Frames(() => !exporter.IsReplaying, 5));
         }
     }
 }

@@ -339,11 +339,14 @@ namespace RalmeTor.Core.Utils
 			{
 				replayLine = reader.ReadLine();
 			}
-			// If the file has no data row, replayLine keeps its earlier value, which is normally
-			// empty. Split of an empty string gives one empty field, so float.Parse would throw
-			// here.
+			else
+			{
+				replayLine = "";
+			}
+			// If the file has no data row, replayLine is empty. Split of an empty string gives
+			// one empty field, so the first time is only parsed when that field is not empty.
 			string[] data = replayLine.Split(dataDelimChar);
-			if (data.Length > 0)
+			if (data.Length > 0 && data[0].Length > 0)
 				replayDataInitTime = float.Parse(data[0]);
 
 			replayBeginTime = Time.realtimeSinceStartup;
