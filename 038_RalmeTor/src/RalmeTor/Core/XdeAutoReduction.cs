@@ -230,10 +230,12 @@ namespace RalmeTor.Core
                     unitJointMonitor.targetJoint.isActiveAndEnabled)
                 {
                     // Each active monitor or controller on a joint adds 6, so a joint with both a
-                    // PID controller and a dry friction control gains 12. edgeMap throws if the
-                    // target joint was skipped when the graph was built, which happens when its
-                    // child body is missing or disabled.
-                    edgeMap[unitJointMonitor.targetJoint].opportunityCost += 6;
+                    // PID controller and a dry friction control gains 12. A target joint that was
+                    // skipped when the graph was built, which happens when its child body is
+                    // missing or disabled, has no edge and is ignored.
+                    Edge edge;
+                    if (edgeMap.TryGetValue(unitJointMonitor.targetJoint, out edge))
+                        edge.opportunityCost += 6;
                 }
             }
             XdeJointDryFrictionControl[] dfc = GameObject.FindObjectsOfType<XdeJointDryFrictionControl>();
@@ -243,7 +245,9 @@ namespace RalmeTor.Core
                     dryFrictionControl.targetJoint != null &&
                     dryFrictionControl.targetJoint.isActiveAndEnabled)
                 {
-                    edgeMap[dryFrictionControl.targetJoint].opportunityCost += 6;
+                    Edge edge;
+                    if (edgeMap.TryGetValue(dryFrictionControl.targetJoint, out edge))
+                        edge.opportunityCost += 6;
                 }
             }
             XdeUnitJointPDController[] pdController = GameObject.FindObjectsOfType<XdeUnitJointPDController>();
@@ -253,7 +257,9 @@ namespace RalmeTor.Core
                     jointPDcontroller.targetJoint != null &&
                     jointPDcontroller.targetJoint.isActiveAndEnabled)
                 {
-                    edgeMap[jointPDcontroller.targetJoint].opportunityCost += 6;
+                    Edge edge;
+                    if (edgeMap.TryGetValue(jointPDcontroller.targetJoint, out edge))
+                        edge.opportunityCost += 6;
                 }
             }
             XdeUnitJointPIDController[] pidController = GameObject.FindObjectsOfType<XdeUnitJointPIDController>();
@@ -263,7 +269,9 @@ namespace RalmeTor.Core
                     pid.targetJoint != null &&
                     pid.targetJoint.isActiveAndEnabled)
                 {
-                    edgeMap[pid.targetJoint].opportunityCost += 6;
+                    Edge edge;
+                    if (edgeMap.TryGetValue(pid.targetJoint, out edge))
+                        edge.opportunityCost += 6;
                 }
             }
         }
