@@ -142,13 +142,13 @@ namespace RalmeTor.Core
             {
                 generic_joint_state state = (generic_joint_state)o;
                 initialPosition = state.t_position.x;
-                initialAngle = 180 / Mathf.PI * state.r_position.y;
+                initialAngle = 180 / Mathf.PI * state.r_position.x;
                 referencePosition = initialPosition;
                 referenceAngle = initialAngle;
 
                 if (apply_velocity)
                 {
-                    initialTransVelocity = state.t_velocity.y;
+                    initialTransVelocity = state.t_velocity.x;
                     initialRotVelocity = 180 / Mathf.PI * state.r_velocity.x;
                 }
                 else
