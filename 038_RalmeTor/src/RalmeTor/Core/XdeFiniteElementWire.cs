@@ -372,8 +372,8 @@ namespace RalmeTor.Core
 
         public int ApplySerializedState(byte[] src, int offset, bool apply_velocity)
         {
-            xde_types.core.beam_state_complete state = xde_types.core.xde_beam_state_complete.default_value();
-            int size = xde_types.core.xde_beam_state_complete.deserialize(src, ref state, offset);
+            xde_types.core.wire_state_complete state = xde_types.core.xde_wire_state_complete.default_value();
+            int size = xde_types.core.xde_wire_state_complete.deserialize(src, ref state, offset);
             ApplyState(state, apply_velocity);
             return size;
         }
@@ -448,6 +448,7 @@ namespace RalmeTor.Core
                     return -1;
 
                 var pos = attach.body.transform.position;
+                Displacement world = Displacement.FromTransformWorld(transform);
                 if (customStartConfiguration)
                 {
                     float squared_distance = float.MaxValue;
@@ -455,7 +456,7 @@ namespace RalmeTor.Core
                     var measure_pos = attach.body.transform.position;
                     for (int i = 0; i < startConfiguration.Length; i++)
                     {
-                        Vector3 difference = pos - startConfiguration[i];
+                        Vector3 difference = pos - world * startConfiguration[i];
                         var new_distance = difference.magnitude;
                         if (new_distance < squared_distance)
                         {
@@ -479,7 +480,7 @@ namespace RalmeTor.Core
                     var measure_pos = attach.body.transform.position;
                     for (int i = 0; i < referenceConfiguration.Length; i++)
                     {
-                        Vector3 difference = pos - referenceConfiguration[i];
+                        Vector3 difference = pos - world * referenceConfiguration[i];
                         var new_distance = difference.magnitude;
                         if (new_distance < squared_distance)
                         {
