@@ -112,11 +112,15 @@ namespace RalmeTor.Core
                 // NodeInfo.Reset also sets numParents to 0, so calling this after BuildGraph
                 // discards the parent counts used by FindCycles.
                 gn.ni.Reset();
+                gn.explorationStep = 0;
             }
             foreach( GraphLink gl in links ) 
             {
                 gl.explored = false;
                 gl.isBridge = false;
+                gl.cycleIsland = -1;
+                gl.cycles = null;
+                gl.joint.geometryIssue = false;
                 // Joint flags are cleared here too, so a joint no longer in any cycle does not
                 // keep stale cycle data.
                 gl.joint.cyclePresent = false;
@@ -138,9 +142,9 @@ namespace RalmeTor.Core
         public static void FindCycles()
         {
             // FindBridges calls no reset, so it relies on a fresh build leaving every node
-            // unexplored; with a clean graph, nodes explored by an earlier pass are not searched
+            // unexplored; the build is forced so nodes explored by an earlier pass are searched
             // again.
-            BuildGraph();
+            BuildGraph(true);
             FindBridges();
 
             // Inform the joints about their geometrical status, to help driving the MultiBody visualization and simulation.
@@ -746,8 +750,8 @@ namespace RalmeTor.Core
             /// </summary>
             public List<Int16> cycles;
             /// <summary>
-            /// Set only when a link is first created, never reset; GraphLinks are rebuilt with
-            /// BuildGraph, and -1 means no island yet.
+            /// Set to -1 when a link is created and again by ResetGraphExploration; -1 means no
+            /// island yet.
             /// </summary>
             public Int16 cycleIsland = -1;
 
