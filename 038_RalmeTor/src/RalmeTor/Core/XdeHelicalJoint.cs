@@ -244,7 +244,7 @@ namespace RalmeTor.Core
 			{
                 xde_types.core.unit_joint_state tmp = (xde_types.core.unit_joint_state) o;
 				weldedAtStart = tmp.welded;
-				referenceAngle = tmp.position;
+				referenceAngle = Mathf.Rad2Deg * tmp.position; // Conversion from SI to SICKDEG
 				if (apply_velocity)
 				{
 					initialVelocity = Mathf.Rad2Deg * tmp.velocity; // Conversion from SI to SICKDEG
