@@ -579,11 +579,12 @@ namespace RalmeTor.Core
                         }
                         else if (layers.refs[i].layer == removedIndex)
                         {
-                            // Removing an element shifts the list, so the loop stops here. At most
+                            // Removing an element shifts the list, so the index steps back to visit
+                            // the ref that moved into this slot. At most
                             // one ref per body to this matrix and layer is expected, because
                             // AddBodyToLayer rejects duplicates.
                             layers.refs.RemoveAt(i);
-                            break;
+                            --i;
                         }
                     }
                 }
