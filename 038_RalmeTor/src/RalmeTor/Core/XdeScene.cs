@@ -166,7 +166,7 @@ namespace RalmeTor.Core
             go.transform.parent = transform;
             var saver = go.AddComponent<XdeStateSaver>();
             saver.saveMode = XdeStateSaver.SaveMode.Memory;
-            saver = m_container.InstantiateComponent<XdeStateSaver>(go);
+            m_container.Inject(saver);
             saver.hideFlags = HideFlags.HideInInspector;
             m_component.SetStateSaver(saver);
 
