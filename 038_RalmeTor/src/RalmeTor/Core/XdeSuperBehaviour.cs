@@ -515,10 +515,9 @@ namespace RalmeTor.Core
                 string name = entityPath[i];
                 // Once one segment creates a new node, the flag stays set, so every deeper segment
                 // also gets a new node.
-                if (!updatable)
                 {
                     SubEntityNode subNode = null;
-                    if (subNodes.ContainsKey(name))
+                    if (!updatable && subNodes.ContainsKey(name))
                     {
                         subNode = subNodes[name];
                     }
