@@ -258,7 +258,7 @@ namespace RalmeTor.Core
         if (weldableJoint != null && !weldableJoint.weldAtStart)
           currentBody = null; // don't go further in the kinematic tree
         else
-          currentBody = joint.parentBody;
+          currentBody = joint != null ? joint.parentBody : null;
 
       }
       List<IXdeEditorBehaviour> result = new List<IXdeEditorBehaviour>();
