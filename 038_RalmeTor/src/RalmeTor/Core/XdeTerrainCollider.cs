@@ -142,11 +142,11 @@ namespace RalmeTor.Core
               float ab = heavyPoints[minH + stride].y;
               float ba = heavyPoints[minH + depthRes * stride].y;
               float bb = heavyPoints[minH + depthRes * stride + stride].y;
-              for (int di = 0; di < stride; di++)
+              for (int di = 0; di <= stride; di++)
               {
-                for (int dj = 0; dj < stride; dj++)
+                for (int dj = 0; dj <= stride; dj++)
                 {
-                  if (di != 0 || dj != 0) // don't check interpolation for known values aa, ab, ba, bb
+                  if ((di != 0 && di != stride) || (dj != 0 && dj != stride)) // don't check interpolation for known values aa, ab, ba, bb
                   {
                     float interpolation = Mathf.Lerp(Mathf.Lerp(aa, ab, di * t), Mathf.Lerp(ba, bb, di * t), dj * t);
                     float height = heavyPoints[minH + di + res * dj].y;
