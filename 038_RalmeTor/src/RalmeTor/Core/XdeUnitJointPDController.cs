@@ -180,8 +180,8 @@ namespace RalmeTor.Core
         desiredVelocity = state.desired_velocity/targetJoint.Scale;
         proportionalGain =state.Kp;
         derivedGain = state.Kd;
-        // Not divided by Scale, unlike desiredPosition.
-        initialDesiredPosition = state.initial_desired_position;
+        // Divided by Scale, like desiredPosition.
+        initialDesiredPosition = state.initial_desired_position/targetJoint.Scale;
         return true;
       }
       return false;
