@@ -40,7 +40,7 @@ namespace RalmeTor.Core {
 
         protected string JsonContent(bool value) {
             // The topic name is wrapped in escaped quotes, \"name\", so the object is meant to be
-            // embedded as a string; unwrapped, it is not plain JSON.
+            // embedded as a string; the unwrapped form below uses plain quotes instead.
             var res = " { " + ToJson(topicName) + " : " + ToJson(value) + "}";
 
             if (wrapInData) {
@@ -48,7 +48,7 @@ namespace RalmeTor.Core {
                 // as a string value.
                 return "{ \"data\" : \" " + res + "\" }";
             } else {
-                return res;
+                return " { \"" + topicName + "\" : " + ToJson(value) + "}";
             }
         }
         protected string ToJson(string value) {
