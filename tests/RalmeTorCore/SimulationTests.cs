@@ -66,6 +66,24 @@ namespace Tests.RalmeTorCore
         }
 
         [Fact]
+        public void A_web_service_state_0_colours_the_part_once_the_simulation_starts()
+        {
+            MeshRenderer renderer = null;
+            BuildScene(() =>
+            {
+                renderer = arm.gameObject.AddComponent<MeshRenderer>();
+                renderer.material = new Material(Shader.Find("Standard"));
+                var setColor = arm.gameObject.AddComponent<XdeWSToSetColor>();
+                setColor.webserviceGetter = Add<XdeWebServiceGet>("Getter");
+                setColor.partColors.Add(Color.red);
+            });
+            PlayerLoop.Step();
+            Assert.NotEqual(Color.red, renderer.material.color);
+            Assert.True(Started());
+            Assert.True(Frames(() => renderer.material.color == Color.red));
+        }
+
+        [Fact]
         public void A_start_waits_for_the_connection_and_a_failed_one_can_be_started_again()
         {
             XdeRigidBody late = null;

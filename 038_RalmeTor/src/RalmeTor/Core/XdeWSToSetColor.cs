@@ -15,6 +15,7 @@ namespace RalmeTor.Core {
         private MeshRenderer[] partMeshes = new MeshRenderer[0];
         private List<List<Color>> partMeshesColors = new List<List<Color>>();
         private int oldIntState;
+        private bool stateToApply;
         private XdeScene xdeScene;
 
         /// <summary>
@@ -83,6 +84,9 @@ namespace RalmeTor.Core {
 
         private void SimulationStateChangedEvent(SIMULATION_STATE state) {
             switch (state) {
+                case SIMULATION_STATE.ACTIVE:
+                    stateToApply = true;
+                    break;
                 case SIMULATION_STATE.STATE_SET:
                     Clean();
                     break;
@@ -90,14 +94,15 @@ namespace RalmeTor.Core {
         }
 
         private void Update() {
-            // Only acts when intState changes. Both fields start at 0, so an initial state of 0 is
-            // not applied until the value changes.
-            if (intState != oldIntState) {
+            // Acts on the first update once the simulation is started, then only when intState
+            // changes.
+            if (stateToApply || intState != oldIntState) {
                 if (!SetColor(intState)) {
                     Clean();
                 }
             }
             oldIntState = intState;
+            stateToApply = false;
         }
     }
 }
