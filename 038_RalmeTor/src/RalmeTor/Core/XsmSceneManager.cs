@@ -660,6 +660,8 @@ namespace RalmeTor.Core
                 m_state = SIMULATION_STATE.ACTIVE;
                 if (SimulationStarted != null)
                     await SimulationStarted();
+                if (SimulationLoadingEnd != null)
+                    SimulationLoadingEnd();
 
             }
         }
@@ -799,7 +801,7 @@ namespace RalmeTor.Core
         {
             if (!isPrimary()) return;
 
-            if (stepping)
+            if (m_state == SIMULATION_STATE.ACTIVE)
             {
                 Task t = StopPhysic();
                 int i = 0;
