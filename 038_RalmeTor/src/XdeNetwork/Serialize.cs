@@ -34,7 +34,7 @@ namespace XdeNetwork {
 
             MeshRenderer mrenderer = go.GetComponent<MeshRenderer> ();
 
-            if (mrenderer != null) {
+            if (mrenderer != null && mrenderer.sharedMaterial != null) {
 
                 size += MaterialSerializer.Size (mrenderer.sharedMaterial);
             }
@@ -76,10 +76,10 @@ namespace XdeNetwork {
             MeshRenderer mrenderer = go.GetComponent<MeshRenderer> ();
 
             // The material written is the sharedMaterial, not a per-instance copy.
-            dest [offset] = (byte)((mrenderer == null) ? 0 : 1);
+            dest [offset] = (byte)((mrenderer == null || mrenderer.sharedMaterial == null) ? 0 : 1);
             offset++;
 
-            if (mrenderer != null) {
+            if (mrenderer != null && mrenderer.sharedMaterial != null) {
                 offset += MaterialSerializer.Serialize (dest, mrenderer.sharedMaterial, offset);
             }
 
