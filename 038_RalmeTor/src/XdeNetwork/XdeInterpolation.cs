@@ -183,7 +183,7 @@ public class XdeInterpolation
             int curIntStepQ2Q1 = step2 - step1;
             // if there haven't been enough integration steps (detect interruptions), fall back
             // to no-extrapolation
-            if (curIntStepQ1Q0 == 0 || curIntStepQ2Q1 == 0) {
+            if (curIntStepQ1Q0 == 0 || curIntStepQ2Q1 == 0 || dQ1Q0 == 0) {
                 ret = pt.P2;
                 return ret;
             }
