@@ -35,10 +35,10 @@ public class XdeNetworkSpawner : MonoBehaviour {
       lobby.FillDescription(cfg.desc);
     var isOwner = cfg.desc.role == filter;
     var isPeer  = cfg.desc.id == filter;
-    // Same rule test as XdeNetworkCuller, but here a match spawns the prefab as a child instead of
+    // Inverse of the XdeNetworkCuller rule test: a match spawns the prefab as a child instead of
     // removing anything.
-    if(rule == Mode.ONLY_THIS_ROLE && !isOwner || rule == Mode.ALL_BUT_THIS_ROLE && isOwner ||
-       rule == Mode.ONLY_THIS_ID && !isPeer ||   rule == Mode.ALL_BUT_THIS_ID && isPeer) 
+    if(rule == Mode.ONLY_THIS_ROLE && isOwner || rule == Mode.ALL_BUT_THIS_ROLE && !isOwner ||
+       rule == Mode.ONLY_THIS_ID && isPeer ||   rule == Mode.ALL_BUT_THIS_ID && !isPeer) 
     {
       if(prefab != null) {
         var instance = Object.Instantiate(prefab);
