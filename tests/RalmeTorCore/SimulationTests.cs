@@ -24,7 +24,16 @@ namespace Tests.RalmeTorCore
             Assert.Equal(SIMULATION_STATE.STOPPED, scene.SimulationState);
             // the scene, its state saver, the two bodies, the collider and the two joints
             Assert.Equal(7, scene.Manager.NumComponents);
+
+            // an identity injected once connected binds its RPCs
+            var pinged = Add<Pinged>("Pinged");
+            var identity = pinged.gameObject.AddComponent<XdeNetwork.XdeIdentity>();
+            container.InjectGameObject(pinged.gameObject);
+            var xsm = container.Resolve<XdeNetwork.XsmClient>().xsmClient;
+            Assert.True(Frames(() => { xsm.send_rpc("XDERPC." + identity.networkID + ".Ping", true); return pinged.count > 0; }));
         }
+
+        public class Pinged : MonoBehaviour { public int count; [XdeNetwork.XdeRPC] public void Ping() { count++; } }
 
         [Fact]
         public void StartPhysic_registers_the_scene_then_ticks_read_the_published_poses_until_StopPhysic()

@@ -100,10 +100,6 @@ namespace XdeNetwork
         /// </summary>
         [Inject]
         void Init() {
-            // If the server is already connected, this binds before the scans have run and before
-            // topics are named, so it iterates over empty dictionaries. cbBounds then stays true
-            // and blocks later binds.
-            ActivateIdentity();
             LookForRPC();
             LookForSyncVar();
 
@@ -112,6 +108,10 @@ namespace XdeNetwork
                 m_client.OnSessionConnection += OnConnectedToSession;
 
             NameTopics();
+
+            // If the server is already connected, this binds once the scans have run and topics
+            // are named.
+            ActivateIdentity();
         }
 
         [Inject]
@@ -462,7 +462,7 @@ namespace XdeNetwork
 
 
         /// <summary>
-        /// The destination argument is ignored; this overload always sends to the shared topic.
+        /// In Client mode the call is sent to the destination client; otherwise to the shared topic.
         /// </summary>
         public void CallRPC(string methodName, XdeRPCMode mode, string destination,
                             params object[] parameters)
@@ -474,7 +474,7 @@ namespace XdeNetwork
                 {
                     DirectInvocation(myRPCs[methodName], parameters);
                 }
-            SendRPC(myRPCs[methodName], null, parameters);
+            SendRPC(myRPCs[methodName], mode == XdeRPCMode.Client ? destination : null, parameters);
         }
     }
         /// <summary>
