@@ -87,6 +87,7 @@ namespace XdeNetwork
         /// </summary>
         private void RemoteUpdate(T t)
         {
+            StoredValue = t;
             if (customCB != null)
                 customCB(t);
             else
@@ -133,8 +134,8 @@ namespace XdeNetwork
 
         public override void Bind(xsm2.XsmClient client)
         {
-            // Incoming values go through RemoteUpdate, which writes the field or calls the hook
-            // but leaves StoredValue unchanged.
+            // Incoming values go through RemoteUpdate, which stores the value and then writes the
+            // field or calls the hook.
             this.task = client.bind_rpc<T>(varTopic, (T s) => RemoteUpdate(s));
         }
 
