@@ -303,7 +303,7 @@ namespace XdeNetwork
                             m_client.XsmClient.Update();
                             await Task.Yield();
                         }
-                        server_ok = true;
+                        server_ok = task.Status == TaskStatus.RanToCompletion;
                     }
                     else
                     {
