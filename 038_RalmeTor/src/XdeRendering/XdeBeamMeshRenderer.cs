@@ -205,7 +205,7 @@ public class XdeBeamMeshRenderer : XdeFlexibleRenderer
             for (int i=1; i< N; i++) {
                 Displacement localPosition = w2l * pos.positions[i].displacement;
                 int numberOfIgnoredSteps = pos.skipped[i-1];
-                AddPositionSpline(localPosition, originPosition, numberOfIgnoredSteps);
+                AddPositionSpline(localPosition, originPosition, numberOfIgnoredSteps, true);
                 originPosition = localPosition;
             }
         } else {
@@ -288,7 +288,7 @@ public class XdeBeamMeshRenderer : XdeFlexibleRenderer
                 float u = i * step_size;
                 Vector3 pos = Interpolate(origin, destination, tangentC0, tangentC1, u);
                 Quaternion q = Quaternion.Lerp(o.rotation, d.rotation, u);
-                AddPosition(pos, q, true);
+                AddPosition(pos, q, false);
             }
         }
 
