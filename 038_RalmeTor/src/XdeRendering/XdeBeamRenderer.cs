@@ -180,14 +180,15 @@ namespace XdeRendering
             if (!initDone) {
                 return;
             }
-            if (useTexture && disp.Length != uvcoords.Count && disp.Length != 0)
+            int visibleCount = disp.Length - (ignoredStartNodes > 0 ? ignoredStartNodes : 0) - (ignoredEndNodes > 0 ? ignoredEndNodes : 0);
+            if (useTexture && visibleCount != uvcoords.Count && visibleCount > 0)
             {
                 uvcoords.Clear();
-                // UV u runs from 0 toward textureRange across all nodes, hidden nodes included.
-                // For example, with 4 nodes and a range of 1, u takes the values 0, 0.25, 0.5 and
+                // UV u runs from 0 toward textureRange across the visible nodes only.
+                // For example, with 4 visible nodes and a range of 1, u takes the values 0, 0.25, 0.5 and
                 // 0.75.
-                float scale = textureRange / (float)disp.Length;
-                for (int i = 0; i < disp.Length; i++)
+                float scale = textureRange / (float)visibleCount;
+                for (int i = 0; i < visibleCount; i++)
                 {
                     uvcoords.Add(new Vector2((float)i * scale, 0f));
                 }
