@@ -309,10 +309,10 @@ namespace XdeRendering
             positions.Clear();
             // cf other setpositions (further below)
             theoricalIndex = 0;
-            // Each displacement after the first gets maxSubDivisions-1 extra points. For example,
-            // 5 nodes with maxSubDivisions 2 give 9 points, while theoricalMax stays 5, so the end
+            // Each displacement, the first included, gets maxSubDivisions-1 extra points. For example,
+            // 5 nodes with maxSubDivisions 2 give 10 points, and theoricalMax is 10, so the end
             // cut-off counts in interpolated points.
-            theoricalMax = disp.Length;
+            theoricalMax = disp.Length * Mathf.Max(1, maxSubDivisions);
             if (disp.Length < 2)
             {
                 return;
@@ -367,9 +367,11 @@ namespace XdeRendering
             theoricalIndex = 0;
             theoricalMax = 0;
             // With compression, each received position stands for itself plus the nodes skipped
-            // before the next one. For example, skipped = {2,3} gives theoricalMax = 3 + 4 = 7.
+            // before the next one, plus the first position. For example, skipped = {2,3} gives
+            // theoricalMax = 1 + 3 + 4 = 8.
             if (pos.compressed)
             {
+                theoricalMax = 1;
                 for (int i = 0; i < pos.skipped.Count; i++)
                 {
                     theoricalMax += 1 + pos.skipped[i];
