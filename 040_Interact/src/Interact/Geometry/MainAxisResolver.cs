@@ -103,8 +103,8 @@ namespace Interact.Geometry {
 
             float alignmentThreshold = ALIGNMENT_THRESHOLD;
 
-            // Passed as the angular threshold, in degrees, so with a scene-sized bound almost any
-            // direction matches and grouping then depends mainly on the 0.001 offset.
+            // Scene-sized bound in world units; the angular threshold passed below stays in
+            // degrees.
             float maxDistance = 2f * bounds.size.magnitude;
 
             List<AxisCluster> clusters = new List<AxisCluster>();
@@ -116,7 +116,7 @@ namespace Interact.Geometry {
                 foreach(AxisCluster cluster in clusters) {
                     // Greedy: each axis is compared only with the first axis of each cluster and
                     // joins the first match, so the result depends on input order.
-                    if(axis.IsAlignedColinear(cluster.Axes.First(), alignmentThreshold, maxDistance)) {
+                    if(axis.IsAlignedColinear(cluster.Axes.First(), alignmentThreshold, ANGULAR_THRESHOLD)) {
                         cluster.Axes.Add(axis);
                         added = true;
                         break;
