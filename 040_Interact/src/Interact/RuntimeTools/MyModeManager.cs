@@ -160,7 +160,15 @@ namespace Interact.RuntimeTools
             Item l_item = FindItem(l_header);
             ItemManager l_manager = GetManager(p_type);
 
-            l_manager.ActiveDeleteItem(l_item);
+            if (l_item == null)
+            {
+                return;
+            }
+            m_items.Remove(l_header);
+            if (l_manager != null)
+            {
+                l_manager.ActiveDeleteItem(l_item);
+            }
         }
 
         // ===========================
