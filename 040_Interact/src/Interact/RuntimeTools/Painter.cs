@@ -96,6 +96,17 @@ namespace Interact.RuntimeTools
         {
             // FinishItem in ItemManager is empty, so nothing is sent here and peers get no finish
             // code from this path.
+            var l_remaining = this.m_paintingService.LineSize % 10;
+            if (l_remaining > 0)
+            {
+                var l_rest = this.GenerateItem(this.m_paintingService.LineNumber);
+                for (int i = this.m_paintingService.LineSize - l_remaining; i < this.m_paintingService.LineSize; ++i)
+                {
+                    l_rest.SetData("pos" + i, this.m_paintingService.GetLinePoint(i));
+                }
+                this.m_itemManager.FetchItem(l_rest);
+            }
+
             var item = this.GenerateItem(this.m_paintingService.LineNumber);
             this.m_itemManager.FinishItem(item);
 
