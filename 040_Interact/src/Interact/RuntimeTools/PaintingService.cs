@@ -164,9 +164,12 @@ namespace Interact.RuntimeTools
         /// <param name="p_points">array that contains all new line points</param>
         public void UpdatePoints(Vector3[] p_points)
         {
-            // Replaces every position, but m_size is not updated, so a later TryAddPoint resizes
-            // from the old count.
+            // Replaces every position and keeps m_size and the last position in step, so a later
+            // TryAddPoint resizes from the new count.
             m_line.positionCount = p_points.Length;
+            m_size = p_points.Length;
+            if (p_points.Length > 0)
+                m_pos = p_points[p_points.Length - 1];
             for (int index = 0; index < p_points.Length; index++)
             {
                 m_line.SetPosition(index, p_points[index]);
