@@ -54,7 +54,7 @@ namespace Interact.RuntimeTools
         public void BeginMeasure(Vector3 p_startingPoint)
         {
             // If no starting point is given, we can't proceed with the measure.
-            if (p_startingPoint == Vector3.negativeInfinity) return;
+            if (p_startingPoint.Equals(Vector3.negativeInfinity)) return;
             
             m_startPos = p_startingPoint;
             // The preview line starts with zero length; UpdateCurrentMeasure moves its end point.
@@ -68,7 +68,7 @@ namespace Interact.RuntimeTools
         public void EndMeasure(Vector3 p_endingPoint)
         {
             // If no ending point is given, we can't proceed with the measure.
-            if (p_endingPoint == Vector3.negativeInfinity) return;
+            if (p_endingPoint.Equals(Vector3.negativeInfinity)) return;
             m_endPos = p_endingPoint;
 
             // If starting point or ending point don't have a value, we can't proceed with the measure.
