@@ -174,6 +174,11 @@ namespace Tests.Interact
             // a relative folder is ignored
             screener.FolderPath = "relative";
             Assert.Equal(folder, screener.FolderPath);
+            // a given name goes into the folder, which is made when missing
+            screener.FolderPath = Path.Combine(folder, "new");
+            screener.TakeScreenshot(camera, null, "shot.png");
+            Assert.Equal(Path.Combine(folder, "new", "shot.png"), saved);
+            Assert.True(File.Exists(saved));
         }
 
         [Fact]

@@ -64,10 +64,16 @@ namespace Interact.RuntimeTools
             Texture2D screenshot = CameraToTexture(p_camera);
 
             // Save the screenshot.
-            string fileName = string.IsNullOrEmpty(p_name) ? GenerateDefaultFileName() : p_name;
-            // The folder is not created; if it does not exist, WriteAllBytes throws and the event
-            // is not raised.
-            SaveAsPng(screenshot, fileName);
+            string fileName = string.IsNullOrEmpty(p_name) ? GenerateDefaultFileName() : Path.Combine(m_folderPath, p_name);
+            // The folder is created if it does not exist yet.
+            try
+            {
+                SaveAsPng(screenshot, fileName);
+            }
+            finally
+            {
+                UnityEngine.Object.Destroy(screenshot);
+            }
 
             // Flash to acknowledge the screenshot.
             if (p_flash != null)
@@ -133,6 +139,11 @@ namespace Interact.RuntimeTools
         void SaveAsPng(Texture2D p_texture, string p_path)
         {
             byte[] bytes = p_texture.EncodeToPNG();
+            string directory = Path.GetDirectoryName(p_path);
+            if (!string.IsNullOrEmpty(directory))
+            {
+                Directory.CreateDirectory(directory);
+            }
             File.WriteAllBytes(p_path, bytes);
         }
         #endregion
