@@ -66,8 +66,12 @@ namespace Tests.Interact
             var starter = go.AddComponent<StartServers>();
             var server = go.AddComponent<XdeServer>();
             server.AutoStart = false;
+            server.AutoStartPhysics = true;
             Set(starter, "m_xdeServer", server);
             go.SetActive(true);
+            PlayerLoop.Step();
+            // without its own auto start, the server keeps its physics auto start for a later start
+            Assert.True(server.AutoStartPhysics);
 
             bool started = starter.StartServer(server).GetAwaiter().GetResult();
 

@@ -64,6 +64,8 @@ namespace Interact.Server
             foreach (var l_server in l_servers)
             { await StartServer(l_server); }
 
+            XdeServer.AutoStartPhysics = l_autoStartPhysics;
+
             if (XdeServer.AutoStart && l_autoStartPhysics)
             {
                 XdeServer.AutoStartPhysics = true;
