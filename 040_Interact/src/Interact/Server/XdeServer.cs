@@ -224,8 +224,15 @@ namespace Interact.Server
             }
             else
             {
+                bool l_deferredStartDone = false;
                 m_xdeScene.OnServerConnection += async () => 
                 {
+                    if (l_deferredStartDone)
+                    {
+                        return;
+                    }
+
+                    l_deferredStartDone = true;
                     await TriggerHandlerAndStartPhysics();
                 };
             }
