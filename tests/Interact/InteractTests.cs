@@ -211,6 +211,13 @@ namespace Tests.Interact
             Color32 flat = new Color32(0, 255, 0, 255), folded = new Color32(255, 0, 0, 255);
             Assert.Equal(folded, BendingRadius.ConvertOsculatingRadiusToColor(radius, 2.5f, flat, folded));
             Assert.Equal(flat, BendingRadius.ConvertOsculatingRadiusToColor(radius, 1.5f, flat, folded));
+
+            // subdivided in 2, a cable of 3 nodes keeps all of them: each node and a point before it
+            var cable = new GameObject("Cable", typeof(MeshFilter), typeof(MeshRenderer)).AddComponent<XdeBeamMeshRenderer>();
+            cable.m_subDivisions = 2;
+            cable.SetPositions(Enumerable.Range(0, 3).Select(i => new xde.unity.math.Displacement(new Vector3(i, 0, 0))).ToArray());
+            Assert.Equal(6, cable.m_points.Count);
+            Assert.Equal(new Vector3(2, 0, 0), cable.m_points.Last().pos);
         }
     }
 }

@@ -403,6 +403,8 @@ namespace Interact.XdeExtension
         {
             // Needs at least one point. The callers return earlier when fewer than 2 positions are
             // given, but hiding can still leave m_points empty.
+            if (m_points.Count == 0)
+                return;
             var bpOld = m_points;
             m_points = new List<BeamPoint>(bpOld.Count * (m_subDivisions + 1));
 
@@ -471,7 +473,7 @@ namespace Interact.XdeExtension
                     var b_t = Interpolate(o, d, t0, t1, u);
                     var q = Quaternion.Lerp(p_o.rotation, p_d.rotation, u);
 
-                    AddPosition(b_t, q);
+                    AddPosition(b_t, q, false);
                 }
             }
             AddPosition(p_d.position, p_d.rotation);
@@ -563,7 +565,7 @@ namespace Interact.XdeExtension
             {
                 // Each pair of consecutive rings has nEdges quads, and each quad is 2 triangles,
                 // giving 6 indices. One point or none gives an empty array.
-                int[] indices = new int[(nPoints - 1) * 6 * nEdges];
+                int[] indices = new int[Math.Max(nPoints - 1, 0) * 6 * nEdges];
                 int indEm = 0;
                 for (int n = 0; n < nPoints - 1; n++)
                 {
@@ -655,8 +657,11 @@ namespace Interact.XdeExtension
             #region Extremities Workaround
             // End rings copy the colour of their inner neighbour. This needs at least 2 points,
             // otherwise the indices fall out of range.
-            ColorVertexWithNodeColor(0, ref p_verticesColors, p_verticesColors[NB_EDGES*1]);
-            ColorVertexWithNodeColor(p_points.Count - 1, ref p_verticesColors, p_verticesColors[NB_EDGES * (p_points.Count - 2)]);
+            if (p_points.Count >= 2)
+            {
+                ColorVertexWithNodeColor(0, ref p_verticesColors, p_verticesColors[NB_EDGES*1]);
+                ColorVertexWithNodeColor(p_points.Count - 1, ref p_verticesColors, p_verticesColors[NB_EDGES * (p_points.Count - 2)]);
+            }
             #endregion
         }
 
