@@ -103,6 +103,8 @@ namespace Tests.Interact
                 var child = new GameObject("Sheet");
                 child.transform.SetParent(root.transform);
                 child.AddComponent<MeshFilter>().sharedMesh = Grid(2);
+                // a filter without a mesh counts for nothing
+                new GameObject("Empty", typeof(MeshFilter)).transform.SetParent(root.transform);
 
                 Assert.Equal(1, MeshAnalyzer.GetNbMeshesManifold(root, true, true));
                 // Unwelded, the cube's faces share no vertex: every edge is a border.

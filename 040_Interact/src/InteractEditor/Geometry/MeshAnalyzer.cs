@@ -29,7 +29,9 @@ namespace InteractEditor.Geometry
 
             foreach (var v_meshFilter in v_meshFilters)
             {
-                // A filter whose sharedMesh is null is passed on as is.
+                // A filter whose sharedMesh is null is skipped.
+                if (v_meshFilter.sharedMesh == null)
+                    continue;
                 if (IsMeshManifold(v_meshFilter.sharedMesh, p_mergeIdenticalVertices))
                     v_nbMeshes++;
             }
