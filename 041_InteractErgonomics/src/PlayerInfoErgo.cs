@@ -90,7 +90,7 @@ namespace Interact.Ergonomics
 
             xdeHumanManager.ShowOnly();
 
-            base.ConfigureAvatar();
+            await base.ConfigureAvatar();
 
             // Not awaited, so calibration failures are not observed here.
             if (RPMMode.rigMode == RigMode.sensor)
