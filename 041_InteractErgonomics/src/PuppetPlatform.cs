@@ -22,7 +22,7 @@ namespace Interact.Ergonomics
             // Inactive objects are included so the mode is found even while it is switched off.
             // Update checks whether it is enabled.
             m_laserManipMode = FindFirstObjectByType<VRLaserManipulatorMode>(FindObjectsInactive.Include);
-            m_laserPointer = m_laserManipMode.GetComponentInChildren<LaserPointer>();
+            m_laserPointer = m_laserManipMode.GetComponentInChildren<LaserPointer>(true);
         }
 
         void Update()
