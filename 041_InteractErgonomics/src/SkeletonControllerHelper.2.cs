@@ -147,10 +147,10 @@ namespace Interact.Ergonomics
         {
             if (m_reduceArmWeight)
             {
-                // This uses a fixed 0.5, not the inspector weights, so at simulation start both
-                // arms get 0.5 whatever m_leftArmWeight and m_rightArmWeight hold.
-                m_controller.SetTargetWeight((int)SkeletonTarget.RightArmTarget, 0.5f);
-                m_controller.SetTargetWeight((int)SkeletonTarget.LeftArmTarget, 0.5f);
+                // At simulation start both arms get the inspector weights m_leftArmWeight and
+                // m_rightArmWeight.
+                m_controller.SetTargetWeight((int)SkeletonTarget.RightArmTarget, m_rightArmWeight);
+                m_controller.SetTargetWeight((int)SkeletonTarget.LeftArmTarget, m_leftArmWeight);
             }
         }
 
