@@ -38,9 +38,8 @@ namespace Interact.Immersion.Avatar
                     Displacement trackedBoneDisplacement = Displacement.FromTransformWorld(m_trackers[i]);
 
                     // On bones that are not the first of a group of four, the rotation is taken
-                    // from the next tracker, so the last list entry must stay a group start or
-                    // m_trackers[i + 1] goes out of range.
-                    if (i % 4 != 0 && m_shiftRotations)
+                    // from the next tracker when the list has one.
+                    if (i % 4 != 0 && m_shiftRotations && i + 1 < m_trackers.Count)
                     {
                         trackedBoneDisplacement.rotation = Displacement.FromTransformWorld(m_trackers[i + 1]).rotation;
                     }
