@@ -158,8 +158,11 @@ namespace Interact.Immersion
             // pull.
             m_manipulator.device.transform.SetPositionAndRotation(attachPointInWorldFrame.position, attachPointInWorldFrame.rotation);
             m_lineRenderer.enabled = await m_manipulator.AttachRigidBodyAsync(l_rb, m_attachPointInBodyFrame);
-            m_lineRenderer.SetPosition(0, xde.unity.math.Displacement.FromTransformWorld(m_manipulator.AttachedRigidBody.transform) * m_attachPointInBodyFrame.position);
-            m_lineRenderer.SetPosition(1, m_manipulator.device.transform.position);
+            if (m_lineRenderer.enabled)
+            {
+                m_lineRenderer.SetPosition(0, xde.unity.math.Displacement.FromTransformWorld(m_manipulator.AttachedRigidBody.transform) * m_attachPointInBodyFrame.position);
+                m_lineRenderer.SetPosition(1, m_manipulator.device.transform.position);
+            }
             
             await m_xdeScene.ReleaseLock();
 
