@@ -40,8 +40,7 @@ namespace Interact.Immersion.DesktopNavigation
 			{
 				m_initialPosition = m_rootCamera.position;
 
-				// m_keepFocus is only stored for animated moves, so an instant move uses the value
-				// left from the previous call.
+				// m_keepFocus is stored for both animated and instant moves.
 				m_keepFocus = p_keepFocus;
 				m_targetPosition = p_targetPos;
 
@@ -50,6 +49,7 @@ namespace Interact.Immersion.DesktopNavigation
 			}
 			else
 			{
+				m_keepFocus = p_keepFocus;
 				ApplyPosition( p_targetPos );
 				m_onCompleted?.Invoke();
 			}
@@ -91,10 +91,12 @@ namespace Interact.Immersion.DesktopNavigation
 			// Snaps to the exact destination, because the last eased step may not land on it.
 			m_rootCamera.position = m_targetPosition;
 
-			m_onCompleted?.Invoke();
-			Completed?.Invoke( this );
-			// Cleared after the call so a stale callback cannot run on a later goto.
+			Action onCompleted = m_onCompleted;
+			// Cleared before the call so a stale callback cannot run on a later goto; Completed
+			// comes first, so a goto chained in the callback is ticked again.
 			m_onCompleted = null;
+			Completed?.Invoke( this );
+			onCompleted?.Invoke();
 		}
 	}
 }
