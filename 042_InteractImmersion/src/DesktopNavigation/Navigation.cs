@@ -177,9 +177,11 @@ namespace Interact.Immersion.DesktopNavigation
             m_focusHandler.DoFocus(p_bounds, p_time);
             if (p_time > 0)
             {
-                // Calling this again while a focus is running adds the handler a second time, so
-                // it ticks twice per frame.
-                m_handlersToUpdate.Add(m_focusHandler);
+                // Calling this again while a focus is running keeps a single entry in the tick list.
+                if (!m_handlersToUpdate.Contains(m_focusHandler))
+                {
+                    m_handlersToUpdate.Add(m_focusHandler);
+                }
             }
         }
 
@@ -188,7 +190,10 @@ namespace Interact.Immersion.DesktopNavigation
             m_gotoHandler.DoGoto(p_position, p_keepFocus, p_time, p_onCompleted);
             if (p_time > 0)
             {
-                m_handlersToUpdate.Add(m_gotoHandler);
+                if (!m_handlersToUpdate.Contains(m_gotoHandler))
+                {
+                    m_handlersToUpdate.Add(m_gotoHandler);
+                }
             }
         }
 
@@ -197,7 +202,10 @@ namespace Interact.Immersion.DesktopNavigation
             m_slerpGotoHandler.DoSlerpGoTo(p_from, p_to, p_time, p_onCompleted);
             if (p_time > 0)
             {
-                m_handlersToUpdate.Add(m_slerpGotoHandler);
+                if (!m_handlersToUpdate.Contains(m_slerpGotoHandler))
+                {
+                    m_handlersToUpdate.Add(m_slerpGotoHandler);
+                }
             }
         }
 
@@ -352,12 +360,12 @@ namespace Interact.Immersion.DesktopNavigation
             else if (p_context.canceled)
             {
                 m_desktopNavigationControls.Navigation.Pan.Disable();
-                // The cursor and the event are only reset when no other held mode stayed enabled.
+                // The cursor is only reset when no other held mode stayed enabled.
                 if (!IsInputActive)
                 {
                     SwitchCursor(CursorType.DEFAULT);
-                    InvokePanChanged(false);
                 }
+                InvokePanChanged(false);
             }
         }
 
@@ -383,6 +391,9 @@ namespace Interact.Immersion.DesktopNavigation
                 if (!IsInputActive)
                 {
                     SwitchCursor(CursorType.DEFAULT);
+                }
+                if (!m_desktopNavigationControls.Navigation.OrbitalRotate.enabled)
+                {
                     InvokeOrbitalChanged(false);
                 }
             }
@@ -409,6 +420,9 @@ namespace Interact.Immersion.DesktopNavigation
                 if (!IsInputActive)
                 {
                     SwitchCursor(CursorType.DEFAULT);
+                }
+                if (!m_desktopNavigationControls.Navigation.LocalRotateXY.enabled)
+                {
                     InvokeOrbitalChanged(false);
                 }
             }
@@ -465,7 +479,10 @@ namespace Interact.Immersion.DesktopNavigation
                 if (m_canPanFocus)
                 {
                     m_panFocusHandler.Navigate(p_context);
-                    m_handlersToUpdate.Add(m_panFocusHandler);
+                    if (!m_handlersToUpdate.Contains(m_panFocusHandler))
+                    {
+                        m_handlersToUpdate.Add(m_panFocusHandler);
+                    }
                 }
             }
         }
