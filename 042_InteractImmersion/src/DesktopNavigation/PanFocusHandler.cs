@@ -19,6 +19,7 @@ namespace Interact.Immersion.DesktopNavigation
 
 		private Vector3 m_initialPosition;
 		private Vector3 m_posHit;
+		private bool m_hasHit;
 		private Vector3 m_finalPosition;
 		private float m_timeFocus;
 
@@ -53,6 +54,7 @@ namespace Interact.Immersion.DesktopNavigation
 			if ( Physics.Raycast( ray, out RaycastHit hit, Mathf.Infinity, m_camera.cullingMask, QueryTriggerInteraction.Ignore ) )
 			{
 				m_posHit = hit.point;
+				m_hasHit = true;
 
 				var cameraRight = m_rootCamera.right;
 				var cameraUp = m_rootCamera.up;
@@ -64,8 +66,9 @@ namespace Interact.Immersion.DesktopNavigation
 			else
 			{
 				m_finalPosition = m_rootCamera.position;
-				// Nothing was hit, so the move finishes on the next tick and m_posHit keeps its
-				// previous value, which then becomes the target.
+				m_hasHit = false;
+				// Nothing was hit, so the move finishes on the next tick and the target is left
+				// where it is.
 				m_timeFocus = 1;
 			}
 		}
@@ -88,7 +91,10 @@ namespace Interact.Immersion.DesktopNavigation
 
 		private void EndFocus()
 		{
-			m_target.Position = m_posHit;
+			if ( m_hasHit )
+			{
+				m_target.Position = m_posHit;
+			}
 
 			Completed?.Invoke( this );
 		}
