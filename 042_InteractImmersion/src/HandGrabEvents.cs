@@ -136,8 +136,8 @@ namespace Interact.Immersion
         /// </summary>
         private CollisionState IsGrabbingWithCollision(bool p_useOneFinger = true)
         {
-            GameObject indexCollider = m_indexDevices.LastOrDefault(p_finger => p_finger.TouchedObject != null)?.gameObject;
-            GameObject thumbCollider = m_thumbDevices.LastOrDefault(p_finger => p_finger.TouchedObject != null)?.gameObject;
+            GameObject indexCollider = m_indexDevices.LastOrDefault(p_finger => p_finger.TouchedObject != null)?.TouchedObject;
+            GameObject thumbCollider = m_thumbDevices.LastOrDefault(p_finger => p_finger.TouchedObject != null)?.TouchedObject;
 
             if (indexCollider && thumbCollider)
             {
@@ -189,7 +189,7 @@ namespace Interact.Immersion
                 }
             }
             // Compute angle between fingers depending to thumb top and bottom knuckles
-            else if (m_startGrabbingCondition == GrabbingDetection.ComputeAngle ||
+            if (m_startGrabbingCondition == GrabbingDetection.ComputeAngle ||
                 m_startGrabbingCondition == GrabbingDetection.CollisionsAndAngles ||
                 m_stopGrabbingCondition == GrabbingDetection.ComputeAngle)
             {
