@@ -211,19 +211,19 @@ namespace Interact.Immersion.Modes {
                 Mathf.Abs(Mathf.DeltaAngle(angles.x, m_lastSnappedAngles.x)),
                 Mathf.Abs(Mathf.DeltaAngle(angles.y, m_lastSnappedAngles.y)),
                 Mathf.Abs(Mathf.DeltaAngle(angles.z, m_lastSnappedAngles.z)));
-            // An axis keeps its last snapped value until the hand moves more than the hysteresis
-            // threshold away from it, so small jitter never flips the plane between two snap
-            // angles.
+            // An axis keeps its last snapped value until the hand moves more than half an
+            // increment plus the hysteresis threshold away from it, so small jitter never flips
+            // the plane between two snap angles.
             Vector3 snappedAngles = m_lastSnappedAngles;
-            if (angleDelta.x > m_hysteresisThreshold) {
+            if (angleDelta.x > SnapIncrement * 0.5f + m_hysteresisThreshold) {
                 // Rounds to the nearest multiple of the increment, e.g. 52 degrees with a 45
                 // increment gives round(1.16) * 45 = 45.
                 snappedAngles.x = Mathf.Round(angles.x / SnapIncrement) * SnapIncrement;
             }
-            if (angleDelta.y > m_hysteresisThreshold) {
+            if (angleDelta.y > SnapIncrement * 0.5f + m_hysteresisThreshold) {
                 snappedAngles.y = Mathf.Round(angles.y / SnapIncrement) * SnapIncrement;
             }
-            if (angleDelta.z > m_hysteresisThreshold) {
+            if (angleDelta.z > SnapIncrement * 0.5f + m_hysteresisThreshold) {
                 snappedAngles.z = Mathf.Round(angles.z / SnapIncrement) * SnapIncrement;
             }
             // Only the plane is rotated to the snapped angles; the tool transform keeps following
