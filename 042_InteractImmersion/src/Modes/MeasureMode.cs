@@ -75,6 +75,8 @@ namespace Interact.Immersion.Modes {
         protected override void OnDisableMode() {
             // Leaving the mode discards every measure, including one still open.
             m_ruler.DeleteAllMeasures();
+            m_laser.FirstSnapPoint = null;
+            m_firstMeasurePoint = null;
             enabled = false;
         }
 
