@@ -246,7 +246,8 @@ namespace Interact.Immersion.Modes
 				Displacement l_offset = Displacement.FromTransformWorld( l_rb.transform ).inverse * Displacement.FromTransformWorld( m_attachPoint );
 				await m_manipulator.AttachRigidBodyAsync( l_rb, l_offset );
 				// The flag is set only after the awaited attach finishes, so a release during the
-				// await finds m_isGrabbing false and does nothing.
+				// await finds m_isGrabbing false and does nothing; the trigger is checked again
+				// once the grab is set up.
 				m_isGrabbing = true;
 
 				m_menuController.ForcePointerInactive = true;
@@ -269,6 +270,11 @@ namespace Interact.Immersion.Modes
 				{
 					m_dragLine.enabled = false;
 					m_laserPointer.GetComponent<Renderer>().enabled = false;
+				}
+
+				if ( !( m_activeController.ActiveControllerType == ActiveControllerTracker.Controller.LEFT ? m_grabLeftInput : m_grabRightInput ).action.IsPressed() )
+				{
+					StopGrab();
 				}
 			}
 		}
