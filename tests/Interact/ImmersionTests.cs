@@ -124,6 +124,17 @@ namespace Tests.Interact
             var label = Object.FindObjectsOfType<TextMesh>().Single();
             Assert.Equal("90°", label.text);
             Assert.Equal(new Vector3(0.5f, 0.5f, -0.5f), label.transform.parent.parent.position);
+
+            // the second edge on another part, 2 m aside and 1 m back: its left edge meets the cube's front edge
+            var part = Cube();
+            part.transform.position = new Vector3(2, 0, 1);
+            protractor.OnMeasure(Hit(cube, new Vector3(0f, 0.5f, -0.49f), 1));
+            protractor.OnMeasure(Hit(part, new Vector3(1.51f, 0.5f, 1f), 1));
+            protractor.OnMeasure(Hit(cube, new Vector3(1.3f, 0.5f, -0.3f), 1));
+            PlayerLoop.Step();
+            label = Object.FindObjectsOfType<TextMesh>().Single();
+            Assert.Equal("90°", label.text);
+            Assert.Equal(new Vector3(1.5f, 0.5f, -0.5f), label.transform.parent.parent.position);
         }
 
         [Fact]

@@ -18,6 +18,7 @@ namespace Interact.Immersion.Tools
     {
         private Snap.SnapPoint m_startSnap;
         private Snap.SnapPoint m_endSnap;
+        private Transform m_startTransform;
         private List<GameObject> m_angles;
         private GameObject m_currentLabel;
         private LineRenderer m_outlineRenderer;
@@ -363,6 +364,7 @@ namespace Interact.Immersion.Tools
             {
                 // Only m_secondLine is used for the green axis highlight; m_firstLine stays null.
                 m_firstLine = null;
+                m_startTransform = l_hit.m_transform;
                 m_secondLine = CreateAxisHighlight(l_hit.m_transform.TransformPoint(m_startSnap.m_shape.m_lines[0]), l_hit.m_transform.TransformPoint(m_startSnap.m_shape.m_lines[1]));
                 m_measureState = MeasureStateEnum.SECOND_AXIS;
             }
@@ -441,7 +443,7 @@ namespace Interact.Immersion.Tools
             Destroy(m_firstLine);
             Destroy(m_secondLine);
 
-            (Vector3 l_start, Vector3 l_end) = (l_go.transform.TransformPoint(m_startSnap.m_shape.m_lines[0]), l_go.transform.TransformPoint(m_startSnap.m_shape.m_lines[1]));
+            (Vector3 l_start, Vector3 l_end) = (m_startTransform.TransformPoint(m_startSnap.m_shape.m_lines[0]), m_startTransform.TransformPoint(m_startSnap.m_shape.m_lines[1]));
             (Vector3 l_secondHitStart, Vector3 l_secondHitEnd) = (l_go.transform.TransformPoint(m_endSnap.m_shape.m_lines[0]), l_go.transform.TransformPoint(m_endSnap.m_shape.m_lines[1]));
 
             Vector3 l_firstDir = Vector3.Normalize(l_start - l_end);
