@@ -107,6 +107,12 @@ namespace Tests.Interact
             var label = Object.FindObjectsOfType<TextMesh>().Single();
             Assert.Equal("1000 mm", label.text);
             Assert.Equal(new Vector3(0, 0.5f, -0.5f), label.transform.parent.position);
+
+            // a next measure whose end click meets no triangle (a point cloud) is dropped; the first one stays
+            ruler.OnMeasure(Hit(cube, new Vector3(-0.49f, 0.5f, 0.47f), 0));
+            ruler.OnMeasure(Hit(cube, new Vector3(0.48f, 0.5f, -0.49f), -1));
+            PlayerLoop.Step();
+            Assert.Equal("1000 mm", Object.FindObjectsOfType<TextMesh>().Single().text);
         }
 
         [Fact]

@@ -231,7 +231,7 @@ namespace Interact.Immersion.Tools
                 return;
 
             var l_hit = (UniversalRaycastHit)p_hit;
-            if (l_hit.m_point == Vector3.negativeInfinity)
+            if (float.IsPositiveInfinity(l_hit.m_point.magnitude) || !l_hit.m_transform)
             {
                 return;
             }
@@ -354,6 +354,7 @@ namespace Interact.Immersion.Tools
             }
 
             var l_hit = (UniversalRaycastHit)p_hit;
+            m_endSnap = null;
             if (l_hit.m_triangleIndex >= 0 && l_hit.m_transform != null && l_hit.m_transform.gameObject != null)
             {
                 Snap.SnapPoint l_endSnap =
