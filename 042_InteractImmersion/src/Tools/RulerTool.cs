@@ -34,9 +34,9 @@ namespace Interact.Immersion.Tools
         private bool m_isDestroyed = false;
 
         /// <summary>
-        /// Unity calls in a finalizer run off the main thread and will fail there.
+        /// Unity calls this on the main thread when the component is destroyed, for example on scene unload.
         /// </summary>
-        ~OffsetMeasure()
+        private void OnDestroy()
         {
             Destroy();
         }
