@@ -14,10 +14,10 @@ namespace Interact.Immersion.Tools
         public enum SnapType
         {
             /// <summary>
-            /// EDGE is zero, so HasFlag(SnapType.EDGE) is true for every value, including CIRCLE or
-            /// VERTEX alone.
+            /// EDGE uses the lowest bit, so HasFlag(SnapType.EDGE) is true only when edge snapping
+            /// is enabled.
             /// </summary>
-            EDGE      = 0,
+            EDGE      = 1 << 0,
             CIRCLE    = 1 << 1,
             VERTEX    = 1 << 2,
             /// <summary>
