@@ -227,6 +227,10 @@ namespace Interact.Immersion.Tools
         {
             if (!m_startAnchor || !m_endAnchor)
             {
+                if (m_textMesh)
+                {
+                    m_textMesh.text = "";
+                }
                 return;
             }
 
