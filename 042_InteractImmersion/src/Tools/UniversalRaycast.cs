@@ -210,8 +210,9 @@ namespace Interact.Immersion.Tools
         // because the components are not in the same order as they are passed into RaycastHit
         internal static Collider GetColliderFromTransform(Transform p_transform)
         {
-            // This assumes the transform is non-null and has at least one collider, or [0] throws.
+            // A null transform or one without any collider returns null.
             // With several colliders and no MeshCollider, it returns null.
+            if (!p_transform) return null;
             var l_colliders = p_transform.GetComponents<Collider>().ToList();
 
             if (l_colliders.Count > 1)
@@ -219,7 +220,7 @@ namespace Interact.Immersion.Tools
                 return l_colliders.Find(p_collider => p_collider.GetType() == typeof(MeshCollider));
             }
 
-            return l_colliders[0];
+            return l_colliders.Count > 0 ? l_colliders[0] : null;
         }
     }
 }
