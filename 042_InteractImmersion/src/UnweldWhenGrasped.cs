@@ -86,11 +86,10 @@ namespace Interact.Immersion
 
             // Unit joints are the cheapest.
             XdeUnitJoint unitJoint = p_rb.GetComponent<XdeUnitJoint>();
-            // A unit joint is changed only while no manipulator is counted. Otherwise the search
-            // moves on to the other joint types.
-            if (unitJoint && m_numberOfManipulatorAttached <=0)
+            // A unit joint is rewelded only once no manipulator is counted.
+            if (unitJoint)
             {
-                unitJoint.Weld(p_weld);
+                unitJoint.Weld(p_weld && m_numberOfManipulatorAttached <=0);
                 return;
             }
 
