@@ -16,14 +16,22 @@ namespace Interact.Immersion.VRMenu
         {
             // Always overwrites the serialized reference; stays null when no PlayerInfo parent
             // exists, and then clicking the button throws.
+            if (m_navigationController)
+            {
+                m_navigationController.OnNavigationChanged -= UpdateText;
+            }
             m_navigationController = GetComponentInParent<PlayerInfo>()?.GetComponentInChildren<NavigationController>();
+            if (m_navigationController)
+            {
+                m_navigationController.OnNavigationChanged += UpdateText;
+            }
             GetComponent<Button>().onClick.AddListener(() => m_navigationController.CycleNavigation());
             UpdateText();
         }
 
         /// <summary>
         /// OnEnable runs before Start, so the first enable finds no controller and subscribes to
-        /// nothing; UpdateText is also called from Start for that reason.
+        /// nothing; Start subscribes and calls UpdateText for that reason.
         /// </summary>
         void OnEnable()
         {
