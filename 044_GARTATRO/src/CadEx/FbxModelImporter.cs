@@ -141,7 +141,7 @@ namespace GARTATRO.CadEx
                 throw new System.Exception("FileFormatException - You are trying to open a file that is not a FBX : $" + p_filePath + " ");
             }
 
-            m_result = new GARTATRO.CadEx.Data.ImportResult(ImportData.Feature);
+            m_result = new GARTATRO.CadEx.Data.ImportResult(p_importData);
             StartImport(p_filePath);
         }
         #endregion
@@ -221,8 +221,8 @@ namespace GARTATRO.CadEx
         #endregion
         #region Create
         /// <summary>
-        /// async void: exceptions thrown during creation, such as the render pipeline case, are not
-        /// caught here and do not raise ImportFailed.
+        /// async void: exceptions thrown during creation, such as the render pipeline case, are
+        /// caught here and raise ImportFailed.
         /// </summary>
         private async void CreateObjects(GARTATRO.FbxImporter.SdkResult p_loadResult)
         {
@@ -244,8 +244,16 @@ namespace GARTATRO.CadEx
                     m_objectCreator = new GARTATRO.FbxImporter.Importer(m_importer);
                     m_objectCreator.ModelShader = this.ModelShader;
 
-                    // Null means creation was cancelled or produced no root object.
-                    m_result.model = await m_objectCreator.Import(l_creationProgress);
+                    // Null means creation was cancelled, failed or produced no root object.
+                    try
+                    {
+                        m_result.model = await m_objectCreator.Import(l_creationProgress);
+                    }
+                    catch (System.Exception l_exception)
+                    {
+                        UnityEngine.Debug.LogException(l_exception);
+                        m_result.model = null;
+                    }
 
                     // stop local progress listener
                     l_creationProgress.ProgressChanged -= OnObjectCreatorProgress;
