@@ -234,12 +234,14 @@ namespace GARTATRO.FbxImporter
                 // Key -1 holds the scene root in full import; the extra slot is for it.
                 var nodeMap = new Dictionary<int, Transform>(m_nodes.Count + 1);
                 var stack = new Stack<int>();
+                GameObject sceneRoot = null;
 
                 if (m_fullImport)
                 {
                     // Create a root object in current scene
                     var rootGameObject = new GameObject(scene.name);
                     nodeMap[-1] = rootGameObject.transform;
+                    sceneRoot = rootGameObject;
                     // display the root nodes in alphabetical order
                     if (m_sortNodesByName)
                     {
@@ -291,6 +293,8 @@ namespace GARTATRO.FbxImporter
                 // Reset per scene, so with several scenes only the last scene's roots are kept for
                 // grouping and cleanup.
                 m_rootObjects = new List<GameObject>();
+                if (sceneRoot != null)
+                    m_rootObjects.Add(sceneRoot);
                 while (stack.Count > 0)
                 {
                     var node = m_nodes[stack.Pop()];
