@@ -60,10 +60,14 @@ namespace GARTATRO.RuntimeEditor {
                     string l_extension = l_targetDir.Substring(
                         l_targetDir.LastIndexOf(".",
                         System.StringComparison.Ordinal));
-                    File.Move(l_targetDir, p_target.FullName + "\\" +
-                        p_target.Name + l_extension);
+                    File.Move(l_targetDir, Path.Combine(p_target.FullName,
+                        p_target.Name + l_extension));
                 }
                 MainThreadOperator.Invoke(IncrementProgress);
+            }
+
+            if(p_cancel.IsCancellationRequested) {
+                return false;
             }
 
             foreach(DirectoryInfo l_subDirectory in p_source.GetDirectories()) {
