@@ -117,9 +117,11 @@ namespace GARTATRO.RuntimeEditor
                 DeactivateCamera(previousCamera);
             }
 
-            // Nothing stops a duplicate here, so activating an active camera in shared mode adds
-            // it to the list a second time.
-            m_activeCameras.Add(p_camera);
+            // A camera that is already active is not added to the list a second time.
+            if (!m_activeCameras.Contains(p_camera))
+            {
+                m_activeCameras.Add(p_camera);
+            }
             p_camera.gameObject.SetActive(true);
             CameraActivated?.Invoke(p_camera);
         }
