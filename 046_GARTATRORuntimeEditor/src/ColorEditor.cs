@@ -181,9 +181,9 @@ namespace GARTATRO.RuntimeEditor
 		{
 			if (p_value)
 			{
-				// Stores the swatch colour, which has an alpha of 1, so that cancelling restores
-				// that opaque value.
-				m_colorBeforePick = m_mainColor.color;
+				// Stores the colour, including its alpha, so that cancelling restores
+				// that value.
+				m_colorBeforePick = Color;
 				m_eyeDropper.StartPicking();
 			}
 		}
@@ -199,7 +199,7 @@ namespace GARTATRO.RuntimeEditor
 
 		private void OnCancelPick()
 		{
-			m_mainColor.color = m_colorBeforePick;
+			SetColorWithoutNotify(m_colorBeforePick);
 			ColorChanged?.Invoke(m_colorBeforePick);
 
 			if (m_pickerToggle.isOn)

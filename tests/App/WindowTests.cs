@@ -103,6 +103,19 @@ namespace Tests.App
         }
 
         [Fact]
+        public void A_cancelled_eye_dropper_pick_gives_the_colour_back_with_its_alpha()
+        {
+            ImportBracket();
+            PlayerLoop.Run(5);
+            // a translucent colour given to the bracket, then a pick started and cancelled by another tool
+            Object.FindObjectsOfType<ColorEditor>().Single().SetColor(new Color(1, 0, 0, 0.5f));
+            Command("press pickerToggle");
+            Command("selection");
+            Entity("bracket").TryGetBehaviour(Feature.APPEARANCE, out MeshAppearanceBehaviour appearance);
+            Assert.Equal(0.5f, appearance.Colors[0].a, 2);
+        }
+
+        [Fact]
         public void The_view_focuses_the_selected_entity()
         {
             ImportBracket().ScenePart.transform.position = new Vector3(4, 0, 2);
