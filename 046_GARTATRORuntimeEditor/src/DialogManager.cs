@@ -146,6 +146,9 @@ namespace GARTATRO.RuntimeEditor
 				true,
 				p_canResize, 50);
 
+			// Refresh modal active
+			RefreshBackground();
+
 			return dialog;
 		}
 		#endregion
@@ -171,6 +174,9 @@ namespace GARTATRO.RuntimeEditor
 				new Rect(0, 0, p_preferredWidth, p_preferredHeight),
 				true,
 				p_canResize, 50);
+
+			// Refresh modal active
+			RefreshBackground();
 
 			return dialog;
 		}
@@ -226,9 +232,6 @@ namespace GARTATRO.RuntimeEditor
 			// Registered right away, with the last DialogInfo argument false, while the DialogInfo
 			// path registers only after validation.
 			m_dialogs.Add(new KeyValuePair<Dialog, DialogInfo>(dialog, info));
-
-			// Refresh modal active
-			RefreshBackground();
 
 			// Listen destruction
 			dialog.Closed += OnDestroyed;
