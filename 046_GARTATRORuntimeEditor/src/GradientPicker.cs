@@ -130,8 +130,15 @@ namespace GARTATRO.RuntimeEditor
             m_colorEditor.ColorChanged += OnUpdateColor;
             m_addAlphaKey.SetActive(p_isAlpha);
 
-            // Only colour keys get sliders here; alpha keys appear only when created through
-            // CreateNewAlphaKey.
+            // The original alpha keys are kept; they get sliders first, so a colour key ends up
+            // selected, and only when alpha is edited.
+            foreach (GradientAlphaKey k in m_originalGradient.alphaKeys)
+            {
+                if (p_isAlpha)
+                    CreateAlphaKey(k);
+                else
+                    m_alphaKeys.Add(k);
+            }
             foreach (GradientColorKey k in m_originalGradient.colorKeys)
             {
                 CreateColorKey(k);
@@ -425,8 +432,8 @@ namespace GARTATRO.RuntimeEditor
         /// </summary>
         public void SetTime(string p_time)
         {
-            m_interact = false;
             float l_time = Mathf.Clamp(int.Parse(p_time), 0, 100) * 0.01f;
+            m_interact = false;
             // The visible component tells which kind of key is selected.
             if (m_colorComponent.activeSelf)
             {
