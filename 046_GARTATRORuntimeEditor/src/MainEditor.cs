@@ -129,9 +129,9 @@ namespace GARTATRO.RuntimeEditor
 
         public void SetInteractiveCursorActive(RuntimeWindow p_window, bool p_isActive)
         {
-            // The result is true when p_isActive matches the window's useInteractiveCursor flag;
-            // an unknown window counts as a flag of false.
-            bool isActive = p_isActive == (WindowManager.ActiveWorkspace.SubWindowDatas.TryGetValue(p_window, out SubWindow subWindow) && subWindow.useInteractiveCursor);
+            // The result is true only when p_isActive and the window's useInteractiveCursor flag
+            // are both true; an unknown window counts as a flag of false.
+            bool isActive = p_isActive && (WindowManager.ActiveWorkspace.SubWindowDatas.TryGetValue(p_window, out SubWindow subWindow) && subWindow.useInteractiveCursor);
             OnSetInteractiveCursor?.Invoke(isActive);
         }
     }
