@@ -80,7 +80,10 @@ namespace GARTATRO.RuntimeEditor
             // All three tracks run together over the same duration. Both regions ease their
             // flexible width to p_minWidth while the current region's minimum width moves to
             // p_newWidth.
-            m_animation.AddTrack(animationParams => CreateFlexibleWidthAnimation(animationParams, m_sibling.layout, p_minWidth, p_duration));
+            if (m_sibling.layout != null)
+            {
+                m_animation.AddTrack(animationParams => CreateFlexibleWidthAnimation(animationParams, m_sibling.layout, p_minWidth, p_duration));
+            }
             m_animation.AddTrack(animationParams => CreateFlexibleWidthAnimation(animationParams, m_current.layout, p_minWidth, p_duration));
             m_animation.AddTrack(animationParams => CreateResizeAnimation(animationParams, p_newWidth, p_duration));
 
@@ -99,7 +102,7 @@ namespace GARTATRO.RuntimeEditor
                 resizer.gameObject.SetActive(true);
             }
 
-            foreach (Resizer resizer in m_sibling.resizers)
+            foreach (Resizer resizer in m_sibling.resizers ?? new Resizer[0])
             {
                 resizer.gameObject.SetActive(true);
             }
@@ -112,7 +115,7 @@ namespace GARTATRO.RuntimeEditor
                 resizer.gameObject.SetActive(false);
             }
 
-            foreach (Resizer resizer in m_sibling.resizers)
+            foreach (Resizer resizer in m_sibling.resizers ?? new Resizer[0])
             {
                 resizer.gameObject.SetActive(false);
             }
