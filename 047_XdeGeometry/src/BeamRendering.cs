@@ -97,9 +97,9 @@ namespace XdeGeometry {
                 Vector3 pos = bd.positions[i];
                 for (int j = 0; j < n_vertices; j++) {
                     Vector3 poscross = circle[j].x * orientation[i].Y + circle[j].y * orientation[i].Z;
-                    // The ring offset is a unit vector from the centre, so it serves directly as
-                    // the outward normal.
-                    normals[shift] = poscross;
+                    // The ring offset is a unit vector from the centre, so rotated into local
+                    // space it serves as the outward normal.
+                    normals[shift] = targetTransform.InverseTransformDirection(poscross);
                     Vector3 origin = targetTransform.InverseTransformPoint(pos + bd.radius* poscross);
                     vertices[shift] = origin;
                     shift++;
