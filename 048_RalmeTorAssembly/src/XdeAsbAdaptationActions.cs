@@ -28,7 +28,7 @@ namespace RalmeTor.Assembly
         /// </summary>
         public void MovePartToHand(XdeAsbPart partToMove, GameObject rightHand, GameObject leftHand, XdeAsbOperatorGraspManipulator graspManipulator)
         {
-            if (partToMove.GetComponent<RalmeTor.Core.XdeWeldableJoint>() != null)
+            if (partToMove.GetComponent<RalmeTor.Core.XdeWeldableJoint>() != null && graspManipulator != null)
             {
                 if (graspManipulator?.AttachedPartRight == null)
                 {
