@@ -211,8 +211,7 @@ namespace RalmeTor.Assembly
             isTiming = false;
             endTime = Time.time;
             taskElapsedTime = 0;
-            // The duration is stored under the name of the newly selected step, not the step that
-            // just ended.
+            // The duration is stored under the given step name, the step that just ended.
             tasksElapsedTime[stepName] = endTime - startTime;
         }
 
@@ -248,7 +247,7 @@ namespace RalmeTor.Assembly
                     previousSteps.Add(currentStep);
                     if (isTiming == true)
                     {
-                        StopTaskTiming(selectedStep.name);
+                        StopTaskTiming(previousSteps[previousSteps.Count - 2].name);
                         StartTaskTiming();
                         return;
                     }
