@@ -408,11 +408,12 @@ namespace RalmeTor.Assembly
         }
 
         /// <summary>
-        /// The arrow is only hidden; fading and tracking keep running in Update.
+        /// The arrow is hidden and the step's parts are dropped; fading and tracking keep running in Update.
         /// </summary>
         public override void AssemblyEnd()
         {
             //hides the arrow
+            parts = null;
             arrow.SetActive(false);
         }
     }
