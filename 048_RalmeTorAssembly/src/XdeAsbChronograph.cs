@@ -17,9 +17,9 @@ namespace RalmeTor.Assembly
         {
             if (taskListGenerator == null)
             {
-                // Starting here means Update, with start still at zero, shows time since the game
-                // began until StartChrono resets start.
+                // Starting here also records the start time, so Update counts from this moment.
                 launched = true;
+                start = Time.time;
                 timeElapsed = 0;
                 XdeAsbTaskList taskList = GetComponent<XdeAsbTaskList>();
                 // Creates its own panel only when no task list panel exists; otherwise it turns on
