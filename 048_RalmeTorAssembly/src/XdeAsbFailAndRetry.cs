@@ -129,7 +129,11 @@ namespace RalmeTor.Assembly
             CreateContactsMonitors();
 
             if (this.scenario != null)
+            {
                 this.scenario.deactivationEvent.AddListener(this.Reinitialise);
+                // Monitors cleared by Reinitialise are rebuilt when the scenario runs again.
+                this.scenario.activationEvent.AddListener(step => CreateContactsMonitors());
+            }
         }
 
         // Update is called once per frame
@@ -138,8 +142,8 @@ namespace RalmeTor.Assembly
             // Pause or Edit Mode
             if (scene != null && scene.SimulationState != RalmeTor.Core.SIMULATION_STATE.ACTIVE)
             {
-                // Monitors are only rebuilt while paused or editing, and only when the array sizes
-                // changed.
+                // Monitors are rebuilt while paused or editing when the array sizes changed, and
+                // after a reset.
                 CreateContactsMonitors();
                 // Also resets retryCount, so pausing gives the operator a fresh count.
                 DestroyContactPointInstances();
@@ -158,10 +162,11 @@ namespace RalmeTor.Assembly
         {
             // Runs only on the primary client, so contacts are detected and retries started in one
             // place.
-            if (manipulatedParts != null && manipulatedParts.Length != nbManipulatedParts
-                && doNotTouchBodies != null && doNotTouchBodies.Length != nbDoNotTouchBodies
+            if (manipulatedParts != null && doNotTouchBodies != null
+                && (manipulatedParts.Length != nbManipulatedParts || doNotTouchBodies.Length != nbDoNotTouchBodies)
                 && clientConfig != null && clientConfig.isPrimary && manipulatedParts.Length != 0)
             {
+                DestroyContactMonitors();
                 // --> Create new monitors
                 contactsMonitors = new Xde.Collision.Monitoring.XdeContactsMonitor[doNotTouchBodies.Length * manipulatedParts.Length];
                 for (int i = 0; i < manipulatedParts.Length; i++)
@@ -202,9 +207,11 @@ namespace RalmeTor.Assembly
                         DestroyImmediate(monitor);
                 }
             }
-            // Monitors are destroyed on reset, but the stored counts are not cleared, so they are
-            // only rebuilt if a list length changes.
+            // Monitors are destroyed on reset and the stored counts are cleared, so they are
+            // rebuilt afterwards.
             contactsMonitors = null;
+            nbManipulatedParts = 0;
+            nbDoNotTouchBodies = 0;
 
         }
 
@@ -261,9 +268,11 @@ namespace RalmeTor.Assembly
 
                 if (minGap < tolerance && manipulatedParts[0] != null)
                 {
-                    // The scene lock covers the step change and marker creation; an exception
-                    // before ReleaseLock leaves it held.
+                    // The scene lock covers the step change and marker creation; it is released
+                    // even if an exception occurs.
                     await scene.AcquireLock();
+                    try
+                    {
 
                     if (retryStep != null && scenario != null)
                     {
@@ -303,8 +312,11 @@ namespace RalmeTor.Assembly
                     // Get the body in collision
                     xde.client.core.Body body_j = sceneManager.Client.getComponent(p.body_j) as xde.client.core.Body;
                     sceneManager.GetBody(body_j).GetComponentsInChildren<Xde.XdeMeshCollider>();
-
+                    }
+                    finally
+                    {
                     await scene.ReleaseLock();
+                    }
                 }
             }
         }
