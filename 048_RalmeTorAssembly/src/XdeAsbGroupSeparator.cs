@@ -62,6 +62,8 @@ namespace RalmeTor.Assembly
             //and maybe be a little cleaner to use but this could be different if forced into unique groups in ruleset class
             //so stick with this
             var ruleSetGroups = new List<XdeCollisionGroup>(ruleSet.UniqueGroups);
+            //rules already generated, keyed by the source group they replace
+            var splitRules = new Dictionary<XdeCollisionGroup, XdeCollisionRule>();
 
             //need to split those groups that need separation
             //we will make copies to allow cleaning later
@@ -124,6 +126,7 @@ namespace RalmeTor.Assembly
                     newRule.infos = new List<CGInfo>();
                     //queue up the creation of our rule
                     addedRules.Add(newRule);
+                    splitRules[sourceGroup] = newRule;
 
                     //we need to re-create all the interaction to the rule from the rule set
                     //we use index to know if we were before or after original group in our interaction list
@@ -147,6 +150,13 @@ namespace RalmeTor.Assembly
                                 {
                                     CGInfo cgInfo = new CGInfo(tM, group, toGroup);
                                     newRule.infos.Add(cgInfo);
+                                    //also link with the groups already split from toGroup
+                                    XdeCollisionRule otherRule;
+                                    if (toGroup != sourceGroup && splitRules.TryGetValue(toGroup, out otherRule))
+                                    {
+                                        foreach (var otherGroup in otherRule.groups)
+                                            newRule.infos.Add(new CGInfo(tM, group, otherGroup));
+                                    }
                                 }
 
                                 //if we are the superior group to our source group in the rule set
