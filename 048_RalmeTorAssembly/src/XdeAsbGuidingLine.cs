@@ -210,15 +210,15 @@ namespace RalmeTor.Assembly
                 {
                     UpdateLinesOrientations();
 
-                    // These lines assume both hand lines exist, which needs both hands to be
-                    // resolved by Start.
-                    guidingHandLeftLine.gameObject.SetActive(false);
-                    guidingHandRightLine.gameObject.SetActive(false);
+                    // Either hand line may be missing when its hand was not resolved by
+                    // Start.
+                    guidingHandLeftLine?.gameObject.SetActive(false);
+                    guidingHandRightLine?.gameObject.SetActive(false);
                 }
                 else
                 {
-                    guidingHandLeftLine.gameObject.SetActive(true);
-                    guidingHandRightLine.gameObject.SetActive(true);
+                    guidingHandLeftLine?.gameObject.SetActive(true);
+                    guidingHandRightLine?.gameObject.SetActive(true);
 
                     foreach (XdeAsbBezierLaserBeam line in guidingLines)
                     {
