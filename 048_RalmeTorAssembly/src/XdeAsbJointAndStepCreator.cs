@@ -862,10 +862,10 @@ namespace RalmeTor.Assembly
                 {
                     transform = support.transform.Find(prismaticName);
                 }
-                if(transform == null)
+                if(transform == null && this.transform.parent != null)
                 {
                     // Without a support, a joint is looked up and created as a sibling right after
-                    // the part. That needs the part to have a parent.
+                    // the part. A part at the scene root has no parent to search.
                     transform = this.transform.parent.Find(prismaticName);
                 }
                 if (transform == null)
@@ -931,7 +931,7 @@ namespace RalmeTor.Assembly
                 {
                     transform = support.transform.Find(hingeName);
                 }
-                if(transform == null)
+                if(transform == null && this.transform.parent != null)
                 {
                     transform = this.transform.parent.Find(hingeName);
                 }
@@ -999,7 +999,7 @@ namespace RalmeTor.Assembly
                 {
                     transform = support.transform.Find(helicalName);
                 }
-                if(transform == null)
+                if(transform == null && this.transform.parent != null)
                 {
                     transform = this.transform.parent.Find(helicalName);
                 }
@@ -1642,7 +1642,7 @@ namespace RalmeTor.Assembly
                     {
                         transform = support.transform.Find(keyName);
                     }
-                    else
+                    else if(this.transform.parent != null)
                         transform = this.transform.parent.Find(keyName);
 
                 }

@@ -115,6 +115,16 @@ namespace Tests.Modules
             // the part starts at its storage place; its assembled place was kept
             Assert.Equal(XdeAsbJointAndStepCreator.PositionAtStart.StoragePosition, creator.positionAtStart);
             Assert.True(creator.IsAssembledPositionSaved);
+
+            // a part at the scene root with no support gets its sliding joint beside it
+            var loose = new GameObject("Loose");
+            GameObject.CreatePrimitive(PrimitiveType.Cube).transform.SetParent(loose.transform, false);
+            var looseCreator = loose.AddComponent<XdeAsbJointAndStepCreator>();
+            looseCreator.jointType = XdeAsbJointAndStepCreator.JointType.PRISMATIC;
+            looseCreator.Create();
+            var looseSlide = GameObject.Find("Loose Prismatic").GetComponent<XdePrismaticJoint>();
+            Assert.Null(looseSlide.transform.parent);
+            Assert.Equal(2, loose.GetComponentsInChildren<XdeAsbPlacing>().Length);
         }
     }
 }
