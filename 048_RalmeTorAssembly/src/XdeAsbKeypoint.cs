@@ -291,7 +291,7 @@ namespace RalmeTor.Assembly
 					if(validationTarget == ValidationTarget.JointState)
 					{
 						var part = assyPlac.interestPoints[0].Part;
-						assignedInterestPoint = part;
+						assignedInterestPoint = assyPlac.interestPoints[0];
 						var nPreviewObject = CopyMeshRecursive(part.transform,preview.transform,mat);
 
 						if(GetJointTarget(part, nPreviewObject.transform, jointPositionTarget)){
