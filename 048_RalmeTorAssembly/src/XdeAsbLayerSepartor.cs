@@ -18,10 +18,10 @@ namespace RalmeTor.Assembly
         public XdeLayersTag layersTag;
 
         /// <summary>
-        /// Holds only the bodies separated for the last tag entry, because the list is recreated on
-        /// each pass of the outer loop.
+        /// One inner list per tag entry, same index, holding the bodies separated for it; the list
+        /// is created once per call of SeparateLayers.
         /// </summary>
-        private List<XdeBody> separatedBodies;
+        private List<List<XdeBody>> separatedBodies;
 
         private void Awake()
         {
@@ -41,12 +41,13 @@ namespace RalmeTor.Assembly
 
         public void SeparateLayers()
         {
+            separatedBodies = new List<List<XdeBody>>();
             // One pass per tag entry; an entry with a null matrix is skipped.
             for (int i = 0; i < layersTag.refs.Count; i++)
             {
+                separatedBodies.Add(new List<XdeBody>());
                 List<int> lastLayers = new List<int>();
                 XdeLayers lastLayerMat = layersTag.refs[i].matrix;
-                separatedBodies = new List<XdeBody>();
                 if (lastLayerMat!=null)
                 {
                     //First, find the layers to be separated
@@ -87,7 +88,7 @@ namespace RalmeTor.Assembly
                                         r.layers.refs.Add(xdeLayerReference);
 
                                         r.RegisterLayers();
-                                        separatedBodies.Add(r);
+                                        separatedBodies[i].Add(r);
                                     }                                
                                 }
                             }
@@ -135,19 +136,20 @@ namespace RalmeTor.Assembly
             for (int i = 0; i < layersTag.refs.Count; i++)
             {
                 XdeLayers lastLayerMat = layersTag.refs[i].matrix;
-                foreach (XdeBody xdeBody in separatedBodies)
+                foreach (XdeBody xdeBody in separatedBodies[i])
                 {
                     for (int j = 0; j < xdeBody.layers.refs.Count; j++)
                     {
                         if(xdeBody.layers.refs[j].matrix == lastLayerMat)
                         {
                             int rej = xdeBody.layers.refs[j].layer;
-                            // The appended tag ref has the same matrix, so the loop meets it again
-                            // and removes that layer index as well.
+                            // The appended tag ref has the same matrix, so the loop stops here
+                            // rather than meet it again.
                             xdeBody.layers.refs.RemoveAt(j);
                             xdeBody.layers.refs.Add(layersTag.refs[i]);
                             xdeBody.RegisterLayers();
                             lastLayerMat.RemoveLayer(rej);
+                            break;
                         }
                     }
                 }
