@@ -136,20 +136,20 @@ namespace RalmeTor.Assembly
             // manipulators.
             FindGraspManipulators();
 
-            if (physicBodyLeft == null)
+            if (physicBodyLeft == null && graspManipulatorLeft != null)
             {
                 // The palm is looked up as a sibling of the main grasp body, under the same parent
                 // transform.
                 physicBodyLeft = graspManipulatorLeft.mainGraspBody.transform.parent.Find("palm");
             }
-            if (physicBodyRight == null)
+            if (physicBodyRight == null && graspManipulatorRight != null)
             {
                 physicBodyRight = graspManipulatorRight.mainGraspBody.transform.parent.Find("palm");
             }
 
             // A skeleton device above the grasp body takes priority; its first tracker is used as
             // the tracked palm.
-            if (trackedBodyLeft == null)
+            if (trackedBodyLeft == null && graspManipulatorLeft != null)
             {
                 var transformSkeleton = graspManipulatorLeft.mainGraspBody.GetComponentInParent<Core.XdeTransformSkeletonDevice>();
                 if (transformSkeleton != null)
@@ -157,7 +157,7 @@ namespace RalmeTor.Assembly
                     trackedBodyLeft = transformSkeleton.trackers[0];
                 }                    
             }
-            if (trackedBodyRight == null)
+            if (trackedBodyRight == null && graspManipulatorRight != null)
             {
                 var transformSkeleton = graspManipulatorRight.mainGraspBody.GetComponentInParent<Core.XdeTransformSkeletonDevice>();
                 if (transformSkeleton != null)
