@@ -304,6 +304,7 @@ namespace RalmeTor.Assembly {
 
                 if (parts.Count > 0) {
                     for (int i = 0; i < rightHandBodies.Length; i++) {
+                        if (rightHandBodies[i] == null) { continue; }
                         if (rightHandPalm == rightHandBodies[i]) {
                             // The palm gets a convex mesh collider, since Unity requires convex
                             // mesh colliders to act as triggers.
@@ -346,6 +347,7 @@ namespace RalmeTor.Assembly {
                     }
 
                     for (int i = 0; i < leftHandBodies.Length; i++) {
+                        if (leftHandBodies[i] == null) { continue; }
                         if (leftHandPalm == leftHandBodies[i]) {
                             if (leftHandBodies[i].GetComponent<MeshCollider>() == null) {
                                 MeshCollider mc = leftHandBodies[i].gameObject.AddComponent<MeshCollider>();
@@ -998,6 +1000,7 @@ namespace RalmeTor.Assembly {
             if (touchedRight != null && attachedRight == null) {
                 rightHandIsAttaching = true;
                 enabled = false;
+                try {
 
                 // find the concerned part
                 XdeAsbPart touchedPart = touchedRight.GetComponent<XdeAsbPart>();
@@ -1157,8 +1160,11 @@ namespace RalmeTor.Assembly {
                         }
                     }
                 }
-                rightHandIsAttaching = false;
-                enabled = true;
+                }
+                finally {
+                    rightHandIsAttaching = false;
+                    enabled = true;
+                }
             }
         }
 
@@ -1198,6 +1204,7 @@ namespace RalmeTor.Assembly {
             if (touchedLeft != null && attachedLeft == null) {
                 leftHandIsAttaching = true;
                 enabled = false;
+                try {
 
                 // find the concerned part
                 XdeAsbPart touchedPart = touchedLeft.GetComponent<XdeAsbPart>();
@@ -1340,8 +1347,11 @@ namespace RalmeTor.Assembly {
                         }
                     }
                 }
-                leftHandIsAttaching = false;
-                enabled = true;
+                }
+                finally {
+                    leftHandIsAttaching = false;
+                    enabled = true;
+                }
             }
         }
 
