@@ -111,8 +111,8 @@ namespace RalmeTor.Assembly
         private void AttachementLeftEvent(XdeRigidBody rigidBody)
         {
             // Ignores a repeated attach event for the part already held. The comparison is between
-            // a part and a rigid body.
-            if (attachedPartLeft != rigidBody)
+            // the held part and the rigid body's part.
+            if (attachedPartLeft != rigidBody.GetComponent<XdeAsbPart>())
             {
 
                 var attachedPart = rigidBody.GetComponent<XdeAsbPart>();
@@ -140,7 +140,7 @@ namespace RalmeTor.Assembly
 
         private void AttachementRightEvent(XdeRigidBody rigidBody)
         {
-            if (attachedPartRight != rigidBody) {
+            if (attachedPartRight != rigidBody.GetComponent<XdeAsbPart>()) {
                 var attachedPart = rigidBody.GetComponent<XdeAsbPart>(); 
                 if (attachedPart != null)
                 {
