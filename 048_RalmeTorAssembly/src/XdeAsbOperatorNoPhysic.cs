@@ -103,7 +103,7 @@ namespace RalmeTor.Assembly
             {
                 // The array size must match what SetupMonitoredBodies fills: one slot per enabled
                 // finger, or a single slot for the human hand. If a named child is missing, its
-                // slot stays null and CreateTriggers will dereference it.
+                // slot stays null and CreateTriggers skips it.
                 int monitoredBodiesSize = 0;
 
                 if (useFingers)
@@ -192,6 +192,9 @@ namespace RalmeTor.Assembly
                 {
                     for (int i = 0; i < rightHandBodies.Length; i++)
                     {
+                        if (rightHandBodies[i] == null)
+                            continue;
+
                         // The palm gets a convex mesh collider, because Unity only allows convex
                         // mesh colliders to act as triggers. Finger tips get a small capsule along
                         // the local X axis, offset by half its length less the radius (0.0125 =
@@ -246,6 +249,9 @@ namespace RalmeTor.Assembly
 
                     for (int i = 0; i < leftHandBodies.Length; i++)
                     {
+                        if (leftHandBodies[i] == null)
+                            continue;
+
                         if (leftHandPalm == leftHandBodies[i])
                         {
                             if (leftHandBodies[i].GetComponent<MeshCollider>() == null)
