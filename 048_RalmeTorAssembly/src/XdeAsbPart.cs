@@ -536,7 +536,7 @@ namespace RalmeTor.Assembly
                         // reattached to its startup parent, not to the saved parentHierachy
                         // transform.
                         if (state.parentHierachy != null)
-                            await this.SetParentBodyAsync(initialParent.transform);
+                            await this.SetParentBodyAsync(initialParent);
                         else
                             await this.SetParentBodyAsync(null);
 
@@ -1448,10 +1448,12 @@ namespace RalmeTor.Assembly
                         // old modes restored.
                         if (this.AddToChildrenPartsOfParent(parentPart))
                         {
-                            this.SaveInteractionsWithParentParts(parentPart);
-                            await this.SetInteractionWithParentPartAsync(CollisionMode.NONE, parent.GetComponent<XdeAsbPart>());
                             if (await this.xdeWeldableJoint.WeldedAsync())
+                            {
+                                this.SaveInteractionsWithParentParts(parentPart);
+                                await this.SetInteractionWithParentPartAsync(CollisionMode.NONE, parent.GetComponent<XdeAsbPart>());
                                 await this.xdeWeldableJoint.ReweldAsync(parent.GetComponent<XdeRigidBody>());
+                            }
                             else
                             {
                                 await SetParentBodyAsync(parent);
