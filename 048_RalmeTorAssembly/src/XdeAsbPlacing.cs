@@ -292,9 +292,10 @@ namespace RalmeTor.Assembly
             {
                 for (int i = 0; i < keypoints.Count; i++)
                 {
-                    if (keypoints[i] != null && !keypoints[i].isUsed)
+                    if (keypoints[i] != null && !keypoints[i].isUsed && IsPartWithinKeyTolerance(intpoint.part, keypoints[i]))
                     {
                         SetAtKeypointIfTolerated(intpoint.part, keypoints[i]);
+                        break;
                     }
                 }
             }
@@ -1551,6 +1552,9 @@ namespace RalmeTor.Assembly
                     keysToMatch.AddRange(dynamicKeypoints.Parts);
                 }
 
+                // The list size is recorded before additions, so RemoveDynamicKeypoints can cut
+                // everything appended after it.
+                staticKeypointsCount = keypoints.Count;
                 for (int i = 0; i < keysToMatch.Count; i++)
                 {
                     if (keysToMatch[i] != null)
@@ -1575,10 +1579,6 @@ namespace RalmeTor.Assembly
 
                         if (isKeyMatching)
                         {
-                            // The list size is recorded before additions, so
-                            // RemoveDynamicKeypoints can cut everything appended after it. It is
-                            // overwritten on each match.
-                            staticKeypointsCount = keypoints.Count;
                             // Search with filter in: Child, Parent, Siblings of the Key
                             List<XdeAsbKeypoint> foundKeypoints = new List<XdeAsbKeypoint>();
                             if (dynamicKeypointsInputSearchDirection == DynamicInputSearchDirection.Children)
@@ -1688,6 +1688,7 @@ namespace RalmeTor.Assembly
                     inputToMatch.AddRange(dynamicInterestPoints.Parts);
                 }
 
+                staticInterestPointsCount = interestPoints.Count;
                 for (int i = 0; i < inputToMatch.Count; i++)
                 {
                     if (inputToMatch[i] != null)
@@ -1712,7 +1713,6 @@ namespace RalmeTor.Assembly
 
                         if (isInputMatching)
                         {
-                            staticInterestPointsCount = interestPoints.Count;
                             // Search with filter in: Child, Parent, Siblings of the Key
                             List<XdeAsbInterestPoint> foundInterestPoints = new List<XdeAsbInterestPoint>();
                             if (dynamicInterestPointsInputSearchDirection == DynamicInputSearchDirection.Children)
