@@ -61,9 +61,10 @@ namespace RalmeTor.Assembly
                     if (gripper != null)
                     {
                         XdeAsbRobotGripperBase.GripperState gripperState = gripper.GetGripperState();
-                        // Closing is commanded only from Positioned or Opening. While the gripper
+                        // Closing is commanded only from Positioned, Opening or Opened. While the gripper
                         // is Closing, nothing happens and the step waits for Closed or Blocked.
-                        if (gripperState == XdeAsbRobotGripperBase.GripperState.Positioned || gripperState == XdeAsbRobotGripperBase.GripperState.Opening)
+                        if (gripperState == XdeAsbRobotGripperBase.GripperState.Positioned || gripperState == XdeAsbRobotGripperBase.GripperState.Opening
+                            || gripperState == XdeAsbRobotGripperBase.GripperState.Opened)
                         {
                             // close the gripper
                             initialGripperState = gripperState; // save gripper state
@@ -130,7 +131,8 @@ namespace RalmeTor.Assembly
                             initialGripperState = gripperState; // save gripper state
                             gripper.OpenGripper();
                         }
-                        else if (gripperState == XdeAsbRobotGripperBase.GripperState.Opening || gripperState == XdeAsbRobotGripperBase.GripperState.Positioned)
+                        else if (gripperState == XdeAsbRobotGripperBase.GripperState.Opening || gripperState == XdeAsbRobotGripperBase.GripperState.Positioned
+                            || gripperState == XdeAsbRobotGripperBase.GripperState.Opened)
                         {
                             // release the object
                             if (effector != null && objectToGrasp != null && await objectToGrasp.IsWeldedAsync() && objectToGrasp.GetParentBody() == effector.transform)
@@ -143,7 +145,7 @@ namespace RalmeTor.Assembly
                             }
 
                             // wait the end of the opening
-                            if (gripperState == XdeAsbRobotGripperBase.GripperState.Positioned)
+                            if (gripperState == XdeAsbRobotGripperBase.GripperState.Positioned || gripperState == XdeAsbRobotGripperBase.GripperState.Opened)
                             {
                                 Complete();
                             }
@@ -175,10 +177,11 @@ namespace RalmeTor.Assembly
             }
             if (gripper != null)
             {
-                // Positioned or Opening before the step leads to an open command; any other saved
+                // Positioned, Opening or Opened before the step leads to an open command; any other saved
                 // state leads to a close command.
                 if ( initialGripperState == XdeAsbRobotGripperBase.GripperState.Positioned
-                    || initialGripperState == XdeAsbRobotGripperBase.GripperState.Opening)
+                    || initialGripperState == XdeAsbRobotGripperBase.GripperState.Opening
+                    || initialGripperState == XdeAsbRobotGripperBase.GripperState.Opened)
                 {
                     gripper.OpenGripper();
                 }

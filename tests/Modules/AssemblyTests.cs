@@ -51,6 +51,13 @@ namespace Tests.Modules
             var screw = Part("Screw", new Vector3(3, 0, 0));
             var first = Placing("Place the plate", plate, new Vector3(0, 1, 0));
             var second = Placing("Place the screw", screw, new Vector3(0, 1.1f, 0), first);
+            // then a robot gripper, open as a gripper is before grasping, closes
+            var gripper = Add<XdeAsbRobotGripper>("Gripper");
+            gripper.jointControllers = new XdeAsbRobotGripper.JointControl[0];
+            var grasp = Add<XdeAsbRobotGrasp>("Close the gripper", scenario.transform);
+            grasp.gripper = gripper;
+            grasp.gripperAction = XdeAsbRobotGrasp.GripperAction.Close;
+            grasp.dependencies.Add(second);
             bool completed = false;
             manager.completedEvent = new UnityEngine.Events.UnityEvent();
             manager.completedEvent.AddListener(() => completed = true);
@@ -70,6 +77,7 @@ namespace Tests.Modules
             manager.GoToNextStep();
             Assert.True(Frames(() => completed));
             Assert.True(second.IsCompleted);
+            Assert.True(grasp.IsCompleted);
             Assert.True(scenario.IsCompleted);
             Assert.True(Frames(() => (screw.transform.position - new Vector3(0, 1.1f, 0)).magnitude < 1e-4f));
         }
