@@ -60,8 +60,17 @@ namespace RalmeTor.Assembly
         /// </summary>
         private const string helpObjectName = "Assembly Ghost Target";
 
+        /// <summary>
+        /// True while an Update pass is waiting for an adjusted key transform.
+        /// </summary>
+        private bool updating = false;
+
         private async void Update()
         {
+            if (updating)
+            {
+                return;
+            }
             // With no minimal duration, or with both speeds at zero, ghosts are not animated and
             // keep the pose set in UpdateVisualGuide.
             if (durationMin > 0)
@@ -175,7 +184,26 @@ namespace RalmeTor.Assembly
                             GameObject ghost = ghosts[i];
                             Transform from = parts[i]?.transform;
                             // A null part gives a null from, which skips the animation below.
-                            Transform to = await XdeAsbPlacing.GetAjustedKeyTransformAsync(interestPoints[i], keypoints[i], false, true);
+                            Transform to;
+                            updating = true;
+                            try
+                            {
+                                to = await XdeAsbPlacing.GetAjustedKeyTransformAsync(interestPoints[i], keypoints[i], false, true);
+                            }
+                            finally
+                            {
+                                updating = false;
+                            }
+                            // The lists may have changed while waiting; the rest of this pass is
+                            // then dropped.
+                            if (i >= ghosts.Count || !object.ReferenceEquals(ghosts[i], ghost))
+                            {
+                                if (to != null)
+                                {
+                                    Destroy(to.gameObject);
+                                }
+                                break;
+                            }
                             if (ghost != null && from != null && to != null)
                             {
                                 // Position gap is measured from the interest point to the
