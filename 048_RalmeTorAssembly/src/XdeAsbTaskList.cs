@@ -133,9 +133,9 @@ namespace RalmeTor.Assembly
                     }
                 }
                 // Removes panel rows beyond the step count so the row count matches steps.
-                for (int i = 0; i < taskListGenerator.GetStepCount() - steps.Count; i++)
+                for (int i = taskListGenerator.GetStepCount() - 1; i >= steps.Count; i--)
                 {
-                    taskListGenerator.RemoveStep(steps.Count + i);
+                    taskListGenerator.RemoveStep(i);
                 }
 
                 UpdateTaskListTitle();
