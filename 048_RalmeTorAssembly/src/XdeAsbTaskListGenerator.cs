@@ -190,7 +190,7 @@ public class XdeAsbTaskListGenerator : MonoBehaviour
 			GetChronoText().GetComponent<Text>().color = primaryColor;
 
 			// SubSteps & sSteps.
-			for (int i = indexOffset; i < GetStepCount() + indexOffset; i++)
+			for (int i = indexOffset; i < frame.childCount - 1; i++)
 			{
 				GetArrow(i).GetComponent<Image>().color = secondaryColor;
 				GetRightAngle(i).GetComponent<Image>().color = primaryColor;
@@ -361,10 +361,10 @@ public class XdeAsbTaskListGenerator : MonoBehaviour
 		{
 			if (index < GetStepCount())
 			{
-				// Reads isActiveAndEnabled, so a step inside a hidden row reports false even if it
-				// was marked current.
+				// Reads enabled, so a step inside a hidden row still reports whether it was
+				// marked current.
 				return GetArrowShadow(index + indexOffset).GetComponent<Image>()
-					.isActiveAndEnabled;
+					.enabled;
 			}
 
 			return false;
@@ -435,7 +435,7 @@ public class XdeAsbTaskListGenerator : MonoBehaviour
 			if (index < GetStepCount())
 			{
 				return GetRightAngle(index + indexOffset).gameObject
-					.activeInHierarchy;
+					.activeSelf;
 			}
 
 			return false;
@@ -451,7 +451,7 @@ public class XdeAsbTaskListGenerator : MonoBehaviour
 			if (index < GetStepCount())
 			{
 				return GetCheckmarkBackground(index + indexOffset).gameObject
-					.activeInHierarchy;
+					.activeSelf;
 			}
 
 			return false;
@@ -467,7 +467,7 @@ public class XdeAsbTaskListGenerator : MonoBehaviour
 			// so the first added step never duplicates an invisible one. Otherwise the step at
 			// indexOffset is cloned, with its text, check and arrow state, which are then
 			// overwritten below.
-			if (!frame.GetChild(indexOffset).gameObject.activeInHierarchy)
+			if (GetStepCount() == 0)
 			{
 				rightClone = frame.GetChild(indexOffset).gameObject; 
 				rightClone.SetActive(true);
@@ -490,6 +490,8 @@ public class XdeAsbTaskListGenerator : MonoBehaviour
 			SetStepText(GetStepCount() - 1, rightClone.name);
 			// Step is originally not current
 			SetStepCurrent(GetStepCount() - 1, false);
+			SetStepCheck(GetStepCount() - 1, false);
+			SetSubStep(GetStepCount() - 1, false);
 			return rightClone;
 		}
 
@@ -517,7 +519,9 @@ public class XdeAsbTaskListGenerator : MonoBehaviour
 						SetSubStep(i - 1, GetSubStep(i));
 					}
 					// Destroy the last step.
-					Destroy(frame.GetChild(stepCount - 1 + indexOffset).gameObject);
+					GameObject lastStep = frame.GetChild(stepCount - 1 + indexOffset).gameObject;
+					lastStep.transform.SetParent(null, false);
+					Destroy(lastStep);
 					stepCount -= 1;
 				}
 
@@ -527,11 +531,12 @@ public class XdeAsbTaskListGenerator : MonoBehaviour
 		public void RemoveAll()
 		{
 			// Stops at i > 0 so the step at indexOffset survives and is hidden as the template.
-			// Because Destroy is deferred, childCount still includes these steps for the rest of
-			// the frame.
+			// Each step is detached before the deferred Destroy, so childCount drops at once.
 			for (int i = GetStepCount() - 1; i > 0; i--)
 			{
-				Destroy(frame.GetChild(i + indexOffset).gameObject);
+				GameObject step = frame.GetChild(i + indexOffset).gameObject;
+				step.transform.SetParent(null, false);
+				Destroy(step);
 			}
 			frame.GetChild(indexOffset).gameObject.SetActive(false);
 			stepCount = 0;
@@ -554,7 +559,7 @@ public class XdeAsbTaskListGenerator : MonoBehaviour
 			// Minus one because there is the chrono.
 			int stepCount = frame.childCount - indexOffset - 1;
 			// Take in count an eventual hidden substep / step.
-			if(stepCount == 1 && !frame.GetChild(indexOffset).gameObject.activeInHierarchy)
+			if(stepCount == 1 && !frame.GetChild(indexOffset).gameObject.activeSelf)
 			{
 				stepCount = 0;
 			}
