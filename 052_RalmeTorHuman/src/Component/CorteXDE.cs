@@ -112,12 +112,18 @@ namespace RalmeTor.Human.Component
             // engine.
             if (m_kinect!= null && m_manager.SimulationState == SIMULATION_STATE.ACTIVE)
             {
-                // The list is rebuilt from every entry of kinectRefs, in order, without the
-                // enabled-device filter that Configure applies.
+                // The list is rebuilt with the same enabled-device filter and identity fallback
+                // that Configure applies.
                 m_kinect.p_kinect_refs.positions.Clear();
-                for (int i = 0; i < m_kinect_behaviour.kinectRefs.Count; i++)
+                for (int i = 0; i < m_kinect_behaviour.kinectDevices.Count; i++)
                 {
-                    m_kinect.p_kinect_refs.positions.Add(Displacement.FromTransformWorld(m_kinect_behaviour.kinectRefs[i]));
+                    if (!XdeBehaviour.EnabledInHierarchy(m_kinect_behaviour.kinectDevices[i]))
+                    {
+                        continue;
+                    }
+                    m_kinect.p_kinect_refs.positions.Add(i < m_kinect_behaviour.kinectRefs.Count
+                        ? Displacement.FromTransformWorld(m_kinect_behaviour.kinectRefs[i])
+                        : Displacement.identity);
                 }
                 // The call to the engine is awaited, so the caller's continuation runs only after
                 // the engine has taken the new references.
