@@ -179,10 +179,13 @@ namespace RalmeTor.Human.Component
 			// The flag stays set for the load and the re-read that follows, and is cleared whether
 			// or not the load succeeded.
 			isOperating = true;
-			bool success = await m_icc.call_loadTargetsAsync(fileName, scaleRatio);
-			if (success) await GetTargetsAsync();
-			isOperating = false;
-			return success;
+			try {
+				bool success = await m_icc.call_loadTargetsAsync(fileName, scaleRatio);
+				if (success) await GetTargetsAsync();
+				return success;
+			} finally {
+				isOperating = false;
+			}
 		}
 
 		public async Task SaveTargetsAsync(string fileName, double scaleRatio)
@@ -239,64 +242,82 @@ namespace RalmeTor.Human.Component
 		{
 			if (m_icc == null) return;
 			isOperating = true;
-			xde.unity.math.Displacementd H_xde_ref = xde.unity.math.Displacementd.identity;
-			if (m_behaviour.baseFrame != null) {
-				H_xde_ref = xde.unity.math.Displacementd.FromTransformWorld(m_behaviour.baseFrame);
+			try {
+				xde.unity.math.Displacementd H_xde_ref = xde.unity.math.Displacementd.identity;
+				if (m_behaviour.baseFrame != null) {
+					H_xde_ref = xde.unity.math.Displacementd.FromTransformWorld(m_behaviour.baseFrame);
+				}
+				// The target is added at the scene pose, taken relative to the base frame, then its
+				// weight is sent and the whole set is read back.
+				await m_icc.call_addTargetAsync(boneId, H_xde_ref.inverse * xde.unity.math.Displacementd.FromTransformWorld(m_behaviour.targets[boneId].position), (int)m_behaviour.targets[boneId].mode);
+				await m_icc.call_setTargetWeightAsync(boneId, m_behaviour.targets[boneId].weight);
+				await GetTargetsAsync();
+			} finally {
+				isOperating = false;
 			}
-			// The target is added at the scene pose, taken relative to the base frame, then its
-			// weight is sent and the whole set is read back.
-			await m_icc.call_addTargetAsync(boneId, H_xde_ref.inverse * xde.unity.math.Displacementd.FromTransformWorld(m_behaviour.targets[boneId].position), (int)m_behaviour.targets[boneId].mode);
-			await m_icc.call_setTargetWeightAsync(boneId, m_behaviour.targets[boneId].weight);
-			await GetTargetsAsync();
-			isOperating = false;
 		}
 
 		public async Task EnableTargetAtSkeletonPosAsync(int boneId)
 		{
 			if (m_icc == null) return;
 			isOperating = true;
-			await m_icc.call_addTargetAtSkeletonPosAsync(boneId, (int)m_behaviour.targets[boneId].mode);
-			await m_icc.call_setTargetWeightAsync(boneId, m_behaviour.targets[boneId].weight);
-			await GetTargetsAsync();
-			isOperating = false;
+			try {
+				await m_icc.call_addTargetAtSkeletonPosAsync(boneId, (int)m_behaviour.targets[boneId].mode);
+				await m_icc.call_setTargetWeightAsync(boneId, m_behaviour.targets[boneId].weight);
+				await GetTargetsAsync();
+			} finally {
+				isOperating = false;
+			}
 		}
 
 		public async Task DisableTargetAsync(int boneId)
 		{
 			if (m_icc == null) return;
 			isOperating = true;
-			await m_icc.call_removeTargetAsync(boneId);
-			await GetTargetsAsync();
-			isOperating = false;
+			try {
+				await m_icc.call_removeTargetAsync(boneId);
+				await GetTargetsAsync();
+			} finally {
+				isOperating = false;
+			}
 		}
 
 		public async Task SetTargetPosAtSkeletonPosAsync(int boneId)
 		{
 			if (m_icc == null) return;
 			isOperating = true;
-			await m_icc.call_setTargetPosAtSkeletonPosAsync(boneId);
-			// Only this one bone's pose is read back, since the set of enabled targets does not
-			// change.
-			await GetTargetPosAsync(boneId);
-			isOperating = false;
+			try {
+				await m_icc.call_setTargetPosAtSkeletonPosAsync(boneId);
+				// Only this one bone's pose is read back, since the set of enabled targets does not
+				// change.
+				await GetTargetPosAsync(boneId);
+			} finally {
+				isOperating = false;
+			}
 		}
 
 		public async Task SetTargetPosAtSkeletonPosAsync()
 		{
 			if (m_icc == null) return;
 			isOperating = true;
-			await m_icc.call_setAllTargetPosAtSkeletonPosAsync();
-			await GetTargetsAsync();
-			isOperating = false;
+			try {
+				await m_icc.call_setAllTargetPosAtSkeletonPosAsync();
+				await GetTargetsAsync();
+			} finally {
+				isOperating = false;
+			}
 		}
 
 		public async Task SetSkeletonPosAsTargetsAsync()
 		{
 			if (m_icc == null) return;
 			isOperating = true;
-			await m_icc.call_setSkeletonPosAsTargetsAsync();
-			await GetTargetsAsync();
-			isOperating = false;
+			try {
+				await m_icc.call_setSkeletonPosAsTargetsAsync();
+				await GetTargetsAsync();
+			} finally {
+				isOperating = false;
+			}
 		}
 	}
 }
