@@ -101,7 +101,8 @@ namespace RalmeTor.Human
             {
                 // Order matters: the parameters are sent first, then the morphology is rebuilt
                 // from them, then colliders are fetched for the new shape.
-                await parameters.Component.UpdateParamsAsync();
+                if (parameters != null && parameters.Component != null)
+                    await parameters.Component.UpdateParamsAsync();
                 await m_component.ClientComponent.call_updateMorphologyAsync();
                 await FetchCollidersNetworkAsync();
             }
