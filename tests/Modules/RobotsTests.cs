@@ -117,6 +117,8 @@ namespace Tests.Modules
             recorder.recordAtStart = false;
             var player = robot.gameObject.AddComponent<XdeRobotArticularTrajectoryPlayer>();
             player.enableAtStartup = false;
+            // a player with no controller is only reported
+            Add<XdeRobotArticularTrajectoryPlayer>("Unassigned player").enableAtStartup = false;
             Start();
 
             var nothing = Assert.ThrowsAny<Exception>(() => Await(recorder.SaveRecordingAsync(Path.Combine(dir, "empty.txt"))));

@@ -51,10 +51,10 @@ namespace RalmeTor.Robots.Component
 					controllers = list.ToArray();
 				}
 
-				if (controllers.Length == 0)
+				if (controllers.Length == 0 && m_behaviour.controller != null)
 				{
 					// With no controllers found in the tree, falls back to the single assigned
-					// controller, which may be null.
+					// controller, if any.
 					controllers = new XdeRobotPDController[] { m_behaviour.controller };
 				}
 
