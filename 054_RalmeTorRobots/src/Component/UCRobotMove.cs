@@ -30,11 +30,13 @@ namespace RalmeTor.Robots.Component
 					m_icc.robots.Add (r.Component);
 				}
 			}
-			// Scales come from every listed robot, enabled or not, so the list can be longer than
-			// the joints of the robots actually registered.
+			// Scales come from the enabled robots only, in the same order as the registered robots'
+			// joints.
 			jointScales = new List<double>();
 			foreach (XdeRobot r in m_behaviour.robots) {
-				jointScales.AddRange ((r.UnityComponent as UCRobot).JointScales);
+				if (XdeBehaviour.EnabledInHierarchy (r)) {
+					jointScales.AddRange ((r.UnityComponent as UCRobot).JointScales);
+				}
 			}
 
 			if (m_behaviour.trajectory != null)
