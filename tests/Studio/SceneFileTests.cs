@@ -156,6 +156,40 @@ namespace Tests.Studio
             }
         }
 
+        /// <summary>A virtuose record of version 1: the layout of version 2 but for its base frame, of doubles.</summary>
+        class VirtuoseV1 : ComponentSerializer<RalmeTor.Haptic.XdeVirtuose>
+        {
+            readonly RalmeTor.Studio.SerializerV7.XdeVirtuoseSerializer v2 = new RalmeTor.Studio.SerializerV7.XdeVirtuoseSerializer();
+            public override int Size(RalmeTor.Haptic.XdeVirtuose value) { return v2.Size(value) + 32; }
+            public override int Serialize(byte[] dest, RalmeTor.Haptic.XdeVirtuose value, int offset)
+            {
+                Vector3 frame = value.baseFrame;
+                string address = value.address;
+                int n = v2.Serialize(dest, value, offset) - xde_types.xde_vector3f.size(ref frame) - xde_types.xde_string.size(ref address);
+                dest[offset] = 1;
+                n += xde_types.xde_vector3d.serialize(dest, frame, offset + n);
+                return n + xde_types.xde_string.serialize(dest, address, offset + n);
+            }
+            public override int Deserialize(byte[] src, RalmeTor.Haptic.XdeVirtuose value, int offset) { throw new System.NotSupportedException(); }
+        }
+
+        [Fact]
+        public void The_base_frame_of_a_version_1_virtuose_record_of_a_V7_scene_is_read()
+        {
+            var virtuose = new GameObject("virtuose").AddComponent<RalmeTor.Haptic.XdeVirtuose>();
+            virtuose.baseFrame = new Vector3(0, 90, 180);
+            virtuose.address = "127.0.0.1:9013";
+            string path = new OldFile(7f).Int(1).Object(virtuose.gameObject).Int(1).Record(150, new VirtuoseV1(), virtuose).Int(0)
+                .Save(Path.Combine(dir, "virtuose.xbf"));
+
+            var reader = Reader(path, out var ended);
+            reader.LoadSceneObjects();
+
+            Assert.Equal(new[] { true }, ended);
+            var read = reader.sceneObjects.GetComponentInChildren<RalmeTor.Haptic.XdeVirtuose>();
+            Assert.Equal((new Vector3(0, 90, 180), "127.0.0.1:9013"), (read.baseFrame, read.address));
+        }
+
         /// <summary>A plug-in whose robot records kept their version 6 layout in version 7 files.</summary>
         class V6Robots : XdeRobotsSerializer
         {

@@ -122,11 +122,12 @@ namespace RalmeTor.Studio.SerializerV7 {
             offset += xde_types.xde_double.deserialize(src, ref comp.kt, offset);
             offset += xde_types.xde_double.deserialize(src, ref comp.br, offset);
             offset += xde_types.xde_double.deserialize(src, ref comp.bt, offset);
-            // The double vector is read into a local converted copy and never assigned back to
-            // comp.baseFrame. The bytes are still consumed, so the offsets of the following fields
+            // The double vector is read into a local converted copy and then assigned back to
+            // comp.baseFrame. The bytes are consumed, so the offsets of the following fields
             // stay correct.
             var frame = (Math.Vector3d)comp.baseFrame;
             offset += xde_types.xde_vector3d.deserialize(src, ref frame, offset);
+            comp.baseFrame = frame;
             offset += xde_types.xde_string.deserialize(src, ref comp.address, offset);
             return offset - offsetIncrease;
         }
@@ -154,6 +155,7 @@ namespace RalmeTor.Studio.SerializerV7 {
             offset += xde_types.xde_double.deserialize(src, ref comp.bt, offset);
             var frame = (Math.Vector3d)comp.baseFrame;
             offset += xde_types.xde_vector3d.deserialize(src, ref frame, offset);
+            comp.baseFrame = frame;
             offset += xde_types.xde_string.deserialize(src, ref comp.address, offset);
             return offset - offsetIncrease;
         }
