@@ -116,8 +116,9 @@ namespace RalmeTor.Studio.SerializerV6
                 offset += xde_bool.serialize(dest, robot.robotBodies[i].trimmed, offset);
                 offset += xde_bool.serialize(dest, robot.robotBodies[i].frozen, offset);
                 offset += xde_bool.serialize(dest, robot.robotBodies[i].weldedJoint, offset);
-                offset += xde_int.serialize(dest, robot.robotBodies[i].initialPosition.Length, offset);
-                for (int j = 0; j < robot.robotBodies[i].initialPosition.Length; j++)
+                int length2 = robot.robotBodies[i].initialPosition != null ? robot.robotBodies[i].initialPosition.Length : 0;
+                offset += xde_int.serialize(dest, length2, offset);
+                for (int j = 0; j < length2; j++)
                 {
                     offset += xde_double.serialize(dest, robot.robotBodies[i].initialPosition[j], offset);
                 }
