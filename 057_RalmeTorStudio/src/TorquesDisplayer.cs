@@ -53,7 +53,7 @@ namespace RalmeTor.Studio
                 robot = monitor.Robot;
             }
 
-            if (monitor == null)
+            if (robot == null)
             {
                 return false;
             }
