@@ -86,11 +86,11 @@ namespace RalmeTor.Studio
             // every exit path after this point releases it.
             await scene.AcquireLock();
             
-            await Controller.StopControllerAsync();
-            
-            var gripper = Controller.Gripper;
             try
             {
+                await Controller.StopControllerAsync();
+                
+                var gripper = Controller.Gripper;
                 // A gripper that is disabled in the hierarchy is not disconnected, and this still
                 // counts as success.
                 if (XdeBehaviour.EnabledInHierarchy(gripper))
@@ -105,10 +105,10 @@ namespace RalmeTor.Studio
             }
             catch (Exception e)
             {
-                // After an exception the lock is released here and then once more below, and the
-                // method still returns true.
+                // After an exception the lock is released here and the method reports failure.
                 await scene.ReleaseLock();
-                Debug.Log(e.Message);
+                Debug.LogError(e.Message);
+                return false;
             }
 
             await scene.ReleaseLock();
@@ -200,17 +200,25 @@ namespace RalmeTor.Studio
             // in one lock hold; the lock is released on failure too.
             await scene.AcquireLock();
             
-            if (!await gripperSupport.ConnectAsync(robot, segmentName))
+            try
             {
-                LastError = "Could not connect the new gripper " + robot.name;
-                Debug.LogError(LastError);
-                await scene.ReleaseLock();
-                return false;
-            }
-            await Controller.SetGripperAsync(robot);
+                if (!await gripperSupport.ConnectAsync(robot, segmentName))
+                {
+                    LastError = "Could not connect the new gripper " + robot.name;
+                    Debug.LogError(LastError);
+                    await scene.ReleaseLock();
+                    return false;
+                }
+                await Controller.SetGripperAsync(robot);
 
-            // Start the controller
-            await Controller.StartControllerAsync();
+                // Start the controller
+                await Controller.StartControllerAsync();
+            }
+            catch (Exception)
+            {
+                await scene.ReleaseLock();
+                throw;
+            }
             
             await scene.ReleaseLock();
 
