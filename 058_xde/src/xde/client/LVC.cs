@@ -303,6 +303,7 @@ namespace xde.client {
       bool more = m.More;
 
       topicBuffer.ReadMessage(ref m);
+      m.Dispose();
 
       TopicStorage t;
 
@@ -333,10 +334,16 @@ namespace xde.client {
         }
       } else {
 
-          // Once FB.MCount exceeds MAX_BUFFER (50), the next arrival throws instead of being
-          // enqueued.
+          // Once FB.MCount exceeds MAX_BUFFER (50), the next arrival is read and dropped instead
+          // of being enqueued.
           if (t.FB.MCount > MAX_BUFFER){
-            throw new System.Exception("LVC : MAX_BUFFER reached for topic '"+topicBuffer.ToString()+"'");
+            while(more) {
+              Message md = Message.Init();
+              md.Recv(sub_socket, 0);
+              more = md.More;
+              md.Dispose();
+            }
+            return;
           }
 
           t.FB.EnqueueMessage();
