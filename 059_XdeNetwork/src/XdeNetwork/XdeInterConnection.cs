@@ -257,6 +257,7 @@ namespace XdeNetwork
                 }
 
                 updated_replica_list = false;
+                return;
 
             }
             else if (command == EVENTLIST_COMMAND)
@@ -280,6 +281,7 @@ namespace XdeNetwork
                     mm.Dispose();
                 }
                 updated_request_list = false;
+                return;
             }
             else if (command == SETANSWER_COMMAND)
             {
@@ -302,6 +304,7 @@ namespace XdeNetwork
                 }
                 request_answers[inTopic] = ans;
                 xde_bool.send(socket, true);
+                return;
             }
             else if (command == REMOVEANSWER_COMMAND)
             {
@@ -400,6 +403,7 @@ namespace XdeNetwork
         void OnNoPrimaryAnswer()
         {
             client_request.Dispose();
+            client_request = null;
             if (_connectedToPrimary)
             {
                 UnityEngine.Debug.LogWarning("Lost comm with server");
@@ -511,7 +515,7 @@ namespace XdeNetwork
         /// </summary>
         public ZMQ.MultiMessage AskPrimary(string topic)
         {
-            if (m_config.isReplica)
+            if (m_config.isReplica && client_request != null)
             {
                 client_request.Send(topic, ZMQ.Constants.SNDMORE);
                 UnityEngine.Debug.Log(m_config.desc.id);
@@ -543,7 +547,7 @@ namespace XdeNetwork
         /// </summary>
         public bool SignalPrimary(string topic)
         {
-            if (m_config.isReplica)
+            if (m_config.isReplica && client_request != null)
             {
                 client_request.Send(topic, ZMQ.Constants.SNDMORE);
                 client_request.Send(m_config.desc.id);
