@@ -1026,6 +1026,7 @@ namespace xde.unity.combinedmesh
                 SubMeshDescriptor output_submesh = _ouputSubmeshes[index];
 
                 float4x4 transform = _transforms[index];
+                float4x4 normalMatrix = math.transpose(math.inverse(transform));
 
 
                 // These are raw stream reads: stream 0 as float3 positions and stream 1 as float3
@@ -1051,7 +1052,7 @@ namespace xde.unity.combinedmesh
                     float3 transformed_normal = input_submesh_vertex_normals[i];
                     // w = 0 drops the translation, and normalizing restores unit length after
                     // scaling.
-                    transformed_normal = math.normalize(math.mul(transform, new float4(transformed_normal, 0)).xyz);
+                    transformed_normal = math.normalize(math.mul(normalMatrix, new float4(transformed_normal, 0)).xyz);
                     output_submesh_vertex_normals[i] = transformed_normal;
 
                     bounds.c0 = math.min(bounds.c0, transformed_vertex);
@@ -1326,6 +1327,7 @@ namespace xde.unity.combinedmesh
                     SubMeshDescriptor output_submesh = outputSubmeshes[i];
 
                     float4x4 transform = transforms[i];
+                    float4x4 normalMatrix = math.transpose(math.inverse(transform));
 
 
                     NativeArray<float3> input_submesh_vertices = inputVertices.GetSubArray(input_submesh.firstVertex, input_submesh.vertexCount);
@@ -1342,7 +1344,7 @@ namespace xde.unity.combinedmesh
                         output_submesh_vertices[j] = transformed_vertex;
 
                         float3 transformed_normal = input_submesh_vertex_normals[j];
-                        transformed_normal = math.normalize(math.mul(transform, new float4(transformed_normal, 0)).xyz);
+                        transformed_normal = math.normalize(math.mul(normalMatrix, new float4(transformed_normal, 0)).xyz);
                         output_submesh_vertex_normals[j] = transformed_normal;
 
                         bounds.c0 = math.min(bounds.c0, transformed_vertex);
