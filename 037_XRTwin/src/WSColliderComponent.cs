@@ -142,11 +142,21 @@ namespace XRTwin
 
         private void RemoveColliderTargets()
         {
+            // The dropdown index comes from the first handler's list; the target it names is
+            // looked up in each handler's own list and removed where present.
+            System.Collections.Generic.List<string> shownTargets = m_pubHandler.First().ColliderTargets2;
+            if (m_colliderTargetsDropdown.value >= shownTargets.Count)
+            {
+                return;
+            }
+            string target = shownTargets[m_colliderTargetsDropdown.value];
             foreach (NetworkPublisherHandler pubHandler in m_pubHandler)
             {
-                // The index comes from the first handler's list and is applied unchanged to each
-                // handler. For example, value 0 removes the first entry of every list.
-                pubHandler.ColliderRemoveTarget2(m_colliderTargetsDropdown.value);
+                int targetIndex = pubHandler.ColliderTargets2.IndexOf(target);
+                if (targetIndex >= 0)
+                {
+                    pubHandler.ColliderRemoveTarget2(targetIndex);
+                }
             }
         }
 
