@@ -153,6 +153,7 @@ namespace XRTwin.Tools
                     // The rendering path is saved so it can be put back after the forced forward
                     // render below.
                     RenderingPath _renderingPath = m_camera.renderingPath;
+                    RenderTexture _targetTexture = m_camera.targetTexture;
                     m_camera.renderingPath = RenderingPath.Forward;
                     // Rendering with an unlit replacement shader gives the flat surface colour
                     // without lighting or shadows.
@@ -170,7 +171,7 @@ namespace XRTwin.Tools
 
                     // Restoring the target texture, rendering path and shader lets the camera draw
                     // to the screen normally again.
-                    m_camera.targetTexture = null;
+                    m_camera.targetTexture = _targetTexture;
                     m_camera.renderingPath = _renderingPath;
                     m_camera.ResetReplacementShader();
                     RenderTexture.active = null;
