@@ -136,6 +136,7 @@ namespace GARTATRO.RuntimeEditor
 			// Rendering is switched to forward with the unlit shader for one render, and the
 			// camera state is restored afterwards.
 			var l_renderingPath = m_camera.renderingPath;
+			var l_targetTexture = m_camera.targetTexture;
 			m_camera.renderingPath = RenderingPath.Forward;
 			m_camera.SetReplacementShader(m_unlitReplacementShader, "RenderType");
 			m_camera.targetTexture = m_renderTexture;
@@ -143,7 +144,7 @@ namespace GARTATRO.RuntimeEditor
 			RenderTexture.active = m_renderTexture;
 			m_texture.ReadPixels(new Rect(Mathf.FloorToInt(p_mousePos.x), Mathf.FloorToInt(p_mousePos.y), 1, 1), 0, 0);
 			Color l_color = m_texture.GetPixel(0, 0);
-			m_camera.targetTexture = null;
+			m_camera.targetTexture = l_targetTexture;
 			m_camera.renderingPath = l_renderingPath;
 			m_camera.ResetReplacementShader();
 			RenderTexture.active = null;
