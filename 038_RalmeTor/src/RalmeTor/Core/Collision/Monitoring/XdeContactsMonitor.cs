@@ -292,6 +292,11 @@ namespace RalmeTor.Core.Collision.Monitoring
                             idA = bodyA.UnityComponent.ICComponent.getId();
                         if (XdeBehaviour.EnabledInHierarchy(bodyB))
                             idB = bodyB.UnityComponent.ICComponent.getId();
+                        if (idB == -1)
+                        {
+                            idA = -1;
+                            return;
+                        }
                         break;
                     case MonitorMode.Body:
                         if (XdeBehaviour.EnabledInHierarchy(bodyA))
