@@ -372,7 +372,7 @@ namespace Interact.XdeExtension
                 {
                     var curDisp = w2l * p_pos.positions[i].displacement;
                     int skipped = p_pos.skipped[i - 1];
-                    AddPositionSpline(curDisp, prev, skipped);
+                    AddPositionSpline(curDisp, prev, skipped, true);
                     prev = curDisp;
                 }
             }
