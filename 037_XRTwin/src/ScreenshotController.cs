@@ -87,7 +87,9 @@ namespace XRTwin
             CaptureStarted?.Invoke();
             // The viewport texture is requested at the full screen size, not the viewport's own
             // size.
-            Texture2DUtils.SaveTextureAsFile(m_currentViewport.GetTexture(Screen.width, Screen.height), path);
+            Texture2D l_texture = m_currentViewport.GetTexture(Screen.width, Screen.height);
+            Texture2DUtils.SaveTextureAsFile(l_texture, path);
+            Destroy(l_texture);
             CaptureSaved?.Invoke(path);
         }
 
