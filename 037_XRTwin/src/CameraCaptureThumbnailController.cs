@@ -58,6 +58,7 @@ namespace XRTwin
             Camera l_thumbnailCamera = InitSceneCamera();
             Texture2D l_thumbnail = Texture2DUtils.GetCameraTexture(l_thumbnailCamera, m_captureSize, m_thumbnailSize);
             Texture2DUtils.SaveTextureAsFile(l_thumbnail, p_path);
+            Destroy(l_thumbnail);
             Destroy(l_thumbnailCamera.gameObject);
         }
 
