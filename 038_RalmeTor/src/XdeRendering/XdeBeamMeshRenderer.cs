@@ -229,9 +229,11 @@ public class XdeBeamMeshRenderer : XdeFlexibleRenderer
     
     private void SubDivise()
     {
+        // Hidden nodes can leave no point, although SetPositions returns early when N < 2.
+        if (points.Count == 0) {
+            return;
+        }
         var previousPoints = points;
-        // previousPoints holds at least two points here, because SetPositions returns early when N
-        // < 2.
         points = new List<BeamPoint>(previousPoints.Count * (subDivisions+1));
         var origin = new Displacement(previousPoints[0].pos, previousPoints[0].q);
         AddPosition(origin.position, origin.rotation, false);
@@ -374,7 +376,7 @@ public class XdeBeamMeshRenderer : XdeFlexibleRenderer
         if (computeIndices)
         {
             // 6 (2 tris) per "quad"
-            var indices = new int[(N-1) * 6 * M];
+            var indices = new int[Math.Max(N-1, 0) * 6 * M];
 
             int n = 0;
             for (int i = 0; i < N-1; i++)
