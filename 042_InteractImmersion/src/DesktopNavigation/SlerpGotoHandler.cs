@@ -99,10 +99,12 @@ namespace Interact.Immersion.DesktopNavigation
         private void EndGoto()
         {
             ApplyQuaternion(m_to);
-            m_onCompleted?.Invoke();
-            Completed?.Invoke(this);
-            // The callback is cleared after it runs, so a later end cannot call it twice.
+            // The callback is cleared before it runs, so a later end cannot call it twice and a
+            // goto chained in it keeps its own callback and is ticked again.
+            Action l_onCompleted = m_onCompleted;
             m_onCompleted = null;
+            Completed?.Invoke(this);
+            l_onCompleted?.Invoke();
         }
     }
 }
