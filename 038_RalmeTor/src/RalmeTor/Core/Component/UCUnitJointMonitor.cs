@@ -21,6 +21,7 @@ public class UCUnitJointMonitor : UnityComponent<xde.client.core.UnitJointMonito
       if (!xdeUnitJoint.IsReduced)
       {
         Debug.LogWarning(string.Format("[{0}] Unit Joint Monitor : target joint is not reduced, functionality disabled", m_behaviour.name), m_behaviour);
+        return;
       }
       IUnitJointComponent jointComponent = xdeUnitJoint.JointComponent as IUnitJointComponent;
       this.joint_scale = xdeUnitJoint.Scale;
