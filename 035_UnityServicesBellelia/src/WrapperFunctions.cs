@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 
-namespace Unity.Services.Bellelia
+namespace Unity.Services.Vivox
 {
 
 /// <summary>

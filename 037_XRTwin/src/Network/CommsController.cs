@@ -59,7 +59,7 @@ namespace Network
         {
             // The voice service is built here, before Start, so its join and leave callbacks point
             // at this instance before Init runs.
-            m_voiceService = new BelleliaService(VoiceUserJoined, VoiceUserLeft);
+            m_voiceService = new VivoxService(VoiceUserJoined, VoiceUserLeft);
             m_userIds = new NetworkVariable<UserIdsRegistry>();
             m_users = new Dictionary<string, IVoiceUser>();
         }
@@ -164,11 +164,11 @@ namespace Network
 
         public void InitializeMicroToggle(MicroToggle p_microToggle)
         {
-            if (TryGetService<BelleliaService>(out var service))
+            if (TryGetService<VivoxService>(out var service))
             {
                 // The microphone toggle is only interactive once the voice service is ready to
                 // talk.
-                bool allowToSpeak = service.BelleliaState == BelleliaStateName.READY_TO_TALK;
+                bool allowToSpeak = service.VivoxState == VivoxStateName.READY_TO_TALK;
                 p_microToggle.SetControlState(allowToSpeak);
                 p_microToggle.ValueChanged += EnableMicro;
 
@@ -186,10 +186,10 @@ namespace Network
 
         public void EnableMicro(bool p_value)
         {
-            if (TryGetService<BelleliaService>(out var service))
+            if (TryGetService<VivoxService>(out var service))
             {
                 // Requests made before the service is ready to talk are dropped, not queued.
-                if (service.BelleliaState == BelleliaStateName.READY_TO_TALK)
+                if (service.VivoxState == VivoxStateName.READY_TO_TALK)
                 {
                     TryGetUser(m_application.NetworkDataModel.CurrentClientId, out IVoiceUser userToMute);
                     if (userToMute == null) return;
@@ -217,7 +217,7 @@ namespace Network
             // propagating.
             if (!m_userIds.Value.TryGetFromClientId(p_clientId, out UserId match))
             {
-                Debug.LogWarning($"CommsController::TryGetUser : player not found in user netcode / user bellelia ID map {p_clientId}");
+                Debug.LogWarning($"CommsController::TryGetUser : player not found in user netcode / user vivox ID map {p_clientId}");
                 p_user = null;
                 return false;
             }

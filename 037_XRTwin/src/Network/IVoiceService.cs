@@ -40,7 +40,7 @@ namespace XRTwin.Network
     /// <summary>
     /// Integers follow declaration order; inserting a state shifts every later value.
     /// </summary>
-    public enum BelleliaStateName
+    public enum VivoxStateName
     {
         IDLE,
         INITIALIZING,

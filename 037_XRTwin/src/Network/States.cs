@@ -1,15 +1,15 @@
 using System.Threading.Tasks;
-using Unity.Services.Bellelia;
+using Unity.Services.Vivox;
 using UnityEngine;
 
 namespace XRTwin.Network
 {
-    public class InitializingState : BelleliaState
+    public class InitializingState : VivoxState
     {
 
         public event System.Action Initialized;
 
-        public InitializingState(BelleliaStateName p_stateName, bool p_isTransitory = false) : base(p_stateName, p_isTransitory)
+        public InitializingState(VivoxStateName p_stateName, bool p_isTransitory = false) : base(p_stateName, p_isTransitory)
         {
 
         }
@@ -20,7 +20,7 @@ namespace XRTwin.Network
         /// </summary>
         public override async Task OnEnterAsync()
         {
-            await Unity.Services.Bellelia.BelleliaService.Instance.InitializeAsync();
+            await Unity.Services.Vivox.VivoxService.Instance.InitializeAsync();
             base.OnEnterAsync();
 
             Initialized?.Invoke();
@@ -28,12 +28,12 @@ namespace XRTwin.Network
 
 
     }
-    public class LoggingOutState : BelleliaState
+    public class LoggingOutState : VivoxState
     {
 
         public event System.Action LogoutFailed;
 
-        public LoggingOutState(BelleliaStateName p_stateName, bool p_isTransitory = false) : base(p_stateName, p_isTransitory)
+        public LoggingOutState(VivoxStateName p_stateName, bool p_isTransitory = false) : base(p_stateName, p_isTransitory)
         {
         }
 
@@ -51,7 +51,7 @@ namespace XRTwin.Network
         {
             try
             {
-                await Unity.Services.Bellelia.BelleliaService.Instance.LogoutAsync();
+                await Unity.Services.Vivox.VivoxService.Instance.LogoutAsync();
             }
             catch (System.Exception e)
             {
@@ -61,11 +61,11 @@ namespace XRTwin.Network
         }
     }
 
-    public class LeavingChannelState : BelleliaState
+    public class LeavingChannelState : VivoxState
     {
 
         public event System.Action LeaveChannelFailed;
-        public LeavingChannelState(BelleliaStateName p_stateName, bool p_isTransitory = false) : base(p_stateName, p_isTransitory)
+        public LeavingChannelState(VivoxStateName p_stateName, bool p_isTransitory = false) : base(p_stateName, p_isTransitory)
         {
         }
 
@@ -82,7 +82,7 @@ namespace XRTwin.Network
         {
             try
             {
-                await Unity.Services.Bellelia.BelleliaService.Instance.LeaveAllChannelsAsync();
+                await Unity.Services.Vivox.VivoxService.Instance.LeaveAllChannelsAsync();
             }
             catch (System.Exception e)
             {
@@ -92,23 +92,23 @@ namespace XRTwin.Network
         }
 
     }
-    public class TryingReconnectState : BelleliaState
+    public class TryingReconnectState : VivoxState
     {
-        public TryingReconnectState(BelleliaStateName p_stateName, bool p_isTransitory = false) : base(p_stateName, p_isTransitory)
+        public TryingReconnectState(VivoxStateName p_stateName, bool p_isTransitory = false) : base(p_stateName, p_isTransitory)
         {
         }
 
     }
-    public class ReadyToTalkState : BelleliaState
+    public class ReadyToTalkState : VivoxState
     {
-        public ReadyToTalkState(BelleliaStateName p_stateName, bool p_isTransitory = false) : base(p_stateName, p_isTransitory)
+        public ReadyToTalkState(VivoxStateName p_stateName, bool p_isTransitory = false) : base(p_stateName, p_isTransitory)
         {
         }
 
     }
-    public class ErrorState : BelleliaState
+    public class ErrorState : VivoxState
     {
-        public ErrorState(BelleliaStateName p_stateName, bool p_isTransitory = false) : base(p_stateName, p_isTransitory)
+        public ErrorState(VivoxStateName p_stateName, bool p_isTransitory = false) : base(p_stateName, p_isTransitory)
         {
         }
 

@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using UnityEngine.Events;
 
-using Unity.Services.Bellelia;
+using Unity.Services.Vivox;
 
 namespace XRTwin.Network
 {
@@ -11,12 +11,12 @@ namespace XRTwin.Network
     //=============================================================
 
     [System.Serializable]
-    public class BelleliaData
+    public class VivoxData
     {
         #region Vars
         //=======================================
 
-        public event Action<BelleliaData> DataChanged;
+        public event Action<VivoxData> DataChanged;
 
         /// <summary>
         /// Set only by OnInitialized and never cleared by Reset, so the initialized state survives
@@ -104,7 +104,7 @@ namespace XRTwin.Network
         /// initialization only on the next change.
         /// </summary>
         public void OnInitialized(){
-            Debug.Log("Bellelia OnInitialized");
+            Debug.Log("Vivox OnInitialized");
             m_isInitialized = true;
         }
 
@@ -123,14 +123,14 @@ namespace XRTwin.Network
         /// The channel reports every participant; only the local user's own entry changes
         /// IsInChannel, other participants raise nothing here.
         /// </summary>
-        public void OnParticipantAddedToChannel(BelleliaParticipant p_participant){
+        public void OnParticipantAddedToChannel(VivoxParticipant p_participant){
             Debug.Log("OnParticipantAddedToChannel ");
             if (p_participant.IsSelf) {
                 m_isInChannel = true;
                 FireDataChanged();
             }
         }
-        public void OnParticipantRemovedFromChannel(BelleliaParticipant p_participant){
+        public void OnParticipantRemovedFromChannel(VivoxParticipant p_participant){
             Debug.Log("OnParticipantRemovedFromChannel ");
             if (p_participant.IsSelf){
                 m_isInChannel = false;

@@ -1,4 +1,4 @@
-using Unity.Services.Bellelia;
+using Unity.Services.Vivox;
 using UnityEngine;
 using System;
 using System.Linq;
@@ -6,36 +6,36 @@ using System.Linq;
 namespace XRTwin.Network {
 
     //=================================================================================
-    public class BelleliaUser : IVoiceUser
+    public class VivoxUser : IVoiceUser
     {
-        readonly BelleliaParticipant m_belleliaParticipant;
+        readonly VivoxParticipant m_vivoxParticipant;
         public event Action AudioEnergyChanged;
         public event Action<bool> IsSpeakingChanged;
 
-        public string Id => m_belleliaParticipant.PlayerId;
-        public string Name => m_belleliaParticipant.DisplayName;
-        public bool IsSpeaking => m_belleliaParticipant.SpeechDetected;
-        public bool IsMuted => m_belleliaParticipant.IsMuted;
-        public bool IsSelf => m_belleliaParticipant.IsSelf;
-        public double AudioEnergy => m_belleliaParticipant.AudioEnergy;
+        public string Id => m_vivoxParticipant.PlayerId;
+        public string Name => m_vivoxParticipant.DisplayName;
+        public bool IsSpeaking => m_vivoxParticipant.SpeechDetected;
+        public bool IsMuted => m_vivoxParticipant.IsMuted;
+        public bool IsSelf => m_vivoxParticipant.IsSelf;
+        public double AudioEnergy => m_vivoxParticipant.AudioEnergy;
 
         /// <summary>
         /// Each wrapper subscribes to the participant for its own lifetime; several wrappers for
         /// one participant all get the events.
         /// </summary>
-        public BelleliaUser(BelleliaParticipant p_participant)
+        public VivoxUser(VivoxParticipant p_participant)
         {
-            m_belleliaParticipant = p_participant;
-            m_belleliaParticipant.ParticipantAudioEnergyChanged += OnAudioEnergyChanged;
-            m_belleliaParticipant.ParticipantSpeechDetected += OnIsSpeakingChanged;
+            m_vivoxParticipant = p_participant;
+            m_vivoxParticipant.ParticipantAudioEnergyChanged += OnAudioEnergyChanged;
+            m_vivoxParticipant.ParticipantSpeechDetected += OnIsSpeakingChanged;
         }
 
         public void MutePlayerLocally() {
-            m_belleliaParticipant.MutePlayerLocally();
+            m_vivoxParticipant.MutePlayerLocally();
         }
 
         public void UnmutePlayerLocally() {
-            m_belleliaParticipant.UnmutePlayerLocally();
+            m_vivoxParticipant.UnmutePlayerLocally();
         }
 
         void OnAudioEnergyChanged(){
@@ -51,27 +51,27 @@ namespace XRTwin.Network {
         /// Unsubscribing runs only when the garbage collector finalizes this object, so the
         /// handlers stay attached until then, in unknown order.
         /// </summary>
-        ~BelleliaUser(){
-            m_belleliaParticipant.ParticipantAudioEnergyChanged -= OnAudioEnergyChanged;
-            m_belleliaParticipant.ParticipantSpeechDetected -= OnIsSpeakingChanged;
+        ~VivoxUser(){
+            m_vivoxParticipant.ParticipantAudioEnergyChanged -= OnAudioEnergyChanged;
+            m_vivoxParticipant.ParticipantSpeechDetected -= OnIsSpeakingChanged;
         }
     
     }
     //=================================================================================
-    public class BelleliaService : IVoiceService
+    public class VivoxService : IVoiceService
     {  
 
         System.Action<IVoiceUser> m_userJoined;
         System.Action<IVoiceUser> m_userLeft;
 
-        private BelleliaStateMachine m_voiceStateMachine;
+        private VivoxStateMachine m_voiceStateMachine;
 
-        public BelleliaStateName BelleliaState => m_voiceStateMachine.CurrentState.StateName;
+        public VivoxStateName VivoxState => m_voiceStateMachine.CurrentState.StateName;
         /// <summary>
         /// Subscriptions go straight to the state machine, so they outlive nothing more than the
         /// machine created in the constructor.
         /// </summary>
-        public event Action<BelleliaStateName> BelleliaStateChanged{
+        public event Action<VivoxStateName> VivoxStateChanged{
             add {
                 m_voiceStateMachine.StateChanged += value;
             }
@@ -80,65 +80,65 @@ namespace XRTwin.Network {
             }
         }
 
-        public BelleliaService(System.Action<IVoiceUser> p_userJoined, System.Action<IVoiceUser> p_userLeft) {
+        public VivoxService(System.Action<IVoiceUser> p_userJoined, System.Action<IVoiceUser> p_userLeft) {
             m_userJoined = p_userJoined;
             m_userLeft = p_userLeft;
-            m_voiceStateMachine = new BelleliaStateMachine();
+            m_voiceStateMachine = new VivoxStateMachine();
         }
 
         public event IVoiceService.OnInputDevicesChangedHandler OnInputDevicesChanged;
         public event IVoiceService.OnOutputDevicesChangedHandler OnOutputDevicesChanged;
 
         /// <summary>
-        /// Each read builds a new object from the live Bellelia device, so two reads can differ if the
+        /// Each read builds a new object from the live Vivox device, so two reads can differ if the
         /// active device changes.
         /// </summary>
         public CommsInputDevice SelectedInputDevice => new CommsInputDevice()
         {
-            name = Unity.Services.Bellelia.BelleliaService.Instance.ActiveInputDevice.DeviceName
+            name = Unity.Services.Vivox.VivoxService.Instance.ActiveInputDevice.DeviceName
         };
-        public System.Collections.Generic.List<CommsInputDevice> InputDevices => Unity.Services.Bellelia.BelleliaService.Instance.AvailableInputDevices.Select(p_device => new CommsInputDevice()
+        public System.Collections.Generic.List<CommsInputDevice> InputDevices => Unity.Services.Vivox.VivoxService.Instance.AvailableInputDevices.Select(p_device => new CommsInputDevice()
         {
             name = p_device.DeviceName
         }).ToList();
 
         public CommsOutputDevice SelectedOutputDevice => new CommsOutputDevice()
         {
-            name = Unity.Services.Bellelia.BelleliaService.Instance.ActiveOutputDevice.DeviceName
+            name = Unity.Services.Vivox.VivoxService.Instance.ActiveOutputDevice.DeviceName
         };
-        public System.Collections.Generic.List<CommsOutputDevice> OutputDevices => Unity.Services.Bellelia.BelleliaService.Instance.AvailableOutputDevices.Select(p_device => new CommsOutputDevice()
+        public System.Collections.Generic.List<CommsOutputDevice> OutputDevices => Unity.Services.Vivox.VivoxService.Instance.AvailableOutputDevices.Select(p_device => new CommsOutputDevice()
         {
             name = p_device.DeviceName
         }).ToList();
 
         /// <summary>
-        /// Only hooks state entry; the Bellelia events and the machine's own Init are wired once the
+        /// Only hooks state entry; the Vivox events and the machine's own Init are wired once the
         /// INITIALIZING state is entered.
         /// </summary>
         public async void Init()
         {
-            m_voiceStateMachine.GetState<InitializingState>(BelleliaStateName.INITIALIZING).Entered += InitializeBellelia;
+            m_voiceStateMachine.GetState<InitializingState>(VivoxStateName.INITIALIZING).Entered += InitializeVivox;
         }
 
         /// <summary>
         /// Each entry into INITIALIZING adds the handlers again; Reset removes one set, so repeated
         /// entries without Reset cause duplicate callbacks.
         /// </summary>
-        private async void InitializeBellelia() {
+        private async void InitializeVivox() {
             m_voiceStateMachine.Init();
-            Unity.Services.Bellelia.BelleliaService.Instance.ParticipantAddedToChannel += OnParticipantAddedToChannel;
-            Unity.Services.Bellelia.BelleliaService.Instance.ParticipantRemovedFromChannel += OnParticipantRemovedFromChannel;
-            Unity.Services.Bellelia.BelleliaService.Instance.AvailableInputDevicesChanged += NotifyInputDevicesChanged;
-            Unity.Services.Bellelia.BelleliaService.Instance.AvailableOutputDevicesChanged += NotifyOutputDevicesChanged;
+            Unity.Services.Vivox.VivoxService.Instance.ParticipantAddedToChannel += OnParticipantAddedToChannel;
+            Unity.Services.Vivox.VivoxService.Instance.ParticipantRemovedFromChannel += OnParticipantRemovedFromChannel;
+            Unity.Services.Vivox.VivoxService.Instance.AvailableInputDevicesChanged += NotifyInputDevicesChanged;
+            Unity.Services.Vivox.VivoxService.Instance.AvailableOutputDevicesChanged += NotifyOutputDevicesChanged;
         }
 
         public void Reset()
         {
             m_voiceStateMachine.RemoveListeners();
-            Unity.Services.Bellelia.BelleliaService.Instance.ParticipantAddedToChannel -= OnParticipantAddedToChannel;
-            Unity.Services.Bellelia.BelleliaService.Instance.ParticipantRemovedFromChannel -= OnParticipantRemovedFromChannel;
-            Unity.Services.Bellelia.BelleliaService.Instance.AvailableInputDevicesChanged -= NotifyInputDevicesChanged;
-            Unity.Services.Bellelia.BelleliaService.Instance.AvailableOutputDevicesChanged -= NotifyOutputDevicesChanged;
+            Unity.Services.Vivox.VivoxService.Instance.ParticipantAddedToChannel -= OnParticipantAddedToChannel;
+            Unity.Services.Vivox.VivoxService.Instance.ParticipantRemovedFromChannel -= OnParticipantRemovedFromChannel;
+            Unity.Services.Vivox.VivoxService.Instance.AvailableInputDevicesChanged -= NotifyInputDevicesChanged;
+            Unity.Services.Vivox.VivoxService.Instance.AvailableOutputDevicesChanged -= NotifyOutputDevicesChanged;
         }
 
         public void StartVoiceSession(CommsData p_data)
@@ -157,29 +157,29 @@ namespace XRTwin.Network {
         /// </summary>
         public void SelectMicrophone(int p_index)
         {
-            BelleliaInputDevice device = Unity.Services.Bellelia.BelleliaService.Instance.AvailableInputDevices[p_index];
+            VivoxInputDevice device = Unity.Services.Vivox.VivoxService.Instance.AvailableInputDevices[p_index];
             // Not awaited, so the switch finishes later and any failure in it is not seen here.
-            Unity.Services.Bellelia.BelleliaService.Instance.SetActiveInputDeviceAsync(device);
+            Unity.Services.Vivox.VivoxService.Instance.SetActiveInputDeviceAsync(device);
         }
 
         public void SelectSpeaker(int p_index)
         {
-            BelleliaOutputDevice device = Unity.Services.Bellelia.BelleliaService.Instance.AvailableOutputDevices[p_index];
-            Unity.Services.Bellelia.BelleliaService.Instance.SetActiveOutputDeviceAsync(device);
+            VivoxOutputDevice device = Unity.Services.Vivox.VivoxService.Instance.AvailableOutputDevices[p_index];
+            Unity.Services.Vivox.VivoxService.Instance.SetActiveOutputDeviceAsync(device);
         }
 
         /// <summary>
         /// Each event creates a new wrapper, so joined and left callbacks for the same person get
         /// different objects; match them by Id.
         /// </summary>
-        private void OnParticipantAddedToChannel(BelleliaParticipant p_participant)
+        private void OnParticipantAddedToChannel(VivoxParticipant p_participant)
         {
-            m_userJoined?.Invoke(new BelleliaUser(p_participant));
+            m_userJoined?.Invoke(new VivoxUser(p_participant));
         }
 
-        private void OnParticipantRemovedFromChannel(BelleliaParticipant p_participant)
+        private void OnParticipantRemovedFromChannel(VivoxParticipant p_participant)
         {
-            m_userLeft?.Invoke(new BelleliaUser(p_participant));
+            m_userLeft?.Invoke(new VivoxUser(p_participant));
         }
 
         private void NotifyInputDevicesChanged(){
@@ -196,12 +196,12 @@ namespace XRTwin.Network {
 
 
     //=================================================================================
-    public class BelleliaState : BaseState
+    public class VivoxState : BaseState
     {
-        public BelleliaStateName StateName { get; }
+        public VivoxStateName StateName { get; }
         public bool IsTransitory { get; }
 
-        public BelleliaState(BelleliaStateName p_stateName, bool p_isTransitory = false)
+        public VivoxState(VivoxStateName p_stateName, bool p_isTransitory = false)
         {
             StateName = p_stateName;
             IsTransitory = p_isTransitory;
@@ -212,20 +212,20 @@ namespace XRTwin.Network {
         /// </summary>
         public override async System.Threading.Tasks.Task OnEnterAsync()
         {
-            Debug.Log("[XRTwin::BelleliaState] " + StateName + " entered.");
+            Debug.Log("[XRTwin::VivoxState] " + StateName + " entered.");
             base.OnEnterAsync();
         }
 
         public override async System.Threading.Tasks.Task OnExitAsync()
         {
-            Debug.Log("[XRTwin::BelleliaState] " + StateName + " exited.");
+            Debug.Log("[XRTwin::VivoxState] " + StateName + " exited.");
             base.OnExitAsync();
         }
     }
 
     
     //=================================================================================
-    public class LoggingInState : BelleliaState
+    public class LoggingInState : VivoxState
     {
         /// <summary>
         /// Read when Login runs, so set UserName before the state is entered.
@@ -236,7 +236,7 @@ namespace XRTwin.Network {
 
         public event Action LoginFailed;
 
-        public LoggingInState(BelleliaStateName p_stateName, string p_username, bool p_isTransitory = false) : base(p_stateName, p_isTransitory) {
+        public LoggingInState(VivoxStateName p_stateName, string p_username, bool p_isTransitory = false) : base(p_stateName, p_isTransitory) {
             m_username = p_username;
         }
 
@@ -256,7 +256,7 @@ namespace XRTwin.Network {
                 EnableTTS = false
             };
             try {
-                await Unity.Services.Bellelia.BelleliaService.Instance.LoginAsync(options);
+                await Unity.Services.Vivox.VivoxService.Instance.LoginAsync(options);
             }
             catch (Exception e) {
                 LoginFailed?.Invoke();
@@ -267,7 +267,7 @@ namespace XRTwin.Network {
 
     //=================================================================================
 
-    public class JoiningChannelState : BelleliaState
+    public class JoiningChannelState : VivoxState
     {
         string m_channel;
 
@@ -275,7 +275,7 @@ namespace XRTwin.Network {
         
         public event Action JoinChannelFailed;
 
-        public JoiningChannelState(BelleliaStateName p_stateName, string p_channel, bool p_isTransitory = false) : base(p_stateName, p_isTransitory) {
+        public JoiningChannelState(VivoxStateName p_stateName, string p_channel, bool p_isTransitory = false) : base(p_stateName, p_isTransitory) {
             m_channel = p_channel;
         }
 
@@ -293,7 +293,7 @@ namespace XRTwin.Network {
         {
             try {
                 // Passes ChatCapability.AudioOnly with no channel options.
-                await Unity.Services.Bellelia.BelleliaService.Instance.JoinGroupChannelAsync(m_channel, ChatCapability.AudioOnly, null);
+                await Unity.Services.Vivox.VivoxService.Instance.JoinGroupChannelAsync(m_channel, ChatCapability.AudioOnly, null);
             }
             catch (Exception e){
                 JoinChannelFailed?.Invoke();
@@ -302,13 +302,13 @@ namespace XRTwin.Network {
         }
     }
 
-    public class WaitState : BelleliaState
+    public class WaitState : VivoxState
     {
         int m_milisecondToWait;
 
         public event Action WaitEnded;
 
-        public WaitState(BelleliaStateName p_stateName, int p_milisecondToWait, bool p_isTransitory = false) : base(p_stateName, p_isTransitory) {
+        public WaitState(VivoxStateName p_stateName, int p_milisecondToWait, bool p_isTransitory = false) : base(p_stateName, p_isTransitory) {
             m_milisecondToWait = p_milisecondToWait;
         }
 

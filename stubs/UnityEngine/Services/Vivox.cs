@@ -1,4 +1,4 @@
-// Stand-in for the Unity Services voice and text chat package Unity.Services.Bellelia (its public API; 035 holds only
+// Stand-in for the Unity Services voice and text chat package Unity.Services.Vivox (its public API; 035 holds only
 // the native wrappers). There is no voice server: the service logs the local user in and out and lets it join and
 // leave channels alone, raising the same events in the same order; as the service's answers come back from its server,
 // each of these calls completes (and raises its events) on a later frame, not within the call. It carries no audio and
@@ -8,7 +8,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
 
-namespace Unity.Services.Bellelia
+namespace Unity.Services.Vivox
 {
     public enum ChatCapability { TextOnly, AudioOnly, TextAndAudio }
 
@@ -20,10 +20,10 @@ namespace Unity.Services.Bellelia
 
     public class ChannelOptions { }
 
-    public class BelleliaInputDevice { public string DeviceName { get; internal set; } public string DeviceID { get; internal set; } }
-    public class BelleliaOutputDevice { public string DeviceName { get; internal set; } public string DeviceID { get; internal set; } }
+    public class VivoxInputDevice { public string DeviceName { get; internal set; } public string DeviceID { get; internal set; } }
+    public class VivoxOutputDevice { public string DeviceName { get; internal set; } public string DeviceID { get; internal set; } }
 
-    public class BelleliaParticipant
+    public class VivoxParticipant
     {
         public string PlayerId { get; internal set; }
         public string DisplayName { get; internal set; }
@@ -41,34 +41,34 @@ namespace Unity.Services.Bellelia
         public void UnmutePlayerLocally() { if (!IsMuted) return; IsMuted = false; ParticipantMuteStateChanged?.Invoke(); }
     }
 
-    public class BelleliaService
+    public class VivoxService
     {
-        static BelleliaService s_Instance;
-        public static BelleliaService Instance { get { return s_Instance ?? (s_Instance = new BelleliaService()); } }
+        static VivoxService s_Instance;
+        public static VivoxService Instance { get { return s_Instance ?? (s_Instance = new VivoxService()); } }
 
-        readonly Dictionary<string, List<BelleliaParticipant>> m_Channels = new Dictionary<string, List<BelleliaParticipant>>();
+        readonly Dictionary<string, List<VivoxParticipant>> m_Channels = new Dictionary<string, List<VivoxParticipant>>();
         string m_PlayerId;
         string m_DisplayName;
 
-        BelleliaService()
+        VivoxService()
         {
-            AvailableInputDevices = new ReadOnlyCollection<BelleliaInputDevice>(new[] { new BelleliaInputDevice { DeviceName = "Default microphone", DeviceID = "default" } });
-            AvailableOutputDevices = new ReadOnlyCollection<BelleliaOutputDevice>(new[] { new BelleliaOutputDevice { DeviceName = "Default speaker", DeviceID = "default" } });
+            AvailableInputDevices = new ReadOnlyCollection<VivoxInputDevice>(new[] { new VivoxInputDevice { DeviceName = "Default microphone", DeviceID = "default" } });
+            AvailableOutputDevices = new ReadOnlyCollection<VivoxOutputDevice>(new[] { new VivoxOutputDevice { DeviceName = "Default speaker", DeviceID = "default" } });
             ActiveInputDevice = AvailableInputDevices[0];
             ActiveOutputDevice = AvailableOutputDevices[0];
         }
 
         public bool IsInitialized { get; private set; }
         public bool IsLoggedIn { get { return m_PlayerId != null; } }
-        public ReadOnlyCollection<BelleliaInputDevice> AvailableInputDevices { get; }
-        public ReadOnlyCollection<BelleliaOutputDevice> AvailableOutputDevices { get; }
-        public BelleliaInputDevice ActiveInputDevice { get; private set; }
-        public BelleliaOutputDevice ActiveOutputDevice { get; private set; }
+        public ReadOnlyCollection<VivoxInputDevice> AvailableInputDevices { get; }
+        public ReadOnlyCollection<VivoxOutputDevice> AvailableOutputDevices { get; }
+        public VivoxInputDevice ActiveInputDevice { get; private set; }
+        public VivoxOutputDevice ActiveOutputDevice { get; private set; }
 
         public event Action LoggedIn;
         public event Action LoggedOut;
-        public event Action<BelleliaParticipant> ParticipantAddedToChannel;
-        public event Action<BelleliaParticipant> ParticipantRemovedFromChannel;
+        public event Action<VivoxParticipant> ParticipantAddedToChannel;
+        public event Action<VivoxParticipant> ParticipantRemovedFromChannel;
         public event Action ConnectionRecovering;
         public event Action ConnectionRecovered;
         public event Action ConnectionFailedToRecover;
@@ -102,28 +102,28 @@ namespace Unity.Services.Bellelia
             if (string.IsNullOrEmpty(channelName)) throw new ArgumentException("A channel needs a name.", nameof(channelName));
             await Task.Yield();
             if (m_Channels.ContainsKey(channelName)) return;
-            var l_self = new BelleliaParticipant { PlayerId = m_PlayerId, DisplayName = m_DisplayName, ChannelName = channelName, IsSelf = true };
-            m_Channels[channelName] = new List<BelleliaParticipant> { l_self };
+            var l_self = new VivoxParticipant { PlayerId = m_PlayerId, DisplayName = m_DisplayName, ChannelName = channelName, IsSelf = true };
+            m_Channels[channelName] = new List<VivoxParticipant> { l_self };
             ParticipantAddedToChannel?.Invoke(l_self);
         }
 
         public async Task LeaveAllChannelsAsync()
         {
             await Task.Yield();
-            var l_channels = new List<List<BelleliaParticipant>>(m_Channels.Values);
+            var l_channels = new List<List<VivoxParticipant>>(m_Channels.Values);
             m_Channels.Clear();
-            foreach (List<BelleliaParticipant> l_participants in l_channels)
-                foreach (BelleliaParticipant l_participant in l_participants) ParticipantRemovedFromChannel?.Invoke(l_participant);
+            foreach (List<VivoxParticipant> l_participants in l_channels)
+                foreach (VivoxParticipant l_participant in l_participants) ParticipantRemovedFromChannel?.Invoke(l_participant);
         }
 
-        public Task SetActiveInputDeviceAsync(BelleliaInputDevice device)
+        public Task SetActiveInputDeviceAsync(VivoxInputDevice device)
         {
             if (!AvailableInputDevices.Contains(device)) throw new ArgumentException("Unknown input device.", nameof(device));
             ActiveInputDevice = device;
             return Task.CompletedTask;
         }
 
-        public Task SetActiveOutputDeviceAsync(BelleliaOutputDevice device)
+        public Task SetActiveOutputDeviceAsync(VivoxOutputDevice device)
         {
             if (!AvailableOutputDevices.Contains(device)) throw new ArgumentException("Unknown output device.", nameof(device));
             ActiveOutputDevice = device;

@@ -61,20 +61,20 @@ namespace XRTwin.Network.UI
         }
         
         /// <summary>
-        /// Voice controls are wired only when the comms controller has a Bellelia service; without it
+        /// Voice controls are wired only when the comms controller has a Vivox service; without it
         /// the settings toggle and micro toggle are left untouched.
         /// </summary>
         public void Initialize(global::Network.CommsController p_commsController)
         {
             m_commsController = p_commsController;
 
-            if (m_commsController.TryGetService(out BelleliaService belleliaService))
+            if (m_commsController.TryGetService(out VivoxService vivoxService))
             {
-                belleliaService.BelleliaStateChanged += OnBelleliaStateChanged;
-                // Sets the initial state directly, since BelleliaStateChanged only reports later
+                vivoxService.VivoxStateChanged += OnVivoxStateChanged;
+                // Sets the initial state directly, since VivoxStateChanged only reports later
                 // changes.
-                bool belleliaService_readyToTalk = belleliaService.BelleliaState == BelleliaStateName.READY_TO_TALK;
-                m_settingsToggle.SetState(belleliaService_readyToTalk);
+                bool vivoxService_readyToTalk = vivoxService.VivoxState == VivoxStateName.READY_TO_TALK;
+                m_settingsToggle.SetState(vivoxService_readyToTalk);
                 
                 m_settingsToggle.GetComponent<Toggle>().onValueChanged.AddListener(DisplayAudioSettings);
                 
@@ -82,9 +82,9 @@ namespace XRTwin.Network.UI
             }
         }
         
-        private void OnBelleliaStateChanged(BelleliaStateName p_belleliaStateName)
+        private void OnVivoxStateChanged(VivoxStateName p_vivoxStateName)
         {
-            bool readyToTalk = p_belleliaStateName == BelleliaStateName.READY_TO_TALK;
+            bool readyToTalk = p_vivoxStateName == VivoxStateName.READY_TO_TALK;
             m_settingsToggle.SetState(readyToTalk);
             m_microToggle.SetControlState(readyToTalk);
         }
