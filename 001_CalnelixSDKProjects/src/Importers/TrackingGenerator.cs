@@ -171,14 +171,14 @@ namespace Calnelix.SDK.Projects.Importers
         {
             if (_trackingConfigFile.Tracking.Objects.Exists(tm => tm.Id == tmGuid))
             {
-                var obj = _trackingConfigFile.Tracking.Objects.Find(tm => tm.Id == tmGuid);
+                var trackingObject = _trackingConfigFile.Tracking.Objects.Find(tm => tm.Id == tmGuid);
                 string directory = _trackingConfigFile.GetModuleDirectory(System.IO.Path.Combine("Resources", name));
                 foreach (var p in paths)
                 {
                     string dest = directory + System.IO.Path.GetExtension(p);
                     System.IO.File.Copy(p, dest);
                 }
-                obj.LearningPaths.Add(System.IO.Path.Combine("Resources", name));
+                trackingObject.LearningPaths.Add(System.IO.Path.Combine("Resources", name));
             }
 
             Save();
@@ -191,8 +191,8 @@ namespace Calnelix.SDK.Projects.Importers
         {
             if (_trackingConfigFile.Tracking.Objects.Exists(tm => tm.Id == tmGuid))
             {
-                var obj = _trackingConfigFile.Tracking.Objects.Find(tm => tm.Id == tmGuid);
-                obj.LastUsedLearning = System.IO.Path.Combine("Resources", name);
+                var trackingObject = _trackingConfigFile.Tracking.Objects.Find(tm => tm.Id == tmGuid);
+                trackingObject.LastUsedLearning = System.IO.Path.Combine("Resources", name);
             }
 
             Save();
