@@ -155,14 +155,14 @@ namespace Calnelix.SDK.Projects
 
             try
             {
-                object obj = Registry.GetValue("HKEY_CURRENT_USER\\SOFTWARE\\Prilaro\\Tools",
+                object registryValue = Registry.GetValue("HKEY_CURRENT_USER\\SOFTWARE\\Prilaro\\Tools",
                     "CalnelixPlayerToolsPath" + NameExtension, null);
-                if (obj == null)
+                if (registryValue == null)
                 {
-                    obj = Registry.GetValue("HKEY_LOCAL_MACHINE\\SOFTWARE\\Prilaro\\Tools",
+                    registryValue = Registry.GetValue("HKEY_LOCAL_MACHINE\\SOFTWARE\\Prilaro\\Tools",
                         "CalnelixPlayerToolsPath" + NameExtension, null);
                 }
-                string toolsDir = (string)obj;
+                string toolsDir = (string)registryValue;
                 couldGetPath = !string.IsNullOrEmpty(toolsDir);
                 if (couldGetPath)
                 {
