@@ -12,11 +12,11 @@ namespace Calnelix.Serialization.Core
     public override void CopyFrom(MaterialBase src)
     {
       base.CopyFrom(src);
-      var tmp = src as GenericShaderMaterial;
+      var genericShaderMaterial = src as GenericShaderMaterial;
       // With another lit material as source, only the base fields are copied and MaterialType
       // stays unchanged.
-      if (tmp != null)
-        this.MaterialType = tmp.MaterialType;
+      if (genericShaderMaterial != null)
+        this.MaterialType = genericShaderMaterial.MaterialType;
     }
   }
 }

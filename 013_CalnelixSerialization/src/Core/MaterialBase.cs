@@ -23,12 +23,12 @@ namespace Calnelix.Serialization.Core
     /// </summary>
     public MaterialBase Clone()
     {
-      var tmp = (MaterialBase) Activator.CreateInstance(this.GetType());
+      var clone = (MaterialBase) Activator.CreateInstance(this.GetType());
       // No CopyFrom here copies MaterialId, so this new id survives.
-      tmp.MaterialId = Guid.NewGuid();
-      tmp.CopyFrom(this);
+      clone.MaterialId = Guid.NewGuid();
+      clone.CopyFrom(this);
 
-      return tmp;
+      return clone;
     }
 
     public virtual void CopyFrom(MaterialBase src) { }

@@ -19,12 +19,12 @@ namespace Calnelix.Serialization.Core
     public override void CopyFrom(MaterialBase src)
     {
       // A source that is not lit leaves all three fields unchanged.
-      if (src is StandardLightenedMaterial tmp)
+      if (src is StandardLightenedMaterial standardLightenedMaterial)
       {
         // The same Color instance is shared, so changing its channels affects both materials.
-        this.Color = tmp.Color;
-        this.Emission = tmp.Emission;
-        this.Shininess = tmp.Shininess;
+        this.Color = standardLightenedMaterial.Color;
+        this.Emission = standardLightenedMaterial.Emission;
+        this.Shininess = standardLightenedMaterial.Shininess;
       }
     }
   }

@@ -39,12 +39,12 @@ namespace Calnelix.Serialization.Core
     /// </summary>
     public override void CopyFrom(MaterialBase src)
     {
-      var tmp = src as TextureMaterial;
-      this.TextureMapPath = tmp.TextureMapPath;
-      this.TextureUVScale = tmp.TextureUVScale;
-      this.TextureUVRatio = tmp.TextureUVRatio;
-      this.TextureTransparency = tmp.TextureTransparency;
-      this.TextureOpacity = tmp.TextureOpacity;
+      var textureMaterial = src as TextureMaterial;
+      this.TextureMapPath = textureMaterial.TextureMapPath;
+      this.TextureUVScale = textureMaterial.TextureUVScale;
+      this.TextureUVRatio = textureMaterial.TextureUVRatio;
+      this.TextureTransparency = textureMaterial.TextureTransparency;
+      this.TextureOpacity = textureMaterial.TextureOpacity;
     }
   }
 }
