@@ -207,7 +207,7 @@ namespace Calnelix.Serialization.Core
                 return false;
 
             // Update global if trafo
-            var tmpTrf = node.Transformation as TransformationQuaternionScale;
+            var localTrf = node.Transformation as TransformationQuaternionScale;
 
             // Update trafo if needed
             TrackBase trfBase;
@@ -218,18 +218,18 @@ namespace Calnelix.Serialization.Core
                 {
                     if (trfBase is TrackQuaternionPositionScale)
                     {
-                        tmpTrf = (trfBase as TrackQuaternionPositionScale).T0;
+                        localTrf = (trfBase as TrackQuaternionPositionScale).T0;
                     }
                     else if (trfBase is TrackCatiaTransform)
                     {
-                        tmpTrf = (trfBase as TrackCatiaTransform).T0;
+                        localTrf = (trfBase as TrackCatiaTransform).T0;
                     }
                 }
             }
 
             // The parent's global transformation is composed with the child's local one, so the
             // parent is applied on the outside.
-            globalTrf = globalTrf.CompoundRight(tmpTrf);
+            globalTrf = globalTrf.CompoundRight(localTrf);
 
             // Final case reaching current node
             if (nodePath.Count == 1)
