@@ -8,9 +8,9 @@ namespace Calnelix.Serialization.Tools
     {
         public static float DistanceTo(this Position point1, Position point2)
         {
-            var dx = (float)(point2.X - point1.X);
-            var dy = (float)(point2.Y - point1.Y);
-            var dz = (float)(point2.Z - point1.Z);
+            var dx = point2.X - point1.X;
+            var dy = point2.Y - point1.Y;
+            var dz = point2.Z - point1.Z;
             return (float)Math.Sqrt(dx * dx + dy * dy + dz * dz);
         }
 
