@@ -317,7 +317,7 @@ namespace Calnelix.SDK.Mesh
 						tabVer[ind] = count;
 						++count;
 					}
-					t.Idx[j] = (int)tabVer[ind];
+					t.Idx[j] = tabVer[ind];
 				}
 				m_t.Add(t);
 				// Entry k of tmpCorrespondance is the original index of triangle k in the current
