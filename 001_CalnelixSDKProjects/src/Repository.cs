@@ -159,7 +159,7 @@ namespace Calnelix.SDK.Projects
 			try {
 				// The archive extensions are checked before the directory test, so a directory
 				// whose name ends in one of them is treated as an archive.
-				if (PathExtensions.HasExtension(basePath, ".diotaplayer") || PathExtensions.HasExtension(basePath, ".dpp")) {
+				if (PathExtensions.HasExtension(basePath, CalnelixExtensions.OldCalnelixProject) || PathExtensions.HasExtension(basePath, CalnelixExtensions.CalnelixProject)) {
 					ProjectType = RepositoryType.ARCHIVE;
 				} else if (PathExtensions.IsDIrectory(basePath)) {
 					ProjectType = RepositoryType.FOLDER;
