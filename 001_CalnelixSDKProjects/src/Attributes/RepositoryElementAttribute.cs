@@ -5,7 +5,7 @@ namespace Calnelix.SDK.Projects.Attributes
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = false, Inherited = false)]
     public class RepositoryElementAttribute : Attribute
     {
-        public RepositoryElementAttribute(string rootPath, string filename = "config.xml")
+        public RepositoryElementAttribute(string rootPath, string filename = Repository.DefaultConfigFileName)
         {
             ModuleFolder = rootPath;
             // Combined with ModuleFolder, so a rooted filename replaces the folder and an empty
