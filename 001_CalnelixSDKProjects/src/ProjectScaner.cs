@@ -62,7 +62,7 @@ namespace Calnelix.SDK.Projects
                         // same ID are listed as duplicates.
                         if (_scanResults.ContainsKey(project.Infos.ID))
                         {
-                            ((ScanProject)(object)_scanResults[project.Infos.ID]).DuplicatesProjects.Add(project);
+                            ((ScanProject)_scanResults[project.Infos.ID]).DuplicatesProjects.Add(project);
                             break;
                         }
 
