@@ -388,7 +388,7 @@ namespace Calnelix.SDK.Projects.Importers
             string targetDirectoryPath)
         {
             bool found = false;
-            List<MeshIndexedTriangles> tmpMeshIds = new List<MeshIndexedTriangles>();
+            List<MeshIndexedTriangles> worldMeshes = new List<MeshIndexedTriangles>();
             char[] TrimChars = { '\n', '\r', '\t', ' ' };
             foreach (JobCardViewXML jobCardView in _jobCardsConfig.JobCardConfig.JobCards)
             {
@@ -426,8 +426,8 @@ namespace Calnelix.SDK.Projects.Importers
                             Scene scene = DifSerializer.Deserialize<Scene>(path);
                             Dictionary<Guid, List<Guid>> meshGUIDToPathDictionary = scene.GetGuidToGuidPathDictionnary();
 
-                            Node tmpNode;
-                            TransformationQuaternionScale tmpScale;
+                            Node meshNode;
+                            TransformationQuaternionScale globalTrf;
                             foreach (KeyValuePair<Guid, ObjectModel> kvp in scene.MeshesRepository)
                             {
                                 Guid meshID = kvp.Key;
@@ -436,14 +436,14 @@ namespace Calnelix.SDK.Projects.Importers
                                 // Every mesh in the repository must have a resolvable global
                                 // transformation; one failure aborts the whole export and returns
                                 // false, leaving any .obj files already written in place.
-                                if (!scene.GetGlobalTransformation(meshGUIDToPathDictionary[meshID], out tmpNode, out tmpScale))
+                                if (!scene.GetGlobalTransformation(meshGUIDToPathDictionary[meshID], out meshNode, out globalTrf))
                                     return false;
 
-                                List<Guid> tmpList;
+                                List<Guid> meshesGuids;
                                 // The mesh is baked into world space with its node's global
                                 // transformation, so the exported files line up with each other.
-                                MeshIndexedTriangles tmpMesh2 = scene.ApplyTransformation(tmpNode, tmpScale, out tmpList);
-                                tmpMeshIds.Add(tmpMesh2);
+                                MeshIndexedTriangles worldMesh = scene.ApplyTransformation(meshNode, globalTrf, out meshesGuids);
+                                worldMeshes.Add(worldMesh);
 
                                 // Each mesh is written as "<mesh guid>.obj". SetJobCardMeshes
                                 // relies on this naming to find the mesh to replace.
@@ -451,7 +451,7 @@ namespace Calnelix.SDK.Projects.Importers
                                 string savePath = Path.Combine(targetDirectoryPath, meshID.ToString() + ".obj");
                                 using (var fs = File.Open(savePath, FileMode.Create))
                                 {
-                                    tmpMesh2.WriteOBJ(fs);
+                                    worldMesh.WriteOBJ(fs);
                                     fs.Close();
                                 }
                             }
@@ -475,7 +475,7 @@ namespace Calnelix.SDK.Projects.Importers
             }
 
             // The card was found but produced no DIF mesh, for example when it has no actions.
-            if (tmpMeshIds.Count == 0)
+            if (worldMeshes.Count == 0)
             {
                 System.Console.WriteLine("## ERROR: No mesh found in jobcard " + jobCardName);
                 return false;
@@ -486,7 +486,7 @@ namespace Calnelix.SDK.Projects.Importers
             string allPath = Path.Combine(targetDirectoryPath, "all.stl");
             using (Calnelix.SDK.Mesh.Mesh allMesh = new Calnelix.SDK.Mesh.Mesh())
             {
-                allMesh.Load(tmpMeshIds, false, false);
+                allMesh.Load(worldMeshes, false, false);
                 using (StlWriter stlw = new StlWriter())
                 {
                     stlw.Write(allMesh, allPath, false);
@@ -572,13 +572,13 @@ namespace Calnelix.SDK.Projects.Importers
                                 if (scene.MeshesRepository.TryGetValue(targetMeshGuid, out model))
                                 {
                                     //Compute reverse transform for imported mesh
-                                    TransformationQuaternionScale tmpScale;
+                                    TransformationQuaternionScale globalTrf;
                                     Node matchingNode;
-                                    scene.GetGlobalTransformation(meshGUIDToPathDictionary[targetMeshGuid], out matchingNode, out tmpScale);
+                                    scene.GetGlobalTransformation(meshGUIDToPathDictionary[targetMeshGuid], out matchingNode, out globalTrf);
                                     // The imported mesh is in world space, as exported, so the
                                     // inverse of the node's global transformation brings it back
                                     // into the model's local space.
-                                    TransformationQuaternionScale reversedTs = tmpScale.Inverse();
+                                    TransformationQuaternionScale reversedTs = globalTrf.Inverse();
                                     // read mesh
                                     using (OBJReader reader = new OBJReader())
                                     {
