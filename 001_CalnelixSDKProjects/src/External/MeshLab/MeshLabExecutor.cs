@@ -65,10 +65,10 @@ namespace Calnelix.SDK.Projects.External.MeshLab
         {
             // The temporary output name "out.ext" keeps the input extension so MeshLab writes the
             // same format. For example, input "a.obj" gives out.obj.
-            var dir = "out" + Path.GetExtension(intputFile);
+            var outFileName = "out" + Path.GetExtension(intputFile);
             using (var handler = new SDK.Projects.Tools.io.TemporaryFilesHandler())
             {
-                var outPath = handler.GetPath(dir);
+                var outPath = handler.GetPath(outFileName);
                 _meshlabProcess.Arguments = string.Format(Arguments, intputFile, outPath, scriptPath);
 
                 _meshlabProcess.Start();
