@@ -55,11 +55,11 @@ namespace Calnelix.SDK.Projects
         public static bool TryToLoad(String iPath, out Item oItem)
         {
             oItem = null;
-            var ite = new Item();
-            bool success = ite.InternalLoad(iPath);
+            var item = new Item();
+            bool success = item.InternalLoad(iPath);
             if (success)
             {
-                oItem = ite;
+                oItem = item;
             }
             return success;
         }
