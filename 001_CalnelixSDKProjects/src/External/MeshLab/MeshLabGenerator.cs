@@ -90,16 +90,16 @@ namespace Calnelix.SDK.Projects.External.MeshLab
 
         protected List<FilterParam> creatParameters(IMeshLabFilter filter)
         {
-            List<FilterParam> arr = new List<FilterParam>();
+            List<FilterParam> parameters = new List<FilterParam>();
             foreach (var prop in filter.GetType().GetProperties().Where(p => SuportedTypes.Keys.Contains(p.PropertyType)).ToList())
             {
-                var tpe = SuportedTypes[prop.PropertyType];
-                var param = ParamHelper.CreateParm(prop.GetValue(filter, null), tpe);
+                var typeParam = SuportedTypes[prop.PropertyType];
+                var param = ParamHelper.CreateParm(prop.GetValue(filter, null), typeParam);
                 param.Name = ParamHelper.GetPpteName(prop);
-                arr.Add(param);
+                parameters.Add(param);
             }
 
-            return arr;
+            return parameters;
         }
 
         private string formatParameter(object obj)
