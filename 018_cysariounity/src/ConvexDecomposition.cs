@@ -78,15 +78,15 @@ namespace cysario.unity
       
             Vector3[] vertices = new Vector3[tmp_mesh->vertexCount];
             
-            float[] array = new float[3];
+            float[] coordinates = new float[3];
             for (int i = 0; i < tmp_mesh->vertexCount; ++i)
             {
               // Each vertex is three 4-byte floats, so vertex i starts at byte i * 12; vertex 2
               // starts at byte 24.
-              Marshal.Copy(new System.IntPtr(tmp_mesh -> vertices.ToInt64() + i * 3 * 4 ), array, 0, 3);
-              vertices[i][0] = array[0];
-              vertices[i][1] = array[1];
-              vertices[i][2] = array[2];
+              Marshal.Copy(new System.IntPtr(tmp_mesh -> vertices.ToInt64() + i * 3 * 4 ), coordinates, 0, 3);
+              vertices[i][0] = coordinates[0];
+              vertices[i][1] = coordinates[1];
+              vertices[i][2] = coordinates[2];
             }
       
             int[] indices = new int[tmp_mesh->triangleCount * 3];
