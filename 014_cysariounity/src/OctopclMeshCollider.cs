@@ -51,8 +51,7 @@ namespace cysario.unity
         {
             if (Valid())
             {
-                var s = this.gameObject.transform.lossyScale;
-                return s;
+                return this.gameObject.transform.lossyScale;
             }
             return Vector3.one;
         }
