@@ -56,7 +56,7 @@ namespace XdeGeometry {
                 return new Disp[0];
             }
             // divider 1 keeps the count; 10 points with divider 3 give 3 samples.
-            int dlimit = divider == 1 ? positions.Length : (int)((float)positions.Length / divider);
+            int dlimit = divider == 1 ? positions.Length : (int)(positions.Length / divider);
             if (dlimit < 2) dlimit = 2;
 
             Debug.Log("get simplified displacement " + positions.Length + " -> " + dlimit);
@@ -88,7 +88,7 @@ namespace XdeGeometry {
                 Debug.LogError("can't use a divider < 1 to simplify beams");
                 return new Disp[0];
             }
-            int dlimit = divider == 1 ? original_positions.Length : (int)((float)original_positions.Length / divider);
+            int dlimit = divider == 1 ? original_positions.Length : (int)(original_positions.Length / divider);
             if (dlimit < 2) dlimit = 2;
 
             int n = original_positions.Length;
