@@ -8,19 +8,19 @@ namespace XdeGeometry {
     /// </summary>
     public static class BeamRendering {
         public static Mesh GenerateString(string mname, BeamDescription bd) {
-            Mesh m_linesMesh = new Mesh();
-            m_linesMesh.name = mname;
+            Mesh linesMesh = new Mesh();
+            linesMesh.name = mname;
             // Positions are copied as they are, so the line stays in the space the plugin
             // returned, unlike the ring and tube meshes.
-            m_linesMesh.vertices = bd.positions;
+            linesMesh.vertices = bd.positions;
             int[] indices = new int[bd.positions.Length];
             for (int i = 0; i < indices.Length; i++)
                 indices[i] = i;
             // A LineStrip over indices 0..n-1 joins consecutive centre-line points; n points draw
             // n-1 segments.
-            m_linesMesh.SetIndices(indices, MeshTopology.LineStrip, 0);
-            m_linesMesh.RecalculateBounds();
-            return m_linesMesh;
+            linesMesh.SetIndices(indices, MeshTopology.LineStrip, 0);
+            linesMesh.RecalculateBounds();
+            return linesMesh;
         }
         /// <summary>
         /// Draws one ring of numSides line segments at each sampled radius, skipping samples closer
@@ -66,12 +66,12 @@ namespace XdeGeometry {
                 shift += numSides;
             }
 
-            Mesh m_linesMesh = new Mesh();
-            m_linesMesh.name = mname;
-            m_linesMesh.vertices = vertices.ToArray();
-            m_linesMesh.SetIndices(indices.ToArray(), MeshTopology.Lines, 0);
-            m_linesMesh.RecalculateBounds();
-            return m_linesMesh;
+            Mesh linesMesh = new Mesh();
+            linesMesh.name = mname;
+            linesMesh.vertices = vertices.ToArray();
+            linesMesh.SetIndices(indices.ToArray(), MeshTopology.Lines, 0);
+            linesMesh.RecalculateBounds();
+            return linesMesh;
         }
 
         /// <summary>
@@ -84,8 +84,8 @@ namespace XdeGeometry {
             // mesh.
             if (orientation.Length == 0)
                 return null;
-            Mesh m_linesMesh = new Mesh();
-            m_linesMesh.name = mname;
+            Mesh tubeMesh = new Mesh();
+            tubeMesh.name = mname;
             int n_coords = bd.positions.Length;
             int n_vertices = numSides;
             Vector2[] circle = GenerateCircle(numSides);
@@ -105,8 +105,8 @@ namespace XdeGeometry {
                     shift++;
                 }
             }
-            m_linesMesh.vertices = vertices;
-            m_linesMesh.normals = normals;
+            tubeMesh.vertices = vertices;
+            tubeMesh.normals = normals;
             // Each of the n_coords-1 segments has numSides quads of two triangles, so 6 indices
             // per quad; 4 points and 8 sides give 144.
             int[] indices = new int[(n_coords - 1) * 6 * n_vertices];
@@ -130,9 +130,9 @@ namespace XdeGeometry {
                 indices[index++] = start + n_vertices;
                 indices[index++] = start + n_vertices + n_vertices - 1;
             }
-            m_linesMesh.triangles = indices;
-            m_linesMesh.RecalculateBounds();
-            return m_linesMesh;
+            tubeMesh.triangles = indices;
+            tubeMesh.RecalculateBounds();
+            return tubeMesh;
         }
 
         /// <summary>
