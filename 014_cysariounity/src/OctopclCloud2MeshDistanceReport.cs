@@ -325,7 +325,7 @@ namespace cysario.unity
                 // the second frame to the distance call.
                 go_pc_tmp.transform.parent = this.gameObject.transform.parent;
                 go_pc_tmp.transform.localPosition = Vector3.zero;
-                go_pc_tmp.transform.localRotation = new Quaternion(0, 0, 0, 1);
+                go_pc_tmp.transform.localRotation = Quaternion.identity;
                 go_pc_tmp.transform.localScale = Vector3.one;
                 Vector3 posA = point_cloud.transform.position;
                 Quaternion rotA = point_cloud.transform.rotation;
