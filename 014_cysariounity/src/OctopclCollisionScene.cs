@@ -40,9 +40,9 @@ namespace cysario.unity
             _manager = InterferenceScene.create_scene_manager();
 
             _colliders = new List<OctopclTreeCollider>();
-            OctopclTreeCollider[] _tmpc = FindObjectsOfType<OctopclTreeCollider>();
+            OctopclTreeCollider[] treeColliders = FindObjectsOfType<OctopclTreeCollider>();
 
-            foreach (OctopclTreeCollider tree in _tmpc)
+            foreach (OctopclTreeCollider tree in treeColliders)
             {
                 // Only colliders that report themselves valid are tracked, both here and every
                 // frame in Update.
@@ -53,9 +53,9 @@ namespace cysario.unity
             }
 
             _mesh_colliders = new List<OctopclMeshCollider>();
-            OctopclMeshCollider[] _mc = FindObjectsOfType<OctopclMeshCollider>();
+            OctopclMeshCollider[] meshColliders = FindObjectsOfType<OctopclMeshCollider>();
 
-            foreach (OctopclMeshCollider mesh in _mc)
+            foreach (OctopclMeshCollider mesh in meshColliders)
             {
                 if (mesh.Valid())
                 {
