@@ -85,35 +85,35 @@ namespace RalmeTor.Core.Utils
 
 		public void CreateConveyor()
 		{
-			bool flag = true;
+			bool allKeypointsSet = true;
 			if (conveyorType == XdeConveyorCreator.ConveyorType.LINEAR)
 			{
 				for (int i = 0; i < linearKeypoints.Length; i++)
 				{
-					flag = flag && linearKeypoints[i] != null;
+					allKeypointsSet = allKeypointsSet && linearKeypoints[i] != null;
 				}
 			}
 			else if (conveyorType == XdeConveyorCreator.ConveyorType.QUADRATIC)
 			{
 				for (int j = 0; j < quadraticKeypoints.Length; j++)
 				{
-					flag = flag && quadraticKeypoints[j] != null;
+					allKeypointsSet = allKeypointsSet && quadraticKeypoints[j] != null;
 				}
 			}
 			else if (conveyorType == XdeConveyorCreator.ConveyorType.CUBIC)
 			{
 				for (int k = 0; k < cubicKeypoints.Length; k++)
 				{
-					flag = flag && cubicKeypoints[k] != null;
+					allKeypointsSet = allKeypointsSet && cubicKeypoints[k] != null;
 				}
 			}
 			else if (conveyorType == XdeConveyorCreator.ConveyorType.CIRCLE)
 			{
-				flag = circleP0 != null;
+				allKeypointsSet = circleP0 != null;
 			}
 			// Any missing keypoint aborts the build before anything is created, so no partial
 			// conveyor is left behind.
-			if (!flag)
+			if (!allKeypointsSet)
 			{
 				return;
 			}
@@ -201,10 +201,10 @@ namespace RalmeTor.Core.Utils
 			cylinderRot.Clear();
 			if (conveyorType == XdeConveyorCreator.ConveyorType.LINEAR)
 			{
-				float num = 0f;
+				float offset = 0f;
 				for (int i = 0; i < linearKeypoints.Length - 1; i++)
 				{
-					num = ComputeStraightLine(linearKeypoints[i], linearKeypoints[i + 1], num);
+					offset = ComputeStraightLine(linearKeypoints[i], linearKeypoints[i + 1], offset);
 				}
 			}
 			else if (conveyorType == XdeConveyorCreator.ConveyorType.QUADRATIC)
@@ -235,45 +235,45 @@ namespace RalmeTor.Core.Utils
 			Quaternion item = Quaternion.Euler(x, y, z);
 			// The first segment starts exactly on its keypoint; later segments start at the
 			// carried-over offset so no roller is doubled at a shared keypoint.
-			Vector3 vector = ((offset != 0f) ? Vector3.MoveTowards(t1.position, t2.position, offset) : t1.position);
-			cylinderPos.Add(vector);
+			Vector3 position = ((offset != 0f) ? Vector3.MoveTowards(t1.position, t2.position, offset) : t1.position);
+			cylinderPos.Add(position);
 			cylinderRot.Add(item);
-			Vector3 vector2 = t2.position - vector;
-			while (vector2.magnitude >= cylinderDistance)
+			Vector3 remaining = t2.position - position;
+			while (remaining.magnitude >= cylinderDistance)
 			{
-				vector = Vector3.MoveTowards(vector, t2.position, cylinderDistance);
-				cylinderPos.Add(vector);
+				position = Vector3.MoveTowards(position, t2.position, cylinderDistance);
+				cylinderPos.Add(position);
 				cylinderRot.Add(item);
-				vector2 = t2.position - vector;
+				remaining = t2.position - position;
 			}
 			// Returns how far into the next segment the first roller must sit so spacing stays
 			// cylinderDistance across the corner. Example: spacing 0.1 with 0.03 left over returns
 			// 0.07.
-			return cylinderDistance - vector2.magnitude;
+			return cylinderDistance - remaining.magnitude;
 		}
 
 		private void ComputeCubicLine(Transform p0, Transform p1, Transform p2, Transform p3)
 		{
-			float num = ComputeCubicLength(p0.position, p1.position, p2.position, p3.position);
+			float length = ComputeCubicLength(p0.position, p1.position, p2.position, p3.position);
 			// A zero length skips everything, which also avoids the division by zero in the step
 			// count.
-			if (num != 0f)
+			if (length != 0f)
 			{
 				// The sample count is rounded up so spacing along the curve is never larger than
 				// cylinderDistance. Parameter steps are uniform in t, so actual spacing varies
 				// with curve speed. Example: length 1.05 and spacing 0.1 give 11 steps and 12
 				// rollers.
-				int num2 = (int)Mathf.Ceil(num / cylinderDistance);
-				// The loop runs num2 + 1 times so both end points, t = 0 and t = 1, get a roller.
-				for (int i = 0; i < num2 + 1; i++)
+				int stepCount = (int)Mathf.Ceil(length / cylinderDistance);
+				// The loop runs stepCount + 1 times so both end points, t = 0 and t = 1, get a roller.
+				for (int i = 0; i < stepCount + 1; i++)
 				{
-					float t = 1f / (float)num2 * (float)i;
+					float t = 1f / stepCount * i;
 					cylinderPos.Add(ComputeCubicPoint(t, p0.position, p1.position, p2.position, p3.position));
 				}
 				Vector3 oldDir = p0.right;
 				// The first roller has no predecessor, so a virtual point one spacing behind p0
 				// along its yaw stands in for it; its rotation is seeded from p0's rotation.
-				cylinderRot.Add(ComputeSplineRotation(p0.position - new Vector3((float)Mathf.Cos(p0.rotation.eulerAngles.y * ((float)Math.PI / 180f)) * cylinderDistance, 0f, (float)(0.0 - Mathf.Sin(p0.rotation.eulerAngles.y * ((float)Math.PI / 180f)) * (double)cylinderDistance)), cylinderPos[1], p0.rotation, ref oldDir));
+				cylinderRot.Add(ComputeSplineRotation(p0.position - new Vector3(Mathf.Cos(p0.rotation.eulerAngles.y * Mathf.Deg2Rad) * cylinderDistance, 0f, (float)(0.0 - Mathf.Sin(p0.rotation.eulerAngles.y * Mathf.Deg2Rad) * (double)cylinderDistance)), cylinderPos[1], p0.rotation, ref oldDir));
 				for (int j = 1; j < cylinderPos.Count - 1; j++)
 				{
 					// Central difference: each roller faces the chord from its previous to its
@@ -283,7 +283,7 @@ namespace RalmeTor.Core.Utils
 				}
 				// The last roller uses a virtual point one spacing beyond the end keypoint along
 				// its yaw, mirroring the start.
-				cylinderRot.Add(ComputeSplineRotation(cylinderPos[cylinderPos.Count - 2], p3.position + new Vector3((float)Mathf.Cos(p3.rotation.eulerAngles.y * ((float)Math.PI / 180f)) * cylinderDistance, 0f, (float)(0.0 - Mathf.Sin(p3.rotation.eulerAngles.y * ((float)Math.PI / 180f)) * (double)cylinderDistance)), cylinderRot[cylinderPos.Count - 2], ref oldDir));
+				cylinderRot.Add(ComputeSplineRotation(cylinderPos[cylinderPos.Count - 2], p3.position + new Vector3(Mathf.Cos(p3.rotation.eulerAngles.y * Mathf.Deg2Rad) * cylinderDistance, 0f, (float)(0.0 - Mathf.Sin(p3.rotation.eulerAngles.y * Mathf.Deg2Rad) * (double)cylinderDistance)), cylinderRot[cylinderPos.Count - 2], ref oldDir));
 			}
 		}
 
@@ -292,50 +292,50 @@ namespace RalmeTor.Core.Utils
 			// Polyline sampling density is about 100 samples per metre of control polygon length,
 			// and never fewer than 100 when the polygon is not degenerate. Sampling stops before t
 			// = 1, so the final stretch is left out of the length.
-			int num = (int)Mathf.Ceil((p3 - p2).magnitude + (p2 - p1).magnitude + (p1 - p0).magnitude) * 100;
+			int sampleCount = (int)Mathf.Ceil((p3 - p2).magnitude + (p2 - p1).magnitude + (p1 - p0).magnitude) * 100;
 			List<Vector3> list = new List<Vector3>();
-			for (int i = 0; i < num; i++)
+			for (int i = 0; i < sampleCount; i++)
 			{
-				float t = 1f / (float)num * (float)i;
+				float t = 1f / sampleCount * i;
 				list.Add(ComputeCubicPoint(t, p0, p1, p2, p3));
 			}
-			float num2 = 0f;
+			float length = 0f;
 			for (int j = 1; j < list.Count; j++)
 			{
-				num2 += (list[j] - list[j - 1]).magnitude;
+				length += (list[j] - list[j - 1]).magnitude;
 			}
-			return num2;
+			return length;
 		}
 
 		private Vector3 ComputeCubicPoint(float t, Vector3 p0, Vector3 p1, Vector3 p2, Vector3 p3)
 		{
-			float num = 1f - t;
-			float num2 = t * t;
-			float num3 = num * num;
-			float num4 = num3 * num;
-			float num5 = num2 * t;
-			return num4 * p0 + 3f * num3 * t * p1 + 3f * num * num2 * p2 + num5 * p3;
+			float u = 1f - t;
+			float t2 = t * t;
+			float u2 = u * u;
+			float u3 = u2 * u;
+			float t3 = t2 * t;
+			return u3 * p0 + 3f * u2 * t * p1 + 3f * u * t2 * p2 + t3 * p3;
 		}
 
 		private void ComputeQuadraticLine(Transform p0, Transform p1, Transform p2)
 		{
-			float num = ComputeQuadraticLength(p0.position, p1.position, p2.position);
-			if (num != 0f)
+			float length = ComputeQuadraticLength(p0.position, p1.position, p2.position);
+			if (length != 0f)
 			{
-				int num2 = (int)Mathf.Ceil(num / cylinderDistance);
-				for (int i = 0; i < num2 + 1; i++)
+				int stepCount = (int)Mathf.Ceil(length / cylinderDistance);
+				for (int i = 0; i < stepCount + 1; i++)
 				{
-					float t = 1f / (float)num2 * (float)i;
+					float t = 1f / stepCount * i;
 					cylinderPos.Add(ComputeQuadraticPoint(t, p0.position, p1.position, p2.position));
 				}
 				Vector3 oldDir = p0.right;
 				// Same start, middle and end orientation scheme as the cubic path.
-				cylinderRot.Add(ComputeSplineRotation(p0.position - new Vector3((float)Mathf.Cos(p0.rotation.eulerAngles.y * ((float)Math.PI / 180f)) * cylinderDistance, 0f, (float)(0.0 - Mathf.Sin(p0.rotation.eulerAngles.y * ((float)Math.PI / 180f)) * (double)cylinderDistance)), cylinderPos[1], p0.rotation, ref oldDir));
+				cylinderRot.Add(ComputeSplineRotation(p0.position - new Vector3(Mathf.Cos(p0.rotation.eulerAngles.y * Mathf.Deg2Rad) * cylinderDistance, 0f, (float)(0.0 - Mathf.Sin(p0.rotation.eulerAngles.y * Mathf.Deg2Rad) * (double)cylinderDistance)), cylinderPos[1], p0.rotation, ref oldDir));
 				for (int j = 1; j < cylinderPos.Count - 1; j++)
 				{
 					cylinderRot.Add(ComputeSplineRotation(cylinderPos[j - 1], cylinderPos[j + 1], cylinderRot[j - 1], ref oldDir));
 				}
-				cylinderRot.Add(ComputeSplineRotation(cylinderPos[cylinderPos.Count - 2], p2.position + new Vector3((float)Mathf.Cos(p2.rotation.eulerAngles.y * ((float)Math.PI / 180f)) * cylinderDistance, 0f, (float)(0.0 - Mathf.Sin(p2.rotation.eulerAngles.y * ((float)Math.PI / 180f)) * (double)cylinderDistance)), cylinderRot[cylinderPos.Count - 2], ref oldDir));
+				cylinderRot.Add(ComputeSplineRotation(cylinderPos[cylinderPos.Count - 2], p2.position + new Vector3(Mathf.Cos(p2.rotation.eulerAngles.y * Mathf.Deg2Rad) * cylinderDistance, 0f, (float)(0.0 - Mathf.Sin(p2.rotation.eulerAngles.y * Mathf.Deg2Rad) * (double)cylinderDistance)), cylinderRot[cylinderPos.Count - 2], ref oldDir));
 			}
 		}
 
@@ -343,26 +343,26 @@ namespace RalmeTor.Core.Utils
 		{
 			// Same sampling rule as the cubic length. The result is 0 when all points coincide,
 			// and callers then add no rollers.
-			int num = (int)Mathf.Ceil((p2 - p1).magnitude + (p1 - p0).magnitude) * 100;
+			int sampleCount = (int)Mathf.Ceil((p2 - p1).magnitude + (p1 - p0).magnitude) * 100;
 			List<Vector3> list = new List<Vector3>();
-			for (int i = 0; i < num; i++)
+			for (int i = 0; i < sampleCount; i++)
 			{
-				float t = 1f / (float)num * (float)i;
+				float t = 1f / sampleCount * i;
 				list.Add(ComputeQuadraticPoint(t, p0, p1, p2));
 			}
-			float num2 = 0f;
+			float length = 0f;
 			for (int j = 1; j < list.Count; j++)
 			{
-				num2 += (list[j] - list[j - 1]).magnitude;
+				length += (list[j] - list[j - 1]).magnitude;
 			}
-			return num2;
+			return length;
 		}
 
 		private Vector3 ComputeQuadraticPoint(float t, Vector3 p0, Vector3 p1, Vector3 p2)
 		{
-			float num = 1f - t;
-			float num2 = t * t;
-			return num * num * p0 + 2f * num * t * p1 + num2 * p2;
+			float u = 1f - t;
+			float t2 = t * t;
+			return u * u * p0 + 2f * u * t * p1 + t2 * p2;
 		}
 
 		private void ComputeCircleLine()
@@ -378,15 +378,15 @@ namespace RalmeTor.Core.Utils
 			gameObject.transform.Translate(Quaternion.Euler(0f, circleClockwise ? Mathf.Abs(circleAngle) : (0f - Mathf.Abs(circleAngle)), 0f) * new Vector3(0f, 0f, circleClockwise ? circleRadius : (0f - circleRadius)), Space.World);
 			// Standard cubic Bézier arc approximation: handle length = 4/3 * r * tan(angle/4).
 			// Example: r = 1 and 90 degrees give about 0.552.
-			float num = circleRadius * 4f / 3f * Mathf.Tan((float)Math.PI / 180f * circleAngle / 4f);
+			float handleLength = circleRadius * 4f / 3f * Mathf.Tan(Mathf.Deg2Rad * circleAngle / 4f);
 			GameObject gameObject2 = new GameObject("GameObjectForConstruction");
 			gameObject2.transform.position = circleP0.position;
 			gameObject2.transform.rotation = circleP0.rotation;
-			gameObject2.transform.Translate(num, 0f, 0f, Space.World);
+			gameObject2.transform.Translate(handleLength, 0f, 0f, Space.World);
 			GameObject gameObject3 = new GameObject("GameObjectForConstruction");
 			gameObject3.transform.position = gameObject.transform.position;
 			gameObject3.transform.rotation = gameObject.transform.rotation;
-			gameObject3.transform.Translate(Quaternion.Euler(0f, circleClockwise ? Mathf.Abs(circleAngle) : (0f - Mathf.Abs(circleAngle)), 0f) * new Vector3(0f - num, 0f, 0f), Space.World);
+			gameObject3.transform.Translate(Quaternion.Euler(0f, circleClockwise ? Mathf.Abs(circleAngle) : (0f - Mathf.Abs(circleAngle)), 0f) * new Vector3(0f - handleLength, 0f, 0f), Space.World);
 			// The arc reuses the cubic path. The temporary transforms are only needed during the
 			// computation and are destroyed right after.
 			ComputeCubicLine(circleP0, gameObject2.transform, gameObject3.transform, gameObject.transform);
@@ -507,8 +507,8 @@ namespace RalmeTor.Core.Utils
 			gameObject4.transform.localPosition = new Vector3(0f, 0f, 0f);
 			gameObject4.transform.localRotation = Quaternion.identity;
 			gameObject4.transform.localScale = new Vector3(1f, 1f, 1f);
-			Vector3[] array = new Vector3[linearKeypoints.Length];
-			Vector3[] array2 = new Vector3[linearKeypoints.Length];
+			Vector3[] rightPoints = new Vector3[linearKeypoints.Length];
+			Vector3[] leftPoints = new Vector3[linearKeypoints.Length];
 			for (int i = 0; i < linearKeypoints.Length - 1; i++)
 			{
 				Vector3 vector = linearKeypoints[i + 1].position - linearKeypoints[i].position;
@@ -547,20 +547,20 @@ namespace RalmeTor.Core.Utils
 						{
 							// The guide polyline gets one vertex per keypoint: the start of the
 							// first piece, then each piece's end, taken at the ±1 cylinder caps.
-							array[0] = gameObject.transform.InverseTransformPoint(gameObject5.transform.TransformPoint(vector2));
+							rightPoints[0] = gameObject.transform.InverseTransformPoint(gameObject5.transform.TransformPoint(vector2));
 						}
-						array[i + 1] = gameObject.transform.InverseTransformPoint(gameObject5.transform.TransformPoint(vector3));
+						rightPoints[i + 1] = gameObject.transform.InverseTransformPoint(gameObject5.transform.TransformPoint(vector3));
 						continue;
 					}
 					if (i == 0)
 					{
-						array2[0] = gameObject2.transform.InverseTransformPoint(gameObject5.transform.TransformPoint(vector2));
+						leftPoints[0] = gameObject2.transform.InverseTransformPoint(gameObject5.transform.TransformPoint(vector2));
 					}
-					array2[i + 1] = gameObject2.transform.InverseTransformPoint(gameObject5.transform.TransformPoint(vector3));
+					leftPoints[i + 1] = gameObject2.transform.InverseTransformPoint(gameObject5.transform.TransformPoint(vector3));
 				}
 			}
-			CreateLineMesh(gameObject3, array, cylinderDiameter);
-			CreateLineMesh(gameObject4, array2, cylinderDiameter);
+			CreateLineMesh(gameObject3, rightPoints, cylinderDiameter);
+			CreateLineMesh(gameObject4, leftPoints, cylinderDiameter);
 		}
 
 		private void CreateBezierGuides(GameObject guides)
@@ -587,17 +587,17 @@ namespace RalmeTor.Core.Utils
 			gameObject4.transform.localScale = new Vector3(1f, 1f, 1f);
 			Vector3 vector = new Vector3(0f, 2f * cylinderDiameter, (0f - (cylinderWidth + cylinderDiameter)) / 2f);
 			Vector3 vector2 = new Vector3(0f, 2f * cylinderDiameter, (cylinderWidth + cylinderDiameter) / 2f);
-			Vector3[] array = new Vector3[cylinderPos.Count];
-			Vector3[] array2 = new Vector3[cylinderPos.Count];
+			Vector3[] rightPoints = new Vector3[cylinderPos.Count];
+			Vector3[] leftPoints = new Vector3[cylinderPos.Count];
 			for (int i = 0; i < cylinderPos.Count; i++)
 			{
 				// Guide vertices follow each roller's pose, so CreateBezierGuides relies on
 				// ComputePath having filled cylinderPos and cylinderRot just before.
-				array[i] = gameObject.transform.InverseTransformPoint(cylinderPos[i] + cylinderRot[i] * vector);
-				array2[i] = gameObject2.transform.InverseTransformPoint(cylinderPos[i] + cylinderRot[i] * vector2);
+				rightPoints[i] = gameObject.transform.InverseTransformPoint(cylinderPos[i] + cylinderRot[i] * vector);
+				leftPoints[i] = gameObject2.transform.InverseTransformPoint(cylinderPos[i] + cylinderRot[i] * vector2);
 			}
-			CreateLineMesh(gameObject, array, cylinderDiameter);
-			CreateLineMesh(gameObject2, array2, cylinderDiameter);
+			CreateLineMesh(gameObject, rightPoints, cylinderDiameter);
+			CreateLineMesh(gameObject2, leftPoints, cylinderDiameter);
 			for (int j = 0; j < cylinderPos.Count - 1; j++)
 			{
 				float x = 0f;
