@@ -60,9 +60,9 @@ namespace RalmeTor.Core.Component
 				return;
 			}
 
-			bool flag = false;
+			bool force = false;
 			// The second argument is passed as false here.
-			m_icc.write_h_ref(Displacementd.FromTransformWorld(m_behaviour.H_ref), flag);
+			m_icc.write_h_ref(Displacementd.FromTransformWorld(m_behaviour.H_ref), force);
 
 		}
 

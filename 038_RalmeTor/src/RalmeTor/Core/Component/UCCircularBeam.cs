@@ -111,7 +111,7 @@ namespace RalmeTor.Core.Component
 			{
 				m_icc.p_start_velocities.velocities.Add(behaviour.startVelocities[k]);
 			}
-			bool flag = true;
+			bool startConfigurationValid = true;
 			if (behaviour.customStartConfiguration)
 			{
 				// The start configuration must have the same node count as the reference. On a
@@ -119,15 +119,15 @@ namespace RalmeTor.Core.Component
 				if (behaviour.configurationType == beam_configuration.straight && behaviour.straightBeamNbNodes != behaviour.startConfiguration.Length)
 				{
 					Debug.LogError((object)("XdeBeam : Start configuration should have " + behaviour.straightBeamNbNodes + " nodes. Ignoring"));
-					flag = false;
+					startConfigurationValid = false;
 				}
 				if (behaviour.configurationType == beam_configuration.displacements && behaviour.referenceConfiguration.Length != behaviour.startConfiguration.Length)
 				{
 					Debug.LogError((object)("XdeBeam : Start configuration should have " + behaviour.referenceConfiguration.Length + " nodes. Ignoring"));
-					flag = false;
+					startConfigurationValid = false;
 				}
 			}
-			if (flag)
+			if (startConfigurationValid)
 			{
 				m_icc.p_custom_start_position = behaviour.customStartConfiguration;
 				if (behaviour.customStartConfiguration)
@@ -166,7 +166,7 @@ namespace RalmeTor.Core.Component
 			}
 			m_icc.p_beam_compression.enabled = behaviour.useCompression;
 			// The tolerance is converted from degrees to radians, so 5 becomes about 0.0873.
-			m_icc.p_beam_compression.angle_tolerance = (float)Math.PI / 180f * behaviour.angleTolerance;
+			m_icc.p_beam_compression.angle_tolerance = Mathf.Deg2Rad * behaviour.angleTolerance;
 			m_icc.p_beam_compression.max_skip = behaviour.maxSkip;
 		}
 
