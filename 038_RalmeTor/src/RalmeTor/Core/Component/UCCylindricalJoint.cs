@@ -101,7 +101,7 @@ namespace RalmeTor.Core.Component
 			if (!(m_icc == null))
 			{
 				// Only x, the angle, is converted from degrees to radians (×π/180).
-				Vector2 value2 = new Vector2(0.0174532924f * value.x, value.y);
+				Vector2 value2 = new Vector2(Mathf.Deg2Rad * value.x, value.y);
 				await m_icc.call_setPositionAsync(value2);
 			}
 		}
@@ -110,7 +110,7 @@ namespace RalmeTor.Core.Component
 		{
 			if (!(m_icc == null))
 			{
-				Vector2 value2 = new Vector2(0.0174532924f * value.x, value.y);
+				Vector2 value2 = new Vector2(Mathf.Deg2Rad * value.x, value.y);
 				await m_icc.call_setVelocityAsync(value2);
 			}
 		}

@@ -163,7 +163,7 @@ namespace RalmeTor.Core.Component
             m_icc.p_compression.enabled = m_behaviour.useCompression;
             // The angle tolerance is entered in degrees and sent in radians; for example, 10
             // becomes about 0.1745.
-            m_icc.p_compression.angle_tolerance = ((float)Math.PI / 180.0f) * m_behaviour.angleTolerance;
+            m_icc.p_compression.angle_tolerance = Mathf.Deg2Rad * m_behaviour.angleTolerance;
             m_icc.p_compression.max_skip = m_behaviour.maxSkip;
         }
 
