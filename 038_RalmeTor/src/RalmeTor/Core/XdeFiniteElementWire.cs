@@ -560,7 +560,7 @@ namespace RalmeTor.Core
                                 int nodeIndex = 0;
                                 int skipped = 0;
                                 int count = 0;
-                                for (int i = 0; i < (int)graphicalPositions.skipped.Count; i++)
+                                for (int i = 0; i < graphicalPositions.skipped.Count; i++)
                                 {
                                     skipped = graphicalPositions.skipped[i] + 1;
                                     count += skipped;
@@ -583,7 +583,7 @@ namespace RalmeTor.Core
                             else
                             {
                                 float pos = ((float)index * nbAttachedPoints) / nbNodes;
-                                int nodeIndex = (int)Mathf.FloorToInt(pos);
+                                int nodeIndex = Mathf.FloorToInt(pos);
                                 if (nodeIndex < nbAttachedPoints - 1)
                                 {
                                     float lambda = pos - nodeIndex;

@@ -330,7 +330,7 @@ namespace RalmeTor.Core
             offset += xsm_headers.deserializeArrayHeader(data, offset, ref arraySize);
 
             // The second header counts ids and states together, so half of it is the object count.
-            int n = (int)arraySize / 2;
+            int n = arraySize / 2;
 
             int[] ids = new int[n];
             for (int i = 0; i < n; i++)
@@ -364,7 +364,7 @@ namespace RalmeTor.Core
             offset = end;
             offset += xsm_headers.deserializeArrayHeader(data, offset, ref arraySize);
 
-             n = (int)arraySize / 2;
+             n = arraySize / 2;
 
              ids = new int[n];
             for (int i = 0; i < n; i++)
@@ -405,7 +405,7 @@ namespace RalmeTor.Core
             int arraySize = 0;
             offset += xsm_headers.deserializeArrayHeader(data, offset, ref arraySize);
 
-            int n = (int)arraySize / 2;
+            int n = arraySize / 2;
 
             int[] ids = new int[n];
             for (int i = 0; i < n; i++)
@@ -451,7 +451,7 @@ namespace RalmeTor.Core
             int arraySize = 0;
             offset += xsm_headers.deserializeArrayHeader(data, 0, ref arraySize);
             // Only the three-element layout written by FormattingStateSimple is accepted.
-            int n = (int)arraySize;
+            int n = arraySize;
             if (n != 3)
             {
                 Debug.LogError("wrong save state format");
