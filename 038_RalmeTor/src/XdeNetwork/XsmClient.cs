@@ -172,8 +172,7 @@ namespace XdeNetwork
             bool found = await m_client.HAS_PROPERTYAsync(property);
             if (found)
             {
-                string actual = await m_client.GET_PROPERTYAsync(property);
-                return actual;
+                return await m_client.GET_PROPERTYAsync(property);
             }
             else
                 return null;
