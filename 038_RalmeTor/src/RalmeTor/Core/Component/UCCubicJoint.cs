@@ -30,20 +30,20 @@ namespace RalmeTor.Core.Component
 		{
 			JointComponent.ConfigureJoint(this, playMode);
 			// Uses the behaviour's own transform when no configuration transform is set.
-			Transform transform = ((m_behaviour.configurationTransform == null) ? ((UnityEngine.Component)m_behaviour).transform : m_behaviour.configurationTransform);
-			Vector3 vector = transform.TransformDirection(Vector3.right);
-			Vector3 vector2 = transform.TransformDirection(Vector3.up);
+			Transform transform = ((m_behaviour.configurationTransform == null) ? m_behaviour.transform : m_behaviour.configurationTransform);
+			Vector3 axisU = transform.TransformDirection(Vector3.right);
+			Vector3 axisV = transform.TransformDirection(Vector3.up);
 			// The axes are expressed in the parent body's frame when there is one, and in world
 			// space otherwise.
 			if (m_behaviour.parentBody != null)
 			{
-				m_icc.p_axisU = Quaternion.Inverse(m_behaviour.parentBody.transform.rotation) * vector;
-				m_icc.p_axisV = Quaternion.Inverse(m_behaviour.parentBody.transform.rotation) * vector2;
+				m_icc.p_axisU = Quaternion.Inverse(m_behaviour.parentBody.transform.rotation) * axisU;
+				m_icc.p_axisV = Quaternion.Inverse(m_behaviour.parentBody.transform.rotation) * axisV;
 			}
 			else
 			{
-				m_icc.p_axisU = vector;
-				m_icc.p_axisV = vector2;
+				m_icc.p_axisU = axisU;
+				m_icc.p_axisV = axisV;
 			}
 			m_icc.p_reference_positions = m_behaviour.referencePosition;
 			m_icc.p_initial_positions = m_behaviour.initialPosition;

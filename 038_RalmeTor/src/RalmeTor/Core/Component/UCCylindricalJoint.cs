@@ -45,21 +45,21 @@ namespace RalmeTor.Core.Component
 			}
 			else
 			{
-				Vector3 vector = m_behaviour.configurationTransform.TransformDirection(m_behaviour.axis);
-				Vector3 vector2 = m_behaviour.configurationTransform.TransformPoint(m_behaviour.center);
+				Vector3 axis = m_behaviour.configurationTransform.TransformDirection(m_behaviour.axis);
+				Vector3 center = m_behaviour.configurationTransform.TransformPoint(m_behaviour.center);
 				if (m_behaviour.parentBody != null)
 				{
 					// The center is first moved into the parent's local space, then scaled by the
 					// parent's lossy scale, so a local point (1,0,0) under scale 2 becomes
 					// (2,0,0).
-					m_icc.p_center = m_behaviour.parentBody.transform.InverseTransformPoint(vector2);
+					m_icc.p_center = m_behaviour.parentBody.transform.InverseTransformPoint(center);
 					m_icc.p_center = Vector3.Scale(m_behaviour.parentBody.transform.lossyScale, (Vector3)m_icc.p_center);
-					m_icc.p_axis = Quaternion.Inverse(m_behaviour.parentBody.transform.rotation) * vector;
+					m_icc.p_axis = Quaternion.Inverse(m_behaviour.parentBody.transform.rotation) * axis;
 				}
 				else
 				{
-					m_icc.p_axis = vector;
-					m_icc.p_center = vector2;
+					m_icc.p_axis = axis;
+					m_icc.p_center = center;
 				}
 			}
 			m_icc.p_use_damping = m_behaviour.useDamping;
