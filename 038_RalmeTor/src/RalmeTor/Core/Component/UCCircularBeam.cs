@@ -17,7 +17,7 @@ namespace RalmeTor.Core.Component
 	/// </summary>
 	public class UCCircularBeam : UnityComponent<xde.client.core.Beam, XdeCircularBeam>, IBodyComponent
 	{
-		private beam_positions vector = xde_types.core.xde_beam_positions.default_value();
+		private beam_positions beamPositions = xde_types.core.xde_beam_positions.default_value();
 
 		[Inject]
 		private XdeInterpolation m_interpolation;
@@ -34,7 +34,7 @@ namespace RalmeTor.Core.Component
 		public override void Configure()
 		{
 			XdeCircularBeam behaviour = m_behaviour;
-			((xde.client.core.Body)m_icc).p_name = ((UnityEngine.Object)m_behaviour).name + "_beam_" + ((UnityEngine.Object)behaviour).GetInstanceID();
+			((xde.client.core.Body)m_icc).p_name = m_behaviour.name + "_beam_" + behaviour.GetInstanceID();
 			if ((UnityEngine.Object)behaviour.contactMaterial != (UnityEngine.Object)null)
 			{
 				m_icc.p_contact_material = behaviour.contactMaterial.Id;
@@ -44,7 +44,7 @@ namespace RalmeTor.Core.Component
 			BeamMaterial beamMaterial = behaviour.beamMaterial;
 			if ((UnityEngine.Object)beamMaterial == (UnityEngine.Object)null)
 			{
-				throw new Exception("Beam <" + ((UnityEngine.Object)behaviour).name + "> doesn't have any material");
+				throw new Exception("Beam <" + behaviour.name + "> doesn't have any material");
 			}
 			m_icc.p_damping_coeff = beamMaterial.damping;
 			m_icc.p_stiffness_computation_mode = beamMaterial.stiffnessComputationMode;
@@ -82,12 +82,12 @@ namespace RalmeTor.Core.Component
 				m_icc.p_transverse_shear_stiffness_Y = beamMaterial.diagonalStiffness.transverseShearStiffnessY;
 				m_icc.p_transverse_shear_stiffness_Z = beamMaterial.diagonalStiffness.transverseShearStiffnessZ;
 			}
-			Displacementd value = Displacementd.FromTransformWorld(((UnityEngine.Component)m_behaviour).transform);
+			Displacementd value = Displacementd.FromTransformWorld(m_behaviour.transform);
 			// An enum value one past the last defined name marks the removed positions mode. It is
 			// converted to displacements before the type is read below.
 			if ((int)m_behaviour.configurationType == Enum.GetNames(typeof(beam_configuration)).Length)
 			{
-				Debug.LogWarning((object)"Deprecation warning : configuration type positions has been removed, converting it to displacements", ((UnityEngine.Component)behaviour).gameObject);
+				Debug.LogWarning("Deprecation warning : configuration type positions has been removed, converting it to displacements", behaviour.gameObject);
 				m_behaviour.ConvertPositionsConfig();
 			}
 			m_icc.p_configuration_type = behaviour.configurationType;
@@ -118,12 +118,12 @@ namespace RalmeTor.Core.Component
 				// mismatch the custom start is dropped and the default start is used.
 				if (behaviour.configurationType == beam_configuration.straight && behaviour.straightBeamNbNodes != behaviour.startConfiguration.Length)
 				{
-					Debug.LogError((object)("XdeBeam : Start configuration should have " + behaviour.straightBeamNbNodes + " nodes. Ignoring"));
+					Debug.LogError("XdeBeam : Start configuration should have " + behaviour.straightBeamNbNodes + " nodes. Ignoring");
 					startConfigurationValid = false;
 				}
 				if (behaviour.configurationType == beam_configuration.displacements && behaviour.referenceConfiguration.Length != behaviour.startConfiguration.Length)
 				{
-					Debug.LogError((object)("XdeBeam : Start configuration should have " + behaviour.referenceConfiguration.Length + " nodes. Ignoring"));
+					Debug.LogError("XdeBeam : Start configuration should have " + behaviour.referenceConfiguration.Length + " nodes. Ignoring");
 					startConfigurationValid = false;
 				}
 			}
@@ -160,7 +160,7 @@ namespace RalmeTor.Core.Component
 					}
 					else
 					{
-						Debug.LogWarning((object)$"Circular Beam : attach point #{m} was null or inactive and ignored", (UnityEngine.Object)behaviour);
+						Debug.LogWarning($"Circular Beam : attach point #{m} was null or inactive and ignored", behaviour);
 					}
 				}
 			}
@@ -177,48 +177,48 @@ namespace RalmeTor.Core.Component
 
 		public override void Read()
 		{
-			m_icc.read_positions(ref vector);
+			m_icc.read_positions(ref beamPositions);
 			Vector3 offset = m_manager.Client.BoundingBoxMin(m_icc.getId());
 			Vector3 delta = m_manager.Client.BoundingBoxSize(m_icc.getId());
 			// Compression is read from the first node only, so this assumes at least one node and
 			// the same level for every node. Positions are expanded from the unit box: x' =
 			// x*size.x + min.x, so 0.5 with size 2 and min -1 gives 0.
-			if (vector.positions[0].compression_level > 0)
+			if (beamPositions.positions[0].compression_level > 0)
 			{
-				for (int i = 0; i < vector.positions.Count; i++)
+				for (int i = 0; i < beamPositions.positions.Count; i++)
 				{
-					disp = vector.positions[i].displacement;
+					disp = beamPositions.positions[i].displacement;
 					disp.position.x = disp.position.x * delta.x + offset.x;
 					disp.position.y = disp.position.y * delta.y + offset.y;
 					disp.position.z = disp.position.z * delta.z + offset.z;
-					vector.positions[i] = new NormalizedDisplacement(disp);
+					beamPositions.positions[i] = new NormalizedDisplacement(disp);
 				}
 			}
 			// Compressed frames go straight to the nodes, and the flag set here makes Interpolate
 			// skip them.
-			if (vector.compressed)
+			if (beamPositions.compressed)
 			{
-				m_behaviour.UpdateNodes(ref vector);
+				m_behaviour.UpdateNodes(ref beamPositions);
 				m_dataCompressed = true;
 				return;
 			}
 			// When the node count is unchanged the interpolation history is kept. When it changes,
 			// both buffers are rebuilt together so their lengths match.
-			if (m_positionsTriplets.Length == vector.positions.Count)
+			if (m_positionsTriplets.Length == beamPositions.positions.Count)
 			{
-				for (int j = 0; j < vector.positions.Count; j++)
+				for (int j = 0; j < beamPositions.positions.Count; j++)
 				{
-					m_positionsTriplets[j].SetNewDisplacement(vector.positions[j].displacement);
+					m_positionsTriplets[j].SetNewDisplacement(beamPositions.positions[j].displacement);
 				}
 			}
 			else
 			{
-				m_positionsTriplets = new PositionTriplet[vector.positions.Count];
-				m_interPositions = new Displacement[vector.positions.Count];
-				for (int k = 0; k < vector.positions.Count; k++)
+				m_positionsTriplets = new PositionTriplet[beamPositions.positions.Count];
+				m_interPositions = new Displacement[beamPositions.positions.Count];
+				for (int k = 0; k < beamPositions.positions.Count; k++)
 				{
 					PositionTriplet positionTriplet = default(PositionTriplet);
-					positionTriplet.SetNewDisplacement(vector.positions[k].displacement);
+					positionTriplet.SetNewDisplacement(beamPositions.positions[k].displacement);
 					m_positionsTriplets[k] = positionTriplet;
 				}
 			}

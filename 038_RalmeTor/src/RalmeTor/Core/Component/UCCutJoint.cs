@@ -12,7 +12,7 @@ namespace RalmeTor.Core.Component
 	{
 		public void RegisterBehaviour(XdeCutJoint behaviour)
 		{
-			Debug.LogError((object)("XdeCutJoint <" + behaviour.name + "> are no longer supported. Skipping it"), (UnityEngine.Object)behaviour);
+			Debug.LogError("XdeCutJoint <" + behaviour.name + "> are no longer supported. Skipping it", behaviour);
 		}
 
 		public override void Configure()
@@ -26,7 +26,7 @@ namespace RalmeTor.Core.Component
 				m_icc.body2 = m_behaviour.body2.Component;
 			}
 			// The instance ID keeps engine names unique when objects share a name.
-			m_icc.p_name = ((UnityEngine.Object)m_behaviour).name + "_cutjoint_" + ((UnityEngine.Object)m_behaviour).GetInstanceID();
+			m_icc.p_name = m_behaviour.name + "_cutjoint_" + m_behaviour.GetInstanceID();
 			m_icc.p_enabled_at_startup = m_behaviour.enableOnStart;
 		}
 

@@ -10,7 +10,7 @@ namespace RalmeTor.Core.Component
 	{
 		public override void Configure()
 		{
-			m_icc.p_name = ((UnityEngine.Object)((UnityEngine.Component)m_behaviour).gameObject).name + "_extwrench";
+			m_icc.p_name = m_behaviour.gameObject.name + "_extwrench";
 			// Unlike the other bridges, this line does not check that the target body is set or
 			// active.
 			m_icc.target_body = m_behaviour.targetRigidBody.Component;

@@ -430,7 +430,7 @@ namespace RalmeTor.Core.Utils
 			xdeMappedJoint.parentBody = xdeRoot;
 			xdeMappedJoint.mappedType = xde_types.core.mapped_joint_type.HINGE;
 			xdeMappedJoint.controllingJoint = motorJoint;
-			xdeMappedJoint.configurationTransform = ((UnityEngine.Component)xdeMappedJoint).transform;
+			xdeMappedJoint.configurationTransform = xdeMappedJoint.transform;
 			xdeMappedJoint.axis = new Vector3(0f, 0f, 1f);
 			// Every roller copies the single motor joint's angle with a negated scale, so one
 			// velocity controller drives them all in the same sense.
