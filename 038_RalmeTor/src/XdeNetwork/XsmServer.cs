@@ -63,12 +63,12 @@ namespace XdeNetwork
                 Debug.LogError("Unable to initialize a client connection without the zmq module");
                 return null;
             }
-            var obj = t == null ? null : Activator.CreateInstance(t);
-            if( !(obj is XsmServerImpl) )
+            var instance = t == null ? null : Activator.CreateInstance(t);
+            if( !(instance is XsmServerImpl) )
             {
                 Debug.LogError("Unable to create a connection using zmq");
             }
-            return obj as XsmServerImpl;
+            return instance as XsmServerImpl;
         }
 
 

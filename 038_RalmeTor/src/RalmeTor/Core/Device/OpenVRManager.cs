@@ -269,33 +269,33 @@ namespace RalmeTor.Core.Device
 					}
 
 					//BUTTONS INT RIGHT
-					var tmp_right = generalId;
-					if (m_buttons.ContainsKey(tmp_right))
+					var rightHandId = generalId;
+					if (m_buttons.ContainsKey(rightHandId))
 					{
-						var list = m_buttons[tmp_right];
-						var tmp = m_openvr_frame.right_hand_buttons;
+						var list = m_buttons[rightHandId];
+						var currentButtons = m_openvr_frame.right_hand_buttons;
 
 						// Previous state starts as three zeroes, so a button already held on the
 						// first frame is reported as Down.
-						if (m_oldButtons[tmp_right].data == null)
+						if (m_oldButtons[rightHandId].data == null)
 						{
-							m_oldButtons[tmp_right].data = new XSMList<int>(3);
+							m_oldButtons[rightHandId].data = new XSMList<int>(3);
 						}
 
 						List <OpenVRButtonMatcher.OpenVRButtonState> newEventButtons = new List<OpenVRButtonMatcher.OpenVRButtonState>();
-						for (int k = 0; k < tmp.data.Count; ++k)
+						for (int k = 0; k < currentButtons.data.Count; ++k)
 						{
 							// Four states from the previous and current values: 0,0 Released; 0,1
 							// Down; 1,1 Pressed; 1,0 Up.
-							if (tmp.data[k] == 0 && m_oldButtons[tmp_right].data[k] == 0)
+							if (currentButtons.data[k] == 0 && m_oldButtons[rightHandId].data[k] == 0)
 							{
 								newEventButtons.Add(OpenVRButtonMatcher.OpenVRButtonState.Released);
 							}
-							else if (tmp.data[k] == 1 && m_oldButtons[tmp_right].data[k] == 0)
+							else if (currentButtons.data[k] == 1 && m_oldButtons[rightHandId].data[k] == 0)
 							{
 								newEventButtons.Add(OpenVRButtonMatcher.OpenVRButtonState.Down);
 							}
-							else if (tmp.data[k] == 1 && m_oldButtons[tmp_right].data[k] == 1)
+							else if (currentButtons.data[k] == 1 && m_oldButtons[rightHandId].data[k] == 1)
 							{
 								newEventButtons.Add(OpenVRButtonMatcher.OpenVRButtonState.Pressed);
 							}
@@ -304,7 +304,7 @@ namespace RalmeTor.Core.Device
 								newEventButtons.Add(OpenVRButtonMatcher.OpenVRButtonState.Up);
 							}
 
-							m_oldButtons[tmp_right].data[k] = tmp.data[k];
+							m_oldButtons[rightHandId].data[k] = currentButtons.data[k];
 						}
 
 						for (int j = 0; j < list.Count; ++j)
@@ -314,29 +314,29 @@ namespace RalmeTor.Core.Device
 						}
 					}
 					//BUTTONS INT LEFT
-					var tmp_left = generalId + 1;
-					if (m_buttons.ContainsKey(tmp_left))
+					var leftHandId = generalId + 1;
+					if (m_buttons.ContainsKey(leftHandId))
 					{
-						var list = m_buttons[tmp_left];
-						var tmp = m_openvr_frame.left_hand_buttons;
+						var list = m_buttons[leftHandId];
+						var currentButtons = m_openvr_frame.left_hand_buttons;
 
-						if (m_oldButtons[tmp_left].data == null)
+						if (m_oldButtons[leftHandId].data == null)
 						{
-							m_oldButtons[tmp_left].data = new XSMList<int>(3);
+							m_oldButtons[leftHandId].data = new XSMList<int>(3);
 						}
 
 						List<OpenVRButtonMatcher.OpenVRButtonState> newEventButtons = new List<OpenVRButtonMatcher.OpenVRButtonState>();
-						for (int k = 0; k < tmp.data.Count; ++k)
+						for (int k = 0; k < currentButtons.data.Count; ++k)
 						{
-							if (tmp.data[k] == 0 && m_oldButtons[tmp_left].data[k] == 0)
+							if (currentButtons.data[k] == 0 && m_oldButtons[leftHandId].data[k] == 0)
 							{
 								newEventButtons.Add(OpenVRButtonMatcher.OpenVRButtonState.Released);
 							}
-							else if (tmp.data[k] == 1 && m_oldButtons[tmp_left].data[k] == 0)
+							else if (currentButtons.data[k] == 1 && m_oldButtons[leftHandId].data[k] == 0)
 							{
 								newEventButtons.Add(OpenVRButtonMatcher.OpenVRButtonState.Down);
 							}
-							else if (tmp.data[k] == 1 && m_oldButtons[tmp_left].data[k] == 1)
+							else if (currentButtons.data[k] == 1 && m_oldButtons[leftHandId].data[k] == 1)
 							{
 								newEventButtons.Add(OpenVRButtonMatcher.OpenVRButtonState.Pressed);
 							}
@@ -345,7 +345,7 @@ namespace RalmeTor.Core.Device
 								newEventButtons.Add(OpenVRButtonMatcher.OpenVRButtonState.Up);
 							}
 
-							m_oldButtons[tmp_left].data[k] = tmp.data[k];
+							m_oldButtons[leftHandId].data[k] = currentButtons.data[k];
 						}
 
 						for (int j = 0; j < list.Count; ++j)
