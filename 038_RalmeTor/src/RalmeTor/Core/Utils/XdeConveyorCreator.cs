@@ -73,13 +73,13 @@ namespace RalmeTor.Core.Utils
 
 		public void UpdateDesiredVelocity()
 		{
-			XdeUnitJointPDController componentInChildren = ((!root) ? base.transform : root.transform).Find("ConveyorMotor")?.GetComponent<XdeUnitJointPDController>();
-			if (componentInChildren != null)
+			XdeUnitJointPDController motorController = ((!root) ? base.transform : root.transform).Find("ConveyorMotor")?.GetComponent<XdeUnitJointPDController>();
+			if (motorController != null)
 			{
 				// Converts belt speed to roller angular speed in degrees per second: v / r in
 				// rad/s times 57.29578. Example: 0.5 m/s on a 0.05 m roller gives 0.5 / 0.025 = 20
 				// rad/s, about 1145.9 deg/s.
-				componentInChildren.WriteDesiredVelocity(57.29578f * desiredVelocity / ((double)cylinderDiameter / 2.0));
+				motorController.WriteDesiredVelocity(57.29578f * desiredVelocity / ((double)cylinderDiameter / 2.0));
 			}
 		}
 
@@ -135,42 +135,42 @@ namespace RalmeTor.Core.Utils
 		{
 			// Children are found by fixed name under root, or under this object when root is
 			// unset; the creation methods must use the same names.
-			GameObject gameObject = ((!root) ? base.transform : root.transform).Find("ConveyorMotor")?.gameObject;
-			if (gameObject != null)
+			GameObject motor = ((!root) ? base.transform : root.transform).Find("ConveyorMotor")?.gameObject;
+			if (motor != null)
 			{
-				UnityEngine.Object.DestroyImmediate(gameObject);
+				UnityEngine.Object.DestroyImmediate(motor);
 			}
-			GameObject gameObject2 = ((!root) ? base.transform : root.transform).Find("ConveyorPath")?.gameObject;
-			if (gameObject2 != null)
+			GameObject path = ((!root) ? base.transform : root.transform).Find("ConveyorPath")?.gameObject;
+			if (path != null)
 			{
-				UnityEngine.Object.DestroyImmediate(gameObject2);
+				UnityEngine.Object.DestroyImmediate(path);
 			}
-			GameObject gameObject3 = ((!root) ? base.transform : root.transform).Find("ConveyorGuides")?.gameObject;
-			if (gameObject3 != null)
+			GameObject guides = ((!root) ? base.transform : root.transform).Find("ConveyorGuides")?.gameObject;
+			if (guides != null)
 			{
-				UnityEngine.Object.DestroyImmediate(gameObject3);
+				UnityEngine.Object.DestroyImmediate(guides);
 			}
 		}
 
 		private XdeHingeJoint CreateMotor()
 		{
-			GameObject gameObject = new GameObject("ConveyorMotor");
-			gameObject.transform.SetParent((!root) ? base.transform : root.transform);
-			gameObject.transform.localPosition = new Vector3(0f, 0f, 0f);
-			gameObject.transform.localRotation = Quaternion.identity;
-			gameObject.transform.localScale = new Vector3(1f, 1f, 1f);
-			XdeRigidBody xdeRigidBody = gameObject.AddComponent<XdeRigidBody>();
+			GameObject motor = new GameObject("ConveyorMotor");
+			motor.transform.SetParent((!root) ? base.transform : root.transform);
+			motor.transform.localPosition = new Vector3(0f, 0f, 0f);
+			motor.transform.localRotation = Quaternion.identity;
+			motor.transform.localScale = new Vector3(1f, 1f, 1f);
+			XdeRigidBody xdeRigidBody = motor.AddComponent<XdeRigidBody>();
 			xdeRigidBody.contactMaterial = conveyorContactMaterial;
 			xdeRigidBody.mass = 1.0;
 			xdeRigidBody.overwriteCOG = true;
 			xdeRigidBody.centerOfGravity = new Vector3(0f, 0f, 0f);
 			xdeRigidBody.customMomentsOfInertia = true;
 			xdeRigidBody.defineFullInertiaMatrix = true;
-			XdeHingeJoint xdeHingeJoint = gameObject.AddComponent<XdeHingeJoint>();
+			XdeHingeJoint xdeHingeJoint = motor.AddComponent<XdeHingeJoint>();
 			xdeHingeJoint.parentBody = xdeRoot;
-			xdeHingeJoint.configurationTransform = gameObject.transform;
+			xdeHingeJoint.configurationTransform = motor.transform;
 			xdeHingeJoint.axis = new Vector3(1f, 0f, 0f);
-			XdeUnitJointPDController xdeUnitJointPDController = gameObject.AddComponent<XdeUnitJointPDController>();
+			XdeUnitJointPDController xdeUnitJointPDController = motor.AddComponent<XdeUnitJointPDController>();
 			xdeUnitJointPDController.targetJoint = xdeHingeJoint;
 			xdeUnitJointPDController.mode = xde_types.core.coupling_mode.VELOCITY;
 			// Same conversion as UpdateDesiredVelocity; both must change together or a rebuilt
@@ -183,15 +183,15 @@ namespace RalmeTor.Core.Utils
 
 		private void CreatePath(XdeHingeJoint motorJoint)
 		{
-			GameObject gameObject = new GameObject("ConveyorPath");
-			gameObject.transform.parent = ((!root) ? base.transform : root.transform);
-			gameObject.transform.localPosition = new Vector3(0f, 0f, 0f);
-			gameObject.transform.localRotation = Quaternion.identity;
-			gameObject.transform.localScale = new Vector3(1f, 1f, 1f);
+			GameObject path = new GameObject("ConveyorPath");
+			path.transform.parent = ((!root) ? base.transform : root.transform);
+			path.transform.localPosition = new Vector3(0f, 0f, 0f);
+			path.transform.localRotation = Quaternion.identity;
+			path.transform.localScale = new Vector3(1f, 1f, 1f);
 			ComputePath();
 			for (int i = 0; i < cylinderPos.Count; i++)
 			{
-				CreateCylinder(cylinderPos[i], cylinderRot[i], gameObject, "Cylinder" + i, motorJoint);
+				CreateCylinder(cylinderPos[i], cylinderRot[i], path, "Cylinder" + i, motorJoint);
 			}
 		}
 
@@ -367,32 +367,32 @@ namespace RalmeTor.Core.Utils
 
 		private void ComputeCircleLine()
 		{
-			GameObject gameObject = new GameObject("GameObjectForConstruction");
-			gameObject.transform.position = circleP0.position;
-			gameObject.transform.rotation = circleP0.rotation;
+			GameObject endPoint = new GameObject("GameObjectForConstruction");
+			endPoint.transform.position = circleP0.position;
+			endPoint.transform.rotation = circleP0.rotation;
 			// The end point is found by stepping to the arc centre on the world z side, rotating
 			// about world Y by the angle, then stepping back, so the arc assumes a horizontal
 			// start.
-			gameObject.transform.Translate(0f, 0f, circleClockwise ? (0f - circleRadius) : circleRadius, Space.World);
-			gameObject.transform.Rotate(0f, circleClockwise ? Mathf.Abs(circleAngle) : (0f - Mathf.Abs(circleAngle)), 0f, Space.World);
-			gameObject.transform.Translate(Quaternion.Euler(0f, circleClockwise ? Mathf.Abs(circleAngle) : (0f - Mathf.Abs(circleAngle)), 0f) * new Vector3(0f, 0f, circleClockwise ? circleRadius : (0f - circleRadius)), Space.World);
+			endPoint.transform.Translate(0f, 0f, circleClockwise ? (0f - circleRadius) : circleRadius, Space.World);
+			endPoint.transform.Rotate(0f, circleClockwise ? Mathf.Abs(circleAngle) : (0f - Mathf.Abs(circleAngle)), 0f, Space.World);
+			endPoint.transform.Translate(Quaternion.Euler(0f, circleClockwise ? Mathf.Abs(circleAngle) : (0f - Mathf.Abs(circleAngle)), 0f) * new Vector3(0f, 0f, circleClockwise ? circleRadius : (0f - circleRadius)), Space.World);
 			// Standard cubic Bézier arc approximation: handle length = 4/3 * r * tan(angle/4).
 			// Example: r = 1 and 90 degrees give about 0.552.
 			float handleLength = circleRadius * 4f / 3f * Mathf.Tan(Mathf.Deg2Rad * circleAngle / 4f);
-			GameObject gameObject2 = new GameObject("GameObjectForConstruction");
-			gameObject2.transform.position = circleP0.position;
-			gameObject2.transform.rotation = circleP0.rotation;
-			gameObject2.transform.Translate(handleLength, 0f, 0f, Space.World);
-			GameObject gameObject3 = new GameObject("GameObjectForConstruction");
-			gameObject3.transform.position = gameObject.transform.position;
-			gameObject3.transform.rotation = gameObject.transform.rotation;
-			gameObject3.transform.Translate(Quaternion.Euler(0f, circleClockwise ? Mathf.Abs(circleAngle) : (0f - Mathf.Abs(circleAngle)), 0f) * new Vector3(0f - handleLength, 0f, 0f), Space.World);
+			GameObject startControl = new GameObject("GameObjectForConstruction");
+			startControl.transform.position = circleP0.position;
+			startControl.transform.rotation = circleP0.rotation;
+			startControl.transform.Translate(handleLength, 0f, 0f, Space.World);
+			GameObject endControl = new GameObject("GameObjectForConstruction");
+			endControl.transform.position = endPoint.transform.position;
+			endControl.transform.rotation = endPoint.transform.rotation;
+			endControl.transform.Translate(Quaternion.Euler(0f, circleClockwise ? Mathf.Abs(circleAngle) : (0f - Mathf.Abs(circleAngle)), 0f) * new Vector3(0f - handleLength, 0f, 0f), Space.World);
 			// The arc reuses the cubic path. The temporary transforms are only needed during the
 			// computation and are destroyed right after.
-			ComputeCubicLine(circleP0, gameObject2.transform, gameObject3.transform, gameObject.transform);
-			UnityEngine.Object.DestroyImmediate(gameObject2);
-			UnityEngine.Object.DestroyImmediate(gameObject3);
-			UnityEngine.Object.DestroyImmediate(gameObject);
+			ComputeCubicLine(circleP0, startControl.transform, endControl.transform, endPoint.transform);
+			UnityEngine.Object.DestroyImmediate(startControl);
+			UnityEngine.Object.DestroyImmediate(endControl);
+			UnityEngine.Object.DestroyImmediate(endPoint);
 		}
 
 		private Quaternion ComputeSplineRotation(Vector3 t1, Vector3 t2, Quaternion r1, ref Vector3 oldDir)
@@ -412,21 +412,21 @@ namespace RalmeTor.Core.Utils
 
 		private void CreateCylinder(Vector3 position, Quaternion rotation, GameObject parent, string name, XdeHingeJoint motorJoint)
 		{
-			GameObject gameObject = new GameObject(name);
-			gameObject.transform.parent = parent.transform;
-			gameObject.transform.position = position;
-			gameObject.transform.rotation = rotation;
-			gameObject.transform.localScale = new Vector3(1f, 1f, 1f);
+			GameObject cylinder = new GameObject(name);
+			cylinder.transform.parent = parent.transform;
+			cylinder.transform.position = position;
+			cylinder.transform.rotation = rotation;
+			cylinder.transform.localScale = new Vector3(1f, 1f, 1f);
 			// Taken after the local scale is reset, so it holds only the parent hierarchy's scale.
 			// It is used to size the collider line in world units.
-			Vector3 lossyScale = gameObject.transform.lossyScale;
-			XdeRigidBody xdeRigidBody = gameObject.AddComponent<XdeRigidBody>();
+			Vector3 lossyScale = cylinder.transform.lossyScale;
+			XdeRigidBody xdeRigidBody = cylinder.AddComponent<XdeRigidBody>();
 			xdeRigidBody.mass = 1.0;
 			xdeRigidBody.overwriteCOG = false;
 			xdeRigidBody.compositeOffset = 0.001;
 			xdeRigidBody.contactMaterial = conveyorContactMaterial;
 			xdeRigidBody.collisionGroups.Add(conveyorCollisionGroup);
-			XdeMappedJoint xdeMappedJoint = gameObject.AddComponent<XdeMappedJoint>();
+			XdeMappedJoint xdeMappedJoint = cylinder.AddComponent<XdeMappedJoint>();
 			xdeMappedJoint.parentBody = xdeRoot;
 			xdeMappedJoint.mappedType = xde_types.core.mapped_joint_type.HINGE;
 			xdeMappedJoint.controllingJoint = motorJoint;
@@ -435,169 +435,169 @@ namespace RalmeTor.Core.Utils
 			// Every roller copies the single motor joint's angle with a negated scale, so one
 			// velocity controller drives them all in the same sense.
 			xdeMappedJoint.scale = -1.0f;
-			GameObject gameObject2 = new GameObject("Phy");
-			gameObject2.transform.parent = gameObject.transform;
-			gameObject2.transform.localPosition = new Vector3(0f, 0f, 0f);
-			gameObject2.transform.localRotation = Quaternion.identity;
-			gameObject2.transform.localScale = new Vector3(1f, 1f, 1f);
+			GameObject phy = new GameObject("Phy");
+			phy.transform.parent = cylinder.transform;
+			phy.transform.localPosition = new Vector3(0f, 0f, 0f);
+			phy.transform.localRotation = Quaternion.identity;
+			phy.transform.localScale = new Vector3(1f, 1f, 1f);
 			// The collision segment spans the roller width along its local z axis. With dilation
 			// set to the radius, it forms a capsule of the roller's diameter.
-			Vector3 vector = new Vector3(0f, 0f, cylinderWidth / 2f / lossyScale.z);
-			CreateLineMesh(gameObject2, new Vector3[2]
+			Vector3 halfWidth = new Vector3(0f, 0f, cylinderWidth / 2f / lossyScale.z);
+			CreateLineMesh(phy, new Vector3[2]
 			{
-				vector,
-				-vector
+				halfWidth,
+				-halfWidth
 			}, cylinderDiameter);
-			GameObject gameObject3 = GameObject.CreatePrimitive(PrimitiveType.Cylinder);
-			gameObject3.name = "Graph";
-			gameObject3.transform.parent = gameObject.transform;
-			gameObject3.transform.localPosition = new Vector3(0f, 0f, 0f);
-			gameObject3.transform.localRotation = Quaternion.Euler(new Vector3(90f, 0f, 0f));
-			gameObject3.transform.localScale = Vector3.one;
+			GameObject graph = GameObject.CreatePrimitive(PrimitiveType.Cylinder);
+			graph.name = "Graph";
+			graph.transform.parent = cylinder.transform;
+			graph.transform.localPosition = new Vector3(0f, 0f, 0f);
+			graph.transform.localRotation = Quaternion.Euler(new Vector3(90f, 0f, 0f));
+			graph.transform.localScale = Vector3.one;
 			// Unity's cylinder primitive is 2 units tall and 1 wide, hence width / 2 for height
 			// and the diameter for the other axes, divided by lossy scale to cancel parent
 			// scaling.
-			gameObject3.transform.localScale = new Vector3(cylinderDiameter / gameObject3.transform.lossyScale.x, cylinderWidth / 2f / gameObject3.transform.lossyScale.y, cylinderDiameter / gameObject3.transform.lossyScale.z);
+			graph.transform.localScale = new Vector3(cylinderDiameter / graph.transform.lossyScale.x, cylinderWidth / 2f / graph.transform.lossyScale.y, cylinderDiameter / graph.transform.lossyScale.z);
 		}
 
 		private void CreateGuides()
 		{
-			GameObject gameObject = new GameObject("ConveyorGuides");
-			gameObject.transform.parent = ((!root) ? base.transform : root.transform);
-			gameObject.transform.localPosition = new Vector3(0f, 0f, 0f);
-			gameObject.transform.localRotation = Quaternion.identity;
-			gameObject.transform.localScale = new Vector3(1f, 1f, 1f);
-			XdeRigidBody xdeRigidBody = gameObject.AddComponent<XdeRigidBody>();
+			GameObject guides = new GameObject("ConveyorGuides");
+			guides.transform.parent = ((!root) ? base.transform : root.transform);
+			guides.transform.localPosition = new Vector3(0f, 0f, 0f);
+			guides.transform.localRotation = Quaternion.identity;
+			guides.transform.localScale = new Vector3(1f, 1f, 1f);
+			XdeRigidBody xdeRigidBody = guides.AddComponent<XdeRigidBody>();
 			xdeRigidBody.mass = 1.0;
 			xdeRigidBody.overwriteCOG = false;
 			xdeRigidBody.compositeOffset = 0.001;
 			xdeRigidBody.contactMaterial = guidesContactMaterial;
 			xdeRigidBody.collisionGroups.Add(guidesCollisionGroup);
-			XdeFixedJoint xdeFixedJoint = gameObject.AddComponent<XdeFixedJoint>();
+			XdeFixedJoint xdeFixedJoint = guides.AddComponent<XdeFixedJoint>();
 			xdeFixedJoint.parentBody = xdeRoot;
 			if (conveyorType == XdeConveyorCreator.ConveyorType.LINEAR)
 			{
-				CreateLinearGuides(gameObject);
+				CreateLinearGuides(guides);
 			}
 			else
 			{
-				CreateBezierGuides(gameObject);
+				CreateBezierGuides(guides);
 			}
 		}
 
 		private void CreateLinearGuides(GameObject guides)
 		{
-			GameObject gameObject = new GameObject("RightGraph");
-			gameObject.transform.parent = guides.transform;
-			gameObject.transform.localPosition = new Vector3(0f, 0f, 0f);
-			gameObject.transform.localRotation = Quaternion.identity;
-			gameObject.transform.localScale = new Vector3(1f, 1f, 1f);
-			GameObject gameObject2 = new GameObject("LeftGraph");
-			gameObject2.transform.parent = guides.transform;
-			gameObject2.transform.localPosition = new Vector3(0f, 0f, 0f);
-			gameObject2.transform.localRotation = Quaternion.identity;
-			gameObject2.transform.localScale = new Vector3(1f, 1f, 1f);
-			GameObject gameObject3 = new GameObject("RightPhy");
-			gameObject3.transform.parent = guides.transform;
-			gameObject3.transform.localPosition = new Vector3(0f, 0f, 0f);
-			gameObject3.transform.localRotation = Quaternion.identity;
-			gameObject3.transform.localScale = new Vector3(1f, 1f, 1f);
-			GameObject gameObject4 = new GameObject("LeftPhy");
-			gameObject4.transform.parent = guides.transform;
-			gameObject4.transform.localPosition = new Vector3(0f, 0f, 0f);
-			gameObject4.transform.localRotation = Quaternion.identity;
-			gameObject4.transform.localScale = new Vector3(1f, 1f, 1f);
+			GameObject rightGraph = new GameObject("RightGraph");
+			rightGraph.transform.parent = guides.transform;
+			rightGraph.transform.localPosition = new Vector3(0f, 0f, 0f);
+			rightGraph.transform.localRotation = Quaternion.identity;
+			rightGraph.transform.localScale = new Vector3(1f, 1f, 1f);
+			GameObject leftGraph = new GameObject("LeftGraph");
+			leftGraph.transform.parent = guides.transform;
+			leftGraph.transform.localPosition = new Vector3(0f, 0f, 0f);
+			leftGraph.transform.localRotation = Quaternion.identity;
+			leftGraph.transform.localScale = new Vector3(1f, 1f, 1f);
+			GameObject rightPhy = new GameObject("RightPhy");
+			rightPhy.transform.parent = guides.transform;
+			rightPhy.transform.localPosition = new Vector3(0f, 0f, 0f);
+			rightPhy.transform.localRotation = Quaternion.identity;
+			rightPhy.transform.localScale = new Vector3(1f, 1f, 1f);
+			GameObject leftPhy = new GameObject("LeftPhy");
+			leftPhy.transform.parent = guides.transform;
+			leftPhy.transform.localPosition = new Vector3(0f, 0f, 0f);
+			leftPhy.transform.localRotation = Quaternion.identity;
+			leftPhy.transform.localScale = new Vector3(1f, 1f, 1f);
 			Vector3[] rightPoints = new Vector3[linearKeypoints.Length];
 			Vector3[] leftPoints = new Vector3[linearKeypoints.Length];
 			for (int i = 0; i < linearKeypoints.Length - 1; i++)
 			{
-				Vector3 vector = linearKeypoints[i + 1].position - linearKeypoints[i].position;
-				float magnitude = vector.magnitude;
-				Vector3 normalized = vector.normalized;
+				Vector3 segment = linearKeypoints[i + 1].position - linearKeypoints[i].position;
+				float magnitude = segment.magnitude;
+				Vector3 normalized = segment.normalized;
 				Vector3 v = new Vector3(normalized.x, 0f, normalized.z);
 				float x = 0f;
 				float y = linearKeypoints[i].rotation.eulerAngles.y + Mathf.Sign(Vector3.Dot(Vector3.up, Vector3.Cross(linearKeypoints[i].transform.right, v))) * Vector3.Angle(linearKeypoints[i].transform.right, v);
 				float z = 57.29578f * Mathf.Atan(normalized.y / Mathf.Sqrt(normalized.x * normalized.x + normalized.z * normalized.z));
 				for (int j = 0; j < 2; j++)
 				{
-					GameObject gameObject5 = GameObject.CreatePrimitive(PrimitiveType.Cylinder);
-					gameObject5.name = "Graph";
-					gameObject5.transform.parent = ((j == 0) ? gameObject.transform : gameObject2.transform);
-					gameObject5.transform.localScale = new Vector3(1f, 1f, 1f);
-					gameObject5.transform.position = Vector3.MoveTowards(linearKeypoints[i].position, linearKeypoints[i + 1].position, magnitude / 2f);
-					gameObject5.transform.rotation = Quaternion.Euler(x, y, z);
+					GameObject piece = GameObject.CreatePrimitive(PrimitiveType.Cylinder);
+					piece.name = "Graph";
+					piece.transform.parent = ((j == 0) ? rightGraph.transform : leftGraph.transform);
+					piece.transform.localScale = new Vector3(1f, 1f, 1f);
+					piece.transform.position = Vector3.MoveTowards(linearKeypoints[i].position, linearKeypoints[i + 1].position, magnitude / 2f);
+					piece.transform.rotation = Quaternion.Euler(x, y, z);
 					if (j != 0)
 					{
 						// Guides are raised two diameters and pushed outward half of width plus
 						// diameter, so they clear the roller ends.
-						gameObject5.transform.Translate(0f, 2f * cylinderDiameter, (cylinderWidth + cylinderDiameter) / 2f, Space.World);
+						piece.transform.Translate(0f, 2f * cylinderDiameter, (cylinderWidth + cylinderDiameter) / 2f, Space.World);
 					}
 					else
 					{
-						gameObject5.transform.Translate(0f, 2f * cylinderDiameter, (0f - (cylinderWidth + cylinderDiameter)) / 2f, Space.World);
+						piece.transform.Translate(0f, 2f * cylinderDiameter, (0f - (cylinderWidth + cylinderDiameter)) / 2f, Space.World);
 					}
-					gameObject5.transform.Rotate(0f, 0f, -90f, Space.World);
-					gameObject5.transform.localScale = Vector3.one;
-					gameObject5.transform.localScale = new Vector3(cylinderDiameter / gameObject5.transform.lossyScale.x, magnitude / 2f / gameObject5.transform.lossyScale.y, cylinderDiameter / gameObject5.transform.lossyScale.z);
-					Vector3 vector2 = new Vector3(0f, -1f, 0f);
-					Vector3 vector3 = new Vector3(0f, 1f, 0f);
+					piece.transform.Rotate(0f, 0f, -90f, Space.World);
+					piece.transform.localScale = Vector3.one;
+					piece.transform.localScale = new Vector3(cylinderDiameter / piece.transform.lossyScale.x, magnitude / 2f / piece.transform.lossyScale.y, cylinderDiameter / piece.transform.lossyScale.z);
+					Vector3 bottomCap = new Vector3(0f, -1f, 0f);
+					Vector3 topCap = new Vector3(0f, 1f, 0f);
 					if (j == 0)
 					{
 						if (i == 0)
 						{
 							// The guide polyline gets one vertex per keypoint: the start of the
 							// first piece, then each piece's end, taken at the ±1 cylinder caps.
-							rightPoints[0] = gameObject.transform.InverseTransformPoint(gameObject5.transform.TransformPoint(vector2));
+							rightPoints[0] = rightGraph.transform.InverseTransformPoint(piece.transform.TransformPoint(bottomCap));
 						}
-						rightPoints[i + 1] = gameObject.transform.InverseTransformPoint(gameObject5.transform.TransformPoint(vector3));
+						rightPoints[i + 1] = rightGraph.transform.InverseTransformPoint(piece.transform.TransformPoint(topCap));
 						continue;
 					}
 					if (i == 0)
 					{
-						leftPoints[0] = gameObject2.transform.InverseTransformPoint(gameObject5.transform.TransformPoint(vector2));
+						leftPoints[0] = leftGraph.transform.InverseTransformPoint(piece.transform.TransformPoint(bottomCap));
 					}
-					leftPoints[i + 1] = gameObject2.transform.InverseTransformPoint(gameObject5.transform.TransformPoint(vector3));
+					leftPoints[i + 1] = leftGraph.transform.InverseTransformPoint(piece.transform.TransformPoint(topCap));
 				}
 			}
-			CreateLineMesh(gameObject3, rightPoints, cylinderDiameter);
-			CreateLineMesh(gameObject4, leftPoints, cylinderDiameter);
+			CreateLineMesh(rightPhy, rightPoints, cylinderDiameter);
+			CreateLineMesh(leftPhy, leftPoints, cylinderDiameter);
 		}
 
 		private void CreateBezierGuides(GameObject guides)
 		{
-			GameObject gameObject = new GameObject("RightPhy");
-			gameObject.transform.parent = guides.transform;
-			gameObject.transform.localPosition = new Vector3(0f, 0f, 0f);
-			gameObject.transform.localRotation = Quaternion.identity;
-			gameObject.transform.localScale = new Vector3(1f, 1f, 1f);
-			GameObject gameObject2 = new GameObject("LeftPhy");
-			gameObject2.transform.parent = guides.transform;
-			gameObject2.transform.localPosition = new Vector3(0f, 0f, 0f);
-			gameObject2.transform.localRotation = Quaternion.identity;
-			gameObject2.transform.localScale = new Vector3(1f, 1f, 1f);
-			GameObject gameObject3 = new GameObject("RightGraph");
-			gameObject3.transform.parent = guides.transform;
-			gameObject3.transform.localPosition = new Vector3(0f, 0f, 0f);
-			gameObject3.transform.localRotation = Quaternion.identity;
-			gameObject3.transform.localScale = new Vector3(1f, 1f, 1f);
-			GameObject gameObject4 = new GameObject("LeftGraph");
-			gameObject4.transform.parent = guides.transform;
-			gameObject4.transform.localPosition = new Vector3(0f, 0f, 0f);
-			gameObject4.transform.localRotation = Quaternion.identity;
-			gameObject4.transform.localScale = new Vector3(1f, 1f, 1f);
-			Vector3 vector = new Vector3(0f, 2f * cylinderDiameter, (0f - (cylinderWidth + cylinderDiameter)) / 2f);
-			Vector3 vector2 = new Vector3(0f, 2f * cylinderDiameter, (cylinderWidth + cylinderDiameter) / 2f);
+			GameObject rightPhy = new GameObject("RightPhy");
+			rightPhy.transform.parent = guides.transform;
+			rightPhy.transform.localPosition = new Vector3(0f, 0f, 0f);
+			rightPhy.transform.localRotation = Quaternion.identity;
+			rightPhy.transform.localScale = new Vector3(1f, 1f, 1f);
+			GameObject leftPhy = new GameObject("LeftPhy");
+			leftPhy.transform.parent = guides.transform;
+			leftPhy.transform.localPosition = new Vector3(0f, 0f, 0f);
+			leftPhy.transform.localRotation = Quaternion.identity;
+			leftPhy.transform.localScale = new Vector3(1f, 1f, 1f);
+			GameObject rightGraph = new GameObject("RightGraph");
+			rightGraph.transform.parent = guides.transform;
+			rightGraph.transform.localPosition = new Vector3(0f, 0f, 0f);
+			rightGraph.transform.localRotation = Quaternion.identity;
+			rightGraph.transform.localScale = new Vector3(1f, 1f, 1f);
+			GameObject leftGraph = new GameObject("LeftGraph");
+			leftGraph.transform.parent = guides.transform;
+			leftGraph.transform.localPosition = new Vector3(0f, 0f, 0f);
+			leftGraph.transform.localRotation = Quaternion.identity;
+			leftGraph.transform.localScale = new Vector3(1f, 1f, 1f);
+			Vector3 rightOffset = new Vector3(0f, 2f * cylinderDiameter, (0f - (cylinderWidth + cylinderDiameter)) / 2f);
+			Vector3 leftOffset = new Vector3(0f, 2f * cylinderDiameter, (cylinderWidth + cylinderDiameter) / 2f);
 			Vector3[] rightPoints = new Vector3[cylinderPos.Count];
 			Vector3[] leftPoints = new Vector3[cylinderPos.Count];
 			for (int i = 0; i < cylinderPos.Count; i++)
 			{
 				// Guide vertices follow each roller's pose, so CreateBezierGuides relies on
 				// ComputePath having filled cylinderPos and cylinderRot just before.
-				rightPoints[i] = gameObject.transform.InverseTransformPoint(cylinderPos[i] + cylinderRot[i] * vector);
-				leftPoints[i] = gameObject2.transform.InverseTransformPoint(cylinderPos[i] + cylinderRot[i] * vector2);
+				rightPoints[i] = rightPhy.transform.InverseTransformPoint(cylinderPos[i] + cylinderRot[i] * rightOffset);
+				leftPoints[i] = leftPhy.transform.InverseTransformPoint(cylinderPos[i] + cylinderRot[i] * leftOffset);
 			}
-			CreateLineMesh(gameObject, rightPoints, cylinderDiameter);
-			CreateLineMesh(gameObject2, leftPoints, cylinderDiameter);
+			CreateLineMesh(rightPhy, rightPoints, cylinderDiameter);
+			CreateLineMesh(leftPhy, leftPoints, cylinderDiameter);
 			for (int j = 0; j < cylinderPos.Count - 1; j++)
 			{
 				float x = 0f;
@@ -606,19 +606,19 @@ namespace RalmeTor.Core.Utils
 				float z = cylinderRot[j].eulerAngles.z + (cylinderRot[j + 1].eulerAngles.z - cylinderRot[j].eulerAngles.z) / 2f;
 				for (int k = 0; k < 2; k++)
 				{
-					GameObject gameObject5 = GameObject.CreatePrimitive(PrimitiveType.Cylinder);
-					gameObject5.name = "Graph";
-					gameObject5.transform.parent = ((k == 0) ? gameObject3.transform : gameObject4.transform);
-					gameObject5.transform.localScale = new Vector3(1f, 1f, 1f);
-					Vector3 vector3 = cylinderPos[j] + cylinderRot[j] * ((k == 0) ? vector : vector2);
-					Vector3 vector4 = cylinderPos[j + 1] + cylinderRot[j + 1] * ((k == 0) ? vector : vector2);
-					Vector3 vector5 = vector4 - vector3;
-					float magnitude = vector5.magnitude;
-					gameObject5.transform.position = Vector3.MoveTowards(vector3, vector4, magnitude / 2f);
-					gameObject5.transform.rotation = Quaternion.Euler(x, y, z);
-					gameObject5.transform.Rotate(0f, 0f, -90f, Space.World);
-					gameObject5.transform.localScale = Vector3.one;
-					gameObject5.transform.localScale = new Vector3(cylinderDiameter / gameObject5.transform.lossyScale.x, magnitude / 2f / gameObject5.transform.lossyScale.y, cylinderDiameter / gameObject5.transform.lossyScale.z);
+					GameObject piece = GameObject.CreatePrimitive(PrimitiveType.Cylinder);
+					piece.name = "Graph";
+					piece.transform.parent = ((k == 0) ? rightGraph.transform : leftGraph.transform);
+					piece.transform.localScale = new Vector3(1f, 1f, 1f);
+					Vector3 start = cylinderPos[j] + cylinderRot[j] * ((k == 0) ? rightOffset : leftOffset);
+					Vector3 end = cylinderPos[j + 1] + cylinderRot[j + 1] * ((k == 0) ? rightOffset : leftOffset);
+					Vector3 segment = end - start;
+					float magnitude = segment.magnitude;
+					piece.transform.position = Vector3.MoveTowards(start, end, magnitude / 2f);
+					piece.transform.rotation = Quaternion.Euler(x, y, z);
+					piece.transform.Rotate(0f, 0f, -90f, Space.World);
+					piece.transform.localScale = Vector3.one;
+					piece.transform.localScale = new Vector3(cylinderDiameter / piece.transform.lossyScale.x, magnitude / 2f / piece.transform.lossyScale.y, cylinderDiameter / piece.transform.lossyScale.z);
 				}
 			}
 		}
