@@ -13,10 +13,10 @@ public class xde_kinect_body_data : almedor.serialization.msgpack.ISerializer<ki
         {
             // Example: a body with 3 joints needs headerSize3(2), plus the body_id size, plus
             // headerSize3(3), plus the three joint sizes.
-            int type = 0 + almedor.serialization.msgpack.xsm_headers.headerSize3(2) + xde_int.size(ref _value.body_id);
+            int size = 0 + almedor.serialization.msgpack.xsm_headers.headerSize3(2) + xde_int.size(ref _value.body_id);
             if (_value.joints != null)
             {
-                type += almedor.serialization.msgpack.xsm_headers.headerSize3(_value.joints.Count);
+                size += almedor.serialization.msgpack.xsm_headers.headerSize3(_value.joints.Count);
                 if (_value.joints.Count > 0)
                 {
                     // With fixed-size joints the total is Count times the first joint's size.
@@ -24,19 +24,19 @@ public class xde_kinect_body_data : almedor.serialization.msgpack.ISerializer<ki
                     if (xde_kinect_joint_data.fixedSize)
                     {
                     	kinect_joint_data temp_expression_20 = _value.joints[0];
-                        type += _value.joints.Count * xde_kinect_joint_data.size(ref temp_expression_20);
+                        size += _value.joints.Count * xde_kinect_joint_data.size(ref temp_expression_20);
                     }
                     else
                     {
                         for (int i = 0; i < _value.joints.Count; i++)
                         {
                         	kinect_joint_data temp_expression_21 = _value.joints[i];
-                            type += xde_kinect_joint_data.size(ref temp_expression_21);
+                            size += xde_kinect_joint_data.size(ref temp_expression_21);
                         }
                     }
                 }
             }
-            return type;
+            return size;
         }
 
         public static int serialize(byte[] dest, kinect_body_data value, int offset)

@@ -15,10 +15,10 @@ public class xde_kinect_frame : almedor.serialization.msgpack.ISerializer<kinect
             // Example: a random frame of 3 bodies with 3 joints each sums headerSize3(2), the
             // frame_id size, headerSize3(3), and three body sizes that each cover their own three
             // joints.
-            int type = 0 + almedor.serialization.msgpack.xsm_headers.headerSize3(2) + xde_int.size(ref _value.frame_id);
+            int size = 0 + almedor.serialization.msgpack.xsm_headers.headerSize3(2) + xde_int.size(ref _value.frame_id);
             if (_value.bodies != null)
             {
-                type += almedor.serialization.msgpack.xsm_headers.headerSize3(_value.bodies.Count);
+                size += almedor.serialization.msgpack.xsm_headers.headerSize3(_value.bodies.Count);
                 if (_value.bodies.Count > 0)
                 {
                     // Body size is never fixed, so the per-body loop below is the branch that
@@ -26,19 +26,19 @@ public class xde_kinect_frame : almedor.serialization.msgpack.ISerializer<kinect
                     if (xde_kinect_body_data.fixedSize)
                     {
                     	kinect_body_data temp_expression_30 = _value.bodies[0];
-                        type += _value.bodies.Count * xde_kinect_body_data.size(ref temp_expression_30);
+                        size += _value.bodies.Count * xde_kinect_body_data.size(ref temp_expression_30);
                     }
                     else
                     {
                         for (int i = 0; i < _value.bodies.Count; i++)
                         {
                         	kinect_body_data temp_expression_31 = _value.bodies[i];
-                            type += xde_kinect_body_data.size(ref temp_expression_31);
+                            size += xde_kinect_body_data.size(ref temp_expression_31);
                         }
                     }
                 }
             }
-            return type;
+            return size;
         }
 
         public static int serialize(byte[] dest, kinect_frame value, int offset)

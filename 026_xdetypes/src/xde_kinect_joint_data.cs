@@ -17,8 +17,8 @@ public class xde_kinect_joint_data : almedor.serialization.msgpack.ISerializer<k
         /// </summary>
         public static int size(ref kinect_joint_data _value)
         {
-            int type = 0 + almedor.serialization.msgpack.xsm_headers.headerSize3(4) + xde_int.size(ref _value.body_id) + xde_int.size(ref _value.joint_id) + xde_displacementf.size(ref _value.position) + xde_int.size(ref _value.tracking_state);
-            return type;
+            int size = 0 + almedor.serialization.msgpack.xsm_headers.headerSize3(4) + xde_int.size(ref _value.body_id) + xde_int.size(ref _value.joint_id) + xde_displacementf.size(ref _value.position) + xde_int.size(ref _value.tracking_state);
+            return size;
         }
 
         /// <summary>

@@ -16,8 +16,8 @@ public class xde_leap_bone_data : almedor.serialization.msgpack.ISerializer<leap
         /// </summary>
         public static int size(ref leap_bone_data _value)
         {
-            int type = 0 + almedor.serialization.msgpack.xsm_headers.headerSize3(6) + xde_int.size(ref _value.hand_id) + xde_int.size(ref _value.finger_id) + xde_int.size(ref _value.bone_id) + xde_displacementf.size(ref _value.next_joint) + xde_float.size(ref _value.width) + xde_float.size(ref _value.length);
-            return type;
+            int size = 0 + almedor.serialization.msgpack.xsm_headers.headerSize3(6) + xde_int.size(ref _value.hand_id) + xde_int.size(ref _value.finger_id) + xde_int.size(ref _value.bone_id) + xde_displacementf.size(ref _value.next_joint) + xde_float.size(ref _value.width) + xde_float.size(ref _value.length);
+            return size;
         }
 
         /// <summary>

@@ -15,10 +15,10 @@ public class xde_leap_finger_data : almedor.serialization.msgpack.ISerializer<le
             // Example: three bones give headerSize3(3), plus two int sizes, plus headerSize3(3),
             // plus the bone sizes. The first headerSize3(3) counts the fields and the second
             // counts the bones.
-            int type = 0 + almedor.serialization.msgpack.xsm_headers.headerSize3(3) + xde_int.size(ref _value.hand_id) + xde_int.size(ref _value.finger_id);
+            int size = 0 + almedor.serialization.msgpack.xsm_headers.headerSize3(3) + xde_int.size(ref _value.hand_id) + xde_int.size(ref _value.finger_id);
             if (_value.bones != null)
             {
-                type += almedor.serialization.msgpack.xsm_headers.headerSize3(_value.bones.Count);
+                size += almedor.serialization.msgpack.xsm_headers.headerSize3(_value.bones.Count);
                 if (_value.bones.Count > 0)
                 {
                     // With fixed-size bones, Count times the first bone's size replaces the loop.
@@ -26,19 +26,19 @@ public class xde_leap_finger_data : almedor.serialization.msgpack.ISerializer<le
                     if (xde_leap_bone_data.fixedSize)
                     {
                     	leap_bone_data temp_expression_53 = _value.bones[0];
-                        type += _value.bones.Count * xde_leap_bone_data.size(ref temp_expression_53);
+                        size += _value.bones.Count * xde_leap_bone_data.size(ref temp_expression_53);
                     }
                     else
                     {
                         for (int i = 0; i < _value.bones.Count; i++)
                         {
                         	leap_bone_data temp_expression_54 = _value.bones[i];
-                            type += xde_leap_bone_data.size(ref temp_expression_54);
+                            size += xde_leap_bone_data.size(ref temp_expression_54);
                         }
                     }
                 }
             }
-            return type;
+            return size;
         }
 
         public static int serialize(byte[] dest, leap_finger_data value, int offset)
