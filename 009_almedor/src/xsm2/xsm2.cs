@@ -79,7 +79,7 @@ namespace xsm2
 
 		string this_location;
 
-		long serverId=-1;
+		long serverId=nullServerId;
 
 
 		private almedor.wamp.Client client;
@@ -250,7 +250,7 @@ namespace xsm2
 					if(onServerDisconnection!=null)
 						onServerDisconnection.Invoke();
 				}
-				serverId = -1;
+				serverId = nullServerId;
 			}
 
 			left_peers.Add(id);
