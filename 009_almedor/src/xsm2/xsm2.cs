@@ -570,20 +570,17 @@ namespace xsm2
 
 			if(client!=null) 
 			{
-				var r = client.Update();
-				had_some |= r;
+				had_some |= client.Update();
 			}
 
 			if(direct_physics_connection) 
 			{
-				var rr = physics_client.Update();
-				had_some |= rr;
+				had_some |= physics_client.Update();
 			}
 
 			foreach(var d in device_clients) 
 			{
-				var rrr = d.Update();
-				had_some |= rrr;
+				had_some |= d.Update();
 			}
 
 			// Time spent inside this Update widens the heartbeat timeout, so slow frames do not
