@@ -312,55 +312,55 @@ namespace xde.client.core
 		/// </summary>
 		public async Task<bool> call_is_enabledAsync() { 
 			m_client.onOperationStarted.Invoke("is_enabled");
-			var tmp = await m_client.XsmClient.call_operation<bool>(op_key_is_enabled);
+			var result = await m_client.XsmClient.call_operation<bool>(op_key_is_enabled);
 			m_client.onOperationEnded.Invoke("is_enabled");
-			return tmp;
+			return result;
 		}
 		public async Task<bool> call_enableAsync() { 
 			m_client.onOperationStarted.Invoke("enable");
-			var tmp = await m_client.XsmClient.call_operation<bool>(op_key_enable);
+			var result = await m_client.XsmClient.call_operation<bool>(op_key_enable);
 			m_client.onOperationEnded.Invoke("enable");
-			return tmp;
+			return result;
 		}
 		public async Task<double> call_get_integral_termAsync() { 
 			m_client.onOperationStarted.Invoke("get_integral_term");
-			var tmp = await m_client.XsmClient.call_operation<double>(op_key_get_integral_term);
+			var result = await m_client.XsmClient.call_operation<double>(op_key_get_integral_term);
 			m_client.onOperationEnded.Invoke("get_integral_term");
-			return tmp;
+			return result;
 		}
 		public async Task<int> call_pause_integral_controlAsync() { 
 			m_client.onOperationStarted.Invoke("pause_integral_control");
-			var tmp = await m_client.XsmClient.call_operation<int>(op_key_pause_integral_control);
+			var result = await m_client.XsmClient.call_operation<int>(op_key_pause_integral_control);
 			m_client.onOperationEnded.Invoke("pause_integral_control");
-			return tmp;
+			return result;
 		}
 		public async Task<int> call_reset_integral_termAsync(double arg_1) { 
 			m_client.onOperationStarted.Invoke("reset_integral_term");
 			// The single argument is passed through to the server's reset_integral_term operation
 			// unchanged.
-			var tmp = await m_client.XsmClient.call_operation<int, double>(op_key_reset_integral_term, arg_1);
+			var result = await m_client.XsmClient.call_operation<int, double>(op_key_reset_integral_term, arg_1);
 			m_client.onOperationEnded.Invoke("reset_integral_term");
-			return tmp;
+			return result;
 		}
 		public async Task<bool> call_disableAsync() { 
 			m_client.onOperationStarted.Invoke("disable");
-			var tmp = await m_client.XsmClient.call_operation<bool>(op_key_disable);
+			var result = await m_client.XsmClient.call_operation<bool>(op_key_disable);
 			m_client.onOperationEnded.Invoke("disable");
-			return tmp;
+			return result;
 		}
 		public async Task<bool> call_set_gainsAsync(double arg_1, double arg_2, double arg_3) { 
 			m_client.onOperationStarted.Invoke("set_gains");
 			// The three gains are sent positionally; their order is fixed by the server's
 			// set_gains signature, not checked here.
-			var tmp = await m_client.XsmClient.call_operation<bool, double, double, double>(op_key_set_gains, arg_1, arg_2, arg_3);
+			var result = await m_client.XsmClient.call_operation<bool, double, double, double>(op_key_set_gains, arg_1, arg_2, arg_3);
 			m_client.onOperationEnded.Invoke("set_gains");
-			return tmp;
+			return result;
 		}
 		public async Task<int> call_resume_integral_controlAsync() { 
 			m_client.onOperationStarted.Invoke("resume_integral_control");
-			var tmp = await m_client.XsmClient.call_operation<int>(op_key_resume_integral_control);
+			var result = await m_client.XsmClient.call_operation<int>(op_key_resume_integral_control);
 			m_client.onOperationEnded.Invoke("resume_integral_control");
-			return tmp;
+			return result;
 		}
 		
 
