@@ -65,13 +65,13 @@ public struct NormalizedDisplacement {
 		/// 8+2=10, matching the values deserialize returns.
 		/// </summary>
 		public static int size(ref NormalizedDisplacement value) {
-		  if (value.compression_level == (int)0)
+		  if (value.compression_level == 0)
 		   return xde_displacementf.size(ref value.displacement);
-		  if (value.compression_level == (int)1)
+		  if (value.compression_level == 1)
 		   return 14;
-		  if (value.compression_level == (int)2)
+		  if (value.compression_level == 2)
 		   return 11;
-		  if (value.compression_level == (int)3)
+		  if (value.compression_level == 3)
 		   return 10;
 		  else
 		   throw new Exception("invalid compression level");

@@ -146,7 +146,7 @@ namespace xde_types.core
             var __ret = new contact_law_vector();
             {
                 // Random vectors always hold three laws.
-                const int __count = (int)3;
+                const int __count = 3;
 
                 __ret.laws = new XSMList<advanced_contact_law>(__count);
                 for (var __index = 0; __index < __count; __index++)

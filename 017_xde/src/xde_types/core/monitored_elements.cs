@@ -336,7 +336,7 @@ namespace xde_types.core
             var __ret = new monitored_elements();
             {
                 // Random instances always carry three elements per list.
-                const int __count = (int)3;
+                const int __count = 3;
 
                 __ret.trackedGroups = new XSMList<int>(__count);
                 for (var __index = 0; __index < __count; __index++)
@@ -345,7 +345,7 @@ namespace xde_types.core
                 }
             }
             {
-                const int __count = (int)3;
+                const int __count = 3;
 
                 __ret.trackedBodies = new XSMList<int>(__count);
                 for (var __index = 0; __index < __count; __index++)
@@ -354,7 +354,7 @@ namespace xde_types.core
                 }
             }
             {
-                const int __count = (int)3;
+                const int __count = 3;
 
                 __ret.trackedGroupPairs = new XSMList<int>(__count);
                 for (var __index = 0; __index < __count; __index++)
@@ -363,7 +363,7 @@ namespace xde_types.core
                 }
             }
             {
-                const int __count = (int)3;
+                const int __count = 3;
 
                 __ret.trackedBodyPairs = new XSMList<int>(__count);
                 for (var __index = 0; __index < __count; __index++)
