@@ -166,21 +166,21 @@ namespace almedor.wamp
 			}
 			var size = pi.Length;
 			ConstantExpression ce = Expression.Constant(target);
-			var framreExpress = Expression.Parameter(typeof(ParsedMessage));
+			var messageParameter = Expression.Parameter(typeof(ParsedMessage));
 			MethodCallExpression[] mce = new MethodCallExpression[size];
 			// Picks the GetArg overload that takes only an index and returns the value, not the
 			// ref form.
-			var generate = typeof(ParsedMessage).GetMethod("GetArg", new Type[] { typeof(int) });
+			var getArg = typeof(ParsedMessage).GetMethod("GetArg", new Type[] { typeof(int) });
 			for (int i=0;i<size;i++)
 			{
-				MethodInfo method = generate.MakeGenericMethod(pi[i].ParameterType);
-				mce[i] = Expression.Call(framreExpress, method, Expression.Constant(i));
+				MethodInfo method = getArg.MakeGenericMethod(pi[i].ParameterType);
+				mce[i] = Expression.Call(messageParameter, method, Expression.Constant(i));
 			}
 
 			// Compiling is costly, so it happens once per subscription and not per event.
-			Action<ParsedMessage> temp = (Action<ParsedMessage>)Expression.Lambda(Expression.Call(ce, mi, mce), framreExpress).Compile();
+			Action<ParsedMessage> handler = (Action<ParsedMessage>)Expression.Lambda(Expression.Call(ce, mi, mce), messageParameter).Compile();
 
-			return await Subscribe(topic, temp);
+			return await Subscribe(topic, handler);
 		}
 		
 		/// <summary>
