@@ -125,7 +125,7 @@ namespace xde.client {
     //IEnumerable
     IEnumerator IEnumerable.GetEnumerator()
     {
-      return (IEnumerator)GetEnumerator();
+      return GetEnumerator();
     }
 
     public ByteKeyEnumerator GetEnumerator()
