@@ -201,8 +201,7 @@ namespace xde.client.haptic
         public async Task<System.Boolean> call_attachAsync(Int64 arg_1,System.Boolean arg_2)
         {
             m_client.onOperationStarted("attach");
-            var task = m_client.XsmClient.call_operation<System.Boolean, Int64,System.Boolean>(op_key_attach, arg_1,arg_2);
-            var result = await task;
+            var result = await m_client.XsmClient.call_operation<System.Boolean, Int64,System.Boolean>(op_key_attach, arg_1,arg_2);
             m_client.onOperationEnded("attach");
             return result;
         }
@@ -210,8 +209,7 @@ namespace xde.client.haptic
         public async Task<System.Boolean> call_detachAsync()
         {
             m_client.onOperationStarted("detach");
-            var task = m_client.XsmClient.call_operation<System.Boolean>(op_key_detach);
-            var result = await task;
+            var result = await m_client.XsmClient.call_operation<System.Boolean>(op_key_detach);
             m_client.onOperationEnded("detach");
             return result;
         }
@@ -219,8 +217,7 @@ namespace xde.client.haptic
         public async Task<System.Boolean> call_attachAutoGainsAsync(Int64 arg_1,System.Boolean arg_2)
         {
             m_client.onOperationStarted("attachAutoGains");
-            var task = m_client.XsmClient.call_operation<System.Boolean, Int64,System.Boolean>(op_key_attachAutoGains, arg_1,arg_2);
-            var result = await task;
+            var result = await m_client.XsmClient.call_operation<System.Boolean, Int64,System.Boolean>(op_key_attachAutoGains, arg_1,arg_2);
             m_client.onOperationEnded("attachAutoGains");
             return result;
         }
@@ -228,8 +225,7 @@ namespace xde.client.haptic
         public async Task<System.Boolean> call_isAttachedAsync()
         {
             m_client.onOperationStarted("isAttached");
-            var task = m_client.XsmClient.call_operation<System.Boolean>(op_key_isAttached);
-            var result = await task;
+            var result = await m_client.XsmClient.call_operation<System.Boolean>(op_key_isAttached);
             m_client.onOperationEnded("isAttached");
             return result;
         }
@@ -237,8 +233,7 @@ namespace xde.client.haptic
         public async Task<System.Boolean> call_setDeviceAsync(Int64 arg_1)
         {
             m_client.onOperationStarted("setDevice");
-            var task = m_client.XsmClient.call_operation<System.Boolean, Int64>(op_key_setDevice, arg_1);
-            var result = await task;
+            var result = await m_client.XsmClient.call_operation<System.Boolean, Int64>(op_key_setDevice, arg_1);
             m_client.onOperationEnded("setDevice");
             return result;
         }

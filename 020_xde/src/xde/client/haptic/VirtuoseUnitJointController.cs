@@ -313,8 +313,7 @@ namespace xde.client.haptic
         public async Task<System.Boolean> call_set_controllerAsync(Int64 arg_1)
         {
             m_client.onOperationStarted("set_controller");
-            var task = m_client.XsmClient.call_operation<System.Boolean, Int64>(op_key_set_controller, arg_1);
-            var result = await task;
+            var result = await m_client.XsmClient.call_operation<System.Boolean, Int64>(op_key_set_controller, arg_1);
             m_client.onOperationEnded("set_controller");
             return result;
         }
