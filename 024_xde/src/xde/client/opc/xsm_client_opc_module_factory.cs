@@ -331,12 +331,12 @@ namespace xde.client.opc
                 size += xde_string.size(ref elem_name);
                 // A null reference is sized as id -1, the same value serialize writes, so size and
                 // serialize stay in agreement.
-                long tmp_ref_var = opc_client != null ? opc_client.getId() : -1;
-                size += xde_ref.size(ref tmp_ref_var);
+                long opc_client_ref = opc_client != null ? opc_client.getId() : -1;
+                size += xde_ref.size(ref opc_client_ref);
                 elem_name = "variable";
                 size += xde_string.size(ref elem_name);
-                long tmp_ref_var2 = variable != null ? variable.getId() : -1;
-                size += xde_ref.size(ref tmp_ref_var2);
+                long variable_ref = variable != null ? variable.getId() : -1;
+                size += xde_ref.size(ref variable_ref);
             }
             elem_name = "sub_components";
             size += xde_string.size(ref elem_name);
@@ -380,11 +380,11 @@ namespace xde.client.opc
             curr_offset += almedor.serialization.msgpack.xsm_headers.serializeMapHeader(dest, 2, curr_offset);
             {
                 curr_offset += xde_string.serialize(dest, "opc_client", curr_offset);
-                long tmp_ref_var1 = opc_client != null ? opc_client.getId() : -1;
-                curr_offset += xde_ref.serialize(dest, tmp_ref_var1, curr_offset);
+                long opc_client_ref = opc_client != null ? opc_client.getId() : -1;
+                curr_offset += xde_ref.serialize(dest, opc_client_ref, curr_offset);
                 curr_offset += xde_string.serialize(dest, "variable", curr_offset);
-                long tmp_ref_var2 = variable != null ? variable.getId() : -1;
-                curr_offset += xde_ref.serialize(dest, tmp_ref_var2, curr_offset);
+                long variable_ref = variable != null ? variable.getId() : -1;
+                curr_offset += xde_ref.serialize(dest, variable_ref, curr_offset);
             }
             curr_offset += xde_string.serialize(dest, "sub_components", curr_offset);
             curr_offset += almedor.serialization.msgpack.xsm_headers.serializeMapHeader(dest, 0, curr_offset);
