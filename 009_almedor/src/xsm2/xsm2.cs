@@ -439,16 +439,16 @@ namespace xsm2
 				physics_client_cnx = new WebSocketAsyncTransport();
 
 				Uri remoteEndpoint = new Uri(peerInfo.endpoint);
-				var taa = physics_client_cnx.ConnectAndStartNoWait(remoteEndpoint, null);
+				var connectTask = physics_client_cnx.ConnectAndStartNoWait(remoteEndpoint, null);
 
 				// Spins cooperatively until the socket connects or the connect task faults;
 				// neither the caller nor Update is blocked, though each Yield re-schedules.
-				while(!physics_client_cnx.Connected && !taa.IsFaulted)
+				while(!physics_client_cnx.Connected && !connectTask.IsFaulted)
 				{
 					await Task.Yield();
 				}
 
-				if(!taa.IsFaulted)
+				if(!connectTask.IsFaulted)
 				{
 					physics_client = new almedor.wamp.Client(name+".physics", physics_client_cnx);
 					physics_client.Logger = logger;
