@@ -108,8 +108,8 @@ namespace xde.client.core {
             strbuf="rules";
             outsize += xde_string.size(ref strbuf);
             // A missing rule set is encoded as the reference -1, matching serialize below.
-            long rulesMemBuf = (rules!=null)? rules.getId(): -1;
-            outsize += xde_ref.size(ref rulesMemBuf);
+            long rulesRef = (rules!=null)? rules.getId(): -1;
+            outsize += xde_ref.size(ref rulesRef);
             strbuf="sub_components";
             outsize += xde_string.size(ref strbuf);
             outsize += xsm_headers.headerSize3(0);
@@ -151,8 +151,8 @@ namespace xde.client.core {
              outsize += xsm_headers.serializeMapHeader(dest, 1, outsize);
              outsize += xde_string.serialize(dest, "rules", outsize);
             // When rules is null, -1 is written so the reference slot is never absent.
-            long rulesMemBuf = (rules!=null)? rules.getId(): -1;
-            outsize += xde_ref.serialize(dest, rulesMemBuf, outsize);
+            long rulesRef = (rules!=null)? rules.getId(): -1;
+            outsize += xde_ref.serialize(dest, rulesRef, outsize);
             outsize += xde_string.serialize(dest, "sub_components", outsize);
             outsize += xsm_headers.serializeMapHeader(dest, 0, outsize);
             outsize += xde_string.serialize(dest, "parameters", outsize);
