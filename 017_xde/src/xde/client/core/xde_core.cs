@@ -138,43 +138,43 @@ namespace xde.client.core
             // parameters. This count must match the map header in serialize().
             size += almedor.serialization.msgpack.xsm_headers.headerSize3(5);
                         {
-                string temp = "component_data";
-                size += xde_types.xde_string.size(ref temp);
+                string key = "component_data";
+                size += xde_types.xde_string.size(ref key);
                 size += xde_types.xde_component_data.size(ref m_xsm_component_data);
             }
                         {
-                string temp = "parent";
-                size += xde_types.xde_string.size(ref temp);
+                string key = "parent";
+                size += xde_types.xde_string.size(ref key);
                 // parent and sub_components are always written as empty maps. Only their
                 // one-byte-or-more header is counted.
                 size += almedor.serialization.msgpack.xsm_headers.headerSize3(0);
             }
                         {
-                string temp = "references";
-                size += xde_types.xde_string.size(ref temp);
+                string key = "references";
+                size += xde_types.xde_string.size(ref key);
                 size += almedor.serialization.msgpack.xsm_headers.headerSize3(1);
                             {
-                    string temp2 = "bodies";
-                    size += xde_types.xde_string.size(ref temp2);
+                    string reference_key = "bodies";
+                    size += xde_types.xde_string.size(ref reference_key);
                     size += almedor.serialization.msgpack.xsm_headers.headerSize3(bodies.Count);
                     
                     for (int i = 0; i < bodies.Count; i++)
                     {
                         // Mirrors serialize(): a null body still takes a slot, encoded as -1, so
                         // the array length stays bodies.Count.
-                        long temp3 = bodies[i] != null ? bodies[i].getId() : -1;
-                        size += xde_types.xde_ref.size(ref temp3);
+                        long body_ref = bodies[i] != null ? bodies[i].getId() : -1;
+                        size += xde_types.xde_ref.size(ref body_ref);
                     }
                 }
             }
                         {
-                string temp = "sub_components";
-                size += xde_types.xde_string.size(ref temp);
+                string key = "sub_components";
+                size += xde_types.xde_string.size(ref key);
                 size += almedor.serialization.msgpack.xsm_headers.headerSize3(0);
             }
                         {
-                string temp = "parameters";
-                size += xde_types.xde_string.size(ref temp);
+                string key = "parameters";
+                size += xde_types.xde_string.size(ref key);
                 // Seven parameter pairs. Adding a p_ field means raising this count and the
                 // matching header in serialize(), and adding the key/value pair in all three
                 // methods.
@@ -238,8 +238,8 @@ namespace xde.client.core
 
                     for (int i = 0; i < count; i++)
                     {
-                        long temp3 = (bodies[i] != null) ? bodies[i].getId() : -1;
-                        cursor += xde_types.xde_ref.serialize(dest, temp3, cursor);
+                        long body_ref = (bodies[i] != null) ? bodies[i].getId() : -1;
+                        cursor += xde_types.xde_ref.serialize(dest, body_ref, cursor);
                     }
                     
                 }
@@ -613,49 +613,49 @@ namespace xde.client.core
             int size = 0;
             size += almedor.serialization.msgpack.xsm_headers.headerSize3(5);
                         {
-                string temp = "component_data";
-                size += xde_types.xde_string.size(ref temp);
+                string key = "component_data";
+                size += xde_types.xde_string.size(ref key);
                 size += xde_types.xde_component_data.size(ref m_xsm_component_data);
             }
                         {
-                string temp = "parent";
-                size += xde_types.xde_string.size(ref temp);
+                string key = "parent";
+                size += xde_types.xde_string.size(ref key);
                 size += almedor.serialization.msgpack.xsm_headers.headerSize3(0);
             }
                         {
-                string temp = "references";
-                size += xde_types.xde_string.size(ref temp);
+                string key = "references";
+                size += xde_types.xde_string.size(ref key);
                 // Two single references, each written as a lone ref rather than an array. A null
                 // target is written as -1.
                 size += almedor.serialization.msgpack.xsm_headers.headerSize3(2);
 
                                                                 {
-                    string temp2 = "target_body1";
-                    size += xde_types.xde_string.size(ref temp2);
+                    string reference_key = "target_body1";
+                    size += xde_types.xde_string.size(ref reference_key);
                     
                     
-                    long temp3 = target_body1 != null ? target_body1.getId() : -1;
-                    size += xde_types.xde_ref.size(ref temp3);
+                    long body_ref = target_body1 != null ? target_body1.getId() : -1;
+                    size += xde_types.xde_ref.size(ref body_ref);
                 }
 
                                                                 {
-                    string temp2 = "target_body2";
-                    size += xde_types.xde_string.size(ref temp2);
+                    string reference_key = "target_body2";
+                    size += xde_types.xde_string.size(ref reference_key);
                     
                     
-                    long temp3 = target_body2 != null ? target_body2.getId() : -1;
-                    size += xde_types.xde_ref.size(ref temp3);
+                    long body_ref = target_body2 != null ? target_body2.getId() : -1;
+                    size += xde_types.xde_ref.size(ref body_ref);
                 }
 
                             }
                         {
-                string temp = "sub_components";
-                size += xde_types.xde_string.size(ref temp);
+                string key = "sub_components";
+                size += xde_types.xde_string.size(ref key);
                 size += almedor.serialization.msgpack.xsm_headers.headerSize3(0);
             }
                         {
-                string temp = "parameters";
-                size += xde_types.xde_string.size(ref temp);
+                string key = "parameters";
+                size += xde_types.xde_string.size(ref key);
                 // Two parameters, name then distance. The count and order must match serialize()
                 // and deserialize().
                 size += almedor.serialization.msgpack.xsm_headers.headerSize3(2);
@@ -691,13 +691,13 @@ namespace xde.client.core
                 cursor += almedor.serialization.msgpack.xsm_headers.serializeMapHeader(dest, 2, cursor);
                                 {
                     cursor += xde_types.xde_string.serialize(dest, "target_body1", cursor);
-                    long temp3 = (target_body1 != null) ? target_body1.getId() : -1;
-                    cursor += xde_types.xde_ref.serialize(dest, temp3, cursor);
+                    long body_ref = (target_body1 != null) ? target_body1.getId() : -1;
+                    cursor += xde_types.xde_ref.serialize(dest, body_ref, cursor);
                 }
                 {
                     cursor += xde_types.xde_string.serialize(dest, "target_body2", cursor);
-                    long temp3 = (target_body2 != null) ? target_body2.getId() : -1;
-                    cursor += xde_types.xde_ref.serialize(dest, temp3, cursor);
+                    long body_ref = (target_body2 != null) ? target_body2.getId() : -1;
+                    cursor += xde_types.xde_ref.serialize(dest, body_ref, cursor);
                 }
             }
                         {
@@ -953,52 +953,52 @@ namespace xde.client.core
             int size = 0;
             size += almedor.serialization.msgpack.xsm_headers.headerSize3(5);
                         {
-                string temp = "component_data";
-                size += xde_types.xde_string.size(ref temp);
+                string key = "component_data";
+                size += xde_types.xde_string.size(ref key);
                 size += xde_types.xde_component_data.size(ref m_xsm_component_data);
             }
                         {
-                string temp = "parent";
-                size += xde_types.xde_string.size(ref temp);
+                string key = "parent";
+                size += xde_types.xde_string.size(ref key);
                 size += almedor.serialization.msgpack.xsm_headers.headerSize3(0);
             }
                         {
-                string temp = "references";
-                size += xde_types.xde_string.size(ref temp);
+                string key = "references";
+                size += xde_types.xde_string.size(ref key);
                 // Two reference arrays, bodies1 then bodies2. A null body still takes a slot
                 // encoded as -1.
                 size += almedor.serialization.msgpack.xsm_headers.headerSize3(2);
                             {
-                    string temp2 = "bodies1";
-                    size += xde_types.xde_string.size(ref temp2);
+                    string reference_key = "bodies1";
+                    size += xde_types.xde_string.size(ref reference_key);
                     size += almedor.serialization.msgpack.xsm_headers.headerSize3(bodies1.Count);
                     
                     for (int i = 0; i < bodies1.Count; i++)
                     {
-                        long temp3 = bodies1[i] != null ? bodies1[i].getId() : -1;
-                        size += xde_types.xde_ref.size(ref temp3);
+                        long body_ref = bodies1[i] != null ? bodies1[i].getId() : -1;
+                        size += xde_types.xde_ref.size(ref body_ref);
                     }
                 }
                             {
-                    string temp2 = "bodies2";
-                    size += xde_types.xde_string.size(ref temp2);
+                    string reference_key = "bodies2";
+                    size += xde_types.xde_string.size(ref reference_key);
                     size += almedor.serialization.msgpack.xsm_headers.headerSize3(bodies2.Count);
                     
                     for (int i = 0; i < bodies2.Count; i++)
                     {
-                        long temp3 = bodies2[i] != null ? bodies2[i].getId() : -1;
-                        size += xde_types.xde_ref.size(ref temp3);
+                        long body_ref = bodies2[i] != null ? bodies2[i].getId() : -1;
+                        size += xde_types.xde_ref.size(ref body_ref);
                     }
                 }
             }
                         {
-                string temp = "sub_components";
-                size += xde_types.xde_string.size(ref temp);
+                string key = "sub_components";
+                size += xde_types.xde_string.size(ref key);
                 size += almedor.serialization.msgpack.xsm_headers.headerSize3(0);
             }
                         {
-                string temp = "parameters";
-                size += xde_types.xde_string.size(ref temp);
+                string key = "parameters";
+                size += xde_types.xde_string.size(ref key);
                 // One parameter, name. This count must match the header written in serialize().
                 size += almedor.serialization.msgpack.xsm_headers.headerSize3(1);
 
@@ -1040,8 +1040,8 @@ namespace xde.client.core
 
                     for (int i = 0; i < count; i++)
                     {
-                        long temp3 = (bodies1[i] != null) ? bodies1[i].getId() : -1;
-                        cursor += xde_types.xde_ref.serialize(dest, temp3, cursor);
+                        long body_ref = (bodies1[i] != null) ? bodies1[i].getId() : -1;
+                        cursor += xde_types.xde_ref.serialize(dest, body_ref, cursor);
                     }
                     
                 }
@@ -1053,8 +1053,8 @@ namespace xde.client.core
 
                     for (int i = 0; i < count; i++)
                     {
-                        long temp3 = (bodies2[i] != null) ? bodies2[i].getId() : -1;
-                        cursor += xde_types.xde_ref.serialize(dest, temp3, cursor);
+                        long body_ref = (bodies2[i] != null) ? bodies2[i].getId() : -1;
+                        cursor += xde_types.xde_ref.serialize(dest, body_ref, cursor);
                     }
                     
                 }
