@@ -3,7 +3,7 @@
  * transforms and DiffuseColor) on a worker thread and serves it through the entry points the C#
  * side imports. Binary FBX and anything else it can't parse end the load with FAILED and an error
  * text. Textures, normals, UVs, axis conversion and mesh optimisation are not done (the flags are
- * kept). Struct layouts follow FbxImporter/Sdk.2.cs. */
+ * kept). Struct layouts follow FbxImporter/SdkStructs.cs. */
 #include <ctype.h>
 #include <math.h>
 #include <pthread.h>
