@@ -65,12 +65,12 @@ namespace XRTwin.Network
             // Netcode calls this one method for both reading and writing, and IsWriter selects the
             // branch.
             if (p_serializer.IsWriter)
-                Deserialize(p_serializer);
-            else
                 Serialize(p_serializer);
+            else
+                Deserialize(p_serializer);
         }
 
-        private void Deserialize<T>(BufferSerializer<T> p_serializer) where T : IReaderWriter
+        private void Serialize<T>(BufferSerializer<T> p_serializer) where T : IReaderWriter
         {
             var ids = m_registry.Ids.ToArray();
             var data = m_registry.Clients.Select(p_clientData => new ClientDataPayload(p_clientData)).ToArray();
@@ -79,7 +79,7 @@ namespace XRTwin.Network
             p_serializer.SerializeValue(ref data);
         }
 
-        private void Serialize<T>(BufferSerializer<T> p_serializer) where T : IReaderWriter
+        private void Deserialize<T>(BufferSerializer<T> p_serializer) where T : IReaderWriter
         {
             // Empty arrays are placeholders. SerializeValue replaces them with the received
             // contents.

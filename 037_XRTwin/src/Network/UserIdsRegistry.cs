@@ -22,21 +22,21 @@ namespace Network
             // received.
             if (p_serializer.IsWriter)
             {
-                Deserialize(p_serializer);
+                Serialize(p_serializer);
             }
             else
             {
-                Serialize(p_serializer);
+                Deserialize(p_serializer);
             }
         }
 
-        private void Deserialize<T>(BufferSerializer<T> p_serializer) where T : IReaderWriter
+        private void Serialize<T>(BufferSerializer<T> p_serializer) where T : IReaderWriter
         {
-            var array = m_userIds.ToArray();
-            p_serializer.SerializeValue(ref array);
+            var userIds = m_userIds.ToArray();
+            p_serializer.SerializeValue(ref userIds);
         }
 
-        private void Serialize<T>(BufferSerializer<T> p_serializer) where T : IReaderWriter
+        private void Deserialize<T>(BufferSerializer<T> p_serializer) where T : IReaderWriter
         {
             // SerializeValue fills this array on read; the list is then swapped for a new one, so
             // anyone holding the old UserIds list keeps the old contents.
