@@ -209,7 +209,7 @@ namespace XRTwin
                 }
             }
 
-            l_newGizmo.ReferenceOffset = (float)p_Entity.RigidBodyHandler.ReferencePosition;
+            l_newGizmo.ReferenceOffset = p_Entity.RigidBodyHandler.ReferencePosition;
             m_gizmoController.DrawGizmo(l_newGizmo);
         }
 

@@ -149,7 +149,7 @@ namespace XRTwin
 
                 if (m_application.DataModel.Selection.Entities.Count() == 1)
                 {
-                    value = (float)Math.Min(handler.PointCountValue, (ulong)HardwareDependentPointBudget.Budget);
+                    value = Math.Min(handler.PointCountValue, (ulong)HardwareDependentPointBudget.Budget);
 
                     // For a single cloud the maximum becomes the full point count, replacing the
                     // hardware-capped value set in Init. The string must parse as a float.

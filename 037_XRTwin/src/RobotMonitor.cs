@@ -182,7 +182,7 @@ namespace XRTwin {
 			}
 			// Floor to three decimals truncates rather than rounds, e.g. 0.12398 shows as 0.123.
 			m_kineticEnergyValue.text = (Mathf.Floor((float)currentMonitor.kineticEnergy * 1000) / 1000).ToString(m_cultureInfo);
-			m_effortValue.text = (Mathf.Floor((float)currentMonitor.effectiveEffort.magnitude * 1000) / 1000).ToString(m_cultureInfo);
+			m_effortValue.text = (Mathf.Floor(currentMonitor.effectiveEffort.magnitude * 1000) / 1000).ToString(m_cultureInfo);
 			m_effectiveMassValue.text = (Mathf.Floor((float)currentMonitor.effectiveMass * 1000) / 1000).ToString(m_cultureInfo);
 			// Velocity is shown as whole millimetres per second, e.g. 0.2456 m/s shows as 245.
 			m_toolVelocityValue.text = Mathf.Floor(currentMonitor.toolFrameVelocity.linearVelocity.magnitude * 1000).ToString(m_cultureInfo);

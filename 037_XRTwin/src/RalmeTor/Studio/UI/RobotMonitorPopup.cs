@@ -343,13 +343,13 @@ namespace RalmeTor.Studio.UI
 
             // Update monitor values
             kineticEnergyValue.text = (Mathf.Floor((float)currentMonitor.kineticEnergy * 1000f) / 1000f).ToString(cultureInfo);
-            effortValue.text = (Mathf.Floor((float)currentMonitor.effectiveEffort.magnitude * 1000f) / 1000f).ToString(cultureInfo);
+            effortValue.text = (Mathf.Floor(currentMonitor.effectiveEffort.magnitude * 1000f) / 1000f).ToString(cultureInfo);
             effectiveMassValue.text = (Mathf.Floor((float)currentMonitor.effectiveMass * 1000f) / 1000f).ToString(cultureInfo);
             // Kept in thousandths with no division back, to match the speed limit's scale. For
             // example, 0.4567 becomes 456.
-            toolVelocityValue.text = Mathf.Floor((float)currentMonitor.toolFrameVelocity.linearVelocity.magnitude * 1000).ToString(cultureInfo);
+            toolVelocityValue.text = Mathf.Floor(currentMonitor.toolFrameVelocity.linearVelocity.magnitude * 1000).ToString(cultureInfo);
             if (pressureValue != null)
-                pressureValue.text = (Mathf.Floor((float)currentMonitor.effectivePressure * 1000f) / 1000f).ToString(cultureInfo);
+                pressureValue.text = (Mathf.Floor(currentMonitor.effectivePressure * 1000f) / 1000f).ToString(cultureInfo);
 
             // Update colors
             kineticEnergyValue.color = (currentMonitor.isEnergyDangerous) ? dangerColor : safetyColor;
