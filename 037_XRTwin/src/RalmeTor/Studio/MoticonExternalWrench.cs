@@ -68,7 +68,7 @@ namespace RalmeTor.Studio {
         void Update()
         {
             // The wrench is only pushed while the simulation runs.
-            if ((int)xdeScene.SimulationState != (int)SIMULATION_STATE.ACTIVE)
+            if (xdeScene.SimulationState != SIMULATION_STATE.ACTIVE)
             {
                 return;
             }

@@ -1402,7 +1402,7 @@ namespace xde.unity.combinedmesh
                 // Each mesh is placed into go's local space, which the result object copies.
                 combineMeshMeta.xform[i] = go.transform.localToWorldMatrix.inverse * g.transform.localToWorldMatrix;
 
-                vertexStart += (int)mesh.vertexCount;
+                vertexStart += mesh.vertexCount;
                 for (int j = 0; j < mesh.subMeshCount; j++)
                 {
                     indexStart += (int)mesh.GetIndexCount(j);
