@@ -191,14 +191,14 @@ namespace XRTwin.Data.Binary
         /// <returns>Value of <see cref="ChunkHeader"/>.</returns>
         public ChunkHeader ReadHeader()
         {
-            if (TryRead(6) && m_hasDelegate)
+            if (TryRead(ChunkHeader.HEADER_SIZE) && m_hasDelegate)
             {
-                m_onWindowMoved($"ReadHeader({6}bytes)", null, null);
+                m_onWindowMoved($"ReadHeader({ChunkHeader.HEADER_SIZE}bytes)", null, null);
             }
 
             // Chunk headers occupy 6 bytes.
             ChunkHeader l_header = ChunkHeader.Load(ref m_bufferContent, (int) m_bufferPosition);
-            m_bufferPosition += 6;
+            m_bufferPosition += ChunkHeader.HEADER_SIZE;
             m_lastHeader = l_header;
             m_lastSpecialHeader = null;
 
@@ -218,33 +218,33 @@ namespace XRTwin.Data.Binary
             switch (p_type)
             {
                 case ChunkHeader.ChunkType.FIELD:
-                    if (TryRead(4) && m_hasDelegate)
+                    if (TryRead(FieldSpecialHeader.SIZE) && m_hasDelegate)
                     {
-                        m_onWindowMoved($"ReadSpecialHeader({4}bytes)", m_lastHeader, null);
+                        m_onWindowMoved($"ReadSpecialHeader({FieldSpecialHeader.SIZE}bytes)", m_lastHeader, null);
                     }
 
                     l_specialHeader = new FieldSpecialHeader(ref m_bufferContent, (int) m_bufferPosition);
-                    m_bufferPosition += 4;
+                    m_bufferPosition += FieldSpecialHeader.SIZE;
                     break;
 
                 case ChunkHeader.ChunkType.BEHAVIOUR:
-                    if (TryRead(4) && m_hasDelegate)
+                    if (TryRead(BehaviourSpecialHeader.SIZE) && m_hasDelegate)
                     {
-                        m_onWindowMoved($"ReadSpecialHeader({4}bytes)", m_lastHeader, null);
+                        m_onWindowMoved($"ReadSpecialHeader({BehaviourSpecialHeader.SIZE}bytes)", m_lastHeader, null);
                     }
 
                     l_specialHeader = new BehaviourSpecialHeader(ref m_bufferContent, (int) m_bufferPosition);
-                    m_bufferPosition += 4;
+                    m_bufferPosition += BehaviourSpecialHeader.SIZE;
                     break;
 
                 case ChunkHeader.ChunkType.ENTITY:
-                    if (TryRead(4) && m_hasDelegate)
+                    if (TryRead(EntitySpecialHeader.SIZE) && m_hasDelegate)
                     {
-                        m_onWindowMoved($"ReadSpecialHeader({4}bytes)", m_lastHeader, null);
+                        m_onWindowMoved($"ReadSpecialHeader({EntitySpecialHeader.SIZE}bytes)", m_lastHeader, null);
                     }
 
                     l_specialHeader = new EntitySpecialHeader(ref m_bufferContent, (int) m_bufferPosition);
-                    m_bufferPosition += 4;
+                    m_bufferPosition += EntitySpecialHeader.SIZE;
                     break;
             }
 
