@@ -416,7 +416,7 @@ namespace XRTwin
                 UpdateProgressDialog((float)l_distributionProgress.Current * .9f);
 
                 // Update only if the difference is above a threshold
-                if ((float)l_distributionProgress.Current - l_updateTimer > 0.01f)
+                if ((float)l_distributionProgress.Current - l_updateTimer > PROGRESS_THRESHOLD)
                 {
                     l_updateTimer = (float)l_distributionProgress.Current;
                     yield return null;
