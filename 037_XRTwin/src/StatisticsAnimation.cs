@@ -153,16 +153,14 @@ namespace XRTwin
         {
             // Starts from the current anchored position, so a reversed animation continues from
             // where it stopped. It lasts 0.2 s with linear easing.
-            Vector2AnimationInfo l_vectorInfo = new Vector2AnimationInfo(p_rect.anchoredPosition, p_open ? p_maxSize : p_minSize, 0.2f, AnimationInfo<object, Vector2>.EaseLinear, p_parameters.animation.CreateCallback<Vector2>(UIAnimation.ChangePosition, p_parameters.track), p_rect);
-            return l_vectorInfo;
+            return new Vector2AnimationInfo(p_rect.anchoredPosition, p_open ? p_maxSize : p_minSize, 0.2f, AnimationInfo<object, Vector2>.EaseLinear, p_parameters.animation.CreateCallback<Vector2>(UIAnimation.ChangePosition, p_parameters.track), p_rect);
         }
 
         private FloatAnimationInfo CreateExpendAnimation(UIAnimation.Parameters p_parameters, RectTransform p_rect, float p_value)
         {
             // Animates only sizeDelta.y, from the current height to the target height, over 0.2 s
             // with linear easing.
-            FloatAnimationInfo l_vectorInfo = new FloatAnimationInfo(p_rect.sizeDelta.y, p_value, 0.2f, AnimationInfo<object, float>.EaseLinear, p_parameters.animation.CreateCallback<float>(UIAnimation.ChangeYSize, p_parameters.track), p_rect);
-            return l_vectorInfo;
+            return new FloatAnimationInfo(p_rect.sizeDelta.y, p_value, 0.2f, AnimationInfo<object, float>.EaseLinear, p_parameters.animation.CreateCallback<float>(UIAnimation.ChangeYSize, p_parameters.track), p_rect);
         }
     }
 }
