@@ -112,10 +112,10 @@ namespace XRTwin
 
             if (m_selectedShape != null && m_selectedShapeGO != null)
             {
-                Gizmo tmp = ShapeUtility.GetGizmoFromShape(m_selectedShape, m_selectedShapeGO.transform);
-                if (tmp is not null)
+                Gizmo selectedGizmo = ShapeUtility.GetGizmoFromShape(m_selectedShape, m_selectedShapeGO.transform);
+                if (selectedGizmo is not null)
                 {
-                    m_gizmoController.DrawGizmo(tmp);
+                    m_gizmoController.DrawGizmo(selectedGizmo);
                 }
             }
             
@@ -164,10 +164,10 @@ namespace XRTwin
                 }
             }
             
-            Gizmo tmp2 = ShapeUtility.GetGizmoFromShape(shape, p_hit.transform);
-            if (tmp2 is not null)
+            Gizmo hoveredGizmo = ShapeUtility.GetGizmoFromShape(shape, p_hit.transform);
+            if (hoveredGizmo is not null)
             {
-                m_gizmoController.DrawGizmo(tmp2);
+                m_gizmoController.DrawGizmo(hoveredGizmo);
             }
 
             if (m_selectedShapeGO != p_hit.transform.gameObject)
