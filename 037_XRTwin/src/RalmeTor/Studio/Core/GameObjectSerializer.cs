@@ -32,14 +32,14 @@ namespace RalmeTor.Studio
         {
             int uid = go.GetInstanceID();
             string name = go.name;
-            bool active = go.activeSelf, flag = false;
+            bool active = go.activeSelf, present = false;
             Vector3 p = go.transform.localPosition, s = go.transform.localScale;
             Quaternion q = go.transform.localRotation;
             Mesh mesh = MeshOf(go);
             MeshRenderer renderer = RendererOf(go);
             return xde_int.size(ref version) + xde_int.size(ref uid) + xde_int.size(ref parentUid) + xde_string.size(ref name)
                 + xde_bool.size(ref active) + xde_vector3f.size(ref p) + xde_quaternionf.size(ref q) + xde_vector3f.size(ref s)
-                + 2 * xde_bool.size(ref flag) + (mesh != null ? MeshSerializer.Size(mesh) : 0)
+                + 2 * xde_bool.size(ref present) + (mesh != null ? MeshSerializer.Size(mesh) : 0)
                 + (renderer != null ? ColorSerializer.Size(renderer.sharedMaterial.color) : 0);
         }
 
@@ -73,7 +73,7 @@ namespace RalmeTor.Studio
         {
             int start = offset;
             string name = "";
-            bool active = true, flag = false;
+            bool active = true, present = false;
             Vector3 p = Vector3.zero, s = Vector3.one;
             Quaternion q = Quaternion.identity;
             offset += xde_int.deserialize(src, ref deserializedVersion, offset);
@@ -89,15 +89,15 @@ namespace RalmeTor.Studio
             go.transform.localRotation = q;
             go.transform.localScale = s;
             go.SetActive(active);
-            offset += xde_bool.deserialize(src, ref flag, offset);
-            if (flag)
+            offset += xde_bool.deserialize(src, ref present, offset);
+            if (present)
             {
                 Mesh mesh = new Mesh();
                 offset += MeshSerializer.Deserialize(src, mesh, offset);
                 go.AddComponent<MeshFilter>().sharedMesh = mesh;
             }
-            offset += xde_bool.deserialize(src, ref flag, offset);
-            if (flag)
+            offset += xde_bool.deserialize(src, ref present, offset);
+            if (present)
             {
                 Color color = Color.white;
                 offset += ColorSerializer.Deserialize(src, ref color, offset);
