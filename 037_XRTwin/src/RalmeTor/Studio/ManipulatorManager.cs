@@ -326,20 +326,20 @@ namespace RalmeTor.Studio
                 var t2d = vrPlayer.GetComponentInChildren<XRTwin.Transform2DProjection>();
                 if (t2d == null)
                 {
-                    GameObject obj = new GameObject(trans.name + "(Projected)");
-                    t2d = obj.AddComponent<XRTwin.Transform2DProjection>();
+                    GameObject projectionObject = new GameObject(trans.name + "(Projected)");
+                    t2d = projectionObject.AddComponent<XRTwin.Transform2DProjection>();
                     t2d.ProjectedTransform = trans;
                     // The projection is placed as a sibling right after the eye transform, or as
                     // its child when the eye has no parent.
                     if (trans.parent != null)
                     {
-                        obj.transform.SetParent(trans.parent);
+                        projectionObject.transform.SetParent(trans.parent);
                     }
                     else
                     {
-                        obj.transform.SetParent(trans);
+                        projectionObject.transform.SetParent(trans);
                     }
-                    obj.transform.SetSiblingIndex(trans.GetSiblingIndex()+1);
+                    projectionObject.transform.SetSiblingIndex(trans.GetSiblingIndex()+1);
                 }
                 return t2d.transform;
             }
