@@ -44,10 +44,10 @@ namespace XRTwin.UI
             {
                 if (p_destination == null)
                 {
-                    foreach (SceneEntity obj in p_items)
+                    foreach (SceneEntity item in p_items)
                     {
-                        Model.RemoveChildWithoutNotify(obj, Model.GetParent(obj));
-                        Model.AddChildWithoutNotify(obj, null);
+                        Model.RemoveChildWithoutNotify(item, Model.GetParent(item));
+                        Model.AddChildWithoutNotify(item, null);
                     }
                     // Children were changed without notification, so a single Invalidate refreshes
                     // the model once for the whole batch.
