@@ -73,12 +73,12 @@ namespace xde.unity
         void Start()
         {
             // find scene
-            OctopclRaycastScene[] array = FindObjectsOfType<OctopclRaycastScene>();
+            OctopclRaycastScene[] scenes = FindObjectsOfType<OctopclRaycastScene>();
             // Only the first scene found is used. With none, Update returns early and the lines
             // stay as Awake drew them.
-            if (array.Length > 0)
+            if (scenes.Length > 0)
             {
-                _scene = array[0];
+                _scene = scenes[0];
 
                 _scene.StartServer();
             }

@@ -95,10 +95,10 @@ namespace xde.unity
         void Start()
         {
             // find scene
-            OctopclRaycastScene[] array = FindObjectsOfType<OctopclRaycastScene>();
-            if (array.Length > 0)
+            OctopclRaycastScene[] scenes = FindObjectsOfType<OctopclRaycastScene>();
+            if (scenes.Length > 0)
             {
-                _scene = array[0];
+                _scene = scenes[0];
 
                 _scene.StartServer();
             }
