@@ -813,10 +813,10 @@ namespace RalmeTor.Studio
             // a robot never keeps a controller for a manipulator that no longer points to it.
             if (manipulatorComplement.robotConfiguration != null)
             {
-                XdeRobotConfiguration robotConfiguration = null;
-                if (IsPartValid<XdeRobotConfiguration>(manipulatorComplement.robotConfiguration, out robotConfiguration))
+                XdeRobotConfiguration previousRobotConfiguration = null;
+                if (IsPartValid<XdeRobotConfiguration>(manipulatorComplement.robotConfiguration, out previousRobotConfiguration))
                 {
-                    RobotManager.DestroyGripperController(robotConfiguration.transform);
+                    RobotManager.DestroyGripperController(previousRobotConfiguration.transform);
                 }
             }
 
@@ -825,8 +825,8 @@ namespace RalmeTor.Studio
             manipulatorComplement.robotConfiguration = trans; // set new one
             if (trans != null)
             {
-                XdeRobotConfiguration robotConfiguration2 = null;
-                if (!IsPartValid<XdeRobotConfiguration>(trans, out robotConfiguration2))
+                XdeRobotConfiguration newRobotConfiguration = null;
+                if (!IsPartValid<XdeRobotConfiguration>(trans, out newRobotConfiguration))
                 {
                     return;
                 }
@@ -837,10 +837,10 @@ namespace RalmeTor.Studio
                     case MANIPULATOR_TYPE.NONE:
                         break;
                     case MANIPULATOR_TYPE.VIRTUOSE_HBM:
-                        RobotManager.AssociateVirtuoseGripperController(robotConfiguration2.transform, manipulator);
+                        RobotManager.AssociateVirtuoseGripperController(newRobotConfiguration.transform, manipulator);
                         break;
                     default:
-                        RobotManager.AssociateSimpleGripperController(robotConfiguration2.transform);
+                        RobotManager.AssociateSimpleGripperController(newRobotConfiguration.transform);
                         break;
                 }
             }
