@@ -165,16 +165,16 @@ namespace XRTwin
 				}
 			}
 
-			bool isCombinable2 = modelCount >= MIN_MODEL_REQUIRED;
+			bool hasEnoughModels = modelCount >= MIN_MODEL_REQUIRED;
 
 			bool isCombined = p_entity.IsCombined;
 
-			bool isCombinable4 = HierarchyRuleFactory.HasDescendantWithFeature(p_entity, WebserviceController.WSFeatures);
+			bool hasWebserviceDescendant = HierarchyRuleFactory.HasDescendantWithFeature(p_entity, WebserviceController.WSFeatures);
 
 			return isModelGraph &&
-				isCombinable2 &&
+				hasEnoughModels &&
 				!isCombined &&
-				!isCombinable4 &&
+				!hasWebserviceDescendant &&
 				!IsExceedingSize(p_entity);
 		}
 
