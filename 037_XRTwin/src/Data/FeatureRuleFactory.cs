@@ -25,9 +25,9 @@ namespace XRTwin.Data
             // under a combined parent get no physics rule.
             FeatureCondition featureCondition = new FeatureCondition(Scope.PARENTS, Feature.COMBINED, false);
 
-            List<IModelCondition> conditions = new List<IModelCondition>() { entityCondition, featureCondition };
+            List<IModelCondition> physicsConditions = new List<IModelCondition>() { entityCondition, featureCondition };
 
-            FeaturesRule physicsRule = new FeaturesRule(new Feature[] { Feature.PHYSICS }, conditions);
+            FeaturesRule physicsRule = new FeaturesRule(new Feature[] { Feature.PHYSICS }, physicsConditions);
             result.Add(physicsRule);
 
             // Add Actuator rule for RigidBody with a hinge, prismatic or helical actuator
@@ -40,8 +40,8 @@ namespace XRTwin.Data
             // to an entity that already has the feature.
             FeatureCondition actFeatureCondition = new FeatureCondition(Scope.SELF, Feature.ACTUATOR, false);
 
-            List<IModelCondition> conditions2 = new List<IModelCondition>() { rigidBodyCondition, actuatorCondition, actFeatureCondition };
-            FeaturesRule actuatorRule = new FeaturesRule(new Feature[] { Feature.ACTUATOR }, conditions2);
+            List<IModelCondition> actuatorConditions = new List<IModelCondition>() { rigidBodyCondition, actuatorCondition, actFeatureCondition };
+            FeaturesRule actuatorRule = new FeaturesRule(new Feature[] { Feature.ACTUATOR }, actuatorConditions);
             result.Add(actuatorRule);
 
 
@@ -49,8 +49,8 @@ namespace XRTwin.Data
             // PLAYER.
             EntityType user = EntityType.PLAYER;
             EntityCondition userCondition = new EntityCondition(Scope.SELF, user, true);
-            List<IModelCondition> conditions3 = new List<IModelCondition>() { userCondition };
-            FeaturesRule userRule = new FeaturesRule(new Feature[] { Feature.USER }, conditions3);
+            List<IModelCondition> userConditions = new List<IModelCondition>() { userCondition };
+            FeaturesRule userRule = new FeaturesRule(new Feature[] { Feature.USER }, userConditions);
             result.Add(userRule);
 
             // Callers receive a new list on every call, so changes to it do not affect later
