@@ -394,9 +394,9 @@ namespace XRTwin.UI.Inspector
 
                 // Builds the label and icon key from the command. For example, "physics" becomes
                 // "Physics" and the label "Add Physics".
-                string text = char.ToUpper(cmd[0]) + cmd.Substring(1).ToLower();
-                var icon = m_application.IconLibrary.FetchHierarchy(text).enabled;
-                m_addComponentButton.ConfigureButton("Add " + text, icon, cbk);
+                string displayName = char.ToUpper(cmd[0]) + cmd.Substring(1).ToLower();
+                var icon = m_application.IconLibrary.FetchHierarchy(displayName).enabled;
+                m_addComponentButton.ConfigureButton("Add " + displayName, icon, cbk);
 
                 bool validate = m_application.ValidateCommand(cmd);
 
