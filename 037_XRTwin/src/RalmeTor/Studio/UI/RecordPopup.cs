@@ -133,16 +133,15 @@ namespace RalmeTor.Studio.UI
 		}
 
 		/// <summary>
-		/// Fields are used under the names they have; t = 125.5 gives "2:5:50" (whole minutes,
-		/// seconds, hundredths), with no zero padding.
+		/// t = 125.5 gives "2:5:50" (whole minutes, seconds, hundredths), with no zero padding.
 		/// </summary>
 		string TimeString (float t)
 		{
-			int minutes = ((int)(t * 100)) % 100;
+			int hundredths = ((int)(t * 100)) % 100;
 			int seconds = ((int)t) % 60;
-			int milliseconds = ((int)t) / 60;
+			int minutes = ((int)t) / 60;
 
-			return milliseconds + ":" + seconds + ":" + minutes;
+			return minutes + ":" + seconds + ":" + hundredths;
 		}
 
 		/// <summary>

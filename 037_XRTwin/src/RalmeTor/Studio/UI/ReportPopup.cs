@@ -170,11 +170,11 @@ namespace RalmeTor.Studio.UI
 		/// </summary>
 		string TimeString (float t)
 		{
-			int minutes = ((int)(t * 100)) % 100;
+			int hundredths = ((int)(t * 100)) % 100;
 			int seconds = ((int)t) % 60;
-			int milliseconds = ((int)t) / 60;
+			int minutes = ((int)t) / 60;
 
-			return milliseconds + ":" + seconds + ":" + minutes;
+			return minutes + ":" + seconds + ":" + hundredths;
 		}
 
 		/// <summary>
