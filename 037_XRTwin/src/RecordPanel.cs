@@ -105,11 +105,11 @@ namespace XRTwin
         {
             // Builds mm:ss:cc with hundredths; minutes are not capped at 60. Example: 75.37 s
             // gives "01:15:37".
-            int msec = (int)( p_t * 100 ) % 100;
+            int hundredths = (int)( p_t * 100 ) % 100;
             int sec = (int)p_t % 60;
             int min = (int)( p_t ) / 60;
 
-            return ( min < 10 ? "0" + min.ToString() : min.ToString() ) + ":" + ( sec < 10 ? "0" + sec.ToString() : sec.ToString() ) + ":" + ( msec < 10 ? "0" + msec.ToString() : msec.ToString() );
+            return ( min < 10 ? "0" + min.ToString() : min.ToString() ) + ":" + ( sec < 10 ? "0" + sec.ToString() : sec.ToString() ) + ":" + ( hundredths < 10 ? "0" + hundredths.ToString() : hundredths.ToString() );
         }
 
         public void Record()
