@@ -29,7 +29,7 @@ namespace XRTwin
         [SerializeField]
         protected Image m_flashImage;
 
-        private string m_folderPath;
+        private string m_filePath;
 
         IEnumerator m_flashing;
 
@@ -47,8 +47,8 @@ namespace XRTwin
             // controller.
             InteractPhysicsManager.Instance.Screener.ScreenshotSaved += OnCaptureSaved;
 
-            // Reads m_folderPath at click time, so the button opens the last saved screenshot.
-            m_review.onClick.AddListener(delegate { OpenFolder(m_folderPath); });
+            // Reads m_filePath at click time, so the button opens the last saved screenshot.
+            m_review.onClick.AddListener(delegate { OpenFolder(m_filePath); });
         }
 
         private void OnDestroy()
@@ -80,21 +80,20 @@ namespace XRTwin
             StartCoroutine(m_flashing);
         }
 
-        private void OnCaptureSaved(string p_folderPath)
+        private void OnCaptureSaved(string p_filePath)
         {
-            // Despite the name, the path is a file: the label shows the file name and OpenFolder
-            // needs File.Exists to be true.
-            m_folderPath = p_folderPath;
-            m_label.text = Path.GetFileName(p_folderPath);
+            // The label shows the file name and OpenFolder needs File.Exists to be true.
+            m_filePath = p_filePath;
+            m_label.text = Path.GetFileName(p_filePath);
             m_screenShotAnimation.RunAnimation();
         }
 
-        private void OpenFolder(string p_folderPath)
+        private void OpenFolder(string p_filePath)
         {
             // Nothing happens when the file has been moved or deleted.
-            if (File.Exists(p_folderPath))
+            if (File.Exists(p_filePath))
             {
-                FileInfo l_info = new FileInfo(p_folderPath);
+                FileInfo l_info = new FileInfo(p_filePath);
 
                 System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("explorer.exe")
                 {
