@@ -106,14 +106,14 @@ namespace XRTwin.Data.Binary
             byte[] idVal = BitConverter.GetBytes(Convert.ToInt16(m_id));
 
             typeVal.CopyTo(p_rawData, p_offset);
-            idVal.CopyTo(p_rawData, p_offset + 2);
+            idVal.CopyTo(p_rawData, p_offset + ID_OFFSET);
         }
 
         public void ReadRaw(ref byte[] p_rawData, int p_offset)
         {
             m_type = (FieldType)BitConverter.ToInt16(p_rawData, p_offset);
             // The id is read back signed, so only 0 to 32767 round-trips unchanged.
-            m_id = BitConverter.ToInt16(p_rawData, p_offset + 2);
+            m_id = BitConverter.ToInt16(p_rawData, p_offset + ID_OFFSET);
         }
 
         public static ushort GetTypeSize(FieldType p_type)
