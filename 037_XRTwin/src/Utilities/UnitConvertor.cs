@@ -21,7 +21,7 @@ namespace XRTwin.Utilities
         /// </summary>
         private const float UNIT_DEGREE = Mathf.PI / 180f;
         private const float UNIT_RADIAN = 1f;
-        private const PartType ROTATIONAL_PART_TYPE = (PartType)3;
+        private const PartType ROTATIONAL_PART_TYPE = PartType.HINGE;
 
         /// <summary>
         /// Tries to determine the <see cref="UnitType"/> of a position/scale from a given scale.
