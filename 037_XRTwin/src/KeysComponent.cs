@@ -334,16 +334,16 @@ namespace XRTwin
         /// </summary>
         public static bool CanCreateActivity(int p_frame)
         {
-            bool l_firstTest = true;
+            bool l_canCreate = true;
             foreach (XrTwinActivity l_activity in s_activities)
             {
                 if (p_frame == l_activity.m_frameId)
                 {
                     Debug.LogError("cannot create activity at frame: " + p_frame.ToString() + " another activity is already created.");
-                    l_firstTest = false;
+                    l_canCreate = false;
                 }
             }
-            return l_firstTest;
+            return l_canCreate;
         }
 
         /// <summary>
@@ -351,16 +351,16 @@ namespace XRTwin
         /// </summary>
         public static bool CanCreateTask(int p_frame)
         {
-            bool l_firstTest = true;
+            bool l_canCreate = true;
             foreach (XrTwinTask l_task in s_tasks)
             {
                 if (p_frame == l_task.m_frameId || p_frame == l_task.m_endFrameId)
                 {
                     Debug.LogError("cannot create task at frame: " + p_frame.ToString() + " another activity is already created.");
-                    l_firstTest = false;
+                    l_canCreate = false;
                 }
             }
-            return l_firstTest;
+            return l_canCreate;
         }
 
         public List<XrTwinActivity> GetAllActiveActivities()
