@@ -36,14 +36,14 @@ namespace XRTwin
 
         void LoadText(string p_path)
         {
-            string[] textTmp = new string[0];
+            string[] lines = new string[0];
             if (CheckFile(p_path))
             {
-                textTmp = File.ReadAllLines(p_path);                
+                lines = File.ReadAllLines(p_path);                
 
-                if (textTmp != null && textTmp.Length > 0)
+                if (lines != null && lines.Length > 0)
                 {
-                    foreach (string s in textTmp)
+                    foreach (string s in lines)
                     {
                         m_text.text += s + "\n";
                     }
