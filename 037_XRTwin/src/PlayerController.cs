@@ -862,7 +862,7 @@ namespace XRTwin
                 l_networkVrPlayer.ReorganizeHandsHierarchy();
             }
             
-            ActivateUserAnimation(p_networkObject.gameObject, (PlayerDevice.DisplayDevice)(int)p_clientData.displayDevice, true);
+            ActivateUserAnimation(p_networkObject.gameObject, (PlayerDevice.DisplayDevice)p_clientData.displayDevice, true);
             
             // Remote skins go on the Default layer so that cameras which cull the avatar layers
             // still render other users.
