@@ -115,9 +115,9 @@ namespace XRTwin
             }
 
             // First throws when no transition links the two states.
-            var tr1 = Transitions.First(p_transition =>
+            var transition = Transitions.First(p_transition =>
                 p_transition.OriginState == m_states[p_from] && p_transition.TargetState == m_states[p_to]);
-            tr1.Processed += p_handler;
+            transition.Processed += p_handler;
         }
 
         private bool IsStateTargeted(ApplicationState p_origin, ApplicationState p_target)
