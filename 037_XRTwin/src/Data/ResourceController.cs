@@ -496,10 +496,10 @@ namespace XRTwin.Data
             OnImportStarted(p_exporter.Header, p_exporter.Title, p_exporter.CancelAction);
         }
 
-        private void OnImportStarted(IResourceLoader p_obj)
+        private void OnImportStarted(IResourceLoader p_loader)
         {
-            Debug.Log($"[{GetType().Name}] Import from {p_obj.GetType().Name} started");
-            OnImportStarted(p_obj.Header, p_obj.Title, p_obj.CancelAction);
+            Debug.Log($"[{GetType().Name}] Import from {p_loader.GetType().Name} started");
+            OnImportStarted(p_loader.Header, p_loader.Title, p_loader.CancelAction);
         }
 
         /// <summary>
