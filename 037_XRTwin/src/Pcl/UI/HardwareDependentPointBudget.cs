@@ -20,13 +20,13 @@ namespace XRTwin.Pcl.UI
                 const long conv = 1000000;
                 // Uses decimal megabytes, so 1024 MB gives 1,024,000,000 bytes and 32,000,000
                 // points at 32 bytes each.
-                long m_byte = SystemInfo.graphicsMemorySize * conv;
+                long graphicsBytes = SystemInfo.graphicsMemorySize * conv;
 
                 // bytes ber render vertex
                 const ulong bytes_per_vertex = 32;
 
                 // 1GB Graphics RAM => ~ 33.554.432 points
-                uint points = (uint)Mathf.Clamp((ulong)m_byte / bytes_per_vertex, 0, uint.MaxValue);
+                uint points = (uint)Mathf.Clamp((ulong)graphicsBytes / bytes_per_vertex, 0, uint.MaxValue);
                     
                 // The result is clamped into uint range, and a memory size of zero gives a budget
                 // of zero.
