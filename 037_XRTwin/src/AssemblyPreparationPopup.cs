@@ -195,17 +195,17 @@ namespace XRTwin
         {
             m_scenarioSeries = ScenarioManager.GetScenarioSeries(m_scenario);
 
-            var m_numSeries = m_scenarioSeries.Count;
+            var serieCount = m_scenarioSeries.Count;
             // As with scenarios, an index equal to the serie count selects a new, empty serie;
             // steps added there go to serie m_serieId.
-            m_serieId = Mathf.Min(m_serieId, m_numSeries);
+            m_serieId = Mathf.Min(m_serieId, serieCount);
 
-            m_scenarioSerie = (m_serieId < m_numSeries) ? m_scenarioSeries[m_serieId] : new List<XdeAsbStep>();
+            m_scenarioSerie = (m_serieId < serieCount) ? m_scenarioSeries[m_serieId] : new List<XdeAsbStep>();
 
-            m_serieTitleValidPanel.SetActive(m_serieId < m_numSeries);
-            m_serieTitleNewPanel.SetActive(m_serieId == m_numSeries);
+            m_serieTitleValidPanel.SetActive(m_serieId < serieCount);
+            m_serieTitleNewPanel.SetActive(m_serieId == serieCount);
             m_serieIdTxt.text = (m_serieId + 1).ToString();
-            m_serieCountTxt.text = m_numSeries.ToString();
+            m_serieCountTxt.text = serieCount.ToString();
 
             // Clamps the window start after removals shrink the serie. With 7 steps and start 9 it
             // becomes 6; with 0 steps it becomes 0, and every row is hidden.
