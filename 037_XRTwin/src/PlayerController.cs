@@ -290,10 +290,10 @@ namespace XRTwin
         {
             if (p_cmd == PLAYER_CMD)
             {
-                Dialog m_dialog = m_application.WindowManager.CreateDialogWindow(PLAYER_CMD);
-                m_dialog.HeaderText = "Add User";
+                Dialog l_dialog = m_application.WindowManager.CreateDialogWindow(PLAYER_CMD);
+                l_dialog.HeaderText = "Add User";
 
-                PlayerDialog l_playerDialog = m_dialog.GetDialogContent<PlayerDialog>().FirstOrDefault();
+                PlayerDialog l_playerDialog = l_dialog.GetDialogContent<PlayerDialog>().FirstOrDefault();
                 // The dialog is seeded with the current player's devices. It needs a current
                 // player.
                 PlayerRule l_rule = m_manager.CurrentPlayer.PlayerInfo.playerRule;
