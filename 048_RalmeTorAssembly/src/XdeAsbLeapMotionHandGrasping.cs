@@ -155,16 +155,16 @@ namespace RalmeTor.Assembly
 			if (!CheckPermission())
 				return;
 
-			float num = 0f;
+			float rightScore = 0f;
 			for (int i = 0; i < this.fingersRight.Length; i++)
 			{
-				num += Vector3.Angle(this.palmRight.forward, this.fingersRight[i].forward);
+				rightScore += Vector3.Angle(this.palmRight.forward, this.fingersRight[i].forward);
 			}
 			// Averages the four angles, e.g. 100, 120, 130 and 90 give 110, which meets the
 			// default threshold.
-			num *= 0.25f;
+			rightScore *= 0.25f;
 			// Reacts only to a crossing, compared with the score of the previous frame.
-			if (num >= (float)this.handGraspingThreshold && this.graspingRight < (float)this.handGraspingThreshold)
+			if (rightScore >= this.handGraspingThreshold && this.graspingRight < this.handGraspingThreshold)
 			{
 				echoStartRight = Time.time;
 				if (echoDuration <= 0f && this.onRightHandClosed != null)
@@ -172,7 +172,7 @@ namespace RalmeTor.Assembly
 					this.onRightHandClosed.Invoke();
 				}
 			}
-			else if (num < (float)this.handGraspingThreshold && this.graspingRight >= (float)this.handGraspingThreshold)
+			else if (rightScore < this.handGraspingThreshold && this.graspingRight >= this.handGraspingThreshold)
 			{
 				if (this.onRightHandOpened != null)
 				{
@@ -194,17 +194,17 @@ namespace RalmeTor.Assembly
 			}
 			else { echoStartRight = 0f; }
 
-			graspingRight = num;
+			graspingRight = rightScore;
 
-			float num2 = 0f;
+			float leftScore = 0f;
 			// Both finger arrays have four slots, so the right array's length bounds the left
 			// loop.
 			for (int i = 0; i < this.fingersRight.Length; i++)
 			{
-				num2 += Vector3.Angle(this.palmLeft.forward, this.fingersLeft[i].forward);
+				leftScore += Vector3.Angle(this.palmLeft.forward, this.fingersLeft[i].forward);
 			}
-			num2 *= 0.25f;
-			if (num2 >= (float)this.handGraspingThreshold && this.graspingLeft < (float)this.handGraspingThreshold)
+			leftScore *= 0.25f;
+			if (leftScore >= this.handGraspingThreshold && this.graspingLeft < this.handGraspingThreshold)
 			{
 				echoStartLeft = Time.time;
 				if (echoDuration <= 0f && this.onLeftHandClosed != null)
@@ -212,7 +212,7 @@ namespace RalmeTor.Assembly
 					this.onLeftHandClosed.Invoke();
 				}
 			}
-			else if (num2 < (float)this.handGraspingThreshold && this.graspingLeft >= (float)this.handGraspingThreshold)
+			else if (leftScore < this.handGraspingThreshold && this.graspingLeft >= this.handGraspingThreshold)
 			{
 				if (this.onLeftHandOpened != null)
 				{
@@ -229,7 +229,7 @@ namespace RalmeTor.Assembly
 			}
 			else { echoStartLeft = 0f; }
 
-			graspingLeft = num2;
+			graspingLeft = leftScore;
 		}
 
 		/// <summary>
