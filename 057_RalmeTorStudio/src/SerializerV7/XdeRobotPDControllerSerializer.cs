@@ -21,29 +21,29 @@ namespace RalmeTor.Studio.SerializerV7
 			size += xde_int.size(ref version);
 			int robotUid = controller.robot!=null?controller.robot.gameObject.GetInstanceID():-1;
 			size += xde_int.size(ref robotUid);
-			int num = controller.enableOnStart.Length;
-			size += xde_int.size(ref num);
-			for(int n = 0; n<num; ++n) {
+			int count = controller.enableOnStart.Length;
+			size += xde_int.size(ref count);
+			for(int n = 0; n<count; ++n) {
 				size += xde_bool.size(ref controller.enableOnStart[n]);
 			}
-			num = controller.desiredPosition.Length;
-			size += xde_int.size(ref num);
-			for(int n = 0; n<num; ++n) {
+			count = controller.desiredPosition.Length;
+			size += xde_int.size(ref count);
+			for(int n = 0; n<count; ++n) {
 				size += xde_double.size(ref controller.desiredPosition[n]);
 			}
-			num = controller.desiredVelocity.Length;
-			size += xde_int.size(ref num);
-			for(int n = 0; n<num; ++n) {
+			count = controller.desiredVelocity.Length;
+			size += xde_int.size(ref count);
+			for(int n = 0; n<count; ++n) {
 				size += xde_double.size(ref controller.desiredVelocity[n]);
 			}
-			num = controller.proportionalGain.Length;
-			size += xde_int.size(ref num);
-			for(int n = 0; n<num; ++n) {
+			count = controller.proportionalGain.Length;
+			size += xde_int.size(ref count);
+			for(int n = 0; n<count; ++n) {
 				size += xde_double.size(ref controller.proportionalGain[n]);
 			}
-			num = controller.derivedGain.Length;
-			size += xde_int.size(ref num);
-			for(int n = 0; n<num; ++n) {
+			count = controller.derivedGain.Length;
+			size += xde_int.size(ref count);
+			for(int n = 0; n<count; ++n) {
 				size += xde_double.size(ref controller.derivedGain[n]);
 			}
 			return size;
@@ -55,29 +55,29 @@ namespace RalmeTor.Studio.SerializerV7
 			offset += xde_int.serialize(dest, version, offset);
 			// A missing robot is written as -1; the loader skips -1 explicitly before the lookup.
 			offset += xde_int.serialize(dest, controller.robot!=null?controller.robot.gameObject.GetInstanceID():-1, offset);
-			int num = controller.enableOnStart.Length;
-			offset += xde_int.serialize(dest, num, offset);
-			for(int n = 0; n<num; ++n) {
+			int count = controller.enableOnStart.Length;
+			offset += xde_int.serialize(dest, count, offset);
+			for(int n = 0; n<count; ++n) {
 				offset += xde_bool.serialize(dest, controller.enableOnStart[n], offset);
 			}
-			num = controller.desiredPosition.Length;
-			offset += xde_int.serialize(dest, num, offset);
-			for(int n = 0; n<num; ++n) {
+			count = controller.desiredPosition.Length;
+			offset += xde_int.serialize(dest, count, offset);
+			for(int n = 0; n<count; ++n) {
 				offset += xde_double.serialize(dest, controller.desiredPosition[n], offset);
 			}
-			num = controller.desiredVelocity.Length;
-			offset += xde_int.serialize(dest, num, offset);
-			for(int n = 0; n<num; ++n) {
+			count = controller.desiredVelocity.Length;
+			offset += xde_int.serialize(dest, count, offset);
+			for(int n = 0; n<count; ++n) {
 				offset += xde_double.serialize(dest, controller.desiredVelocity[n], offset);
 			}
-			num = controller.proportionalGain.Length;
-			offset += xde_int.serialize(dest, num, offset);
-			for(int n = 0; n<num; ++n) {
+			count = controller.proportionalGain.Length;
+			offset += xde_int.serialize(dest, count, offset);
+			for(int n = 0; n<count; ++n) {
 				offset += xde_double.serialize(dest, controller.proportionalGain[n], offset);
 			}
-			num = controller.derivedGain.Length;
-			offset += xde_int.serialize(dest, num, offset);
-			for(int n = 0; n<num; ++n) {
+			count = controller.derivedGain.Length;
+			offset += xde_int.serialize(dest, count, offset);
+			for(int n = 0; n<count; ++n) {
 				offset += xde_double.serialize(dest, controller.derivedGain[n], offset);
 			}
 			return offset-ofs_orig;
@@ -111,34 +111,34 @@ namespace RalmeTor.Studio.SerializerV7
 			if (robotUid != -1 && SceneSerializer.oldUidToNewGO.ContainsKey(robotUid)) {
 				cont.robot = SceneSerializer.oldUidToNewGO[robotUid].GetComponent<XdeRobot>();
 			}
-			int num = 0;
-			offset += xde_int.deserialize(src, ref num, offset);
-			cont.enableOnStart = new bool[num];
-			for(int n = 0; n<num; ++n) {
+			int count = 0;
+			offset += xde_int.deserialize(src, ref count, offset);
+			cont.enableOnStart = new bool[count];
+			for(int n = 0; n<count; ++n) {
 				offset += xde_bool.deserialize(src, ref cont.enableOnStart[n], offset);
 			}
-			num = 0;
-			offset += xde_int.deserialize(src, ref num, offset);
-			cont.desiredPosition = new double[num];
-			for(int n = 0; n<num; ++n) {
+			count = 0;
+			offset += xde_int.deserialize(src, ref count, offset);
+			cont.desiredPosition = new double[count];
+			for(int n = 0; n<count; ++n) {
 				offset += xde_double.deserialize(src, ref cont.desiredPosition[n], offset);
 			}
-			num = 0;
-			offset += xde_int.deserialize(src, ref num, offset);
-			cont.desiredVelocity = new double[num];
-			for(int n = 0; n<num; ++n) {
+			count = 0;
+			offset += xde_int.deserialize(src, ref count, offset);
+			cont.desiredVelocity = new double[count];
+			for(int n = 0; n<count; ++n) {
 				offset += xde_double.deserialize(src, ref cont.desiredVelocity[n], offset);
 			}
-			num = 0;
-			offset += xde_int.deserialize(src, ref num, offset);
-			cont.proportionalGain = new double[num];
-			for(int n = 0; n<num; ++n) {
+			count = 0;
+			offset += xde_int.deserialize(src, ref count, offset);
+			cont.proportionalGain = new double[count];
+			for(int n = 0; n<count; ++n) {
 				offset += xde_double.deserialize(src, ref cont.proportionalGain[n], offset);
 			}
-			num = 0;
-			offset += xde_int.deserialize(src, ref num, offset);
-			cont.derivedGain = new double[num];
-			for(int n = 0; n<num; ++n) {
+			count = 0;
+			offset += xde_int.deserialize(src, ref count, offset);
+			cont.derivedGain = new double[count];
+			for(int n = 0; n<count; ++n) {
 				offset += xde_double.deserialize(src, ref cont.derivedGain[n], offset);
 			}
 			return offset-ofs_orig;

@@ -29,8 +29,8 @@ namespace RalmeTor.Studio.SerializerV7
 			int size = 0;
 			if (comp != null)
 			{
-				int num = comp.currentPosition.Length;
-				size += xde_int.size(ref num);
+				int length = comp.currentPosition.Length;
+				size += xde_int.size(ref length);
 				for (int n=0; n<comp.currentPosition.Length; ++n)
 				{
 					size += xde_double.size(ref comp.currentPosition[n]);
@@ -88,15 +88,15 @@ namespace RalmeTor.Studio.SerializerV7
 			int ofs_orig = offset;
 			if (comp != null)
 			{
-				int num = 0;
-				offset += xde_int.deserialize(src, ref num, offset);
+				int length = 0;
+				offset += xde_int.deserialize(src, ref length, offset);
 				// The array is reused when its length already matches, avoiding a new allocation
 				// on each update.
-				if (comp.currentPosition == null || comp.currentPosition.Length != num)
+				if (comp.currentPosition == null || comp.currentPosition.Length != length)
 				{
-					comp.currentPosition = new double[num];
+					comp.currentPosition = new double[length];
 				}
-				for (int n =0; n<num; ++n)
+				for (int n =0; n<length; ++n)
 				{
 					offset += xde_double.deserialize(src, ref comp.currentPosition[n], offset);
 				}

@@ -28,8 +28,8 @@ namespace RalmeTor.Studio.SerializerV7
 			// oldUidToNewGO.
 			int uid = robot.root!=null?robot.root.gameObject.GetInstanceID():-1;
 			size += xde_int.size(ref uid);
-			int num = robot.robotBodies.Length;
-			size += xde_int.size(ref num);
+			int numBodies = robot.robotBodies.Length;
+			size += xde_int.size(ref numBodies);
 			for(int n=0; n<robot.robotBodies.Length; ++n) {
 				int rigidBodyUid = robot.robotBodies[n].body!=null?robot.robotBodies[n].body.gameObject.GetInstanceID():-1;
 				size += xde_int.size(ref rigidBodyUid);
@@ -167,10 +167,10 @@ namespace RalmeTor.Studio.SerializerV7
 			// A fresh semantic layer is built, so slots and connections always come only from the
 			// stream.
 			robot.semanticLayer = new XdeRobot.SemanticLayer();
-			int num = 0;
-			offset += xde_int.deserialize(src, ref num, offset);
-			robot.semanticLayer.femaleSlots = new XdeRobot.Slot[num];
-			for(int n=0; n<num; ++n) {
+			int count = 0;
+			offset += xde_int.deserialize(src, ref count, offset);
+			robot.semanticLayer.femaleSlots = new XdeRobot.Slot[count];
+			for(int n=0; n<count; ++n) {
 				robot.semanticLayer.femaleSlots[n] = new XdeRobot.Slot();
 				offset += xde_string.deserialize(src, ref robot.semanticLayer.femaleSlots[n].name, offset);
 				offset += xde_displacementf.deserialize(src, ref robot.semanticLayer.femaleSlots[n].position, offset);
@@ -180,9 +180,9 @@ namespace RalmeTor.Studio.SerializerV7
 					robot.semanticLayer.femaleSlots[n].support = SceneSerializer.oldUidToNewGO[supportUid].GetComponent<XdeRigidBody>();
 				}
 			}
-			offset += xde_int.deserialize(src, ref num, offset);
-			robot.semanticLayer.maleSlots = new XdeRobot.Slot[num];
-			for(int n=0; n<num; ++n) {
+			offset += xde_int.deserialize(src, ref count, offset);
+			robot.semanticLayer.maleSlots = new XdeRobot.Slot[count];
+			for(int n=0; n<count; ++n) {
 				robot.semanticLayer.maleSlots[n] = new XdeRobot.Slot();
 				offset += xde_string.deserialize(src, ref robot.semanticLayer.maleSlots[n].name, offset);
 				offset += xde_displacementf.deserialize(src, ref robot.semanticLayer.maleSlots[n].position, offset);
@@ -192,8 +192,8 @@ namespace RalmeTor.Studio.SerializerV7
 					robot.semanticLayer.maleSlots[n].support = SceneSerializer.oldUidToNewGO[supportUid].GetComponent<XdeRigidBody>();
 				}
 			}
-			offset += xde_int.deserialize(src, ref num, offset);
-			robot.semanticLayer.runtimeConnections = new XdeRobot.RuntimeConnection[num];
+			offset += xde_int.deserialize(src, ref count, offset);
+			robot.semanticLayer.runtimeConnections = new XdeRobot.RuntimeConnection[count];
 			for(int n=0; n<robot.semanticLayer.runtimeConnections.Length; ++n) {
 				robot.semanticLayer.runtimeConnections[n] = new XdeRobot.RuntimeConnection();
 				offset += xde_string.deserialize(src, ref robot.semanticLayer.runtimeConnections[n].connectorName, offset);
@@ -234,10 +234,10 @@ namespace RalmeTor.Studio.SerializerV7
 				offset += xde_bool.deserialize(src, ref robot.robotBodies[n].weldedJoint, offset);
 			}
 			robot.semanticLayer = new XdeRobot.SemanticLayer();
-			int num = 0;
-			offset += xde_int.deserialize(src, ref num, offset);
-			robot.semanticLayer.femaleSlots = new XdeRobot.Slot[num];
-			for(int n=0; n<num; ++n) {
+			int count = 0;
+			offset += xde_int.deserialize(src, ref count, offset);
+			robot.semanticLayer.femaleSlots = new XdeRobot.Slot[count];
+			for(int n=0; n<count; ++n) {
 				robot.semanticLayer.femaleSlots[n] = new XdeRobot.Slot();
 				offset += xde_string.deserialize(src, ref robot.semanticLayer.femaleSlots[n].name, offset);
 				offset += xde_displacementf.deserialize(src, ref robot.semanticLayer.femaleSlots[n].position, offset);
@@ -247,9 +247,9 @@ namespace RalmeTor.Studio.SerializerV7
 					robot.semanticLayer.femaleSlots[n].support = SceneSerializer.oldUidToNewGO[supportUid].GetComponent<XdeRigidBody>();
 				}
 			}
-			offset += xde_int.deserialize(src, ref num, offset);
-			robot.semanticLayer.maleSlots = new XdeRobot.Slot[num];
-			for(int n=0; n<num; ++n) {
+			offset += xde_int.deserialize(src, ref count, offset);
+			robot.semanticLayer.maleSlots = new XdeRobot.Slot[count];
+			for(int n=0; n<count; ++n) {
 				robot.semanticLayer.maleSlots[n] = new XdeRobot.Slot();
 				offset += xde_string.deserialize(src, ref robot.semanticLayer.maleSlots[n].name, offset);
 				offset += xde_displacementf.deserialize(src, ref robot.semanticLayer.maleSlots[n].position, offset);
@@ -259,8 +259,8 @@ namespace RalmeTor.Studio.SerializerV7
 					robot.semanticLayer.maleSlots[n].support = SceneSerializer.oldUidToNewGO[supportUid].GetComponent<XdeRigidBody>();
 				}
 			}
-			offset += xde_int.deserialize(src, ref num, offset);
-			robot.semanticLayer.runtimeConnections = new XdeRobot.RuntimeConnection[num];
+			offset += xde_int.deserialize(src, ref count, offset);
+			robot.semanticLayer.runtimeConnections = new XdeRobot.RuntimeConnection[count];
 			for(int n=0; n<robot.semanticLayer.runtimeConnections.Length; ++n) {
 				robot.semanticLayer.runtimeConnections[n] = new XdeRobot.RuntimeConnection();
 				offset += xde_string.deserialize(src, ref robot.semanticLayer.runtimeConnections[n].connectorName, offset);
