@@ -64,65 +64,65 @@ namespace RalmeTor.Zmq
 		/// </summary>
 		private void CheckZMQDeprecatedElements(bool dryrun)
 		{
-			var objects = GameObject.FindObjectsOfType<XdeStereo.XdeOpenGlWindow>();
-			for (int i = 0; objects != null && i < objects.Length; i++)
+			var openGlWindows = GameObject.FindObjectsOfType<XdeStereo.XdeOpenGlWindow>();
+			for (int i = 0; openGlWindows != null && i < openGlWindows.Length; i++)
 			{
-				var obj = objects[i];
-				string line = string.Format("'{0}' {1} is now deprecated. Please replace it with XdeStereo.XdeZMQOpenGlWindow", obj.gameObject.name, obj.GetType());
-				issues.Add(new Issue(line,obj.gameObject,Issue.LEVEL.WARNING,"The component XdeStereo.XdeOpenGlWindow will be replaced by a XdeStereo.XdeZMQOpenGlWindow"));
+				var oldWindow = openGlWindows[i];
+				string line = string.Format("'{0}' {1} is now deprecated. Please replace it with XdeStereo.XdeZMQOpenGlWindow", oldWindow.gameObject.name, oldWindow.GetType());
+				issues.Add(new Issue(line,oldWindow.gameObject,Issue.LEVEL.WARNING,"The component XdeStereo.XdeOpenGlWindow will be replaced by a XdeStereo.XdeZMQOpenGlWindow"));
 				if(!dryrun)
 				{
-					modifiedGameObjects.Add(obj.gameObject);
+					modifiedGameObjects.Add(oldWindow.gameObject);
 					// Reuses a replacement already on the object so a second run does not add a
 					// duplicate component.
-					XdeZMQOpenGlWindow xdeOpenGlWindow = obj.GetComponent<XdeZMQOpenGlWindow>();
+					XdeZMQOpenGlWindow xdeOpenGlWindow = oldWindow.GetComponent<XdeZMQOpenGlWindow>();
 					if(xdeOpenGlWindow==null)
 					{
-						xdeOpenGlWindow = objects[i].gameObject.AddComponent<XdeZMQOpenGlWindow>();
+						xdeOpenGlWindow = openGlWindows[i].gameObject.AddComponent<XdeZMQOpenGlWindow>();
 					}
 					// The copy must happen before the destroy, since the old component is the
 					// source of the settings.
-					xdeOpenGlWindow.CopyFrom(obj);
-					GameObject.DestroyImmediate(obj);
+					xdeOpenGlWindow.CopyFrom(oldWindow);
+					GameObject.DestroyImmediate(oldWindow);
 				}
 			}
 
-			var objects2 = GameObject.FindObjectsOfType<XdeStereo.XdeHoloScene>();
-			for (int i = 0; objects2 != null && i < objects2.Length; i++)
+			var holoScenes = GameObject.FindObjectsOfType<XdeStereo.XdeHoloScene>();
+			for (int i = 0; holoScenes != null && i < holoScenes.Length; i++)
 			{
-				var obj = objects2[i];
-				string line = string.Format("'{0}' {1} is now deprecated. Please replace it with XdeStereo.XdeZMQHoloScene", obj.gameObject.name, obj.GetType());
-				issues.Add(new Issue(line,obj.gameObject,Issue.LEVEL.WARNING,"The component XdeStereo.XdeHoloScene will be replaced by a XdeStereo.XdeZMQHoloScene"));
+				var oldHoloScene = holoScenes[i];
+				string line = string.Format("'{0}' {1} is now deprecated. Please replace it with XdeStereo.XdeZMQHoloScene", oldHoloScene.gameObject.name, oldHoloScene.GetType());
+				issues.Add(new Issue(line,oldHoloScene.gameObject,Issue.LEVEL.WARNING,"The component XdeStereo.XdeHoloScene will be replaced by a XdeStereo.XdeZMQHoloScene"));
 				if(!dryrun)
 				{
-					modifiedGameObjects.Add(obj.gameObject);
-					var xdeZMQHoloScene = obj.GetComponent<XdeZMQHoloScene>();
+					modifiedGameObjects.Add(oldHoloScene.gameObject);
+					var xdeZMQHoloScene = oldHoloScene.GetComponent<XdeZMQHoloScene>();
 					if(xdeZMQHoloScene==null)
 					{
-						xdeZMQHoloScene = objects2[i].gameObject.AddComponent<XdeZMQHoloScene>();
+						xdeZMQHoloScene = holoScenes[i].gameObject.AddComponent<XdeZMQHoloScene>();
 					}
-					xdeZMQHoloScene.CopyFrom(obj);
-					GameObject.DestroyImmediate(obj);
+					xdeZMQHoloScene.CopyFrom(oldHoloScene);
+					GameObject.DestroyImmediate(oldHoloScene);
 				}
 			}
 			
 			// Frame locks follow the same report, copy and destroy pattern as the two loops above.
-			var objects3 = GameObject.FindObjectsOfType<XdeNetwork.XdeFrameLock>();
-			for (int i = 0; objects3 != null && i < objects3.Length; i++)
+			var frameLocks = GameObject.FindObjectsOfType<XdeNetwork.XdeFrameLock>();
+			for (int i = 0; frameLocks != null && i < frameLocks.Length; i++)
 			{
-				var obj = objects3[i];
-				string line = string.Format("'{0}' {1} is now deprecated. Please replace it with XdeNetwork.XdeZMQFrameLock", obj.gameObject.name, obj.GetType());
-				issues.Add(new Issue(line,obj.gameObject,Issue.LEVEL.WARNING,"The component XdeNetwork.XdeFrameLock will be replaced by a XdeNetwork.XdeZMQFrameLock"));
+				var oldFrameLock = frameLocks[i];
+				string line = string.Format("'{0}' {1} is now deprecated. Please replace it with XdeNetwork.XdeZMQFrameLock", oldFrameLock.gameObject.name, oldFrameLock.GetType());
+				issues.Add(new Issue(line,oldFrameLock.gameObject,Issue.LEVEL.WARNING,"The component XdeNetwork.XdeFrameLock will be replaced by a XdeNetwork.XdeZMQFrameLock"));
 				if(!dryrun)
 				{
-					modifiedGameObjects.Add(obj.gameObject);
-					var xdeFrameLock = obj.GetComponent<XdeNetwork.XdeZMQFrameLock>();
+					modifiedGameObjects.Add(oldFrameLock.gameObject);
+					var xdeFrameLock = oldFrameLock.GetComponent<XdeNetwork.XdeZMQFrameLock>();
 					if(xdeFrameLock==null)
 					{
-						xdeFrameLock = objects3[i].gameObject.AddComponent<XdeNetwork.XdeZMQFrameLock>();
+						xdeFrameLock = frameLocks[i].gameObject.AddComponent<XdeNetwork.XdeZMQFrameLock>();
 					}
-					xdeFrameLock.CopyFrom(obj);
-					GameObject.DestroyImmediate(obj);
+					xdeFrameLock.CopyFrom(oldFrameLock);
+					GameObject.DestroyImmediate(oldFrameLock);
 				}
 			}
 			
