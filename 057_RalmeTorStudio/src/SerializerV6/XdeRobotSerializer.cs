@@ -27,70 +27,70 @@ namespace RalmeTor.Studio.SerializerV6
         /// </summary>
         public override int Size(XdeRobot robot)
         {
-            int t = 0;
+            int size = 0;
 
             // xde_int.size takes a ref, so statics and temporaries are passed rather than
             // literals.
-            t += xde_int.size(ref version);
+            size += xde_int.size(ref version);
 
             //unity root
-            int temp = robot.root != null ? robot.root.gameObject.GetInstanceID() : -1;
-            t += xde_int.size(ref temp);
+            int uid = robot.root != null ? robot.root.gameObject.GetInstanceID() : -1;
+            size += xde_int.size(ref uid);
 
             //robotbodies
-            int length = robot.robotBodies.Length;
-            t += xde_int.size(ref length);
+            int nRobotBodies = robot.robotBodies.Length;
+            size += xde_int.size(ref nRobotBodies);
             for (int i = 0; i < robot.robotBodies.Length; i++)
             {
-                temp = robot.robotBodies[i].body != null ? robot.robotBodies[i].body.gameObject.GetInstanceID() : -1;
+                uid = robot.robotBodies[i].body != null ? robot.robotBodies[i].body.gameObject.GetInstanceID() : -1;
 
-                t += xde_int.size(ref temp);
-                t += xde_string.size(ref robot.robotBodies[i].segment);
+                size += xde_int.size(ref uid);
+                size += xde_string.size(ref robot.robotBodies[i].segment);
                 // One bool size times three covers trimmed, frozen and weldedJoint, which are
                 // written one after another.
-                t += xde_bool.size(ref robot.robotBodies[i].trimmed) * 3;
+                size += xde_bool.size(ref robot.robotBodies[i].trimmed) * 3;
 
                 // A null initialPosition counts as an empty array here, adding only the length
                 // prefix.
-                int length2 = robot.robotBodies[i].initialPosition != null ? robot.robotBodies[i].initialPosition.Length : 0;
-                t += xde_int.size(ref length2);
-                for (int j = 0; j < length2; j++)
+                int nDof = robot.robotBodies[i].initialPosition != null ? robot.robotBodies[i].initialPosition.Length : 0;
+                size += xde_int.size(ref nDof);
+                for (int j = 0; j < nDof; j++)
                 {
-                    t += xde_double.size(ref robot.robotBodies[i].initialPosition[j]);
+                    size += xde_double.size(ref robot.robotBodies[i].initialPosition[j]);
                 }
             }
 
             //female slots
             int count = robot.semanticLayer.femaleSlots.Length;
-            t += xde_int.size(ref count);
+            size += xde_int.size(ref count);
             foreach (var item in robot.semanticLayer.femaleSlots)
             {
-                t += xde_string.size(ref item.name);
-                t += xde_displacementf.size(ref item.position);
-                int temp2 = item.support != null ? item.support.gameObject.GetInstanceID() : -1;
-                t += xde_int.size(ref temp2);
+                size += xde_string.size(ref item.name);
+                size += xde_displacementf.size(ref item.position);
+                int supportUid = item.support != null ? item.support.gameObject.GetInstanceID() : -1;
+                size += xde_int.size(ref supportUid);
             }
             //male slots
             count = robot.semanticLayer.maleSlots.Length;
-            t += xde_int.size(ref count);
+            size += xde_int.size(ref count);
             foreach (var item in robot.semanticLayer.maleSlots)
             {
-                t += xde_string.size(ref item.name);
-                t += xde_displacementf.size(ref item.position);
-                int temp2 = item.support != null ? item.support.gameObject.GetInstanceID() : -1;
-                t += xde_int.size(ref temp2);
+                size += xde_string.size(ref item.name);
+                size += xde_displacementf.size(ref item.position);
+                int supportUid = item.support != null ? item.support.gameObject.GetInstanceID() : -1;
+                size += xde_int.size(ref supportUid);
             }
             //runtimeConenctions
             count = robot.semanticLayer.maleSlots.Length;
-            t += xde_int.size(ref count);
+            size += xde_int.size(ref count);
             foreach (var item in robot.semanticLayer.runtimeConnections)
             {
-                t += xde_string.size(ref item.connectorName);
-                int temp2 = item.childRobot != null ? item.childRobot.gameObject.GetInstanceID() : -1;
-                t += xde_int.size(ref temp2);
+                size += xde_string.size(ref item.connectorName);
+                int childRobotUid = item.childRobot != null ? item.childRobot.gameObject.GetInstanceID() : -1;
+                size += xde_int.size(ref childRobotUid);
             }
 
-            return t;
+            return size;
         }
 
         /// <summary>
@@ -116,9 +116,9 @@ namespace RalmeTor.Studio.SerializerV6
                 offset += xde_bool.serialize(dest, robot.robotBodies[i].trimmed, offset);
                 offset += xde_bool.serialize(dest, robot.robotBodies[i].frozen, offset);
                 offset += xde_bool.serialize(dest, robot.robotBodies[i].weldedJoint, offset);
-                int length2 = robot.robotBodies[i].initialPosition != null ? robot.robotBodies[i].initialPosition.Length : 0;
-                offset += xde_int.serialize(dest, length2, offset);
-                for (int j = 0; j < length2; j++)
+                int nDof = robot.robotBodies[i].initialPosition != null ? robot.robotBodies[i].initialPosition.Length : 0;
+                offset += xde_int.serialize(dest, nDof, offset);
+                for (int j = 0; j < nDof; j++)
                 {
                     offset += xde_double.serialize(dest, robot.robotBodies[i].initialPosition[j], offset);
                 }
@@ -261,10 +261,10 @@ namespace RalmeTor.Studio.SerializerV6
                 offset += xde_bool.deserialize(src, ref robot.robotBodies[i].trimmed, offset);
                 offset += xde_bool.deserialize(src, ref robot.robotBodies[i].frozen, offset);
                 offset += xde_bool.deserialize(src, ref robot.robotBodies[i].weldedJoint, offset);
-                int length2 = 0;
-                offset += xde_int.deserialize(src, ref length2, offset);
-                robot.robotBodies[i].initialPosition = new double[length2];
-                for (int j = 0; j < length2; j++)
+                int nDof = 0;
+                offset += xde_int.deserialize(src, ref nDof, offset);
+                robot.robotBodies[i].initialPosition = new double[nDof];
+                for (int j = 0; j < nDof; j++)
                 {
                     offset += xde_double.deserialize(src, ref robot.robotBodies[i].initialPosition[j], offset);
                 }
