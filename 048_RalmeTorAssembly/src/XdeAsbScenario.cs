@@ -805,10 +805,10 @@ namespace RalmeTor.Assembly
                         }
                     }
 
-                    var fp1 = robotStep.robotCoupling.H_ref;
-                    if (fp1 != null)
+                    var couplingRef = robotStep.robotCoupling.H_ref;
+                    if (couplingRef != null)
                     {
-                        var p = fp1.GetComponent<XdeAsbPart>();
+                        var p = couplingRef.GetComponent<XdeAsbPart>();
                         if (p != null && !parts.Contains(p))
                         {
                             parts.Add(p);
