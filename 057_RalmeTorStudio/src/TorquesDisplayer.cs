@@ -74,8 +74,8 @@ namespace RalmeTor.Studio
             
             sphereHolder = new GameObject(name + "_sphereHolder");
         
-            var children = new List<Transform>();
-            var children2 = new List<Core.XdeRigidBody>();
+            var sphereTransforms = new List<Transform>();
+            var jointBodies = new List<Core.XdeRigidBody>();
             for (var index = 0; index < robot.robotBodies.Length; index++)
             {
                 var child = robot.robotBodies[index].body;
@@ -83,7 +83,7 @@ namespace RalmeTor.Studio
                 // not robotBodies.
                 if(child.GetComponent<Core.XdeUnitJoint>()!=null)
                 {
-                    children2.Add(robot.robotBodies[index].body);
+                    jointBodies.Add(robot.robotBodies[index].body);
                     GameObject theSphere = GameObject.CreatePrimitive(PrimitiveType.Sphere);
                     theSphere.name = child.name + "_tau";
                     theSphere.transform.parent = sphereHolder.transform;
@@ -96,12 +96,12 @@ namespace RalmeTor.Studio
                         Destroy(cc);
                     }
 
-                    children.Add(theSphere.transform);
+                    sphereTransforms.Add(theSphere.transform);
                 }
             }
 
-            bodies = children2.ToArray();
-            spheres = children.ToArray();
+            bodies = jointBodies.ToArray();
+            spheres = sphereTransforms.ToArray();
             var meshList = new List<MeshRenderer>();
             for (var i = 0; i < spheres.Length; i++)
             {
