@@ -95,7 +95,7 @@ public class UCVirtuose :
         // The inspector holds degrees and the client expects radians, e.g. 30 becomes about
         // 0.5236.
         m_icc.p_speed_control_angle =
-                    ((double) m_behaviour.speedControlAngle) *
+                    m_behaviour.speedControlAngle *
                     Mathf.Deg2Rad;
         m_icc.p_speed_control_factor = m_behaviour.speedControlFactor;
         m_icc.p_speed_control_radius = m_behaviour.speedControlRadius;
@@ -151,7 +151,7 @@ public class UCVirtuose :
             m_behaviour.speedControlTranslationActive,
             m_behaviour.speedControlRotationActive,
             m_behaviour.speedControlRadius,
-            ((double) m_behaviour.speedControlAngle) * Mathf.Deg2Rad,
+            m_behaviour.speedControlAngle * Mathf.Deg2Rad,
             m_behaviour.speedControlFactor);
     }
 
