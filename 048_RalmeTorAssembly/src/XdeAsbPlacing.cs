@@ -435,7 +435,7 @@ namespace RalmeTor.Assembly
                 // values above 0.9.
                 if (keypoint.comparisonOperator == XdeAsbKeypoint.ComparisonOperator.Equal)
                 {
-                    if (Mathf.Abs((float)jointTestedValue - jointTargetValue) < jointTolerance)
+                    if (Mathf.Abs(jointTestedValue - jointTargetValue) < jointTolerance)
                     {
                         if (keypoint.jointEvaluatedMetric == XdeAsbKeypoint.JointEvaluatedMetric.PositionAndVelocity)
                         {
@@ -486,7 +486,7 @@ namespace RalmeTor.Assembly
                 }
                 else // NotEquals
                 {
-                    if (Mathf.Abs((float)jointTestedValue - jointTargetValue) > jointTolerance)
+                    if (Mathf.Abs(jointTestedValue - jointTargetValue) > jointTolerance)
                     {
                         if (keypoint.jointEvaluatedMetric == XdeAsbKeypoint.JointEvaluatedMetric.PositionAndVelocity)
                         {
