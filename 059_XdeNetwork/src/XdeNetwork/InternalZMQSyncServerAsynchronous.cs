@@ -429,8 +429,8 @@ namespace XdeNetwork
 
 		public byte[] GetLocalData()
 		{
-			netTimes[0] = (float)time;
-			netTimes[1] = (float)deltaTime;
+			netTimes[0] = time;
+			netTimes[1] = deltaTime;
 			Buffer.BlockCopy(netTimes, 0, netData, 0, netData.Length);
 			return netData;
 		}
