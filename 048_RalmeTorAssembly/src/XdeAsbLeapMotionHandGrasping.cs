@@ -247,10 +247,10 @@ namespace RalmeTor.Assembly
 
 		public void DisableMeshRenderers()
 		{
-			MeshRenderer[] array = base.transform.GetComponentsInChildren<MeshRenderer>();
-			for (int i = 0; i < array.Length; i++)
+			MeshRenderer[] meshRenderers = base.transform.GetComponentsInChildren<MeshRenderer>();
+			for (int i = 0; i < meshRenderers.Length; i++)
 			{
-				array[i].gameObject.SetActive(false);
+				meshRenderers[i].gameObject.SetActive(false);
 			}
 		}
 
@@ -261,14 +261,14 @@ namespace RalmeTor.Assembly
 		{
 			if (base.transform.GetComponentsInChildren<LeapMotionTransform>(true).Length == 0)
 			{
-				LeapMotionTransforms component = base.GetComponent<LeapMotionTransforms>();
-				if (component)
+				LeapMotionTransforms leapMotionTransforms = base.GetComponent<LeapMotionTransforms>();
+				if (leapMotionTransforms)
 				{
-					component.GenerateLeapMotionNodes();
-					LeapMotionTransform[] componentsInChildren = base.transform.GetComponentsInChildren<LeapMotionTransform>(true);
-					for (int i = 0; i < componentsInChildren.Length; i++)
+					leapMotionTransforms.GenerateLeapMotionNodes();
+					LeapMotionTransform[] leapMotionNodes = base.transform.GetComponentsInChildren<LeapMotionTransform>(true);
+					for (int i = 0; i < leapMotionNodes.Length; i++)
 					{
-						componentsInChildren[i].gameObject.SetActive(false);
+						leapMotionNodes[i].gameObject.SetActive(false);
 					}
 				}
 			}
