@@ -440,7 +440,7 @@ namespace RalmeTor.Human
             xde_types.vector_int vector = new xde_types.vector_int();
             vector.data = allIds;
             // The buffer is sized exactly to the serialized vector before writing at offset 0.
-            int size = (int)xde_types.xde_vector_int.size(ref vector);
+            int size = xde_types.xde_vector_int.size(ref vector);
             identityData = new byte[size];
             xde_types.xde_vector_int.serialize(identityData, vector, 0);
         }
