@@ -71,54 +71,54 @@ namespace RalmeTor.Assembly
 			this.fingersRight = new Transform[4];
 			this.fingersLeft = new Transform[4];
 
-			LeapMotionTransform[] componentsInChildren = base.transform.GetComponentsInChildren<LeapMotionTransform>(true);
-			foreach (LeapMotionTransform transform in componentsInChildren)
+			LeapMotionTransform[] leapMotionNodes = base.transform.GetComponentsInChildren<LeapMotionTransform>(true);
+			foreach (LeapMotionTransform node in leapMotionNodes)
 			{
 				// Every bone whose side is not right is taken as left.
-				if (transform.handSide == leap_hands.leap_righthand)
+				if (node.handSide == leap_hands.leap_righthand)
 				{
-					if (transform.boneId == leap_bones.leap_palm)
+					if (node.boneId == leap_bones.leap_palm)
 					{
-						this.palmRight = transform.transform;
+						this.palmRight = node.transform;
 					}
-					else if (transform.boneId == leap_bones.leap_index_intermediate)
+					else if (node.boneId == leap_bones.leap_index_intermediate)
 					{
-						this.fingersRight[0] = transform.transform;
+						this.fingersRight[0] = node.transform;
 					}
-					else if (transform.boneId == leap_bones.leap_middle_intermediate)
+					else if (node.boneId == leap_bones.leap_middle_intermediate)
 					{
-						this.fingersRight[1] = transform.transform;
+						this.fingersRight[1] = node.transform;
 					}
-					else if (transform.boneId == leap_bones.leap_annular_intermediate)
+					else if (node.boneId == leap_bones.leap_annular_intermediate)
 					{
-						this.fingersRight[2] = transform.transform;
+						this.fingersRight[2] = node.transform;
 					}
-					else if (transform.boneId == leap_bones.leap_little_intermediate)
+					else if (node.boneId == leap_bones.leap_little_intermediate)
 					{
-						this.fingersRight[3] = transform.transform;
+						this.fingersRight[3] = node.transform;
 					}
 				}
 				else
 				{
-					if (transform.boneId == leap_bones.leap_palm)
+					if (node.boneId == leap_bones.leap_palm)
 					{
-						this.palmLeft = transform.transform;
+						this.palmLeft = node.transform;
 					}
-					else if (transform.boneId == leap_bones.leap_index_intermediate)
+					else if (node.boneId == leap_bones.leap_index_intermediate)
 					{
-						this.fingersLeft[0] = transform.transform;
+						this.fingersLeft[0] = node.transform;
 					}
-					else if (transform.boneId == leap_bones.leap_middle_intermediate)
+					else if (node.boneId == leap_bones.leap_middle_intermediate)
 					{
-						this.fingersLeft[1] = transform.transform;
+						this.fingersLeft[1] = node.transform;
 					}
-					else if (transform.boneId == leap_bones.leap_annular_intermediate)
+					else if (node.boneId == leap_bones.leap_annular_intermediate)
 					{
-						this.fingersLeft[2] = transform.transform;
+						this.fingersLeft[2] = node.transform;
 					}
-					else if (transform.boneId == leap_bones.leap_little_intermediate)
+					else if (node.boneId == leap_bones.leap_little_intermediate)
 					{
-						this.fingersLeft[3] = transform.transform;
+						this.fingersLeft[3] = node.transform;
 					}
 				}
 			}
