@@ -71,8 +71,7 @@ namespace RalmeTor.Hand
         /// </summary>
         public override IXdeEditorBehaviour[] GetDependenciesForResolve()
         {
-            var result = new IXdeEditorBehaviour[1] { parameters };
-            return result;
+            return new IXdeEditorBehaviour[1] { parameters };
         }
 
         public void Reset()
