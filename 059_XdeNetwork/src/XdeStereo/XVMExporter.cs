@@ -312,14 +312,14 @@ namespace XdeStereo {
 			winNode.SetAttribute("Top", ow.top.ToString());
 			
 			// Default is no sync.
-			int val = 0;
-			if (ow.useSync) { val = 1; }
+			int syncMode = 0;
+			if (ow.useSync) { syncMode = 1; }
 			// Later flags override earlier ones, so the sync mode written is the highest enabled:
 			// useNvswap gives 3, useDoubleBarrier 2, useSync 1, none 0.
-			if (ow.useDoubleBarrier) { val = 2; }
-			if (ow.useNvswap) { val = 3; }
+			if (ow.useDoubleBarrier) { syncMode = 2; }
+			if (ow.useNvswap) { syncMode = 3; }
 
-			winNode.SetAttribute("SyncMode", val.ToString());
+			winNode.SetAttribute("SyncMode", syncMode.ToString());
 			
 			foreach(var signal in ow.signals) {
 				if (signal != null) {
