@@ -149,12 +149,12 @@ namespace XdeStereo
 				if (trackname.Substring(0, ipoint) == holo.tracker.name)
 				{
 					string sbodyid = trackname.Substring(ipoint + 1, trackname.Length - ipoint - 1);
-					int val = 0;
+					int bodyId = 0;
 					// The body part is read from its eighth character on, so its first seven
 					// characters are skipped as a fixed prefix.
-					if (Int32.TryParse(sbodyid.Substring(7, sbodyid.Length - 7), out val))
+					if (Int32.TryParse(sbodyid.Substring(7, sbodyid.Length - 7), out bodyId))
 					{
-						return val;
+						return bodyId;
 					}
 				}
 			}
