@@ -102,9 +102,9 @@ namespace XdeStereo {
 						stb.UpdateNetworkSettings();
 					}
 				} else if (path.Contains(".xvm")) {
-					var obj = new XVMImporter();
-					obj.xvmPath = path;
-					obj.ReadNetwork();
+					var importer = new XVMImporter();
+					importer.xvmPath = path;
+					importer.ReadNetwork();
 				}
 			}
 		}
@@ -135,12 +135,12 @@ namespace XdeStereo {
 		private void GenerateFromXVMFile() {
 			Debug.Log ("generating from xde vr media file");
 
-			var obj = new XVMImporter();
-		    obj.xvmPath = vrPath;
+			var importer = new XVMImporter();
+		    importer.xvmPath = vrPath;
 
 			// Network settings are not applied from an xvm here; ReadNetwork handles that
 			// separately.
-			obj.ReadScene(transform, false);
+			importer.ReadScene(transform, false);
 		}
 	}
 }
