@@ -113,13 +113,13 @@ namespace RalmeTor.Studio.SerializerV8
 			// the stream, so the same bodies must be present as at recording time.
 			foreach (var s in efforts.bodyEfforts.Values)
 			{
-				double[] tmp = new double[0];
-				offset += VectorDoubleSerializer.Deserialize(src, ref tmp, offset);
+				double[] values = new double[0];
+				offset += VectorDoubleSerializer.Deserialize(src, ref values, offset);
 				// Each list is cleared and refilled so its length follows the recorded vector.
 				s.Clear();
-				for (int i = 0; i < tmp.Length; i++)
+				for (int i = 0; i < values.Length; i++)
 				{
-					s.Add(tmp[i]);
+					s.Add(values[i]);
 				}
 			}
 			return offset - start;
@@ -129,12 +129,12 @@ namespace RalmeTor.Studio.SerializerV8
 			int start = offset;
 			foreach (var s in efforts.bodyEfforts.Values)
 			{
-				double[] tmp = new double[0];
-				offset += VectorDoubleSerializer.Deserialize(src, ref tmp, offset);
+				double[] values = new double[0];
+				offset += VectorDoubleSerializer.Deserialize(src, ref values, offset);
 				s.Clear();
-				for (int i = 0; i < tmp.Length; i++)
+				for (int i = 0; i < values.Length; i++)
 				{
-					s.Add(tmp[i]);
+					s.Add(values[i]);
 				}
 			}
 			// As with the efforts, the current wrench count, not the stream, sets how many
