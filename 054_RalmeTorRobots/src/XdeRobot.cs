@@ -140,19 +140,19 @@ namespace RalmeTor.Robots
         {
             get
             {
-                int num = 0;
+                int count = 0;
                 for (int i = 0; robotBodies != null && i < robotBodies.Length; i++) {
                     if (robotBodies[i].body!=null) {
                         XdeUnitJoint joint = robotBodies[i].body.GetComponent<XdeUnitJoint>();
                         if (joint == null || !joint.CanBeReduced)
                             continue;
                         if (joint as XdeHingeJoint != null)
-                            ++num;
+                            ++count;
                         else if (joint as XdePrismaticJoint != null)
-                            ++num;
+                            ++count;
                     }
                 }
-                return num;
+                return count;
             }
         }
 
