@@ -46,7 +46,7 @@ namespace RalmeTor.Studio.SerializerV8 {
     }
     static int DeserializeV0(byte[] src, TorquesDisplayer comp, int offset) {
       int start = offset;
-      offset += ComponentIdSerializer.Deserialize<XdeRobotTorqueMonitor>(src, ref comp.monitor, offset, (string) null);
+      offset += ComponentIdSerializer.Deserialize<XdeRobotTorqueMonitor>(src, ref comp.monitor, offset, null);
       offset += xde_float.deserialize(src, ref comp.reductionRatio, offset);
       offset += xde_float.deserialize(src, ref comp.sphereScale, offset);
       return offset - start;

@@ -56,8 +56,8 @@ namespace RalmeTor.Studio.SerializerV8 {
     }
     static int DeserializeV0(byte[] src, XdeRobotConfiguration conf, int offset) {
       int start = offset;
-      offset += ComponentIdSerializer.Deserialize<XdeRigidBody>(src, ref conf.target, offset, (string) null);
-      offset += ComponentIdSerializer.Deserialize<RalmeTor.Robots.XdeRobot>(src, ref conf.gripperSupport, offset, (string) null);
+      offset += ComponentIdSerializer.Deserialize<XdeRigidBody>(src, ref conf.target, offset, null);
+      offset += ComponentIdSerializer.Deserialize<RalmeTor.Robots.XdeRobot>(src, ref conf.gripperSupport, offset, null);
       offset += xde_string.deserialize(src, ref conf.segmentName, offset);
       // The gains are read in the order kt, kr, bt, br, then force and speed factors; any change
       // here must be mirrored in Size and Serialize.

@@ -104,7 +104,7 @@ namespace RalmeTor.Studio.SerializerV8 {
     }
     static int DeserializeV0(byte[] src, XdeRobotArticularTrajectoryPlayer comp, int offset) {
       int start = offset;
-      offset += ComponentIdSerializer.Deserialize<XdeRobotPDController>(src, ref comp.controller, offset, (string) null);
+      offset += ComponentIdSerializer.Deserialize<XdeRobotPDController>(src, ref comp.controller, offset, null);
       offset += xde_bool.deserialize(src, ref comp.enableAtStartup, offset);
       bool loop = false;
       offset += xde_bool.deserialize(src, ref loop, offset);

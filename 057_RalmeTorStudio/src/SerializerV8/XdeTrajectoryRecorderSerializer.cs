@@ -51,7 +51,7 @@ namespace RalmeTor.Studio.SerializerV8 {
     }
     static int DeserializeV0(byte[] src, XdeRobotArticularTrajectoryRecorder comp, int offset) {
       int start = offset;
-      offset += ComponentIdSerializer.Deserialize<XdeRobot>(src, ref comp.robot, offset, (string) null);
+      offset += ComponentIdSerializer.Deserialize<XdeRobot>(src, ref comp.robot, offset, null);
       offset += xde_string.deserialize(src, ref comp.filename, offset);
       offset += xde_double.deserialize(src, ref comp.period, offset);
       offset += xde_bool.deserialize(src, ref comp.recordAtStart, offset);

@@ -39,7 +39,7 @@ namespace RalmeTor.Studio.SerializerV8 {
     }
     static int DeserializeV0(byte[] src, XdeRobotVelocityMonitor comp, int offset) {
       int start = offset;
-      offset += ComponentIdSerializer.Deserialize<XdeRobot>(src, ref comp.robot, offset, (string) null);
+      offset += ComponentIdSerializer.Deserialize<XdeRobot>(src, ref comp.robot, offset, null);
       // The buffer is sized from the robot's degree-of-freedom count, or left empty when no robot
       // is set, so later code can index it without a null check.
       comp.currentVelocity = new double[comp.robot?.NumDofs ?? 0];
