@@ -1471,7 +1471,7 @@ namespace RalmeTor.Assembly
                             if (parent != null)
                                 await this.xdeWeldableJoint.ReweldAsync(parent.GetComponent<XdeRigidBody>());
                             else
-                                await this.xdeWeldableJoint.ReweldAsync((XdeRigidBody)null);
+                                await this.xdeWeldableJoint.ReweldAsync(null);
                         }
                         else
                         {
