@@ -12,18 +12,18 @@ namespace RalmeTor.Studio.SerializerV8
 		static int version = 0;
 		public override int Size (XdeControlEffortsViewer ratios)
 		{
-			int r = 0;
+			int size = 0;
 			int count = ratios.bodyRatios.Values.Count;
 			// The array holds the version plus one float per body, hence 1 + count elements; three
 			// bodies give a four-element header.
-			r += xsm_headers.headerSize3 (1 + count); //Array header
-			r += xde_int.size (ref version);
+			size += xsm_headers.headerSize3 (1 + count); //Array header
+			size += xde_int.size (ref version);
 
 			foreach (var ratio in ratios.bodyRatios.Values) {
-				r += xde_float.size (ref ratio.ratio);
+				size += xde_float.size (ref ratio.ratio);
 
 			}
-			return r;
+			return size;
 		}
 
 		public override int Serialize (byte[] dest, XdeControlEffortsViewer ratios, int offset)
