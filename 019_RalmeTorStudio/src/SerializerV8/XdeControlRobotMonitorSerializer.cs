@@ -166,10 +166,10 @@ namespace RalmeTor.Studio.SerializerV8
 				XdeRigidBody rb = null;
 				offset += ComponentIdSerializer.Deserialize<XdeRigidBody>(src, ref rb, offset);
 
-				double t = 0.0;
-				offset += xde_double.deserialize(src, ref t, offset);
+				double maxTorque = 0.0;
+				offset += xde_double.deserialize(src, ref maxTorque, offset);
 
-				monitor.maxTorques.Add(new XdeControlRobotMonitor.PairRBDouble(rb, t));
+				monitor.maxTorques.Add(new XdeControlRobotMonitor.PairRBDouble(rb, maxTorque));
 			}
 
 			return offset - start;
@@ -200,10 +200,10 @@ namespace RalmeTor.Studio.SerializerV8
 				XdeRigidBody rb = null;
 				offset += ComponentIdSerializer.Deserialize<XdeRigidBody>(src, ref rb, offset);
 
-				double t = 0.0;
-				offset += xde_double.deserialize(src, ref t, offset);
+				double maxTorque = 0.0;
+				offset += xde_double.deserialize(src, ref maxTorque, offset);
 
-				monitor.maxTorques.Add(new XdeControlRobotMonitor.PairRBDouble(rb, t));
+				monitor.maxTorques.Add(new XdeControlRobotMonitor.PairRBDouble(rb, maxTorque));
 			}
 
 			return offset - start;
