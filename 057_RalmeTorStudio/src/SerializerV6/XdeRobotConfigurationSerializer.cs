@@ -24,10 +24,10 @@ namespace RalmeTor.Studio.SerializerV6
             size += xde_int.size(ref version);
 
             // A null target or gripper support is stored as instance ID -1.
-            int tg = robot.target != null ? robot.target.gameObject.GetInstanceID() : -1;
-            int gs = robot.gripperSupport != null ? robot.gripperSupport.gameObject.GetInstanceID() : -1;
-            size += xde_int.size(ref tg);
-            size += xde_int.size(ref gs);
+            int targetUid = robot.target != null ? robot.target.gameObject.GetInstanceID() : -1;
+            int gripperSupportUid = robot.gripperSupport != null ? robot.gripperSupport.gameObject.GetInstanceID() : -1;
+            size += xde_int.size(ref targetUid);
+            size += xde_int.size(ref gripperSupportUid);
             size += xde_string.size(ref robot.segmentName);
             size += xde_double.size(ref robot.kt);
             size += xde_double.size(ref robot.kr);

@@ -96,23 +96,23 @@ namespace RalmeTor.Studio.SerializerV7
 			int readStartOffset = offset;
 			
 			// deserialize target and gripper support ids
-			int v = -1;
+			int uid = -1;
 			
-			offset += xde_int.deserialize (src, ref v, offset);
+			offset += xde_int.deserialize (src, ref uid, offset);
 			// Saved instance ids do not survive a reload, so they are remapped through
 			// oldUidToNewGO. Unknown ids leave the field unchanged, and the int is still consumed
 			// either way.
-			if (v != -1 && SceneSerializer.oldUidToNewGO.ContainsKey(v)) {
-				conf.target = SceneSerializer.oldUidToNewGO [v].GetComponent<RalmeTor.Core.XdeRigidBody> ();
+			if (uid != -1 && SceneSerializer.oldUidToNewGO.ContainsKey(uid)) {
+				conf.target = SceneSerializer.oldUidToNewGO [uid].GetComponent<RalmeTor.Core.XdeRigidBody> ();
 			}
 			
-			// v is reused. The read always overwrites it, so the -1 initial value only matters as
+			// uid is reused. The read always overwrites it, so the -1 initial value only matters as
 			// the "no reference" marker written by Serialize.
-			offset += xde_int.deserialize (src, ref v, offset);
-			if (v != -1 && SceneSerializer.oldUidToNewGO.ContainsKey(v)) {
+			offset += xde_int.deserialize (src, ref uid, offset);
+			if (uid != -1 && SceneSerializer.oldUidToNewGO.ContainsKey(uid)) {
 				// The gripper support is looked up as an XdeRobot on the remapped GameObject,
 				// while target is looked up as an XdeRigidBody.
-				conf.gripperSupport = SceneSerializer.oldUidToNewGO [v].GetComponent<XdeRobot> ();
+				conf.gripperSupport = SceneSerializer.oldUidToNewGO [uid].GetComponent<XdeRobot> ();
 			}
 			
 			offset += xde_string.deserialize (src, ref conf.segmentName, offset);
