@@ -21,21 +21,21 @@ namespace RalmeTor.Robots.Component
 
             for (int i = 0; i < r.robotBodies.Length; ++i)
             {
-				XdeJoint body = r.robotBodies[i].body.GetComponent<XdeJoint>();
+				XdeJoint joint = r.robotBodies[i].body.GetComponent<XdeJoint>();
 				// Only reducible hinge and prismatic joints get a scale entry, so scale index i is
 				// the i-th such joint, not the i-th robot body.
-				if (body == null || !body.CanBeReduced)
+				if (joint == null || !joint.CanBeReduced)
 				{
 					continue;
 				}
-				var hinge = body as XdeHingeJoint;
+				var hinge = joint as XdeHingeJoint;
 				if (hinge != null)
 				{
 					scales.Add(hinge.Scale);
 				}
 				else
 				{
-					var slider = body as XdePrismaticJoint;
+					var slider = joint as XdePrismaticJoint;
 					if (slider != null)
 					{
 						scales.Add(slider.Scale);
