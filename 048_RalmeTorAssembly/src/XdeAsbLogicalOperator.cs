@@ -74,15 +74,15 @@ namespace RalmeTor.Assembly
             } else if(logicTest == LogicTest.XOR)
             {
                 isCompleted = false;
-                int nb = 0;
+                int completedCount = 0;
                 foreach (var dependency in dependencies)
                 {
                     if (dependency.IsCompleted)
                     {
-                        nb++;
+                        completedCount++;
                     }
                 }
-                if(nb==1)
+                if(completedCount==1)
                 {
                     isCompleted = true;
                 }
@@ -99,16 +99,16 @@ namespace RalmeTor.Assembly
             } else if(logicTest == LogicTest.XNOR)
             {
                 isCompleted = false;
-                int nb = 0;
+                int completedCount = 0;
                 foreach (var dependency in dependencies)
                 {
                     if (dependency.IsCompleted)
                     {
-                        nb++;
+                        completedCount++;
                     }
                 }
                 // True when all dependencies agree: none completed or all completed.
-                if (nb == 0 || nb== dependencies.Count)
+                if (completedCount == 0 || completedCount== dependencies.Count)
                 {
                     isCompleted = true;
                 }
