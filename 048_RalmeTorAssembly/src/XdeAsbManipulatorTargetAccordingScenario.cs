@@ -124,7 +124,7 @@ namespace RalmeTor.Assembly
             }
 
             targetsCount = 0;
-            int up = 0;
+            int unplacedCount = 0;
             XdeAsbPart nextPart = null, preferredPart = null;
             updatedPlacings.Clear();
             for (int i=0;i<scenario.ActiveStepsCount;i++)
@@ -140,20 +140,20 @@ namespace RalmeTor.Assembly
                         {
                             // The part at targetId is preferred; the first part, at index 0, is
                             // the fallback if targetId is out of range.
-                            if (up == targetId)
+                            if (unplacedCount == targetId)
                             {
                                 preferredPart = part;
-                            } else if(up == 0)
+                            } else if(unplacedCount == 0)
                             {
                                 nextPart = part;
                             }
-                            up++;
+                            unplacedCount++;
                         }
                     }
                 }
             }
             // With no candidate part nothing changes and the manipulator stays attached.
-            targetsCount = up;
+            targetsCount = unplacedCount;
             if (preferredPart != null || nextPart != null)
             {
                 XdeAsbPart partTarget = null;
