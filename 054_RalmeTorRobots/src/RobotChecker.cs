@@ -110,10 +110,10 @@ namespace RalmeTor.Robots
                     // look up a joint on.
                     if (body.body == null)
                     {
-                        // The reference id and the message share the same text, so two null slots
+                        // The message and the proposed solution share the same text, so two null slots
                         // on the same robot differ only by their index.
-                        string ref_id = string.Format("'{0}' robot: body {1} is null", robot.name, robotJointIx);
-                        issues.Add(new Issue(ref_id, robot.gameObject, Issue.LEVEL.ERROR, string.Format("'{0}' robot: body {1} is null", robot.name, robotJointIx)));
+                        string message = string.Format("'{0}' robot: body {1} is null", robot.name, robotJointIx);
+                        issues.Add(new Issue(message, robot.gameObject, Issue.LEVEL.ERROR, string.Format("'{0}' robot: body {1} is null", robot.name, robotJointIx)));
                         continue;
                     }
 
@@ -139,8 +139,8 @@ namespace RalmeTor.Robots
                             // error.
                             if (prismaticJoint.weldedAtStart != body.weldedJoint)
                             {
-                                string ref_id = string.Format("'{0}/{1}' The welded status of a joint (currently {2}) should now be indicated on the joint and not in the robot (currently {3}).", robot.name, prismaticJoint.name, prismaticJoint.weldedAtStart, body.weldedJoint);
-                                issues.Add(new Issue(ref_id, robot.gameObject, Issue.LEVEL.ERROR, "The welded status will be stored in the joint and the flag on the robot will be reset to false"));
+                                string message = string.Format("'{0}/{1}' The welded status of a joint (currently {2}) should now be indicated on the joint and not in the robot (currently {3}).", robot.name, prismaticJoint.name, prismaticJoint.weldedAtStart, body.weldedJoint);
+                                issues.Add(new Issue(message, robot.gameObject, Issue.LEVEL.ERROR, "The welded status will be stored in the joint and the flag on the robot will be reset to false"));
                                 // In a dry run the issue is still recorded but nothing is changed
                                 // or added to the modified list.
                                 if (!dryrun)
@@ -156,8 +156,8 @@ namespace RalmeTor.Robots
                             }
                             else
                             {
-                                string ref_id = string.Format("'{0}/{1}' The welded status of a joint (currently {2}) should now be indicated on the joint and not in the robot (currently {3}).", robot.name, prismaticJoint.name, prismaticJoint.weldedAtStart, body.weldedJoint);
-                                issues.Add(new Issue(ref_id, robot.gameObject, Issue.LEVEL.WARNING, "The associated welded joint status on the robot will be reset to false"));
+                                string message = string.Format("'{0}/{1}' The welded status of a joint (currently {2}) should now be indicated on the joint and not in the robot (currently {3}).", robot.name, prismaticJoint.name, prismaticJoint.weldedAtStart, body.weldedJoint);
+                                issues.Add(new Issue(message, robot.gameObject, Issue.LEVEL.WARNING, "The associated welded joint status on the robot will be reset to false"));
                                 if (!dryrun)
                                 {
                                     modifiedGameObjects.Add(robot.gameObject);
@@ -175,8 +175,8 @@ namespace RalmeTor.Robots
                                 // only clears the robot flag.
                                 if (hingeJoint.weldedAtStart != body.weldedJoint)
                                 {
-                                    string ref_id = string.Format("'{0}/{1}' The welded status of a joint (currently {2}) should now be indicated on the joint and not in the robot (currently {3}).", robot.name, hingeJoint.name, hingeJoint.weldedAtStart, body.weldedJoint);
-                                    issues.Add(new Issue(ref_id, robot.gameObject, Issue.LEVEL.ERROR, "The welded status will be stored in the joint and the flag on the robot will be reset to false"));
+                                    string message = string.Format("'{0}/{1}' The welded status of a joint (currently {2}) should now be indicated on the joint and not in the robot (currently {3}).", robot.name, hingeJoint.name, hingeJoint.weldedAtStart, body.weldedJoint);
+                                    issues.Add(new Issue(message, robot.gameObject, Issue.LEVEL.ERROR, "The welded status will be stored in the joint and the flag on the robot will be reset to false"));
                                     if (!dryrun)
                                     {
                                         modifiedGameObjects.Add(robot.gameObject);
@@ -187,8 +187,8 @@ namespace RalmeTor.Robots
                                 }
                                 else
                                 {
-                                    string ref_id = string.Format("'{0}/{1}' The welded status of a joint (currently {2}) should now be indicated on the joint and not in the robot (currently {3}).", robot.name, hingeJoint.name, hingeJoint.weldedAtStart, body.weldedJoint);
-                                    issues.Add(new Issue(ref_id, robot.gameObject, Issue.LEVEL.WARNING, "The associated welded joint status on the robot will be reset to false"));
+                                    string message = string.Format("'{0}/{1}' The welded status of a joint (currently {2}) should now be indicated on the joint and not in the robot (currently {3}).", robot.name, hingeJoint.name, hingeJoint.weldedAtStart, body.weldedJoint);
+                                    issues.Add(new Issue(message, robot.gameObject, Issue.LEVEL.WARNING, "The associated welded joint status on the robot will be reset to false"));
                                     if (!dryrun)
                                     {
                                         modifiedGameObjects.Add(robot.gameObject);
