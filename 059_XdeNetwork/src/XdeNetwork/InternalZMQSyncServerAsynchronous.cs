@@ -122,9 +122,9 @@ namespace XdeNetwork
 
 
 			// Bound to a TCP address, we may retrieve our port number
-			string ep = router.LAST_ENDPOINT ;
-			int para = ep.LastIndexOf(":");
-			router_port = int.Parse(ep.Substring (para+1));
+			string localEndpoint = router.LAST_ENDPOINT ;
+			int portIndex = localEndpoint.LastIndexOf(":");
+			router_port = int.Parse(localEndpoint.Substring (portIndex+1));
             Debug.Log ( "Unity frameLock port : "+ router_port );
 							
 			// handler to REQREP with clients
