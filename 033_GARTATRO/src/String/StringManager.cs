@@ -52,10 +52,8 @@ namespace GARTATRO.String
 
         public static int ConvertToInt(string str)
         {
-            int value = 0;
             // The cast truncates toward zero, so "-2.7" gives -2 and "0.9" gives 0.
-            value = (int)ConvertToFloat(str);
-            return value;
+            return (int)ConvertToFloat(str);
         }
 
         /// <summary>
@@ -65,12 +63,12 @@ namespace GARTATRO.String
         public static string[] Split(string str)
         {
             str = str.Replace("\t", "");
-            string[] strArray = str.Split(listSeparator, System.StringSplitOptions.None);
-            for (int i = 0; i < strArray.Length; i++)
+            string[] entries = str.Split(listSeparator, System.StringSplitOptions.None);
+            for (int i = 0; i < entries.Length; i++)
             {
-                strArray[i] = strArray[i].Trim();
+                entries[i] = entries[i].Trim();
             }
-            return strArray;
+            return entries;
         }
 
         /// <summary>
@@ -80,14 +78,14 @@ namespace GARTATRO.String
         /// </summary>
         public static Vector2 ConvertToVector2(string str)
         {
-            Vector2 zero = Vector2.zero;
+            Vector2 vector = Vector2.zero;
             str = str.Replace("(", "");
             str = str.Replace(")", "");
             str = str.Replace("\t", "");
-            var strArray = str.Split(m_vectorSeparator);
-            zero.x = ConvertToFloat(strArray[0]);
-            zero.y = ConvertToFloat(strArray[1]);
-            return zero;
+            var parts = str.Split(m_vectorSeparator);
+            vector.x = ConvertToFloat(parts[0]);
+            vector.y = ConvertToFloat(parts[1]);
+            return vector;
         }
 
         /// <summary>
@@ -96,15 +94,15 @@ namespace GARTATRO.String
         /// </summary>
         public static Vector3 ConvertToVector3(string str)
         {
-            Vector3 zero = Vector3.zero;
+            Vector3 vector = Vector3.zero;
             str = str.Replace("(", "");
             str = str.Replace(")", "");
             str = str.Replace("\t", "");
-            var strArray = str.Split(m_vectorSeparator);
-            zero.x = ConvertToFloat(strArray[0]);
-            zero.y = ConvertToFloat(strArray[1]);
-            zero.z = ConvertToFloat(strArray[2]);
-            return zero;
+            var parts = str.Split(m_vectorSeparator);
+            vector.x = ConvertToFloat(parts[0]);
+            vector.y = ConvertToFloat(parts[1]);
+            vector.z = ConvertToFloat(parts[2]);
+            return vector;
         }
 
         /// <summary>
@@ -113,37 +111,37 @@ namespace GARTATRO.String
         /// </summary>
         public static Color ConvertToColor(string str)
         {
-            Color black = Color.black;
+            Color color = Color.black;
             str = str.Replace("(", "");
             str = str.Replace(")", "");
             str = str.Replace("\t", "");
-            var strArray = str.Split(m_vectorSeparator);
-            if (strArray.Length > 0)
-                black.r = ConvertToFloat(strArray[0]) / 255f;
-            if (strArray.Length > 1)
-                black.g = ConvertToFloat(strArray[1]) / 255f;
-            if (strArray.Length > 2)
-                black.b = ConvertToFloat(strArray[2]) / 255f;
-            if (strArray.Length > 3)
-                black.a = ConvertToFloat(strArray[3]) / 255f;
+            var parts = str.Split(m_vectorSeparator);
+            if (parts.Length > 0)
+                color.r = ConvertToFloat(parts[0]) / 255f;
+            if (parts.Length > 1)
+                color.g = ConvertToFloat(parts[1]) / 255f;
+            if (parts.Length > 2)
+                color.b = ConvertToFloat(parts[2]) / 255f;
+            if (parts.Length > 3)
+                color.a = ConvertToFloat(parts[3]) / 255f;
             // Limits are applied after scaling, so a negative input component ends up as 0.
-            if (black.r < 0f)
-                black.r = 0f;
-            if (black.g < 0f)
-                black.g = 0f;
-            if (black.b < 0f)
-                black.b = 0f;
-            if (black.a < 0f)
-                black.a = 0f;
-            if (black.r > 255f)
-                black.r = 255f;
-            if (black.g > 255f)
-                black.g = 255f;
-            if (black.b > 255f)
-                black.b = 255f;
-            if (black.a > 255f)
-                black.a = 255f;
-            return black;
+            if (color.r < 0f)
+                color.r = 0f;
+            if (color.g < 0f)
+                color.g = 0f;
+            if (color.b < 0f)
+                color.b = 0f;
+            if (color.a < 0f)
+                color.a = 0f;
+            if (color.r > 255f)
+                color.r = 255f;
+            if (color.g > 255f)
+                color.g = 255f;
+            if (color.b > 255f)
+                color.b = 255f;
+            if (color.a > 255f)
+                color.a = 255f;
+            return color;
         }
 
         /// <summary>
@@ -152,11 +150,11 @@ namespace GARTATRO.String
         /// </summary>
         public static Vector3[] ConvertToVector3Array(string strValue)
         {
-            string[] strArray = Split(strValue);
-            Vector3[] vectorArray = new Vector3[strArray.Length];
-            for (int i = 0; i < strArray.Length; i++)
+            string[] entries = Split(strValue);
+            Vector3[] vectorArray = new Vector3[entries.Length];
+            for (int i = 0; i < entries.Length; i++)
             {
-                vectorArray[i] = ConvertToVector3(strArray[i]);
+                vectorArray[i] = ConvertToVector3(entries[i]);
             }
             return vectorArray;
         }
@@ -166,13 +164,13 @@ namespace GARTATRO.String
         /// </summary>
         public static float[] ConvertToFloatArray(string strValue)
         {
-            string[] strArray = Split(strValue);
-            float[] numArray = new float[strArray.Length];
-            for (int i = 0; i < strArray.Length; i++)
+            string[] entries = Split(strValue);
+            float[] values = new float[entries.Length];
+            for (int i = 0; i < entries.Length; i++)
             {
-                numArray[i] = ConvertToFloat(strArray[i]);
+                values[i] = ConvertToFloat(entries[i]);
             }
-            return numArray;
+            return values;
         }
 
         public static string ConvertToString(Vector2 value)
@@ -204,11 +202,11 @@ namespace GARTATRO.String
         /// </summary>
         public static string ConvertToString(Color value)
         {
-            string str = (value.r * 255f).ToString("0");
-            string str2 = (value.g * 255f).ToString("0");
-            string str3 = (value.b * 255f).ToString("0");
-            string str4 = (value.a * 255f).ToString("0");
-            return str + ", " + str2 + ", " + str3 + ", " + str4;
+            string red = (value.r * 255f).ToString("0");
+            string green = (value.g * 255f).ToString("0");
+            string blue = (value.b * 255f).ToString("0");
+            string alpha = (value.a * 255f).ToString("0");
+            return red + ", " + green + ", " + blue + ", " + alpha;
         }
 
         /// <summary>
