@@ -151,15 +151,15 @@ namespace GARTATRO.RuntimeEditor
     /// Each new pair gets a random palette colour on its own Material copy, so recolouring one
     /// interval leaves the shared template material untouched.
     /// </summary>
-    private void OnKeyPairCreated(KeyPair p_obj)
+    private void OnKeyPairCreated(KeyPair p_keyPair)
     {
       // Random.Range with ints excludes the upper bound, so the index is always within the
       // palette; an empty palette throws here.
-      int m_indexColor = Random.Range(0, m_colorsInterval.Count);
-      Material m_material = new Material(m_materialInterval);
-      m_material.color = m_colorsInterval[m_indexColor];
-      m_keyPair.Add(p_obj);
-      AddInterval(p_obj.FirstKey, p_obj.LastKey, "BLEU", m_shape, m_material);
+      int colorIndex = Random.Range(0, m_colorsInterval.Count);
+      Material material = new Material(m_materialInterval);
+      material.color = m_colorsInterval[colorIndex];
+      m_keyPair.Add(p_keyPair);
+      AddInterval(p_keyPair.FirstKey, p_keyPair.LastKey, "BLEU", m_shape, material);
     }
 
     #region ADD
@@ -170,15 +170,15 @@ namespace GARTATRO.RuntimeEditor
     /// <param name="p_key2"></param>
     public void AddInterval(LSKey p_key1, LSKey p_key2, string p_label, Mesh p_shape, Material p_material)
     {
-      LSInterval m_interval = new LSInterval(p_key1, p_key2, p_label, p_shape,p_material);
+      LSInterval interval = new LSInterval(p_key1, p_key2, p_label, p_shape,p_material);
 
       // Duplicates are detected by start and end frame only, so a second pair spanning the same
       // frames is dropped and no add event fires.
       if (!Intervals.Any(p_interval => p_interval.KeyStart.Frame == p_key1.Frame && p_interval.KeyEnd.Frame == p_key2.Frame))
       {
-        Intervals.Add(m_interval);
+        Intervals.Add(interval);
         m_timelineControl.m_drawEnable = true;
-        m_intervalAddEvent.Invoke(m_interval);
+        m_intervalAddEvent.Invoke(interval);
       }
     }
     #endregion
@@ -190,10 +190,10 @@ namespace GARTATRO.RuntimeEditor
     public void UpdateInterval(LSInterval p_interval)
     {
       // Find returns null when no interval has this id, and the next line then throws.
-      LSInterval m_interval = Intervals.Find(p_i => p_i.m_itemId == p_interval.m_itemId);
-      m_interval.m_label.Value = p_interval.m_label.Value;
-      m_interval.m_material.Value.color = p_interval.m_color.Value;
-      m_interval.m_color.Value = p_interval.m_color.Value;
+      LSInterval interval = Intervals.Find(p_i => p_i.m_itemId == p_interval.m_itemId);
+      interval.m_label.Value = p_interval.m_label.Value;
+      interval.m_material.Value.color = p_interval.m_color.Value;
+      interval.m_color.Value = p_interval.m_color.Value;
       m_timelineControl.m_drawEnable = true;
     }
     #endregion
@@ -206,23 +206,23 @@ namespace GARTATRO.RuntimeEditor
     /// <param name="p_key"></param>
     public void RefreshList(LSKey p_key)
     {
-      Track m_track = p_key.Track;
+      Track track = p_key.Track;
       // Iterates over a copy because matching intervals are removed from Intervals inside the
       // loop.
-      foreach (LSInterval m_interval in Intervals.ToList())
+      foreach (LSInterval interval in Intervals.ToList())
       {
-        if (p_key == m_interval.KeyStart || p_key == m_interval.KeyEnd)
+        if (p_key == interval.KeyStart || p_key == interval.KeyEnd)
         {
-          Debug.Log("CONTIGUOUS: " + m_track.m_contiguous.Value);
-          if (!m_track.m_contiguous.Value)
+          Debug.Log("CONTIGUOUS: " + track.m_contiguous.Value);
+          if (!track.m_contiguous.Value)
           {
-            m_keyManager.RefreshList(m_interval.KeyEnd);
-            Debug.Log(m_interval.KeyEnd.Frame);
+            m_keyManager.RefreshList(interval.KeyEnd);
+            Debug.Log(interval.KeyEnd.Frame);
           }
-          m_keyManager.RefreshList(m_interval.KeyStart);
-          Debug.Log(m_interval.KeyEnd.Frame);
-          m_timelineLabel.RemoveText(m_interval.ID);
-          Intervals.Remove(m_interval);
+          m_keyManager.RefreshList(interval.KeyStart);
+          Debug.Log(interval.KeyEnd.Frame);
+          m_timelineLabel.RemoveText(interval.ID);
+          Intervals.Remove(interval);
         }
       }
     }
@@ -241,39 +241,39 @@ namespace GARTATRO.RuntimeEditor
       }
       else
       {
-        List<LSInterval> m_intervals = Intervals.FindAll(p_i => p_key == p_i.KeyStart || p_key == p_i.KeyEnd);
+        List<LSInterval> intervals = Intervals.FindAll(p_i => p_key == p_i.KeyStart || p_key == p_i.KeyEnd);
         // Only a key shared by two intervals has both an outer start and an outer end to bridge; a
         // key at the end of a chain just loses its single interval.
-        if (m_intervals.Count > 1)
+        if (intervals.Count > 1)
         {
-          LSKey m_firstKey = null;
-          LSKey m_lastKey = null;
-          foreach (LSInterval m_interval in m_intervals)
+          LSKey firstKey = null;
+          LSKey lastKey = null;
+          foreach (LSInterval interval in intervals)
           {
-            if (p_key == m_interval.KeyStart)
+            if (p_key == interval.KeyStart)
             {
-              m_lastKey = m_interval.KeyEnd;
+              lastKey = interval.KeyEnd;
             }
             else
             {
-              m_firstKey = m_interval.KeyStart;
+              firstKey = interval.KeyStart;
             }
           }
           m_keyManager.RefreshList(p_key);
           Debug.Log(p_key.Frame);
           // The merged pair is added before the old intervals are removed, so the frame-based
           // duplicate check in AddInterval compares against the old spans, not the new one.
-          OnKeyPairCreated(new KeyPair() { FirstKey = m_firstKey, LastKey = m_lastKey });
+          OnKeyPairCreated(new KeyPair() { FirstKey = firstKey, LastKey = lastKey });
         }
 
         m_keyManager.RefreshList(p_key);
         Debug.Log(p_key.Frame);
-        foreach (LSInterval m_interval in Intervals.ToList())
+        foreach (LSInterval interval in Intervals.ToList())
         {
-          if (p_key == m_interval.KeyStart || p_key == m_interval.KeyEnd)
+          if (p_key == interval.KeyStart || p_key == interval.KeyEnd)
           {
-            m_timelineLabel.RemoveText(m_interval.ID);
-            Intervals.Remove(m_interval);
+            m_timelineLabel.RemoveText(interval.ID);
+            Intervals.Remove(interval);
           }
         }
         Debug.Log("Intervals count: " + Intervals.Count);
