@@ -154,33 +154,33 @@ namespace GARTATRO.RuntimeEditor
         public void AddKeyInterval()
         {
             m_timelineControl.UnselectAll();
-            Material m_mat = new Material(m_materialKeyInterval);
+            Material material = new Material(m_materialKeyInterval);
             // Row 0 is used for interval keys and row 1 for activity keys; each key gets its own
             // material copy so its colour can change on its own.
-            LSKey m_key = new LSKey(0, Convert.ToUInt32(m_timelineControl.CurrentSample), 0, m_shapeKeyInterval, m_mat);
-            AddKey(m_key);
+            LSKey key = new LSKey(0, Convert.ToUInt32(m_timelineControl.CurrentSample), 0, m_shapeKeyInterval, material);
+            AddKey(key);
         }
 
         public void AddKeyActivity()
         {
             m_timelineControl.UnselectAll();
-            Material m_mat = new Material(m_materialKey);
-            LSKey m_key = new LSKey(1, Convert.ToUInt32(m_timelineControl.CurrentSample), 0, m_shapeKey, m_mat);
-            AddKey(m_key);
+            Material material = new Material(m_materialKey);
+            LSKey key = new LSKey(1, Convert.ToUInt32(m_timelineControl.CurrentSample), 0, m_shapeKey, material);
+            AddKey(key);
         }
 
         public void AddKey(LSKey p_key)
         {
             // A new key goes on the timeline's track of its row.
             p_key.Track = p_key.Track ?? m_timelineControl.m_timeline.GetVisibleTrack(p_key.Row);
-            RuntimeAnimationProperty[] m_props = m_propertiesView.SelectedProps;
-            if (m_props.Length <= p_key.Row)
+            RuntimeAnimationProperty[] properties = m_propertiesView.SelectedProps;
+            if (properties.Length <= p_key.Row)
             {
                 // When the selection does not reach the key's row, falls back to the leaf properties
                 // that have a component, so p_key.Row indexes that filtered list.
-                m_props = m_propertiesView.Props.Where(p_p => p_p.ComponentType != null && (p_p.Children == null || p_p.Children.Count == 0)).ToArray();
+                properties = m_propertiesView.Props.Where(p_p => p_p.ComponentType != null && (p_p.Children == null || p_p.Children.Count == 0)).ToArray();
             }
-            RecordProperty(m_props[p_key.Row], p_key);
+            RecordProperty(properties[p_key.Row], p_key);
 
         }
         /// <summary>
@@ -190,10 +190,10 @@ namespace GARTATRO.RuntimeEditor
 
         public void UpdateKey(LSKey p_key)
         {
-            LSKey m_key = Keys.Find(p_i => p_i.m_itemId == p_key.m_itemId);
-            m_key.m_active.Value = p_key.m_active.Value;
-            m_key.m_material.Value.color = p_key.m_color.Value;
-            m_key.m_color.Value = p_key.m_color.Value;
+            LSKey key = Keys.Find(p_i => p_i.m_itemId == p_key.m_itemId);
+            key.m_active.Value = p_key.m_active.Value;
+            key.m_material.Value.color = p_key.m_color.Value;
+            key.m_color.Value = p_key.m_color.Value;
             m_timelineControl.m_drawEnable = true;
         }
 
@@ -204,9 +204,9 @@ namespace GARTATRO.RuntimeEditor
             m_timelineControl.BeginRefresh();
             // The dopesheet frame is an int while LSKey.Frame is converted here, so frames above
             // int.MaxValue throw.
-            Dopesheet.DsKeyframe m_keyframe = m_dopesheet.Clip.GetKeyframe(p_key.Row, Convert.ToInt32(p_key.Frame));
-            if (m_keyframe != null)
-                m_dopesheet.Clip.RemoveKeyframes(true, m_keyframe);
+            Dopesheet.DsKeyframe keyframe = m_dopesheet.Clip.GetKeyframe(p_key.Row, Convert.ToInt32(p_key.Frame));
+            if (keyframe != null)
+                m_dopesheet.Clip.RemoveKeyframes(true, keyframe);
             m_dopesheet.Clip.Refresh(true, true, true);
             Keys.Remove(p_key);
             m_timelineControl.m_drawEnable = true;
@@ -221,10 +221,10 @@ namespace GARTATRO.RuntimeEditor
         public void MoveKey(LSKey p_key, int p_delta)
         {
 
-            IList<Dopesheet.DsKeyframe> m_kFrame = m_dopesheet.Clip.SelectedKeyframes;
+            IList<Dopesheet.DsKeyframe> selectedKeyframes = m_dopesheet.Clip.SelectedKeyframes;
             // Moves the first selected keyframe, not necessarily p_key; with no selection this
             // throws.
-            m_kFrame[0].Col += p_delta;
+            selectedKeyframes[0].Col += p_delta;
             m_dopesheet.Clip.Refresh(true, false, false);
             m_timelineControl.SetSample(Convert.ToInt32(p_key.Frame));
             m_keyMoveEvent.Invoke(p_key);
@@ -274,10 +274,10 @@ namespace GARTATRO.RuntimeEditor
             }
             else
             {
-                foreach (RuntimeAnimationProperty p_p in p_properties.Children)
+                foreach (RuntimeAnimationProperty child in p_properties.Children)
                 {
                     // The index is not used; every child writes the same key.
-                    int m_index = m_propertiesView.IndexOf(p_p);
+                    int index = m_propertiesView.IndexOf(child);
                     SetKeyframeValue(p_key);
                 }
             }
@@ -290,66 +290,66 @@ namespace GARTATRO.RuntimeEditor
         /// <param name="p_key"></param>
         private void SetKeyframeValue(LSKey p_key)
         {
-            Track m_track = p_key.Track;
-            Dopesheet.DsKeyframe m_kFrame = m_dopesheet.Clip.GetKeyframe(p_key.Row, Convert.ToInt32(p_key.Frame));
-            if (m_kFrame == null)
+            Track track = p_key.Track;
+            Dopesheet.DsKeyframe keyframe = m_dopesheet.Clip.GetKeyframe(p_key.Row, Convert.ToInt32(p_key.Frame));
+            if (keyframe == null)
             {
-                m_kFrame = m_dopesheet.Clip.GetSelectedKeyframe(p_key.Row, Convert.ToInt32(p_key.Frame));
+                keyframe = m_dopesheet.Clip.GetSelectedKeyframe(p_key.Row, Convert.ToInt32(p_key.Frame));
             }
-            if (m_kFrame == null)
+            if (keyframe == null)
             {
                 // Indexes the row after the key's row; reading Parent from it and walking up adds
                 // one keyframe per ancestor.
-                Dopesheet.DsRow m_tmpRow = m_dopesheet.Clip.Rows[p_key.Row + 1];
+                Dopesheet.DsRow row = m_dopesheet.Clip.Rows[p_key.Row + 1];
                 if (!Contains(p_key))
                 {
                     Keys.Add(p_key);
-                    if(m_track.m_type == E_SwimlineType.Shape)
+                    if(track.m_type == E_SwimlineType.Shape)
                     {
 
                         // Keeps keys whose row is below the number of Shape tracks, so this
                         // assumes Shape tracks hold the lowest row indices.
-                        List<LSKey> m_keys = Keys.FindAll(p_k => p_k.Row <= m_timelineControl.m_timeline.Tracks.Count((p_p) => p_p.m_type == E_SwimlineType.Shape) - 1);
-                        if(m_track.m_contiguous.Value)
+                        List<LSKey> shapeKeys = Keys.FindAll(p_k => p_k.Row <= m_timelineControl.m_timeline.Tracks.Count((p_p) => p_p.m_type == E_SwimlineType.Shape) - 1);
+                        if(track.m_contiguous.Value)
                         {
                             // Contiguous tracks chain keys: the new key links to the nearest key
                             // on either side. Example: with keys at 10 and 30, adding 20 makes
                             // 10-30 end at 20 and adds a new interval 20-30.
-                            if (m_keys.Count >= 2)
+                            if (shapeKeys.Count >= 2)
                             {
-                                LSKey m_firstKey = null;
-                                LSKey m_lastKey = null;
+                                LSKey firstKey = null;
+                                LSKey lastKey = null;
 
-                                m_keys.FindAll(p_k => p_k.Frame < p_key.Frame).ForEach(p_k => {
-                                    if (m_firstKey == null || m_firstKey.Frame < p_k.Frame)
-                                        m_firstKey = p_k;
+                                shapeKeys.FindAll(p_k => p_k.Frame < p_key.Frame).ForEach(p_k => {
+                                    if (firstKey == null || firstKey.Frame < p_k.Frame)
+                                        firstKey = p_k;
                                     });
 
 
-                                m_keys.FindAll(p_k => p_k.Frame > p_key.Frame).ForEach(p_k => {
-                                    if (m_lastKey == null || m_lastKey.Frame > p_k.Frame)
-                                        m_lastKey = p_k;
+                                shapeKeys.FindAll(p_k => p_k.Frame > p_key.Frame).ForEach(p_k => {
+                                    if (lastKey == null || lastKey.Frame > p_k.Frame)
+                                        lastKey = p_k;
                                     });
 
-                                if (m_lastKey == null)
+                                if (lastKey == null)
                                 {
-                                    OnKeyPairCreated?.Invoke(new LSIntervalManager.KeyPair() { FirstKey = m_firstKey, LastKey = p_key });
+                                    OnKeyPairCreated?.Invoke(new LSIntervalManager.KeyPair() { FirstKey = firstKey, LastKey = p_key });
                                 }
-                                else if (m_firstKey == null)
+                                else if (firstKey == null)
                                 {
-                                    OnKeyPairCreated?.Invoke(new LSIntervalManager.KeyPair() { FirstKey = p_key, LastKey = m_lastKey });
+                                    OnKeyPairCreated?.Invoke(new LSIntervalManager.KeyPair() { FirstKey = p_key, LastKey = lastKey });
                                 }
                                 else
                                 {
                                     // An interval spanning exactly the two neighbouring keys, if any,
                                     // is shortened to end at the new key.
-                                    LSInterval m_interval = m_timelineControl.m_intervalManager.Intervals.Find(p_interval => p_interval.KeyStart.Frame == m_firstKey.Frame && p_interval.KeyEnd.Frame == m_lastKey.Frame);
-                                    if (m_interval != null)
+                                    LSInterval interval = m_timelineControl.m_intervalManager.Intervals.Find(p_interval => p_interval.KeyStart.Frame == firstKey.Frame && p_interval.KeyEnd.Frame == lastKey.Frame);
+                                    if (interval != null)
                                     {
-                                        m_interval.KeyEnd = p_key;
-                                        m_timelineControl.m_intervalManager.m_intervalMoveEvent.Invoke(m_interval);
+                                        interval.KeyEnd = p_key;
+                                        m_timelineControl.m_intervalManager.m_intervalMoveEvent.Invoke(interval);
                                     }
-                                    OnKeyPairCreated?.Invoke(new LSIntervalManager.KeyPair() { FirstKey = p_key, LastKey = m_lastKey });
+                                    OnKeyPairCreated?.Invoke(new LSIntervalManager.KeyPair() { FirstKey = p_key, LastKey = lastKey });
                                 }
                             }
                         }
@@ -358,27 +358,27 @@ namespace GARTATRO.RuntimeEditor
                             // Non-contiguous tracks pair keys in the order they were added: every
                             // second key closes an interval with the key before it in the list,
                             // whatever their frames.
-                            if(m_keys.Count % 2 == 0)
+                            if(shapeKeys.Count % 2 == 0)
                             {
-                                OnKeyPairCreated?.Invoke(new LSIntervalManager.KeyPair() { FirstKey = m_keys[m_keys.IndexOf(p_key) - 1], LastKey = p_key });
+                                OnKeyPairCreated?.Invoke(new LSIntervalManager.KeyPair() { FirstKey = shapeKeys[shapeKeys.IndexOf(p_key) - 1], LastKey = p_key });
                             }
                         }
                     }
-                    AddKeyframe(p_key,m_track);
+                    AddKeyframe(p_key,track);
                 }
-                m_tmpRow = m_tmpRow.Parent;
-                while (m_tmpRow != null)
+                row = row.Parent;
+                while (row != null)
                 {
-                    AddKeyframe(p_key, m_track);
-                    m_tmpRow = m_tmpRow.Parent;
+                    AddKeyframe(p_key, track);
+                    row = row.Parent;
                 }
             }
             else
             {
-                m_kFrame.Value = p_key.Value;
-                m_dopesheet.Clip.RaiseCurveModified(m_kFrame.Row.Index);
+                keyframe.Value = p_key.Value;
+                m_dopesheet.Clip.RaiseCurveModified(keyframe.Row.Index);
             }
-            if (m_track.m_type == E_SwimlineType.Activity)
+            if (track.m_type == E_SwimlineType.Activity)
                 m_keyAddEvent.Invoke(p_key);
         }
         /// <summary>
@@ -390,20 +390,20 @@ namespace GARTATRO.RuntimeEditor
         {
             if (p_key.Frame < 0 || p_key.Row < 0)
                 return;
-            Dopesheet.DsRow m_row = m_dopesheet.Clip.Rows[p_key.Row];
-            Dopesheet.DsKeyframe m_kFrame = new Dopesheet.DsKeyframe(m_row, (int)p_key.Frame, p_key.Value);
+            Dopesheet.DsRow row = m_dopesheet.Clip.Rows[p_key.Row];
+            Dopesheet.DsKeyframe keyframe = new Dopesheet.DsKeyframe(row, (int)p_key.Frame, p_key.Value);
             // The clip is grown first so a keyframe past its current length fits.
-            m_dopesheet.Clip.ResizeClip(new Dopesheet.DsKeyframe[] { m_kFrame });
+            m_dopesheet.Clip.ResizeClip(new Dopesheet.DsKeyframe[] { keyframe });
             if (!m_dopesheet.Clip.HasKeyframe(p_key.Row, Convert.ToInt32(p_key.Frame)))
             {
-                m_dopesheet.Clip.AddKeyframes(m_kFrame);
+                m_dopesheet.Clip.AddKeyframes(keyframe);
             }
             // Only activity keys are left selected, so MoveKey acts on the most recent activity
             // keyframe.
             if (p_track.m_type == E_SwimlineType.Activity)
-                m_dopesheet.Clip.SelectKeyframes(m_kFrame);
+                m_dopesheet.Clip.SelectKeyframes(keyframe);
             m_dopesheet.Clip.RefreshCurve(p_key.Row);
-            m_row.RefreshCurve(p_key.Row);
+            row.RefreshCurve(p_key.Row);
             m_timelineControl.m_drawEnable = true;
         }
         #endregion
