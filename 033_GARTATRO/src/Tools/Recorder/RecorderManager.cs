@@ -232,10 +232,10 @@ namespace GARTATRO.Tools.Recorder
                     // Each entry is "index=values"; the index selects the RecorderData by its
                     // position in m_dataToRecord.
                     string[] values = t.Split(TOKEN_SEPARATOR_SPLIT, StringSplitOptions.RemoveEmptyEntries);
-                    var res = FindRecordManager(values[0]);
-                    if (res != null && values.Length > 1)
+                    var recorderData = FindRecordManager(values[0]);
+                    if (recorderData != null && values.Length > 1)
                     {
-                        res.SaveSceneInfos(values[1]);
+                        recorderData.SaveSceneInfos(values[1]);
                     }
                 }
             }
@@ -540,9 +540,9 @@ namespace GARTATRO.Tools.Recorder
             get
             {
                 m_mutex.WaitOne();
-                List<RecordInfo> temp = m_records;
+                List<RecordInfo> records = m_records;
                 m_mutex.ReleaseMutex();
-                return temp;
+                return records;
             }
 
             set
@@ -569,25 +569,25 @@ namespace GARTATRO.Tools.Recorder
             // Read the file and display 
             using (StreamReader sr = new StreamReader(m_path))
             {
-                string text = "";
+                string line = "";
                 bool finish = false;
                 // The first line holds the file properties, not a record.
                 m_firstLine = sr.ReadLine();
 
                 while (!finish)
                 {
-                    text = sr.ReadLine();
-                    if (text == null)
+                    line = sr.ReadLine();
+                    if (line == null)
                         finish = true;
                     if (!finish)
                     {
-                        string[] t_l = text.Split(RecorderManager.TimeSeparator, StringSplitOptions.RemoveEmptyEntries);
+                        string[] timeAndData = line.Split(RecorderManager.TimeSeparator, StringSplitOptions.RemoveEmptyEntries);
                         // Lines without both time and data are skipped.
-                        if (t_l.Length > 1)
+                        if (timeAndData.Length > 1)
                         {
                             RecordInfo info;
-                            info.time = StringManager.ConvertToFloat(t_l[0]);
-                            info.data = t_l[1];
+                            info.time = StringManager.ConvertToFloat(timeAndData[0]);
+                            info.data = timeAndData[1];
                             Records.Add(info);
                         }
                     }
@@ -662,9 +662,9 @@ namespace GARTATRO.Tools.Recorder
         {
             // Ajoute du texte à la fin du fichier
             StreamWriter sw = File.AppendText(m_path);
-            foreach (string text in p_lines)
+            foreach (string line in p_lines)
             {
-                sw.WriteLine(text);
+                sw.WriteLine(line);
                 m_recordLenght++;
             }
             // Ferme le stream
