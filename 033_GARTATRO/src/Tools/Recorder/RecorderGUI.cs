@@ -268,10 +268,10 @@ namespace GARTATRO.Tools.Recorder
                     {
                         // Slider range is 0 to Count-1; Count > 0 is checked so the range is not
                         // inverted.
-                        int res = (int)GUI.HorizontalSlider(new Rect(centerX, centerY + fontSmall.fontSize / 2, Screen.width - centerX - fontSmall.fontSize, fontSmall.fontSize), m_recorder.ReadIndex, 0, m_recorder.Count - 1);
-                        if (res != m_recorder.ReadIndex)
+                        int sliderIndex = (int)GUI.HorizontalSlider(new Rect(centerX, centerY + fontSmall.fontSize / 2, Screen.width - centerX - fontSmall.fontSize, fontSmall.fontSize), m_recorder.ReadIndex, 0, m_recorder.Count - 1);
+                        if (sliderIndex != m_recorder.ReadIndex)
                         {
-                            m_recorder.ReadFromValue(res);
+                            m_recorder.ReadFromValue(sliderIndex);
                         }
                     }
                 }
