@@ -62,30 +62,30 @@ namespace InteractEditor.Geometry
                 GraphicsBuffer vertexBuffer = p_mesh.GetVertexBuffer(0);
                 // Stride in floats, e.g. a 32-byte vertex gives 8 floats per vertex.
                 int vertexStride = (vertexBuffer.stride / Marshal.SizeOf<float>());
-                float[] tmpData = new float[vertexBuffer.count * vertexStride];
-                vertexBuffer.GetData(tmpData, 0, 0, tmpData.Length);
+                float[] vertexData = new float[vertexBuffer.count * vertexStride];
+                vertexBuffer.GetData(vertexData, 0, 0, vertexData.Length);
 
                 foreach (int triangleIndex in p_mesh.triangles)
                 {
                     // Reads from buffer 0 assuming position at floats 0-2, normal at 3-5 and UV at
                     // 6-7 within each vertex.
-                    int tmp = triangleIndex * vertexStride;
+                    int vertexStart = triangleIndex * vertexStride;
 
-                    vertices.Add(tmpData[tmp + 0]);
-                    vertices.Add(tmpData[tmp + 1]);
-                    vertices.Add(tmpData[tmp + 2]);
+                    vertices.Add(vertexData[vertexStart + 0]);
+                    vertices.Add(vertexData[vertexStart + 1]);
+                    vertices.Add(vertexData[vertexStart + 2]);
                     
                     if (p_checkNormals)
                     {
-                        normals.Add(tmpData[tmp + 3]);
-                        normals.Add(tmpData[tmp + 4]);
-                        normals.Add(tmpData[tmp + 5]);
+                        normals.Add(vertexData[vertexStart + 3]);
+                        normals.Add(vertexData[vertexStart + 4]);
+                        normals.Add(vertexData[vertexStart + 5]);
                     }
 
                     if (p_checkUV)
                     {
-                        uVs.Add(tmpData[tmp + 6]);
-                        uVs.Add(tmpData[tmp + 7]);
+                        uVs.Add(vertexData[vertexStart + 6]);
+                        uVs.Add(vertexData[vertexStart + 7]);
                     }
                 }
 
