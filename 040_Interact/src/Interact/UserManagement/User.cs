@@ -60,16 +60,16 @@ namespace Interact.UserManagement
         public static User CreateDefault()
         {
             // Creates a runtime instance that is not saved as an asset.
-            var go = CreateInstance<User>();
-            go.name = "DefaultUser";
-            go.Identifier = 0;
-            go.Display = DisplayDevice.HMD;
-            go.PhysicalHand = HandTracking.CONTROLLER;
-            go.m_body = BodyTracking.NONE;
+            var user = CreateInstance<User>();
+            user.name = "DefaultUser";
+            user.Identifier = 0;
+            user.Display = DisplayDevice.HMD;
+            user.PhysicalHand = HandTracking.CONTROLLER;
+            user.m_body = BodyTracking.NONE;
             // Size appears to be the user's height in meters. Other components may scale by it, so
             // it must not be 0.
-            go.Size = 1.75f;
-            return go;
+            user.Size = 1.75f;
+            return user;
         }
     }
 }
