@@ -240,24 +240,24 @@ namespace Interact.Simulation
             
             {
                 var index = 0;
-                Displacement[] tmp = new Displacement[automaticDisplacements.Length];
+                Displacement[] referenceConfiguration = new Displacement[automaticDisplacements.Length];
                 foreach (var displacement in automaticDisplacements)
                 {
-                    tmp[index] = new Displacement(displacement.pos,displacement.rot);
+                    referenceConfiguration[index] = new Displacement(displacement.pos,displacement.rot);
                     index++;
                 }	
-                m_circularBeam.referenceConfiguration = tmp;
+                m_circularBeam.referenceConfiguration = referenceConfiguration;
             }
 
             {
                 var index = 0;
-                Displacement[] tmp = new Displacement[p_displacements.Length];
+                Displacement[] startConfiguration = new Displacement[p_displacements.Length];
                 foreach (var displacement in p_displacements)
                 {
-                    tmp[index] = new Displacement(displacement.pos,displacement.rot);
+                    startConfiguration[index] = new Displacement(displacement.pos,displacement.rot);
                     index++;
                 }	
-                m_circularBeam.startConfiguration = tmp;                    
+                m_circularBeam.startConfiguration = startConfiguration;                    
             }
         }
 
