@@ -370,9 +370,9 @@ namespace GARTATRO.CadEx
 			// Children are destroyed after the loop so the array is not walked over destroyed
 			// objects. DestroyImmediate makes them disappear before MergeByMaterial runs in the
 			// same frame.
-			foreach (var component in gosToDestroy)
+			foreach (var go in gosToDestroy)
 			{
-				UnityEngine.Object.DestroyImmediate(component);
+				UnityEngine.Object.DestroyImmediate(go);
 			}
 		}
 		
