@@ -30,21 +30,21 @@ namespace Interact
             // The dot count cycles every 0.6 s, changing at 0.2 s and 0.4 s.
             float repeat_counter = Mathf.Repeat(m_counter, .6F);
 
-            string str;
+            string dots;
             if (repeat_counter <= .2F)
             {
-                str = ".";
+                dots = ".";
             }
             else if (repeat_counter <= .4F)
             {
-                str = "..";
+                dots = "..";
             }
             else
             {
-                str = "...";
+                dots = "...";
             }
 
-            m_text.text = m_status + str;
+            m_text.text = m_status + dots;
 
             // The logo spins once over 1 s and then holds still for 0.5 s of each 1.5 s cycle.
             float time_repeat = Mathf.Repeat(Time.time, 1.5F);
