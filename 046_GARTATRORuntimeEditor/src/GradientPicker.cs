@@ -158,19 +158,19 @@ namespace GARTATRO.RuntimeEditor
             // Holds at most 8 keys; any request beyond that is silently ignored.
             if (m_colorKeys.Count < 8)
             {
-                Slider l_s = Instantiate(m_colorKey, transform).GetComponent<Slider>();
-                l_s.name = "ColorKey";
-                l_s.gameObject.SetActive(true);
-                l_s.value = p_k.time;
+                Slider l_slider = Instantiate(m_colorKey, transform).GetComponent<Slider>();
+                l_slider.name = "ColorKey";
+                l_slider.gameObject.SetActive(true);
+                l_slider.value = p_k.time;
                 // The swatch image sits three children deep in the stop prefab; the selection
                 // frame sits two deep.
-                l_s.transform.GetChild(0).GetChild(0).GetChild(0).GetComponent<Image>().color = p_k.color;
+                l_slider.transform.GetChild(0).GetChild(0).GetChild(0).GetComponent<Image>().color = p_k.color;
 
-                m_colorKeyObjects.Add(l_s);
+                m_colorKeyObjects.Add(l_slider);
                 m_colorKeys.Add(p_k);
                 // The closure captures the slider, not an index, so the handler still finds the
                 // right key after others are removed.
-                l_s.onValueChanged.AddListener((float p_value) => { SetTimeColorKey(p_value, l_s); });
+                l_slider.onValueChanged.AddListener((float p_value) => { SetTimeColorKey(p_value, l_slider); });
                 ChangeSelectedColorKey(m_colorKeys.Count - 1);
             }
         }
@@ -193,16 +193,16 @@ namespace GARTATRO.RuntimeEditor
         {
             if (m_alphaKeys.Count < 8)
             {
-                Slider l_s = Instantiate(m_alphaKey, transform).GetComponent<Slider>();
-                l_s.name = "AlphaKey";
-                l_s.gameObject.SetActive(true);
-                l_s.value = p_k.time;
+                Slider l_slider = Instantiate(m_alphaKey, transform).GetComponent<Slider>();
+                l_slider.name = "AlphaKey";
+                l_slider.gameObject.SetActive(true);
+                l_slider.value = p_k.time;
                 // Alpha is shown as a grey swatch: alpha 0.5 gives an opaque mid-grey.
-                l_s.transform.GetChild(0).GetChild(0).GetChild(0).GetComponent<Image>().color = new Color(p_k.alpha, p_k.alpha, p_k.alpha, 1);
+                l_slider.transform.GetChild(0).GetChild(0).GetChild(0).GetComponent<Image>().color = new Color(p_k.alpha, p_k.alpha, p_k.alpha, 1);
 
-                m_alphaKeyObjects.Add(l_s);
+                m_alphaKeyObjects.Add(l_slider);
                 m_alphaKeys.Add(p_k);
-                l_s.onValueChanged.AddListener((float p_value) => { SetTimeAlphaKey(p_value, l_s); });
+                l_slider.onValueChanged.AddListener((float p_value) => { SetTimeAlphaKey(p_value, l_slider); });
                 ChangeSelectedAlphaKey(m_alphaKeys.Count - 1);
             }
         }
