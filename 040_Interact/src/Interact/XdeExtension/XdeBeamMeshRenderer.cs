@@ -743,7 +743,7 @@ namespace Interact.XdeExtension
                     meshRenderer.material = CurvatureMaterial;
                     break;
                 default:
-                    throw new ArgumentOutOfRangeException("m_renderingMode", (object) m_renderingMode, null);
+                    throw new ArgumentOutOfRangeException("m_renderingMode", m_renderingMode, null);
             }
         }
 
