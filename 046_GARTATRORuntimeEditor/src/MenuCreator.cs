@@ -125,8 +125,7 @@ namespace GARTATRO.RuntimeEditor
                 p_action.Invoke();
             });
 
-            IMenuItem item = new MenuItem { Info = info };
-            return item;
+            return new MenuItem { Info = info };
         }
 
         public static IMenuItem CreateContextMenuItem(string p_name, Action p_action, Func<bool> p_validation, string p_tooltip = null)
@@ -153,8 +152,7 @@ namespace GARTATRO.RuntimeEditor
                 p_args.IsValid = p_validation.Invoke();
             });
 
-            IMenuItem item = new MenuItem { Info = info };
-            return item;
+            return new MenuItem { Info = info };
         }
 
         #region Private
