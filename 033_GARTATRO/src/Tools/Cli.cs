@@ -35,8 +35,7 @@ namespace GARTATRO.Tools
 		/// <param name="p_name">Name to search within the command line</param>
 		public static string GetArg(string[] p_argList, string p_name)
 		{
-			var list = Enumerable.Range(0, p_argList.Length);
-			foreach (int i in list)
+			foreach (int i in Enumerable.Range(0, p_argList.Length))
 			{
 				// A name at the end of the list has no following value, and the search then moves
 				// on to later matches or returns null.
@@ -52,8 +51,7 @@ namespace GARTATRO.Tools
 		/// <param name="p_name">Name to search within the command line</param>
 		public static bool HasArg(string[] p_argList, string p_name)
 		{
-			var list = Enumerable.Range(0, p_argList.Length);
-			foreach (int i in list)
+			foreach (int i in Enumerable.Range(0, p_argList.Length))
 			{
 				if (IsParam(p_argList[i], p_name)) return true;
 			}
