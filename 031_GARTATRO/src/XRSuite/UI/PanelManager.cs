@@ -29,8 +29,8 @@ namespace GARTATRO.XRSuite.UI {
             m_openingPanels = new Dictionary<string, PanelOpening>();
             m_lockablePanels = new Dictionary<string, ILockable>();
             m_windowsName = new List<string>();
-            foreach (SubWindow p_subWindow in p_subwindows) {
-                m_windowsName.Add(p_subWindow.name);
+            foreach (SubWindow l_subWindow in p_subwindows) {
+                m_windowsName.Add(l_subWindow.name);
             }
             // Unsubscribed only in the finalizer, so the window manager keeps this object
             // reachable while it is subscribed.
