@@ -128,24 +128,24 @@ namespace Interact.Immersion.Modes {
             if (m_manipulatedObject != null) {
                 if (!m_isRigidBody) {
                     m_originalParent = m_manipulatedObject.parent;
-                    Transform transform_parent = transform;
-                    Transform m_manipulatedObject_transform = m_manipulatedObject.transform;
+                    Transform parentTransform = transform;
+                    Transform childTransform = m_manipulatedObject.transform;
 
-                    Vector3 position = transform_parent.position;
-                    Vector3 position1 = m_manipulatedObject_transform.position;
-                    Quaternion rotation = transform_parent.rotation;
+                    Vector3 parentPosition = parentTransform.position;
+                    Vector3 childPosition = childTransform.position;
+                    Quaternion parentRotation = parentTransform.rotation;
 
                     m_activeOffset = true;
-                    m_startParentPosition = position;
-                    m_startParentRotationQ = rotation;
-                    m_startParentScale = transform_parent.lossyScale;
-                    m_startChildPosition = position1;
-                    m_startChildRotationQ = m_manipulatedObject_transform.rotation;
+                    m_startParentPosition = parentPosition;
+                    m_startParentRotationQ = parentRotation;
+                    m_startParentScale = parentTransform.lossyScale;
+                    m_startChildPosition = childPosition;
+                    m_startChildRotationQ = childTransform.rotation;
                     // Stores the object position in the manipulator's local frame: subtract
                     // position, undo rotation, divide by scale. With scale (2,2,2) and an offset
                     // of (0,0,4), the local point is (0,0,2). A zero scale component gives
                     // infinity or NaN.
-                    m_startChildPosition = DivideVectors(Quaternion.Inverse(rotation) * (m_startChildPosition - m_startParentPosition), m_startParentScale);
+                    m_startChildPosition = DivideVectors(Quaternion.Inverse(parentRotation) * (m_startChildPosition - m_startParentPosition), m_startParentScale);
                 }
                 else {
                     if (m_manipulatedObject.GetComponent<XdeWeldableJoint>()) {
