@@ -188,7 +188,7 @@ namespace Interact.Immersion.Navigation
             // Both sources are wrapped into this shape so the earliest-hit choice below can treat
             // them alike.
             UniversalRaycastHit? l_hitInfo = null; // Stores astract raycast hit, in order to have a similar format for both pcl & ray based raycast.
-            var l_time2 = m_trajectory.Duration;
+            var l_rayHitTime = m_trajectory.Duration;
 
             for (float l_time = 0; l_time < m_trajectory.Duration; l_time += m_trajectory.Timestep)
             {
@@ -204,7 +204,7 @@ namespace Interact.Immersion.Navigation
                         m_transform = l_raycastHit.transform
                     };
                     
-                    l_time2 = l_time;
+                    l_rayHitTime = l_time;
                     break;
                 }
                 l_totalPoint = l_point;
@@ -215,13 +215,13 @@ namespace Interact.Immersion.Navigation
             if (l_hitInfo != null && l_pclHitInfo != null)
             {
                 // The earlier of the two hits wins; on a tie the point-cloud hit is kept.
-                l_hitTime = l_time2 < l_pclHitTime ? l_time2 : l_pclHitTime;
-                l_bestHit = l_time2 < l_pclHitTime ? l_hitInfo : l_pclHitInfo;
+                l_hitTime = l_rayHitTime < l_pclHitTime ? l_rayHitTime : l_pclHitTime;
+                l_bestHit = l_rayHitTime < l_pclHitTime ? l_hitInfo : l_pclHitInfo;
 
             }
             else if (l_hitInfo != null)
             {
-                l_hitTime = l_time2;
+                l_hitTime = l_rayHitTime;
                 l_bestHit = l_hitInfo;
             }
             else if (l_pclHitInfo != null)
