@@ -197,9 +197,9 @@ namespace Interact.Immersion
                 // Null entries are skipped and an empty array sums to 0. With an index sum of 80
                 // and a thumb sum of 70, the average is 75, which is at or above the default 70,
                 // so the fingers count as closed.
-                float computeAngle1 = m_computeAngleIndex.Where(p_computeAngle => p_computeAngle != null).Select(p_computeAngle => p_computeAngle.GetAngle()).Sum(); // Sum all angle from index
-                float computeAngle2 = m_computeAngleThumb.Where(p_computeAngle => p_computeAngle != null).Select(p_computeAngle => p_computeAngle.GetAngle()).Sum(); // Sum all angle from thumb
-                float computeAngle = (computeAngle1 + computeAngle2) / 2f; // Sum all angle from index and thumb then get the average
+                float indexAngleSum = m_computeAngleIndex.Where(p_computeAngle => p_computeAngle != null).Select(p_computeAngle => p_computeAngle.GetAngle()).Sum(); // Sum all angle from index
+                float thumbAngleSum = m_computeAngleThumb.Where(p_computeAngle => p_computeAngle != null).Select(p_computeAngle => p_computeAngle.GetAngle()).Sum(); // Sum all angle from thumb
+                float computeAngle = (indexAngleSum + thumbAngleSum) / 2f; // Sum all angle from index and thumb then get the average
 
                 if (computeAngle >= m_computeAngleGrabThreshold)
                     m_areFingersClosed = true;
