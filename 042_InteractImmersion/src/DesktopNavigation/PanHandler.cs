@@ -32,10 +32,10 @@ namespace Interact.Immersion.DesktopNavigation
             float panSensitivity = m_sensitivityPan * Navigation.Sensitivity;
 
             // * Scale the input value with the sensitivity and the distance to the target.
-            Vector2 pan2 = pan * (m_target.Distance * panSensitivity);
+            Vector2 scaledPan = pan * (m_target.Distance * panSensitivity);
 
             // * Transform the direction of the pan vector into camera space.
-            Vector3 dir = m_rootCamera.TransformDirection(pan2);
+            Vector3 dir = m_rootCamera.TransformDirection(scaledPan);
 
             // * Add the direction to the camera position.
             m_rootCamera.position += dir;
