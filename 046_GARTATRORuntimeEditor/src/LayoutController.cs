@@ -179,9 +179,9 @@ namespace GARTATRO.RuntimeEditor
         {
             // Layouts are matched by reference to their items, so a layout not taken from the
             // library leaves the default index unchanged.
-            var notNull = m_windowLibrary.Layouts.Select(x => x.Item).ToArray();
+            var layouts = m_windowLibrary.Layouts.Select(x => x.Item).ToArray();
 
-            int idx = Array.IndexOf(notNull, p_layout);
+            int idx = Array.IndexOf(layouts, p_layout);
             if(idx >= 0)
             {
                 m_defaultLayout = idx;
