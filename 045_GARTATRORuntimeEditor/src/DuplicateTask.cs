@@ -43,10 +43,10 @@ namespace GARTATRO.RuntimeEditor {
             Directory.CreateDirectory(p_target.FullName);
             string sourceNameWithoutExtension = p_source.Name;
             foreach(FileInfo l_fileInfo in p_source.GetFiles()) {
-                string l_targetDir = Path.Combine(p_target.FullName,
+                string l_targetPath = Path.Combine(p_target.FullName,
                     l_fileInfo.Name);
                 
-                GARTATRO.Tools.Utility.CopyWithProgress(l_fileInfo.FullName, l_targetDir,
+                GARTATRO.Tools.Utility.CopyWithProgress(l_fileInfo.FullName, l_targetPath,
                     bytesCopied => MainThreadOperator.Invoke(() => 
                         AddIntermediateProgress(bytesCopied)
                     ),
@@ -55,12 +55,12 @@ namespace GARTATRO.RuntimeEditor {
                 
                 // A file named after the source folder is renamed after the target folder, keeping
                 // its extension: with source "A" and target "B", "A.json" becomes "B.json".
-                if(Path.GetFileNameWithoutExtension(l_targetDir) ==
+                if(Path.GetFileNameWithoutExtension(l_targetPath) ==
                     sourceNameWithoutExtension) {
-                    string l_extension = l_targetDir.Substring(
-                        l_targetDir.LastIndexOf(".",
+                    string l_extension = l_targetPath.Substring(
+                        l_targetPath.LastIndexOf(".",
                         System.StringComparison.Ordinal));
-                    File.Move(l_targetDir, Path.Combine(p_target.FullName,
+                    File.Move(l_targetPath, Path.Combine(p_target.FullName,
                         p_target.Name + l_extension));
                 }
                 MainThreadOperator.Invoke(IncrementProgress);
