@@ -569,16 +569,16 @@ namespace Interact.Immersion.DesktopNavigation
                     {
                         // The hotspot is set to the texture centre, so a 32x32 cursor uses (16,
                         // 16).
-                        Vector2 hostspot = new Vector2(m_cursors.m_panCursorTexture.width * 0.5f, m_cursors.m_panCursorTexture.height * 0.5f);
-                        Cursor.SetCursor(m_cursors.m_panCursorTexture, hostspot, CursorMode.Auto);
+                        Vector2 hotspot = new Vector2(m_cursors.m_panCursorTexture.width * 0.5f, m_cursors.m_panCursorTexture.height * 0.5f);
+                        Cursor.SetCursor(m_cursors.m_panCursorTexture, hotspot, CursorMode.Auto);
                         return;
                     }
                     break;
                 case CursorType.ORBITAL:
                     if (m_cursors.m_orbitalCursorTexture != null) 
                     {
-                        Vector2 hostspot = new Vector2(m_cursors.m_orbitalCursorTexture.width * 0.5f, m_cursors.m_orbitalCursorTexture.height * 0.5f);
-                        Cursor.SetCursor(m_cursors.m_orbitalCursorTexture, hostspot, CursorMode.Auto);
+                        Vector2 hotspot = new Vector2(m_cursors.m_orbitalCursorTexture.width * 0.5f, m_cursors.m_orbitalCursorTexture.height * 0.5f);
+                        Cursor.SetCursor(m_cursors.m_orbitalCursorTexture, hotspot, CursorMode.Auto);
                         return;
                     }
                     break;
