@@ -44,10 +44,10 @@ namespace Interact.Ergonomics
 
             // Eye height is measured relative to the body root, so the platform height cancels
             // out.
-            float l_eyePos = m_props.m_eye.position.y - m_props.m_body.transform.position.y;
+            float l_eyeHeight = m_props.m_eye.position.y - m_props.m_body.transform.position.y;
             // Height adds 0.13 to eye height and mass is 22 times height squared; eye 1.62 gives
             // height 1.75 and mass 22 × 3.0625 ≈ 67.4.
-            float l_height = l_eyePos + 0.13f;
+            float l_height = l_eyeHeight + 0.13f;
             float l_mass = 22f * l_height * l_height;
             m_props.m_humanManager.users[0].height = l_height;
             m_props.m_humanManager.users[0].mass = l_mass;
@@ -59,11 +59,11 @@ namespace Interact.Ergonomics
             {
                 // Scale is eye height over a reference eye height per avatar; eye 1.62 on the 1.62
                 // reference gives scale 1.
-                m_props.m_avatar.transform.localScale = Vector3.one * (l_eyePos / 1.62f);
+                m_props.m_avatar.transform.localScale = Vector3.one * (l_eyeHeight / 1.62f);
             }
             else
             {
-                m_props.m_avatar.transform.localScale = Vector3.one * (l_eyePos / 1.72f);
+                m_props.m_avatar.transform.localScale = Vector3.one * (l_eyeHeight / 1.72f);
             }
 
             // Models are hidden before attaching, so they only show during the T-pose.
@@ -122,14 +122,14 @@ namespace Interact.Ergonomics
         /// </summary>
         private GameObject CreateControllerLabelFromAsset(string p_goName, string p_spritePath, GameObject p_parentGo)
         {
-            var l_prefab = new GameObject(p_goName);
-            l_prefab.transform.SetParent(p_parentGo.transform, false);
-            var l_spriteRenderer = l_prefab.AddComponent<SpriteRenderer>();
+            var l_label = new GameObject(p_goName);
+            l_label.transform.SetParent(p_parentGo.transform, false);
+            var l_spriteRenderer = l_label.AddComponent<SpriteRenderer>();
             l_spriteRenderer.sprite = Resources.Load<Sprite>(p_spritePath);
-            l_prefab.transform.localScale = new Vector3(0.0217155f, 0.0217155f, 0.0217155f);
-            l_prefab.transform.localRotation = Quaternion.Euler(90, 0,0);
-            l_prefab.transform.localPosition = new Vector3(-0.0005f, -0.028f, 0.083f);
-            return l_prefab;
+            l_label.transform.localScale = new Vector3(0.0217155f, 0.0217155f, 0.0217155f);
+            l_label.transform.localRotation = Quaternion.Euler(90, 0,0);
+            l_label.transform.localPosition = new Vector3(-0.0005f, -0.028f, 0.083f);
+            return l_label;
         }
 
         private void DisplayModels()
