@@ -92,8 +92,7 @@ namespace Interact.Immersion.DesktopNavigation
             // delta of 2 shrinks the size by about 1.78.
             var   d           = p_delta * aspectRatio * 0.5f;
             var   size        = m_camera.orthographicSize - d;
-            float u           = ClampOrthographicSize(size);
-            m_camera.orthographicSize = u;
+            m_camera.orthographicSize = ClampOrthographicSize(size);
         }
 
         private float ClampOrthographicSize(float p_size)
