@@ -45,22 +45,22 @@ namespace GARTATRO.RuntimeEditor
         {
             get
             {
-                int a = m_windowLibrary.Layouts.Length;
+                int layoutCount = m_windowLibrary.Layouts.Length;
                 // The array is indexed before the range check, so an index at or past
                 // Layouts.Length throws rather than returning null.
                 WindowLayout result = m_windowLibrary.Layouts[m_currentLayout].Item;
-                return m_currentLayout < a ? result : null;
+                return m_currentLayout < layoutCount ? result : null;
             }
         }
         private WindowLayout DefaultLayout
         {
             get
             {
-                int a = m_windowLibrary.Layouts.Length;
+                int layoutCount = m_windowLibrary.Layouts.Length;
                 // The array is indexed before the range check, so an out-of-range default index
                 // throws instead of yielding null.
                 WindowLayout result = m_windowLibrary.Layouts[m_defaultLayout].Item;
-                return m_defaultLayout < a ? result : null;
+                return m_defaultLayout < layoutCount ? result : null;
             }
         }
         /// <summary>
