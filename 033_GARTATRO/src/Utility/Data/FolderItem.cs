@@ -45,10 +45,10 @@ namespace GARTATRO.Utility.Data
                 if (!(data is FolderItem))
                     continue;
 
-                var children = (FolderItem) data;
+                var subfolder = (FolderItem) data;
                 // IsActivated is set directly, so subfolders raise no ActivationChanged.
-                children.IsActivated = true;
-                children.EnableChildren();
+                subfolder.IsActivated = true;
+                subfolder.EnableChildren();
             }
         }
 
@@ -62,11 +62,11 @@ namespace GARTATRO.Utility.Data
                 if (!(data is FolderItem))
                     continue;
 
-                var children = (FolderItem) data;
-                children.IsActivated = false;
+                var subfolder = (FolderItem) data;
+                subfolder.IsActivated = false;
                 // Unselect also cascades to the subfolder's own children when its state changes.
-                children.Unselect();
-                children.DisableChildren();
+                subfolder.Unselect();
+                subfolder.DisableChildren();
             }
         }
 
