@@ -142,7 +142,7 @@ namespace GARTATRO.RuntimeEditor
 
         protected virtual void OnItemUpdated()
         {
-            ItemUpdated?.Invoke((IItemDelegate)this);
+            ItemUpdated?.Invoke(this);
         }
     }
 }
