@@ -140,7 +140,7 @@ namespace GARTATRO.RuntimeEditor
                 p_newWidth,
                 p_duration,
                 AnimationInfo<object, float>.EaseInOutQuad,
-                (AnimationCallback<object, float>)p_parameters.animation.CreateCallback<float>(UIAnimation.ChangeMinWidthLayoutElement, p_parameters.track),
+                p_parameters.animation.CreateCallback<float>(UIAnimation.ChangeMinWidthLayoutElement, p_parameters.track),
                 m_current.layout);
         }
 
@@ -151,7 +151,7 @@ namespace GARTATRO.RuntimeEditor
                 p_newWidth,
                 p_duration,
                 AnimationInfo<object, float>.EaseInOutQuad,
-                (AnimationCallback<object, float>)p_parameters.animation.CreateCallback<float>(UIAnimation.ChangeFlexibleWidthLayoutElement, p_parameters.track),
+                p_parameters.animation.CreateCallback<float>(UIAnimation.ChangeFlexibleWidthLayoutElement, p_parameters.track),
                 p_layoutElements);
         }
 
