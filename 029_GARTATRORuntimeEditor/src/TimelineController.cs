@@ -432,8 +432,8 @@ namespace GARTATRO.RuntimeEditor
         {
             // Both operands are int when Duration is an int, so integer division would truncate to
             // whole scale steps. At time 0 the result is always 0.
-            var test = p_time / m_currentScale.Duration;
-           return test * m_thickSize;
+            var scaleSteps = p_time / m_currentScale.Duration;
+           return scaleSteps * m_thickSize;
         }
 
 
@@ -696,7 +696,7 @@ namespace GARTATRO.RuntimeEditor
             uint maxRow = Convert.ToUInt32(p_max.y);
             uint minRow = Convert.ToUInt32(p_min.y);
 
-            var trackItens = new List<TrackItem>();
+            var trackItems = new List<TrackItem>();
             for (uint row = minRow; row <= maxRow; row++)
             {
                 for (uint col = minCol; col <= maxCol; ++col)
@@ -710,12 +710,12 @@ namespace GARTATRO.RuntimeEditor
                     TrackItem item = Timeline.GetItem(row, col);
                     if (item != null)
                     {
-                        trackItens.Add(item);
+                        trackItems.Add(item);
                         Debug.Log(item.Frame);
                     }
                 }
             }
-            Timeline.SelectItems(trackItens.ToArray());
+            Timeline.SelectItems(trackItems.ToArray());
             drawEnable = true;
         }
 
