@@ -69,8 +69,8 @@ namespace Interact
             {
                 if (m_label == null && m_labelPrefab != null)
                 {
-                    GameObject tmpLabel = GameObject.Instantiate(m_labelPrefab, m_parentLabel);
-                    m_label = tmpLabel.GetComponent<LabelBillboard>();
+                    GameObject labelObject = GameObject.Instantiate(m_labelPrefab, m_parentLabel);
+                    m_label = labelObject.GetComponent<LabelBillboard>();
                 }
             }
         }
@@ -91,8 +91,8 @@ namespace Interact
             {
                 if (m_labelPrefab != null)
                 {
-                    GameObject tmpLabel = GameObject.Instantiate(m_labelPrefab, m_parentLabel);
-                    m_label = tmpLabel.GetComponent<LabelBillboard>();
+                    GameObject labelObject = GameObject.Instantiate(m_labelPrefab, m_parentLabel);
+                    m_label = labelObject.GetComponent<LabelBillboard>();
                 }
             }
             // Throws if no label exists and no prefab is set.
