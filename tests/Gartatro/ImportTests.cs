@@ -16,9 +16,9 @@ using Xunit;
 namespace Tests.Gartatro
 {
     /// <summary>
-    /// CAD import (011) and FBX import (044) on the frame loop, whose main thread context takes the importers'
+    /// CAD import and FBX import on the frame loop, whose main thread context takes the importers'
     /// background work back to the main thread as Unity's player does. The CAD Exchanger licence is refused, so CAD
-    /// files are read behind it, through 028's TestImporter and the reader classes.
+    /// files are read behind it, through src/GARTATRO/CadEx/Tests' TestImporter and the reader classes.
     /// </summary>
     public class ImportTests : IDisposable
     {

@@ -10,7 +10,7 @@ namespace Tests.Gartatro
 {
     /// <summary>
     /// Project management: the application's project manager subclasses DesktopProjectManager and runs
-    /// the 045 tasks through RunWorker, as the one below does.
+    /// the project tasks through RunWorker, as the one below does.
     /// </summary>
     public class ProjectTests : IDisposable
     {

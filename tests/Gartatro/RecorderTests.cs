@@ -11,7 +11,7 @@ using Object = UnityEngine.Object;
 namespace Tests.Gartatro
 {
     /// <summary>
-    /// The record/replay tool (033): a RecorderManager with one RecorderCommonData records a moving object's
+    /// The record/replay tool: a RecorderManager with one RecorderCommonData records a moving object's
     /// transform to a .rec file in the working folder, then replays the file onto the object.
     /// </summary>
     public class RecorderTests : IDisposable

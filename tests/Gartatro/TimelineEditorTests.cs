@@ -13,7 +13,7 @@ using Object = UnityEngine.Object;
 namespace Tests.Gartatro
 {
     /// <summary>
-    /// The timeline editor (029) as its scene holds it: a canvas with the animation timeline view, the
+    /// The timeline editor as its scene holds it: a canvas with the animation timeline view, the
     /// LS timeline control, its scroll view and output, the dopesheet carrying the key and interval managers,
     /// the properties view, and a target with the AnimationProperty and LSRuntimeAnimation. Serialized fields
     /// are set before the objects wake, then frames run.

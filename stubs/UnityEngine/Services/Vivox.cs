@@ -1,4 +1,4 @@
-// Stand-in for the Unity Services voice and text chat package Unity.Services.Vivox (its public API; 035 holds only
+// Stand-in for the Unity Services voice and text chat package Unity.Services.Vivox (its public API; src/Unity/Services/Vivox holds only
 // the native wrappers). There is no voice server: the service logs the local user in and out and lets it join and
 // leave channels alone, raising the same events in the same order; as the service's answers come back from its server,
 // each of these calls completes (and raises its events) on a later frame, not within the call. It carries no audio and
