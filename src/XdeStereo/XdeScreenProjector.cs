@@ -71,8 +71,8 @@ namespace XdeStereo {
 
             // 57.29578 converts radians to degrees; for example, edges seen 90 degrees apart give
             // a dot product of 0, acos 1.5708, which gives 90.
-            float vertFOV = 57.29578f * Mathf.Acos (Vector3.Dot (da, db));
-            float horzFOV = 57.29578f * Mathf.Acos (Vector3.Dot (dc, dd));
+            float vertFOV = Mathf.Rad2Deg * Mathf.Acos (Vector3.Dot (da, db));
+            float horzFOV = Mathf.Rad2Deg * Mathf.Acos (Vector3.Dot (dc, dd));
 
             // This is a ratio of angles, not of the portal's width and height; for example, 60 by
             // 40 degrees gives 1.5.

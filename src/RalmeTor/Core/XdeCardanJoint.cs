@@ -122,7 +122,7 @@ public class XdeCardanJoint : XdeJoint, IXdeStateLoader, IXdeEditorBehaviour
             Vector2 p = new Vector2((float)sstate.r_position.x, (float)sstate.r_position.y);
             // Saved joint angles are in radians; 57.29578 converts to degrees, so 1.5708 rad
             // becomes about 90 degrees.
-            initialAngles = 57.29578f * p;
+            initialAngles = Mathf.Rad2Deg * p;
             // The reference angles follow the loaded pose, so a restored joint starts at its
             // reference rather than the inspector value.
             referenceAngles = initialAngles;
@@ -130,7 +130,7 @@ public class XdeCardanJoint : XdeJoint, IXdeStateLoader, IXdeEditorBehaviour
             if ( apply_velocity )
             {
                 Vector2 v = new Vector2((float)sstate.r_velocity.x, (float)sstate.r_velocity.y);            
-                initialVelocity = 57.29578f * v;
+                initialVelocity = Mathf.Rad2Deg * v;
             }
             else 
             {

@@ -113,7 +113,7 @@ namespace RalmeTor.Core
                 initialPositions = new Vector2((float)state.t_position.x, (float)state.t_position.y);
                 // The server angles are in radians; 57.29578 converts them to degrees. Example:
                 // 1.5708 rad becomes about 90°.
-                initialAngles = 57.29578f * new Vector2((float)state.r_position.x, (float)state.r_position.y);
+                initialAngles = Mathf.Rad2Deg * new Vector2((float)state.r_position.x, (float)state.r_position.y);
                 // The restored pose also becomes the reference, so the joint rests where it was
                 // saved.
                 referencePositions = initialPositions;
@@ -123,7 +123,7 @@ namespace RalmeTor.Core
                 if (apply_velocity)
                 {
                     initialTransVelocity = new Vector2((float)state.t_velocity.x, (float)state.t_velocity.y);
-                    initialRotVelocity = 57.29578f * new Vector2((float)state.r_velocity.x, (float)state.r_velocity.y);
+                    initialRotVelocity = Mathf.Rad2Deg * new Vector2((float)state.r_velocity.x, (float)state.r_velocity.y);
                 }
                 else
                 {

@@ -115,7 +115,7 @@ namespace RalmeTor.Core {
 				var state = (xde_types.core.generic_joint_state) o;
 
 				initialPositions = new Vector2((float) state.t_position.x, (float) state.t_position.y);
-				initialAngle = 57.295780181884766 * state.r_position.x;
+				initialAngle = Mathf.Rad2Deg * state.r_position.x;
 				
 				referencePositions = initialPositions;
 				referenceAngle = initialAngle;
@@ -124,7 +124,7 @@ namespace RalmeTor.Core {
 				// starts at rest.
 				if(apply_velocity) {
 					initialTransVelocity = new Vector2((float) state.t_velocity.x, (float) state.t_velocity.y);
-					initialRotVelocity = 57.295780181884766 * state.r_velocity.x;
+					initialRotVelocity = Mathf.Rad2Deg * state.r_velocity.x;
 				} else {
 					initialTransVelocity = Vector2.zero;
 					initialRotVelocity = 0;

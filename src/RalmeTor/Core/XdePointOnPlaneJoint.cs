@@ -106,7 +106,7 @@ namespace RalmeTor.Core {
 				var state = (xde_types.core.generic_joint_state) o;
 
 				initialPosition = new Vector2((float) state.t_position.x, (float) state.t_position.y);
-				initialAngle = 57.295780181884766 * state.r_position.x;
+				initialAngle = Mathf.Rad2Deg * state.r_position.x;
 				
 				referencePosition = initialPosition;
 				referenceAngle = initialAngle;
@@ -116,7 +116,7 @@ namespace RalmeTor.Core {
 				if(apply_velocity) {
 					initialTransVelocity = new Vector2((float) state.t_velocity.x, (float) state.t_velocity.y);
 					Vector3 rotVelocity = (Vector3) state.r_velocity;
-					initialRotVelocity = 57.29578f * rotVelocity;
+					initialRotVelocity = Mathf.Rad2Deg * rotVelocity;
 				} else {
 					initialTransVelocity = Vector2.zero;
 					initialRotVelocity = Vector3.zero;

@@ -92,7 +92,7 @@ namespace RalmeTor.Core.Component
 			Vector2 result = (Vector2)await m_icc.call_getPositionAsync();
 			// The angle is converted from radians back to degrees (×57.29578). The translation
 			// stays as it is.
-			result.x *= 57.29578f;
+			result.x *= Mathf.Rad2Deg;
 			return result;
 		}
 

@@ -79,7 +79,7 @@ namespace RalmeTor.Core.Utils
 				// Converts belt speed to roller angular speed in degrees per second: v / r in
 				// rad/s times 57.29578. Example: 0.5 m/s on a 0.05 m roller gives 0.5 / 0.025 = 20
 				// rad/s, about 1145.9 deg/s.
-				motorController.WriteDesiredVelocity(57.29578f * desiredVelocity / ((double)cylinderDiameter / 2.0));
+				motorController.WriteDesiredVelocity(Mathf.Rad2Deg * desiredVelocity / ((double)cylinderDiameter / 2.0));
 			}
 		}
 
@@ -175,7 +175,7 @@ namespace RalmeTor.Core.Utils
 			xdeUnitJointPDController.mode = xde_types.core.coupling_mode.VELOCITY;
 			// Same conversion as UpdateDesiredVelocity; both must change together or a rebuilt
 			// conveyor and an updated one would run at different speeds.
-			xdeUnitJointPDController.desiredVelocity = 57.29578f * desiredVelocity / ((double)cylinderDiameter / 2.0);
+			xdeUnitJointPDController.desiredVelocity = Mathf.Rad2Deg * desiredVelocity / ((double)cylinderDiameter / 2.0);
 			xdeUnitJointPDController.derivedGain = 1000.0;
 			xdeUnitJointPDController.enableOnStart = true;
 			return xdeHingeJoint;
@@ -231,7 +231,7 @@ namespace RalmeTor.Core.Utils
 			float y = t1.rotation.eulerAngles.y + Mathf.Sign(Vector3.Dot(Vector3.up, Vector3.Cross(t1.transform.right, v))) * Vector3.Angle(t1.transform.right, v);
 			// Pitch of the segment from its slope, in degrees. A purely vertical segment divides
 			// by zero here.
-			float z = 57.29578f * Mathf.Atan(normalized.y / Mathf.Sqrt(normalized.x * normalized.x + normalized.z * normalized.z));
+			float z = Mathf.Rad2Deg * Mathf.Atan(normalized.y / Mathf.Sqrt(normalized.x * normalized.x + normalized.z * normalized.z));
 			Quaternion item = Quaternion.Euler(x, y, z);
 			// The first segment starts exactly on its keypoint; later segments start at the
 			// carried-over offset so no roller is doubled at a shared keypoint.
@@ -404,7 +404,7 @@ namespace RalmeTor.Core.Utils
 			// Yaw increments are the signed horizontal angle between consecutive directions,
 			// accumulated onto the previous rotation's yaw.
 			float y = r1.eulerAngles.y + Mathf.Sign(Vector3.Dot(Vector3.up, Vector3.Cross(from, to))) * Vector3.Angle(from, to);
-			float z = 57.29578f * Mathf.Atan(normalized.y / Mathf.Sqrt(normalized.x * normalized.x + normalized.z * normalized.z));
+			float z = Mathf.Rad2Deg * Mathf.Atan(normalized.y / Mathf.Sqrt(normalized.x * normalized.x + normalized.z * normalized.z));
 			// oldDir is updated by reference, so calls must go in path order.
 			oldDir = normalized;
 			return Quaternion.Euler(x, y, z);
@@ -517,7 +517,7 @@ namespace RalmeTor.Core.Utils
 				Vector3 v = new Vector3(normalized.x, 0f, normalized.z);
 				float x = 0f;
 				float y = linearKeypoints[i].rotation.eulerAngles.y + Mathf.Sign(Vector3.Dot(Vector3.up, Vector3.Cross(linearKeypoints[i].transform.right, v))) * Vector3.Angle(linearKeypoints[i].transform.right, v);
-				float z = 57.29578f * Mathf.Atan(normalized.y / Mathf.Sqrt(normalized.x * normalized.x + normalized.z * normalized.z));
+				float z = Mathf.Rad2Deg * Mathf.Atan(normalized.y / Mathf.Sqrt(normalized.x * normalized.x + normalized.z * normalized.z));
 				for (int j = 0; j < 2; j++)
 				{
 					GameObject piece = GameObject.CreatePrimitive(PrimitiveType.Cylinder);

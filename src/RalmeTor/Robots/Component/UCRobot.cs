@@ -55,7 +55,7 @@ namespace RalmeTor.Robots.Component
 							// per radian, so 1.5708 rad × 57.29578 ≈ 90°.
 							if (joint as XdeHingeJoint != null)
 							{
-								jointScales.Add(57.29578f);
+								jointScales.Add(Mathf.Rad2Deg);
 							}
 							else if (joint as XdePrismaticJoint != null)
 							{
