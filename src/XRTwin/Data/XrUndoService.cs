@@ -82,50 +82,50 @@ namespace XRTwin.Data
 
         private void UpdateUndoMenuLabel()
         {
-            MenuItemInfo menuItem = m_getMenuInfo(MENU_NAME, m_undoPath);
+            MenuItemInfo l_menuItem = m_getMenuInfo(MENU_NAME, m_undoPath);
 
             // The first label read is cached as the base, so record names never pile up across
             // updates.
             if (m_undoBaseLabel == null)
             {
-                m_undoBaseLabel = menuItem.m_text;
+                m_undoBaseLabel = l_menuItem.m_text;
             }
 
-            menuItem.m_text = m_undoBaseLabel;
+            l_menuItem.m_text = m_undoBaseLabel;
             if (CanUndo)
             {
                 // The label names the record the next undo would revert.
                 IXRRecord l_record = m_history.GetPrevious() as IXRRecord;
                 if (l_record != null)
                 {
-                    menuItem.m_text += " " + l_record.Name;
+                    l_menuItem.m_text += " " + l_record.Name;
                 }
             }
 
-            m_setMenuInfo(MENU_NAME, m_undoPath, menuItem);
+            m_setMenuInfo(MENU_NAME, m_undoPath, l_menuItem);
         }
 
         private void UpdateRedoMenuLabel()
         {
-            MenuItemInfo menuItem = m_getMenuInfo(MENU_NAME, m_redoPath);
+            MenuItemInfo l_menuItem = m_getMenuInfo(MENU_NAME, m_redoPath);
 
             if (m_redoBaseLabel == null)
             {
-                m_redoBaseLabel = menuItem.m_text;
+                m_redoBaseLabel = l_menuItem.m_text;
             }
 
-            menuItem.m_text = m_redoBaseLabel;
+            l_menuItem.m_text = m_redoBaseLabel;
             if (CanRedo)
             {
                 // The label names the record the next redo would apply.
                 IXRRecord l_record = m_history.GetNext() as IXRRecord;
                 if (l_record != null)
                 {
-                    menuItem.m_text += " " + l_record.Name;
+                    l_menuItem.m_text += " " + l_record.Name;
                 }
             }
 
-            m_setMenuInfo(MENU_NAME, m_redoPath, menuItem);
+            m_setMenuInfo(MENU_NAME, m_redoPath, l_menuItem);
         }
 
         /// <summary>
