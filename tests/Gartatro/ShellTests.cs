@@ -36,6 +36,12 @@ namespace Tests.Gartatro
             protected override void OnRejected() { Rejections++; base.OnRejected(); }
         }
 
+        /// <summary>A model that can remove any item but a.</summary>
+        private class ListModel : BaseGridItemModel<string>, IItemModel<string>
+        {
+            bool IItemModel<string>.CanRemoveItem(string p_item) { return p_item != "a"; }
+        }
+
         private static void Set(object p_target, string p_field, object p_value)
         {
             for (Type t = p_target.GetType(); t != null; t = t.BaseType)
@@ -190,6 +196,15 @@ namespace Tests.Gartatro
             Assert.False(contextMenu.Select("Copy"));
             Assert.Equal(new[] { "cube" }, run);
             Battlehub.RTCommon.IOC.Unregister(menu);
+        }
+
+        [Fact]
+        public void RemovingTreeItemsKeepsThoseTheModelCannotRemove()
+        {
+            var hierarchy = new BaseHierarchyController<string>(new ListModel(), null);
+            var args = new Battlehub.UIControls.ItemsCancelArgs(new List<object> { "a", "b" });
+            hierarchy.OnItemsRemoving(null, args);
+            Assert.Equal(new object[] { "b" }, args.Items);
         }
     }
 }

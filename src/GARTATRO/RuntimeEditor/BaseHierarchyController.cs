@@ -124,7 +124,7 @@ namespace GARTATRO.RuntimeEditor
         }
 
         /// <summary>
-        /// The predicate keeps items for which CanRemoveItem is true, so those are the ones taken
+        /// The predicate keeps items for which CanRemoveItem is false, so those are the ones taken
         /// out of the list that goes on to removal.
         /// </summary>
         public virtual void OnItemsRemoving(object p_sender, ItemsCancelArgs p_args)
@@ -134,7 +134,7 @@ namespace GARTATRO.RuntimeEditor
                 return;
             }
 
-            var childrenToRemove = p_args.Items.Where(p_object => { return Model.CanRemoveItem(p_object as T); }).ToList();
+            var childrenToRemove = p_args.Items.Where(p_object => { return !Model.CanRemoveItem(p_object as T); }).ToList();
 
             foreach (var child in childrenToRemove)
             {
