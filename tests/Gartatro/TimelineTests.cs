@@ -51,6 +51,25 @@ namespace Tests.Gartatro
         }
 
         [Fact]
+        public void AKeyIsNotMovedOntoTheFrameOfAnother()
+        {
+            var timeline = new Timeline(2.5f, 60f);
+            var track = new LSKeysSwimline();
+            timeline.AddTrack(track);
+            var dragged = new LSKey(0, 10, 1f, null, null);
+            var other = new LSKey(0, 12, 2f, null, null);
+            track.AddItem(dragged);
+            track.AddItem(other);
+            track.SelectItem(dragged);
+
+            Assert.False(track.MoveForward(dragged, 2));
+            Assert.False(track.MoveBackward(other, 2));
+            timeline.ClearSelectedItems();
+            Assert.Same(dragged, track.GetItem(10));
+            Assert.Same(other, track.GetItem(12));
+        }
+
+        [Fact]
         public void RulerLabelsReadMinutesAndHoursOfTheirScale()
         {
             TimelineScale Scale(TimelineScale.Unit p_unit, float p_value)

@@ -240,11 +240,15 @@ namespace GARTATRO.RuntimeEditor
         }
 
         /// <summary>
-        /// The item is keyed again under its new frame, in the dictionary that holds it; uint
-        /// addition can wrap around.
+        /// The item is keyed again under its new frame, in the dictionary that holds it; a move
+        /// onto a frame that holds an item is refused. uint addition can wrap around.
         /// </summary>
         public virtual bool MoveForward(TrackItem p_track, uint p_delta)
         {
+            if (p_delta > 0 && HasItem(p_track.Frame + p_delta))
+            {
+                return false;
+            }
             var oldValue = p_track.Frame;
             var items = IsSelected(oldValue) ? m_selectedItems : m_visibleItems;
             p_track.Frame   += p_delta;
@@ -255,8 +259,8 @@ namespace GARTATRO.RuntimeEditor
 
         public virtual bool MoveBackward(TrackItem p_track, uint p_delta)
         {
-            // Refused when the move would go below frame 0.
-            if (p_delta > p_track.Frame)
+            // Refused when the move would go below frame 0 or onto a frame that holds an item.
+            if (p_delta > p_track.Frame || p_delta > 0 && HasItem(p_track.Frame - p_delta))
             {
                 return false;
             }
