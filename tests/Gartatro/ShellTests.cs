@@ -36,9 +36,15 @@ namespace Tests.Gartatro
             protected override void OnRejected() { Rejections++; base.OnRejected(); }
         }
 
-        /// <summary>A model that can remove any item but a.</summary>
+        /// <summary>
+        /// Items under the root, moved as the entity model moves them (taken out, then inserted); any
+        /// but a can be removed.
+        /// </summary>
         private class ListModel : BaseGridItemModel<string>, IItemModel<string>
         {
+            public readonly List<string> Items = new List<string> { "a", "b", "c", "d" };
+            int IItemModel<string>.GetChildIndex(string p_item, string p_parent) { return Items.IndexOf(p_item); }
+            void IItemModel<string>.InsertChildWithoutNotify(string p_item, string p_parent, int p_index) { Items.Remove(p_item); Items.Insert(p_index, p_item); }
             bool IItemModel<string>.CanRemoveItem(string p_item) { return p_item != "a"; }
         }
 
@@ -205,6 +211,21 @@ namespace Tests.Gartatro
             var args = new Battlehub.UIControls.ItemsCancelArgs(new List<object> { "a", "b" });
             hierarchy.OnItemsRemoving(null, args);
             Assert.Equal(new object[] { "b" }, args.Items);
+        }
+
+        [Fact]
+        public void TreeItemsDroppedAsNextSiblingFollowTheDestinationAndAsPreviousSiblingPrecedeIt()
+        {
+            var model = new ListModel();
+            var hierarchy = new BaseHierarchyController<string>(model, null);
+            hierarchy.MoveItems("c", new[] { "a" }, Battlehub.UIControls.ItemDropAction.SetNextSibling);
+            Assert.Equal(new[] { "b", "c", "a", "d" }, model.Items);
+            hierarchy.MoveItems("b", new[] { "d" }, Battlehub.UIControls.ItemDropAction.SetNextSibling);
+            Assert.Equal(new[] { "b", "d", "c", "a" }, model.Items);
+            hierarchy.MoveItems("b", new[] { "a" }, Battlehub.UIControls.ItemDropAction.SetPrevSibling);
+            Assert.Equal(new[] { "a", "b", "d", "c" }, model.Items);
+            hierarchy.MoveItems("c", new[] { "b" }, Battlehub.UIControls.ItemDropAction.SetPrevSibling);
+            Assert.Equal(new[] { "a", "d", "b", "c" }, model.Items);
         }
     }
 }

@@ -43,8 +43,8 @@ namespace GARTATRO.RuntimeEditor
                     break;
 
                 // If an item is not already beside the destination, it is first moved into the
-                // destination's parent at index 0. It is then reinserted next to the destination.
-                case ItemDropAction.SetNextSibling:
+                // destination's parent at index 0. It is then reinserted before the destination.
+                case ItemDropAction.SetPrevSibling:
                     foreach (T l_item in p_items)
                     {
                         if (Model.GetParent(l_item) != Model.GetParent(p_destination))
@@ -75,7 +75,7 @@ namespace GARTATRO.RuntimeEditor
                     Model.Invalidate();
                     break;
 
-                case ItemDropAction.SetPrevSibling:
+                case ItemDropAction.SetNextSibling:
                     // Items are handled in reverse, each placed just after the destination index,
                     // which leaves them in their original order.
                     for (int i = p_items.Length - 1; i >= 0; --i)
