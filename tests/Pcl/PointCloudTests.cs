@@ -123,6 +123,15 @@ namespace Tests.Pcl
         }
 
         [Fact]
+        public void A_cloud_with_distances_has_no_ambient_field()
+        {
+            Distances(out OctopclPointCloud a, out OctopclPointCloud b);
+
+            Assert.True(b.HasDistanceField());
+            Assert.False(b.HasAmbientField());
+        }
+
+        [Fact]
         public void Cloud_to_cloud_distance_places_each_cloud_at_its_pose()
         {
             OctopclPointCloud a = Cloud("a", new[] { Vector3.zero });

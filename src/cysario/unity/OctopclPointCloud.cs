@@ -136,8 +136,8 @@ namespace cysario.unity {
 
 		public bool HasAmbientField()
 		{
-			nint manager = Manager;
-			return PointCloud.has_distance_field(manager);
+			// Ambient occlusion is computed only on octrees, so a plain cloud never holds the field.
+			return false;
 		}
 
 		/// <summary>
