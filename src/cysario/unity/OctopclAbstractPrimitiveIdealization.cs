@@ -140,14 +140,14 @@ namespace cysario.unity
             OctopclIdealization.get_mesh_vertices(idealization_manager, MeshID, pinnedArrayVert.AddrOfPinnedObject());
             // Pinning lasts only for the native copy; the managed array is then handed to Unity.
             pinnedArrayVert.Free();
-            PrimitiveMesh.vertices = vertices;
             // 16-bit indices address at most 65535 vertices, so from 0xfffe (65534) upward the
-            // mesh switches to 32-bit indices; this is set after the vertices are assigned and
-            // before the triangles.
+            // mesh switches to 32-bit indices; this is set before the vertices are assigned, as a
+            // 16-bit mesh refuses more than 65535 of them.
             if (vertices.Length >= 0xfffe)
             {
                 PrimitiveMesh.indexFormat = UnityEngine.Rendering.IndexFormat.UInt32;
             }
+            PrimitiveMesh.vertices = vertices;
 
             // Get number of triangles
             uint nb_tri = OctopclIdealization.get_nb_triangles(idealization_manager, MeshID);

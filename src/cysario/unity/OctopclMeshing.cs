@@ -145,13 +145,13 @@ namespace cysario.unity {
 			// The handle is freed right after the copy; the array stays valid as a managed object
 			// and is then handed to the mesh.
 			p_vertices.Free();
-			PrimitiveMesh.vertices = vertices;
 
 			// Unity's default 16-bit index buffer can address only 65535 vertices, so larger
 			// meshes switch to 32-bit indices; for example 70000 vertices need UInt32.
 			if (vertices.Length >= 65534) {
 				PrimitiveMesh.indexFormat = UnityEngine.Rendering.IndexFormat.UInt32;
 			}
+			PrimitiveMesh.vertices = vertices;
 
 			// get triangles
 			uint nb_triangles = OctopclRecon.get_nb_triangles(recon_manager);
