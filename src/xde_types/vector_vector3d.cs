@@ -24,15 +24,12 @@ namespace xde_types
         return 0 
             ^ positions.GetHashCode();
     }
-    /// <summary>
-    /// Compares only the list references, so equal points in distinct lists are not ==.
-    /// </summary>
     public static bool operator==(vector_vector3d l, vector_vector3d r)
     {  
         if(l is null) return r is null;
         if(r is null) return false;
         return true
-            && l.positions == r.positions;
+            && (l.positions == r.positions || l.positions != null && r.positions != null && l.positions.SequenceEqual(r.positions));
     }
     public static bool operator!=(vector_vector3d l, vector_vector3d r)
     {  

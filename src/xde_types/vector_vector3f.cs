@@ -15,8 +15,8 @@ namespace xde_types
 
     public override bool Equals(object x)
     {
-        // Compares element by element with Vector3.Equals, which is exact per component. == below
-        // compares only the list references.
+        // Compares element by element with Vector3.Equals, which is exact per component, as == below
+        // does.
         return x is vector_vector3f && positions.SequenceEqual(((vector_vector3f)x).positions);
     }
     public override int GetHashCode()
@@ -29,7 +29,7 @@ namespace xde_types
         if(l is null) return r is null;
         if(r is null) return false;
         return true
-            && l.positions == r.positions;
+            && (l.positions == r.positions || l.positions != null && r.positions != null && l.positions.SequenceEqual(r.positions));
     }
     public static bool operator!=(vector_vector3f l, vector_vector3f r)
     {  

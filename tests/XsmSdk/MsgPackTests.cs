@@ -80,6 +80,16 @@ namespace Tests.XsmSdk
         }
 
         [Fact]
+        public void PointListsThatComeBackEqualCompareEqual()
+        {
+            var points = new vector_vector3f { positions = new XSMList<Vector3> { new Vector3(1, 2, 3), new Vector3(-1, 0, 0.5f) } };
+            var points3d = new vector_vector3d { positions = new XSMList<Vector3d> { new Vector3d(1, 2, 3) } };
+
+            Assert.True(RoundTrip(points) == points);
+            Assert.True(RoundTrip(points3d) == points3d);
+        }
+
+        [Fact]
         public void BufferFormMatchesStreamForm()
         {
             var value = xde_integration_result.random_value();
