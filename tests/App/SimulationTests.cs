@@ -4,13 +4,17 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using GARTATRO.RuntimeEditor;
+using Interact.Immersion.Navigation;
 using NPOI.XSSF.UserModel;
 using RalmeTor.Studio;
 using UnityEngine;
+using UnityEngine.InputSystem;
+using UnityEngine.XR.Management;
 using Xunit;
 using XRTwin.AppLogic.Scene;
 using XRTwin;
 using XRTwin.AppLogic;
+using Cameras = XRTwin.AppLogic.Scene.Cameras;
 using Object = UnityEngine.Object;
 
 namespace Tests.App
@@ -287,6 +291,32 @@ namespace Tests.App
             Command("gotolauncher");
             Command("press Leave project");
             Assert.True(Frames(() => Mode == XRApplicationMode.LAUNCHER));
+        }
+
+        /// <summary>A VR camera activated where the XR loader finds no headset (the stand-in's), then a desktop camera: the VR inputs go off again.</summary>
+        [Fact]
+        public void A_desktop_camera_after_a_VR_start_that_found_no_headset_turns_the_VR_inputs_off()
+        {
+            PlayerLoop.Run(5);
+            XRGeneralSettings.Instance = ScriptableObject.CreateInstance<XRGeneralSettings>();
+            XRGeneralSettings.Instance.Manager = ScriptableObject.CreateInstance<XRManagerSettings>();
+            const BindingFlags field = BindingFlags.Instance | BindingFlags.NonPublic;
+            var vr = (VRController)typeof(XRApplication).GetField("m_vrController", field).GetValue(Application);
+            var menu = ((InputActionAsset)typeof(VRController).GetField("m_menuInputs", field).GetValue(vr)).AddActionMap("Menu");
+            menu.AddAction("Open");
+            // the VR rig's camera, with the navigation the VR start resets
+            var camera = new GameObject("VR rig", typeof(XdeNetwork.XdeIdentity)).AddComponent<Camera>();
+            var navigation = camera.gameObject.AddComponent<NavigationController>();
+            typeof(NavigationController).GetField("m_navigationInputs", field).SetValue(navigation, ScriptableObject.CreateInstance<InputActionAsset>());
+            typeof(NavigationController).GetField("m_navigationStrategies", field).SetValue(navigation, new string[0]);
+            try
+            {
+                vr.OnActiveCameraChanged(new[] { new Cameras.CameraData(camera, Cameras.ViewType.VR, Cameras.Mode.PLAY, Cameras.Role.ACTOR) });
+                Assert.True(menu.enabled);
+                vr.OnActiveCameraChanged(new[] { new Cameras.CameraData(camera, Cameras.ViewType.DESKTOP, Cameras.Mode.PLAY, Cameras.Role.ACTOR) });
+                Assert.False(menu.enabled);
+            }
+            finally { XRGeneralSettings.Instance = null; }
         }
 
         [Fact]

@@ -88,17 +88,17 @@ namespace XRTwin.AppLogic.Scene
 
     void DisableVR()
     {
-      // The inputs and the flag are reset only if a loader is active, so a failed start that left
-      // no loader keeps m_isVRActive unchanged.
+      // The loader is stopped only if one is active; the inputs and the flag are reset either way,
+      // so a failed start that left no loader is retried at the next VR camera.
       if ( XRGeneralSettings.Instance.Manager.activeLoader != null )
       {
         XRGeneralSettings.Instance.Manager.StopSubsystems();
         XRGeneralSettings.Instance.Manager.DeinitializeLoader();
-        m_menuInputs.FindActionMap( "Menu" ).Disable();
-        m_playerInputs.Disable();
-        m_navigationVR.Disable();
-        m_isVRActive = false;
       }
+      m_menuInputs.FindActionMap( "Menu" ).Disable();
+      m_playerInputs.Disable();
+      m_navigationVR.Disable();
+      m_isVRActive = false;
     }
 
     void SetXRTrackingOrigin( Transform p_transform )
