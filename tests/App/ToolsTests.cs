@@ -86,6 +86,19 @@ namespace Tests.App
             Assert.True(Frames(() => !section.activeSelf));
         }
 
+        /// <summary>The top bar's statistics toggle (the player's bar has none: one is given here), set by code, then toggled.</summary>
+        [Fact]
+        public void The_statistics_toggle_set_by_code_then_toggled_asks_no_mode_change()
+        {
+            XRTopBar topBar = Object.FindObjectOfType<XRTopBar>();
+            typeof(GARTATRO.XRSuite.UI.TopBar).GetField("m_statistics", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(topBar, new GameObject("statistics").AddComponent<GARTATRO.XRSuite.UI.XRToggle>());
+            int modeChanges = 0;
+            topBar.ApplicationModeChanged += p => modeChanges++;
+            topBar.SetStatisticsButton(false);
+            topBar.Statistics.IsOn = true;
+            Assert.Equal(0, modeChanges);
+        }
+
         [Fact]
         public void A_camera_is_added_with_its_screen_and_the_view_is_saved_as_a_screenshot()
         {

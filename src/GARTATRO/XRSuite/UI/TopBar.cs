@@ -82,9 +82,6 @@ namespace GARTATRO.XRSuite.UI {
         public void SetStatisticsButton(bool p_status) {
             Statistics.onValueChanged.RemoveAllListeners();
             Statistics.IsOn = p_status;
-            // The statistics toggle is wired to OnApplicationModeChanged here and nowhere else, so
-            // after the first call its changes raise ApplicationModeChanged.
-            Statistics.onValueChanged.AddListener(OnApplicationModeChanged);
         }
         protected virtual void OnDestroy() {
             m_playButton.onValueChanged.RemoveAllListeners();
