@@ -16,6 +16,12 @@ namespace Tests.Gartatro
         }
 
         [Fact]
+        public void FilterFileNameDropsTheDoubleQuote()
+        {
+            Assert.Equal("Cell v2.txt", PathUtils.FilterFileName("Cell \"v2\".txt"));
+        }
+
+        [Fact]
         public void StringManagerParsesValues()
         {
             Assert.Equal(1.5f, StringManager.ConvertToFloat("1,5"));

@@ -85,7 +85,7 @@ namespace GARTATRO.Tools
 
         private static char[] FORBIDDEN_WINDOWSFILE_CHARACTERS = new char[]
         {
-            '<', '>', ':', '/', '\\', '|', '?', '*'
+            '<', '>', ':', '"', '/', '\\', '|', '?', '*'
         };
     
         public static string FilterFileName(string p_input)
