@@ -1,3 +1,4 @@
+using System.IO;
 using GARTATRO.String;
 using GARTATRO.Tools;
 using UnityEngine;
@@ -19,6 +20,20 @@ namespace Tests.Gartatro
         public void FilterFileNameDropsTheDoubleQuote()
         {
             Assert.Equal("Cell v2.txt", PathUtils.FilterFileName("Cell \"v2\".txt"));
+        }
+
+        [Fact]
+        public void CopyWithProgressOntoALargerFileLeavesOnlyTheSource()
+        {
+            string source = Path.GetTempFileName(), target = Path.GetTempFileName();
+            try
+            {
+                File.WriteAllText(source, "new");
+                File.WriteAllText(target, "older and longer");
+                Utility.CopyWithProgress(source, target);
+                Assert.Equal("new", File.ReadAllText(target));
+            }
+            finally { File.Delete(source); File.Delete(target); }
         }
 
         [Fact]

@@ -60,7 +60,7 @@ namespace GARTATRO.Tools
             {
                 long total = source.Length;
 
-                using (var destination = new FileStream(p_target, FileMode.OpenOrCreate, FileAccess.Write))
+                using (var destination = new FileStream(p_target, FileMode.Create, FileAccess.Write))
                 {
                     long totalBytes = 0;
                     int currentBlockSize = 0;
