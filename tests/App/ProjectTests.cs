@@ -71,6 +71,16 @@ namespace Tests.App
         }
 
         [Fact]
+        public void A_description_in_cyrillic_is_saved_with_the_project_and_read_back()
+        {
+            XRTwinProject project = Create("Cell");
+            project.Metadata.Description = "Сборочный цех";
+            project.SaveMetadata();
+            Assert.True(BinaryDeserializer.TryGetMetadata(project.DataPath, out XRTwinProjectMetadata metadata));
+            Assert.Equal("Сборочный цех", metadata.Description);
+        }
+
+        [Fact]
         public void The_settings_saved_with_a_project_are_those_the_opened_project_applies()
         {
             XRTwinProject project = Create("Settings");

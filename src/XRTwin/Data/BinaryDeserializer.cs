@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Text;
 using UnityEngine;
 using XRTwin.Data.Binary;
 
@@ -257,6 +258,11 @@ namespace XRTwin.Data
                         }
                     }
                     return result;
+                }
+                case FieldSpecialHeader.FieldType.UTF8_STRING:
+                {
+                    ArraySegment<byte> data = p_explorer.ReadRawData(dataSize);
+                    return Encoding.UTF8.GetString(data.Array!, data.Offset, data.Count);
                 }
                 case FieldSpecialHeader.FieldType.FLOAT:
                 case FieldSpecialHeader.FieldType.SHORT:

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text;
 using UnityEngine;
 using XRTwin.Data.Binary;
 
@@ -91,8 +92,11 @@ namespace XRTwin.Data
 
         private static DataChunk SerializeField(int p_id, string p_value)
         {
-            // Each char is cut to its low byte, so only characters below 256 round-trip. The byte
-            // count equals the char count, with no length prefix or terminator in the content.
+            // A string with a character above 255 is written as UTF8_STRING. Otherwise each char is
+            // one byte, so the byte count equals the char count, with no length prefix or
+            // terminator in the content.
+            if (p_value.Any(c => c > 255))
+                return CreateFieldChunk(p_id, FieldSpecialHeader.FieldType.UTF8_STRING, Encoding.UTF8.GetBytes(p_value));
             char[] valueCharArray = p_value.ToCharArray();
             byte[] byteValue = new byte[p_value.Length];
 

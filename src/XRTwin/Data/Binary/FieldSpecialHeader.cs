@@ -31,6 +31,7 @@ namespace XRTwin.Data.Binary
             ENUM,
             ULONG,
             DATETIME, // datetime are expressed in ticks
+            UTF8_STRING, // a STRING with a character above 255, its content in UTF-8
         }
 
         // offsets to get the data out of the buffer.
