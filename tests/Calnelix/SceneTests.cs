@@ -99,6 +99,25 @@ namespace Tests.Calnelix
         }
 
         [Fact]
+        public void JobCardMeshesSetFromObjAreSavedInTheDif()
+        {
+            var dif = Path.Combine(_dir, "cover.dif");
+            DifSerializer.Serialize(_scene, dif);
+            var generator = new JobCardGenerator(ProjectsManager.CreateProject("Dif", Path.Combine(_dir, "Dif")));
+            generator.AddJobCard(new List<string> { dif }, Guid.Empty, false, "Engine Cover");
+            var output = Directory.CreateDirectory(Path.Combine(_dir, "out")).FullName;
+            Assert.True(generator.GetJobCardMeshes("Engine Cover", output));
+            // The edited mesh keeps one of the box's twelve faces.
+            var obj = Path.Combine(output, _model.Id + ".obj");
+            var lines = File.ReadAllLines(obj);
+            File.WriteAllLines(obj, lines.Where(l => !l.StartsWith("f ")).Concat(lines.Where(l => l.StartsWith("f ")).Take(1)));
+
+            Assert.True(generator.SetJobCardMeshes("Engine Cover", output));
+            var scene = DifSerializer.Deserialize<Scene>(Path.Combine(generator.GetCADsDirectory(), "cover.dif"));
+            Assert.Equal(3, ((MeshIndexedTriangles)scene.MeshesRepository[_model.Id].Meshes.Single()).TriangleIdexes.Count);
+        }
+
+        [Fact]
         public void ObjFilesWrittenFromMeshesAreReadBack()
         {
             var mesh = (MeshIndexedTriangles)_model.Meshes[0];

@@ -599,6 +599,7 @@ namespace Calnelix.SDK.Projects.Importers
                                     throw new Exception(String.Format("No object model with GUID {0} in jobcard {1}", targetMeshGuid, jobCardView.Title));
 
                             }
+                            DifSerializer.Serialize(scene, path);
                             break;
                         case ".obj":
                         case ".stl":
