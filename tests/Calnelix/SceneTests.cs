@@ -3,8 +3,12 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
 using Calnelix.SDK.Mesh;
 using Calnelix.SDK.Mesh.OBJFORMAT;
+using Calnelix.SDK.Projects.Configurations.Data;
+using Calnelix.SDK.Projects.Configurations.Data.Poses;
+using Calnelix.SDK.Projects.Configurations.Data.References;
 using Calnelix.SDK.Projects.Importers;
 using Calnelix.SDK.Projects.Tools;
 using Calnelix.Serialization;
@@ -115,6 +119,16 @@ namespace Tests.Calnelix
             Assert.True(generator.SetJobCardMeshes("Engine Cover", output));
             var scene = DifSerializer.Deserialize<Scene>(Path.Combine(generator.GetCADsDirectory(), "cover.dif"));
             Assert.Equal(3, ((MeshIndexedTriangles)scene.MeshesRepository[_model.Id].Meshes.Single()).TriangleIdexes.Count);
+        }
+
+        [Fact]
+        public void BinaryFilesAreReadWithTheTypesTheyAreWrittenWithOnly()
+        {
+            var file = Path.Combine(_dir, "group.bin");
+            BinarySerializer.Serialize(file, new PoseGroup { Reference = new JobCardReference { ID = "card" }, Poses = new List<PoseXML>() });
+            Assert.Equal("card", BinarySerializer.Deserialize<PoseGroup>(file).Reference.ID);
+            BinarySerializer.Serialize(file, new Version(1, 2));
+            Assert.Throws<SerializationException>(() => BinarySerializer.Deserialize<PartXML>(file));
         }
 
         [Fact]

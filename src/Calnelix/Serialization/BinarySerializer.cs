@@ -22,6 +22,7 @@ namespace Calnelix.Serialization
                 try
                 {
                     BinaryFormatter formatter = new BinaryFormatter();
+                    formatter.Binder = new FileTypesBinder(typeof(T));
 
                     obj = (formatter.Deserialize(fs)) as T;
                 }
