@@ -11,6 +11,7 @@ using Calnelix.SDK.Projects.Configurations.Data.Poses;
 using Calnelix.SDK.Projects.Configurations.Data.References;
 using Calnelix.SDK.Projects.Importers;
 using Calnelix.SDK.Projects.Tools;
+using Calnelix.SDK.Projects.Tools.io;
 using Calnelix.Serialization;
 using Calnelix.Serialization.Core;
 using Calnelix.Serialization.Tools;
@@ -129,6 +130,7 @@ namespace Tests.Calnelix
             Assert.Equal("card", BinarySerializer.Deserialize<PoseGroup>(file).Reference.ID);
             BinarySerializer.Serialize(file, new Version(1, 2));
             Assert.Throws<SerializationException>(() => BinarySerializer.Deserialize<PartXML>(file));
+            Assert.Throws<SerializationException>(() => IOXmlFiles.ReadBinaryFile<PartXML>(file));
         }
 
         [Fact]

@@ -2,6 +2,7 @@ using System.IO;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Xml;
 using System.Xml.Serialization;
+using Calnelix.Serialization;
 
 
 namespace Calnelix.SDK.Projects.Tools.io
@@ -85,6 +86,7 @@ namespace Calnelix.SDK.Projects.Tools.io
                 using (StreamReader sr = new StreamReader(fs))
                 {
                     BinaryFormatter bformatter = new BinaryFormatter();
+                    bformatter.Binder = new FileTypesBinder(typeof(T));
                     instance = (T)bformatter.Deserialize(fs);
                     sr.Close();
                 }
