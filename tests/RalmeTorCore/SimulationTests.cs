@@ -75,6 +75,22 @@ namespace Tests.RalmeTorCore
         }
 
         [Fact]
+        public void An_auto_param_mode_joint_is_configured_with_the_live_bodies_when_the_simulation_starts()
+        {
+            XdeRigidBody tool = null;
+            XdeAutoParamMode joint = null;
+            BuildScene(() =>
+            {
+                tool = Add<XdeRigidBody>("Tool", arm.transform);
+                joint = tool.gameObject.AddComponent<XdeAutoParamMode>();
+                joint.parentBody = arm;
+            });
+            Assert.True(Started());
+            Assert.Same(tool.Component, joint.Component.Joint.child_body);
+            Assert.Same(arm.Component, joint.Component.Joint.parent_body);
+        }
+
+        [Fact]
         public void A_web_service_state_0_colours_the_part_once_the_simulation_starts()
         {
             MeshRenderer renderer = null;

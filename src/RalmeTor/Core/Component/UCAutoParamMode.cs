@@ -26,7 +26,7 @@ namespace RalmeTor.Core.Component
 
     public override void Configure()
     {
-      JointComponent.ConfigureJoint(this, false);
+      JointComponent.ConfigureJoint(this, true);
     }
 
     public override void ConfigureBehaviour(XdeBehaviour behaviour, IClientComponent component, Dictionary<IClientComponent, XdeSuperBehaviour.SubReference> map)
@@ -44,7 +44,7 @@ namespace RalmeTor.Core.Component
 
     public virtual void ConfigureInNoPlayMode()
     {
-      JointComponent.ConfigureJoint(this, true);
+      JointComponent.ConfigureJoint(this, false);
     }
   }//UCAutoParamMode
 }
