@@ -91,6 +91,33 @@ namespace Tests.RalmeTorCore
         }
 
         [Fact]
+        public void A_generated_internal_pd_coupling_takes_its_bodies_offset_and_gains_from_its_client_coupling()
+        {
+            var body1 = Add<XdeRigidBody>("Body1");
+            var body2 = Add<XdeRigidBody>("Body2");
+            var coupling = Add<XdeInternalPDcoupling>("Coupling");
+            var client = new xde.client.XdeClient(new xsm2.XsmClient("generated"));
+            client.loadPlugins();
+            var c = (xde.client.core.InternalPDCoupling)client.CreateComponent(xde.client.core.InternalPDCoupling.Type);
+            c.target_body1 = (xde.client.core.RigidBody)client.CreateComponent(xde.client.core.RigidBody.Type);
+            c.target_body2 = (xde.client.core.RigidBody)client.CreateComponent(xde.client.core.RigidBody.Type);
+            c.p_H_jc_j = new Displacementd(0, 1, 0, 0, 0, 0, 1);
+            c.p_kt = 100;
+            var map = new System.Collections.Generic.Dictionary<xde.client.IClientComponent, XdeSuperBehaviour.SubReference>
+            {
+                { c.target_body1, new XdeSuperBehaviour.SubReference { behaviour = body1 } },
+                { c.target_body2, new XdeSuperBehaviour.SubReference { behaviour = body2 } },
+            };
+
+            new RalmeTor.Core.Component.UCInternalPDCoupling().ConfigureBehaviour(coupling, c, map);
+
+            Assert.Same(body1, coupling.targetRigidBody1);
+            Assert.Same(body2, coupling.targetRigidBody2);
+            Assert.Equal(new Vector3(0, 1, 0), coupling.H_2c_2.position);
+            Assert.Equal(100, coupling.kt);
+        }
+
+        [Fact]
         public void A_web_service_state_0_colours_the_part_once_the_simulation_starts()
         {
             MeshRenderer renderer = null;

@@ -32,21 +32,25 @@ namespace RalmeTor.Core.Component
         }
 
         /// <summary>
-        /// Pushes behaviour values into m_icc without the enabled check or a name; the arguments
-        /// are not read.
+        /// Fills the behaviour from the client coupling; a target body missing from the map leaves
+        /// the behaviour's body unchanged.
         /// </summary>
         public override void ConfigureBehaviour(XdeBehaviour behaviour, IClientComponent component,
             System.Collections.Generic.Dictionary<IClientComponent, XdeSuperBehaviour.SubReference> map)
         {
-            m_icc.target_body1 = m_behaviour.targetRigidBody1.Component;
-            m_icc.target_body2 = m_behaviour.targetRigidBody2.Component;
-            m_icc.p_H_ic_i = Displacementd.CastAndNormalize(m_behaviour.H_1c_1);
-            m_icc.p_H_jc_j = Displacementd.CastAndNormalize(m_behaviour.H_2c_2);
-            m_icc.p_kr = m_behaviour.kr;
-            m_icc.p_kt = m_behaviour.kt;
-            m_icc.p_br = m_behaviour.br;
-            m_icc.p_bt = m_behaviour.bt;
-            m_icc.p_enabled_at_startup = m_behaviour.enableOnStart;
+            var coupling = behaviour as XdeInternalPDcoupling;
+            var c = component as InternalPDCoupling;
+            if (c.target_body1 != null && map.ContainsKey(c.target_body1))
+                coupling.targetRigidBody1 = map[c.target_body1].behaviour as XdeRigidBody;
+            if (c.target_body2 != null && map.ContainsKey(c.target_body2))
+                coupling.targetRigidBody2 = map[c.target_body2].behaviour as XdeRigidBody;
+            coupling.H_1c_1 = c.p_H_ic_i;
+            coupling.H_2c_2 = c.p_H_jc_j;
+            coupling.kr = c.p_kr;
+            coupling.kt = c.p_kt;
+            coupling.br = c.p_br;
+            coupling.bt = c.p_bt;
+            coupling.enableOnStart = c.p_enabled_at_startup;
         }
 
         public async Task EnableCoupling()
