@@ -79,6 +79,18 @@ namespace Tests.RalmeTorCore
         }
 
         [Fact]
+        public void A_kinect_calibration_tool_in_three_points_mode_records_each_new_point()
+        {
+            var tool = Add<KinectCalibrationTool>("Calibration");
+            tool.mode = RalmeTor.Core.Utils.XdeCalibrationTool.CalibrationMode.THREE_POINTS;
+            tool.deviceNode = new GameObject("Device").transform;
+
+            tool.NewCalibrationPoint();
+
+            Assert.Equal(1, tool.CalibrationPointId);
+        }
+
+        [Fact]
         public void A_missing_setup_file_builds_nothing()
         {
             var holo = Add<XdeZMQHoloScene>("Stereo");

@@ -13,7 +13,7 @@ namespace RalmeTor.Core.Device
 
 		/// <summary>
 		/// In FRAME mode the point is taken one second later, after the Kinect nodes are re-bound
-		/// to a currently tracked body; other modes record nothing here.
+		/// to a currently tracked body; other modes record it at once.
 		/// </summary>
 		public override void NewCalibrationPoint()
 		{
@@ -24,6 +24,9 @@ namespace RalmeTor.Core.Device
 			if (mode == CalibrationMode.FRAME) {
 				RefreshUserIds();
 				StartCoroutine(NewCalibrationPointInDt(1));
+			}
+			else {
+				base.NewCalibrationPoint();
 			}
 		}
 
