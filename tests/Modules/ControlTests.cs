@@ -112,6 +112,33 @@ namespace Tests.Modules
     
 
         [Fact]
+        public void A_resolve_on_the_scene_client_forwards_the_server_progress_only_until_it_ends()
+        {
+            Serve();
+            var urdf = Robot().gameObject.AddComponent<XdeControlUrdfExporter>();
+            urdf.model = urdf.GetComponent<XdeControlModel>();
+            urdf.model.rootBody.gameObject.AddComponent<XdeFixedJoint>();
+            Object.FindObjectOfType<XdeScene>().autoStart = false;
+            var manager = Boot().Container.Resolve<XsmSceneManager>();
+            Assert.True(Frames(() => manager.ServerOK));
+            var reported = new System.Collections.Generic.List<string>();
+            Assert.True(Await(urdf.RunInLocalServerAsync(null, (op, p) => reported.Add(op))));
+
+            var publisher = new xsm2.XsmClient("publisher");
+            try
+            {
+                var connect = publisher.TransportConnect("ws://127.0.0.1:" + XdeNetwork.ClientSettings.getClientSettings().desc.connection.serverPort + "/ws", null, false, false);
+                Assert.True(Frames(() => { publisher.Update(); return connect.IsCompleted; }));
+                publisher.OpenSession("xsm", "publisher", "", "publisher", "");
+                Assert.True(Frames(() => { publisher.Update(); return publisher.ConnectedToServer; }));
+                publisher.send_subscribe("xsm.operation.progress", 0.5f);
+                Frames(() => { publisher.Update(); return reported.Count > 0; }, 2);
+            }
+            finally { publisher.Dispose(); }
+            Assert.Empty(reported);
+        }
+
+        [Fact]
         public void An_external_wrench_frame_is_made_under_its_body_and_removing_a_wrench_shifts_the_later_ids()
         {
             var robot = Robot();

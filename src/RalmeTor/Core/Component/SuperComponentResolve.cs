@@ -232,6 +232,8 @@ namespace RalmeTor.Core.Component
       {
         // Unsubscribes so that a reused client does not keep forwarding to this instance.
         m_client.onOperationStarted -= ForwardProgress;
+        if (xsmServer == null && m_progress?.Status == TaskStatus.RanToCompletion)
+          m_client.XsmClient.unbind_publish(m_progress.Result);
       }
     }
 
@@ -359,21 +361,25 @@ namespace RalmeTor.Core.Component
     }
 
     /// <summary>
-    /// This is async void, so exceptions from the bind are not observed by any caller. Every
-    /// started operation binds another progress subscription.
+    /// This is async void, so exceptions from the bind are not observed by any caller. The first
+    /// started operation binds the progress subscription; it reports the last started operation.
     /// </summary>
     private async void ForwardProgress(string op)
     {
-      if (m_client.XsmClient != null)
+      m_operation = op;
+      if (m_client.XsmClient != null && m_progress == null)
       {
 
-        await m_client.XsmClient.bind_publish<float>("xsm.operation.progress", (float p) =>
+        m_progress = m_client.XsmClient.bind_publish<float>("xsm.operation.progress", (float p) =>
         {
-          progressAction?.Invoke(op, p);
+          progressAction?.Invoke(m_operation, p);
         });
+        await m_progress;
       }
     }
 
     private XsmServer xsmServer;
+    private string m_operation;
+    private Task<almedor.wamp.Id> m_progress;
   }//SuperComponentResolve
 }
