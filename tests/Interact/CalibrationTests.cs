@@ -3,10 +3,13 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Interact.Ergonomics;
+using Interact.Immersion;
 using Interact.Immersion.Avatar;
 using Interact.Server;
 using Interact.Simulation;
+using Interact.XdeExtension;
 using RalmeTor.Core;
+using RalmeTor.Hand;
 using RalmeTor.Human;
 using UnityEngine;
 using UnityEngine.InputSystem;
@@ -19,7 +22,8 @@ namespace Tests.Interact
     /// <summary>
     /// The ergonomic calibration as ErgoCalibration runs it, physics active: the first press shows the T-pose and
     /// waits; a press with a tracker lost refuses; a press with all trackers sets the user's height and mass from
-    /// the eye height above the body and scales the avatar, then the calibration ends.
+    /// the eye height above the body and scales the avatar, then the calibration ends. And the hand's trackers as
+    /// HandTrackingStateAttach swaps them when the tracking is lost and regained.
     /// </summary>
     public class CalibrationTests : Tests.Modules.ModuleScene, IDisposable
     {
@@ -130,6 +134,47 @@ namespace Tests.Interact
             Assert.False(model.enabled);
             Assert.False(CalibrationManager.CalibrationStarted);
             Assert.True(finished);
+        }
+
+        [Fact]
+        public void TrackingLostAndRegainedAtOnceEndsWithTheLostHandTrackerDetached()
+        {
+            // the physics running on the server stand-in, a right hand device (inactive: no poses to send) and the
+            // tracked and lost trackers
+            Serve();
+            var scene = Add<XdeScene>("World");
+            scene.autoStart = false;
+            Add<InteractPhysicsManager>("Physics");
+            var deviceObject = new GameObject("Device");
+            deviceObject.SetActive(false);
+            var device = deviceObject.AddComponent<XdeOpenXRHandDevice>();
+            var hand = new GameObject("Hand");
+            hand.SetActive(false);
+            var tracked = Add<XdeHandTracker>("Tracked", hand.transform);
+            var lost = Add<XdeHandTracker>("Lost", hand.transform);
+            var attach = hand.AddComponent<HandTrackingStateAttach>();
+            Set(attach, "m_handDevice", device);
+            Set(attach, "m_trackedHandTracker", tracked);
+            Set(attach, "m_lostHandTracker", lost);
+            hand.SetActive(true);
+            bool connected = false;
+            Boot();
+            scene.OnServerConnection += () => { connected = true; return System.Threading.Tasks.Task.FromResult(0); };
+            Assert.True(Frames(() => connected));
+            Await(scene.StartPhysicAsync());
+            string lostOps = "SkeletonTracker." + lost.Component.ClientComponent.getId() + ".operation.";
+            Func<string, int> count = op => { lock (serverLog) return serverLog.Count(l => l.Contains(lostOps + op)); };
+            var detaching = typeof(HandTrackingStateAttach).GetField("m_isDetaching", BindingFlags.Instance | BindingFlags.NonPublic);
+            // not tracked at the start: the lost tracker is attached (its bone mapping is the attach's first call)
+            Assert.True(Frames(() => count("setBoneMapping") == 1 && !(bool)detaching.GetValue(attach)));
+
+            // the tracking lost, then regained before the detach has its answer
+            var rightHand = new UnityEngine.XR.Hands.XRHandSubsystem().rightHand;
+            typeof(XdeOpenXRHandDevice).GetMethod("OnTrackingLost", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(device, new object[] { rightHand });
+            typeof(XdeOpenXRHandDevice).GetMethod("OnTrackingAcquired", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(device, new object[] { rightHand });
+
+            Assert.True(Frames(() => count("setBoneMapping") == 2 && count("detach") == 1));
+            lock (serverLog) Assert.Contains(lostOps + "detach", serverLog.Last(l => l.Contains(lostOps)));
         }
     }
 }

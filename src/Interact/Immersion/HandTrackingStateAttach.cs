@@ -77,8 +77,9 @@ namespace Interact.Immersion
             if (!CheckPermission())
                 return;
 
-            // The flag stops a second attach from starting while an earlier one is still awaiting.
-            if (!m_isAttaching && m_xdeScene.SimulationState == SIMULATION_STATE.ACTIVE)
+            // The flags stop an attach from starting while an earlier attach or detach is still
+            // awaiting; that one follows the tracking state when it ends.
+            if (!m_isAttaching && !m_isDetaching && m_xdeScene.SimulationState == SIMULATION_STATE.ACTIVE)
             {
                 await Attach();
             }
@@ -89,7 +90,7 @@ namespace Interact.Immersion
             if (!CheckPermission())
                 return;
 
-            if (!m_isDetaching && m_xdeScene.SimulationState == SIMULATION_STATE.ACTIVE)
+            if (!m_isDetaching && !m_isAttaching && m_xdeScene.SimulationState == SIMULATION_STATE.ACTIVE)
             {
                 await Detach();
             }
@@ -123,6 +124,9 @@ namespace Interact.Immersion
             await m_trackedHandTracker.AttachAsync();
 
             m_isAttaching = false;
+
+            if (!m_handDevice.IsTracked && m_xdeScene.SimulationState == SIMULATION_STATE.ACTIVE)
+                await Detach();
         }
 
         /// <summary>
@@ -137,6 +141,9 @@ namespace Interact.Immersion
             await m_lostHandTracker.AttachAsync();
 
             m_isDetaching = false;
+
+            if (m_handDevice.IsTracked && m_xdeScene.SimulationState == SIMULATION_STATE.ACTIVE)
+                await Attach();
         }
 
         #region IXdePermissionUser
