@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using Interact.Geometry;
 using Interact.Immersion.DesktopNavigation;
+using Interact.Immersion.Navigation;
 using Interact.Immersion.Tools;
 using Interact.RuntimeTools;
 using Interact.Simulation;
@@ -292,6 +293,21 @@ namespace Tests.Interact
             controller.Focus(new Bounds(new Vector3(5, 0, 5), Vector3.one), 0f);
             Assert.Equal(new Vector3(5, 0, 5), controller.Target.Position);
             Assert.True(Vector3.Distance(rig.position, new Vector3(5, 0, 5)) < 10f);
+        }
+
+        [Fact]
+        public void TeleportTrajectoryMadeByItsFactoryMakesItsPadsAndArc()
+        {
+            var hand = new GameObject("Hand");
+            var trajectory = TeleportTrajectory.InstanciateTrajectory(hand, new Material((Shader)null), new GameObject("ValidPad"), new GameObject("InvalidPad"));
+
+            PlayerLoop.Step();
+
+            // the pads are made under the trajectory, hidden until a target is aimed at, and the arc's mesh is built
+            Assert.Equal(2, trajectory.transform.childCount);
+            Assert.NotEmpty(((Mesh)Get(trajectory, "m_mesh")).vertices);
+            trajectory.IsValid = false;
+            Assert.True(trajectory.transform.GetChild(1).gameObject.activeSelf);
         }
     }
 }

@@ -371,12 +371,16 @@ namespace Interact.Immersion.Navigation
             };
         }
 
-        public static TeleportTrajectory InstanciateTrajectory(GameObject p_parent)
+        public static TeleportTrajectory InstanciateTrajectory(GameObject p_parent, Material p_material, GameObject p_validPadPrefab, GameObject p_invalidPadPrefab)
         {
             var l_unifiedGameObject = new GameObject("Trajectory");
             l_unifiedGameObject.transform.SetParent(p_parent.transform);
 
-            return l_unifiedGameObject.AddComponent<TeleportTrajectory>();
+            var l_trajectory = l_unifiedGameObject.AddComponent<TeleportTrajectory>();
+            l_trajectory.m_material = p_material;
+            l_trajectory.m_validPadPrefab = p_validPadPrefab;
+            l_trajectory.m_invalidPadPrefab = p_invalidPadPrefab;
+            return l_trajectory;
         }
     }
 }
