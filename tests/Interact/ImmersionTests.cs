@@ -299,11 +299,14 @@ namespace Tests.Interact
         public void TeleportTrajectoryMadeByItsFactoryMakesItsPadsAndArc()
         {
             var hand = new GameObject("Hand");
+            hand.transform.position = new Vector3(0.2f, 1.3f, 0.4f);
             var trajectory = TeleportTrajectory.InstanciateTrajectory(hand, new Material((Shader)null), new GameObject("ValidPad"), new GameObject("InvalidPad"));
 
             PlayerLoop.Step();
 
-            // the pads are made under the trajectory, hidden until a target is aimed at, and the arc's mesh is built
+            // the arc starts at the hand; the pads are made under the trajectory, hidden until a target is aimed at,
+            // and the arc's mesh is built
+            Assert.Equal(hand.transform.position, trajectory.transform.position);
             Assert.Equal(2, trajectory.transform.childCount);
             Assert.NotEmpty(((Mesh)Get(trajectory, "m_mesh")).vertices);
             trajectory.IsValid = false;

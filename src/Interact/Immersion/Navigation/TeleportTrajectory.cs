@@ -374,7 +374,7 @@ namespace Interact.Immersion.Navigation
         public static TeleportTrajectory InstanciateTrajectory(GameObject p_parent, Material p_material, GameObject p_validPadPrefab, GameObject p_invalidPadPrefab)
         {
             var l_unifiedGameObject = new GameObject("Trajectory");
-            l_unifiedGameObject.transform.SetParent(p_parent.transform);
+            l_unifiedGameObject.transform.SetParent(p_parent.transform, false);
 
             var l_trajectory = l_unifiedGameObject.AddComponent<TeleportTrajectory>();
             l_trajectory.m_material = p_material;
