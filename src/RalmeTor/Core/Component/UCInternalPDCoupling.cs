@@ -39,18 +39,18 @@ namespace RalmeTor.Core.Component
             System.Collections.Generic.Dictionary<IClientComponent, XdeSuperBehaviour.SubReference> map)
         {
             var coupling = behaviour as XdeInternalPDcoupling;
-            var c = component as InternalPDCoupling;
-            if (c.target_body1 != null && map.ContainsKey(c.target_body1))
-                coupling.targetRigidBody1 = map[c.target_body1].behaviour as XdeRigidBody;
-            if (c.target_body2 != null && map.ContainsKey(c.target_body2))
-                coupling.targetRigidBody2 = map[c.target_body2].behaviour as XdeRigidBody;
-            coupling.H_1c_1 = c.p_H_ic_i;
-            coupling.H_2c_2 = c.p_H_jc_j;
-            coupling.kr = c.p_kr;
-            coupling.kt = c.p_kt;
-            coupling.br = c.p_br;
-            coupling.bt = c.p_bt;
-            coupling.enableOnStart = c.p_enabled_at_startup;
+            var clientCoupling = component as InternalPDCoupling;
+            if (clientCoupling.target_body1 != null && map.ContainsKey(clientCoupling.target_body1))
+                coupling.targetRigidBody1 = map[clientCoupling.target_body1].behaviour as XdeRigidBody;
+            if (clientCoupling.target_body2 != null && map.ContainsKey(clientCoupling.target_body2))
+                coupling.targetRigidBody2 = map[clientCoupling.target_body2].behaviour as XdeRigidBody;
+            coupling.H_1c_1 = clientCoupling.p_H_ic_i;
+            coupling.H_2c_2 = clientCoupling.p_H_jc_j;
+            coupling.kr = clientCoupling.p_kr;
+            coupling.kt = clientCoupling.p_kt;
+            coupling.br = clientCoupling.p_br;
+            coupling.bt = clientCoupling.p_bt;
+            coupling.enableOnStart = clientCoupling.p_enabled_at_startup;
         }
 
         public async Task EnableCoupling()
