@@ -173,5 +173,18 @@ namespace Tests.RalmeTorCore
             unlock = manager.UnlockPhysic();
             Assert.True(Run(unlock) && unlock.Result == 0);
         }
+
+        [Fact]
+        public void A_locked_action_that_throws_releases_the_physics_lock()
+        {
+            BuildScene();
+            Assert.True(Started());
+            var failed = scene.RunWithLockAsync(() => throw new InvalidOperationException());
+            Frames(() => failed.IsCompleted);
+            Assert.True(failed.IsFaulted);
+            var top = scene.AcquireTopLevelLock();
+            Assert.True(Run(top) && top.Result);
+            Assert.True(Run(scene.ReleaseLock()));
+        }
     }
 }

@@ -554,12 +554,12 @@ namespace RalmeTor.Core
         }
 
         /// <summary>
-        /// The lock is not released if f throws, and the result of AcquireLock is not checked.
+        /// The lock is released even if f throws; the result of AcquireLock is not checked.
         /// </summary>
         public async Task RunWithLockAsync(Func<Task> f) {
             await AcquireLock();
-            await f();
-            await ReleaseLock();
+            try { await f(); }
+            finally { await ReleaseLock(); }
         }
 
         /// <summary>
@@ -576,8 +576,8 @@ namespace RalmeTor.Core
             }
             async Task Action() {
                 await AcquireLock();
-                await f();
-                await ReleaseLock();
+                try { await f(); }
+                finally { await ReleaseLock(); }
             }
         }
 
