@@ -91,6 +91,26 @@ namespace Tests.RalmeTorCore
         }
 
         [Fact]
+        public void A_mapped_joint_position_is_the_servers_the_offset_being_applied_there()
+        {
+            XdeMappedJoint mapped = null;
+            BuildScene(() =>
+            {
+                var hinge = arm.GetComponent<XdeHingeJoint>();
+                hinge.reductionMode = ReductionMode.REDUCED;
+                mapped = Add<XdeRigidBody>("Wheel", arm.transform).gameObject.AddComponent<XdeMappedJoint>();
+                mapped.parentBody = arm;
+                mapped.controllingJoint = hinge;
+                mapped.offset = 30;
+            });
+            Assert.True(Started());
+            // the stand-in reports the mapped joint at 0
+            var position = mapped.Component.GetPosition();
+            Assert.True(Run(position));
+            Assert.Equal(0, position.Result);
+        }
+
+        [Fact]
         public void A_generated_internal_pd_coupling_takes_its_bodies_offset_and_gains_from_its_client_coupling()
         {
             var body1 = Add<XdeRigidBody>("Body1");

@@ -122,8 +122,8 @@ namespace RalmeTor.Core.Component
             if (m_icc == null)
                 return (0);
 
-            // The behaviour offset is added before dividing by JointScale.
-            return ((await m_icc.call_get_positionAsync() + m_behaviour.offset) / JointScale);
+            // The server position already holds the offset; it is only divided by JointScale.
+            return (await m_icc.call_get_positionAsync() / JointScale);
         }
 
         public async Task SetChildBodyPosition(Displacementd childBodyPos)
