@@ -50,5 +50,26 @@ namespace Tests.RalmeTorCore
             List<XdeJoint> bad;
             Assert.True(XdeGraphAnalysis.CheckSceneIllegalCycles(out bad));
         }
+
+        [Fact]
+        public void A_loop_of_parallel_hinges_in_an_inclined_plane_has_no_geometry_issue()
+        {
+            var arm = Body("Arm", null);
+            var forearm = Body("Forearm", arm);
+            var closing = Add<XdeHingeJoint>("Closing");
+            closing.childBody = forearm;
+            closing.reductionMode = ReductionMode.NOT_REDUCED;
+            // each link turned about the common hinge axis, which the whole plane tilts
+            int turn = 0;
+            foreach (var hinge in new[] { arm.GetComponent<XdeHingeJoint>(), forearm.GetComponent<XdeHingeJoint>(), closing })
+            {
+                hinge.axis = Vector3.right;
+                hinge.configurationTransform = hinge.transform;
+                hinge.transform.rotation = Quaternion.Euler(30, 40, 50) * Quaternion.Euler(35 * ++turn, 0, 0);
+            }
+
+            List<XdeJoint> bad;
+            Assert.True(XdeGraphAnalysis.CheckSceneProblematicGeometry(out bad));
+        }
     }
 }

@@ -17,7 +17,7 @@ namespace RalmeTor.Core
         private static bool dirtyGraph = true;
 
         // epsilon used in the geometry test for cycles.
-        public static double cycleEpsilon = 0.00000001;
+        public static double cycleEpsilon = 0.00001;
 
         // The configuration of XdeJoints when the graph was built.
         // Used to avoid building the graph several times when not needed.
