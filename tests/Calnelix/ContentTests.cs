@@ -12,6 +12,7 @@ using Calnelix.SDK.Projects.Configurations;
 using Calnelix.SDK.Projects.Configurations.Data;
 using Calnelix.SDK.Projects.Configurations.Data.Actions;
 using Calnelix.SDK.Projects.Configurations.Data.CAE;
+using Calnelix.SDK.Projects.External.MeshLab;
 using Calnelix.SDK.Projects.Importers;
 using Calnelix.SDK.Projects.Markers;
 using Calnelix.SDK.Projects.Mesh;
@@ -156,6 +157,16 @@ namespace Tests.Calnelix
             var cancel = new CancelationOperation();
             cancel.Cancel();
             Assert.Throws<CancelationOperationException>(() => MeshPreparator.Simplify(obj, 10, null, cancel));
+        }
+
+        [Fact]
+        public void MeshLabRunEndingWithAnErrorCodeIsReportedAsFailed()
+        {
+            var box = Host.WriteBoxObj(Path.Combine(_dir, "box.obj"));
+            var script = Path.Combine(_dir, "script.mlx");
+            File.WriteAllText(script, "<FilterScript><filter name=\"Unknown Filter\"/></FilterScript>");
+            using (var executor = new MeshLabExecutor())
+                Assert.False(executor.Execute(box, script, Path.Combine(_dir, "out.obj")));
         }
 
         [Fact]

@@ -114,7 +114,7 @@ namespace Calnelix.SDK.Projects.Tools
                 _process.Exited -= _meshlabProcess_Exited;
 
                 ExitCode = _process.ExitCode;
-                ExitSucceed = ExitCode >= 0;
+                ExitSucceed = ExitCode == 0;
 
                 OnProcessExit?.Invoke(this, new ProcessExitedArgs(ExitCode));
             }
@@ -128,7 +128,7 @@ namespace Calnelix.SDK.Projects.Tools
             if (_process != null)
             {
                 ExitCode = _process.ExitCode;
-                ExitSucceed = ExitCode >= 0;
+                ExitSucceed = ExitCode == 0;
             }
         }
         public void WaitForExit(int milliseconds)
@@ -181,6 +181,6 @@ namespace Calnelix.SDK.Projects.Tools
 
         public int ExitCode { get; private set; }
 
-        public bool ExitSucceed { get { return ExitCode >= 0; } }
+        public bool ExitSucceed { get { return ExitCode == 0; } }
     }
 }
