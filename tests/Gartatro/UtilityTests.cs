@@ -37,6 +37,16 @@ namespace Tests.Gartatro
         }
 
         [Fact]
+        public void MatrixScaleIsReadFromTheColumnsOfARotatedMatrix()
+        {
+            Matrix4x4 matrix = Matrix4x4.TRS(Vector3.zero, Quaternion.Euler(0, 0, 90), new Vector3(2, 3, 4));
+            Vector3 scale = matrix.GetScale();
+            Assert.Equal(2f, scale.x, 4);
+            Assert.Equal(3f, scale.y, 4);
+            Assert.Equal(4f, scale.z, 4);
+        }
+
+        [Fact]
         public void StringManagerParsesValues()
         {
             Assert.Equal(1.5f, StringManager.ConvertToFloat("1,5"));
