@@ -72,8 +72,8 @@ namespace XRTwin
                 {
                     m_colorEditors = new List<ColorEditor>();
                     // Editors are built from the first appearance's colour count, capped at
-                    // m_colorsDefaultNumber. Other selected models are assumed to have at least as
-                    // many materials.
+                    // m_colorsDefaultNumber. A slot edited beyond another selected model's
+                    // materials leaves that model as it is.
                     for (int i = 0; i < m_appearances[0].Colors.Length && i < m_colorsDefaultNumber; i++)
                     {
                         InstantiateColorEditor(i);
@@ -153,6 +153,7 @@ namespace XRTwin
         {
             foreach ((SceneEntity, MeshRenderer) l_meshRenderer in m_meshRenderers)
             {
+                if (p_indexMaterial >= l_meshRenderer.Item2.sharedMaterials.Length) continue;
                 if (l_meshRenderer.Item1 is DrawingEntity == false)
                 {
                     // An alpha below 255 needs the transparent triplanar material; fully opaque
@@ -167,6 +168,7 @@ namespace XRTwin
 
             foreach (MeshAppearanceBehaviour l_appearance in m_appearances)
             {
+                if (p_indexMaterial >= l_appearance.Colors.Length) continue;
                 l_appearance.UpdateInitialColor(p_indexMaterial, p_color);
             }
         }
@@ -180,6 +182,7 @@ namespace XRTwin
                 // sharedMaterials returns a copy of the array, so it must be assigned back for the
                 // swap to take effect.
                 Material[] l_materials = l_meshRenderer.Item2.sharedMaterials;
+                if (p_idMaterial >= l_materials.Length) continue;
                 l_materials[p_idMaterial] = p_material;
                 l_meshRenderer.Item2.sharedMaterials = l_materials;
             }

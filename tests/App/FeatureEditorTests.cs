@@ -141,6 +141,27 @@ namespace Tests.App
             Assert.Equal(Color.red, Entity("bracket").ScenePart.GetComponent<MeshRenderer>().sharedMaterial.color);
         }
 
+        /// <summary>A model of two materials and a copy of one material in the colour editor together, as the inspector gives it a selection where its entry allows several: the second colour, picked in the colour dialog, colours the first model's second material.</summary>
+        [Fact]
+        public void The_second_colour_of_two_models_colours_the_one_that_has_a_second_material()
+        {
+            SceneEntity bracket = Import("bracket.fbx", "bracket");
+            Command("duplicateentity");
+            SceneEntity copy = Application.DataModel.Entities.Single(e => e.Name.StartsWith("bracket") && e != bracket);
+            // the bracket's mesh with a second material, as a model imported with two
+            MeshRenderer renderer = bracket.ScenePart.GetComponent<MeshRenderer>();
+            renderer.sharedMaterials = new[] { renderer.sharedMaterial, new Material(renderer.sharedMaterial) };
+            bracket.TryGetBehaviour(Feature.APPEARANCE, out MeshAppearanceBehaviour appearance);
+            appearance.Init(bracket);
+            Application.DataModel.Selection.Entities = new[] { bracket };
+            PlayerLoop.Run(5);
+            Object.FindObjectOfType<ColorComponent>().ActivateEditor(new[] { bracket, copy });
+            Command("press openSelector 2");
+            Command("type hex FF0000");
+            Command("press Apply");
+            Assert.Equal(Color.red, renderer.sharedMaterials[1].color);
+        }
+
         [Fact]
         public void The_added_cameras_editor_sets_its_field_of_view_and_mode()
         {
