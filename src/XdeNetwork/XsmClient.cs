@@ -249,14 +249,16 @@ namespace XdeNetwork
                             Debug.Log("embedded endpoint=" + endpoint);
                             if (!m_client.XsmClient.ConnectedToTransport)
                             {
-                                m_client.XsmClient.TransportConnect(endpoint,
+                                var transport = m_client.XsmClient.TransportConnect(endpoint,
                                         m_config.desc.connection.getProxyData(), 
                                         m_config.desc.connection.trustAllCertificates,
                                         true);
                                 // Busy-waits by yielding each iteration until the transport
-                                // reports connected, with no timeout.
-                                while (!m_client.XsmClient.ConnectedToTransport)
+                                // reports connected or ends, with no timeout; a transport that
+                                // failed throws here, into the failure report below.
+                                while (!m_client.XsmClient.ConnectedToTransport && !transport.IsCompleted)
                                     await Task.Yield();
+                                await transport;
                             }
                             Debug.Log("embedded transport connection completed, opening session '" 
                                 + m_config.desc.connection.serverRealm + "'");
@@ -319,12 +321,13 @@ namespace XdeNetwork
                     {
                         string endpoint = m_config.desc.connection.getServerUri();
                         Debug.Log("endpoint=" + endpoint);
-                        m_client.XsmClient.TransportConnect(endpoint,
+                        var transport = m_client.XsmClient.TransportConnect(endpoint,
                             m_config.desc.connection.getProxyData(),
                             m_config.desc.connection.trustAllCertificates,
                             true);
-                        while (!m_client.XsmClient.ConnectedToTransport)
+                        while (!m_client.XsmClient.ConnectedToTransport && !transport.IsCompleted)
                             await Task.Yield(); 
+                        await transport;
                         Debug.Log("transport connection completed, opening session '" + m_config.desc.connection.serverRealm + "'");
                         string realm = m_config.desc.connection.serverRealm;
                         var id = m_client.XsmClient.OpenSession(realm,

@@ -206,5 +206,24 @@ namespace Tests.RalmeTorCore
             Assert.True(Run(top) && top.Result);
             Assert.True(Run(scene.ReleaseLock()));
         }
+
+        [Fact]
+        public void A_server_address_that_makes_no_endpoint_fails_the_connection_instead_of_waiting()
+        {
+            var config = new XdeNetwork.ClientConfig();
+            config.desc.connection = ScriptableObject.CreateInstance<XdeNetwork.ConnectionSettings>();
+            config.desc.connection.serverAddress = "127.0.0.1:5555";   // the host typed with its port
+            var client = new XdeNetwork.XsmClient();
+            typeof(XdeNetwork.XsmClient).GetField("m_config", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(client, config);
+            client.Initialize();
+            string failure = null;
+            client.OnServerFail += why => failure = why;
+
+            var connect = client.TryServerConnection();
+            Assert.True(Frames(() => connect.IsCompleted, 5));
+            Assert.False(connect.Result);
+            Assert.NotNull(failure);
+            client.Dispose();
+        }
     }
 }
