@@ -256,6 +256,32 @@ namespace Tests.Interact
         }
 
         [Fact]
+        public void AnotherUsersFinishedLineLeavesTheLineThisUserPaints()
+        {
+            var root = new GameObject("Physics");
+            var manager = root.AddComponent<InteractPhysicsManager>();
+            var tools = new GameObject("Tools");
+            tools.transform.SetParent(root.transform, false);
+            var modes = tools.AddComponent<MyModeManager>();
+            tools.AddComponent<PaintingService>();
+            // a session not ready yet: this user's sends are dropped
+            Set(tools.AddComponent<XdeRPCApi>(), "m_component", new Network.Component.UCRCPApi());
+            PlayerLoop.Step();
+            Painter painter = manager.Painter;
+
+            // user 2 starts a line, this user starts one, then user 2 finishes its own
+            modes.SendItem(0, 2, 1);
+            modes.SendVector3(0, 2, 1, "pos0", new Vector3(0, 1, 0));
+            modes.FinishedItem(0, 2, 1, 0);
+            painter.CreateLine(new Vector3(0, 2, 0));
+            modes.FinishedItem(0, 2, 1, 2);
+
+            Assert.True(painter.IsPainting);
+            painter.AddToLine(new Vector3(0.1f, 2, 0));
+            Assert.Equal(2, Object.FindObjectsOfType<LineRenderer>().Single(l => l.GetPosition(0).y == 2).positionCount);
+        }
+
+        [Fact]
         public void DesktopNavigationOrbitsPansZoomsAndFocusesOnInput()
         {
             var navigation = Navigation(new Vector3(0, 0, -10));

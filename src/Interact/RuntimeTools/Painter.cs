@@ -189,7 +189,8 @@ namespace Interact.RuntimeTools
         {
             var l_clientSettings = ClientSettings.getClientSettings();
             var l_id = int.Parse(l_clientSettings.desc.id.ToCharArray()[l_clientSettings.desc.id.Length - 1].ToString());
-            if (p_args.Item.Header.m_author != l_id)
+            // While this user paints, the service's current line is theirs and stays open.
+            if (p_args.Item.Header.m_author != l_id && !this.IsPainting)
             {
                 this.m_paintingService.EndLine();
                 this.IsPainting = false;
