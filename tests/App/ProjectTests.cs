@@ -144,6 +144,28 @@ namespace Tests.App
             Assert.Equal("Operator", Application.DataModel.Managers.Players.CurrentPlayer.Name);
         }
 
+        /// <summary>
+        /// A save while another program holds the data file (from when it is moved aside as its backup, before the data
+        /// model writes it at the next frame): the scene is written, the data model is not; the save is not reported, and
+        /// the data's backup stays.
+        /// </summary>
+        [Fact]
+        public void A_save_whose_data_file_another_program_holds_is_not_reported_saved_and_keeps_the_data_backup()
+        {
+            projects.CurrentProjectID = Create("Cell").Guid;
+            Open();
+            XRTwinProject project = projects.CurrentProject;
+            byte[] data = File.ReadAllBytes(project.DataPath);
+            int saved = 0;
+            serialization.SceneSaved += () => saved++;
+            serialization.SaveScene();
+            Assert.True(System.Threading.SpinWait.SpinUntil(() => File.Exists(project.DataPath + ".bak"), 5000));
+            using (new FileStream(project.DataPath, FileMode.CreateNew, FileAccess.Write, FileShare.None))
+                Assert.True(Frames(() => !Application.IsLocked || !File.Exists(project.DataPath + ".bak")));
+            Assert.Equal(data, File.ReadAllBytes(project.DataPath + ".bak"));
+            Assert.Equal(0, saved);
+        }
+
             /// <summary>The launcher's button: its command run on the project selected in the grid, as the player's "select" clicks it.</summary>
         void Button(string p_command, string p_project)
         {

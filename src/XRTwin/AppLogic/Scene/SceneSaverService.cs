@@ -11,7 +11,7 @@ namespace XRTwin.AppLogic.Scene
 {
     /// <summary>
     /// Saves a project's data model and scene side by side. Before writing, each existing file is
-    /// moved to a ".bak" copy; the copies are deleted only after the scene save succeeds.
+    /// moved to a ".bak" copy; the copies are deleted only after the scene and data saves succeed.
     /// </summary>
     public class SceneSaverService
     {
@@ -29,6 +29,7 @@ namespace XRTwin.AppLogic.Scene
         bool m_hasSavedXrScene;
         bool m_hasSavedXrdata;
         bool m_xrSceneSucceeded;
+        bool m_xrDataSucceeded;
         float m_dataModelProgress;
 
         string m_currentProjectId;
@@ -73,6 +74,7 @@ namespace XRTwin.AppLogic.Scene
             // When the data model is skipped, its side counts as already saved, so only the scene
             // completion is awaited.
             m_hasSavedXrdata = !p_saveDataModel;
+            m_xrDataSucceeded = true;
             m_hasSavedXrScene = false;
             m_currentProjectId = p_project.Guid;
             m_currentScenePath = p_project.ScenePath;
@@ -142,11 +144,9 @@ namespace XRTwin.AppLogic.Scene
         {
             m_dataModelProgress = p_event.Progress;
         }
-        /// <summary>
-        /// The data result is not inspected; only the scene result decides success or failure.
-        /// </summary>
         void OnSavingXrdataEnd(object p_sender, GARTATRO.Tasks.TaskCompletedEventArgs p_event)
         {
+            m_xrDataSucceeded = p_event.Status == GARTATRO.Tasks.TaskState.COMPLETED;
             m_hasSavedXrdata = true;
 
             if (m_hasSavedXrdata && m_hasSavedXrScene)
@@ -165,12 +165,12 @@ namespace XRTwin.AppLogic.Scene
             }
         }
         /// <summary>
-        /// Runs once both sides report done. On a scene failure the backups are kept on disk, the
-        /// app returns to the launcher and unlocks, and SceneSaved is not raised.
+        /// Runs once both sides report done. On a scene or data failure the backups are kept on disk,
+        /// the app returns to the launcher and unlocks, and SceneSaved is not raised.
         /// </summary>
         void OnSavingEnd()
         {
-            if (!m_xrSceneSucceeded)
+            if (!m_xrSceneSucceeded || !m_xrDataSucceeded)
             {
                 Debug.LogWarning("[" + GetType().Name + "] Failed to save scene");
                 m_warningManager.OpenWarningDialog(
