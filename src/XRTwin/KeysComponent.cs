@@ -208,6 +208,8 @@ namespace XRTwin
         }
         public void UpdateTaskAttached()
         {
+            // An activity that falls inside no task is left without one.
+            Activities.ForEach(p_activity => p_activity.m_taskAttached = string.Empty);
             Tasks.ForEach(
                delegate (XrTwinTask p_task)
                {

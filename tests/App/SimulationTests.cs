@@ -208,6 +208,23 @@ namespace Tests.App
             Command("press Continue");
             Assert.Empty(Object.FindObjectsOfType<LSPopup>());
         }
+
+        /// <summary>A task shortened so that its activity falls inside no task, then another task added: the activity has no task.</summary>
+        [Fact]
+        public void An_activity_a_shortened_task_leaves_outside_every_task_has_no_task()
+        {
+            PlayerLoop.Run(2);
+            KeysComponent keys = Object.FindObjectOfType<KeysComponent>();
+            var activity = new XrTwinActivity { m_frameId = 50 };
+            var task = new XrTwinTask { m_frameId = 0, m_endFrameId = 100 };
+            keys.AddActivity(activity);
+            keys.AddTask(task);
+            Assert.Same(task, KeysComponent.FindTaskFromActivity(activity));
+            task.m_endFrameId = 40;
+            keys.UpdateTask(task);
+            keys.AddTask(new XrTwinTask { m_frameId = 200, m_endFrameId = 300 });
+            Assert.Null(KeysComponent.FindTaskFromActivity(activity));
+        }
     }
 }
 
